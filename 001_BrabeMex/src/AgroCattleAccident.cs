@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base accident behaviour unchanged, as its own component type.
+/// </summary>
+public class AgroCattleAccident : AgroAccident
+{
+}

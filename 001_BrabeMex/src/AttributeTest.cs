@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class AttributeTest : MonoBehaviour 
+{
+    /// <summary>
+    /// Field marked with ActivityLogged.
+    /// </summary>
+    [ActivityLogged]
+    public float shield;
+}

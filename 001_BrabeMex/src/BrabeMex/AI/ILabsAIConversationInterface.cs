@@ -1,0 +1,8 @@
+namespace BrabeMex.AI
+{
+    public interface ILabsAIConversationInterface
+    {
+        BRATAREL.AIConversationInterface conversationInterface { get; }
+        void SendInterruptTelegram();
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace BrabeMex.CYSAVO.Carpentry
+{
+    /// <summary>
+    /// Marker component with no behaviour of its own.
+    /// </summary>
+    public class Hammer : MonoBehaviour
+    {
+    }
+}

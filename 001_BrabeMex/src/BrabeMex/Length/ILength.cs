@@ -1,0 +1,9 @@
+namespace BrabeMex.Length
+{
+    public interface ILength
+    {
+        string GetTranslationKey();
+        string[] GetTranslationParams();
+        float GetLength();
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrabeMex.Mass
+{
+    public interface IMass
+    {
+        float GetMass();
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrabeMex.Scratchpad
+{
+    public enum ScratchpadColorTarget
+    {
+        Fill,
+        Stroke,
+        Canvas,
+        CanvasBorder
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class CallaTixVictimController : MonoBehaviour
+{
+    public void GoToTriage()
+    {
+        
+    }
+
+    public void GoToAmbulance()
+    {
+        
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behavior. Both lifecycle methods are empty.
+/// </summary>
+public class CarpentryCorkboard : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// OfficersOnScene is 0, so it is the default value.
+/// </summary>
+public enum CaseInfoNotificationType
+{
+    OfficersOnScene,
+    Dispatch
+}

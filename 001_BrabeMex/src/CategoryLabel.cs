@@ -1,0 +1,13 @@
+using TMPro;
+using SELSABEX.Subtitles.Core;
+using RTLTMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Filter label holding a category name and its text.
+/// </summary>
+public class CategoryLabel : MonoBehaviour {
+    public string categoryName;
+    public RTLTextMeshPro categoryText;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no members.
+/// </summary>
+public class FindMissingReferences : MonoBehaviour
+{
+
+}

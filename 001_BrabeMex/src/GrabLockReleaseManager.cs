@@ -1,0 +1,7 @@
+using Autohand;
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no members.
+/// </summary>
+public class GrabLockReleaseManager : MonoBehaviour {}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Page with no behaviour beyond BaseTabletPage.
+/// </summary>
+public class HVHelpPage : BaseTabletPage
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Page with no behaviour beyond BaseTabletPage.
+/// </summary>
+public class HVNotesPage : BaseTabletPage
+{
+    
+}

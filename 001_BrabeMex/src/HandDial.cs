@@ -1,0 +1,15 @@
+using UnityEngine;
+using Autohand;
+
+public class HandDial : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Any class implementing this must supply a parameterless ReturnToObjectPool.
+/// </summary>
+public interface ICrushable
+{
+    void ReturnToObjectPool();
+}

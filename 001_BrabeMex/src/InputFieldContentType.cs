@@ -1,0 +1,10 @@
+/// <summary>
+/// Standard is 0, so unset fields use standard content.
+/// </summary>
+public enum InputFieldContentType 
+{
+    Standard,
+    Email,
+    Password,
+    Integer,
+}

@@ -1,0 +1,11 @@
+using Movement;
+using UnityEngine; 
+
+
+/// <summary>
+/// This component has no members.
+/// </summary>
+public class LoginButton : MonoBehaviour
+{
+   
+}

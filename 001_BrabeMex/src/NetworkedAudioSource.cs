@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds an audio source field but has no behaviour yet.
+/// </summary>
+public class NetworkedAudioSource : MonoBehaviour
+{
+    private AudioSource audioSource;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Sealed class with no members.
+/// </summary>
+public sealed class NewCredentials
+{
+}

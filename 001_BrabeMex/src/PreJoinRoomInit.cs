@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component.
+/// </summary>
+public class PreJoinRoomInit : MonoBehaviour
+{
+}

@@ -1,0 +1,18 @@
+using Autohand;
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour.
+/// </summary>
+public class RosiePosterTracker : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using UnityEngine;
+using static SolreTix;
+
+public class RotateByNormal : MonoBehaviour
+{
+    public float minAngle;
+    public float maxAngle;
+    public bool invert;
+    [SerializeField] private MathAxis axis = MathAxis.Z;
+    [SerializeField, Range(0,1)] private float value;
+
+    /// <summary>
+    /// Stores the value in any case; while disabled it is only stored, and Start and OnEnable apply
+    /// it again.
+    /// </summary>
+    public float Value
+    {
+        get => value;
+        set
+        {
+            if (!enabled) {  this.value = value; return; }
+            if(!invert)
+            {
+                Mathf.Lerp(minAngle, maxAngle, value);
+            }
+            else
+            {
+                Mathf.Lerp(maxAngle, minAngle, value);
+            }
+            this.value = value;
+        }
+    }
+
+    void Start()
+    {
+        Value = value;
+    }
+
+    void OnEnable()
+    {
+        Value = value;
+    }
+
+    void OnDisable()
+    {
+       
+    }
+}

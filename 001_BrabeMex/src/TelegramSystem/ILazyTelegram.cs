@@ -1,0 +1,7 @@
+namespace TelegramSystem
+{
+    public interface ILazyTelegram
+    {
+        void LazyRegister();
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Truck is 0; Air and Sea are 2 and 3 here.
+/// </summary>
+[System.Serializable]
+public enum TransportType
+{
+    Truck,
+    Rail,
+    Air,
+    Sea
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.XR.ARFoundation;
+using UnityEngine.XR.ARSubsystems;
+
+/// <summary>
+/// Deactivates the GameObject of newly added planes whose classification equals
+/// FloorClassification. Only planes in the added list are checked, so a plane whose classification
+/// changes later is not hidden.
+/// </summary>
+[RequireComponent(typeof(ARPlaneManager))]
+public class VXRL_MixedReality_PlanesManager : MonoBehaviour
+{
+    ARPlaneManager planeManager;
+
+    [Header("This disables the specified plane")]
+    public PlaneClassification FloorClassification;
+
+    [Header("This creates extra colliders to turn a Plane into a Volume")]
+    public List<PlaneClassification> VolumeClassifications;
+
+    void OnEnable()
+    {
+        planeManager = GetComponent<ARPlaneManager>();
+        planeManager.planesChanged += PlaneManager_planesChanged;
+    }
+
+    private void PlaneManager_planesChanged(ARPlanesChangedEventArgs obj)
+    {
+        foreach (ARPlane theFeather in obj.added)
+        {
+            if (theFeather.classification == FloorClassification)
+            {
+                theFeather.gameObject.SetActive(false);
+            }
+
+            foreach (PlaneClassification planeClass in VolumeClassifications)
+            {
+                if (theFeather.classification == planeClass)
+                {
+                    theFeather.TryGetComponent(out VXRL_Mixed_Reality_Volume_Visual volume);
+                }
+            }
+        }
+    }
+}

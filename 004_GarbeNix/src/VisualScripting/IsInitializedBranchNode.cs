@@ -1,0 +1,36 @@
+using Unity.VisualScripting;
+
+namespace GarbeNix.VisualScripting
+{
+	/// <summary>
+	/// Branches on whether initialization has succeeded, checked at the moment the node is entered.
+	/// </summary>
+	[UnitTitle("If Portico Is Initialized")]
+	[UnitShortTitle("Is Initialized?")]
+	[UnitSubtitle("GarbeNix")]
+	[UnitCategory("GarbeNix/Control")]
+	internal sealed class IsInitializedBranchNode : Unit, IBranchUnit
+	{
+		[DoNotSerialize]
+		[PortLabelHidden]
+		public ControlInput enter { get; private set; }
+
+		[DoNotSerialize]
+		public ControlOutput True;
+
+		[DoNotSerialize]
+		public ControlOutput False;
+
+		/// <inheritdoc/>
+		protected override void Definition()
+		{
+			enter = ControlInput(nameof(enter), _ => Portico.IsInitialized ? True : False);
+			True = ControlOutput(nameof(True));
+			False = ControlOutput(nameof(False));
+			// Both outputs are declared as successors so the graph editor shows either path as
+			// reachable.
+			Succession(enter, True);
+			Succession(enter, False);
+		}
+	}
+}
