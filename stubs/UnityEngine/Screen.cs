@@ -1,0 +1,34 @@
+// Stands in for UnityEngine.Screen, Cursor, SystemInfo and Resolution: a fixed plain display and device.
+namespace UnityEngine
+{
+    public enum CursorLockMode { None, Locked, Confined }
+    public struct Resolution { public int width; public int height; public int refreshRate; }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
+        public static float dpi { get { return 96f; } }
+        public static int sleepTimeout { get; set; }
+        public static bool fullScreen { get; set; }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceModel { get { return "Stand-in"; } }
+        public static string deviceName { get { return "Stand-in"; } }
+        public static string deviceUniqueIdentifier { get { return "00000000000000000000000000000000"; } }
+        public static string graphicsDeviceName { get { return "None"; } }
+        public static int graphicsDeviceID { get { return 0; } }
+        public static string processorType { get { return "Stand-in"; } }
+        public static int systemMemorySize { get { return 8192; } }
+        public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
+    }
+}
