@@ -16,6 +16,7 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(type, true);
             c.Attach(go);
+            Cloner.InitSerializedFields(c);
             return c;
         }
         internal void Attach(GameObject go) { owner = go; }

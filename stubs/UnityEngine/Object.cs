@@ -176,6 +176,27 @@ namespace UnityEngine
             if (from is Behaviour b) ((Behaviour)to).enabledRaw = b.enabled;
         }
 
+        // The engine never leaves a serialized string, list, array or serializable class null on a component or asset.
+        internal static void InitSerializedFields(object target, int depth = 0)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((depth == 0 ? !IsSerialized(f) : f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) || f.GetValue(target) != null) continue;
+                    Type ft = f.FieldType;
+                    object value = null;
+                    if (ft == typeof(string)) value = "";
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) value = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
+                    else if (depth < 3 && ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && !ft.IsGenericTypeDefinition && ft.GetConstructor(Type.EmptyTypes) != null && ft != type)
+                    {
+                        value = Activator.CreateInstance(ft);
+                        InitSerializedFields(value, depth + 1);
+                    }
+                    if (value != null) f.SetValue(target, value);
+                }
+        }
+
         static bool IsSerialized(FieldInfo f)
         {
             if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;

@@ -25,6 +25,7 @@ namespace UnityEngine
         internal void RunCreated(Action beforeAwake = null)
         {
             EngineLoop.RegisterAsset(this);
+            Cloner.InitSerializedFields(this);
             beforeAwake?.Invoke();
             EngineLoop.Call(this, "Awake");
             EngineLoop.Call(this, "OnEnable");
