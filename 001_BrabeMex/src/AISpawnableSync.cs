@@ -12,7 +12,7 @@ using BrabeMex.Outreach;
 using BrabeMex.Startup;
 using BrabeMex.UI;
 using BrabeMex.UI.Nodes;
-using VXRL.Subtitles.Core;
+using SELSABEX.Subtitles;
 
 
 /// <summary>

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using VXRL.Subtitles.Core;
+using SELSABEX.Subtitles;
 
 public class FertilizationQuiz : MonoBehaviour
 {

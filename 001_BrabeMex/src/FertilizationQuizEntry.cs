@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using VXRL.Subtitles.Core;
+using SELSABEX.Subtitles;
 
 public class FertilizationQuizEntry : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using TMPro;
-using SELSABEX.Subtitles.Core;
+using SELSABEX.Subtitles;
 using RTLTMPro;
 using UnityEngine;
 using UnityEngine.UI;

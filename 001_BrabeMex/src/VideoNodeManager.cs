@@ -6,6 +6,7 @@ using UMA.Controls;
 using UnityEngine;
 using UnityEngine.UI;
 using VXRL.Subtitles;
+using VXRLSubtitleManager = SELSABEX.Subtitles.SELSABEXSubtitleManager;
 using Photon.Pun;
 using Paroxe.PdfRenderer;
 using UnityEngine.Networking;

@@ -8,7 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using VXRL.Subtitles.Core;
+using SELSABEX.Subtitles;
 using BrabeMex.Misc;
 
 /// <summary>

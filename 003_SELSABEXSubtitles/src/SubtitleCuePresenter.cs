@@ -1,5 +1,6 @@
 using System;
 using TMPro;
+using UnityEngine;
 
 namespace SELSABEX.Subtitles
 {
@@ -18,5 +19,16 @@ namespace SELSABEX.Subtitles
         /// Returns the display text for the given cue.
         /// </summary>
         string Resolve(SubtitleCueContext cue);
+    }
+
+    /// <summary>
+    /// Base of the presenter components that a SELSABEXSubtitleManager accepts in its
+    /// subtitlePresenter field.
+    /// </summary>
+    public abstract class SubtitleCuePresenter : MonoBehaviour, ISubtitleCuePresenter
+    {
+        public abstract void Present(TMP_Text target, SubtitleCueContext cue, string sourceText);
+        public abstract void HoldForClosing(TMP_Text target);
+        public abstract void Clear(TMP_Text target);
     }
 }

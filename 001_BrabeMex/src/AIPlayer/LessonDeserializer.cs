@@ -11,7 +11,7 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
-using VXRL.Subtitles.Core;
+using SELSABEX.Subtitles;
 using System.Collections.Concurrent;
 
 namespace AIPlayer

@@ -1,4 +1,5 @@
 using UnityEngine;
+using SELSABEX.Subtitles;
 using RenderHeads.Media.AVProVideo;
 
 namespace VXRL.Subtitles

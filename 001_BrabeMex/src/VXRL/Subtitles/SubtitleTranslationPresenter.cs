@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using SELSABEX.Subtitles;
 
 namespace VXRL.Subtitles
 {
