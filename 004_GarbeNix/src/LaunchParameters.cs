@@ -1,3 +1,5 @@
+using System;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace GarbeNix
@@ -11,6 +13,11 @@ namespace GarbeNix
 		private static string _module;
 
 		public static bool RelaunchRequired { get; private set; }
+
+		/// <summary>
+		/// The command line read off this host; null reads the process's own.
+		/// </summary>
+		internal static string[] CommandLineArgs;
 
 		[RuntimeInitializeOnLoadMethod]
 		private static void Initialize()
@@ -71,7 +78,47 @@ namespace GarbeNix
 
 		private static void Load()
 		{
+			// On Android the launcher passes the parameters as the intent's extras; elsewhere they are
+			// "-key value" pairs on the command line.
+			var read = Application.platform == RuntimePlatform.Android ? ReadIntentExtras() : ReadCommandLine();
 
+			_host = read(Constants.LaunchParamKeys.Host);
+			_token = read(Constants.LaunchParamKeys.SessionToken);
+			_launcherPackageName = read(Constants.LaunchParamKeys.LauncherPackageName);
+			_module = read(Constants.LaunchParamKeys.Module);
+
+			// A relaunch carries the parameters as one JSON, as PorticoApp.RelaunchParams writes it.
+			var launchParams = read(Constants.ReturnToLauncher.LaunchParamsKey);
+			if (read(Constants.ReturnToLauncher.CommandKey) == Constants.ReturnToLauncher.Commands.Relaunch &&
+			    !string.IsNullOrEmpty(launchParams))
+			{
+				var json = JObject.Parse(launchParams);
+				_host = (string)json["host"];
+				_token = (string)json["token"];
+				_module = (string)json["module"];
+			}
+
+			_loaded = true;
+		}
+
+		private static Func<string, string> ReadCommandLine()
+		{
+			var args = CommandLineArgs ?? Environment.GetCommandLineArgs();
+			return key =>
+			{
+				var index = Array.IndexOf(args, "-" + key);
+				return index >= 0 && index + 1 < args.Length ? args[index + 1] : null;
+			};
+		}
+
+		private static Func<string, string> ReadIntentExtras()
+		{
+			using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+			using (var currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				var intent = currentActivity.Call<AndroidJavaObject>("getIntent");
+				return key => intent.Call<string>("getStringExtra", key);
+			}
 		}
 
 		internal static void Reset()

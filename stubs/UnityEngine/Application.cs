@@ -73,6 +73,7 @@ namespace UnityEngine
         }
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
         internal static void RaiseBeforeRender() { onBeforeRender?.Invoke(); }
+        internal static void RaiseFocusChanged(bool hasFocus) { focusChanged?.Invoke(hasFocus); }
         internal static void RaiseDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)

@@ -3,6 +3,8 @@ using System;
 
 namespace UnityEngine
 {
+    public enum LogOption { None = 0, NoStacktrace = 1 }
+
     public interface ILogger
     {
         bool logEnabled { get; set; }
@@ -46,6 +48,7 @@ namespace UnityEngine
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+        public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args) { Write(logType, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }

@@ -25,6 +25,7 @@ namespace UnityEngine
         static int externalPending;
         static DateTime lastTick = DateTime.UtcNow;
         static float fixedAccumulator;
+        static bool quitFinished;
 
         public static bool QuitRequested { get; private set; }
         // The scenes of the build settings, by index (there are no scene files; the start or a test names them).
@@ -102,7 +103,7 @@ namespace UnityEngine
                 RunDestroyQueue();
                 SceneManager.ProcessPendingLoad();
                 Time.Advance();
-                if (QuitRequested) Application.FinishQuit();
+                if (QuitRequested && !quitFinished) { quitFinished = true; Application.FinishQuit(); }
             }
             finally { SynchronizationContext.SetSynchronizationContext(previous); }
         }
@@ -134,6 +135,7 @@ namespace UnityEngine
             destroyTokens.Clear();
             fixedAccumulator = 0f;
             QuitRequested = false;
+            quitFinished = false;
             BuildScenes.Clear();
             Time.Reset();
             Application.Reset(dataRoot);
@@ -145,6 +147,35 @@ namespace UnityEngine
         public static event Action EngineReset;
 
         internal static void RequestQuit() { QuitRequested = true; }
+
+        // The host's part: the application gains or loses focus (Application.focusChanged, then OnApplicationFocus).
+        public static void SetFocus(bool hasFocus)
+        {
+            OnLoop(() =>
+            {
+                Application.isFocused = hasFocus;
+                Application.RaiseFocusChanged(hasFocus);
+                SendToLive("OnApplicationFocus", hasFocus);
+            });
+        }
+
+        // The host's part: the application is paused or resumed (OnApplicationPause).
+        public static void SetPaused(bool paused) { OnLoop(() => SendToLive("OnApplicationPause", paused)); }
+
+        static void SendToLive(string message, bool value)
+        {
+            foreach (var go in AllGameObjects())
+                foreach (var c in go.ComponentList.ToArray())
+                    if (c is MonoBehaviour && !c.destroyed && go.activeInHierarchy) CallMessage(c, message, value);
+        }
+
+        static void OnLoop(Action action)
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(syncContext);
+            try { action(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
 
         public static void Post(Action action) { posted.Enqueue(action); }
         public static void BeginExternal() { Interlocked.Increment(ref externalPending); }

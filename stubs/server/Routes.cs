@@ -27,6 +27,7 @@ namespace ProgramServer
     {
         public static readonly List<Route> Table = new List<Route>
         {
+            RoutesPortico.Post, RoutesPortico.Get,
         };
 
         public static Response Dispatch(Request request)

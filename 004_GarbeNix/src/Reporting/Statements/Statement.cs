@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using GarbeNix.Reporting.Statements.Serialization;
 
 namespace GarbeNix.Reporting.Statements
 {

@@ -1,0 +1,84 @@
+// Stands in for Unity Visual Scripting's unit ports (Unity.VisualScripting): control and value inputs and outputs, and their connections.
+using System;
+using System.Collections;
+
+namespace Unity.VisualScripting
+{
+    public interface IUnitValuePort
+    {
+        Unit unit { get; }
+        string key { get; }
+    }
+
+    public sealed class ControlInput
+    {
+        internal readonly Func<Flow, ControlOutput> action;
+        internal readonly Func<Flow, IEnumerator> coroutineAction;
+
+        internal ControlInput(Unit unit, string key, Func<Flow, ControlOutput> action, Func<Flow, IEnumerator> coroutineAction)
+        {
+            this.unit = unit;
+            this.key = key;
+            this.action = action;
+            this.coroutineAction = coroutineAction;
+        }
+
+        public Unit unit { get; }
+        public string key { get; }
+    }
+
+    public sealed class ControlOutput
+    {
+        internal ControlOutput(Unit unit, string key)
+        {
+            this.unit = unit;
+            this.key = key;
+        }
+
+        public Unit unit { get; }
+        public string key { get; }
+        public ControlInput connection { get; private set; }
+
+        public void ConnectToValid(ControlInput destination) { connection = destination; }
+    }
+
+    public sealed class ValueInput : IUnitValuePort
+    {
+        internal ValueInput(Unit unit, string key)
+        {
+            this.unit = unit;
+            this.key = key;
+        }
+
+        public Unit unit { get; }
+        public string key { get; }
+        public bool hasDefaultValue { get; private set; }
+        internal object defaultValue;
+        public ValueOutput connection { get; private set; }
+
+        public void SetDefaultValue(object value)
+        {
+            defaultValue = value;
+            hasDefaultValue = true;
+        }
+
+        public void ConnectToValid(ValueOutput source) { connection = source; }
+    }
+
+    public sealed class ValueOutput : IUnitValuePort
+    {
+        internal readonly Func<Flow, object> getValue;
+
+        internal ValueOutput(Unit unit, string key, Func<Flow, object> getValue)
+        {
+            this.unit = unit;
+            this.key = key;
+            this.getValue = getValue;
+        }
+
+        public Unit unit { get; }
+        public string key { get; }
+
+        public void ConnectToValid(ValueInput destination) { destination.ConnectToValid(this); }
+    }
+}
