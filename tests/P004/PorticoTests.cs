@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
+using System.Threading.Tasks;
 using GarbeNix;
 using GarbeNix.Reporting;
 using GarbeNix.Reporting.Statements;
@@ -63,12 +63,12 @@ namespace Program.Tests.P004
 
             OnLoop(() => new GameObject("Portico").AddComponent<PorticoHelper>().SendCompletion(false));
             Assert.True(RunUntilReceived(3));
-            System.Threading.Tasks.Task<bool> sent = null;
+            Task<bool> sent = null;
             OnLoop(() => sent = PorticoReporting.SendCompletionAsync(new Result { Completion = true, Response = "Exit found", Score = new Score { Raw = 7, Max = 10 } }));
             Assert.True(EngineLoop.RunUntil(() => sent.IsCompleted));
             Assert.True(sent.Result);
 
-            System.Threading.Tasks.Task<IReadOnlyCollection<Statement>> read = null;
+            Task<IReadOnlyCollection<Statement>> read = null;
             OnLoop(() => read = PorticoReporting.GetStatements());
             Assert.True(EngineLoop.RunUntil(() => read.IsCompleted));
 

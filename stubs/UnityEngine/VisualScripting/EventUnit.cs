@@ -8,18 +8,13 @@ namespace Unity.VisualScripting
 {
     public readonly struct EventHook : IEquatable<EventHook>
     {
-        public EventHook(string name, object target = null)
-        {
-            this.name = name;
-            this.target = target;
-        }
+        public EventHook(string name) { this.name = name; }
 
         public string name { get; }
-        public object target { get; }
 
-        public bool Equals(EventHook other) => name == other.name && Equals(target, other.target);
+        public bool Equals(EventHook other) => name == other.name;
         public override bool Equals(object obj) => obj is EventHook other && Equals(other);
-        public override int GetHashCode() => (name?.GetHashCode() ?? 0) ^ (target?.GetHashCode() ?? 0);
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
 
         public static implicit operator EventHook(string name) => new EventHook(name);
     }
@@ -36,11 +31,6 @@ namespace Unity.VisualScripting
             list.Add(handler);
         }
 
-        public static void Unregister(EventHook hook, Delegate handler)
-        {
-            if (handlers.TryGetValue(hook, out var list)) list.Remove(handler);
-        }
-
         public static void Trigger<TArgs>(EventHook hook, TArgs args)
         {
             if (!handlers.TryGetValue(hook, out var list)) return;
@@ -53,7 +43,7 @@ namespace Unity.VisualScripting
 
     public abstract class EventUnit<TArgs> : Unit
     {
-        private readonly Dictionary<GraphReference, Action<TArgs>> listeners = new Dictionary<GraphReference, Action<TArgs>>();
+        private readonly HashSet<GraphReference> listening = new HashSet<GraphReference>();
 
         public ControlOutput trigger { get; private set; }
 
@@ -72,17 +62,8 @@ namespace Unity.VisualScripting
         // Starts listening for the graph, as a running machine does.
         public void StartListening(GraphReference reference)
         {
-            if (!register || listeners.ContainsKey(reference)) return;
-            Action<TArgs> handler = args => Trigger(reference, args);
-            listeners[reference] = handler;
-            EventBus.Register(GetHook(reference), handler);
-        }
-
-        public void StopListening(GraphReference reference)
-        {
-            if (!listeners.TryGetValue(reference, out var handler)) return;
-            listeners.Remove(reference);
-            EventBus.Unregister(GetHook(reference), handler);
+            if (!register || !listening.Add(reference)) return;
+            EventBus.Register<TArgs>(GetHook(reference), args => Trigger(reference, args));
         }
 
         public void Trigger(GraphReference reference, TArgs args)

@@ -12,7 +12,6 @@ namespace Unity.VisualScripting
         private GraphReference(MonoBehaviour machine) { this.machine = machine; }
 
         public MonoBehaviour machine { get; }
-        public GameObject gameObject => machine != null ? machine.gameObject : null;
 
         public static GraphReference New(MonoBehaviour machine) => new GraphReference(machine);
     }
@@ -21,9 +20,9 @@ namespace Unity.VisualScripting
     {
         private readonly Dictionary<IUnitValuePort, object> locals = new Dictionary<IUnitValuePort, object>();
 
-        private Flow(GraphReference reference) { stack = reference; }
+        private readonly GraphReference stack;
 
-        public GraphReference stack { get; }
+        private Flow(GraphReference reference) { stack = reference; }
 
         public static Flow New(GraphReference reference) => new Flow(reference);
 

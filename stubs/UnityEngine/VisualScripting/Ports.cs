@@ -6,7 +6,6 @@ namespace Unity.VisualScripting
 {
     public interface IUnitValuePort
     {
-        Unit unit { get; }
         string key { get; }
     }
 
@@ -15,27 +14,23 @@ namespace Unity.VisualScripting
         internal readonly Func<Flow, ControlOutput> action;
         internal readonly Func<Flow, IEnumerator> coroutineAction;
 
-        internal ControlInput(Unit unit, string key, Func<Flow, ControlOutput> action, Func<Flow, IEnumerator> coroutineAction)
+        internal ControlInput(string key, Func<Flow, ControlOutput> action, Func<Flow, IEnumerator> coroutineAction)
         {
-            this.unit = unit;
             this.key = key;
             this.action = action;
             this.coroutineAction = coroutineAction;
         }
 
-        public Unit unit { get; }
         public string key { get; }
     }
 
     public sealed class ControlOutput
     {
-        internal ControlOutput(Unit unit, string key)
+        internal ControlOutput(string key)
         {
-            this.unit = unit;
             this.key = key;
         }
 
-        public Unit unit { get; }
         public string key { get; }
         public ControlInput connection { get; private set; }
 
@@ -44,15 +39,13 @@ namespace Unity.VisualScripting
 
     public sealed class ValueInput : IUnitValuePort
     {
-        internal ValueInput(Unit unit, string key)
+        internal ValueInput(string key)
         {
-            this.unit = unit;
             this.key = key;
         }
 
-        public Unit unit { get; }
         public string key { get; }
-        public bool hasDefaultValue { get; private set; }
+        internal bool hasDefaultValue;
         internal object defaultValue;
         public ValueOutput connection { get; private set; }
 
@@ -69,16 +62,12 @@ namespace Unity.VisualScripting
     {
         internal readonly Func<Flow, object> getValue;
 
-        internal ValueOutput(Unit unit, string key, Func<Flow, object> getValue)
+        internal ValueOutput(string key, Func<Flow, object> getValue)
         {
-            this.unit = unit;
             this.key = key;
             this.getValue = getValue;
         }
 
-        public Unit unit { get; }
         public string key { get; }
-
-        public void ConnectToValid(ValueInput destination) { destination.ConnectToValid(this); }
     }
 }

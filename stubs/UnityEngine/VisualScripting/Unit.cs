@@ -16,24 +16,24 @@ namespace Unity.VisualScripting
 
         protected abstract void Definition();
 
-        protected ControlInput ControlInput(string key, Func<Flow, ControlOutput> action) => new ControlInput(this, key, action, null);
+        protected ControlInput ControlInput(string key, Func<Flow, ControlOutput> action) => new ControlInput(key, action, null);
 
-        protected ControlInput ControlInputCoroutine(string key, Func<Flow, IEnumerator> coroutineAction) => new ControlInput(this, key, null, coroutineAction);
+        protected ControlInput ControlInputCoroutine(string key, Func<Flow, IEnumerator> coroutineAction) => new ControlInput(key, null, coroutineAction);
 
-        protected ControlOutput ControlOutput(string key) => new ControlOutput(this, key);
+        protected ControlOutput ControlOutput(string key) => new ControlOutput(key);
 
-        protected ValueInput ValueInput<T>(string key) => new ValueInput(this, key);
+        protected ValueInput ValueInput<T>(string key) => new ValueInput(key);
 
         protected ValueInput ValueInput<T>(string key, T @default)
         {
-            var port = new ValueInput(this, key);
+            var port = new ValueInput(key);
             port.SetDefaultValue(@default);
             return port;
         }
 
-        protected ValueOutput ValueOutput<T>(string key) => new ValueOutput(this, key, null);
+        protected ValueOutput ValueOutput<T>(string key) => new ValueOutput(key, null);
 
-        protected ValueOutput ValueOutput<T>(string key, Func<Flow, T> getValue) => new ValueOutput(this, key, flow => getValue(flow));
+        protected ValueOutput ValueOutput<T>(string key, Func<Flow, T> getValue) => new ValueOutput(key, flow => getValue(flow));
 
         // Which outputs an input leads to and which values it assigns: only the graph editor draws these.
         protected void Succession(ControlInput source, ControlOutput destination) { }

@@ -1,0 +1,32 @@
+using GarbeNix;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.P004
+{
+    public class SplashScreenTests : PorticoRun
+    {
+        private const string SplashScreen = "GarbeNix Splash Screen";
+
+        [Fact(Skip = "SplashScreen.cs is built once the engine's Camera, Material (with mainTexture), Mesh, Graphics and Shader are merged")]
+        public void TheSplashScreenShowsFadesAndRemovesItself()
+        {
+            Launch();
+            EngineLoop.Boot(null, typeof(Portico).Assembly);
+
+            var splash = GameObject.Find(SplashScreen);
+            Assert.NotNull(splash);
+            Assert.Equal(30, splash.layer);
+
+            Assert.True(EngineLoop.RunUntil(() => splash == null, 600));
+        }
+
+        [Fact]
+        public void WithoutLaunchParametersThereIsNoSplashScreen()
+        {
+            EngineLoop.Boot(null, typeof(Portico).Assembly);
+
+            Assert.Null(GameObject.Find(SplashScreen));
+        }
+    }
+}
