@@ -135,7 +135,8 @@ namespace UnityEngine.Networking
             if (timeout > 0) _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             DownloadHandler handler = downloadHandler;
             CancellationToken token = _cancel.Token;
-            Task.Run(() => Run(handler, token));
+            EngineLoop.BeginExternal();
+            Task.Run(async () => { try { await Run(handler, token); } finally { EngineLoop.EndExternal(); } });
             return _operation;
         }
 
