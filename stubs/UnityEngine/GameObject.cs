@@ -103,7 +103,8 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (destroyed) return null;
-            if (componentType == typeof(Transform)) return transformRaw;
+            if (typeof(Transform).IsAssignableFrom(componentType))
+                return componentType.IsInstanceOfType(transformRaw) ? transformRaw : SwapTransform(componentType);
             var attr = componentType.GetCustomAttributes<RequireComponent>(true);
             foreach (var r in attr)
                 foreach (var needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
@@ -111,6 +112,18 @@ namespace UnityEngine
             var c = AddComponentShell(componentType);
             EngineLoop.OnComponentAdded(c);
             return c;
+        }
+
+        // Like the engine, adding a RectTransform (or a UI component that requires one) replaces the Transform,
+        // keeping its local values, its place under the parent and its children; the old Transform is gone.
+        internal Transform SwapTransform(Type transformType)
+        {
+            var replacement = (Transform)Component.Construct(transformType, this);
+            transformRaw.MoveInto(replacement);
+            ComponentList[ComponentList.IndexOf(transformRaw)] = replacement;
+            transformRaw.destroyed = true;
+            transformRaw = replacement;
+            return replacement;
         }
 
         internal Component AddComponentShell(Type componentType)

@@ -148,6 +148,11 @@ namespace UnityEngine
             go.layer = source.layer;
             go.activeSelfRaw = source.activeSelf;
             map[source] = go;
+            if (source.transform.GetType() != typeof(Transform))
+            {
+                go.SwapTransform(source.transform.GetType());
+                pairs.Add(new KeyValuePair<Component, Component>(source.transform, go.transform));
+            }
             map[source.transform] = go.transform;
             Transform st = source.transform, t = go.transform;
             if (parent != null) t.SetParentRaw(parent);

@@ -128,6 +128,22 @@ namespace UnityEngine
             }
             hasChanged = true;
         }
+        internal void MoveInto(Transform replacement)
+        {
+            replacement.localPositionRaw = localPositionRaw;
+            replacement.localRotationRaw = localRotationRaw;
+            replacement.localScaleRaw = localScaleRaw;
+            replacement.hasChanged = true;
+            if (parentRaw != null)
+            {
+                parentRaw.Children[parentRaw.Children.IndexOf(this)] = replacement;
+                replacement.parentRaw = parentRaw;
+                parentRaw = null;
+            }
+            foreach (var c in Children) c.parentRaw = replacement;
+            replacement.Children.AddRange(Children);
+            Children.Clear();
+        }
         public void DetachChildren() { foreach (var c in Children.ToArray()) c.SetParent(null, true); }
 
         public Transform Find(string n)
