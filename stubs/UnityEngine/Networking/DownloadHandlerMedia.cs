@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.Networking.DownloadHandlerTexture, DownloadHandlerAudioClip and DownloadHandlerAssetBundle:
-// they keep the response's bytes (data, text); the texture handler gives them as a Texture2D.
+// they keep the response's bytes (data, text).
 using System.IO;
 
 namespace UnityEngine.Networking

@@ -34,11 +34,6 @@ namespace UnityEngine.UI
         public abstract void SetLayoutVertical();
 
         // Places a child at pos from the parent's left (axis 0) or top (axis 1) edge.
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos)
-        {
-            if (rect == null) return;
-            rect.SetInsetAndSizeFromParentEdge(axis == 0 ? RectTransform.Edge.Left : RectTransform.Edge.Top, pos, rect.sizeDelta[axis]);
-        }
         protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
         {
             if (rect == null) return;

@@ -37,7 +37,14 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual bool IsInteractable() { return m_Interactable; }
+        // A CanvasGroup above it that is switched off for interaction makes it non-interactable too.
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            foreach (var group in GetComponentsInParent<CanvasGroup>())
+                if (group.enabled && !group.interactable) return false;
+            return true;
+        }
 
         protected SelectionState currentSelectionState
         {
