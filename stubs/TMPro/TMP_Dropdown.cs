@@ -7,7 +7,7 @@ using UnityEngine.Events;
 namespace TMPro
 {
     // In the engine this derives from UnityEngine.UI.Selectable.
-    public class TMP_Dropdown : MonoBehaviour
+    public class TMP_Dropdown : UnityEngine.UI.Selectable
     {
         [Serializable]
         public class OptionData

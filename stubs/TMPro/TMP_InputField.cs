@@ -6,7 +6,7 @@ using UnityEngine.Events;
 namespace TMPro
 {
     // In the engine this derives from UnityEngine.UI.Selectable.
-    public class TMP_InputField : MonoBehaviour
+    public class TMP_InputField : UnityEngine.UI.Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 

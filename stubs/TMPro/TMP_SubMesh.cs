@@ -5,5 +5,5 @@ namespace TMPro
 {
     public class TMP_SubMesh : MonoBehaviour { }
     // In the engine this derives from UnityEngine.UI.MaskableGraphic.
-    public class TMP_SelectionCaret : MonoBehaviour { }
+    public class TMP_SelectionCaret : UnityEngine.UI.MaskableGraphic { }
 }

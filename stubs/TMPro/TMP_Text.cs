@@ -4,8 +4,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-    // In the engine this derives from UnityEngine.UI.MaskableGraphic (then color becomes an override).
-    public abstract class TMP_Text : MonoBehaviour
+    public abstract class TMP_Text : UnityEngine.UI.MaskableGraphic
     {
         [SerializeField] string m_text = string.Empty;
         [SerializeField] Color m_fontColor = Color.white;
@@ -29,7 +28,7 @@ namespace TMPro
                 TMPro_EventManager.TEXT_CHANGED_EVENT.Call(this);
             }
         }
-        public virtual Color color { get { return m_fontColor; } set { m_fontColor = value; } }
+        public override Color color { get { return m_fontColor; } set { m_fontColor = value; } }
         // The alpha of the text colour.
         public float alpha { get { return m_fontColor.a; } set { m_fontColor.a = value; } }
         public bool richText { get { return m_isRichText; } set { m_isRichText = value; } }
