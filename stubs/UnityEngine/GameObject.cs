@@ -51,7 +51,15 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            EngineHooks.OnCreatePrimitive?.Invoke(go, type);
+            Vector3 size = type == PrimitiveType.Plane ? new Vector3(10f, 0f, 10f) : type == PrimitiveType.Quad ? new Vector3(1f, 1f, 0f)
+                : type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? new Vector3(1f, 2f, 1f) : Vector3.one;
+            var mesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
+            else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else go.AddComponent<MeshCollider>().sharedMesh = mesh;
             return go;
         }
 
@@ -195,11 +203,5 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return EngineLoop.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.CompareTag(tag)); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineLoop.AllGameObjects().Where(g => g.activeInHierarchy && g.CompareTag(tag)).ToArray(); }
-    }
-
-    // Hooks by which other stand-in packages (physics, rendering) join in without the core knowing them.
-    public static class EngineHooks
-    {
-        public static Action<GameObject, PrimitiveType> OnCreatePrimitive;
     }
 }

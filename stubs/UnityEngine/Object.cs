@@ -21,6 +21,7 @@ namespace UnityEngine
         public virtual string name { get { return objectName ?? ""; } set { objectName = value; } }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return instanceId; }
+        public EntityId GetEntityId() { return new EntityId { id = instanceId }; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && !IsAlive(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
