@@ -8,7 +8,7 @@ namespace Program.Tests.P004
     {
         private const string SplashScreen = "GarbeNix Splash Screen";
 
-        [Fact(Skip = "SplashScreen.cs is built once the engine's Camera, Material (with mainTexture), Mesh, Graphics and Shader are merged")]
+        [Fact]
         public void TheSplashScreenShowsFadesAndRemovesItself()
         {
             Launch();

@@ -8,6 +8,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
+        public RenderTexture targetTexture { get; set; }
         [SerializeField] float m_FieldOfView = 60f;
         [SerializeField] float m_NearClipPlane = 0.3f;
         [SerializeField] float m_FarClipPlane = 1000f;

@@ -4,6 +4,11 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null) { }
+        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+        public static bool ConvertTexture(Texture src, Texture dst) { return true; }
+        public static void CopyTexture(Texture src, Texture dst) { }
+        public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight, Texture dst, int dstElement, int dstMip, int dstX, int dstY) { }
     }
 
     public static class GL

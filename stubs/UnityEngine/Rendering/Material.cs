@@ -19,6 +19,11 @@ namespace UnityEngine
         public bool enableInstancing { get; set; }
 
         public Color color { get { return values.TryGetValue("_Color", out var v) && v is Color c ? c : Color.white; } set { values["_Color"] = value; } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public void SetTexture(string name, Texture value) { values[name] = value; }
+        public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToName(nameID), value); }
+        public Texture GetTexture(string name) { return values.TryGetValue(name, out var v) ? v as Texture : null; }
+        public Texture GetTexture(int nameID) { return GetTexture(Shader.IDToName(nameID)); }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
