@@ -1,0 +1,25 @@
+// Stands in for UMA's UMAData (namespace UMA): the built character's root and recipe, raised with the avatar's events.
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace UMA
+{
+    public class UMAData : MonoBehaviour
+    {
+        [System.Serializable]
+        public class UMARecipe { }
+
+        public UMARecipe umaRecipe = new UMARecipe();
+        public GameObject umaRoot;
+
+        // Marks the character for a rebuild: the avatar beside it builds again on the next frame.
+        public void Dirty(bool dnaDirty, bool textureDirty, bool meshDirty)
+        {
+            var avatar = GetComponent<CharacterSystem.DynamicCharacterAvatar>();
+            if (avatar != null) avatar.ForceUpdate(dnaDirty, textureDirty, meshDirty);
+        }
+    }
+
+    [System.Serializable]
+    public class UMADataEvent : UnityEvent<UMAData> { }
+}
