@@ -1,13 +1,9 @@
-// Stands in for the OpenAI Unity package's request and response types (namespace OpenAI) that callers build and read.
+// Stands in for the OpenAI Unity package's request and response types (namespace OpenAI) that callers build and read;
+// IResponse, MessageContent and MessageText are 001's own files.
 using System.Collections.Generic;
 
 namespace OpenAI
 {
-    public interface IResponse
-    {
-        ApiError Error { get; set; }
-    }
-
     public class ApiError
     {
         public string Message { get; set; }
@@ -34,12 +30,14 @@ namespace OpenAI
     public class CreateChatCompletionResponse : IResponse
     {
         public ApiError Error { get; set; }
+        public string Warning { get; set; }
         public List<ChatChoice> Choices { get; set; }
     }
 
     public class ThreadResponse : IResponse
     {
         public ApiError Error { get; set; }
+        public string Warning { get; set; }
         public string Id { get; set; }
     }
 
@@ -49,25 +47,17 @@ namespace OpenAI
         public string Content { get; set; }
     }
 
-    public class MessageText
-    {
-        public string Value { get; set; }
-    }
-
-    public class MessageContent
-    {
-        public MessageText Text { get; set; }
-    }
-
     public class CreateMessageResponse : IResponse
     {
         public ApiError Error { get; set; }
+        public string Warning { get; set; }
         public List<MessageContent> Content { get; set; }
     }
 
     public class MessageListResponse : IResponse
     {
         public ApiError Error { get; set; }
+        public string Warning { get; set; }
         public List<CreateMessageResponse> Data { get; set; }
     }
 
@@ -111,6 +101,7 @@ namespace OpenAI
     public class RunResponse : IResponse
     {
         public ApiError Error { get; set; }
+        public string Warning { get; set; }
         public string Id { get; set; }
         public string Status { get; set; }
         public RequiredAction RequiredAction { get; set; }

@@ -1,6 +1,7 @@
 // Stands in for the OpenAI Unity package's OpenAIApi (namespace OpenAI): each call sends its request as JSON to the
 // OpenAI REST routes through UnityWebRequest (so a stand-in server can answer) and reads the JSON answer. Without a
-// key given to the constructor no Authorization header is sent. Text to speech (an AudioClip) is not here.
+// key given to the constructor no Authorization header is sent. Text to speech (an AudioClip) is not here. Built into
+// Program with 001's OpenAI files (IResponse, MessageContent), which it uses.
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;

@@ -18,7 +18,8 @@ namespace Vuplex.WebView
         public UrlChangedEventArgs(string url) { Url = url; }
     }
 
-    public enum KeyModifier { None = 0 }
+    [System.Flags]
+    public enum KeyModifier { None = 0, Control = 1 }
 
     public interface IWebView
     {
