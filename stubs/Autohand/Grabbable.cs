@@ -86,12 +86,15 @@ namespace Autohand
         internal void OnBeforeGrab(Hand hand) => OnBeforeGrabEvent?.Invoke(hand, this);
 
         // Called by the hand that lets go of this object.
+        // Let go by its last hand, it goes to the place point in reach that takes it (chosen while still held).
         internal void OnRelease(Hand hand)
         {
-            if (!heldBy.Remove(hand)) return;
+            if (!heldBy.Contains(hand)) return;
+            var point = heldBy.Count == 1 ? PlacePoint.ReleaseTarget(this) : null;
+            heldBy.Remove(hand);
             OnReleaseEvent?.Invoke(hand, this);
             onRelease?.Invoke(hand, this);
-            if (heldBy.Count == 0) PlacePoint.TryPlaceReleased(this);
+            if (point != null && heldBy.Count == 0) point.Place(this);
         }
 
         internal void OnSqueeze(Hand hand)

@@ -138,15 +138,13 @@ namespace Autohand
             g.OnPlacePointUnhighlightEvent?.Invoke(this, g);
         }
 
-        // A grabbable let go by its last hand goes to the first enabled place point in reach that accepts it.
-        internal static void TryPlaceReleased(Grabbable g)
+        // The first enabled place point in reach that takes this grabbable.
+        internal static PlacePoint ReleaseTarget(Grabbable g)
         {
-            foreach (var point in active.ToArray())
+            foreach (var point in active)
                 if (point != null && point.isActiveAndEnabled && point.InRange(g) && point.CanPlace(g))
-                {
-                    point.Place(g);
-                    return;
-                }
+                    return point;
+            return null;
         }
     }
 }
