@@ -1,8 +1,5 @@
 using UnityEngine;
-using VALVIVEL.AI.Knowledge;
 using TMPro;
-using VALVIVEL.AI.UserTracking;
-using VALVIVEL.AI.LLM;
 using System;
 using uLipSync;
 

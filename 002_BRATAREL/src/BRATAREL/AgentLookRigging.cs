@@ -253,6 +253,23 @@ namespace BRATAREL
             lookRig.weight = dotWeight * yawWeight;
         }
 
+        /// <summary>
+        /// Sets each bone constraint's weight from the list, by index, and keeps it for a later
+        /// rebuild; entries past the last bone are ignored.
+        /// </summary>
+        public override void UpdateConstraintWeights(List<float> weights)
+        {
+            if (weights == null) return;
+            for (int i = 0; i < weights.Count && i < lookBones.Count; i++)
+            {
+                lookBones[i].weight = Mathf.Clamp01(weights[i]);
+                if (i < constraints.Count && constraints[i] != null)
+                {
+                    constraints[i].weight = lookBones[i].weight;
+                }
+            }
+        }
+
         protected override void OnSetLookTarget(Transform target)
         {
             if (lookTarget != null)

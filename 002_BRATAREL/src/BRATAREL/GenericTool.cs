@@ -522,7 +522,7 @@ namespace BRATAREL
         }
 
         /// <summary>
-        /// Silent returns null and Empty returns an empty string; only ModelMediated sends the
+        /// Silent returns null and Empty returns an empty string; only Conversational sends the
         /// message back to the model for a spoken reply.
         /// </summary>
         private async Task<string> HandleActionResponse(ActionConfig actionConfig, string message, JObject args, Agent agent)
@@ -552,7 +552,7 @@ namespace BRATAREL
                     // Return the message directly to the client without processing
                     return message;
                     
-                case ResponseMode.ModelMediated:
+                case ResponseMode.Conversational:
                 default:
                     // Get a natural language response from the model
                     var calledResponse = await agent.FetchResponse(

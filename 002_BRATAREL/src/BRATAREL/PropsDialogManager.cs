@@ -36,7 +36,7 @@ namespace BRATAREL
                 // Falls back to the "alloy" voice when the agent has none set.
                 string voice = agent.voice ?? "alloy";
                 string instructionsText = agent.voiceInstructions ?? null;
-                AudioClip result = await OpenAIAPI.TextToSpeech(text, voice, instructionsText: instructionsText);
+                AudioClip result = await OpenAIAPI.TextToSpeech(text, voice, instructions: instructionsText);
 
                 if (result == null)
                 {

@@ -16,7 +16,16 @@ namespace UnityEngine.Networking
 
     public static class UnityWebRequestAssetBundle
     {
-        public static UnityWebRequest GetAssetBundle(string uri) =>
-            new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET) { downloadHandler = new DownloadHandlerAssetBundle() };
+        public static UnityWebRequest GetAssetBundle(string uri) => Bundle(uri, null);
+
+        public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash) => Bundle(uri, hash);
+
+        private static UnityWebRequest Bundle(string uri, Hash128? hash)
+        {
+            var handler = new DownloadHandlerAssetBundle(uri, hash);
+            var request = new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET) { downloadHandler = handler };
+            handler.owner = request;
+            return request;
+        }
     }
 }

@@ -1,0 +1,8 @@
+// Stands in for UnityEngine.AudioSettings: the DSP buffer size.
+namespace UnityEngine
+{
+    public static class AudioSettings
+    {
+        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
+    }
+}
