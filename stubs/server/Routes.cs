@@ -29,6 +29,11 @@ namespace ProgramServer
         {
         };
 
+        static Routes()
+        {
+            RoutesAI.Register(Table);
+        }
+
         public static Response Dispatch(Request request)
         {
             foreach (Route route in Table)
