@@ -2582,7 +2582,7 @@ namespace BRATAREL
 
                     // The stop flag is false so each chunk is queued after the one before rather
                     // than cutting it off.
-                    await agent.PlayResponse(audio, stop: false);
+                    await agent.PlayResponse(audio, invokeStopSpeaking: false);
                 }
             }
 

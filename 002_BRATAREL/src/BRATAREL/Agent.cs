@@ -583,6 +583,13 @@ namespace BRATAREL
                         payload["tools"] = tools;
                     }
 
+                    // A tool choice set for this turn by an earlier GetResponse is used once.
+                    if (tool_choice == null && nextTurnToolChoice != null)
+                    {
+                        tool_choice = nextTurnToolChoice;
+                        nextTurnToolChoice = null;
+                    }
+
                     // Simplified tool choice handling
                     if (tool_choice != null)
                     {
@@ -773,11 +780,19 @@ namespace BRATAREL
         /// text message in the first or second output item wins. When the first item is a function
         /// call, the matching tool's result is returned instead. A disabled component, an interrupt
         /// or a malformed response returns null.
+        /// overrideToolChoiceForNextTurn sets the tool choice of the agent's next request that
+        /// names none of its own; overrideAddToMessageHistory keeps a text reply in the agent's
+        /// message history.
         /// </summary>
         public async Task<string> GetResponse(JObject _response = null,
         string model = null, object tool_choice = null,
-        bool use_messages = true, JObject custom_payload = null)
+        bool use_messages = true, JObject custom_payload = null,
+        string overrideToolChoiceForNextTurn = null, bool overrideAddToMessageHistory = false)
         {
+            if (overrideToolChoiceForNextTurn != null)
+            {
+                nextTurnToolChoice = overrideToolChoiceForNextTurn;
+            }
 
             if (!enabled)
             {
@@ -857,6 +872,10 @@ namespace BRATAREL
                     // not resend history.
                     messages.Clear();
                     previous_response_id = response["id"]?.ToString();
+                    if (overrideAddToMessageHistory)
+                    {
+                        messages.Add(new ConversationMessage(GetConversationParticipant, content[0]["text"].ToString()));
+                    }
                     return content[0]["text"].ToString();
                 }
                 
@@ -884,6 +903,10 @@ namespace BRATAREL
                     
                     messages.Clear();
                     previous_response_id = response["id"]?.ToString();
+                    if (overrideAddToMessageHistory)
+                    {
+                        messages.Add(new ConversationMessage(GetConversationParticipant, content[0]["text"].ToString()));
+                    }
                     return content[0]["text"].ToString();
                 }
                 
@@ -922,6 +945,24 @@ namespace BRATAREL
                 }
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Asks the model, over the conversation's recent messages, whether the user is ready to
+        /// go on to the next step. Only a reply that starts with "yes" counts; a failed request
+        /// counts as not ready. Nothing is added to the agent's history.
+        /// </summary>
+        public async Task<bool> ReadyToContinue()
+        {
+            JObject payload = new JObject
+            {
+                { "input", new JArray() },
+                { "model", model },
+                { "instructions", "Decide whether the user has answered what was asked and is ready to continue to the next step. Reply with only yes or no." }
+            };
+            JObject response = await FetchResponse(null, null, null, null, true, payload);
+            string answer = response?["output"]?.FirstOrDefault(o => o?["type"]?.ToString() == "message")?["content"]?[0]?["text"]?.ToString();
+            return answer != null && answer.Trim().StartsWith("yes", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -1348,6 +1389,7 @@ namespace BRATAREL
         
         bool initializing;
         private bool notInterrupted = true;
+        private string nextTurnToolChoice;
 
         // Track agent movement to update spatial grid efficiently
         void Update()

@@ -225,7 +225,7 @@ namespace BRATAREL
 
         void Update()
         {
-            if (!active)
+            if (!isInitialized)
             {
                 return;
             }

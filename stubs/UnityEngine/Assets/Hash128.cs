@@ -6,10 +6,23 @@ namespace UnityEngine
 {
     public struct Hash128 : IEquatable<Hash128>
     {
-        readonly ulong u64_0, u64_1;
+        ulong u64_0, u64_1;
 
         public Hash128(ulong u64_0, ulong u64_1) { this.u64_0 = u64_0; this.u64_1 = u64_1; }
 
+
+        // Folds a string into the hash: the same strings appended in the same order give the same hash.
+        public void Append(string data)
+        {
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data ?? "");
+            byte[] input = new byte[16 + bytes.Length];
+            BitConverter.GetBytes(u64_0).CopyTo(input, 0);
+            BitConverter.GetBytes(u64_1).CopyTo(input, 8);
+            bytes.CopyTo(input, 16);
+            byte[] digest = System.Security.Cryptography.MD5.HashData(input);
+            u64_0 = BitConverter.ToUInt64(digest, 0);
+            u64_1 = BitConverter.ToUInt64(digest, 8);
+        }
 
         public static Hash128 Parse(string hashString)
         {

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.GUI, GUILayout, GUILayoutOption and GUIUtility (OnGUI panels): nothing is drawn; controls hand back the
+// Stands in for UnityEngine.GUI, GUILayout, GUILayoutOption, GUILayoutUtility and GUIUtility (OnGUI panels): nothing is drawn; controls hand back the
 // value they were given (a button is never pressed); the colour and the clipboard keep what they are set to.
 namespace UnityEngine
 {
@@ -35,6 +35,12 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options) { return false; }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+    }
+
+    public static class GUILayoutUtility
+    {
+        // No layout is computed: the rectangle asked for, at the origin.
+        public static Rect GetRect(float width, float height) { return new Rect(0f, 0f, width, height); }
     }
 
     public static class GUIUtility
