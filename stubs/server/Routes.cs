@@ -28,12 +28,8 @@ namespace ProgramServer
         public static readonly List<Route> Table = new List<Route>
         {
             RoutesPortico.Post, RoutesPortico.Get,
+            RoutesAI.Responses, RoutesAI.ChatCompletions, RoutesAI.Speech, RoutesAI.Transcriptions, RoutesAI.GetPersona, RoutesAI.CreatePersona, RoutesAI.UpdatePersona,
         };
-
-        static Routes()
-        {
-            RoutesAI.Register(Table);
-        }
 
         public static Response Dispatch(Request request)
         {

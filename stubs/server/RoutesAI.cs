@@ -17,16 +17,13 @@ namespace ProgramServer
         static int responseCount;
         static readonly object personasLock = new object();
 
-        public static void Register(List<Route> table)
-        {
-            table.Add(new Route("POST", "(/.*)?/responses", (req, m) => Responses(req)));
-            table.Add(new Route("POST", "(/.*)?/chat/completions", (req, m) => ChatCompletions(req)));
-            table.Add(new Route("POST", "(/.*)?/audio/speech", (req, m) => Speech(req)));
-            table.Add(new Route("POST", "(/.*)?/audio/transcriptions", (req, m) => Transcription(req)));
-            table.Add(new Route("GET", "(/.*)?/personas/+get/([^/]+)", (req, m) => GetPersona(req, m.Groups[2].Value)));
-            table.Add(new Route("POST", "(/.*)?/personas/+create", (req, m) => SavePersona(req, null)));
-            table.Add(new Route("POST", "(/.*)?/personas/+update/([^/]+)", (req, m) => SavePersona(req, m.Groups[2].Value)));
-        }
+        public static readonly Route Responses = new Route("POST", "(/.*)?/responses", (req, m) => AnswerResponses(req));
+        public static readonly Route ChatCompletions = new Route("POST", "(/.*)?/chat/completions", (req, m) => AnswerChatCompletions(req));
+        public static readonly Route Speech = new Route("POST", "(/.*)?/audio/speech", (req, m) => AnswerSpeech(req));
+        public static readonly Route Transcriptions = new Route("POST", "(/.*)?/audio/transcriptions", (req, m) => AnswerTranscription(req));
+        public static readonly Route GetPersona = new Route("GET", "(/.*)?/personas/+get/([^/]+)", (req, m) => ReadPersona(req, m.Groups[2].Value));
+        public static readonly Route CreatePersona = new Route("POST", "(/.*)?/personas/+create", (req, m) => SavePersona(req, null));
+        public static readonly Route UpdatePersona = new Route("POST", "(/.*)?/personas/+update/([^/]+)", (req, m) => SavePersona(req, m.Groups[2].Value));
 
         static JsonObject ParseBody(Request req)
         {
@@ -84,7 +81,7 @@ namespace ProgramServer
 
         // Responses: a tool call when the request makes the model use a tool (tool_choice names one, or is "required"); a JSON
         // answer built from the schema when a structured format is asked for; otherwise the last thing said, said back.
-        static Response Responses(Request req)
+        static Response AnswerResponses(Request req)
         {
             JsonObject body = ParseBody(req);
             int n = Interlocked.Increment(ref responseCount);
@@ -141,7 +138,7 @@ namespace ProgramServer
         }
 
         // Chat completions: the last user message, said back.
-        static Response ChatCompletions(Request req)
+        static Response AnswerChatCompletions(Request req)
         {
             JsonObject body = ParseBody(req);
             int n = Interlocked.Increment(ref responseCount);
@@ -165,7 +162,7 @@ namespace ProgramServer
         }
 
         // Speech: a WAV (24 kHz mono 16-bit) of a quiet 220 Hz tone, 60 ms for each character of the input.
-        static Response Speech(Request req)
+        static Response AnswerSpeech(Request req)
         {
             string input = Text(ParseBody(req)["input"]) ?? "";
             const int rate = 24000;
@@ -199,7 +196,7 @@ namespace ProgramServer
         }
 
         // Transcriptions: no words can be recognised here, so the text tells how much sound the WAV file held; silence gives "".
-        static Response Transcription(Request req)
+        static Response AnswerTranscription(Request req)
         {
             byte[] file = MultipartFile(req, "file");
             double seconds = SoundSeconds(file);
@@ -259,7 +256,7 @@ namespace ProgramServer
 
         static string PersonaFile(Request req, string id) { return Path.Combine(req.DataDir, "personas", id + ".json"); }
 
-        static Response GetPersona(Request req, string id)
+        static Response ReadPersona(Request req, string id)
         {
             string file = PersonaFile(req, Uri.UnescapeDataString(id));
             if (id.Contains("..") || !File.Exists(file)) return Response.Json(new JsonObject { ["error"] = "Persona not found" }.ToJsonString(), 404);
