@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace uLipSync
 {
-    public class uLipSyncBlendShape : MonoBehaviour
+    public partial class uLipSyncBlendShape : MonoBehaviour
     {
         [System.Serializable]
         public class BlendShapeInfo

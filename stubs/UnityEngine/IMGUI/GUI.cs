@@ -2,7 +2,7 @@
 // value they were given (a button is never pressed); the colour and the clipboard keep what they are set to.
 namespace UnityEngine
 {
-    public static class GUI
+    public static partial class GUI
     {
         static GUISkin skinRaw;
         static GUI() { EngineLoop.EngineReset += () => { color = Color.white; GUIUtility.systemCopyBuffer = ""; }; }

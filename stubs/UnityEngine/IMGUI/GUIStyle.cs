@@ -6,7 +6,7 @@ namespace UnityEngine
         public Color textColor { get; set; } = Color.black;
     }
 
-    public class GUIStyle
+    public partial class GUIStyle
     {
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public int fontSize { get; set; }
