@@ -39,7 +39,8 @@ namespace ProgramServer
             return node.ToJsonString();
         }
 
-        // The last thing the request said: the last user message, a tool's output sent back, or the input when it is plain text.
+        // The last thing the request said: the last user message (without the "[speaker] " tag of a transcript line), a tool's
+        // output sent back, or the input when it is plain text.
         static string LastSaid(JsonNode input)
         {
             if (input is JsonArray items)
@@ -48,7 +49,7 @@ namespace ProgramServer
                 {
                     if (!(items[i] is JsonObject item)) continue;
                     if ((string)item["type"] == "function_call_output") return Text(item["output"]) ?? "";
-                    if ((string)item["role"] == "user") return Text(item["content"]) ?? "";
+                    if ((string)item["role"] == "user") return Regex.Replace(Text(item["content"]) ?? "", @"^\[[^\]]*\]\s*", "");
                 }
                 return "";
             }
