@@ -82,17 +82,29 @@ namespace BRATAREL
             if (shouldCompress)
             {
                 Debug.Log("[ConversationHistoryCompression] Starting conversation compression");
-                // This call blocks on a network request, so the frame stalls until the summary
-                // returns.
-                compressionHistory = CompressConversation();
-                Debug.Log($"[ConversationHistoryCompression] Compression completed. New history length: {compressionHistory?.Length ?? 0}");
+                // The summary request runs across frames; until it returns, the previous summary is
+                // used.
+                CompressInBackground();
             }
 
             // Return the compressed history if available
             return compressionHistory != "" ? "A summary of the conversation so far: {\n" + compressionHistory + "\n}" : "";
         }
 
-        private string CompressConversation()
+        private async void CompressInBackground()
+        {
+            try
+            {
+                compressionHistory = await CompressConversation();
+                Debug.Log($"[ConversationHistoryCompression] Compression completed. New history length: {compressionHistory?.Length ?? 0}");
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogError($"[ConversationHistoryCompression] Compression failed: {e.Message}");
+            }
+        }
+
+        private async System.Threading.Tasks.Task<string> CompressConversation()
         {
             int offset = target.response_context;
             List<string> messagesToSummarize = new List<string>();
@@ -154,7 +166,7 @@ namespace BRATAREL
             byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(requestBody.ToString());
             // Waits synchronously on the request and takes the first choice's message content,
             // which is null if that path is missing.
-            string newCompression = (string)((JObject)RestUtility.DispatchRequest("POST", base_path + "/chat/completions", bodyRaw).GetAwaiter().GetResult()).SelectToken("choices[0].message.content");
+            string newCompression = (string)((JObject)await RestUtility.DispatchRequest("POST", base_path + "/chat/completions", bodyRaw)).SelectToken("choices[0].message.content");
             
             // Update the last summarized message index
             lastSummarizedMessageIndex = end-1;
