@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.AssetBundle and AssetBundleCreateRequest. A stand-in bundle file is text: the names of the assets it
-// holds, one a line (scene paths end in .unity); a GameObject asset loads as an inactive, empty prefab of that name.
+// holds, one a line (scene paths end in .unity); a GameObject asset loads as an empty prefab of that name, kept out of the scene.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,7 @@ namespace UnityEngine
         static readonly List<AssetBundle> loadedBundles = new List<AssetBundle>();
         readonly string[] entries;
         readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        GameObject holder;
 
         static AssetBundle() { EngineLoop.EngineReset += () => loadedBundles.Clear(); }
 
@@ -63,15 +64,22 @@ namespace UnityEngine
         {
             if (assets.TryGetValue(entry, out var kept) && kept) return type.IsInstanceOfType(kept) ? kept : null;
             if (type != typeof(GameObject) && type != typeof(Object)) return null;
+            // A prefab is active in itself but kept under an inactive holder, out of the running scene, so its instances start active.
+            if (!holder)
+            {
+                holder = new GameObject("AssetBundle " + name);
+                holder.SetActive(false);
+                DontDestroyOnLoad(holder);
+            }
             var prefab = new GameObject(Path.GetFileNameWithoutExtension(entry));
-            prefab.SetActive(false);
+            prefab.transform.SetParent(holder.transform, false);
             assets[entry] = prefab;
             return prefab;
         }
 
         public void Unload(bool unloadAllLoadedObjects)
         {
-            if (unloadAllLoadedObjects) foreach (var a in assets.Values) if (a) DestroyImmediate(a);
+            if (unloadAllLoadedObjects && holder) DestroyImmediate(holder);
             assets.Clear();
             loadedBundles.Remove(this);
             destroyed = true;
