@@ -6,6 +6,6 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
-    public class Material : Object { }
+    public class Material : Object { public Shader shader { get; set; } }
     public class MeshFilter : Component { }
 }
