@@ -22,6 +22,7 @@ namespace uLipSync
         public bool usePhonemeBlend;
         public UpdateMethod updateMethod = UpdateMethod.LateUpdate;
 
+        public void OnLipSyncUpdate(LipSyncInfo info) { }
 
     }
 }
