@@ -53,18 +53,18 @@ namespace BRATAREL
 
         /// <summary>
         /// Registers the join listener before the first call, so later conversation joins rerun the
-        /// same setup.
+        /// same setup. The target is set first, because that setup reads it.
         /// </summary>
         public override void Initialize(Agent agent)
         {
+            base.Initialize(agent);
+
             // Create delegate and store reference
             joinedConversationHandler = (manager) => OnJoinedNewConversation(agent);
             agent.OnJoinedConversation.AddListener(joinedConversationHandler);
 
             //initialize
             OnJoinedNewConversation(agent);
-
-            base.Initialize(agent);
         }
 
         void OnJoinedNewConversation(Agent agent)
