@@ -65,5 +65,22 @@ namespace Program.Tests.P002
             Assert.Empty(conversation.Messages);
             Assert.Equal("", conversation.GetInterface.transcriptText);
         }
+
+        [Fact]
+        public void TheModelPicksWhichAgentAnswersAndAnAgentIsNeverPickedToAnswerItself()
+        {
+            MakeUser();
+            Agent ana = MakeAgent("Ana");
+            Agent ben = MakeAgent("Ben");
+            AIConversationManager conversation = MakeConversation("Conversation", Vector3.zero, ana, ben);
+            Assert.True(Until(() => conversation.IsInitialized && ana.IsInitialized && ben.IsInitialized));
+
+            OnLoop(() => conversation.GetInterface.SendText("Who is on shift?"));
+            Assert.True(Until(() => !conversation.IsBusy));
+
+            // The stand-in model picks index 0 every time: Ana answers, and the pick of Ana again to follow herself is refused.
+            Assert.Equal(new[] { "[User] Who is on shift?", "[Ana] Who is on shift?" }, conversation.Messages.Select(m => m.GetFormattedMessage()));
+            Assert.Equal(2, Requests.Count(r => r.EndsWith("/responses") && r.Contains("ai-proxy.example")));
+        }
     }
 }

@@ -154,5 +154,25 @@ namespace Program.Tests.P002
             Call(tool, agent, Args("action", "approve_continuation", "rationale", "ready"));
             Assert.Equal(1, approved);
         }
+
+        [Fact]
+        public void StatementsCountAsIntegratedOnlyWhenTheyMatchAndAllOfThemCompleteTheTool()
+        {
+            var tool = MakeTool<StatementIntegrationTool>(t => Set(t, "targetStatements", new List<string> { "Wash your hands.", "Wear gloves." }));
+            int completed = 0;
+            tool.onStatementIntegrationCompleted = new StatementIntegrationCompletedEvent();
+            tool.onStatementIntegrationCompleted.AddListener(() => completed++);
+
+            Call(tool, agent, Args("action", "mark_integrated", "statement", "Eat lunch."));
+            Call(tool, agent, Args("action", "mark_integrated", "statement", "Wash your hands."));
+            Assert.Equal(0, completed);
+            var both = Args("action", "mark_multiple_integrated", "statement", "");
+            both["statements"] = new JArray("Wear gloves.");
+            Call(tool, agent, both);
+
+            Assert.Equal(1, completed);
+            Assert.StartsWith("Statement integration complete.", Call(tool, agent, Args("action", "check_status", "statement", "")));
+            Assert.Equal(1, completed);
+        }
     }
 }
