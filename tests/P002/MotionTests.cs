@@ -1,3 +1,4 @@
+using System.Linq;
 using BRATAREL;
 using CW.Common;
 using UnityEngine;
@@ -83,6 +84,48 @@ namespace Program.Tests.P002
             Assert.Same(ben.GetConversationParticipant, groupAttention.priorityManager.priorityLeader);
             Assert.Same(ben.GetConversationParticipant, anaAttention.priorityManager.priorityLeader);
             Assert.DoesNotContain(ana.GetConversationParticipant, anaAttention.priorityManager.participants);
+        }
+
+        [Fact]
+        public void TheLookRigAimsHeadNeckAndChestAtTheAttentionTargetWithTheirOwnWeights()
+        {
+            User user = MakeUser("User", new Vector3(0f, 1.7f, 3f));
+            AgentLookRigging look = null;
+            Agent agent = MakeAgent("Ana", Vector3.zero, go =>
+            {
+                var model = new GameObject("Model");
+                model.transform.SetParent(go.GetComponent<Agent>().avatarRoot, false);
+                model.AddComponent<Animator>().avatar = new Avatar { isHuman = true };
+                Transform parent = model.transform;
+                foreach (string bone in new[] { "UpperChest", "Neck", "Head" })
+                {
+                    var t = new GameObject(bone).transform;
+                    t.SetParent(parent, false);
+                    t.localPosition = new Vector3(0f, 0.4f, 0f);
+                    parent = t;
+                }
+                var attention = go.AddComponent<AgentAttention>();
+                look = go.AddComponent<AgentLookRigging>();
+                Set(look, "agentAttention", attention);
+                AddBehaviours(go);
+            });
+            AIConversationManager conversation = MakeConversation("Conversation", Vector3.zero, agent);
+            Assert.True(Until(() => conversation.IsInitialized));
+            OnLoop(agent.InitializeAgent);
+            var constraints = Get<System.Collections.Generic.List<UnityEngine.Animations.Rigging.MultiAimConstraint>>(look, "constraints");
+            Assert.True(Until(() => constraints.Count == 3));
+
+            Assert.Equal(new[] { "Head", "Neck", "UpperChest" }, constraints.Select(c => c.data.constrainedObject.name));
+            Assert.Equal(new[] { 1f, 0.7f, 0.4f }, constraints.Select(c => c.weight));
+            look.UpdateConstraintWeights(new System.Collections.Generic.List<float> { 0.5f, 2f });
+            Assert.Equal(new[] { 0.5f, 1f, 0.4f }, constraints.Select(c => c.weight));
+
+            var attentionTarget = agent.GetComponent<AgentAttention>();
+            OnLoop(() => attentionTarget.priorityManager.SetPriorityLeader(user.ConversationParticipant));
+            EngineLoop.Run(120);
+            var lookPoint = Get<CwFollow>(look, "lookTarget");
+            Assert.Same(user.TargetTransform, lookPoint.Target);
+            Assert.True(Vector3.Distance(lookPoint.transform.position, user.transform.position) < 0.05f);
         }
     }
 }
