@@ -29,6 +29,10 @@ namespace Player
                     return 2;
                 }
             }
+            else
+            {
+                StartScene.NameBuildScenes(project);
+            }
             EngineLoop.Boot(() => FirstScene(project, scriptType), project);
             EngineLoop.Run(frames);
             return 0;
@@ -42,8 +46,133 @@ namespace Player
                 new GameObject(scriptType.Name).AddComponent(scriptType);
                 return;
             }
-            Type loader = project.GetTypes().FirstOrDefault(t => t.Name == "StartingSceneLoader");
-            if (loader != null) new GameObject("StartingSceneLoader").AddComponent(loader);
+            StartScene.Build(project);
+        }
+    }
+
+    // The starting scene as the engine would load it, built by code: the loader, the plainest UI its fields name, and the
+    // persistent object (a prefab) it instantiates, which holds the startup singletons of BrabeMex/Startup and those the
+    // loader waits for. Classes not built yet are left out, so the start runs what is built of it.
+    public static class StartScene
+    {
+        // The persistent object's children, each a singleton of the start, in the order they come up (the audio manager
+        // before the settings manager, which reads it on Awake). Each entry: child name, then component type names.
+        static readonly string[][] PersistentParts =
+        {
+            new[] { "Debug", "VXRLDebugLogger", "DebugLogAdditionalInfo" },
+            new[] { "Callbacks", "VXRLCallbackDispatch" },
+            new[] { "Audio", "VXRLAudioManager" },
+            new[] { "Settings", "VXRSettingsManager" },
+            new[] { "Account", "VXRAccount", "NexusKVStore", "NexusUserFileManager", "NexusAssignmentManager" },
+            new[] { "RemoteSettings", "NexusRemoteSettings" },
+            new[] { "LabReport", "LabReport" },
+            new[] { "Translation", "VXRLTranslationHandler" },
+            new[] { "Modules", "OfficialSubjectListHolder", "OfficialModuleListHolder", "VXRLMenuModuleImages" },
+            new[] { "Spawnables", "OfficialSpawnableListHolder", "VXRLSpawnableImages" },
+            new[] { "Rooms", "OfficialRoomListHolder" },
+            new[] { "Layouts", "OfficialLayoutListHolder" },
+            new[] { "JoinState", "VXRLJoinState" },
+            new[] { "DownloadState", "VXRLDownloadState" },
+        };
+
+        // The scenes of the build: the join state names them.
+        public static void NameBuildScenes(Assembly project)
+        {
+            Type joinState = Find(project, "VXRLJoinState");
+            if (joinState == null) return;
+            EngineLoop.BuildScenes.Clear();
+            foreach (string field in new[] { "StartingSceneName", "IntermediarySceneName", "LobbySceneName" })
+                EngineLoop.BuildScenes.Add((string)joinState.GetField(field).GetValue(null));
+        }
+
+        public static Component Build(Assembly project)
+        {
+            Type loaderType = Find(project, "StartingSceneLoader");
+            if (loaderType == null) return null;
+            var root = new GameObject("StartingSceneLoader");
+            Component loader = root.AddComponent(loaderType);
+            foreach (FieldInfo field in SerializedFields(loaderType))
+            {
+                if (field.Name == "DDOL") field.SetValue(loader, PersistentPrefab(project));
+                else if (field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)) field.SetValue(loader, Plain(field, root.transform));
+                else if (!field.FieldType.IsPrimitive && field.FieldType != typeof(string) && field.FieldType.Namespace == null)
+                    field.SetValue(loader, Group(field, root.transform));
+            }
+            return loader;
+        }
+
+        // The prefab: kept under an inactive holder, so it is out of the running scene and its copy starts active.
+        static GameObject PersistentPrefab(Assembly project)
+        {
+            var holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            var prefab = new GameObject("DDOL");
+            prefab.transform.SetParent(holder.transform, false);
+            Add(project, prefab, "LabsDontDestroyOnLoad");
+            foreach (string[] part in PersistentParts)
+            {
+                var child = new GameObject(part[0]);
+                child.transform.SetParent(prefab.transform, false);
+                foreach (string typeName in part.Skip(1)) Add(project, child, typeName);
+            }
+            // The account's own helpers sit beside it, as the scene wires them.
+            Component account = prefab.GetComponentInChildren(Find(project, "VXRAccount") ?? typeof(Transform), true);
+            if (account != null)
+                foreach (FieldInfo field in SerializedFields(account.GetType()).Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
+                    field.SetValue(account, account.GetComponent(field.FieldType));
+            return prefab;
+        }
+
+        static void Add(Assembly project, GameObject host, string typeName)
+        {
+            Type type = Find(project, typeName);
+            if (type != null) host.AddComponent(type);
+        }
+
+        // A group of the loader's fields (the bar, the login page...): each of its objects made plainly.
+        static object Group(FieldInfo field, Transform parent)
+        {
+            var node = new GameObject(field.Name);
+            node.transform.SetParent(parent, false);
+            object group = Activator.CreateInstance(field.FieldType);
+            foreach (FieldInfo member in field.FieldType.GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (member.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(member.FieldType))
+                    member.SetValue(group, Plain(member, node.transform));
+                else if (member.FieldType == typeof(Material))
+                    member.SetValue(group, new Material(Shader.Find("UI/Default")));
+            }
+            return group;
+        }
+
+        // One plain object for a field: a GameObject, or a GameObject with the field's component, whose own text fields get texts.
+        static object Plain(FieldInfo field, Transform parent)
+        {
+            var go = new GameObject(field.Name);
+            go.transform.SetParent(parent, false);
+            if (field.FieldType == typeof(GameObject)) return go;
+            Component component = go.AddComponent(field.FieldType);
+            foreach (FieldInfo inner in SerializedFields(field.FieldType).Where(f => typeof(TMPro.TMP_Text).IsAssignableFrom(f.FieldType) && f.GetValue(component) == null))
+            {
+                var text = new GameObject(inner.Name);
+                text.transform.SetParent(go.transform, false);
+                inner.SetValue(component, text.AddComponent<TMPro.TextMeshProUGUI>());
+            }
+            return component;
+        }
+
+        static FieldInfo[] SerializedFields(Type type)
+        {
+            var fields = new System.Collections.Generic.List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                fields.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => f.IsPublic || f.GetCustomAttribute<SerializeField>() != null));
+            return fields.ToArray();
+        }
+
+        static Type Find(Assembly project, string name)
+        {
+            return project.GetTypes().FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
         }
     }
 }

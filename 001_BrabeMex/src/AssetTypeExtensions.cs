@@ -1,4 +1,4 @@
-using NexusAssignmentManager.NexusAssignment;
+using static NexusAssignmentManager.NexusAssignment;
 
 public static class AssetTypeExtensions
 {

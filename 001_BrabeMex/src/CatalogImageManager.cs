@@ -69,13 +69,9 @@ public static class CatalogImageManager
                 started = true;
                 task = RestUtility.DispatchRequest(
                     method: "GET",
-                    resource: url,
-                    headers: null,
-                    queryParams: null,
-                    rawData: null,
-                    requireSuccess: false,
-                    throwError: true,
-                    throwMessage: true
+                    url: url,
+                    custom_headers: null,
+                    return_texture: true
                 );
                 _inFlight[url] = task;
             }

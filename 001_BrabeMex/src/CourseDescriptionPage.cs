@@ -194,7 +194,7 @@ public class CourseDescriptionPage : MonoBehaviour
         var title = response["title"]?.ToString();
         if (titleText != null)
         {
-            titleText.text = title.StripEmojis() ?? string.Empty;
+            titleText.text = TextUtility.StripEmojis(title) ?? string.Empty;
         }
 
         var description = response["description"]?.ToString();

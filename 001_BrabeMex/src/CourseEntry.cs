@@ -41,7 +41,7 @@ public class CourseEntry : MonoBehaviour
         {
             // The null fallback is applied to the result of StripEmojis, so a null Title relies on
             // that method accepting null.
-            titleText.text = data.Title.StripEmojis() ?? string.Empty;
+            titleText.text = TextUtility.StripEmojis(data.Title) ?? string.Empty;
         }
 
         if (creatorText != null)

@@ -3,6 +3,8 @@ using Photon.Realtime;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SELSABEXDebugLogger = VXRLDebugLogger;
+using SELSABEXModuleInfo = VXRLModuleInfo;
 
 /// <summary>
 /// Records Photon connection, lobby, matchmaking and error events plus platform callbacks through

@@ -1,4 +1,5 @@
 using UnityEngine;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 public class DisableLoginWindow : MonoBehaviour
 {

@@ -144,8 +144,7 @@ public class ExperienceDescriptionPage : MonoBehaviour {
         try {
             responseTask = AIPlayer.RestUtility.DispatchRequest(
                 "GET",
-                url,
-                showErrors: false
+                url
             );
         } catch (Exception ex) {
             Debug.LogError($"[EntryDescriptionPage] Failed to dispatch request: {ex.Message}");

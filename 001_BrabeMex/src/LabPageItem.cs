@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using BrabeMex.Startup;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 /// <summary>
 /// Menu tile for one module: fills text, overlay shading and feature icons from the module info,

@@ -5,10 +5,11 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using BrabeMex.Startup;
-using VXRLMenu.NonLobby;
 
 public class LayoutMenuLinker : MonoBehaviour
 {
+    private static SpawnableCollectionListingManager SpawnableCollectionListingManager => VXRLMenu.NonLobby.SpawnableCollectionListingManager;
+    private static MenuSpawningLinker SpawnableMenuLinker => VXRLMenu.NonLobby.SpawnableMenuLinker;
     [SerializeField] private GameObject loadingScreen;
 
     [SerializeField] private GameObject layoutConversionSection;

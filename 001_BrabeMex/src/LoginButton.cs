@@ -1,4 +1,4 @@
-using Movement;
+using static Movement;
 using UnityEngine; 
 
 

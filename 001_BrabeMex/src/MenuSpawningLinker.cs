@@ -2,7 +2,6 @@ using CreatorSpace;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using VXRLMenu.NonLobby;
 
 /// <summary>
 /// Links the spawn menu to the scene spawner: registers spawn points, shows them while the canvas
@@ -10,6 +9,7 @@ using VXRLMenu.NonLobby;
 /// </summary>
 public class MenuSpawningLinker : MonoBehaviour
 {
+    private static MiniMenuManager MiniMenuManager => VXRLMenu.NonLobby.MiniMenuManager;
     public RectTransform SpawnableScrollView;
     public RectTransform SpawnableHeader;
     public RectTransform SpawnableHeaderMask;

@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine ;
 using BrabeMex;
 using BrabeMex.Startup;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 public class MessageFromNexus : VXRLCallbacks {
     #region Private Variables

@@ -9,6 +9,7 @@ using BrabeMex.Startup;
 using ExitGames.Client.Photon;
 using Photon.Realtime;
 using Photon.Voice.Unity;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObservable
 {

@@ -19,7 +19,7 @@ public class NetworkedSqueeze : MonoBehaviourPun, ILazyTelegram
     private void OnSqueezeEventNetworked(Hand hand, Grabbable grabbable)
     {
         // Local listeners are not invoked directly. They fire only when the telegram handler runs.
-        photonView.SendTelegram("NetworkedSqueeze");
+        photonView.SendTelegram("NetworkedSqueeze", RpcTarget.All);
     }
 
     private void OnSqueezeEvent()
@@ -30,6 +30,6 @@ public class NetworkedSqueeze : MonoBehaviourPun, ILazyTelegram
     public void LazyRegister()
     {
         // The key must match the one sent in OnSqueezeEventNetworked.
-        Telegram.Register("NetworkedSqueeze", photonView, OnSqueezeEvent);
+        Telegram.Register("NetworkedSqueeze", photonView, new System.Action(OnSqueezeEvent));
     }
 }

@@ -87,14 +87,16 @@ public class NexusAssignmentManager : VXRLCallbacks
             // copied in.
             resultedAssignment.id = assignmentID.id;
 
+            UnityWebRequest lessonPlanReq;
+            UnityWebRequestAsyncOperation lessonPlanOperation;
             switch (resultedAssignment.Resource)
             {
                 case NexusAssignment.ResourceType.LessonPlan:
                     var lessonPlanUrl = $"{NorveVikLinks.NexusApiUrl}/lesson-plans/{resultedAssignment.ResourceID}";
-                    var lessonPlanReq = UnityWebRequest.Get(lessonPlanUrl);
+                    lessonPlanReq = UnityWebRequest.Get(lessonPlanUrl);
                     lessonPlanReq.SetRequestHeader("Content-Type", "application/json");
                     lessonPlanReq.SetRequestHeader("Authorization", $"Bearer {VXRAccount.Instance.apiKey.token}");
-                    var lessonPlanOperation = lessonPlanReq.SendWebRequest();
+                    lessonPlanOperation = lessonPlanReq.SendWebRequest();
                     while (!lessonPlanOperation.isDone)
                     {
                         await Awaitable.NextFrameAsync();

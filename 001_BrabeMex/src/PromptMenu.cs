@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
 
 /// <summary>
 /// Steps through the prompts in order, advancing when the matching answer index is given.

@@ -185,7 +185,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
 
     private void HandleStartingStateRequestRPC(Player player)
     {
-        Logger.NexusLog("Received starting state request", StateMachineLogType.STARTING, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog("Received starting state request", StateMachineLogType.STARTING, LogType.Log, skipNexus: !logToNexus);
 
         if (GetCurrentState != null)
         {
@@ -205,7 +205,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
 
     private void ReceiveStartingStateFromMasterRPC(string state, bool earlyUpdate)
     {
-        Logger.NexusLog("Received starting state from master client", StateMachineLogType.STARTING, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog("Received starting state from master client", StateMachineLogType.STARTING, LogType.Log, skipNexus: !logToNexus);
         InitMachine(state, earlyUpdate);
     }
 
@@ -216,18 +216,18 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
             return;
         }
 
-        Logger.NexusLog($"Received state change request from client to change from \"{oldStateOnClient}\" to \"{newStateFromClient}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog($"Received state change request from client to change from \"{oldStateOnClient}\" to \"{newStateFromClient}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
 
         //prevent the same transition from being followed twice
         if (oldStateOnClient == _previousTransition.previousState && newStateFromClient == _previousTransition.targetState)
         {
-            Logger.NexusLog($"Ignoring state change request from \"{oldStateOnClient}\" to \"{newStateFromClient}\"! Transition already followed!", StateMachineLogType.TRANSITION, LogType.Warning, duplicateMessages: !logToNexus);
+            Logger.NexusLog($"Ignoring state change request from \"{oldStateOnClient}\" to \"{newStateFromClient}\"! Transition already followed!", StateMachineLogType.TRANSITION, LogType.Warning, skipNexus: !logToNexus);
             return;
         }
 
         _previousTransition = (oldStateOnClient, newStateFromClient);
 
-        Logger.NexusLog($"Approving state change request from \"{oldStateOnClient}\" to \"{newStateFromClient}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog($"Approving state change request from \"{oldStateOnClient}\" to \"{newStateFromClient}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
         stateMachineView.SendTelegram("set_state", RpcTarget.All, newStateFromClient);
     }
 
@@ -235,11 +235,11 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
     {
         if (!stateMachineView)
         {
-            Logger.NexusLog($"Cannot set state from master client to \"{newState}\"! No photon view found", StateMachineLogType.TRANSITION, LogType.Warning, duplicateMessages: !logToNexus);
+            Logger.NexusLog($"Cannot set state from master client to \"{newState}\"! No photon view found", StateMachineLogType.TRANSITION, LogType.Warning, skipNexus: !logToNexus);
             return;
         }
 
-        Logger.NexusLog($"Received state change from master client to state \"{newState}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog($"Received state change from master client to state \"{newState}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
 
         SetState(newState, false);
 
@@ -610,7 +610,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
                 continue;
             }
 
-            Logger.NexusLog($"Completed transition with invoke key \"{invokeKey}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+            Logger.NexusLog($"Completed transition with invoke key \"{invokeKey}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
             break;
         }
     }
@@ -648,7 +648,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
             //Request starting state, only set the starting state if this is the master client
             if (autoSync && stateMachineView && !PhotonNetwork.IsMasterClient)
             {
-                Logger.NexusLog("Requesting starting state from master client", StateMachineLogType.STARTING, LogType.Log, duplicateMessages: !logToNexus);
+                Logger.NexusLog("Requesting starting state from master client", StateMachineLogType.STARTING, LogType.Log, skipNexus: !logToNexus);
                 stateMachineView.SendTelegram("request_starting_state", RpcTarget.MasterClient, PhotonNetwork.LocalPlayer);
                 return;
             }
@@ -659,7 +659,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
 
     private void InitMachine(string initialState, bool onBeforeRender = false)
     {
-        Logger.NexusLog($"Starting state machine with initial state \"{initialState}\"", StateMachineLogType.STARTING, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog($"Starting state machine with initial state \"{initialState}\"", StateMachineLogType.STARTING, LogType.Log, skipNexus: !logToNexus);
 
         _currentState = _states[initialState];
         GetCurrentState = initialState;
@@ -682,13 +682,13 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
     {
         if (state == GetCurrentState)
         {
-            Logger.NexusLog($"Ignoring state change to \"{state}\"! Already in that state", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+            Logger.NexusLog($"Ignoring state change to \"{state}\"! Already in that state", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
             return;
         }
 
         if (!HasStarted)
         {
-            Logger.NexusLog($"Cannot set state for object \"{gameObject.name}\"! State machine has not been started", StateMachineLogType.TRANSITION, LogType.Error, duplicateMessages: !logToNexus);
+            Logger.NexusLog($"Cannot set state for object \"{gameObject.name}\"! State machine has not been started", StateMachineLogType.TRANSITION, LogType.Error, skipNexus: !logToNexus);
             return;
         }
 
@@ -704,7 +704,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
             if (stateMachineView && _currentTransition != (GetCurrentState, state))
             {
                 //Dispatch the state change request to the master client, which broadcasts the new state
-                Logger.NexusLog($"Sending state change request from \"{GetCurrentState}\" to \"{state}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+                Logger.NexusLog($"Sending state change request from \"{GetCurrentState}\" to \"{state}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
                 stateMachineView.SendTelegram("request_state_change", RpcTarget.MasterClient, GetCurrentState, state);
                 _currentTransition = (GetCurrentState, state);
 
@@ -714,10 +714,10 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
             Logger.NexusLog(
                 $"Cannot net sync state change for object \"{gameObject.name}\"" + "! " +
                 $"No photon view found",
-                StateMachineLogType.TRANSITION, LogType.Warning, duplicateMessages: !logToNexus);
+                StateMachineLogType.TRANSITION, LogType.Warning, skipNexus: !logToNexus);
         }
 
-        Logger.NexusLog($"Setting state from \"{GetCurrentState}\" to \"{state}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+        Logger.NexusLog($"Setting state from \"{GetCurrentState}\" to \"{state}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
 
         _currentState.OnExit?.Invoke();
         _currentState = _states[state];
@@ -777,7 +777,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
 
         if (transitioned)
         {
-            Logger.NexusLog($"Completed transition to state \"{GetCurrentState}\"", StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+            Logger.NexusLog($"Completed transition to state \"{GetCurrentState}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
         }
     }
 
@@ -847,7 +847,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
 
         Logger.NexusLog(
             $"Successfully evaluated transition from \"{(string.IsNullOrEmpty(sourceState) ? "Any State" : sourceState)}\" to \"{targetState}\", current state is \"{GetCurrentState}\", condition info is \"{conditionInfo}\"",
-            StateMachineLogType.TRANSITION, LogType.Log, duplicateMessages: !logToNexus);
+            StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
 
         SetState(targetState, shouldSync);
 

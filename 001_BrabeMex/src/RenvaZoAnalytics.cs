@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 /// <summary>
 /// Builds analytics events for the RenvaZo CYSAVO and STEM builds (see <see cref="VXRLRuntimeSettings"/>).

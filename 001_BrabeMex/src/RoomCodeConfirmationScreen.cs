@@ -44,7 +44,7 @@ public class RoomCodeConfirmationScreen : MonoBehaviour
                 continue;
             }
 
-            roomUI.Init(roomInfo);
+            roomUI.Init(roomInfo, null, null);
             roomUI.gameObject.SetActive(true);
             // Only counts as found if the listing actually activated and holds room info after
             // Init.

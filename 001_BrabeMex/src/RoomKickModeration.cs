@@ -97,9 +97,9 @@ public static class RoomKickModeration
         PhotonNetwork.EnableCloseConnection = true;
 
         string suffix = string.IsNullOrEmpty(details) ? "" : " " + details;
-        BrabeMex.Debug.VXRLDebugLogger.Logger?.NexusLog(
+        VXRLDebugLogger.Logger?.NexusLog(
             $"Kick: {target.NickName}#{target.ActorNumber} reason={reason}{suffix}",
-            BrabeMex.Debug.VXRLDebugLogger.LogType.ADDITIONAL_DEBUG_INFO);
+            VXRLDebugLogger.LogType.ADDITIONAL_DEBUG_INFO);
 
         // Muting happens before disconnect so the target cannot keep speaking during the delay
         // before the connection closes.

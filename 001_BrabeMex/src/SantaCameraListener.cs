@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Rendering;
-using SantaSystem;
+using static SantaSystem;
 
 /// <summary>
 /// Adds a small JPEG of the main camera view, base64 encoded, to each heartbeat, but only when the

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SantaSystem;
+using static SantaSystem;
 
 /// <summary>
 /// Reports "true" or "false" for focus. It starts as focused and follows both Unity focus events

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SantaSystem;
+using static SantaSystem;
 using BrabeMex.Startup;
 using UnityEngine.SceneManagement;
 

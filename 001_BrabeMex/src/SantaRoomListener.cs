@@ -1,5 +1,5 @@
 using UnityEngine;
-using SantaSystem;
+using static SantaSystem;
 using Photon.Pun;
 using Photon.Realtime;
 using ExitGames.Client.Photon;

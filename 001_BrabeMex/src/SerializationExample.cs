@@ -1,6 +1,7 @@
 using UnityEngine;
 using NaughtyAttributes;
 using Newtonsoft.Json;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 /// <summary>
 /// Example component demonstrating JSON serialization of VXRLParsedInfo.

@@ -18,6 +18,10 @@ using UnityEngine.SceneManagement;
 using System;
 using System.Linq;
 using GarbeNix;
+using GarbeNix.Utilities;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedModuleInfo = SELSABEXParsedModuleInfo;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 public class StartingSceneLoader : VXRLCallbacks
 {

@@ -11,10 +11,11 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using BrabeMex.HTTPS;
 using BrabeMex.Startup;
-using VXRLMenu.Modules;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 public class SubjectListingManager : VXRLCallbacks
 {
+    private static VXRLModuleFilter ModuleFilter => VXRLMenu.Modules.ModuleFilter;
     [Header("Prefabs")]
     [SerializeField]
     private SubjectPageItem subjectUIPrefab;
@@ -197,9 +198,9 @@ public class SubjectListingManager : VXRLCallbacks
             bool isVisible = categoryType switch
             {
                 SubjectPageItem.Categorization.AllOfTheAbove => true,
-                SubjectPageItem.Categorization.CategoricalSubject when currentCategory == VXRSettingsManager.CatalogCategory.None => true,
+                SubjectPageItem.Categorization.CategoricalSubject when currentCategory == VXRSettingsManager.CatalogCategory.CategoricalSubjects => true,
                 SubjectPageItem.Categorization.DetailedSubject when currentCategory == VXRSettingsManager.CatalogCategory.DetailedSubjects => true,
-                SubjectPageItem.Categorization.BothSubjects when currentCategory is VXRSettingsManager.CatalogCategory.None or VXRSettingsManager.CatalogCategory.DetailedSubjects => true,
+                SubjectPageItem.Categorization.BothSubjects when currentCategory is VXRSettingsManager.CatalogCategory.CategoricalSubjects or VXRSettingsManager.CatalogCategory.DetailedSubjects => true,
                 SubjectPageItem.Categorization.Availablility when currentCategory == VXRSettingsManager.CatalogCategory.Availability => true,
                 SubjectPageItem.Categorization.ModuleType when currentCategory == VXRSettingsManager.CatalogCategory.ModuleType => true,
                 _ => false

@@ -35,8 +35,8 @@ public class SyncLineRenderer : MonoBehaviourPun, IPunObservable, ILazyTelegram
     public void LazyRegister()
     {
         // These names must match the strings passed to SendTelegram below.
-        Telegram.Register("SyncColor", photonView, SetColor_Network);
-        Telegram.Register("SyncSetup", photonView, SetSetup_Network);
+        Telegram.Register("SyncColor", photonView, new System.Action<float, float, float, float, bool>(SetColor_Network));
+        Telegram.Register("SyncSetup", photonView, new System.Action<float>(SetSetup_Network));
     }
 
     public void ManualColorSet(Color StartColor, Color EndColor)

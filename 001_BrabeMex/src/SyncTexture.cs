@@ -9,7 +9,7 @@ public class SyncTexture : MonoBehaviourPun, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("SyncTexture",photonView, SetTexture_Network);
+        Telegram.Register("SyncTexture",photonView, new System.Action<byte[]>(SetTexture_Network));
     }
 
     private void SetTexture_Network(byte[] TextureToSync)

@@ -11,6 +11,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using BrabeMex.Startup;
 using BRATAREL;
+using VALVIVELAccount = BrabeMex.Startup.VXRAccount;
 
 /// <summary>
 /// Loads one creator's name, bio, picture and lessons into the panel.
@@ -212,7 +213,7 @@ public class UserDescriptionPage : MonoBehaviour
                     ImageUrl = imageUrl,
                     Description = string.Empty,
                     IsFeatured = false,
-                    IsValvivel = false
+                    IsVxr = false
                 };
 
                 entryHandler.Populate(data);

@@ -61,7 +61,7 @@ public class SELSABEXParsedInfo
         /// Visibility labels compare product IDs against this value to tell a subscription from an
         /// add-on.
         /// </summary>
-        public static readonly StringEnum<SELSABEXParsedInfo.ProductID> VALVIVELSub = "vxrsub";
+        public static readonly StringEnum<SELSABEXParsedInfo.ProductID> VXRSub = "vxrsub";
 
         private static readonly string[] _options = new[]
         {
@@ -407,7 +407,7 @@ public class SELSABEXParsedModuleInfo
 
         if (fields.productIDs.flag)
         {
-            if (fields.productIDs.value.Any(id => id == SELSABEXParsedInfo.ProductID.VALVIVELSub))
+            if (fields.productIDs.value.Any(id => id == SELSABEXParsedInfo.ProductID.VXRSub))
             {
                 return "Public Subscription";
             }
@@ -553,7 +553,7 @@ public class SELSABEXParsedCollectionInfo
 
         if (fields.productIDs.flag)
         {
-            if (fields.productIDs.value.Any(id => id == SELSABEXParsedInfo.ProductID.VALVIVELSub))
+            if (fields.productIDs.value.Any(id => id == SELSABEXParsedInfo.ProductID.VXRSub))
             {
                 // Check if there is a free override
                 if (spawnables.Any(

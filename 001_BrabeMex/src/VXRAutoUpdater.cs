@@ -11,6 +11,7 @@ using UnityEngine.SceneManagement;
 using BrabeMex.Startup;
 using Debug = UnityEngine.Debug;
 using Object = System.Object;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 public class VXRLAutoUpdater : MonoBehaviour
 {

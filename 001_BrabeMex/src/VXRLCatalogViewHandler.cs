@@ -1,15 +1,14 @@
 using System;
 using BrabeMex.Startup;
-using VXRLMenu.Modules;
 using UnityEngine;
 using UnityEngine.UI;
-using VXRLMenu.Profile;
 
 /// <summary>
 /// Applies the saved catalog view to every page item and to the shared grid layout.
 /// </summary>
 public class VXRLCatalogViewHandler : VXRLCallbacks
 {
+    private static SubjectListingManager SubjectManager => VXRLMenu.Modules.SubjectManager;
   [Serializable]
   public struct CatalogView
   {

@@ -25,12 +25,12 @@ public class VXRLGTTImages : MonoBehaviour {
         // Created lazily so the shared cache wraps this component's own sets and the resolver
         // below.
         get => cache ??= new VXRLQueuedImageCache(
-            owner: this,
-            downloadedImages: DownloadedImages,
-            cachedTextures: CachedTextures,
-            downloadLoggerName: "other",
-            normalizeFromCaller: NormalizeId,
-            resolveFromCanonical: TryResolve
+            this,
+            DownloadedImages,
+            CachedTextures,
+            "other",
+            NormalizeId,
+            TryResolve
         );
     }
 
@@ -81,9 +81,9 @@ public class VXRLGTTImages : MonoBehaviour {
         if (string.IsNullOrEmpty(fileId)) return null;
 
         return new VXRLImageDownloadTarget(
-            downloadUrl: $"{NorveVikLinks.MediaBlob}/{urlFolder}/",
-            fileName: $"{fileId}.png",
-            localFolderSnippet: $"GlobalTraveler/{urlFolder}"
+            $"{NorveVikLinks.MediaBlob}/{urlFolder}/",
+            $"{fileId}.png",
+            $"GlobalTraveler/{urlFolder}"
         );
     }
 }

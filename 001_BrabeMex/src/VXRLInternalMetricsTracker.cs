@@ -77,7 +77,7 @@ public class VXRLInternalMetricsTracker : VXRLCallbacks
         if (IsTracking)
             Session = resultedSession;
 
-        VXRLDebugLogger.Logger?.NexusLog("BrabeMex: Opened BrabeMex");
+        VXRLDebugLogger.Logger?.NexusLog("BrabeMex: Opened BrabeMex", VXRLDebugLogger.LogType.ADDITIONAL_DEBUG_INFO);
     }
 
     public override void OnModuleJoinedAndEntered(VXRLModuleInfo module)

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using BrabeMex.Startup;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 public class VXRLMenuSelectedModuleScreen : MonoBehaviour
 {

@@ -6,6 +6,7 @@ using BrabeMex.Startup;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 /// <summary>
 /// Catalog filter panel: switches between filter, advanced and main windows and holds the advanced

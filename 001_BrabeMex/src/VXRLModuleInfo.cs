@@ -4,6 +4,9 @@ using System.Linq;
 using UnityEngine;
 using BrabeMex.Network;
 using BrabeMex.Startup;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedModuleInfo = SELSABEXParsedModuleInfo;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 /// <summary>
 /// Describes one learning module from parsed data; Init must run first, since most properties stay

@@ -10,9 +10,10 @@ using BrabeMex.Startup;
 using Newtonsoft.Json;
 using UnityEngine.Events;
 using Photon.Pun;
-using VXRLIcon = VXRLIcons.VXRLIcon;
 using UnityEngine.Networking;
 using System.Threading.Tasks.Sources;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedModuleInfo = SELSABEXParsedModuleInfo;
 
 public class VXRLReload : VXRLCallbacks
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 /// <summary>
 /// Fetches store products from the Storefront API and builds one page entry per product.

@@ -7,6 +7,7 @@ using VXR;
 using TMPro;
 using System.Threading.Tasks;
 using NaughtyAttributes;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 /// <summary>
 /// Card that shows one product; Init(null) clears it.

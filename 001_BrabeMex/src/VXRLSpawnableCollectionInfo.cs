@@ -2,6 +2,8 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using BrabeMex.Startup;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedCollectionInfo = SELSABEXParsedCollectionInfo;
 
 public class VXRLSpawnableCollectionInfo
 {

@@ -7,6 +7,8 @@ using UnityEngine.Networking;
 using VXRL.Utils;
 using BrabeMex.Startup;
 using BrabeMex.Utils;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedSpawnableInfo = SELSABEXParsedSpawnableInfo;
 
 public class VXRLSpawnableInfo
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using static VXRLTools;
+using VXRLTool = SELSABEXTools.SELSABEXTool;
 using System;
 
 /// <summary>

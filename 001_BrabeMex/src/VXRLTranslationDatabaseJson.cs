@@ -261,7 +261,7 @@ public class VXRLTranslationDatabaseJson
 
 		public VXRLTranslationDatabase.Entry ToEntry()
 		{
-			var source = translations ?? Array.Empty<LanguageStringJson>();
+			var source = this.translations ?? Array.Empty<LanguageStringJson>();
 			// This local shadows the translations field; the field is read only through source,
 			// taken above.
 			var translations = new System.Collections.Generic.List<VXRLTranslationDatabase.LanguageString>(source.Length);
@@ -348,7 +348,7 @@ public class VXRLTranslationDatabaseJson
 		}
 	}
 
-	private sealed class LanguageIdJsonConverter : JsonConverter
+	internal sealed class LanguageIdJsonConverter : JsonConverter
 	{
 		public override bool CanConvert(Type objectType)
 		{

@@ -56,7 +56,7 @@ public class VXRLTranslationDatabasePatch
 	[Serializable]
 	public class LanguageStringPatch
 	{
-		[JsonConverter(typeof(VXRLTranslationDatabasePatchLanguageIdConverter))]
+		[JsonConverter(typeof(VXRLTranslationDatabaseJson.LanguageIdJsonConverter))]
 		public string language = string.Empty;
 		public string text = string.Empty;
 	}

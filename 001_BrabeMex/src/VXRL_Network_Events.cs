@@ -3,7 +3,6 @@ using NaughtyAttributes;
 using Photon.Pun;
 using Photon.Realtime;
 using UMA;
-using AvatarDataKeys = BrabeMex.Startup.VXRAvatarData.Keys;
 using Photon.Voice.PUN;
 using Autohand;
 using ExitGames.Client.Photon;

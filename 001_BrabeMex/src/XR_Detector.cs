@@ -8,6 +8,7 @@ using UnityEngine.Rendering;
 using UnityEngine.XR;
 using UnityEngine.XR.Management;
 using UnityEngine.XR.OpenXR;
+using VXRLRuntimeSettings = SELSABEXRuntimeSettings;
 
 /// <summary>
 /// DefaultExecutionOrder(-10000) makes this component's Start run ahead of components with a higher

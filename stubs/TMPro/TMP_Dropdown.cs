@@ -16,6 +16,9 @@ namespace TMPro
             public string text { get { return m_Text; } set { m_Text = value; } }
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
+            public OptionData(string text, Sprite image, Color color) { m_Text = text; this.image = image; this.color = color; }
+            public Sprite image { get; set; }
+            public Color color { get; set; } = Color.white;
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }

@@ -5,11 +5,17 @@ namespace UnityEngine
 {
     public enum LogOption { None = 0, NoStacktrace = 1 }
 
-    public interface ILogger
+    public interface ILogHandler
+    {
+        void LogException(Exception exception, Object context);
+    }
+
+    public interface ILogger : ILogHandler
     {
         bool logEnabled { get; set; }
         LogType filterLogType { get; set; }
         void Log(LogType logType, object message);
+        void Log(LogType logType, object message, Object context);
         void Log(object message);
         void LogWarning(string tag, object message);
         void LogError(string tag, object message);
@@ -23,6 +29,8 @@ namespace UnityEngine
             public bool logEnabled { get; set; } = true;
             public LogType filterLogType { get; set; } = LogType.Log;
             public void Log(LogType logType, object message) { Write(logType, message); }
+            public void Log(LogType logType, object message, Object context) { Write(logType, message); }
+            public void LogException(Exception exception, Object context) { Debug.LogException(exception); }
             public void Log(object message) { Write(LogType.Log, message); }
             public void LogWarning(string tag, object message) { Write(LogType.Warning, tag + ": " + message); }
             public void LogError(string tag, object message) { Write(LogType.Error, tag + ": " + message); }

@@ -28,6 +28,7 @@ namespace ProgramServer
         public static readonly List<Route> Table = new List<Route>
         {
             RoutesPortico.Post, RoutesPortico.Get,
+            RoutesStart.Get, RoutesStart.Post, RoutesStart.Put, RoutesStart.Delete,
             RoutesAI.Responses, RoutesAI.ChatCompletions, RoutesAI.Speech, RoutesAI.Transcriptions, RoutesAI.GetPersona, RoutesAI.CreatePersona, RoutesAI.UpdatePersona,
         };
 

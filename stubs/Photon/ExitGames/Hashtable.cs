@@ -1,4 +1,6 @@
-// Stands in for ExitGames.Client.Photon.Hashtable: Photon's property table, a dictionary whose indexer gives null for a missing key.
+// Stands in for ExitGames.Client.Photon.Hashtable: Photon's property table, a dictionary whose indexer gives null for a missing key
+// and whose foreach gives DictionaryEntry items.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace ExitGames.Client.Photon
@@ -12,6 +14,12 @@ namespace ExitGames.Client.Photon
         {
             get { return key != null && TryGetValue(key, out var value) ? value : null; }
             set { base[key] = value; }
+        }
+
+        public new IEnumerator<DictionaryEntry> GetEnumerator()
+        {
+            foreach (KeyValuePair<object, object> pair in (Dictionary<object, object>)this)
+                yield return new DictionaryEntry(pair.Key, pair.Value);
         }
     }
 }

@@ -36,6 +36,12 @@ namespace UnityEngine
             if (versions.TryGetValue(assetBundleName, out var list)) outCachedVersions.AddRange(list);
         }
 
+        public static bool ClearCache()
+        {
+            versions.Clear();
+            return true;
+        }
+
         public static bool ClearOtherCachedVersions(string assetBundleName, Hash128 hash)
         {
             if (!versions.TryGetValue(assetBundleName, out var list)) return false;

@@ -22,10 +22,24 @@ namespace UnityEngine.SceneManagement
             var self = this;
             return EngineLoop.AllGameObjects().Where(g => g.transform.parent == null && g.scene == self).ToArray();
         }
+        public void GetRootGameObjects(System.Collections.Generic.List<GameObject> rootGameObjects)
+        {
+            rootGameObjects.Clear();
+            rootGameObjects.AddRange(GetRootGameObjects());
+        }
         public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
         public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
         public override bool Equals(object other) { return other is Scene s && s == this; }
         public override int GetHashCode() { return handle; }
+    }
+
+    // The build settings' scene paths, from EngineLoop.BuildScenes.
+    public static class SceneUtility
+    {
+        public static string GetScenePathByBuildIndex(int buildIndex)
+        {
+            return buildIndex >= 0 && buildIndex < EngineLoop.BuildScenes.Count ? "Assets/Scenes/" + EngineLoop.BuildScenes[buildIndex] + ".unity" : "";
+        }
     }
 
     public static class SceneManager

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine.Scripting;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 namespace BrabeMex.Startup
 {

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using BrabeMex.Startup;
 using BrabeMex.VXR.Core.Scripts.Core.Defaults;
+using VXRLParsedModuleInfo = SELSABEXParsedModuleInfo;
 
 namespace BrabeMex.Startup
 {
@@ -352,7 +353,7 @@ namespace BrabeMex.Startup
                     : string.Empty;
 
                 string bundleLocation = VXRLModuleInfo.BundleLocationInternal(
-                    parsedModule.moduleID, subfolder, devBundle: true);
+                    parsedModule.moduleID, subfolder, devBundleFolder: true);
 
                 // A cancel is only checked after a file is found, so missing files never cause an
                 // early exit. A cancel means nothing is saved to PlayerPrefs.

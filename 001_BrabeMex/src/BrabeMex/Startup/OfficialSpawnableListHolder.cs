@@ -5,6 +5,8 @@ using NaughtyAttributes;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedCollectionInfo = SELSABEXParsedCollectionInfo;
 
 namespace BrabeMex.Startup
 {

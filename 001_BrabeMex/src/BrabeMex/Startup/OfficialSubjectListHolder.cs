@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 namespace BrabeMex.Startup
 {

@@ -680,7 +680,7 @@ namespace BrabeMex.Startup
         private IEnumerator OnSceneLoadedCoroutine(Scene scene)
         {
             VXRLDebugLogger.Logger?.NexusLog($"Scene: Entered Scene ({scene.name})",
-                VXRLDebugLogger.LogType.ADDITIONAL_DEBUG_INFO, showOnDevUI: true);
+                VXRLDebugLogger.LogType.ADDITIONAL_DEBUG_INFO, skipNexus: false);
 
             if (scene.name != VXRLJoinState.StartingSceneName
                 && scene.name != VXRLJoinState.IntermediarySceneName)

@@ -6,6 +6,7 @@ using NaughtyAttributes;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
+using BrabeMex.VRSpace;
 using Action = System.Action;
 
 namespace BrabeMex.Startup

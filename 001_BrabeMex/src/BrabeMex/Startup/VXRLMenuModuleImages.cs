@@ -32,13 +32,13 @@ namespace BrabeMex.Startup
         /// Created on first use, so the delegates are bound only once this instance is used.
         /// </summary>
         private VXRLQueuedImageCache Cache => cache ?? (cache = new VXRLQueuedImageCache(
-            owner: this,
-            definitiveSet: DownloadedImages,
-            textureLookup: CachedTextures,
-            logTag: "module",
-            normalizeId: NormalizeId,
-            tryResolve: TryResolve,
-            debugLogType: VXRLDebugLogger.LogType.MODULE_INFO));
+            this,
+            DownloadedImages,
+            CachedTextures,
+            "module",
+            NormalizeId,
+            TryResolve,
+            VXRLDebugLogger.LogType.MODULE_INFO));
 
         [ShowNativeProperty] public int queueLength => Cache.QueueCount;
         [ShowNativeProperty] public int stackLength => Cache.StackCount;
@@ -94,9 +94,9 @@ namespace BrabeMex.Startup
             // A null or empty name yields no download target.
             if (string.IsNullOrEmpty(fileName)) return null;
             return new VXRLImageDownloadTarget(
-                baseUrl: NorveVikLinks.BrabeMexBlob + "/ModuleImages/",
-                fileName: fileName + ".png",
-                cacheFolderName: "CachedModuleImages");
+                NorveVikLinks.BrabeMexBlob + "/ModuleImages/",
+                fileName + ".png",
+                "CachedModuleImages");
         }
     }
 }

@@ -8,6 +8,10 @@ using UnityEngine;
 using UnityEngine.Video;
 using BrabeMex.Portals;
 using BrabeMex.Startup;
+using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedModuleInfo = SELSABEXParsedModuleInfo;
+using VXRLParsedCollectionInfo = SELSABEXParsedCollectionInfo;
+using VXRLParsedSpawnableInfo = SELSABEXParsedSpawnableInfo;
 
 namespace BrabeMex.Startup
 {
@@ -109,7 +113,7 @@ namespace BrabeMex.Startup
                 {
                     moduleID = module.BundleNameExact.ToUpper(),
                     moduleName = module.DisplayName,
-                    fields = new VXRLParsedModuleInfo.VXRLModuleFields()
+                    fields = new VXRLParsedModuleInfo.SELSABEXModuleFields()
                     {
                         subjectIDs = new CommaSeparatedArray<StringEnum<VXRLParsedInfo.SubjectID>>()
                         {
@@ -153,7 +157,7 @@ namespace BrabeMex.Startup
                 {
                     moduleID = module.Value.id,
                     moduleName = module.Value.name,
-                    fields = new VXRLParsedModuleInfo.VXRLModuleFields()
+                    fields = new VXRLParsedModuleInfo.SELSABEXModuleFields()
                     {
                         subfolder = module.Value.subfolder,
                         subjectIDs = new CommaSeparatedArray<StringEnum<VXRLParsedInfo.SubjectID>>()
@@ -195,7 +199,7 @@ namespace BrabeMex.Startup
                     {
                         spawnableID = spawnable.BundleNameExact.ToLower(),
                         spawnableName = spawnable.DisplayName,
-                        fields = new VXRLParsedSpawnableInfo.VXRLSpawnableFields()
+                        fields = new VXRLParsedSpawnableInfo.SELSABEXSpawnableFields()
                         {
                             offlineThumbnail = spawnable.ThumbnailImage,
                             aliases = new CommaSeparatedArray<string>()
@@ -210,7 +214,7 @@ namespace BrabeMex.Startup
                     collectionID = "offline_installed",
                     collectionName = "Installed Spawnables",
                     spawnables = installedItems.ToArray(),
-                    fields = new VXRLParsedCollectionInfo.VXRLCollectionFields()
+                    fields = new VXRLParsedCollectionInfo.SELSABEXCollectionFields()
                     {
                         inclusionTags = new CommaSeparatedArray<StringEnum<VXRLParsedInfo.SpawnableInclusionTag>>()
                         {
@@ -245,7 +249,7 @@ namespace BrabeMex.Startup
                     {
                         spawnableID = split[1],
                         spawnableName = spawnable.Value.name,
-                        fields = new VXRLParsedSpawnableInfo.VXRLSpawnableFields()
+                        fields = new VXRLParsedSpawnableInfo.SELSABEXSpawnableFields()
                         {
                             offlineHash = spawnable.Value.versionHash,
                             offlineThumbnail = fileTexture2D,
@@ -262,7 +266,7 @@ namespace BrabeMex.Startup
                     collectionID = "offline_downloaded",
                     collectionName = "Downloaded Spawnables",
                     spawnables = downloadedItems.ToArray(),
-                    fields = new VXRLParsedCollectionInfo.VXRLCollectionFields()
+                    fields = new VXRLParsedCollectionInfo.SELSABEXCollectionFields()
                     {
                         inclusionTags = new CommaSeparatedArray<StringEnum<VXRLParsedInfo.SpawnableInclusionTag>>()
                         {

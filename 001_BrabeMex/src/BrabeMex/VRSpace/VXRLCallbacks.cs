@@ -1,8 +1,5 @@
 using UnityEngine;
-using BrabeMex.VRSpace.Core;
 
-namespace BrabeMex.VRSpace
-{
     /// <summary>
     /// Attach to a MonoBehaviour to receive VXRL lifecycle and event notifications.
     /// Override only the members you need.
@@ -48,4 +45,3 @@ namespace BrabeMex.VRSpace
         public virtual void OnModuleExited() { }
         public virtual void OnSessionEndedByHost() { }
     }
-}

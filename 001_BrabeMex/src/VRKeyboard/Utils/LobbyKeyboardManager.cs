@@ -1,6 +1,7 @@
 using NaughtyAttributes;
 using UnityEngine;
 using UnityEngine.Events;
+using VXRLInputField = SELSABEXInputField;
 
 namespace VRKeyboard.Utils
 {
