@@ -4,8 +4,8 @@ using UnityEngine.Events;
 
 /// <summary>
 /// Raises onCondition each time the last of its flags becomes true while all the others are true.
-/// It listens to the flags in the list at Start; after changing the list, call
-/// UnsubscribeFromFlags before and SubscribeToFlags after.
+/// It listens to the flags in the list from Start, and only while enabled; after changing the
+/// list, call UnsubscribeFromFlags before and SubscribeToFlags after.
 /// </summary>
 public class MonoCondition : MonoBehaviour
 {
@@ -13,13 +13,20 @@ public class MonoCondition : MonoBehaviour
     public UnityEvent onCondition;
 
     private readonly List<MonoFlag> subscribed = new List<MonoFlag>();
+    private bool started;
 
     private void Start()
     {
+        started = true;
         SubscribeToFlags();
     }
 
-    private void OnDestroy()
+    private void OnEnable()
+    {
+        if (started) { SubscribeToFlags(); }
+    }
+
+    private void OnDisable()
     {
         UnsubscribeFromFlags();
     }
