@@ -10,6 +10,7 @@ using NaughtyAttributes;
 using UnityEngine;
 using WebSocketSharp;
 using Random = UnityEngine.Random;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace BrabeMex.QuizSystem
 {

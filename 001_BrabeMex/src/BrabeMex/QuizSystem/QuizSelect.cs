@@ -140,7 +140,7 @@ namespace BrabeMex.QuizSystem
             }
 
             UIUtils.BuildSelectableList<Quiz, Button>(
-                action: (quiz, _, _) =>
+                callback: (quiz, _, _) =>
                 {
                     if (autoStart)
                     {
@@ -157,13 +157,13 @@ namespace BrabeMex.QuizSystem
 
                     listRoot.gameObject.SetActive(false);
                 },
-                getText: (quiz, _) => filter.Matches(quiz)
+                getString: (quiz, _) => filter.Matches(quiz)
                     ? selectString + "\"" + quiz.name + "\""
                     : incompatibleString + "\"" + quiz.name + "\"",
-                options: _quizzes,
-                listItemPrefab: buttonPrefab,
+                data: _quizzes,
+                buttonPrefab: buttonPrefab,
                 root: listRoot,
-                isInteractable: quiz => filter.Matches(quiz));
+                validate: quiz => filter.Matches(quiz));
 
             _lock = false;
         }

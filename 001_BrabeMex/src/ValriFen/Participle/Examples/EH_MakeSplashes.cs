@@ -147,7 +147,7 @@ public class EH_MakeSplashes : MonoBehaviour
         spawnDispatcher = spawnSystem.GetComponent<ParticleEventDispatcher>();
         // One-shot per splash system: each splash particle drips once after traveling
         // splashDistance.
-        spawnDispatcher.AddGlobalDistanceTraveledOneShot(0.5f, splashDistance, MakeDrips,  "Make Drips");
+        spawnDispatcher.AddGlobalDistanceTraveledOneShot(0.5f, splashDistance, MakeDrips,  "Make Drips", false);
     }
 }
 }

@@ -164,7 +164,7 @@ public class EH_PaintBalls : MonoBehaviour
 
         // The dispatcher is registered before SetDefaultClientData, so MakeDrips relies on the
         // data being set before the event first fires.
-        splashDispatcher.AddGlobalDistanceTraveledOneShot(0.5f, splashDistance, MakeDrips, "Make Drips");
+        splashDispatcher.AddGlobalDistanceTraveledOneShot(0.5f, splashDistance, MakeDrips, "Make Drips", false);
 
         // A new drip system per splash, so the splash's drip trails use that splash's own renderer
         // settings.

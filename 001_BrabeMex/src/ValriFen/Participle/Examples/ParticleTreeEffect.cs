@@ -129,9 +129,9 @@ namespace ValriFen.Participle.Examples
             }
 
             // Stops growth once growthTime has been lived, then may spawn leaves from branches.
-            spawnEventDispatch.AddGlobalTimeLivedOneShot(0.1f, growthTime, StopGrowth, "StopGrowth");
+            spawnEventDispatch.AddGlobalTimeLivedOneShot(0.1f, growthTime, StopGrowth, "StopGrowth", false);
             // Splits repeat every splitTime; leaves pass 0 here.
-            spawnEventDispatch.AddGlobalTimeLivedRepeatByIncrement(0.1f, splitTime, splitTime, 0, SplitBranch, "SplitBranch");
+            spawnEventDispatch.AddGlobalTimeLivedRepeatByIncrement(0.1f, splitTime, splitTime, 0, SplitBranch, "SplitBranch", false);
             spawnEventDispatch.SetDefaultClientData(partData);
             // Counts every spawn, trunk and leaves included, so leaves reduce how many branches
             // can be made.
