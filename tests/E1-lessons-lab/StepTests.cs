@@ -206,5 +206,28 @@ namespace Program.Tests.E1LessonsLab
             Assert.True(states[2].gameObject.activeSelf);
             Assert.False(states[3].gameObject.activeSelf);
         }
+
+        [Fact]
+        public void SequenceRunsItsEnabledEventsInOrderAfterTheirDelays()
+        {
+            var sequence = new GameObject("Sequence").AddComponent<MonoSequence>();
+            var fired = new List<string>();
+            MonoSequence.MonoEvent Event(string name, float begin, bool on = true)
+            {
+                var e = new MonoSequence.MonoEvent { onExecute = new UnityEngine.Events.UnityEvent(), beginDelay = begin, enabled = on };
+                e.onExecute.AddListener(() => fired.Add(name));
+                return e;
+            }
+            sequence.eventSequence.Add(Event("show beaker", 0f));
+            sequence.eventSequence.Add(Event("skipped", 0f, false));
+            sequence.eventSequence.Add(Event("pour", 1f));
+
+            sequence.BeginSequence();
+            Assert.Equal(new[] { "show beaker" }, fired);
+            EngineLoop.Run(30);
+            Assert.Equal(new[] { "show beaker" }, fired);
+            EngineLoop.Run(40);
+            Assert.Equal(new[] { "show beaker", "pour" }, fired);
+        }
     }
 }
