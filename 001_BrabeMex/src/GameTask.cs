@@ -232,7 +232,7 @@ public class GameTask : ScriptableObject
         }
     }
 
-    public void MakeAvailable(Assignment assignment)
+    public void MakeAvailable(Assignment assignment = null)
     {
         if (Available)
             return;

@@ -158,7 +158,7 @@ public class ModuleStepManager : MonoBehaviour
     // ----- tiny null-safe helpers -----
     private int StepCount()
     {
-        return (currentSequence == null || currentSequence.steps == null) ? 0 : currentSequence.steps.Count;
+        return (currentSequence == null || currentSequence.steps == null) ? 0 : currentSequence.steps.Length;
     }
     private int EventsCount()
     {

@@ -14,6 +14,10 @@ namespace Autohand.Demo
         public float GetAxis(CommonAxis axis) => 0f;
 
         public Vector2 GetAxis2D(Common2DAxis axis) => Vector2.zero;
+
+        public System.Collections.Generic.List<UnityEngine.XR.InputDevice> Devices() => new System.Collections.Generic.List<UnityEngine.XR.InputDevice>();
+
+        public static UnityEngine.XR.InputFeatureUsage<bool> GetCommonButton(CommonButton button) => new UnityEngine.XR.InputFeatureUsage<bool>(button.ToString());
     }
 
     public class XRHandPlayerControllerLink : MonoBehaviour

@@ -56,7 +56,7 @@ namespace BrabeMex.Experiments
             // A drop is sent only when a reagent is loaded and this activation did not just fill
             // the dropper.
             if (_reagent != null && !_taken)
-                photonView.SendTelegram("dropper_drop");
+                photonView.SendTelegram("dropper_drop", RpcTarget.All);
         }
 
         public override void CleanData()
