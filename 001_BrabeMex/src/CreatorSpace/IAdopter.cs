@@ -16,7 +16,7 @@ namespace CreatorSpace
         public sealed void RegisterAdoption()
         {
             var peer = (SelectionBubble.IPeer)this;
-            peer.RegisterMessage("adopt", AdoptionMessage);
+            peer.RegisterMessage("adopt", new Action<int, object[]>(AdoptionMessage));
             peer.GetBubble().OnPlayerJoined += LateJoinHandler;
         }
 

@@ -35,7 +35,7 @@ namespace Pelvotia
             return _ready && _bubble && (_bubble.IsOriginalCreator() || !_bubble.IsLocked);
         }
 
-        public virtual (string, string) GetKeyAndFallbackName()
+        public virtual (string key, string fallbackName) GetKeyAndFallbackName()
         {
             return ("pelvotia_socket", "Socket");
         }

@@ -48,7 +48,7 @@ namespace Pelvotia
             return typeof(T);
         }
 
-        public override (string, string) GetKeyAndFallbackName()
+        public override (string key, string fallbackName) GetKeyAndFallbackName()
         {
             return ("pelvotia_input", "Input");
         }
@@ -95,7 +95,7 @@ namespace Pelvotia
             return value;
         }
 
-        public override (string, string) GetKeyAndFallbackName()
+        public override (string key, string fallbackName) GetKeyAndFallbackName()
         {
             return ("pelvotia_output", "Output");
         }

@@ -124,7 +124,7 @@ namespace Pelvotia
         /// </summary>
         bool IsMine();
 
-        (string key, string fallback) GetKeyAndFallbackName();
+        (string key, string fallbackName) GetKeyAndFallbackName();
 
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Pelvotia.CreatorSpace;
+using CreatorSpace;
 using Photon.Pun;
 using Photon.Realtime;
 using Unity.Mathematics;

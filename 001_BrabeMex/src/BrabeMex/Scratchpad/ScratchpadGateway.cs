@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CreatorSpace.SelectionBubble;
+using CreatorSpace;
+using static CreatorSpace.SelectionBubble;
 using UnityEngine;
 
 namespace BrabeMex.Scratchpad
