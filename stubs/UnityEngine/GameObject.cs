@@ -51,7 +51,15 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            EngineHooks.OnCreatePrimitive?.Invoke(go, type);
+            Vector3 size = type == PrimitiveType.Plane ? new Vector3(10f, 0f, 10f) : type == PrimitiveType.Quad ? new Vector3(1f, 1f, 0f)
+                : type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? new Vector3(1f, 2f, 1f) : Vector3.one;
+            var mesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
+            else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else go.AddComponent<MeshCollider>().sharedMesh = mesh;
             return go;
         }
 
@@ -103,7 +111,8 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (destroyed) return null;
-            if (componentType == typeof(Transform)) return transformRaw;
+            if (typeof(Transform).IsAssignableFrom(componentType))
+                return componentType.IsInstanceOfType(transformRaw) ? transformRaw : SwapTransform(componentType);
             var attr = componentType.GetCustomAttributes<RequireComponent>(true);
             foreach (var r in attr)
                 foreach (var needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
@@ -111,6 +120,18 @@ namespace UnityEngine
             var c = AddComponentShell(componentType);
             EngineLoop.OnComponentAdded(c);
             return c;
+        }
+
+        // Like the engine, adding a RectTransform (or a UI component that requires one) replaces the Transform,
+        // keeping its local values, its place under the parent and its children; the old Transform is gone.
+        internal Transform SwapTransform(Type transformType)
+        {
+            var replacement = (Transform)Component.Construct(transformType, this);
+            transformRaw.MoveInto(replacement);
+            ComponentList[ComponentList.IndexOf(transformRaw)] = replacement;
+            transformRaw.destroyed = true;
+            transformRaw = replacement;
+            return replacement;
         }
 
         internal Component AddComponentShell(Type componentType)
@@ -195,11 +216,5 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return EngineLoop.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.CompareTag(tag)); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineLoop.AllGameObjects().Where(g => g.activeInHierarchy && g.CompareTag(tag)).ToArray(); }
-    }
-
-    // Hooks by which other stand-in packages (physics, rendering) join in without the core knowing them.
-    public static class EngineHooks
-    {
-        public static Action<GameObject, PrimitiveType> OnCreatePrimitive;
     }
 }

@@ -21,6 +21,7 @@ namespace UnityEngine
         public virtual string name { get { return objectName ?? ""; } set { objectName = value; } }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return instanceId; }
+        public EntityId GetEntityId() { return new EntityId { id = instanceId }; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && !IsAlive(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -148,6 +149,11 @@ namespace UnityEngine
             go.layer = source.layer;
             go.activeSelfRaw = source.activeSelf;
             map[source] = go;
+            if (source.transform.GetType() != typeof(Transform))
+            {
+                go.SwapTransform(source.transform.GetType());
+                pairs.Add(new KeyValuePair<Component, Component>(source.transform, go.transform));
+            }
             map[source.transform] = go.transform;
             Transform st = source.transform, t = go.transform;
             if (parent != null) t.SetParentRaw(parent);
