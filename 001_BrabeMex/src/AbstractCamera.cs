@@ -11,6 +11,8 @@ using CreatorSpace;
 using Photon.Voice.Unity;
 using SELSABEX.Subtitles;
 using BrabeMex.Extras;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
+using SELSABEXTranslation = VXRLTranslation;
 
 /// <summary>
 /// Base for the networked photo cameras; only the owner renders the preview and handles input.

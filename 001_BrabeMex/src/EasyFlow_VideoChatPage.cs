@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using DorsaVel;
+using SELSABEXTranslation = VXRLTranslation;
 
 
 /// <summary>

@@ -8,6 +8,7 @@ using Paroxe.PdfRenderer;
 using Photon.Realtime;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
+using SELSABEXGenericHoverEffect = VXRLGenericHoverEffect;
 
 /// <summary>
 /// Hover bubble for a pen drawing; erasing it removes the networked object.

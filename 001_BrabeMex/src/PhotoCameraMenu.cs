@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex;
+using VXRLToolSpawned = SELSABEXToolSpawned;
 
 public class PhotoCameraMenu : VXRLToolMenu
 {

@@ -4,6 +4,7 @@ using Photon.Pun;
 using TelegramSystem;
 using UnityEngine;
 using Utilities.Plotting;
+using VXRLInputField = SELSABEXInputField;
 
 [RequireComponent(typeof(PhotonView))]
 public class PlotEditMenu : MonoBehaviourPunCallbacks, ILazyTelegram

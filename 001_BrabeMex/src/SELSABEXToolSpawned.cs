@@ -67,8 +67,8 @@ public class SELSABEXToolSpawned : MonoBehaviourPun
         {
             yield return new WaitForSeconds(0.5f);
         }
-        while (!(BrabeMex.Startup.SELSABEXJoinState.Instance.GetCurrentState == BrabeMex.Startup.SELSABEXJoinState.InPhotonRoom ||
-                 BrabeMex.Startup.SELSABEXJoinState.Instance.GetCurrentState == BrabeMex.Startup.SELSABEXJoinState.InDevRoom));
+        while (!(BrabeMex.Startup.VXRLJoinState.Instance.GetCurrentState == BrabeMex.Startup.VXRLJoinState.InPhotonRoom ||
+                 BrabeMex.Startup.VXRLJoinState.Instance.GetCurrentState == BrabeMex.Startup.VXRLJoinState.InDevRoom));
 
         if (networkedSection)
         {

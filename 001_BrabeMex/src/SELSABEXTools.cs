@@ -5,6 +5,7 @@ using Photon.Pun;
 using UnityEngine;
 using UnityEngine.Serialization;
 using BrabeMex.Extras;
+using SELSABEXToolMenu = VXRLToolMenu;
 
 /// <summary>
 /// Owns the configured tool list, registers their network prefabs and spawns or removes one

@@ -7,6 +7,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex.Extras;
 using BrabeMex.Startup;
+using SELSABEXCallbacks = BrabeMex.VRSpace.VXRLCallbacks;
+using SELSABEXWatch = VXRLWatch;
+using SELSABEXToolButton = VXRLToolButton;
+using SELSABEXJoinState = BrabeMex.Startup.VXRLJoinState;
+using SELSABEXToolMenu = VXRLToolMenu;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
+using SELSABEXTranslation = VXRLTranslation;
 
 /// <summary>
 /// Watch menu listing the tools, showing why the selected tool is blocked and offering spawn,

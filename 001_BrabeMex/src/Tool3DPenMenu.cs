@@ -13,6 +13,7 @@ using BrabeMex.UI;
 using WatchHandling;
 using Object = UnityEngine.Object;
 using Debug = UnityEngine.Debug;
+using SELSABEXToolMenu = VXRLToolMenu;
 
 /// <summary>
 /// Pen settings panel that links to a spawned pen and routes undo and finalize to it.

@@ -1,4 +1,5 @@
 using BrabeMex.Startup;
+using VXRLToolSpawned = SELSABEXToolSpawned;
 
 public class ToolSpawnedForMediaTablet : VXRLToolSpawned
 {

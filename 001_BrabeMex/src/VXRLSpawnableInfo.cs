@@ -7,6 +7,7 @@ using UnityEngine.Networking;
 using VXRL.Utils;
 using BrabeMex.Startup;
 using BrabeMex.Utils;
+using VXRLParsedInfo = SELSABEXParsedInfo;
 
 public class VXRLSpawnableInfo
 {

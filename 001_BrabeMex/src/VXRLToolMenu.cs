@@ -2,7 +2,8 @@ using System;
 using Autohand;
 using UnityEngine;
 using UnityEngine.UI;
-using static VXRLTools;
+using static SELSABEXTools;
+using VXRLToolSpawned = SELSABEXToolSpawned;
 
 /// <summary>
 /// On-device tool UI. The same menu GameObject serves two modes — a compact watch view

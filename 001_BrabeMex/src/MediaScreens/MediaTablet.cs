@@ -15,7 +15,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex.MediaScreens;
 using BrabeMex.Startup;
-using VXRLTools;
+using static SELSABEXTools;
 using MediaScreens;
 
 namespace MediaScreens
