@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using VXRL.BrabeMex;
 using BrabeMex.Utils;
 
 namespace Pelvotia
@@ -162,21 +161,25 @@ namespace Pelvotia
         protected abstract void RegisterOperations();
 
         // Op builder
-        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver input = null, ISender output = null)
+        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver input = null, ISender outs = null)
         {
             // The single-socket overloads wrap their argument in a one-element array, which may
             // hold null; Operation skips null entries.
-            AddOperation(translationKey, key, operation, formatIndex, new []{input}, new []{output});
+            AddOperation(translationKey, key, operation, formatIndex, new []{input}, new []{outs});
         }
-        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver[] inputs = null, ISender output = null)
+        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver[] inputs = null, ISender outs = null)
         {
-            AddOperation(translationKey, key, operation, formatIndex, inputs, new []{output});
+            AddOperation(translationKey, key, operation, formatIndex, inputs, new []{outs});
         }
-        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver input = null, ISender[] outputs = null)
+        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver input = null, ISender[] outs = null)
         {
-            AddOperation(translationKey, key, operation, formatIndex, new []{input}, outputs);
+            AddOperation(translationKey, key, operation, formatIndex, new []{input}, outs);
         }
-        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver[] inputs = null, ISender[] outputs = null)
+        protected void AddOperation<TResult>(string translationKey, string key, Func<TResult> operation, int formatIndex, IReceiver input, ISender outs) =>
+            AddOperation(translationKey, key, (Delegate)operation, formatIndex, input, outs);
+        protected void AddOperation<T, TResult>(string translationKey, string key, Func<T, TResult> operation, int formatIndex, IReceiver input, ISender outs) =>
+            AddOperation(translationKey, key, (Delegate)operation, formatIndex, input, outs);
+        protected void AddOperation(string translationKey, string key, Delegate operation = null, int formatIndex = -1, IReceiver[] inputs = null, ISender[] outs = null)
         {
             NodeFormat format = null;
             if (formatPalette is {Length: > 0} && formatIndex >= 0 && formatIndex < formatPalette.Length)
@@ -184,7 +187,7 @@ namespace Pelvotia
             
             // The index is the count before adding, so OpIndex matches the dropdown order; adding
             // a duplicate key fails at the dictionary.
-            _operations.Add(key, new Operation(_operations.Count, translationKey, key, format, operation, inputs, outputs));
+            _operations.Add(key, new Operation(_operations.Count, translationKey, key, format, operation, inputs, outs));
         }
 
         protected void DoOperation()
@@ -389,11 +392,11 @@ namespace Pelvotia
                     }
                 };
                 menu.elements[0].onDropdownChanged.onChange.AddListener(SetOperation);
-                foreach (var op in _operations)
+                foreach (var entry in _operations)
                 {
                     var optionData = new TMP_Dropdown.OptionData();
                     menu.elements[0].dropdownOptions.Add(optionData);
-                    BindDropdownOption(op.Value, optionData);
+                    BindDropdownOption(entry.Value, optionData);
                 }
             }
 

@@ -1,7 +1,6 @@
 using CreatorSpace;
 using TMPro;
 using UnityEngine;
-using VXRL.BrabeMex;
 using BrabeMex.Utils;
 
 namespace Pelvotia
@@ -74,9 +73,9 @@ namespace Pelvotia
                 SetNodeValue(value);
                 SetLocalText(value.ToString());
             }
-            else if (BrabeMex.Utils.Conversions.CanConvert(newValue.GetType(), typeof(T)))
+            else if (Conversions.CanConvert(newValue.GetType(), typeof(T)))
             {
-                T converted = (T)BrabeMex.Utils.Conversions.Convert(newValue, typeof(T));
+                T converted = (T)Conversions.Convert(newValue, typeof(T));
                 SetNodeValue(converted);
                 SetLocalText(converted.ToString());
             }

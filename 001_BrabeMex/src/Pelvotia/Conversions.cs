@@ -71,7 +71,7 @@ namespace Pelvotia
             };
         }
 
-        public static object Convert(object toConvert, Type desiredType)
+        public static object Convert(this object toConvert, Type desiredType)
         {
             Type toConvertType = toConvert?.GetType();
             // Subtypes pass through unchanged. Null input falls to the table lookup with a null

@@ -52,11 +52,11 @@ namespace Pelvotia
         {
             // The three modes share outputs and have no operation function; OnTriggerChange
             // interprets ModeKey instead.
-            AddOperation("pelvotia_op_player_trigger_any", "any", null, -1, null,
+            AddOperation("pelvotia_op_player_trigger_any", "any", null, -1, (IReceiver)null,
                 new ISender[] { onTriggerEnter, onTriggerExit, playerCount });
-            AddOperation("pelvotia_op_player_trigger_host", "host", null, -1, null,
+            AddOperation("pelvotia_op_player_trigger_host", "host", null, -1, (IReceiver)null,
                 new ISender[] { onTriggerEnter, onTriggerExit, playerCount });
-            AddOperation("pelvotia_op_player_trigger_owner", "owner", null, -1, null,
+            AddOperation("pelvotia_op_player_trigger_owner", "owner", null, -1, (IReceiver)null,
                 new ISender[] { onTriggerEnter, onTriggerExit, playerCount });
         }
         

@@ -185,7 +185,7 @@ namespace Pelvotia
                 return;
 
             // An unwired filter lets everything through.
-            if ((filter ? filter.GetWireCount() : 0) == 0)
+            if ((filter ? ((ISocket)filter).GetWireCount() : 0) == 0)
             {
                 _filterMode = FilterEvalMode.AllowAll;
                 return;

@@ -157,7 +157,7 @@ namespace Pelvotia
                 {
                     if (WireCache.TryGetAtIndex(i, out var line))
                     {
-                        var wire = line.Value;
+                        var wire = line.Value.Value;
                         if (wire.Sender == null || wire.Receiver == null) continue;
                         var (start, end) = GetWirePoints(wire.Sender, wire.Receiver);
                         _points[0] = start;

@@ -291,7 +291,7 @@ namespace BrabeMex.Scratchpad
                 for (var i = 0; i < count; i++)
                 {
                     var strokePageId = i < strokePageIds.Length ? strokePageIds[i] : string.Empty;
-                    sheet.ReceiveStroke(strokeIds[i], strokePayloads[i], strokePageId, bufferDraft: true);
+                    sheet.ReceiveStroke(strokeIds[i], strokePayloads[i], strokePageId, createIfMissing: true);
                 }
 
                 sheet.RefreshDrawingParents();

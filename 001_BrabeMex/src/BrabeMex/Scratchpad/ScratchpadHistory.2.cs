@@ -641,8 +641,7 @@ namespace BrabeMex.Scratchpad
         private static bool IsCanvasCompanionKey(ScratchpadDataKey key)
         {
             return key == ScratchpadDataKey.Position
-                   || key == ScratchpadDataKey.Width
-                   || key == ScratchpadDataKey.Height;
+                   || key == ScratchpadDataKey.Size;
         }
 
         private bool TryAmendImageSize(string id, in ScratchpadChange before, in ScratchpadChange after)

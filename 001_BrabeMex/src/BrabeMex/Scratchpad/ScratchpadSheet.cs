@@ -4,7 +4,6 @@ using Unity.XR.CoreUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using BrabeMex.VXRGlobal;
 
 namespace BrabeMex.Scratchpad
 {
