@@ -28,6 +28,7 @@ namespace ProgramServer
         public static readonly List<Route> Table = new List<Route>
         {
             RoutesPortico.Post, RoutesPortico.Get,
+            RoutesCreator.CreateFile, RoutesCreator.Layout,
         };
 
         public static Response Dispatch(Request request)

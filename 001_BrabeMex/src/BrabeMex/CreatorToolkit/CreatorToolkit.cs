@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Photon.Pun;
 using Photon.Realtime;
+using TelegramSystem;
 using UnityEngine;
 
 namespace BrabeMex.CreatorToolkit
