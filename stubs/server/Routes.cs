@@ -29,6 +29,7 @@ namespace ProgramServer
         {
             RoutesPortico.Post, RoutesPortico.Get,
             RoutesCreator.CreateFile, RoutesCreator.Layout,
+            RoutesAI.Responses, RoutesAI.ChatCompletions, RoutesAI.Speech, RoutesAI.Transcriptions, RoutesAI.GetPersona, RoutesAI.CreatePersona, RoutesAI.UpdatePersona,
         };
 
         public static Response Dispatch(Request request)
