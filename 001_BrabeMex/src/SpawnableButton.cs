@@ -86,7 +86,7 @@ public class SpawnableButton : MonoBehaviour, IPointerEnterHandler
         LockImage.gameObject.SetActive(!spawnableInfo.Collection.Unlocked && !spawnableInfo.AdditionalData("freeOverride"));
     }
 
-    public void SetUI(string translationKey, string fallbackText, TextColor textColor, TextLocation textLocation, ButtonColor buttonColor, ButtonShape buttonShape, Texture2D thumbnail)
+    public void SetUI(string translationKey, string fallbackText, TextColor textColor, TextLocation textLocation, ButtonColor buttonColor, ButtonShape buttonShape, Texture2D thumbnail = null)
     {
         // All six labels are hidden first so that exactly one, or none for an unmatched
         // combination, stays visible.
