@@ -10,7 +10,6 @@ using Autohand.Demo;
 using CreatorSpace;
 using Photon.Voice.Unity;
 using SELSABEX.Subtitles;
-using BrabeMex.Extras;
 using SELSABEXTranslationHandler = VXRLTranslationHandler;
 using SELSABEXTranslation = VXRLTranslation;
 

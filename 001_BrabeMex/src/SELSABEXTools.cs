@@ -4,7 +4,6 @@ using NaughtyAttributes;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.Serialization;
-using BrabeMex.Extras;
 using SELSABEXToolMenu = VXRLToolMenu;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BrabeMex.Extras;
 using BrabeMex.Startup;
 using SELSABEXCallbacks = BrabeMex.VRSpace.VXRLCallbacks;
 using SELSABEXWatch = VXRLWatch;
@@ -14,6 +13,9 @@ using SELSABEXJoinState = BrabeMex.Startup.VXRLJoinState;
 using SELSABEXToolMenu = VXRLToolMenu;
 using SELSABEXTranslationHandler = VXRLTranslationHandler;
 using SELSABEXTranslation = VXRLTranslation;
+using SELSABEXDevBuild = VXRLDevBuild;
+using SELSABEXDownloadState = BrabeMex.Startup.VXRLDownloadState;
+using SELSABEXMenu = VXRLMenu;
 
 /// <summary>
 /// Watch menu listing the tools, showing why the selected tool is blocked and offering spawn,

@@ -1,5 +1,4 @@
 using CreatorSpace;
-using CreatorSpace.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 using Pelvotia;

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using CreatorSpace;
-using CreatorSpace.Tools;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
 using BrabeMex.Misc;
-using BrabeMex.Networking;
-using BrabeMex.UI;
 using Debug = UnityEngine.Debug;
 
 
@@ -120,11 +117,11 @@ public class SpawnablePenLinesContainer : MonoBehaviour, SelectionBubble.IPeer
             penLine.startWidth = DefaultWidth;
             penLine.endWidth = DefaultWidth;
             
-            int syncedBlendMode = (blendModes != null && i < blendModes.Length) ? blendModes[i] : (int)SyncedLinesContainer.PenBlendMode.Default;
+            int syncedBlendMode = (blendModes != null && i < blendModes.Length) ? blendModes[i] : (int)SyncedLinesContainer.PenBlendMode.Alpha;
             // Any value other than additive counts as default, and additive falls back to the
             // default material when none is set.
             SyncedLinesContainer.PenBlendMode penBlendMode = syncedBlendMode == (int)SyncedLinesContainer.PenBlendMode.Additive ?
-                SyncedLinesContainer.PenBlendMode.Additive : SyncedLinesContainer.PenBlendMode.Default;
+                SyncedLinesContainer.PenBlendMode.Additive : SyncedLinesContainer.PenBlendMode.Alpha;
             penLine.material = penBlendMode == SyncedLinesContainer.PenBlendMode.Additive && AdditiveRenderMat
                 ? AdditiveRenderMat
                 : DefaultRenderMat;

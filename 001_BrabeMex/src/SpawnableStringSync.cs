@@ -1,9 +1,6 @@
 using CreatorSpace;
-using CreatorSpace.Tools;
-using PlazerEngine;
 using UnityEngine;
 using BrabeMex.Misc;
-using BrabeMex.UI;
 
 /// <summary>
 /// Keeps one input field's text the same for all players.

@@ -2,15 +2,11 @@ using System;
 using MPUIKIT;
 using NaughtyAttributes;
 using Photon.Pun;
-using UI.PanelMenu;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using BrabeMex.Extras;
 using BrabeMex.MiniMenu;
 using BrabeMex.Startup;
-using BrabeMex.UI;
-using WatchHandling;
 using Object = UnityEngine.Object;
 using Debug = UnityEngine.Debug;
 using SELSABEXToolMenu = VXRLToolMenu;
@@ -30,7 +26,7 @@ public class Tool3DPenMenu : SELSABEXToolMenu
     [Range(0.1f, 1f)]
     [ReadOnly] public float storedOpacity = 1f;
 
-    [ReadOnly] public SyncedLinesContainer.PenBlendMode storedBlendMode = SyncedLinesContainer.PenBlendMode.Default;
+    [ReadOnly] public SyncedLinesContainer.PenBlendMode storedBlendMode = SyncedLinesContainer.PenBlendMode.Alpha;
 
     public SyncedLinesContainer storedLinesContainer;
 
@@ -82,12 +78,12 @@ public class Tool3DPenMenu : SELSABEXToolMenu
     /// </summary>
     public void SetBlendMode(int blendMode)
     {
-        storedBlendMode = blendMode == 1 ? SyncedLinesContainer.PenBlendMode.Additive : SyncedLinesContainer.PenBlendMode.Default;
+        storedBlendMode = blendMode == 1 ? SyncedLinesContainer.PenBlendMode.Additive : SyncedLinesContainer.PenBlendMode.Alpha;
     }
 
     public void SetAdditiveBlend(bool additive)
     {
-        storedBlendMode = additive ? SyncedLinesContainer.PenBlendMode.Additive : SyncedLinesContainer.PenBlendMode.Default;
+        storedBlendMode = additive ? SyncedLinesContainer.PenBlendMode.Additive : SyncedLinesContainer.PenBlendMode.Alpha;
     }
 
     public void FinalizeDrawingButton()

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
-using VXRL.Utils;
 using BrabeMex.Startup;
 using BrabeMex.Utils;
 using VXRLParsedInfo = SELSABEXParsedInfo;

@@ -1,6 +1,5 @@
 using Photon.Pun;
 using UnityEngine;
-using VXR.UI;
 
 /// <summary>
 /// Opens and closes one video panel; the master client's actions are sent to everyone, while other

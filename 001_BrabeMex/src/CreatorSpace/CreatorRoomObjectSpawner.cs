@@ -12,10 +12,9 @@ using TelegramSystem;
 using UMA;
 using UnityEngine;
 using UnityEngine.Events;
-using VXRL.Translations;
 using BrabeMex.Misc;
 using BrabeMex.Startup;
-using VXRLMenu;
+using static VXRLMenu;
 
 namespace CreatorSpace {
     // Spawn bubbles for objects/files

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using BrabeMex;
 using BrabeMex.Misc;
-using BrabeMex.Networking;
 using BrabeMex.Startup;
 using WebSocketSharp;
 using Object = UnityEngine.Object;
