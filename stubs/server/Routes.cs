@@ -28,6 +28,7 @@ namespace ProgramServer
         public static readonly List<Route> Table = new List<Route>
         {
             RoutesPortico.Post, RoutesPortico.Get,
+            RoutesCreator.CreateFile, RoutesCreator.Layout,
             RoutesAI.Responses, RoutesAI.ChatCompletions, RoutesAI.Speech, RoutesAI.Transcriptions, RoutesAI.GetPersona, RoutesAI.CreatePersona, RoutesAI.UpdatePersona,
         };
 
