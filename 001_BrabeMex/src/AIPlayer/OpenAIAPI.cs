@@ -126,7 +126,7 @@ namespace AIPlayer
 
             try
             {
-                object result = await RestUtility.DispatchRequest("POST", url, null, null, formData, responseType:RestUtility.ResponseType.transcription);
+                object result = await RestUtility.DispatchRequest("POST", url, null, null, formData, response_type:RestUtility.ResponseType.transcription);
                 if (result == null)
                 {
                     Debug.LogError("Received null response from Speech-to-Text API");

@@ -37,6 +37,15 @@ namespace AIPlayer
         /// </summary>
         public static string baseURL = "https://api.learnlab.example/api/v1/";
 
+        public enum HttpMethod
+        {
+            GET,
+            POST,
+            PUT,
+            PATCH,
+            DELETE
+        }
+
         // Response Types
         public enum ResponseType
         {
@@ -308,7 +317,16 @@ namespace AIPlayer
         /// throws ServerHtmlErrorException for HTML bodies and Exception for any other failure.
         /// allowUnauthorizedRetry is not read in this method.
         /// </summary>
-        public static async Task<object> DispatchRequest(string method, string url, byte[] payload = null, Dictionary<string, string> custom_headers = null, List<IMultipartFormSection> form = null, bool return_audio = false, bool return_texture = false, bool beta = true, ResponseType? response_type = null, string response_parent_id = null, string image_label = null, bool removeHeaders = false, bool allowUnauthorizedRetry = true, bool use_nexus_token = false, int? response_parent_pos = null)
+        public static Task<object> DispatchRequest(HttpMethod method, string url, byte[] payload = null)
+        {
+            return DispatchRequest(method.ToString(), url, payload);
+        }
+
+        /// <summary>
+        /// skipParsingResponse returns a successful response's body as text, without reading it as
+        /// JSON.
+        /// </summary>
+        public static async Task<object> DispatchRequest(string method, string url, byte[] payload = null, Dictionary<string, string> custom_headers = null, List<IMultipartFormSection> form = null, bool return_audio = false, bool return_texture = false, bool beta = true, ResponseType? response_type = null, string response_parent_id = null, string image_label = null, bool removeHeaders = false, bool allowUnauthorizedRetry = true, bool use_nexus_token = false, int? response_parent_pos = null, bool skipParsingResponse = false)
         {
             Stopwatch sw = new Stopwatch();
             sw.Start();
@@ -463,6 +481,10 @@ namespace AIPlayer
                         if (return_texture == true)
                         {
                             return DownloadHandlerTexture.GetContent(request);
+                        }
+                        if (skipParsingResponse)
+                        {
+                            return request.downloadHandler.text;
                         }
                         try
                         {
