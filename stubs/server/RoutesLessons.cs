@@ -1,6 +1,6 @@
 // The AI lessons platform's routes (001's AIPlayer, NewAI and valvivel/web/ai code): the query token (ai/start-query), the usage
 // check (ai/usage) and the token check in front of the proxy routes; lessons and their resources, the keymaps file, lesson ratings,
-// saved session files (files/create, files/ai-experiences/KEY.json); the streamed ElevenLabs speech; the assistants threads and runs.
+// saved session files (files/create, files/ai-experiences/KEY.json); ElevenLabs and xAI speech; the assistants threads and runs.
 // Kept in the data folder: lessons/ID.json, lessons/ID/resources/RID.EXT, ai/Versioning/v1_keymaps.json, ai-experiences/KEY.json,
 // and ai/usage.json ({"queries": N, "token_uses": M}: how many query tokens an account gets, how many proxy calls a token is good
 // for; either left out is unlimited).
@@ -34,6 +34,9 @@ namespace ProgramServer
         // In front of every proxy route: a known query token with uses left, or 401; then the next route that takes the request.
         public static readonly Route QueryTokenCheck = new Route("POST", "(/.*)?/proxy/.*", CheckQueryToken);
         public static readonly Route ElevenLabsStream = new Route("POST", "(/.*)?/elevenlabs/text-to-speech/([^/]+)/stream", (req, m) => AnswerPcmSpeech(req));
+        public static readonly Route ElevenLabsTimestamps = new Route("POST", "(/.*)?/elevenlabs/text-to-speech/([^/]+)/with-timestamps", (req, m) => AnswerJsonSpeech(req, "audio_base64"));
+        public static readonly Route XaiSpeech = new Route("POST", "(/.*)?/xai/tts", (req, m) => AnswerJsonSpeech(req, "audio"));
+        public static readonly Route ElevenLabsProxy = new Route("POST", "(/.*)?/elevenlabs-proxy/text-to-speech/([^/]+)", (req, m) => Response.Bytes(Wav(Pcm((string)Body(req)["text"] ?? "", 24000), 24000), "audio/wav"));
         public static readonly Route Lesson = new Route("GET", "/api/v\\d+/lessons/([^/]+)", (req, m) => ReadLesson(req, m.Groups[1].Value));
         public static readonly Route LessonResource = new Route("GET", "/api/v\\d+/lessons/([^/]+)/resources/([^/]+)", (req, m) => FindResource(req, m.Groups[1].Value, m.Groups[2].Value));
         public static readonly Route Rate = new Route("POST", "/api/v\\d+/lessons/([^/]+)/rate", (req, m) => KeepRating(req, m.Groups[1].Value));
@@ -113,12 +116,9 @@ namespace ProgramServer
             return Response.NotFound();
         }
 
-        // Raw 16-bit mono PCM at the rate output_format names (pcm_24000 by default): a quiet tone, 60 ms for each character of the text.
-        private static Response AnswerPcmSpeech(Request req)
+        // Speech is a quiet tone, 60 ms for each character of the text, as raw 16-bit mono PCM.
+        private static byte[] Pcm(string text, int rate)
         {
-            string text = (string)Body(req)["text"] ?? "";
-            Match format = Regex.Match(req.Query?["output_format"] ?? "", "^pcm_(\\d+)$");
-            int rate = format.Success ? int.Parse(format.Groups[1].Value) : 24000;
             int frames = Math.Max(rate / 10, (int)(text.Length * 0.06 * rate));
             byte[] pcm = new byte[frames * 2];
             for (int i = 0; i < frames; i++)
@@ -127,7 +127,41 @@ namespace ProgramServer
                 pcm[2 * i] = (byte)sample;
                 pcm[2 * i + 1] = (byte)(sample >> 8);
             }
-            return Response.Bytes(pcm, "audio/pcm");
+            return pcm;
+        }
+
+        private static byte[] Wav(byte[] pcm, int rate)
+        {
+            byte[] wav = new byte[44 + pcm.Length];
+            Encoding.ASCII.GetBytes("RIFF").CopyTo(wav, 0);
+            BitConverter.GetBytes(36 + pcm.Length).CopyTo(wav, 4);
+            Encoding.ASCII.GetBytes("WAVEfmt ").CopyTo(wav, 8);
+            BitConverter.GetBytes(16).CopyTo(wav, 16);
+            BitConverter.GetBytes((short)1).CopyTo(wav, 20);
+            BitConverter.GetBytes((short)1).CopyTo(wav, 22);
+            BitConverter.GetBytes(rate).CopyTo(wav, 24);
+            BitConverter.GetBytes(rate * 2).CopyTo(wav, 28);
+            BitConverter.GetBytes((short)2).CopyTo(wav, 32);
+            BitConverter.GetBytes((short)16).CopyTo(wav, 34);
+            Encoding.ASCII.GetBytes("data").CopyTo(wav, 36);
+            BitConverter.GetBytes(pcm.Length).CopyTo(wav, 40);
+            pcm.CopyTo(wav, 44);
+            return wav;
+        }
+
+        // The PCM at the rate output_format names (pcm_24000 by default).
+        private static Response AnswerPcmSpeech(Request req)
+        {
+            Match format = Regex.Match(req.Query?["output_format"] ?? "", "^pcm_(\\d+)$");
+            int rate = format.Success ? int.Parse(format.Groups[1].Value) : 24000;
+            return Response.Bytes(Pcm((string)Body(req)["text"] ?? "", rate), "audio/pcm");
+        }
+
+        // The speech as a WAV file in base64, under the field the service names.
+        private static Response AnswerJsonSpeech(Request req, string field)
+        {
+            byte[] wav = Wav(Pcm((string)Body(req)["text"] ?? "", 24000), 24000);
+            return Response.Json(new JsonObject { [field] = Convert.ToBase64String(wav) }.ToJsonString());
         }
 
         private static JsonObject Body(Request req)

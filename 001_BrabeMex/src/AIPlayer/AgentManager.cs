@@ -274,7 +274,7 @@ namespace AIPlayer
                 text,
                 agent.voice,
                 agent.voiceInstructions,
-                () => agent.GetAudioSource(),
+                agent.GetAudioSource(),
                 () =>
                 {
                     // Callback when audio actually starts playing
@@ -332,7 +332,7 @@ namespace AIPlayer
             }
 
             // Get continuation text
-            string response = await agent.GetResponse(continuation: true);
+            string response = await agent.GetResponse();
 
             // The speaking agent is passed as exclude, but AddMessage as written still adds the
             // message to every agent, including this one.
@@ -575,7 +575,7 @@ Based on this context, determine the index of the next agent who should respond.
                     text,
                     agent.voice,
                     agent.voiceInstructions,
-                    () => agent.GetAudioSource(),
+                    agent.GetAudioSource(),
                     () =>
                     {
                         playbackStarted = true;

@@ -497,7 +497,7 @@ namespace AIPlayer
             ringVolumeIndicator.OnRecordingStop();
             if (microphoneManager.IsRecording)
             {
-                microphoneManager.StopRecording(sendRecording: false);
+                microphoneManager.StopRecording(processData: false);
             }
                 
             SetForceSendMicrophoneDataButtonActive(false);
@@ -511,7 +511,7 @@ namespace AIPlayer
             ringVolumeIndicator.OnRecordingStart();
             // Recording starts right away only if the agent is idle and the mic is idle; otherwise
             // ActivateInputInteractions starts it once input is re-enabled.
-            if (!AgentManager.Instance.IsBusy && microphoneManager.CurrentState == AudioBootstrap.RecordingState.Idle)
+            if (!AgentManager.Instance.IsBusy && microphoneManager.CurrentState == MicrophoneManagerBasic.RecordingState.Idle)
             {
                 microphoneManager.StartRecording();
             }
@@ -544,7 +544,7 @@ namespace AIPlayer
             enterButton.interactable = false;
             // Stops recording with sendRecording set, which leads to OnRecordingReady with the
             // transcription.
-            microphoneManager.StopRecording(sendRecording: true);
+            microphoneManager.StopRecording(processData: true);
         }
 
         private void OnSpeechStart()

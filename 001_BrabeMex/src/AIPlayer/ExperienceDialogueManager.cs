@@ -432,7 +432,7 @@ namespace AIPlayer
                 }
             };
 
-            StreamingPlayback playback = SpeechHandler.Instance.StartStream(
+            SpeechSessionHandle playback = SpeechHandler.Instance.StartStream(
                 speechRequest,
                 audioSource,
                 streamOptions,

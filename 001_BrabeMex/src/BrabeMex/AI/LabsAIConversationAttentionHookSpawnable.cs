@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using CreatorSpace;
-using CreatorSpace.SelectionBubble;
+using static CreatorSpace.SelectionBubble;
 using BRATAREL;
 
 namespace BrabeMex.AI

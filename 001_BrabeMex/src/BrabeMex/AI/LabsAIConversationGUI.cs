@@ -96,8 +96,8 @@ namespace BrabeMex.AI {
 
             TextMeshProUGUI newLine = Instantiate(transcriptLinePrefabToUse, transcriptPane.transform);
             string lineText = !string.IsNullOrEmpty(transcriptMessage) ? transcriptMessage : "New Line";
-            VXRLTranslationRtl.ApplyToTmpForDetectedScript(newLine, lineText, newLine.alignment, overrideLang: true,
-                TranscriptBody(lineText));
+            VXRLTranslationRtl.ApplyToTmpForDetectedScript(newLine, lineText, newLine.alignment,
+                scriptSample: TranscriptBody(lineText));
 
             lineCount++;
             

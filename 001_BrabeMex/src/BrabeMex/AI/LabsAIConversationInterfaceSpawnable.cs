@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CreatorSpace;
-using CreatorSpace.SelectionBubble;
+using static CreatorSpace.SelectionBubble;
 using Photon.Pun;
 using Photon.Realtime;
 

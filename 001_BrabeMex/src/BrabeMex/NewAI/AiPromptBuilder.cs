@@ -154,7 +154,7 @@ namespace BrabeMex.NewAI
         {
             string student = string.IsNullOrWhiteSpace(studentName) ? "the student" : studentName.Trim();
             // Falls back to English when no language is selected.
-            string language = SELSABEXTranslationHandler.SelectedLanguage;
+            string language = VXRLTranslationHandler.SelectedLanguage;
             if (string.IsNullOrWhiteSpace(language))
                 language = "English";
 

@@ -41,8 +41,7 @@ namespace BrabeMex.NewAI
                 label,
                 line,
                 label.alignment,
-                applyFont: true,
-                scriptSource: body);
+                scriptSample: body);
         }
     }
 }

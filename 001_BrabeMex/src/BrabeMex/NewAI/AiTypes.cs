@@ -70,7 +70,12 @@ namespace BrabeMex.NewAI
     public enum AiListeningMode
     {
         Trigger,
-        Click
+        Click,
+        // The names the conversation, listener and session files give Trigger, the hearing-zone
+        // (voice-activated) mode.
+        None = Trigger,
+        OpenMic = Trigger,
+        UnlockMic = Trigger
     }
 
     /// <summary>

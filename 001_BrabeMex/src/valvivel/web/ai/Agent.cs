@@ -481,7 +481,7 @@ namespace valvivel.web.ai {
             if (!agent_manager.paused) {
                 // The shared input is cleared in group mode, when no responders are queued, or
                 // when a hand is raised.
-                if (agent_manager.response_type==AgentManager.ResponseType.Group || agent_manager.responder_queue.Count == 0 || agent_manager.hand_raised) {
+                if (agent_manager.response_type==AgentManager.ResponseType.continuous || agent_manager.responder_queue.Count == 0 || agent_manager.hand_raised) {
                     agent_interface.ClearInput();
                 }
                 

@@ -415,7 +415,7 @@ namespace valvivel.web.ai
             }
 
             // The experience is fetched here only when no deserializer instance exists.
-            if (!AbstractAgentExperienceDeserializer<ExperienceData>.Instance)
+            if (!AbstractAgentExperienceDeserializer<AIExperienceJsonParsing.ExperienceData>.Instance)
             {
                 FetchExperience(experience_id);
             }
