@@ -228,13 +228,13 @@ Write 4–7 natural paragraphs (no headings/bullets/lists):
         try
         {
             rubricAnalysisRequestJson = AnalysisRequestBuilder.CreateAnalysisRequestJson(
-                teachername: teacherProperties.GetTeacherName ?? "",
+                teacherName: teacherProperties.GetTeacherName ?? "",
                 subject: $"{teacherProperties.Subject}",
                 grade: $"{teacherProperties.GradeLevel}",
-                classSession: teacherProperties.GetLectureLengthInMinutes,
-                eyeGazePercent: teacherProperties.GetEyeGazePercentTimeInFloat(),
-                entries: transcriptJSONManager.transcriptJSONEntries,
-                extraContext: constraints,
+                lessonDurationMinutes: teacherProperties.GetLectureLengthInMinutes,
+                eyeContactPercent: teacherProperties.GetEyeGazePercentTimeInFloat(),
+                transcript: transcriptJSONManager.transcriptJSONEntries,
+                assumptions: constraints,
                 instructions: instructions
             );
             if (rubricAnalysisRequestJson == null)

@@ -274,7 +274,7 @@ namespace AIPlayer
                 text,
                 agent.voice,
                 agent.voiceInstructions,
-                agent.GetAudioSource(),
+                agent.GetAudioSource,
                 () =>
                 {
                     // Callback when audio actually starts playing
@@ -575,7 +575,7 @@ Based on this context, determine the index of the next agent who should respond.
                     text,
                     agent.voice,
                     agent.voiceInstructions,
-                    agent.GetAudioSource(),
+                    agent.GetAudioSource,
                     () =>
                     {
                         playbackStarted = true;

@@ -12,6 +12,7 @@ using BRATAREL;
 using RTLTMPro;
 
 using DorsaVel;
+using BrabeMex.AI;
 
 namespace AIPlayer
 {
@@ -125,7 +126,7 @@ namespace AIPlayer
             {
                 inQuestionMode = true;
 
-                BRATAREL.AIConversationParticipant player = DorsaVel.PlayerConversationParticipantManagerBase.GetPlayerParticipant(PhotonNetwork.LocalPlayer);
+                BRATAREL.AIConversationParticipant player = PlayerConversationParticipantManagerBase.GetPlayerParticipant(PhotonNetwork.LocalPlayer);
 
                 BRATAREL.AIConversationManager.Instance.SetActiveSpeaker(player);
 
