@@ -30,7 +30,7 @@ public class LightweightTTSInstructor : MonoBehaviour
     /// </summary>
     private async Task StreamAndPlayAudio(string text, System.Action<string, AudioClip> onChunkAboutToPlay = null) {
         var chunks = BRATAREL.StreamingPlaybackManager.ChunkText(text);
-        string ttsInstructions = GetTTSInstructions(BRATAREL.AIConversationManager.TTSContext.FirstChunk) ?? "";
+        string ttsInstructions = GetTTSInstructions(BRATAREL.AIConversationManager.TTSContext.Start) ?? "";
         // Throws on an empty chunk list, since chunks[0] is read before the loop.
         var nextAudioTask = BRATAREL.OpenAIAPI.TextToSpeech(chunks[0], "alloy", ttsInstructions, "gpt-4o-mini-tts", null);
 
@@ -43,7 +43,7 @@ public class LightweightTTSInstructor : MonoBehaviour
                 if (!string.IsNullOrEmpty(nextChunk)) {
                     // The last chunk gets closing instructions; the chunks between first and last
                     // get continuation ones.
-                    var context = (i + 1 == chunks.Count - 1) ? BRATAREL.AIConversationManager.TTSContext.FinalChunk : BRATAREL.AIConversationManager.TTSContext.MiddleChunk;
+                    var context = (i + 1 == chunks.Count - 1) ? BRATAREL.AIConversationManager.TTSContext.End : BRATAREL.AIConversationManager.TTSContext.Middle;
                     string chunkInstructions = GetTTSInstructions(context) ?? "";
                     nextAudioTask = BRATAREL.OpenAIAPI.TextToSpeech(nextChunk, "alloy", chunkInstructions, "gpt-4o-mini-tts", null);
                 }
@@ -123,13 +123,13 @@ public class LightweightTTSInstructor : MonoBehaviour
 
     internal static string GetTTSInstructions(BRATAREL.AIConversationManager.TTSContext context) {
         switch (context) {
-            case AIConversationManager.TTSContext.FirstChunk:
+            case AIConversationManager.TTSContext.Start:
                 // Instructions for the first chunk of the response.
                 return "This is the beginning of a spoken response. Start with an engaging and introductory tone.";
-            case AIConversationManager.TTSContext.MiddleChunk:
+            case AIConversationManager.TTSContext.Middle:
                 // Instructions for chunks in the middle of the response.
                 return "This is a continuation of a spoken response. Maintain a consistent, conversational tone. Don't add pauses at the beginning or end of the response.";
-            case AIConversationManager.TTSContext.FinalChunk:
+            case AIConversationManager.TTSContext.End:
                 // Instructions for the final chunk of the response.
                 return "This is the final part of a spoken response. End with a concluding and natural-sounding tone.";
             default:

@@ -42,7 +42,7 @@ namespace BrabeMex.AI
 
         public override void OnDevRoomLoaded()
         {
-            OnModuleJoinedAndEntered();
+            OnModuleJoinedAndEntered(null);
         }
 
         public override void OnEnable()

@@ -75,7 +75,7 @@ namespace BrabeMex.AI
 
             // A non-idle state means agents are busy; the clip is dropped and the state is forced
             // back to idle.
-            if (currConversation.CurrentState != AIConversationManager.ConversationState.IDLE)
+            if (currConversation.CurrentState != AIConversationManager.ConversationState.Idle)
             {
                 Debug.LogWarning("Refusing transcription while agents are processing. Discarding clip.");
                 currConversation.SetStateToIdle();
