@@ -9,6 +9,7 @@ namespace Autohand
         public static AutoHandPlayer Instance => instance != null ? instance : instance = FindObjectOfType<AutoHandPlayer>();
 
         public Transform trackingContainer;
+        public Camera headCamera;
         public Hand handLeft, handRight;
 
         public float maxMoveSpeed = 1.5f;

@@ -1,12 +1,13 @@
 // Stands in for the OpenAI Unity package's OpenAIApi (namespace OpenAI): each call sends its request as JSON to the
 // OpenAI REST routes through UnityWebRequest (so a stand-in server can answer) and reads the JSON answer. Without a
-// key given to the constructor no Authorization header is sent. Text to speech (an AudioClip) is not here. Built into
+// key given to the constructor no Authorization header is sent; text to speech answers with an AudioClip. Built into
 // Program with 001's OpenAI files (IResponse, MessageContent), which it uses.
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
+using UnityEngine;
 using UnityEngine.Networking;
 
 namespace OpenAI
@@ -64,6 +65,18 @@ namespace OpenAI
 
         public Task<RunResponse> CreateRunRetrieval(string threadId, string runId) =>
             Send<RunResponse>("GET", $"/threads/{threadId}/runs/{runId}");
+
+        public async Task<AudioClip> CreateSpeech(CreateSpeechRequest request)
+        {
+            using var www = new UnityWebRequest(BasePath + "/audio/speech", "POST");
+            www.downloadHandler = new DownloadHandlerAudioClip(BasePath + "/audio/speech", AudioType.MPEG);
+            www.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(request, Json)));
+            www.SetRequestHeader("Content-Type", "application/json");
+            if (!string.IsNullOrEmpty(apiKey)) www.SetRequestHeader("Authorization", "Bearer " + apiKey);
+            if (!string.IsNullOrEmpty(organization)) www.SetRequestHeader("OpenAI-Organization", organization);
+            await www.SendWebRequest();
+            return www.result == UnityWebRequest.Result.Success ? DownloadHandlerAudioClip.GetContent(www) : null;
+        }
 
         public Task<RunResponse> SubmitToolOutputs(SubmitToolOutputsRequest request, string threadId, string runId) =>
             Send<RunResponse>("POST", $"/threads/{threadId}/runs/{runId}/submit_tool_outputs", request);

@@ -1,5 +1,5 @@
 // Stands in for Recognissimo's speech recognizer (Recognissimo.Components: SpeechRecognizer, its results, the
-// microphone source and the language model provider; Recognissimo: SpeechProcessorException). No speech engine or
+// microphone and audio clip sources and the language model provider; Recognissimo: SpeechProcessorException). No speech engine or
 // model is here: processing starts and stops and reports no words.
 using System;
 using System.Collections.Generic;
@@ -64,6 +64,13 @@ namespace Recognissimo.Components
     {
         public int DefaultMaxRecordingTime = 1;
         public float CurrentVolumeLevel => 0f;
+        // The recording; nothing is captured here, so it stays unset.
+        public AudioClip _clip;
+    }
+
+    public class AudioClipSpeechSource : MonoBehaviour
+    {
+        public AudioClip clip;
     }
 
     [Serializable]

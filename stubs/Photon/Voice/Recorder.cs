@@ -18,6 +18,7 @@ namespace Photon.Voice.Unity
         public bool TransmitEnabled { get; set; }
         public bool RecordingEnabled { get; set; }
         public InputSourceType SourceType { get; set; }
+        public AudioClip AudioClip { get; set; }
         public bool LoopAudioClip { get; set; }
         public object UserData { get; set; }
         public Func<IAudioDesc> InputFactory { get; set; }
