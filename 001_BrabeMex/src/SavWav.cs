@@ -3,48 +3,62 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Saves an AudioClip as a 16-bit PCM WAV file. A relative name is put under
-/// Application.persistentDataPath, and ".wav" is added when the name lacks it.
+/// Saves an AudioClip as a 16-bit PCM WAV file. A name without a folder is saved under the
+/// persistent data folder, and ".wav" is added when the name lacks it.
 /// </summary>
 public static class SavWav
 {
-    public static bool Save(string filename, AudioClip clip, bool trim)
+    private const int HeaderSize = 44;
+
+    /// <summary>
+    /// With stream the samples are written to the file as they are converted; otherwise the whole
+    /// file is built in memory and written at once. Returns false when there is no clip.
+    /// </summary>
+    public static bool Save(string filename, AudioClip clip, bool stream)
     {
-        if (!filename.ToLowerInvariant().EndsWith(".wav")) { filename += ".wav"; }
-        string path = Path.Combine(Application.persistentDataPath, filename);
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-
-        var samples = new float[clip.samples * clip.channels];
-        clip.GetData(samples, 0);
-
-        int start = 0, end = samples.Length;
-        if (trim)
+        if (clip == null || string.IsNullOrEmpty(filename))
         {
-            // Drops the silent frames at both ends.
-            while (start < end && Mathf.Abs(samples[start]) < 0.001f) { start++; }
-            while (end > start && Mathf.Abs(samples[end - 1]) < 0.001f) { end--; }
-            start -= start % clip.channels;
-            end += (clip.channels - end % clip.channels) % clip.channels;
+            return false;
+        }
+        if (!filename.EndsWith(".wav", StringComparison.OrdinalIgnoreCase))
+        {
+            filename += ".wav";
+        }
+        string path = Path.IsPathRooted(filename) ? filename : Path.Combine(Application.persistentDataPath, filename);
+        string folder = Path.GetDirectoryName(path);
+        if (!string.IsNullOrEmpty(folder))
+        {
+            Directory.CreateDirectory(folder);
         }
 
-        using (var writer = new BinaryWriter(File.Create(path)))
+        float[] samples = new float[clip.samples * clip.channels];
+        clip.GetData(samples, 0);
+
+        using (Stream target = stream ? (Stream)new FileStream(path, FileMode.Create) : new MemoryStream())
         {
-            int dataBytes = (end - start) * 2;
-            writer.Write(new[] { 'R', 'I', 'F', 'F' });
-            writer.Write(36 + dataBytes);
-            writer.Write(new[] { 'W', 'A', 'V', 'E', 'f', 'm', 't', ' ' });
-            writer.Write(16);
-            writer.Write((short)1);
-            writer.Write((short)clip.channels);
-            writer.Write(clip.frequency);
-            writer.Write(clip.frequency * clip.channels * 2);
-            writer.Write((short)(clip.channels * 2));
-            writer.Write((short)16);
-            writer.Write(new[] { 'd', 'a', 't', 'a' });
-            writer.Write(dataBytes);
-            for (int i = start; i < end; i++)
+            using (BinaryWriter writer = new BinaryWriter(target, System.Text.Encoding.ASCII, true))
             {
-                writer.Write((short)(Mathf.Clamp(samples[i], -1f, 1f) * short.MaxValue));
+                int dataSize = samples.Length * 2;
+                writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(HeaderSize - 8 + dataSize);
+                writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)clip.channels);
+                writer.Write(clip.frequency);
+                writer.Write(clip.frequency * clip.channels * 2);
+                writer.Write((short)(clip.channels * 2));
+                writer.Write((short)16);
+                writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                writer.Write(dataSize);
+                foreach (float sample in samples)
+                {
+                    writer.Write((short)(Mathf.Clamp(sample, -1f, 1f) * short.MaxValue));
+                }
+            }
+            if (!stream)
+            {
+                File.WriteAllBytes(path, ((MemoryStream)target).ToArray());
             }
         }
         return true;
