@@ -1,51 +1,58 @@
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 /// <summary>
-/// Gives an object a context menu: opening it makes a <see cref="BrabeMexContextMenu"/> from the menu
-/// prefab, beside this object (or following it, at <see cref="offset"/>), built from
-/// <see cref="elements"/>; closing it destroys the menu.
+/// Gives an object a context menu: clicking it opens a BrabeMexContextMenu built from these
+/// elements beside the object, and clicking again closes it. While the provider is disabled it
+/// does not open.
 /// </summary>
-public class BrabeMexContextMenuProvider : MonoBehaviour
+public class BrabeMexContextMenuProvider : MonoBehaviour, IPointerClickHandler
 {
     [SerializeField] private BrabeMexContextMenu menuPrefab;
 
     public string title;
     public string translationKey;
-    public Texture2D icon;
+    public Texture icon;
+    /// <summary>Keeps the menu beside the object, on the viewer's side, as either moves.</summary>
     public bool follow;
     public Vector3 offset;
     public BrabeMexContextMenuElement[] elements = new BrabeMexContextMenuElement[0];
-
     public UnityEvent onOpen = new UnityEvent();
 
-    private BrabeMexContextMenu menu;
+    private BrabeMexContextMenu _menu;
 
-    /// <summary>The open menu, or null.</summary>
+    /// <summary>
+    /// The menu of this provider, built (closed) from the current elements if it does not exist.
+    /// </summary>
     public BrabeMexContextMenu GetMenu()
     {
-        return menu;
+        if (_menu) return _menu;
+        _menu = Instantiate(menuPrefab, transform.position + transform.rotation * offset, transform.rotation);
+        _menu.gameObject.SetActive(false);
+        _menu.Init(this);
+        return _menu;
+    }
+
+    public void OpenMenu()
+    {
+        GetMenu().gameObject.SetActive(true);
+        onOpen.Invoke();
     }
 
     /// <summary>
-    /// Opens the menu; listeners of <see cref="onOpen"/> run first, so they can still set the elements.
-    /// Does nothing while it is open or this provider is disabled.
+    /// Closes the menu; the next opening builds it again from the elements as they are then.
     /// </summary>
-    public void OpenMenu()
-    {
-        if (menu || !enabled || !menuPrefab)
-            return;
-        onOpen.Invoke();
-        menu = Instantiate(menuPrefab, transform.position + transform.rotation * offset, transform.rotation);
-        menu.Init(this);
-    }
-
     public void ForceCloseMenu()
     {
-        if (!menu)
-            return;
-        Destroy(menu.gameObject);
-        menu = null;
+        if (_menu) Destroy(_menu.gameObject);
+        _menu = null;
+    }
+
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        if (_menu && _menu.gameObject.activeSelf) ForceCloseMenu();
+        else OpenMenu();
     }
 
     private void OnDisable()

@@ -1,5 +1,5 @@
 // The labs API routes of 001's start path (NorveVikLinks.NexusApiUrl + /auth, /account, /inventory, /subjects, /remote-settings,
-// /files, /kvstore, /assignments, /lesson-plans, /layouts, /groups, /assets, /metrics, /debug), answered from what is sent and
+// /files (but /files/create), /kvstore, /assignments, /lesson-plans, /groups, /assets, /metrics, /debug), answered from what is sent and
 // from the data folder's labs/ folder. Sign-in accepts the account it is given (any email and password); an account has no
 // purchases (unpaid) unless a test's own call grants one; a test may also ask an account for a two-factor code or end its
 // sessions. The blob files (brabemex/..., media/...) are the data folder's static files.
@@ -18,7 +18,7 @@ namespace ProgramServer
     public static class RoutesStart
     {
         const string Api = "(?:/api/v1)?/";
-        const string Paths = "(auth|account|inventory|subjects|remote-settings|files|kvstore|assignments|lesson-plans|layouts|groups|assets|lessons|metrics|debug)(/.*)?";
+        const string Paths = "(auth|account|inventory|subjects|remote-settings|files(?!/create)|kvstore|assignments|lesson-plans|groups|assets|lessons|metrics|debug)(/.*)?";
 
         public static readonly Route Get = new Route("GET", Api + Paths, (req, m) => Answer(req, m));
         public static readonly Route Post = new Route("POST", Api + Paths, (req, m) => Answer(req, m));
@@ -88,7 +88,6 @@ namespace ProgramServer
                     case "files": return Files(req, rest);
                     case "assignments": return Assignments(req, rest);
                     case "lesson-plans": return Signed(req) == null ? Refused() : DataJson(req, "labs/lesson-plans/" + Safe(rest) + ".json", null);
-                    case "layouts": return Signed(req) == null ? Refused() : DataJson(req, "labs/layouts/" + Safe(rest) + ".json", null);
                     case "groups": return Signed(req) == null ? Refused() : DataJson(req, "labs/groups/" + Safe(rest) + ".json", null);
                     case "assets": return Signed(req) == null ? Refused() : DataJson(req, "labs/assets/" + Safe(rest) + ".json", null);
                     case "lessons": return Signed(req) == null ? Refused() : DataJson(req, "labs/lessons/" + Safe(rest.Replace("/info", "")) + ".json", null);
