@@ -242,13 +242,13 @@ public class AssignmentItemPageItem : MonoBehaviour, IPointerEnterHandler {
             case NexusAssignmentManager.NexusAssignment.LessonPlanItem.AssetCategory.Video when CanAccessVideo && VideoManagerVTT.Instance:
                 if (AssignmentItem.assetInfo.type == "video_360")
                 {
-                    button.onClick.AddListener(() => VideoManagerVTT.Instance.PlayVideo(AssignmentItem.assetInfo.reference));
+                    button.onClick.AddListener(() => VideoManagerVTT.Instance.PlayVideo(AssignmentItem.assetInfo.reference, false, 0, false));
                 }
                 else if (AssignmentItem.assetInfo.type == "video_2d")
                 {
-                    // A 2D video uses the extra arguments true and 2; a 360 video uses the
-                    // defaults.
-                    button.onClick.AddListener(() => VideoManagerVTT.Instance.PlayVideo(AssignmentItem.assetInfo.reference, true, 2));
+                    // A 2D video is played as 2D in browser 2; a 360 video as not 2D in
+                    // browser 0. Neither is cached.
+                    button.onClick.AddListener(() => VideoManagerVTT.Instance.PlayVideo(AssignmentItem.assetInfo.reference, true, 2, false));
                 }
                 break;
 

@@ -88,7 +88,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
                 }
 
                 else
-                    blendSpeak.SetSpeaking(false);
+                    blendSpeak.SetSpeaking(false, 0f);
             }
 
             yield return null;

@@ -96,7 +96,7 @@ public class VXRLMenuAssignmentHandler : VXRLCallbacks
         {
             // Hidden assignments get no page, and are subtracted below so the button stays hidden
             // when only hidden ones exist.
-            if (assignment.Resource == NexusAssignmentManager.NexusAssignment.AssetType.Hidden)
+            if (assignment.Resource == NexusAssignmentManager.NexusAssignment.ResourceType.None)
             {
                 skippedAssignments++;
                 continue;
