@@ -17,3 +17,8 @@ namespace BrabeMex.UI { }
 namespace VXR.Auth.User { }
 namespace VXRL.AssetStorage { }
 namespace VXRL.Utils { }
+namespace BrabeMex.MediaScreens { }
+namespace Estrada.Localization.Runtime.Extension { }
+namespace UI.Core { }
+namespace VXRL.Shared.TextControllers { }
+namespace BrabeMex.Categories { }

@@ -613,9 +613,9 @@ public class NetworkPlayer : MonoBehaviourPunCallbacks, IPunObservable, IPunInst
 
     public void LazyRegister()
     {
-        Telegram.Register("apply_customizations", photonView, ApplyCustomizations);
-        Telegram.Register("set_prefab", photonView, SetPrefab);
-        Telegram.Register("change_height", photonView, NetworkChangeHeightRPC);
+        Telegram.Register("apply_customizations", photonView, new System.Action<string>(ApplyCustomizations));
+        Telegram.Register("set_prefab", photonView, new System.Action<string>(SetPrefab));
+        Telegram.Register("change_height", photonView, new System.Action<float>(NetworkChangeHeightRPC));
     }
 
     public void PlayerBuilt()
@@ -935,7 +935,7 @@ public class NetworkPlayer : MonoBehaviourPunCallbacks, IPunObservable, IPunInst
 
     private void ReloadCachedHeight(UMA.UMAData data)
     {
-        networkAvatarController.avatarCustomizeController.DefaultBlinkSpeakScriptInCCA();
+        networkAvatarController.avatarCustomizeController.EnsureBlinkAndSpeakIndiciesAreCorrect();
 
         networkAvatarController.umaAvatar.CharacterUpdated.RemoveListener(ReloadCachedHeight);
         StartCoroutine(DelayHeightScale(cachedHeight));

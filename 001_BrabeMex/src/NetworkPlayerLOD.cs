@@ -99,7 +99,7 @@ public class NetworkPlayerLOD : MonoBehaviour
         ConfigureReferences(avatarController.umaAvatar, avatarController.umaAvatar.umaData);
     }
     
-    public void ConfigureReferences(DynamicCharacterAvatar avatar, UMAData data)
+    public void ConfigureReferences(DynamicCharacterAvatar avatar, UMA.UMAData data)
     {
         _avatar = avatar;
         _umaData = data;

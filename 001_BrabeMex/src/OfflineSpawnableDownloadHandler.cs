@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex.Misc;
 using BrabeMex.Startup;
+using CreatorSpace;
 
 /// <summary>
 /// Keeps content items saved for offline use as one binary file per bundle version hash in

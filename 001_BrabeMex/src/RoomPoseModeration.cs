@@ -5,17 +5,16 @@ using Photon.Realtime;
 using UnityEngine;
 
 /// <summary>
-/// The host's hold on players' poses. A frozen player (player property "IsMovementFrozen") has their
-/// own pose stream ignored by everyone; the pose others show for them is the one the host forced
-/// (player properties "ForcedPose": position and rotation as seven floats, "ForcedPoseSeq": bumped
-/// each time a pose is forced, so each is applied once). The host forces a pose by teleporting a
-/// player, or by latching where a frozen player stood when frozen.
+/// The host's hold on players' poses, kept in each player's custom properties
+/// (<see cref="RoomAndPlayerProperty"/>): a frozen player ("IsMovementFrozen") has their own pose stream
+/// ignored by everyone, and so has a teleported one until "IgnorePoseStreamUntil" (room time) has
+/// passed; meanwhile others show them at the pose the host forced ("ForcedPosePos", "ForcedPoseRot"),
+/// whose "ForcedPoseSeq" goes up with each forced pose so that each is applied once.
 /// </summary>
 public static class RoomPoseModeration
 {
-    const string FrozenKey = "IsMovementFrozen";
-    const string PoseKey = "ForcedPose";
-    const string SeqKey = "ForcedPoseSeq";
+    /// <summary>How long a teleported player's own stream is ignored, for the teleport to reach them.</summary>
+    const double TeleportHoldSeconds = 2.0;
 
     /// <summary>Raised when a player's freeze or forced pose changes.</summary>
     public static event Action PoseAuthorityChanged;
@@ -32,28 +31,33 @@ public static class RoomPoseModeration
 
     public static bool IsMovementFrozen(Player player)
     {
-        return player != null && player.CustomProperties.TryGetValue(FrozenKey, out object value) && value is bool frozen && frozen;
+        return player != null && player.CustomProperties.TryGetValue(RoomAndPlayerProperty.IsMovementFrozen, out object value) && value is bool frozen && frozen;
     }
 
-    /// <summary>A frozen player's own pose stream is not followed.</summary>
+    /// <summary>A frozen player's own pose stream is not followed, nor a teleported one's for a moment.</summary>
     public static bool ShouldIgnorePoseStream(Player player)
     {
-        return IsMovementFrozen(player);
+        if (IsMovementFrozen(player))
+            return true;
+        return player != null && player.CustomProperties.TryGetValue(RoomAndPlayerProperty.IgnorePoseStreamUntil, out object until)
+            && until is double time && PhotonNetwork.Time < time;
     }
 
     public static int GetForcedPoseSeq(Player player)
     {
-        return player != null && player.CustomProperties.TryGetValue(SeqKey, out object value) && value is int seq ? seq : 0;
+        return player != null && player.CustomProperties.TryGetValue(RoomAndPlayerProperty.ForcedPoseSeq, out object value) && value is int seq ? seq : 0;
     }
 
     public static bool TryGetForcedPose(Player player, out Vector3 position, out Quaternion rotation)
     {
         position = default;
         rotation = Quaternion.identity;
-        if (player == null || !player.CustomProperties.TryGetValue(PoseKey, out object value) || !(value is float[] pose) || pose.Length != 7)
+        if (player == null
+            || !player.CustomProperties.TryGetValue(RoomAndPlayerProperty.ForcedPosePos, out object pos) || !(pos is Vector3 p)
+            || !player.CustomProperties.TryGetValue(RoomAndPlayerProperty.ForcedPoseRot, out object rot) || !(rot is Quaternion r))
             return false;
-        position = new Vector3(pose[0], pose[1], pose[2]);
-        rotation = new Quaternion(pose[3], pose[4], pose[5], pose[6]);
+        position = p;
+        rotation = r;
         return true;
     }
 
@@ -71,20 +75,21 @@ public static class RoomPoseModeration
             return false;
         SetForcedPose(player, networkPlayer.root.position, networkPlayer.root.rotation);
         if (log)
-            Debug.Log($"Latched the frozen pose of {player.NickName} at {networkPlayer.root.position}");
+            Debug.Log($"[RoomPoseModeration] Latched the frozen pose of {player.NickName} at {networkPlayer.root.position}");
         return true;
     }
 
     /// <summary>
-    /// Moves a player: a frozen player is held at the new pose, and with <paramref name="sendTeleport"/>
-    /// the player's own client is told to move there.
+    /// Moves a player: others hold them at the new pose (while frozen, or until the teleport reaches
+    /// them), and with <paramref name="sendTeleport"/> the player's own client is told to move there.
     /// </summary>
     public static void TeleportPlayer(Player player, Vector3 position, Quaternion rotation, bool sendTeleport)
     {
-        if (player == null)
+        if (player == null || !PhotonPlayerDataHolder.IsLocalHostOrCoHost())
             return;
-        if (IsMovementFrozen(player))
-            SetForcedPose(player, position, rotation);
+        SetForcedPose(player, position, rotation);
+        if (!IsMovementFrozen(player))
+            PhotonPlayerDataHolder.SetPlayerData(player, RoomAndPlayerProperty.IgnorePoseStreamUntil, PhotonNetwork.Time + TeleportHoldSeconds);
         if (sendTeleport)
             LocalPlayerManager.NetworkPlayerRef.TelegramDispatch.SendTeleportRpc(player, position, rotation);
     }
@@ -105,11 +110,10 @@ public static class RoomPoseModeration
 
     static void SetForcedPose(Player player, Vector3 position, Quaternion rotation)
     {
-        player.SetCustomProperties(new Hashtable
-        {
-            { PoseKey, new[] { position.x, position.y, position.z, rotation.x, rotation.y, rotation.z, rotation.w } },
-            { SeqKey, GetForcedPoseSeq(player) + 1 }
-        });
+        int seq = GetForcedPoseSeq(player) + 1;
+        PhotonPlayerDataHolder.SetPlayerData(player, RoomAndPlayerProperty.ForcedPosePos, position);
+        PhotonPlayerDataHolder.SetPlayerData(player, RoomAndPlayerProperty.ForcedPoseRot, rotation);
+        PhotonPlayerDataHolder.SetPlayerData(player, RoomAndPlayerProperty.ForcedPoseSeq, seq);
     }
 
     internal static void RaisePoseAuthorityChanged()
@@ -125,7 +129,8 @@ public class RoomPoseModerationCallbacks : MonoBehaviourPunCallbacks
 {
     public override void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps)
     {
-        if (changedProps.ContainsKey("IsMovementFrozen") || changedProps.ContainsKey("ForcedPose") || changedProps.ContainsKey("ForcedPoseSeq"))
+        if (changedProps.ContainsKey(RoomAndPlayerProperty.IsMovementFrozen) || changedProps.ContainsKey(RoomAndPlayerProperty.ForcedPoseSeq)
+            || changedProps.ContainsKey(RoomAndPlayerProperty.IgnorePoseStreamUntil))
             RoomPoseModeration.RaisePoseAuthorityChanged();
     }
 

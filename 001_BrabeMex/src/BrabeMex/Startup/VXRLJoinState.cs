@@ -34,6 +34,11 @@ namespace BrabeMex.Startup
             public const string InDevRoom = "InDevRoom";
         }
 
+        // The states that callers compare with by these names.
+        public const string InPhotonRoom = States.InPhotonRoom;
+        public const string PreInDevRoom = States.PreInDevRoom;
+        public const string InDevRoom = States.InDevRoom;
+
         public static VXRLJoinState Instance { get; private set; }
 
         /// <summary>Set for a room that stays on this machine (offline mode); the lobby clears it.</summary>
