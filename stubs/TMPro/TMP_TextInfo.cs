@@ -1,4 +1,5 @@
-// Stands in for TextMeshPro's TMPro.TMP_TextInfo and TMP_CharacterInfo: one entry per character, no glyph geometry.
+// Stands in for TextMeshPro's TMPro.TMP_TextInfo, TMP_CharacterInfo and TMP_MeshInfo: one entry per character, no glyph geometry
+// (so no mesh pages).
 using UnityEngine;
 
 namespace TMPro
@@ -7,6 +8,7 @@ namespace TMPro
     {
         public int characterCount;
         public TMP_CharacterInfo[] characterInfo;
+        public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[0];
 
         internal TMP_TextInfo(string text)
         {
@@ -22,5 +24,12 @@ namespace TMPro
         public char character;
         public bool isVisible;
         public Vector3 bottomLeft, topLeft, topRight, bottomRight;
+    }
+
+    public struct TMP_MeshInfo
+    {
+        public Mesh mesh;
+        public int vertexCount;
+        public Material material;
     }
 }
