@@ -10,7 +10,8 @@ using Autohand.Demo;
 using CreatorSpace;
 using Photon.Voice.Unity;
 using SELSABEX.Subtitles;
-using BrabeMex.Extras;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
+using SELSABEXTranslation = VXRLTranslation;
 
 /// <summary>
 /// Base for the networked photo cameras; only the owner renders the preview and handles input.
