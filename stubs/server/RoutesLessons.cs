@@ -41,9 +41,10 @@ namespace ProgramServer
         public static readonly Route LessonResource = new Route("GET", "/api/v\\d+/lessons/([^/]+)/resources/([^/]+)", (req, m) => FindResource(req, m.Groups[1].Value, m.Groups[2].Value));
         public static readonly Route Rate = new Route("POST", "/api/v\\d+/lessons/([^/]+)/rate", (req, m) => KeepRating(req, m.Groups[1].Value));
         public static readonly Route Keymaps = new Route("GET", "(/.*)?/v1_keymaps\\.json", (req, m) => ReadKeymaps(req));
-        public static readonly Route CreateFile = new Route("POST", "(/.*)?/files/create", (req, m) => SaveFile(req));
-        public static readonly Route GetFile = new Route("GET", "(/.*)?/files/([^/]+)/([^/]+)", (req, m) => RedirectToFile(req, m.Groups[2].Value, m.Groups[3].Value));
-        public static readonly Route DeleteFile = new Route("DELETE", "(/.*)?/files/([^/]+)/([^/]+)", (req, m) => RemoveFile(req, m.Groups[2].Value, m.Groups[3].Value));
+        // Under the API's base path; a bare /files/create is the creator routes'.
+        public static readonly Route CreateFile = new Route("POST", "(/.+)/files/create", (req, m) => SaveFile(req));
+        public static readonly Route GetFile = new Route("GET", "(/.+)/files/([^/]+)/([^/]+)", (req, m) => RedirectToFile(req, m.Groups[2].Value, m.Groups[3].Value));
+        public static readonly Route DeleteFile = new Route("DELETE", "(/.+)/files/([^/]+)/([^/]+)", (req, m) => RemoveFile(req, m.Groups[2].Value, m.Groups[3].Value));
         public static readonly Route CreateThread = new Route("POST", "(/.*)?/threads", (req, m) => NewThread(req));
         public static readonly Route AddMessage = new Route("POST", "(/.*)?/threads/([^/]+)/messages", (req, m) => AddThreadMessage(req, m.Groups[2].Value));
         public static readonly Route ListMessages = new Route("GET", "(/.*)?/threads/([^/]+)/messages", (req, m) => ListThreadMessages(req, m.Groups[2].Value));
@@ -211,22 +212,31 @@ namespace ProgramServer
             return Response.Json(new JsonObject { ["environment_mappings"] = new JsonObject(), ["avatar_mappings"] = new JsonObject() }.ToJsonString());
         }
 
-        // files/create: the "data" part kept as PATH/NAME.EXT (the extension of the part's file name).
+        private static bool HasBearer(Request req)
+        {
+            string auth = req.Header("Authorization");
+            return auth != null && auth.StartsWith("Bearer ", StringComparison.Ordinal) && auth.Length > 7;
+        }
+
+        // files/create: the "data" part kept as PATH/NAME, and a NAME without an extension takes the one of the part's file name.
         private static Response SaveFile(Request req)
         {
+            if (!HasBearer(req)) return Message("Unauthorized", 401);
             Dictionary<string, (string FileName, byte[] Data)> parts = Multipart(req);
             if (!parts.TryGetValue("name", out var name) || !parts.TryGetValue("data", out var data)) return Message("name and data are required", 400);
-            string fileName = Encoding.UTF8.GetString(name.Data) + Path.GetExtension(data.FileName ?? "");
+            string fileName = Encoding.UTF8.GetString(name.Data);
+            if (!Path.HasExtension(fileName)) fileName += Path.GetExtension(data.FileName ?? "");
             string folder = parts.TryGetValue("path", out var path) ? Encoding.UTF8.GetString(path.Data) : "files";
             if (!SafeName(fileName) || !SafeName(folder)) return Message("Bad name", 400);
             Directory.CreateDirectory(Path.Combine(req.DataDir, folder));
             File.WriteAllBytes(Path.Combine(req.DataDir, folder, fileName), data.Data);
-            return Response.Json(new JsonObject { ["path"] = folder + "/" + fileName }.ToJsonString());
+            return Response.Json(new JsonObject { ["name"] = fileName, ["path"] = folder, ["size"] = data.Data.Length }.ToJsonString(), 201);
         }
 
         // A kept file is answered, as by the real service, with a redirect to its stored copy.
         private static Response RedirectToFile(Request req, string folder, string name)
         {
+            if (!HasBearer(req)) return Message("Unauthorized", 401);
             folder = Uri.UnescapeDataString(folder);
             name = Uri.UnescapeDataString(name);
             if (!SafeName(folder) || !SafeName(name) || !File.Exists(Path.Combine(req.DataDir, folder, name))) return Message("File not found", 404);
@@ -235,6 +245,7 @@ namespace ProgramServer
 
         private static Response RemoveFile(Request req, string folder, string name)
         {
+            if (!HasBearer(req)) return Message("Unauthorized", 401);
             folder = Uri.UnescapeDataString(folder);
             name = Uri.UnescapeDataString(name);
             string file = Path.Combine(req.DataDir, folder, name);
