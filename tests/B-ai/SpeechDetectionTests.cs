@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.B_ai
+{
+    // Speech detection on the microphone: speech starts with the first loud chunk, and ends after a second of quiet plus
+    // half a second kept for trailing sounds, handing on what was heard from the start of speech.
+    public class SpeechDetectionTests : EngineRun
+    {
+        // Writes a loud tone into the microphone's clip over [from, to) seconds, ahead of where the device writes.
+        static void Speak(MicrophoneAndroid microphone, float from, float to)
+        {
+            var clip = (AudioClip)typeof(MicrophoneAndroid).GetField("_micClip", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(microphone);
+            int start = (int)(from * clip.frequency), count = (int)((to - from) * clip.frequency);
+            var tone = new float[count];
+            for (int i = 0; i < count; i++) tone[i] = Mathf.Sin(i * 0.2f) * 0.3f;
+            clip.SetData(tone, start);
+        }
+
+        [Fact]
+        public void SpeechIsDetectedAndHandedOnAfterTheQuiet()
+        {
+            var go = new GameObject("Microphone");
+            var microphone = go.AddComponent<MicrophoneAndroid>();
+            var vad = go.AddComponent<VoiceActivityDetection>();
+            float startedAt = -1f, endedAt = -1f;
+            List<float> heard = null;
+            vad.OnSpeechStart.AddListener(() => startedAt = Time.time);
+            vad.OnSpeechEnd.AddListener(samples => { endedAt = Time.time; heard = samples; });
+
+            vad.StartVAD();
+            Assert.True(microphone.isRecording);
+            Assert.Equal(16000, vad.GetSampleRate());
+            Speak(microphone, 0.5f, 1.5f);
+
+            EngineLoop.Run(60);
+            Assert.True(startedAt >= 0.5f && startedAt < 0.6f);
+            Assert.True(vad.IsSpeaking());
+
+            Assert.True(EngineLoop.RunUntil(() => heard != null, 300));
+            // A second of quiet after the speech, then half a second more.
+            Assert.Equal(3.0f, endedAt, 1);
+            Assert.Equal(2.5f, heard.Count / 16000f, 1);
+            Assert.True(Mathf.Abs(heard[10]) > 0.01f || Mathf.Abs(heard[11]) > 0.01f);
+            Assert.False(vad.IsSpeaking());
+            Assert.False(microphone.isRecording);
+        }
+
+        [Fact]
+        public void QuietIsNotSpeech()
+        {
+            var go = new GameObject("Microphone");
+            var microphone = go.AddComponent<MicrophoneAndroid>();
+            var vad = go.AddComponent<VoiceActivityDetection>();
+            bool started = false;
+            vad.OnSpeechStart.AddListener(() => started = true);
+
+            vad.StartVAD();
+            EngineLoop.Run(180);
+            Assert.False(started);
+            Assert.Null(vad.GetBufferedAudioSnapshot());
+
+            vad.StopVAD();
+            Assert.False(microphone.isRecording);
+        }
+    }
+}
