@@ -424,7 +424,7 @@ namespace CreatorSpace
 
                         // Every section is written as a length-prefixed block so the reader can
                         // take exactly that many bytes for Photon deserialization.
-                        var typesSerialized = typeStrings.PhotonSerialize();
+                        var typesSerialized = PhotonSerialization.PhotonSerialize(typeStrings);
                         writer.Write(typesSerialized.Length);
                         writer.Write(typesSerialized);
 
@@ -432,7 +432,7 @@ namespace CreatorSpace
                         // reads one block per type.
                         foreach (var array in data.Data)
                         {
-                            var dataSerialized = array.PhotonSerialize();
+                            var dataSerialized = PhotonSerialization.PhotonSerialize(array);
                             writer.Write(dataSerialized.Length);
                             writer.Write(dataSerialized);
                             MyLog.Log($"Serialized array of length {array.Length} for spawnable {data.CombinedID}", LayoutManagerLogSettings.SERIALIZATION);
@@ -531,7 +531,7 @@ namespace CreatorSpace
                         {
                             // A corrupt type list is logged and treated as empty; the loop below
                             // then reads no data blocks for this object.
-                            initDataTypes = reader.ReadBytes(initDataTypesSize).PhotonDeserialize() as string[];
+                            initDataTypes = PhotonSerialization.PhotonDeserialize(reader.ReadBytes(initDataTypesSize)) as string[];
                         }
                         catch (Exception e)
                         {
@@ -562,7 +562,7 @@ namespace CreatorSpace
                         // order, before the next object is read.
                         var initDataList = deserializedDataTypes
                             .Select(type => new {type, arrayLength = ReadLength(reader)})
-                            .Select(a => new { a, array = reader.ReadBytes(a.arrayLength).PhotonDeserialize() as object[] })
+                            .Select(a => new { a, array = PhotonSerialization.PhotonDeserialize(reader.ReadBytes(a.arrayLength)) as object[] })
                             .Select(a => (a.a.type, a.array))
                             .ToArray();
                         MyLog.Log($"Deserialized spawnable {combinedId}", LayoutManagerLogSettings.DESERIALIZATION);
