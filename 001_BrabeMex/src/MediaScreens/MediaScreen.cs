@@ -13,12 +13,21 @@ namespace MediaScreens
         [SerializeField] private RawImage display;
         [SerializeField] private GameObject audioDisplay;
         [SerializeField] private AspectRatioFitter aspectRatioFitter;
+        [SerializeField] private float pdfQuality = 1f;
 
         public void SetVideo() => Show(MediaTabletPlayer.VideoPlayer ? MediaTabletPlayer.VideoPlayer.targetTexture : null);
 
         public void SetImage() => Show(MediaTabletPlayer.ImageCache);
 
-        public void SetPdf() => Show(MediaTabletPlayer.GetPdfTexture());
+        /// <summary>
+        /// Renders the current page (at pdfQuality times its size) unless the player has it
+        /// cached, and shows it.
+        /// </summary>
+        public void SetPdf()
+        {
+            MediaTabletPlayer.UpdatePdf(pdfQuality);
+            Show(MediaTabletPlayer.GetPdfTexture());
+        }
 
         public void SetGif() => Show(MediaTabletPlayer.GifPlayer ? MediaTabletPlayer.GifPlayer.targetTexture : null);
 
@@ -29,6 +38,11 @@ namespace MediaScreens
         }
 
         public void ClearMedia() => Show(null);
+
+        /// <summary>
+        /// Shows the PDF page the player turned to.
+        /// </summary>
+        public void ChangePdfPage() => SetPdf();
 
         /// <summary>
         /// Locked, the picture takes the cast media's ratio; unlocked, it fills the screen.
