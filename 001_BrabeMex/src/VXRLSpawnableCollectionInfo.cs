@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using BrabeMex.Startup;
 using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedCollectionInfo = SELSABEXParsedCollectionInfo;
 
 public class VXRLSpawnableCollectionInfo
 {

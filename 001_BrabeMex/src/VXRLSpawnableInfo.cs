@@ -4,9 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
+using VXRL.Utils;
 using BrabeMex.Startup;
 using BrabeMex.Utils;
 using VXRLParsedInfo = SELSABEXParsedInfo;
+using VXRLParsedSpawnableInfo = SELSABEXParsedSpawnableInfo;
 
 public class VXRLSpawnableInfo
 {
