@@ -59,7 +59,7 @@ public class ColorChangeNode : AbstractNode
             // renderer keeps its material's alpha.
             cachedHasAlphaOverride = useAlphaInput
                 && alpha != null
-                && alpha.GetWireCount() > 0;
+                && ((Pelvotia.ISocket)alpha).GetWireCount() > 0;
 
             if (cachedHasAlphaOverride)
             {

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using VXRL.Subtitles;
 using VXRLSubtitleManager = SELSABEX.Subtitles.SELSABEXSubtitleManager;
+using SubtitleTranslationMap = SELSABEX.Subtitles.SubtitleTranslationMap;
 using Photon.Pun;
 using Paroxe.PdfRenderer;
 using UnityEngine.Networking;
