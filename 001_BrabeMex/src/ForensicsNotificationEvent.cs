@@ -50,7 +50,7 @@ public class ForensicsNotificationEvent {
     
     public void InitializeNotificationText() {
         var notificationTypeString = "";
-        if (notificationType == NotificationType.Witness) {
+        if (notificationType == NotificationType.WitnessTestimony) {
             notificationTypeString = "Witnesses";
         } else if (notificationType == NotificationType.CaseInfo) {
             notificationTypeString = "Case Info";

@@ -244,11 +244,11 @@ public class ForensicsTablet : MonoBehaviourPunCallbacks, ILazyTelegram
 
         //Activate Entries by Notification Type if pages are available
         //Select appropriate Index from Entry
-        if (notificationEvent.notificationType == NotificationType.Witness)
+        if (notificationEvent.notificationType == NotificationType.WitnessTestimony)
         {
             if (witnessPageLogic)
             {
-                ActivateTabletEntryNetworked(NotificationType.Witness, notificationEvent.caseNotificationStruct.caseInfoNotificationType);
+                ActivateTabletEntryNetworked(NotificationType.WitnessTestimony, notificationEvent.caseNotificationStruct.caseInfoNotificationType);
             }
             else
             {
@@ -287,7 +287,7 @@ public class ForensicsTablet : MonoBehaviourPunCallbacks, ILazyTelegram
     {
         Debug.LogError("ACTIVATE ENTRY!");
 
-        if (notificationType == NotificationType.Witness)
+        if (notificationType == NotificationType.WitnessTestimony)
         {
             if (witnessPageLogic)
             {
@@ -393,10 +393,10 @@ public class ForensicsTablet : MonoBehaviourPunCallbacks, ILazyTelegram
             foreach (ForensicsNotificationEvent notifEventToFire in queuedNotifications)
             {
                 //Activate page for notification if it's available now
-                if (witnessPageLogic && notifEventToFire.notificationType == NotificationType.Witness)
+                if (witnessPageLogic && notifEventToFire.notificationType == NotificationType.WitnessTestimony)
                 {
                     Debug.LogError("FROM SPAWNED CONTENT PROPERTIES");
-                    ActivateTabletEntryNetworked(NotificationType.Witness, notifEventToFire.caseNotificationStruct.caseInfoNotificationType);
+                    ActivateTabletEntryNetworked(NotificationType.WitnessTestimony, notifEventToFire.caseNotificationStruct.caseInfoNotificationType);
                     removeList.Add(notifEventToFire);
                 }
                 else if (caseInfoPageLogic && notifEventToFire.notificationType == NotificationType.CaseInfo)
