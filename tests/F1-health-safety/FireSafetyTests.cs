@@ -1,0 +1,137 @@
+using Autohand;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.F1HealthSafety
+{
+    // The extinguisher tutorial: grab the extinguisher, pull its pin, squeeze, and sweep the spray
+    // over the fire until it goes out; how fast it goes out depends on extinguisher and fire class.
+    public class FireSafetyTests : HealthSafetyRun
+    {
+        FireExtinguisher extinguisher;
+        ExtinguisherParticles spray;
+        ExtinguisherPin pin;
+
+        void MakeExtinguisher(ExtinguisherType type)
+        {
+            var go = Inactive("Extinguisher");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<Grabbable>();
+            extinguisher = go.AddComponent<FireExtinguisher>();
+            extinguisher.ExtinguisherType = type;
+
+            var pinGo = Inactive("Pin", go.transform);
+            pinGo.AddComponent<BoxCollider>();
+            pinGo.AddComponent<Grabbable>();
+            pin = pinGo.AddComponent<ExtinguisherPin>();
+            Set(pin, "pinPullAudio", pinGo.AddComponent<AudioSource>());
+            Set(pin, "pinMaterial", new Material((Shader)null));
+            pinGo.SetActive(true);
+
+            var foamGo = Inactive("Foam", go.transform);
+            var particles = foamGo.AddComponent<ParticleSystem>();
+            var main = particles.main;
+            main.playOnAwake = false;
+            foamGo.SetActive(true);
+            spray = particles.gameObject.AddComponent<ExtinguisherParticles>();
+            Set(spray, "extinguisher", extinguisher);
+            Set(extinguisher, "pin", pin);
+            Set(extinguisher, "foamParticle", particles);
+            Set(extinguisher, "handleTop", Child<Transform>(go, "Handle"));
+            Set(extinguisher, "nozzleHead", Child<Transform>(go, "Nozzle"));
+            Set(extinguisher, "extinguisherAudio", go.AddComponent<AudioSource>());
+            go.SetActive(true);
+        }
+
+        static Fire MakeFire(FireType type)
+        {
+            var go = Inactive("Fire");
+            go.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+            var fire = go.AddComponent<Fire>();
+            Set(fire, "FireType", type);
+            Set(fire, "particleSystems", new[] { Child<ParticleSystem>(go, "Flames") });
+            Set(fire, "soundEffects", new[] { go.AddComponent<AudioSource>() });
+            var smoke = new GameObject("Smoke");
+            smoke.SetActive(false);
+            Set(fire, "extinguishSmokeParticleParent", smoke);
+            go.SetActive(true);
+            fire.StartFire();
+            return fire;
+        }
+
+        // Spray particles striking the fire, as the particle system reports its collisions.
+        int Hit(Fire fire, int particles)
+        {
+            for (int i = 0; i < particles; i++) spray.SendMessage("OnParticleCollision", fire.gameObject);
+            return particles;
+        }
+
+        [Fact]
+        public void ThePinMustBePulledBeforeTheSprayPutsOutTheFire()
+        {
+            MakeExtinguisher(ExtinguisherType.Foam);
+            var fire = MakeFire(FireType.ClassA);
+            ExtinguisherType? putOutWith = null;
+            fire.OnFireExtinguished += type => putOutWith = type;
+            EngineLoop.Run(2);
+
+            var right = MakeHand();
+            var left = MakeHand(left: true);
+            var foam = Get<ParticleSystem>(extinguisher, "foamParticle");
+            right.TryGrab(extinguisher.grabComponent);
+            right.Squeeze();
+            EngineLoop.Run(2);
+            Assert.False(foam.isPlaying);
+
+            right.Unsqueeze();
+            left.TryGrab(pin.GetComponent<Grabbable>());
+            Assert.True(pin.IsPinPulled);
+            right.Squeeze();
+            EngineLoop.Run(2);
+            Assert.True(foam.isPlaying);
+
+            // Foam is worth 1.7 a particle: 100 are needed, so the 59th puts it out.
+            Hit(fire, 58);
+            Assert.Null(putOutWith);
+            Assert.True(fire.transform.localScale.x > 0f && fire.transform.localScale.x < 1.2f);
+            Hit(fire, 1);
+            Assert.Equal(ExtinguisherType.Foam, putOutWith);
+            Assert.False(fire.GetComponent<BoxCollider>().enabled);
+            Assert.True(Get<GameObject>(fire, "extinguishSmokeParticleParent").activeSelf);
+
+            right.Unsqueeze();
+            Assert.False(foam.isPlaying);
+        }
+
+        [Fact]
+        public void WaterOnAClassBFireNeverPutsItOut()
+        {
+            MakeExtinguisher(ExtinguisherType.Water);
+            var fire = MakeFire(FireType.ClassB);
+            bool putOut = false;
+            fire.OnFireExtinguished += type => putOut = true;
+            EngineLoop.Run(2);
+
+            Hit(fire, 1000);
+
+            Assert.False(putOut);
+            Assert.Equal(1.2f, fire.transform.localScale.x, 4);
+        }
+
+        [Fact]
+        public void CarbonDioxideOnAClassAFireWorksAtFourFifths()
+        {
+            MakeExtinguisher(ExtinguisherType.C02);
+            var fire = MakeFire(FireType.ClassA);
+            bool putOut = false;
+            fire.OnFireExtinguished += type => putOut = true;
+            EngineLoop.Run(2);
+
+            // 1.2 a particle times 0.8: 105 particles are needed where 84 would do at full efficacy.
+            Hit(fire, 104);
+            Assert.False(putOut);
+            Hit(fire, 1);
+            Assert.True(putOut);
+        }
+    }
+}
