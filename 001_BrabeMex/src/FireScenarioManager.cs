@@ -188,7 +188,7 @@ public class FireScenarioManager : MonoBehaviour
     {
         Debug.LogError("EVACUATE");
 
-        SELSABEXPlayerColorFilter.FadePanelChange(Color.black, 1f, true);
+        VXRLPlayerColorFilter.FadePanelChange(Color.black, 1f, true);
         doorOpenAudioSource.Play();
         
         StartCoroutine(EndScenarioCoroutine(endScenarioEvacuateDelay));
@@ -200,7 +200,7 @@ public class FireScenarioManager : MonoBehaviour
     /// </summary>
     public void EvacuatePractice()
     {
-        SELSABEXPlayerColorFilter.FadePanelChange(Color.black, 1f, true);
+        VXRLPlayerColorFilter.FadePanelChange(Color.black, 1f, true);
         doorOpenAudioSource.Play();
 
         LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(tutorialStartTransform.position, true, tutorialStartTransform.rotation, resetVelocity: false);
