@@ -3,6 +3,7 @@ using Pelvotia;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VXRLToolSpawned = SELSABEXToolSpawned;
 
 /// <summary>
 /// Tool menu with one toggle per wiring-tool verbosity flag, forwarded to the connected WiringTool.
