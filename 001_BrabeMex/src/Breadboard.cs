@@ -100,9 +100,7 @@ public class Breadboard : MonoBehaviour
         }
          isComplete = true;                
          onComplete?.Invoke(); 
-         // LessonOne boards report to the lesson-two check, matching their place in
-         // lessonTwoBreadboards.
-         if(breadboardLesson == BreadboardLesson.LessonOne)
+         if(breadboardLesson == BreadboardLesson.LessonTwo)
          {
             RoboticsLessonManager.Instance.CheckLessonTwoComplete();
          }
@@ -129,7 +127,7 @@ public class Breadboard : MonoBehaviour
     /// </summary>
     public void ResetBreadboard()
     {
-        if(breadboardLesson == BreadboardLesson.LessonOne)
+        if(breadboardLesson == BreadboardLesson.LessonTwo)
             RoboticsLessonManager.Instance.lessonTwoBreadboards.Remove(this);
         else if(breadboardLesson == BreadboardLesson.LessonThree)
             RoboticsLessonManager.Instance.lessonThreeBreadboards.Remove(this);
@@ -146,7 +144,7 @@ public class Breadboard : MonoBehaviour
         // The Breadboard component is expected on the first child of the cloned root.
         Breadboard breadboard = newBreadBoardObj.transform.GetChild(0).GetComponent<Breadboard>();
         breadboard.puzzlePrefabCopy = newCopy;
-        if(breadboardLesson == BreadboardLesson.LessonOne)
+        if(breadboardLesson == BreadboardLesson.LessonTwo)
             RoboticsLessonManager.Instance.lessonTwoBreadboards.Add(breadboard);
         else if(breadboardLesson == BreadboardLesson.LessonThree)
             RoboticsLessonManager.Instance.lessonThreeBreadboards.Add(breadboard);

@@ -33,7 +33,7 @@ public class MicroController : MonoBehaviour
         foreach(Pin pin in pinArray)
         {
             pin.gameObject.SetActive(true);
-            if(pin.pinType == PinType.PWR)
+            if(pin.pinType == PinType.VCC)
             {
                 // Only the pin named exactly "5VPin" gets voltage without IO; renaming it in the
                 // scene changes this.

@@ -53,7 +53,7 @@ public class Pin : Connectable
     {
         connectedWireConnection = connection;
         connection.SetConnectedPin(this);
-        if(pinType == PinType.PWR)
+        if(pinType == PinType.VCC)
             connection.SetWireVoltage(voltage);
         else if(pinType == PinType.GND)
             connection.SetWireGrounding(isGround);
@@ -72,7 +72,7 @@ public class Pin : Connectable
     {
         connectedWireConnection = null;
         connection.SetConnectedPin(null);
-        if(pinType == PinType.PWR)
+        if(pinType == PinType.VCC)
             connection.SetWireVoltage(0f);
         else if(pinType == PinType.GND)
             connection.SetWireGrounding(false);
