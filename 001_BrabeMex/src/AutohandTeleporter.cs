@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Autohand;
 using UnityEngine;
+using SELSABEXPlayerColorFilter = VXRLPlayerColorFilter;
 
 /// <summary>
 /// Teleports the local Auto Hand player behind a fade: fade out, move, fade in, then one more frame

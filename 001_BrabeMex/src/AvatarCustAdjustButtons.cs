@@ -4,7 +4,6 @@ using TMPro;
 using System.Collections;
 using System.Collections.Generic;
 using UMA;
-using VXRLMenu.Other;
 
 public class AvatarCustAdjustButtons : VXRLCallbacks
 {

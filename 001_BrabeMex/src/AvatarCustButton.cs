@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using VXRLMenu.Other;
 
 [System.Serializable]
 public class AvatarCustButton : MonoBehaviour

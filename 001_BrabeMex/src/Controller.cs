@@ -4,6 +4,7 @@ using UnityEngine.InputSystem;
 using System;
 using UnityEngine.XR;
 using Omi.VXR;
+using InputDevice = UnityEngine.XR.InputDevice;
 
 public class Controller : TrackedDevice
 {

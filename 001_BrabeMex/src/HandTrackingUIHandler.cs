@@ -3,6 +3,7 @@ using Autohand;
 using UnityEngine;
 using UnityEngine.XR.Interaction.Toolkit.Interactors;
 using UnityEngine.XR.Interaction.Toolkit.Interactors.Visuals;
+using VXRLToolsMenuWatch = SELSABEXToolsMenuWatch;
 
 /// <summary>
 /// Runs early so proxies and input suppression are set up before XRI interactors process the frame.

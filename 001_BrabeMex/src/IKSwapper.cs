@@ -1,5 +1,6 @@
 using RootMotion.FinalIK;
 using UnityEngine;
+using SELSABEXSitTriggerBodyPlaceTarget = VXRLSitTriggerBodyPlaceTarget;
 
 /// <summary>
 /// Switches a VRIK avatar between full and half body solving, standing or sitting, by swapping the

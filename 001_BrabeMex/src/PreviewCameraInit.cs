@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex.Startup;
+using SELSABEXCallbacks = VXRLCallbacks;
 
 /// <summary>
 /// Renders the preview camera into a runtime texture shown in a UI image, and can save that image

@@ -7,6 +7,7 @@ using Autohand.Demo;
 using UnityEngine.InputSystem;
 using System.Collections.Generic;
 using NaughtyAttributes;
+using InputDevice = UnityEngine.XR.InputDevice;
 
 public class XRTeleporterLinkModified : MonoBehaviour
 {

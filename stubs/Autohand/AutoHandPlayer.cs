@@ -10,6 +10,8 @@ namespace Autohand
 
         public Transform trackingContainer;
         public Hand handLeft, handRight;
+        public Camera headCamera;
+        public Rigidbody body;
 
         public float maxMoveSpeed = 1.5f;
         public float moveAcceleration = 10f;
@@ -43,6 +45,7 @@ namespace Autohand
 
         protected virtual void Awake()
         {
+            if (body == null) body = GetComponent<Rigidbody>();
             if (instance == null) instance = this;
         }
 

@@ -8,6 +8,7 @@ namespace Autohand
     {
         public Hand primaryHand, secondaryHand;
         public LayerMask layers;
+        public float maxRange = 5f;
         public bool pointing { get; private set; }
 
         public void StartPointing() => pointing = true;

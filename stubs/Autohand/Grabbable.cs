@@ -36,10 +36,15 @@ namespace Autohand
         public Transform originalParent;
         public PlacePoint placePoint;
         public Hand lastHeldBy;
+        public Rigidbody body;
+        public List<Rigidbody> jointedBodies = new List<Rigidbody>();
+        float savedMass = 1f, savedDrag, savedAngularDrag = 0.05f;
+        bool savedKinematic, savedGravity = true;
 
         protected virtual void Awake()
         {
             if (rootGrabbable == null) rootGrabbable = this;
+            if (body == null) body = GetComponent<Rigidbody>();
             originalParent = transform.parent;
         }
 
@@ -127,6 +132,27 @@ namespace Autohand
         }
 
         public void SetPlacePoint(PlacePoint point) => placePoint = point;
+
+        public void RemoveJointedBody(Rigidbody jointed) => jointedBodies.Remove(jointed);
+
+        // Takes the rigidbody away (while the object sits inside another), keeping its settings for ActivateRigidbody.
+        public void DeactivateRigidbody()
+        {
+            if (body == null) return;
+            savedMass = body.mass; savedDrag = body.linearDamping; savedAngularDrag = body.angularDamping;
+            savedKinematic = body.isKinematic; savedGravity = body.useGravity;
+            Destroy(body);
+            body = null;
+        }
+
+        // Gives the object a rigidbody again, with the settings it had before DeactivateRigidbody.
+        public void ActivateRigidbody()
+        {
+            if (body != null) return;
+            body = gameObject.AddComponent<Rigidbody>();
+            body.mass = savedMass; body.linearDamping = savedDrag; body.angularDamping = savedAngularDrag;
+            body.isKinematic = savedKinematic; body.useGravity = savedGravity;
+        }
 
         public void UpdateGrabbableRigidbodySettings(float drag, float angularDrag, float mass)
         {

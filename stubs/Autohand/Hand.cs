@@ -29,6 +29,8 @@ namespace Autohand
         public LayerMask highlightLayers;
         public LayerMask ignoreGrabCheckLayers;
 
+        public Rigidbody body;
+
         public Grabbable holdingObj { get; private set; }
         public GrabbablePose currentHeldPose { get; private set; }
         public bool squeezing { get; private set; }
@@ -113,6 +115,11 @@ namespace Autohand
 
         // No controller here to vibrate.
         public void PlayHapticVibration(float duration = 0.025f, float amp = 0.5f) { }
+
+        protected virtual void Awake()
+        {
+            if (body == null) body = GetComponent<Rigidbody>();
+        }
 
         protected virtual void OnDisable() => Release();
     }

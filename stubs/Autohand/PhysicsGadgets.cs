@@ -13,6 +13,8 @@ namespace Autohand
         protected virtual void Start() { }
 
         public float GetValue() => value;
+
+        protected HingeJoint GetJoint() => GetComponent<HingeJoint>();
     }
 
     public partial class PhysicsGadgetLever : PhysicsGadgetHingeAngleReader
@@ -57,11 +59,16 @@ namespace Autohand
         public int stepCount;
         public StepEvent[] stepEvents = new StepEvent[0];
         protected Vector3 axisPos;
+        protected ConfigurableJoint joint;
         protected float value;
 
         public int CurrentStep => PhysicsGadgetLever.StepOf(value, stepCount);
 
-        protected virtual void Start() => axisPos = transform.localPosition;
+        protected virtual void Start()
+        {
+            axisPos = transform.localPosition;
+            joint = GetComponent<ConfigurableJoint>();
+        }
 
         public float GetValue() => value;
     }

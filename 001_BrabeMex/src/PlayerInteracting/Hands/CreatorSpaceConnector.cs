@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Animations;
 using UnityEngine.Serialization;
 using BrabeMex.SELSABEXCreatorSpaces;
-using BrabeMex.SELSABEXPlayerSpawnPoint;
+using static BrabeMex.VXRLPlayerSpawnPoint;
 
 namespace PlayerInteracting.Hands
 {
