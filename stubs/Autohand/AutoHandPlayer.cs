@@ -9,8 +9,8 @@ namespace Autohand
         public static AutoHandPlayer Instance => instance != null ? instance : instance = FindObjectOfType<AutoHandPlayer>();
 
         public Transform trackingContainer;
-        public Hand handLeft, handRight;
         public Camera headCamera;
+        public Hand handLeft, handRight;
         public Rigidbody body;
 
         public float maxMoveSpeed = 1.5f;

@@ -36,7 +36,6 @@ namespace Autohand
         public Transform originalParent;
         public PlacePoint placePoint;
         public Hand lastHeldBy;
-        public Rigidbody body;
         public List<Rigidbody> jointedBodies = new List<Rigidbody>();
         float savedMass = 1f, savedDrag, savedAngularDrag = 0.05f;
         bool savedKinematic, savedGravity = true;
@@ -44,7 +43,6 @@ namespace Autohand
         protected virtual void Awake()
         {
             if (rootGrabbable == null) rootGrabbable = this;
-            if (body == null) body = GetComponent<Rigidbody>();
             originalParent = transform.parent;
         }
 
