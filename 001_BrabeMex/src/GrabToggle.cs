@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using static Control;
-using static SolreTix;
+using SolreTix;
 
 [System.Serializable]
 public class BoolEvent : UnityEvent<bool> { }

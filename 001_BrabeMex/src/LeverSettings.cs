@@ -1,5 +1,4 @@
 using UnityEngine;
-using Notches = SolreTix.Notches;
 
 [CreateAssetMenu(fileName ="new LeverSettings",menuName = "ScriptableObjects/LeverSettings")]
 public class LeverSettings : ScriptableObject
