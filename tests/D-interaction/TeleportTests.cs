@@ -1,0 +1,91 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.XR.Interaction.Toolkit.Interactables;
+using UnityEngine.XR.Interaction.Toolkit.Interactors;
+using Xunit;
+
+namespace Program.Tests.DInteraction
+{
+    // Job: teleporting by controller ray (RPMRigTeleport); the rule that a jump needs a valid target and a free head.
+    public class TeleportTests : EngineRun
+    {
+        class TeleportArea : MonoBehaviour, IXRInteractable { }
+
+        InputAction rightPress = new InputAction("Right press"), rightRelease = new InputAction("Right release");
+        XRRayInteractor rightRay;
+        Rigidbody body;
+        Transform head;
+
+        RPMRigTeleport Rig()
+        {
+            var rig = new GameObject("Rig");
+            rig.SetActive(false);
+            body = rig.AddComponent<Rigidbody>();
+            head = new GameObject("Head camera").transform;
+            head.SetParent(rig.transform, false);
+            head.localPosition = new Vector3(0.2f, 1.7f, 0.5f);
+            var leftRay = new GameObject("Left ray").AddComponent<XRRayInteractor>();
+            rightRay = new GameObject("Right ray").AddComponent<XRRayInteractor>();
+            var teleport = rig.AddComponent<RPMRigTeleport>()
+                .With("BodyRB", body).With("HeadCameraTransform", head)
+                .With("LeftTeleportRay", leftRay).With("RightTeleportRay", rightRay)
+                .With("LeftTeleportActivate", new InputAction("Left press")).With("LeftTeleportDeactivate", new InputAction("Left release"))
+                .With("RightTeleportActivate", rightPress).With("RightTeleportDeactivate", rightRelease);
+            rig.SetActive(true);
+            return teleport;
+        }
+
+        void AimAt(Vector3 point, bool valid)
+        {
+            var floor = new GameObject("Floor").AddComponent<TeleportArea>();
+            if (valid) rightRay.SetValidTargets(floor);
+            else rightRay.SetValidTargets();
+            rightRay.SetCurrentHit(new RaycastHit { point = point }, point, Vector3.up, valid);
+        }
+
+        void PressAndRelease()
+        {
+            rightPress.Perform();
+            rightPress.Cancel();
+            rightRelease.Perform();
+            EngineLoop.Run(2);
+        }
+
+        [Fact]
+        public void ReleasingTheButtonPutsTheHeadOverWhereTheRayPoints()
+        {
+            var teleport = Rig();
+            AimAt(new Vector3(5f, 0f, 3f), true);
+
+            rightPress.Perform();
+            Assert.True(rightRay.enabled);
+            Assert.True(teleport.TeleportStarted);
+            rightRelease.Perform();
+            Assert.False(rightRay.enabled);
+            EngineLoop.Run(2);
+
+            Assert.Equal(new Vector3(4.8f, 0.1f, 2.5f), body.position);
+            Assert.False(body.isKinematic);
+        }
+
+        [Fact]
+        public void NoJumpWithoutAValidTargetOrWhileTheHeadIsInAWall()
+        {
+            Rig();
+            AimAt(new Vector3(5f, 0f, 3f), false);
+            PressAndRelease();
+            Assert.Equal(Vector3.zero, body.position);
+
+            var headTrigger = head.gameObject.AddComponent<HeadCollisionManager>();
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            headTrigger.SendMessage("OnTriggerEnter", wall);
+            AimAt(new Vector3(5f, 0f, 3f), true);
+            PressAndRelease();
+            Assert.Equal(Vector3.zero, body.position);
+
+            headTrigger.SendMessage("OnTriggerExit", wall);
+            PressAndRelease();
+            Assert.Equal(new Vector3(4.8f, 0.1f, 2.5f), body.position);
+        }
+    }
+}
