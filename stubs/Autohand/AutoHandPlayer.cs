@@ -11,6 +11,7 @@ namespace Autohand
         public Transform trackingContainer;
         public Camera headCamera;
         public Hand handLeft, handRight;
+        public Rigidbody body;
 
         public float maxMoveSpeed = 1.5f;
         public float moveAcceleration = 10f;
@@ -44,6 +45,7 @@ namespace Autohand
 
         protected virtual void Awake()
         {
+            if (body == null) body = GetComponent<Rigidbody>();
             if (instance == null) instance = this;
         }
 
