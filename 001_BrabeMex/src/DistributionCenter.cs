@@ -516,13 +516,13 @@ public class DistributionCenter : MonoBehaviour
     {
         if(flavor == Flavor.Chocolate)
         {
-            if(type == ShopType.Scoop)
+            if(type == ShopType.ScoopShop)
             {
                 return chocoScoopInventory;
             }
             return chocoRetailInventory;
         }
-        if(type == ShopType.Scoop)
+        if(type == ShopType.ScoopShop)
         {
             return vanillaScoopInventory;
         }
@@ -536,13 +536,13 @@ public class DistributionCenter : MonoBehaviour
     {
         if (flavor == Flavor.Chocolate)
         {
-            if (type == ShopType.Scoop)
+            if (type == ShopType.ScoopShop)
             {
                 return chocoScoopReorderPoint;
             }
             return chocoRetailReorderPoint;
         }
-        if (type == ShopType.Scoop)
+        if (type == ShopType.ScoopShop)
         {
             return vanillaScoopReorderPoint;
         }
@@ -799,7 +799,7 @@ public class TruckLoad
 
     public void AddPallets(int pallets, ShopType type, Flavor flavor)
     {
-        if(type == ShopType.Scoop)
+        if(type == ShopType.ScoopShop)
         {
             if(flavor == Flavor.Chocolate)
             {

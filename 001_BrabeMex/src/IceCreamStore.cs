@@ -70,7 +70,7 @@ public class IceCreamStore : MonoBehaviour
         float d1 = RandomFromDistribution.RandomNormalDistribution(average, sd);
         int orderDemand = Convert.ToInt32(d1);
 
-        if (type == ShopType.Scoop)
+        if (type == ShopType.ScoopShop)
         {
             // High draws, at or above the mean plus 0.674 sd, scaled by the month index, are split
             // into two deliveries.
