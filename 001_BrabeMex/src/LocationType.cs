@@ -5,5 +5,6 @@ public enum LocationType
 {
     Supplier,
     EnterPort,
-    ExitPort
+    ExitPort,
+    ProductionPlant
 }

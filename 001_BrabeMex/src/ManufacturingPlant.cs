@@ -462,8 +462,9 @@ public class ManufacturingPlant : MonoBehaviour
 
     /// <summary>
     /// Quantity is carried-over leftovers plus today's amountToShip. For example, 2900 retail units
-    /// at 125 per pallet gives 23 pallets, 0 trucks and 23 remainder pallets, with leftovers of
-    /// 2900; after a full truck, leftovers drop by 26 × 125 = 3250 units.
+    /// at 125 per pallet gives 23 pallets, 0 trucks, 23 remainder pallets and 25 leftover units
+    /// (less than a pallet); FulfillOrders adds back to leftovers the remainder pallets that no
+    /// mixed truck takes.
     /// </summary>
     public void GetShipQuantityBySKU(List<ReplenishmentOrder> replenishOrders, SKUInfo todaySKU, int leftovers,
         int unitsPerPallet)
@@ -486,7 +487,7 @@ public class ManufacturingPlant : MonoBehaviour
         todaySKU.remainderPallets =
             SLGameController.SubtractNoNegative(todaySKU.pallets, todaySKU.truckLoads * 26);
         todaySKU.leftovers = SLGameController.SubtractNoNegative(todaySKU.quantity,
-            todaySKU.truckLoads * 26 * unitsPerPallet);
+            todaySKU.pallets * unitsPerPallet);
     }
 
     /// <summary>
@@ -1018,7 +1019,7 @@ public class ManufacturingPlant : MonoBehaviour
             int cost2 = 0;
             int cost3 = 0;
 
-            if (carrier.type == CarrierType.Road)
+            if (carrier.type == CarrierType.IntegratedCarrier)
             {
                 // Random.Next excludes the upper bound. The split puts the division remainder on
                 // the sea leg; for example, 20 days becomes 6, 8 and 6.

@@ -12,7 +12,7 @@ public class ProcurementKPIDataHandler : AbstractKPIDataHandler<ProcurementKPI>
     [SerializeField] private Color[] colors;
     [SerializeField] private PieChartInterface pieChartProcurement;
     [SerializeField] private PieChartInterface pieChartPipeline;
-    [SerializeField] private BarGraph barGraphLeadTimes;
+    [SerializeField] private BrabeMex.BarGraph barGraphLeadTimes;
 
 
     private void Start()

@@ -38,7 +38,7 @@ public class RevenueKPI
 
     public void UpdateStats()
     {
-        if(revenueType == RevenueType.InventorySales)
+        if(revenueType == RevenueType.Regular)
         {
             // Regular sales use full prices, backorders use 85 percent of them and lost sales 15
             // percent, for example 42.5 and 7.5 for retail at 50.

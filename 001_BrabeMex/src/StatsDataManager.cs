@@ -314,7 +314,7 @@ public class StatsDataManager : MonoBehaviour
     {
         if(selectedInternationalTransportTerms != ownedInternationalTransportTerms)
         {
-            if(selectedInternationalTransportTerms.transportMode != TransportMode.None)
+            if(selectedInternationalTransportTerms.transportMode != TransportMode.Undefined)
             {
                 ownedInternationalTransportTerms = selectedInternationalTransportTerms;
                 uiManager.SetText(uiManager.transportTermsOwnershipStatus, "Transport Terms Aquired!");

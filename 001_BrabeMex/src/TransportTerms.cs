@@ -1,20 +1,7 @@
 using UnityEngine;
 
 
-public enum TransportMode
-{
-    Land,
-    Air,
-    Other
-}
-
-public enum TransportDays
-{
-    Urgent,
-    Normal,
-    Integrated,
-    Slower
-}
+// TransportMode and TransportDays are declared in TransportMode.cs and TransportDays.cs.
 
 /// <summary>
 /// Shipping terms for one transport option, editable as an asset.

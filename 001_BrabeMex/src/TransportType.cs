@@ -1,12 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Truck is 0; Air and Sea are 2 and 3 here.
+/// Road is 0; Air and Sea are 2 and 3 here.
 /// </summary>
 [System.Serializable]
 public enum TransportType
 {
-    Truck,
+    Road,
     Rail,
     Air,
     Sea

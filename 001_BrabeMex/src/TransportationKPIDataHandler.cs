@@ -14,7 +14,7 @@ public class TransportationKPIDataHandler : AbstractKPIDataHandler<Transportatio
         SupplierToPlant
     }
 
-    [SerializeField] private BarGraph barGraph;
+    [SerializeField] private BrabeMex.BarGraph barGraph;
     [SerializeField] private Type type;
 
     /// <summary>
