@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Program.Tests.GSimHelpers
+{
+    // The supply-chain company run by its clock: TimeControl drives SLGameController through the
+    // day, the distribution centre fills and ships its market's orders, reorders, and the plant
+    // fills the reorder and trucks it to the centre.
+    public class SupplyChainTests : EngineRun
+    {
+        private static readonly DateTime Jan1 = new DateTime(2023, 1, 1);
+        private static readonly DateTime Jan2 = new DateTime(2023, 1, 2);
+
+        [Fact]
+        public void TheClockRunsTheCompanyThroughTheDay()
+        {
+            var company = new SimCompany();
+            company.Load();
+
+            company.RunUntil(3, 0);
+
+            Assert.True(company.time.loaded);
+            Assert.Equal(2, company.time.daysElapsed);
+            Assert.Equal(3, company.time.wkday); // Tuesday
+            Assert.False(company.time.processPaused);
+            // The centre's opening stock carries from day to day while nothing is ordered.
+            var record = company.Dc.chocoScoopInventory.Find(x => x.date.dateTime == new DateTime(2023, 1, 3));
+            Assert.Equal(20000, record.boh);
+            Assert.Equal(18004, company.plant.chocoScoopRecords.Last().boh);
+        }
+
+        [Fact]
+        public void ADayFillsTheOrderFromStockBackordersTheRestAndShipsItByTruck()
+        {
+            var company = new SimCompany();
+            StoreOrder order = company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 40000, Jan1);
+            company.Load();
+
+            company.RunUntil(1, 5);
+
+            // 38000 in stock against 40000 ordered: all of it ships and 2000 wait.
+            var today = company.Dc.chocoRetailInventory.Single(x => x.date.dateTime == Jan1);
+            Assert.Equal(38000, order.amountToShip);
+            Assert.Equal(0, today.boh);
+            Assert.Equal(2000, today.marketBackorders.Single(x => x.market == company.Market).runningBackorderQuantity);
+            Assert.Equal(1, today.stockouts);
+
+            // 38000 at 125 a pallet is 304 pallets on 12 trucks, the last carrying 18: eleven full
+            // loads at 2 a unit over 100, plus the last at the 10-19 pallet rate of 2.5.
+            var shipment = company.Dc.outboundRetailShipments.Single();
+            Assert.Equal(304, shipment.pallets);
+            Assert.Equal(12, shipment.truckLoads);
+            Assert.Equal(11 * 100 * 2 + 100 * 2.5, shipment.freightCost);
+            Assert.Equal(1, shipment.orderLeadTime);
+            Assert.Same(shipment, company.Market.retailer.inboundShipments.Single());
+        }
+
+        [Fact]
+        public void AtTheReorderPointThePlantShipsTheReorderWhichArrivesAndFillsTheBackorder()
+        {
+            var company = new SimCompany();
+            DistributionCenter dc = company.Dc;
+            dc.chocoRetailReorderPoint = 10000;
+            dc.chocoRetailReorderQuantity = 30000;
+            dc.vanillaRetailReorderPoint = 10000;
+            dc.vanillaRetailReorderQuantity = 30000;
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 40000, Jan1);
+            company.Load();
+
+            company.RunUntil(2, 5);
+
+            // Only chocolate fell to its reorder point (vanilla still holds 31000).
+            var reorder = dc.chocoRetailReplenish.Single();
+            Assert.Equal(30000, reorder.orderQuantity);
+            Assert.Empty(dc.vanillaRetailReplenish);
+
+            // The plant ships it from its 33757 in stock: 240 pallets make 9 full trucks and 6
+            // pallets stay behind as 750 units for the next day's trucks.
+            Assert.Equal(30000, reorder.amountToShip);
+            Assert.Equal(3757, company.plant.chocoRetailRecords.Single(x => x.date.dateTime == Jan2).boh);
+            var plantShipment = company.plant.shipments.Single(x => x.date.dateTime == Jan1 && x.dc == dc);
+            Assert.Equal(9, plantShipment.chocoRetailSKU.truckLoads);
+            Assert.Equal(750, plantShipment.chocoRetailSKU.leftovers);
+            var inbound = dc.inboundShipments.Single();
+            Assert.Equal(9, inbound.truckLoads.Count);
+            Assert.Equal(9 * 100 * 2, inbound.freightCost);
+            Assert.Equal(Jan2, inbound.arrivalDate.dateTime);
+
+            // On day 2 the trucks unload 9 x 26 x 125 = 29250 units, of which 2000 fill the backorder.
+            var day2 = dc.chocoRetailInventory.Single(x => x.date.dateTime == Jan2);
+            Assert.Equal(29250 - 2000, day2.boh);
+            Assert.Equal(30000 - 29250, day2.outstandingOrders);
+            Assert.Equal(0, day2.runningBackorderQuantity);
+            StoreOrder backorder = company.Market.retailer.chocoOrders.Single(x => x.backorder);
+            Assert.Equal(2000, backorder.amountToShip);
+            var backorderShipment = dc.outboundRetailShipments.Last();
+            Assert.Equal(16, backorderShipment.pallets);
+            Assert.Equal(100 * 2.5, backorderShipment.freightCost);
+        }
+
+        [Fact]
+        public void ATruckThatFindsTheCentreFullWaitsInDetentionAndIsChargedPastTheFreeDays()
+        {
+            var company = new SimCompany();
+            DistributionCenter dc = company.Dc;
+            dc.chocoRetailReorderPoint = 1000;
+            dc.chocoRetailReorderQuantity = 3250; // one full truck
+            dc.freeDays = 1;
+            dc.detentionRate = 100;
+            // The centre's 613 pallets of opening stock leave room for 20 more, not a truck of 26.
+            dc.totalPallets = 613 + 20;
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 38000, Jan1);
+            company.Load();
+
+            company.RunUntil(2, 5);
+            Assert.Single(dc.detentionQueue);
+            Assert.Empty(dc.detentionCosts);
+
+            // An order takes vanilla out on day 4; the truck unloads the next morning, three days
+            // after it came: two days past the free day at 100 a day.
+            company.PlaceRetailOrder(company.Market, Flavor.Vanilla, 31000, new DateTime(2023, 1, 4));
+            company.RunUntil(4, 5);
+            Assert.Single(dc.detentionQueue);
+            company.RunUntil(5, 5);
+            Assert.Empty(dc.detentionQueue);
+            var cost = dc.detentionCosts.Single();
+            Assert.Equal((3 - 1) * 100, cost.cost);
+            Assert.Equal(26 * 125, cost.units);
+        }
+    }
+}
