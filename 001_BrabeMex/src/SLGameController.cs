@@ -328,31 +328,38 @@ public class SLGameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Number of successes in n trials that each succeed with chance p. Large n use the normal
-    /// approximation, rounded and kept within 0..n.
+    /// How many of n units are left when each is lost with chance p: n less a binomial draw. The
+    /// plant's orders use it for what ships of an order (lost to the fill rate), what survives the
+    /// trip and what passes the supplier's quality. Large n use the normal approximation, rounded
+    /// and kept within 0..n.
     /// </summary>
     public static int BinomialSample(int n, float p)
     {
-        if (n <= 0 || p <= 0)
+        if (n <= 0)
             return 0;
-        if (p >= 1)
+        if (p <= 0)
             return n;
+        if (p >= 1)
+            return 0;
 
+        int lost;
         if (n <= 1000)
         {
-            int successes = 0;
+            lost = 0;
             for (int i = 0; i < n; i++)
             {
                 if (UnityEngine.Random.value < p)
-                    successes++;
+                    lost++;
             }
-            return successes;
         }
-
-        double mean = n * (double)p;
-        double sd = Math.Sqrt(mean * (1 - p));
-        double sample = RandomFromDistribution.RandomNormalDistribution((float)mean, (float)sd);
-        return (int)Math.Max(0, Math.Min(n, Math.Round(sample)));
+        else
+        {
+            double mean = n * (double)p;
+            double sd = Math.Sqrt(mean * (1 - p));
+            double sample = RandomFromDistribution.RandomNormalDistribution((float)mean, (float)sd);
+            lost = (int)Math.Max(0, Math.Min(n, Math.Round(sample)));
+        }
+        return n - lost;
     }
 
     /// <summary>

@@ -100,6 +100,73 @@ namespace Program.Tests.GSimHelpers
             setup.plant = plant;
         }
 
+        // The KPI dashboards, wired to the clock's day event as the dashboards' scene wires them;
+        // the sales KPI (profit) comes last, reading what the others worked out.
+        public SalesKPI AddKpis()
+        {
+            int before = scene.Count;
+            var transportation = Make<TransportationCostsKPI>("Transportation Costs");
+            transportation.time = time;
+            transportation.controller = controller;
+            transportation.plant = plant;
+            transportation.dcToMarketCosts.mingo = markets[0];
+            transportation.dcToMarketCosts.mason = markets[1];
+            transportation.dcToMarketCosts.marion = markets[2];
+            transportation.dcToMarketCosts.marshall = markets[3];
+            transportation.dcToMarketCosts.morgan = markets[4];
+
+            var detention = Make<DetentionKPI>("Detention");
+            detention.time = time;
+            detention.plant = plant;
+            detention.aggregatedDCs.AddRange(dcs);
+
+            var handling = Make<HandlingCostsKPI>("Handling Costs");
+            handling.time = time;
+            handling.plant = plant;
+
+            foreach (var named in new object[] { transportation.plantToDCCosts, detention.dcDetentionCosts, handling.dcHandlingCosts })
+            {
+                for (int i = 0; i < Names.Length; i++)
+                    named.GetType().GetField(Names[i].ToLower() + "DC").SetValue(named, dcs[i]);
+            }
+
+            var procurement = Make<ProcurementKPI>("Procurement");
+            procurement.time = time;
+            procurement.plant = plant;
+
+            var production = Make<ProductionKPI>("Production");
+            production.time = time;
+            production.plant = plant;
+            production.COGS.type = ProductionKPIType.COGS;
+            production.unitCosts.type = ProductionKPIType.Unit;
+
+            var inventory = Make<InventoryKPI>("Inventory");
+            inventory.time = time;
+            inventory.plant = plant;
+            inventory.dcInventoryCosts.aggregatedDCs.AddRange(dcs);
+            inventory.customerService.aggregatedMarkets.AddRange(markets);
+
+            var sales = Make<SalesKPI>("Sales");
+            sales.time = time;
+            sales.plant = plant;
+            sales.controller = controller;
+            sales.transportationCosts = transportation;
+            sales.detentionCosts = detention;
+            sales.procurementCosts = procurement;
+            sales.handlingCosts = handling;
+            sales.productionCosts = production;
+            sales.inventoryCosts = inventory;
+            sales.totalRevenueKpi.revenueType = RevenueType.Total;
+
+            foreach (AbstractKPI kpi in new AbstractKPI[] { transportation, detention, handling, procurement, production, inventory, sales })
+                time.dayBeginEvent.AddListener(kpi.UpdateStats);
+            // The dashboards start before the clock raises its first day.
+            List<GameObject> added = scene.GetRange(before, scene.Count - before);
+            scene.RemoveRange(before, added.Count);
+            scene.InsertRange(0, added);
+            return sales;
+        }
+
         public T Make<T>(string name) where T : Component
         {
             GameObject go = new GameObject(name);

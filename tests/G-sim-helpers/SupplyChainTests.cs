@@ -128,5 +128,79 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal((3 - 1) * 100, cost.cost);
             Assert.Equal(26 * 125, cost.units);
         }
+
+        [Fact]
+        public void ThePlantOrdersPackagingFromTheHomeSupplierAtItsReorderPointAndReceivesIt()
+        {
+            var company = new SimCompany();
+            RawMaterialSupplier supplier = company.controller.RM3LM3;
+            supplier.selected = true;
+            supplier.fillRate = 1;
+            supplier.quality = 1;
+            supplier.oneMonthLeadTime.minProduction = 3;
+            supplier.oneMonthLeadTime.modeProduction = 3;
+            supplier.oneMonthLeadTime.maxProduction = 3;
+            SLLocation supplierLocation = supplier.gameObject.AddComponent<SLLocation>();
+            supplier.transform.position = new UnityEngine.Vector3(0, 0, -200);
+            SLLocation plantLocation = company.plant.GetComponent<SLLocation>();
+            supplierLocation.Neighbors.Add(new SLRoute(plantLocation, true, 0));
+            plantLocation.Neighbors.Add(new SLRoute(supplierLocation, true, 0));
+            company.finder.nodes.Add(supplierLocation);
+            DomesticTransportData truck = company.plant.carrier.goodTruck;
+            truck.type = TransportType.Road;
+            truck.speed = 50;
+            truck.maxLoad = 10;
+            truck.loadCost = 2;
+            truck.breakpoints = new[] { 1, 5 };
+            truck.lessThanLoadCosts = new[] { 1f, 0.5f };
+            RawMaterialData packaging = company.plant.scoopPackaging;
+            packaging.rop = 2000;     // the 1600 in stock is below it
+            packaging.quantity = 10;  // cases of 380
+            packaging.procurementPrice = 38;
+            company.Load();
+
+            company.RunUntil(2, 0);
+
+            // 10 cases of 380 ordered on day 1: three days to make, a day on the road (200 at 50 an
+            // hour), one full load of 10 at 2 plus the part-load rate 0.5, over 200.
+            RawMaterialOrder order = packaging.orders.Single();
+            Assert.Equal(3800, order.quantity);
+            Assert.Equal(3, order.procurementLeadTime);
+            Assert.Equal(new DateTime(2023, 1, 5), order.arrivalDate.dateTime);
+            Assert.Equal(38 * 3800 / 380, order.procurementCost);
+            Assert.Equal((int)((1 * 2 + 0.5) * 200), order.transportationCost);
+            Assert.Equal(new DateTime(2023, 1, 4), order.domesticSegment.departureDate.dateTime);
+            Assert.Equal(3800, packaging.records.Last().outstandingOrders);
+            // Part of it is lost on the road (0.9% a unit); the rest arrives.
+            Assert.InRange(order.totalInventoriedQuantity, 3600, 3800);
+
+            company.RunUntil(6, 0);
+            var day6 = packaging.records.Single(x => x.date.dateTime == new DateTime(2023, 1, 6));
+            Assert.Equal(1600 + order.totalInventoriedQuantity, day6.boh);
+            Assert.Single(packaging.orders);
+        }
+
+        [Fact]
+        public void TheSalesKPIsProfitIsTheDaysRevenueLessEveryCostGroup()
+        {
+            var company = new SimCompany();
+            SalesKPI sales = company.AddKpis();
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 40000, Jan1);
+            company.Load();
+
+            company.RunUntil(2, 0);
+
+            // Day 1: 38000 retail cases shipped at 50.
+            Assert.Equal(38000 * 50, sales.totalRevenue);
+            int dcHandling = 144;                         // 304 pallets at the 3% used rate
+            int freight = 11 * 100 * 2 + 250;             // the trucks to the market
+            int lease = 125000 / 365;                     // the open centre
+            int depreciation = 260000 / 365 + 95000 / 365 + 125000 / 365 + 90000 / 365 + 60000 / 365;
+            // A quarter a year of the stock's value held for the day: the plant's and the centre's.
+            int plantStock = (int)Math.Ceiling(((18004 + 14730) * 60 + (33757 + 27619) * 50) * 0.25 / 365);
+            int dcStock = (int)Math.Ceiling(((20000 + 16500) * 60 + 31000 * 50) * 0.25 / 365);
+            Assert.Equal(dcHandling + freight + lease + depreciation + plantStock + dcStock, sales.totalExpense);
+            Assert.Equal(sales.totalRevenue - sales.totalExpense, sales.profit);
+        }
     }
 }

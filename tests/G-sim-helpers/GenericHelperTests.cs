@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.GSimHelpers
+{
+    // The generic helpers that scenes wire together, run on the stand-in loop. Physics contacts
+    // reach a component as the engine delivers them, by message.
+    public class GenericHelperTests : EngineRun
+    {
+        [Fact]
+        public void EventTriggerFiresFirstEnterAndLastExitForCollidersOnItsLayersOnly()
+        {
+            var trigger = new GameObject("Door Trigger").AddComponent<EventTrigger>();
+            Set(trigger, "DesiredMask", (LayerMask)(1 << 8));
+            trigger.triggerEnterEventDelay = 0.5f;
+            var log = new List<string>();
+            trigger.FirstTriggerEnter.AddListener(() => log.Add("first"));
+            trigger.TriggerEntered.AddListener(() => log.Add("enter"));
+            trigger.TriggerLeft.AddListener(() => log.Add("left"));
+            trigger.LastTriggerExit.AddListener(() => log.Add("last"));
+            trigger.delayedTriggerEnterEvent.AddListener(() => log.Add("delayed"));
+            Collider hand = Body("Hand", 8), foot = Body("Foot", 8), wall = Body("Wall", 9);
+
+            trigger.gameObject.SendMessage("OnTriggerEnter", hand);
+            trigger.gameObject.SendMessage("OnTriggerEnter", hand);
+            trigger.gameObject.SendMessage("OnTriggerEnter", foot);
+            trigger.gameObject.SendMessage("OnTriggerEnter", wall);
+            Assert.Equal(new[] { "enter", "first", "enter" }, log);
+
+            EngineLoop.Run(40); // two delays of half a second
+            Assert.Equal(2, log.Count(x => x == "delayed"));
+
+            log.Clear();
+            trigger.gameObject.SendMessage("OnTriggerExit", hand);
+            trigger.gameObject.SendMessage("OnTriggerExit", wall);
+            Assert.Equal(new[] { "left" }, log);
+            // Destroyed with the foot still inside, it lets the foot out.
+            Object.Destroy(trigger.gameObject);
+            EngineLoop.Tick();
+            Assert.Equal(new[] { "left", "left", "last" }, log);
+        }
+
+        [Fact]
+        public void ToggleGameObjectFlipsItsObjectAndShowsOneOfItsList()
+        {
+            var toggle = new GameObject("Toggle").AddComponent<ToggleGameObject>();
+            var panel = new GameObject("Panel");
+            panel.SetActive(false);
+            Set(toggle, "objectToToggle", panel);
+            toggle.ToggleObject();
+            Assert.True(panel.activeSelf);
+            toggle.ToggleObject();
+            Assert.False(panel.activeSelf);
+
+            var pages = new List<GameObject> { new GameObject("Page 1"), new GameObject("Page 2"), new GameObject("Page 3") };
+            Set(toggle, "objectsToToggle", pages);
+            Set(toggle, "multipleObjects", true);
+            toggle.EnableOnlyOneObjectInList(pages[1]);
+            Assert.Equal(new[] { false, true, false }, pages.Select(p => p.activeSelf));
+            toggle.DisableAllObjectsInList();
+            Assert.All(pages, p => Assert.False(p.activeSelf));
+        }
+
+        [Fact]
+        public void LookAtCameraAndBillboardTurnTowardTheMainCamera()
+        {
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>();
+            cam.transform.position = new Vector3(0, 5, 10);
+            var sign = new GameObject("Sign").AddComponent<LookAtCamera>();
+            var board = new GameObject("Board").AddComponent<billboard>();
+            board.transform.position = new Vector3(10, 0, 10);
+
+            EngineLoop.Run(600);
+
+            Vector3 toCamera = (cam.transform.position - sign.transform.position).normalized;
+            Assert.True(Vector3.Dot(sign.transform.forward, toCamera) > 0.999f);
+            // The billboard turns about its vertical axis only, its back to the camera.
+            Vector3 boardForward = board.transform.forward;
+            Assert.Equal(0, boardForward.y, 3);
+            Assert.True(Vector3.Dot(boardForward, Vector3.right) > 0.999f);
+        }
+
+        [Fact]
+        public void SingletonFindsTheSceneInstanceOrMakesOne()
+        {
+            var existing = new GameObject("Score").AddComponent<ScoreKeeper>();
+            Assert.Same(existing, Singleton<ScoreKeeper>.Instance);
+
+            var made = Singleton<HintKeeper>.Instance;
+            Assert.NotNull(made);
+            Assert.Same(made, Object.FindObjectOfType<HintKeeper>());
+        }
+
+        [Fact]
+        public void LoopDictionaryKeepsInsertionOrderThroughReplaceAndRemove()
+        {
+            var steps = new LoopDictionary<string, int>();
+            steps.Add("wash", 1);
+            steps.Add("rinse", 2);
+            steps.Add("dry", 3);
+            steps["wash"] = 10;
+            Assert.False(steps.TryAdd("dry", 30));
+            steps.Remove("rinse");
+
+            Assert.Equal(new[] { "wash", "dry" }, steps.Keys);
+            Assert.Equal(new[] { 10, 3 }, steps.Values);
+            Assert.True(steps.TryGetAtIndex(1, out var second));
+            Assert.Equal("dry", second.Value.Key);
+            Assert.False(steps.TryGetAtIndex(2, out _));
+        }
+
+        private class ScoreKeeper : MonoBehaviour { }
+        private class HintKeeper : MonoBehaviour { }
+
+        private static Collider Body(string name, int layer)
+        {
+            var go = new GameObject(name) { layer = layer };
+            return go.AddComponent<BoxCollider>();
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
+    }
+}
