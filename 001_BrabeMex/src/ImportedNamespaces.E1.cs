@@ -10,3 +10,4 @@ namespace VXRL.LocalizationSDK { }
 namespace VXRL.NPCDialogSystem { }
 namespace DOC.Effects { }
 namespace CallaTixFramework { }
+namespace VXRLInputSystem { }
