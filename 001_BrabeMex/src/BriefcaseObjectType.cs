@@ -1,5 +1,5 @@
 /// <summary>
-/// Twenty-one members numbered 0 to 20 by position; inserting one renumbers the later ones.
+/// Twenty-two members numbered 0 to 21 by position; inserting one renumbers the later ones.
 /// </summary>
 public enum BriefcaseObjectType
 {
@@ -23,5 +23,6 @@ public enum BriefcaseObjectType
     HandgunBox,
     CardboardBox,
     SyringeTube,
-    Camera
+    Camera,
+    Swab_Buccal
 }

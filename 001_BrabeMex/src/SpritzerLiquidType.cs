@@ -6,5 +6,7 @@ public enum SpritzerLiquidType
     Ninhydrin,
     Isopropanol_Alcohol,
     DFO,
-    Fixative
+    Fixative,
+    DI1234,
+    SuperGlue
 }
