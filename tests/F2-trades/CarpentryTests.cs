@@ -1,0 +1,113 @@
+using Autohand;
+using Autohand.Demo;
+using BrabeMex.CYSAVO.Carpentry;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Program.Tests.F2Trades
+{
+    // Job: carpentry with a power drill and a floor plan.
+    public class CarpentryTests : EngineRun
+    {
+        static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
+
+        [Fact]
+        public void DrillingAHoleRunsTheDepthLineToItsEndThenHandsTheDrillBack()
+        {
+            var particles = new GameObject("Drill particles");
+            particles.AddComponent<ParticleSystem>();
+            particles.AddComponent<DrillZoneParticle>();
+
+            var bitMenu = Scene.Make<DrillBitMenu>("Bit menu");
+            bitMenu.rightHandToggleMenu = Action("Right menu");
+            bitMenu.leftHandToggleMenu = Action("Left menu");
+            var triggerLine = Scene.Make<PositionOnLine>("Trigger gauge");
+
+            var drillObject = new GameObject("Drill");
+            drillObject.AddComponent<Rigidbody>();
+            drillObject.AddComponent<MatchTransform>();
+            drillObject.AddComponent<Grabbable>();
+            var drill = drillObject.AddComponent<Powerdrill>()
+                .Set("bitMenu", bitMenu)
+                .Set("audioSource", drillObject.AddComponent<AudioSource>())
+                .Set("triggerLine", triggerLine)
+                .Set("leftHandTriggerRef", Action("Left trigger"))
+                .Set("rightHandTriggerRef", Action("Right trigger"));
+            drill.spinner = Scene.Make<Spinner>("Chuck");
+
+            var zoneObject = Scene.Object("Drill zone", false);
+            var depthStart = new GameObject("Surface").transform;
+            var depthEnd = new GameObject("Through").transform;
+            depthEnd.position = new Vector3(0f, 0f, 0.05f);
+            var bitTip = new GameObject("Bit tip").transform;
+            var depth = zoneObject.AddComponent<PositionOnLine>()
+                .Set("startPoint", depthStart).Set("endPoint", depthEnd);
+            depth.objectToMove = bitTip;
+            zoneObject.AddComponent<AudioSource>();
+            var zone = zoneObject.AddComponent<DrillZone>()
+                .Set("hole", new GameObject("Hole").transform)
+                .Set("movingParts", new GameObject("Moving parts").transform)
+                .Set("matchForDrill", new GameObject("Drill pose").transform)
+                .Set("rayCastPoint", new GameObject("Ray point").transform);
+            int returned = 0;
+            zone.onReturnDrill.AddListener(() => returned++);
+            zoneObject.SetActive(true);
+            EngineLoop.Run(1);
+
+            var hand = Scene.Make<Hand>("Right hand");
+            hand.TryGrab(drill.grabbable);
+            zone.BorrowDrill(drill);
+            Assert.True(drill.rb.isKinematic);
+
+            drill.Get<InputActionReference>("rightHandTriggerRef").action.Perform(1f);
+            EngineLoop.Run(24);
+            Assert.InRange(depth.GetValue, 0.45f, 0.55f);
+            Assert.Equal(1f, zoneObject.GetComponent<AudioSource>().pitch);
+            Assert.True(zone.enabled);
+
+            Assert.True(EngineLoop.RunUntil(() => !zone.enabled, 60));
+            Assert.Equal(1f, depth.GetValue);
+            Assert.Equal(0.05f, bitTip.position.z, 4);
+            Assert.False(drill.rb.isKinematic);
+            Assert.Equal(1, returned);
+        }
+
+        [Fact]
+        public void FloorPlanPieceMovesCellByCellAndIsRefusedACellAnotherPieceHolds()
+        {
+            var controller = Scene.Make<BlueprintController>("Pointer");
+            controller.enabled = false;
+            var planObject = Scene.Object("Floor plan", false);
+            planObject.AddComponent<BoxCollider>();
+            var plan = planObject.AddComponent<Blueprint>()
+                .Set("controller", controller)
+                .Set("absoluteBounds", Scene.Make<LineRenderer>("Plan bounds"));
+            plan.grid = planObject.AddComponent<Grid>();
+            planObject.SetActive(true);
+
+            BlueprintPiece Piece(string name, float x, float z)
+            {
+                var go = Scene.Object(name, false);
+                go.transform.SetParent(planObject.transform);
+                go.transform.localPosition = new Vector3(x, 0f, z);
+                var piece = go.AddComponent<BlueprintPiece>().Set("blueprint", plan);
+                go.SetActive(true);
+                return piece;
+            }
+            var wall = Piece("Wall", 2f, 3f);
+            var door = Piece("Door", 4f, 3f);
+            Assert.Equal(false, plan.CheckSpotFree(2, 3));
+
+            door.Left();
+            Assert.Equal(new Vector2Int(3, 3), new Vector2Int(door.x, door.y));
+            Assert.Equal(true, plan.CheckSpotFree(4, 3));
+
+            door.Left();
+            Assert.Equal(3, door.x);
+            Assert.Same(wall, plan.board[new Vector2Int(2, 3)]);
+
+            Assert.Null(plan.CheckSpotFree(12, 0));
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using CYSAVO.Drones;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Program.Tests.F2Trades
+{
+    // Job: fly a drone through a course of rings.
+    public class DroneTests : EngineRun
+    {
+        static ObstacleRing Ring(string name)
+        {
+            var ring = Scene.Make<ObstacleRing>(name)
+                .Set("_offRing", Scene.Object(name + " off"))
+                .Set("_onRing", Scene.Object(name + " on", false))
+                .Set("_activationPrefab", Scene.Object(name + " burst", false));
+            ring.OnRingTriggeredUEvent = new UnityEvent();
+            return ring;
+        }
+
+        static void FlyThrough(ObstacleRing ring) => ring.gameObject.SendMessage("OnTriggerEnter", (Collider)null);
+
+        [Fact]
+        public void RingsLightUpOneAtATimeInOrderAndTheCourseEndsAfterTheLast()
+        {
+            var rings = new List<ObstacleRing> { Ring("Ring 1"), Ring("Ring 2"), Ring("Ring 3") };
+            var course = Scene.Make<RingCourse>("Course");
+            course.ObstacleRings = rings;
+            course.NextRingActivate = new UnityEvent<Transform>();
+            course.endCourse = new UnityEvent();
+            var shown = new List<string>();
+            course.NextRingActivate.AddListener(t => shown.Add(t.name));
+            int ended = 0;
+            course.endCourse.AddListener(() => ended++);
+            EngineLoop.Run(1);
+
+            Assert.Equal(new[] { true, false, false }, rings.ConvertAll(r => r.gameObject.activeSelf).ToArray());
+
+            FlyThrough(rings[0]);
+            Assert.False(rings[0].gameObject.activeSelf);
+            Assert.True(rings[1].gameObject.activeSelf);
+            Assert.True(rings[0].IsActivated);
+
+            FlyThrough(rings[1]);
+            FlyThrough(rings[2]);
+            Assert.Equal(new[] { "Ring 1", "Ring 2", "Ring 3" }, shown);
+            Assert.Equal(1, ended);
+        }
+
+        [Fact]
+        public void ARingFlownThroughOutOfTurnDoesNotMoveTheCourseOnAndIsSpentUntilReset()
+        {
+            var rings = new List<ObstacleRing> { Ring("Ring 1"), Ring("Ring 2") };
+            var course = Scene.Make<RingCourse>("Course");
+            course.ObstacleRings = rings;
+            course.StartDisabled = false;
+            course.NextRingActivate = new UnityEvent<Transform>();
+            course.endCourse = new UnityEvent();
+            int ended = 0;
+            course.endCourse.AddListener(() => ended++);
+            EngineLoop.Run(1);
+
+            FlyThrough(rings[1]);
+            Assert.True(rings[0].gameObject.activeSelf);
+            Assert.Equal(0, ended);
+
+            // The ring flown early is lit and spent: in its turn it counts only after a reset.
+            FlyThrough(rings[0]);
+            FlyThrough(rings[1]);
+            Assert.Equal(0, ended);
+            rings[1].RingReset();
+            FlyThrough(rings[1]);
+            Assert.Equal(1, ended);
+        }
+    }
+}
