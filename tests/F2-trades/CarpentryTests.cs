@@ -109,5 +109,46 @@ namespace Program.Tests.F2Trades
 
             Assert.Null(plan.CheckSpotFree(12, 0));
         }
+        [Fact]
+        public void ToolTakenOffTheBeltGoesBackToItsSlotOnlyWhenTheLastHandLetsGo()
+        {
+            var belt = new GameObject("Tool belt").transform;
+            var toolObject = Scene.Object("Hammer", false);
+            toolObject.transform.SetParent(belt);
+            toolObject.transform.localPosition = new Vector3(0.1f, 0f, 0f);
+            toolObject.AddComponent<Rigidbody>();
+            toolObject.AddComponent<Grabbable>();
+            toolObject.AddComponent<RememberTransform>();
+            var tool = toolObject.AddComponent<ToolbeltObject>();
+            int grabs = 0, releases = 0;
+            tool.onGrab = new UnityEngine.Events.UnityEvent();
+            tool.onRelease = new UnityEngine.Events.UnityEvent();
+            tool.onGrab.AddListener(() => grabs++);
+            tool.onRelease.AddListener(() => releases++);
+            toolObject.SetActive(true);
+            EngineLoop.Run(1);
+            var body = toolObject.GetComponent<Rigidbody>();
+            Assert.True(body.isKinematic);
+
+            var right = Scene.Make<Hand>("Right hand");
+            var left = Scene.Make<Hand>("Left hand");
+            left.left = true;
+            right.TryGrab(toolObject.GetComponent<Grabbable>());
+            left.TryGrab(toolObject.GetComponent<Grabbable>());
+            Assert.False(body.isKinematic);
+            Assert.Equal(1, grabs);
+
+            toolObject.transform.SetParent(null);
+            toolObject.transform.position = new Vector3(2f, 1f, 0f);
+            right.Release();
+            Assert.Equal(0, releases);
+            Assert.Equal(new Vector3(2f, 1f, 0f), toolObject.transform.position);
+
+            left.Release();
+            Assert.Equal(1, releases);
+            Assert.True(body.isKinematic);
+            Assert.Same(belt, toolObject.transform.parent);
+            Assert.Equal(new Vector3(0.1f, 0f, 0f), toolObject.transform.localPosition);
+        }
     }
 }
