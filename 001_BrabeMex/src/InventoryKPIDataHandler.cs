@@ -274,7 +274,7 @@ public class InventoryKPIDataHandler : AbstractKPIDataHandler<InventoryKPI>
     public void ChangeRM(RawMaterial rm)
     {
         // The two cream materials are measured by weight and everything else in pallets.
-        if (rm == RawMaterial.HeavyCream || rm == RawMaterial.LightCream)
+        if (rm == RawMaterial.HeavyCream || rm == RawMaterial.HalfAndHalf)
         {
             lineChart.yAxisLabel = "Weight (cwt)";
         }

@@ -26,7 +26,7 @@ public class RMTransportationSetup : MonoBehaviour
     {
         // The route decides the starting lane; the mode and quality dropdowns then choose the lane
         // that replaces it.
-        CarrierLane lane;
+        DomesticTransportData lane;
         if (domesticRoute == DomesticRoute.supplierToPort)
             lane = carrier.supplierToPort;
         else if (domesticRoute == DomesticRoute.portToPlant)

@@ -83,7 +83,6 @@ namespace UnityEngine
         [Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
         public bool CompareTag(string tag) { return tagRaw == tag; }
-        public static bool IsTaggedAs(GameObject go, string tag) { return go != null && go.CompareTag(tag); }
 
         public void SetActive(bool value)
         {
