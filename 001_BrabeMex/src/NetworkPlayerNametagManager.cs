@@ -9,6 +9,7 @@ using BrabeMex.Startup;
 using ExitGames.Client.Photon;
 using Photon.Realtime;
 using Photon.Voice.Unity;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObservable
 {
@@ -87,7 +88,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
                 }
 
                 else
-                    blendSpeak.SetSpeaking(false);
+                    blendSpeak.SetSpeaking(false, 0f);
             }
 
             yield return null;

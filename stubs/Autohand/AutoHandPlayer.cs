@@ -9,7 +9,9 @@ namespace Autohand
         public static AutoHandPlayer Instance => instance != null ? instance : instance = FindObjectOfType<AutoHandPlayer>();
 
         public Transform trackingContainer;
+        public Camera headCamera;
         public Hand handLeft, handRight;
+        public Rigidbody body;
 
         public float maxMoveSpeed = 1.5f;
         public float moveAcceleration = 10f;
@@ -43,6 +45,7 @@ namespace Autohand
 
         protected virtual void Awake()
         {
+            if (body == null) body = GetComponent<Rigidbody>();
             if (instance == null) instance = this;
         }
 
