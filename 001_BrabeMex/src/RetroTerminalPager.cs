@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using EstradaInc;
 using NaughtyAttributes;
 using TMPro;
 using UnityEngine;

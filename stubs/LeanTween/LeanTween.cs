@@ -138,4 +138,23 @@ public class LeanTween : MonoBehaviour
     public static void cancel(int uniqueId) => tweens.RemoveAll(d => d.id == uniqueId);
 
     public static bool isTweening(int uniqueId) => tweens.Exists(d => d.id == uniqueId);
+
+    // UI tweens of a RectTransform: scale, anchored position, and its Graphic's colour.
+    public static void cancel(RectTransform rectTransform) => cancel(rectTransform.gameObject);
+
+    public static LTDescr scale(RectTransform rectTransform, Vector3 to, float time) => scale(rectTransform.gameObject, to, time);
+
+    public static LTDescr move(RectTransform rectTransform, Vector3 to, float time) =>
+        Vector(rectTransform.gameObject, time, () => rectTransform.anchoredPosition, v => rectTransform.anchoredPosition = v, () => to);
+
+    public static LTDescr color(RectTransform rectTransform, Color to, float time)
+    {
+        var graphic = rectTransform.GetComponent<UnityEngine.UI.Graphic>();
+        return Add(rectTransform.gameObject, time, d =>
+        {
+            Color start = Color.white;
+            d.begin = () => start = graphic != null ? graphic.color : start;
+            d.apply = t => { if (graphic != null) graphic.color = Color.Lerp(start, to, t); };
+        });
+    }
 }

@@ -38,7 +38,7 @@ namespace BrabeMex.CreatorToolkit
             volume = new CreatorToolkitVolumeTrigger(
                 this, anyEntered, anyExited, firstEntered, lastExited,
                 ResolveTaggedObject, MatchesFilter,
-                trackInside: true, onPresenceRevoked: null);
+                watchTagChanges: true, localPresenceChanged: null);
             volume.Initialize();
         }
 

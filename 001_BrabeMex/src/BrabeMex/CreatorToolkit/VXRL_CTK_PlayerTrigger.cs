@@ -52,7 +52,7 @@ namespace BrabeMex.CreatorToolkit
             volume = new CreatorToolkitVolumeTrigger(
                 this, null, null, null, null,
                 ResolvePlayer, IsPlayer,
-                trackInside: false,
+                watchTagChanges: false,
                 OnLocalPresenceChanged);
             volume.Initialize();
 
