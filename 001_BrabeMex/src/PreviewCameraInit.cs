@@ -2,6 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex.Startup;
 using SELSABEXCallbacks = VXRLCallbacks;
+using SELSABEXJoinState = BrabeMex.Startup.VXRLJoinState;
+using VALVIVELAccount = BrabeMex.Startup.VXRAccount;
 
 /// <summary>
 /// Renders the preview camera into a runtime texture shown in a UI image, and can save that image

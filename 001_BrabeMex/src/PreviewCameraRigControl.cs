@@ -8,6 +8,12 @@ using UnityEngine.UIElements;
 /// </summary>
 public class PreviewCameraRigControl : MonoBehaviour
 {
+    /// <summary>
+    /// The bits of a snap point's index: a male avatar, the camera zoomed in, the full body framed.
+    /// </summary>
+    [System.Flags]
+    public enum Mode { Male = 1, Zoom = 2, Full = 4 }
+
     public Transform cameraTransform;
     public float angle = 15;
     public float zoomIncrement = 0.1f;

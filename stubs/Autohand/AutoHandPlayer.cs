@@ -12,6 +12,7 @@ namespace Autohand
         public Camera headCamera;
         public Hand handLeft, handRight;
         public Rigidbody body;
+        public CapsuleCollider bodyCollider;
 
         public float maxMoveSpeed = 1.5f;
         public float moveAcceleration = 10f;
@@ -46,6 +47,7 @@ namespace Autohand
         protected virtual void Awake()
         {
             if (body == null) body = GetComponent<Rigidbody>();
+            if (bodyCollider == null) bodyCollider = GetComponent<CapsuleCollider>();
             if (instance == null) instance = this;
         }
 
