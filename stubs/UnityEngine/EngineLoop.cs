@@ -113,12 +113,15 @@ namespace UnityEngine
             for (int i = 0; i < maxFrames && !QuitRequested; i++) Tick();
         }
 
-        // Ticks until the condition holds; false if it still doesn't after maxFrames.
+        // Ticks until the condition holds; false if it still doesn't after maxFrames, and not before a few seconds
+        // of real time, so that background work (file and network I/O) that the frames wait on can come back.
         public static bool RunUntil(Func<bool> condition, int maxFrames = 100000)
         {
-            for (int i = 0; i < maxFrames; i++)
+            var started = DateTime.UtcNow;
+            for (int i = 0; i < maxFrames || DateTime.UtcNow - started < TimeSpan.FromSeconds(5); i++)
             {
                 if (condition()) return true;
+                if (i >= maxFrames) Thread.Sleep(1);
                 Tick();
             }
             return condition();
