@@ -108,6 +108,16 @@ public class LeanTween : MonoBehaviour
             d.apply = t => gameObject.transform.localRotation = start * Quaternion.AngleAxis(add * t, axis);
         });
 
+    // Tweens the colour of the object's renderer material.
+    public static LTDescr color(GameObject gameObject, Color to, float time) =>
+        Add(gameObject, time, d =>
+        {
+            Renderer renderer = gameObject.GetComponent<Renderer>();
+            Color start = Color.white;
+            d.begin = () => { if (renderer != null) start = renderer.material.color; };
+            d.apply = t => { if (renderer != null) renderer.material.color = Color.Lerp(start, to, t); };
+        });
+
     public static LTDescr value(float from, float to, float time) => value(null, null, from, to, time, null);
 
     public static LTDescr value(GameObject gameObject, float from, float to, float time) => value(gameObject, null, from, to, time, null);

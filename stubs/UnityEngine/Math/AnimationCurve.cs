@@ -67,6 +67,7 @@ namespace UnityEngine
         }
 
         [JsonIgnore] public int length => m_Keys.Count;
+        public void CopyFrom(AnimationCurve other) { keys = other.keys; preWrapMode = other.preWrapMode; postWrapMode = other.postWrapMode; }
         public Keyframe this[int index] => m_Keys[index];
 
         public WrapMode preWrapMode { get; set; } = WrapMode.Clamp;

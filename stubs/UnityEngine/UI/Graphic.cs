@@ -26,6 +26,8 @@ namespace UnityEngine.UI
             set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); }
         }
         public virtual Texture mainTexture { get { return s_WhiteTexture; } }
+        // The material the graphic is drawn with: its material (no masking modifies it here).
+        public virtual Material materialForRendering { get { return material; } }
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
