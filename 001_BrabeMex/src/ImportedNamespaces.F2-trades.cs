@@ -2,6 +2,7 @@
 // used by them; the namespaces are declared here so that those imports resolve.
 namespace DialogueSystem { }
 namespace Immersive.Tool { }
+namespace VXR.Event { }
 namespace VXR.Sound { }
 namespace VXRL.Translations.Runtime { }
 namespace Wires { }
