@@ -1,3 +1,4 @@
+using Autohand;
 using UnityEngine;
 using Xunit;
 
@@ -60,6 +61,105 @@ namespace Program.Tests.F2Trades
             Assert.False(soil.availableInFull.activeSelf);
             Assert.True(portals[3].portalBehavior.activeSelf);
             Assert.False(portals[3].availableInFull.activeSelf);
+        }
+        // The accidents table: a figure of the person is put down at one of the stations around
+        // the tractor; each station's place point starts the accident by the station's name.
+        class AccidentTable
+        {
+            public AgroAccident accident;
+            public AgroAccidentSituationStation[] stations;
+            public GameObject figure;
+            public Material placeholder, normal, wrong, correct, highlight;
+            public int corrects, wrongs;
+        }
+
+        static AccidentTable BuildAccidentTable()
+        {
+            var t = new AccidentTable();
+            Material Mat(string n) => new Material((Shader)null) { name = n };
+            t.placeholder = Mat("placeholder"); t.normal = Mat("normal"); t.wrong = Mat("wrong");
+            t.correct = Mat("correct"); t.highlight = Mat("highlight");
+
+            var root = Scene.Object("Accident table", false);
+            root.AddComponent<Animator>();
+            string[] names = { "behind_wheel", "on_hitch", "correct" };
+            t.stations = new AgroAccidentSituationStation[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                var person = new GameObject(names[i] + " person");
+                person.AddComponent<Animator>();
+                new GameObject("Body").transform.SetParent(person.transform);
+                person.transform.GetChild(0).gameObject.AddComponent<SkinnedMeshRenderer>();
+                var stationObject = new GameObject(names[i]);
+                stationObject.transform.SetParent(root.transform);
+                var station = stationObject.AddComponent<AgroAccidentSituationStation>();
+                station.internalName = names[i];
+                station.person = person;
+                station.placePoint = stationObject.AddComponent<DalmebexPlacePoint>();
+                t.stations[i] = station;
+            }
+            t.figure = new GameObject("Person figure");
+            t.figure.AddComponent<Rigidbody>();
+            t.figure.AddComponent<BoxCollider>();
+            t.figure.AddComponent<Grabbable>();
+            t.accident = root.AddComponent<AgroAccident>()
+                .Set("grabbablePerson", t.figure).Set("correctStation", t.stations[2])
+                .Set("stations", new System.Collections.Generic.List<AgroAccidentSituationStation>(t.stations))
+                .Set("placeholderMat", t.placeholder).Set("normalMat", t.normal).Set("wrongMat", t.wrong)
+                .Set("correctMat", t.correct).Set("highlightMat", t.highlight);
+            t.accident.onCorrect = new UnityEngine.Events.UnityEvent();
+            t.accident.onWrong = new UnityEngine.Events.UnityEvent();
+            t.accident.onCorrect.AddListener(() => t.corrects++);
+            t.accident.onWrong.AddListener(() => t.wrongs++);
+            foreach (var station in t.stations)
+            {
+                var s = station;
+                s.placePoint.onPlace.AddListener(() => t.accident.Trigger(s.internalName));
+            }
+            root.SetActive(true);
+            EngineLoop.Run(1);
+            return t;
+        }
+
+        static Material Look(AgroAccidentSituationStation s) => s.person.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterial;
+
+        [Fact]
+        public void PersonPutDownAtAWrongStationPlaysTheAccidentThenComesBackForAnotherTry()
+        {
+            var t = BuildAccidentTable();
+            var hand = Scene.Make<Hand>("Hand");
+            hand.TryGrab(t.figure.GetComponent<Grabbable>());
+            var wheel = t.stations[0];
+            wheel.gameObject.SendMessage("OnTriggerEnter", t.figure.GetComponent<Collider>());
+            Assert.Same(t.highlight, Look(wheel));
+
+            hand.Release();
+            Assert.False(t.figure.activeSelf);
+            Assert.Same(t.normal, Look(wheel));
+
+            // The accident's animation ends in the failure and then the attempt.
+            t.accident.FailureAnimation("behind_wheel");
+            Assert.Same(t.wrong, Look(wheel));
+            Assert.Equal(1, t.wrongs);
+            t.accident.EndAttempt();
+            Assert.Same(t.placeholder, Look(wheel));
+            Assert.True(t.figure.activeSelf);
+            Assert.True(t.stations[1].gameObject.activeSelf);
+            Assert.Equal(0, t.corrects);
+        }
+
+        [Fact]
+        public void PersonPutDownAtTheSafeStationIsMarkedCorrectAndTheOtherStationsGoAway()
+        {
+            var t = BuildAccidentTable();
+            t.stations[2].placePoint.Place(t.figure.GetComponent<Grabbable>());
+
+            Assert.Same(t.correct, Look(t.stations[2]));
+            Assert.Equal(1, t.corrects);
+            Assert.False(t.stations[0].gameObject.activeSelf);
+            Assert.False(t.stations[1].gameObject.activeSelf);
+            Assert.True(t.stations[2].gameObject.activeSelf);
+            Assert.Equal(0, t.wrongs);
         }
     }
 }

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Program.Tests.F2Trades
+{
+    // Job: the history and literature rooms: collect the tapes, hear a recording, read the books.
+    public class HistoryTests : EngineRun
+    {
+        [Fact]
+        public void FifthTapeDroppedInTheRecorderUnlocksTheHiddenRecording()
+        {
+            var video = Scene.Object("Tape video", false);
+            var oldVideo = Scene.Object("Lobby video");
+            int unlocked = 0;
+            var events = new UnityEvent();
+            events.AddListener(() => unlocked++);
+            var recorder = Scene.Make<CollectTapes>("Recorder")
+                .Set("particles", Scene.Make<ParticleSystem>("Fizz"))
+                .Set("fizzle", Scene.Make<AudioSource>("Fizzle"))
+                .Set("video", video).Set("oldVideo", oldVideo)
+                .Set("onEventTriggered", events)
+                .Set("tapeText", Scene.Make<TextMeshProUGUI>("Count"));
+            EngineLoop.Run(1);
+
+            void Drop(string name)
+            {
+                var item = new GameObject(name);
+                recorder.gameObject.SendMessage("OnTriggerEnter", item.AddComponent<BoxCollider>());
+                EngineLoop.Run(1);
+            }
+
+            Drop("Notebook");
+            for (int i = 0; i < 4; i++) Drop("Tape");
+            Assert.Equal(4, recorder.tapesCollected);
+            Assert.Equal("4", recorder.Get<TextMeshProUGUI>("tapeText").text);
+            Assert.False(video.activeSelf);
+            Assert.Null(GameObject.Find("Tape"));
+
+            Drop("Tape");
+            Assert.True(video.activeSelf);
+            Assert.False(oldVideo.activeSelf);
+            Assert.Equal(1, unlocked);
+        }
+
+        [Fact]
+        public void QuestionAppearsOnlyAfterTheRecordingHasPlayedToTheEnd()
+        {
+            var question = Scene.Object("Question");
+            var play = Scene.Object("Play");
+            var pause = Scene.Object("Pause", false);
+            var audio = Scene.Make<AudioSource>("Speech");
+            audio.clip = AudioClip.Create("speech", 4410, 1, 44100, false);
+            Scene.Make<JapaneseAudioTrigger>("Radio")
+                .Set("japaneseQuestion", question).Set("audioSource", audio)
+                .Set("playButton", play).Set("pauseButton", pause);
+            EngineLoop.Run(2);
+            Assert.False(question.activeSelf);
+
+            // Playing: the player shows pause; then at the end it shows play again.
+            play.SetActive(false); pause.SetActive(true);
+            EngineLoop.Run(2);
+            Assert.False(question.activeSelf);
+            pause.SetActive(false); play.SetActive(true);
+            EngineLoop.Run(1);
+            Assert.True(question.activeSelf);
+        }
+
+        [Fact]
+        public void BooksAreShownOneAfterAnotherAndTheLastOneCompletesTheReading()
+        {
+            var books = new List<GameObject> { Scene.Object("Chapter 1"), Scene.Object("Chapter 2", false), Scene.Object("Chapter 3", false) };
+            var shelf = Scene.Make<TKMBBookManager>("Shelf");
+            shelf.books = books;
+            shelf.eventsOnComplete = new UnityEvent();
+            int completed = 0;
+            shelf.eventsOnComplete.AddListener(() => completed++);
+
+            shelf.EnableNextBook();
+            Assert.Equal(new[] { false, true, false }, books.ConvertAll(b => b.activeSelf).ToArray());
+            shelf.EnableNextBook();
+            Assert.True(books[2].activeSelf);
+            Assert.Equal(0, completed);
+            shelf.EnableNextBook();
+            Assert.True(books[2].activeSelf);
+            Assert.Equal(1, completed);
+        }
+    }
+}
