@@ -87,5 +87,21 @@ namespace Program.Tests.F2Trades
             Assert.True(books[2].activeSelf);
             Assert.Equal(1, completed);
         }
+        [Fact]
+        public void CodewheelReadsTheLetterOfTheEighthOfATurnItIsSetTo()
+        {
+            var wheel = Scene.Make<VXR.Codewheel>("Cipher wheel")
+                .Set("letters", new[] { "A", "B", "C", "D", "E", "F", "G", "H" });
+            EngineLoop.Run(1);
+
+            wheel.transform.localEulerAngles = new Vector3(45f, 0f, 0f);
+            Assert.Equal("B", wheel.returnCurrentLetter());
+            wheel.transform.localEulerAngles = new Vector3(67.9f, 0f, 0f);
+            Assert.Equal("B", wheel.returnCurrentLetter());
+            wheel.transform.localEulerAngles = new Vector3(300f, 0f, 0f);
+            Assert.Equal("H", wheel.returnCurrentLetter());
+            wheel.transform.localEulerAngles = new Vector3(350f, 0f, 0f);
+            Assert.Equal("A", wheel.returnCurrentLetter());
+        }
     }
 }
