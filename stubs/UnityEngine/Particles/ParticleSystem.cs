@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.ParticleSystem: plays, pauses and stops; its modules are handles onto the system's own settings, so what is set through them is kept; no particle is ever simulated.
+// Stands in for UnityEngine.ParticleSystem: plays, pauses and stops; its modules are handles onto the system's own settings, so what is set through them is kept; no particle is ever simulated, but the particles (and their custom data) set on it are kept and read back.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -38,12 +38,14 @@ namespace UnityEngine
         [SerializeField] ParticleModuleSettings m_VelocityOverLifetime = new ParticleModuleSettings();
         [SerializeField] ParticleModuleSettings m_Trails = new ParticleModuleSettings();
         bool playing, paused;
+        Particle[] kept = new Particle[0];
+        readonly List<Vector4>[] keptCustom = { new List<Vector4>(), new List<Vector4>() };
 
         void Awake() { if (main.playOnAwake) Play(false); }
 
         public bool isPlaying { get { return playing; } }
         public bool isStopped { get { return !playing && !paused; } }
-        public int particleCount { get { return 0; } }
+        public int particleCount { get { return kept.Length; } }
         public float time { get; set; }
 
         IEnumerable<ParticleSystem> Systems(bool withChildren)
@@ -61,20 +63,43 @@ namespace UnityEngine
             foreach (var ps in Systems(withChildren)) { ps.playing = false; ps.paused = false; if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.time = 0f; }
         }
         public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { }
+        public void Clear(bool withChildren) { foreach (var ps in Systems(withChildren)) { ps.kept = new Particle[0]; ps.keptCustom[0].Clear(); ps.keptCustom[1].Clear(); } }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren) { foreach (var ps in Systems(withChildren)) if (ps.playing || ps.paused) return true; return false; }
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true) { time = restart ? t : time + t; }
         public void Emit(int count) { }
         public void Emit(EmitParams emitParams, int count) { }
-        public int GetParticles(Particle[] particles) { return 0; }
-        public int GetParticles(Particle[] particles, int size) { return 0; }
-        public int GetParticles(Particle[] particles, int size, int offset) { return 0; }
-        public void SetParticles(Particle[] particles) { }
-        public void SetParticles(Particle[] particles, int size) { }
-        public void SetParticles(Particle[] particles, int size, int offset) { }
-        public int GetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex) { customData.Clear(); return 0; }
-        public void SetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex) { }
+        public int GetParticles(Particle[] particles) { return GetParticles(particles, particles.Length, 0); }
+        public int GetParticles(Particle[] particles, int size) { return GetParticles(particles, size, 0); }
+        public int GetParticles(Particle[] particles, int size, int offset)
+        {
+            int n = Math.Max(0, Math.Min(Math.Min(size, particles.Length), kept.Length - offset));
+            Array.Copy(kept, offset, particles, 0, n);
+            return n;
+        }
+        public void SetParticles(Particle[] particles) { SetParticles(particles, particles.Length, 0); }
+        public void SetParticles(Particle[] particles, int size) { SetParticles(particles, size, 0); }
+        public void SetParticles(Particle[] particles, int size, int offset)
+        {
+            if (offset > 0) { Array.Copy(particles, 0, kept, offset, Math.Min(size, kept.Length - offset)); return; }
+            kept = new Particle[Math.Min(size, main.maxParticles)];
+            Array.Copy(particles, kept, kept.Length);
+            foreach (var custom in keptCustom) if (custom.Count > kept.Length) custom.RemoveRange(kept.Length, custom.Count - kept.Length);
+        }
+        public int GetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex)
+        {
+            var custom = keptCustom[(int)streamIndex];
+            while (custom.Count < kept.Length) custom.Add(Vector4.zero);
+            customData.Clear();
+            customData.AddRange(custom);
+            return customData.Count;
+        }
+        public void SetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex)
+        {
+            var custom = keptCustom[(int)streamIndex];
+            custom.Clear();
+            custom.AddRange(customData.GetRange(0, Math.Min(customData.Count, kept.Length)));
+        }
 
         public MainModule main { get { return new MainModule(m_Main); } }
         public EmissionModule emission { get { return new EmissionModule(m_Emission); } }
