@@ -145,7 +145,7 @@ public class PathTracer : MonoBehaviour
         Waypoint testWaypoint = waypoints[index];
         Waypoint.Direction interesection = testWaypoint.GetShortestIntersection(startPoint);
         float t = testWaypoint.GetT0(interesection, startPoint);
-        Vector3 interesectionPoint = testWaypoint.Position.CalcIntersection(testWaypoint.GetDirectionOut(interesection).Position - testWaypoint.Position, t);
+        Vector3 interesectionPoint = MathExtensions.CalcIntersection(testWaypoint.Position, testWaypoint.GetDirectionOut(interesection).Position - testWaypoint.Position, t);
 
         // Number of points still ahead of the player; e.g. 7 points with the player nearest
         // waypoint 2 leaves 5 for the line.

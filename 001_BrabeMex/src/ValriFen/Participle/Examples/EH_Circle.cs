@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using ValriFen.Participle.Utilities;
 
 namespace ValriFen.Participle.Examples
 {
