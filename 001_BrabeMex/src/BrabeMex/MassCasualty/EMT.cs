@@ -131,7 +131,7 @@ namespace BrabeMex.MassCasualty
                 targetArea = CallaTixManager.instance.GetWaitingArea(location, victim);
                 victim.SetWorkingPlace(lastPlace);
             }
-            else if (victim.CurrentTag == Victim.Tag.NONE)
+            else if (victim.CurrentTag == TriageTag.NONE)
                 yield return StartCoroutine(EMTError(dialogNoTag));
             else if (location == Location.RED_SEATS && !victim.canMoveOnOwn)
                 yield return StartCoroutine(EMTError(dialogCantWalk));

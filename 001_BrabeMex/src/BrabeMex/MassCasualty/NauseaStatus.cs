@@ -15,7 +15,7 @@ namespace BrabeMex.MassCasualty
     /// <summary>
     /// NONE is last, so the default value 0 is HOME, not NONE.
     /// </summary>
-    public enum Location { HOME, TRIAGE, AMBULANCE, PATIENT_WAITING_AREA, EMT_WAITING_AREA, LAW_ENFORCEMENT, NONE }
+    public enum Location { HOME, TRIAGE, AMBULANCE, PATIENT_WAITING_AREA, EMT_WAITING_AREA, LAW_ENFORCEMENT, NONE, RED_SEATS }
 
     public enum NauseaStatus { None, Mild, Vomit, NotAssessable }
 
