@@ -11,6 +11,8 @@ namespace Autohand
         public Transform trackingContainer;
         public Camera headCamera;
         public Hand handLeft, handRight;
+        public Rigidbody body;
+        public CapsuleCollider bodyCollider;
 
         public float maxMoveSpeed = 1.5f;
         public float moveAcceleration = 10f;
@@ -44,6 +46,8 @@ namespace Autohand
 
         protected virtual void Awake()
         {
+            if (body == null) body = GetComponent<Rigidbody>();
+            if (bodyCollider == null) bodyCollider = GetComponent<CapsuleCollider>();
             if (instance == null) instance = this;
         }
 
