@@ -175,8 +175,8 @@ namespace ProgramServer
             return Response.Json("{}");
         }
 
-        // A user's files are the data folder's labs/files/<email>/ tree: a folder lists its entries, a file id is its path there,
-        // and reading a file answers 307 to that file among the static files.
+        // A user's files are the data folder's labs/files/<email>/ tree: a folder lists its entries, a file id is its path there
+        // (escaped, so it is one segment), and reading a file answers 307 to that file among the static files.
         static Response Files(Request req, string rest)
         {
             Account account = Signed(req);
@@ -205,7 +205,7 @@ namespace ProgramServer
             return new JsonObject
             {
                 ["name"] = Path.GetFileName(path),
-                ["id"] = Path.GetRelativePath(root, path).Replace('\\', '/'),
+                ["id"] = Uri.EscapeDataString(Path.GetRelativePath(root, path).Replace('\\', '/')),
                 ["mime_type"] = mime,
                 ["modified"] = File.GetLastWriteTimeUtc(path).ToString("o"),
             };
