@@ -57,6 +57,20 @@ namespace TelegramSystem
             }
         }
 
+        // The typed forms of Register for the handler shapes its callers pass: under C# 9 a method group or lambda only
+        // converts to a delegate type it fits, never to System.Delegate itself.
+        public static void Register(string telegramName, PhotonView owner, Action method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<int> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<bool> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<string> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<float> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<double> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<byte> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<Player> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<int, int> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<int, bool> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register(string telegramName, PhotonView owner, Action<string, string> method) => Register(telegramName, owner, (Delegate)method);
+
         /// <summary>
         /// Appends "_&lt;ViewID&gt;" to the name, the same suffix PhotonViewExtension.SendTelegram
         /// adds, so sender and receiver keys match. Registering a name that already exists does
