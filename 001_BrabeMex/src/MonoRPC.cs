@@ -31,6 +31,6 @@ public class MonoRPC : MonoBehaviourPun, ILazyTelegram
     /// </summary>
     public void LazyRegister()
     {
-        Telegram.Register(rpcName, photonView, new System.Action<Player>(DoRPC));
+        Telegram.Register(rpcName, photonView, DoRPC);
     }
 }

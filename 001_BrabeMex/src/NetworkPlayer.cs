@@ -613,9 +613,9 @@ public class NetworkPlayer : MonoBehaviourPunCallbacks, IPunObservable, IPunInst
 
     public void LazyRegister()
     {
-        Telegram.Register("apply_customizations", photonView, new System.Action<string>(ApplyCustomizations));
-        Telegram.Register("set_prefab", photonView, new System.Action<string>(SetPrefab));
-        Telegram.Register("change_height", photonView, new System.Action<float>(NetworkChangeHeightRPC));
+        Telegram.Register("apply_customizations", photonView, ApplyCustomizations);
+        Telegram.Register("set_prefab", photonView, SetPrefab);
+        Telegram.Register("change_height", photonView, NetworkChangeHeightRPC);
     }
 
     public void PlayerBuilt()

@@ -163,17 +163,17 @@ public class NetworkSyncVTT : MonoBehaviourPunCallbacks, ILazyTelegram
     /// </summary>
     public void LazyRegister()
     {
-        Telegram.Register("request_playback_state", photonView, new System.Action<Photon.Realtime.Player>(PlaybackStateRequestRPC));
+        Telegram.Register("request_playback_state", photonView, PlaybackStateRequestRPC);
         Telegram.Register("inform_playback_state", photonView, new System.Action<string, int, bool>(HandlePlaybackStateRPC));
         Telegram.Register("set_playback_state", photonView, new System.Action<string, int, bool>(SetPlaybackStateRPC));
 
-        Telegram.Register("request_scrub_position", photonView, new System.Action<Photon.Realtime.Player>(ScrubPositionRequestRPC));
-        Telegram.Register("set_scrub_position", photonView, new System.Action<double>(SetScrubPositionRPC));
+        Telegram.Register("request_scrub_position", photonView, ScrubPositionRequestRPC);
+        Telegram.Register("set_scrub_position", photonView, SetScrubPositionRPC);
 
-        Telegram.Register("set_paused", photonView, new System.Action<bool>(SetPausedRPC));
-        Telegram.Register("go_to_room", photonView, new System.Action(GoToRoomRPC));
+        Telegram.Register("set_paused", photonView, SetPausedRPC);
+        Telegram.Register("go_to_room", photonView, GoToRoomRPC);
 
-        Telegram.Register("close_video", photonView, new System.Action(CloseVideoRPC));
+        Telegram.Register("close_video", photonView, CloseVideoRPC);
     }
 
     #endregion

@@ -45,6 +45,6 @@ public class NetworkToggleGameObject : MonoBehaviour, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register(TelegramName, photonView, new System.Action(() => { ToggleObjects(); }));
+        Telegram.Register(TelegramName, photonView, () => { ToggleObjects(); });
     }
 }

@@ -37,6 +37,6 @@ public class NetworkedButton : MonoBehaviourPun, ILazyTelegram
     public void LazyRegister()
     {
         // Binds the telegram to this photonView, so every client invokes its own copy.
-        Telegram.Register("ButtonClickNetworked", this.photonView, new System.Action(OnButtonClick));
+        Telegram.Register("ButtonClickNetworked", this.photonView, OnButtonClick);
     }
 }

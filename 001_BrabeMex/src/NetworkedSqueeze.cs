@@ -30,6 +30,6 @@ public class NetworkedSqueeze : MonoBehaviourPun, ILazyTelegram
     public void LazyRegister()
     {
         // The key must match the one sent in OnSqueezeEventNetworked.
-        Telegram.Register("NetworkedSqueeze", photonView, new System.Action(OnSqueezeEvent));
+        Telegram.Register("NetworkedSqueeze", photonView, OnSqueezeEvent);
     }
 }

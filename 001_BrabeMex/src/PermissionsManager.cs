@@ -12,7 +12,7 @@ public class PermissionsManager : MonoBehaviourPunCallbacks, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("sync_perms", photonView, new System.Action<int>(ReceivePermissions));
+        Telegram.Register("sync_perms", photonView, ReceivePermissions);
     }
 
     public override void OnCreatedRoom()

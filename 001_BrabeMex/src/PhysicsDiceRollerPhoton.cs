@@ -13,7 +13,7 @@ public class PhysicsDiceRollerPhoton : PhysicsDiceRoller, ILazyTelegram
 {
     public void LazyRegister()
     {
-        Telegram.Register("settle", photonView, new System.Action<int>((int result) => DoSettleEvent(result)));
+        Telegram.Register("settle", photonView, (int result) => DoSettleEvent(result));
     }
 
     protected override void TryDoSettleEvent(int result)

@@ -36,6 +36,6 @@ public class TestGrabTabletEvent :MonoBehaviourPun,ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("SendEvent", photonView, new System.Action(GrabSendPublish));
+        Telegram.Register("SendEvent", photonView, GrabSendPublish);
     }
 }
