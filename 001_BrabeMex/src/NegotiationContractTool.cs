@@ -192,14 +192,7 @@ public class NegotiationContractTool : AgentTool
         {
             // Only the payload is supplied, so this is a plain completion with no tool result
             // attached.
-            openAIResponse = await agent.FetchResponse(
-                tools_response: null,
-                function_call_id: null,
-                execution_result: null,
-                tools_args: null,
-                is_from_speech: false,
-                payload: payload
-            );
+            openAIResponse = await agent.FetchResponse(use_messages: false, custom_payload: payload);
         }
         catch (Exception exception)
         {

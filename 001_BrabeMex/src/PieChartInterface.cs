@@ -16,6 +16,7 @@ public class PieChartInterface : ChartInterface
         public float share;
     }
 
+    public PieChartMeshController piechartMeshController;
     private readonly List<Slice> slices = new List<Slice>();
     private float multiplier = 1;
 

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using static SolreTix;
+using SolreTix;
 
 public class RotateByNormal : MonoBehaviour
 {
