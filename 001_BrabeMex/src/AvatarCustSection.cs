@@ -240,7 +240,7 @@ public class AvatarCustSection : MonoBehaviour
 
         foreach (AvatarCustButton button in buttons)
         {
-            if (button.race == AvatarConstants.Race.None)
+            if (button.race == AvatarConstants.Race.All)
             {
                 button.gameObject.SetActive(true);
             }

@@ -1118,7 +1118,7 @@ public class AvatarCustomizeController : VXRLCallbacksPun
             FirstTimeBadges.UpdateBadge("avatar_customization");
         }
         BrabeMex.Startup.VXRLCallbackDispatch.TriggerVXRLCallback(
-            BrabeMex.Startup.VXRLCallbackMethod.OnAvatarUpdated,
+            VXRLCallbackMethod.OnAvatarUpdated,
             (vxrlListener) => vxrlListener.OnAvatarUpdated()
         );
 

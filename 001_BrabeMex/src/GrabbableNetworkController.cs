@@ -7,7 +7,7 @@ using System.Collections;
 using TelegramSystem;
 using UnityEngine;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using static RoomManager;
+using static BrabeMex.Network.RoomManager;
 
 [RequireComponent(typeof(Autohand.Grabbable))] 
 public class GrabbableNetworkController : MonoBehaviourPunCallbacks, ILazyTelegram, IOnPhotonViewOwnerChange

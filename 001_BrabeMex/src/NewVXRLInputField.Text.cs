@@ -10,7 +10,7 @@ public partial class NewVXRLInputField
     /// limit), and with notify raises onValueChanged. Text that does not match the field's regex
     /// is refused and the field keeps what it had.
     /// </summary>
-    public void SetText(string text, bool notify)
+    public void SetText(string text, bool notify = true)
     {
         var allowed = new StringBuilder();
         foreach (char c in text ?? "")

@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using BrabeMex.Startup;
-using SELSABEXCallbacks = BrabeMex.VRSpace.VXRLCallbacks;
+using SELSABEXCallbacks = VXRLCallbacks;
 using SELSABEXWatch = VXRLWatch;
 using SELSABEXToolButton = VXRLToolButton;
 using SELSABEXJoinState = BrabeMex.Startup.VXRLJoinState;

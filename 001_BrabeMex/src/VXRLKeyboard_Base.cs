@@ -490,6 +490,8 @@ public class VXRLKeyboard_Base : MonoBehaviour
     // 0: Off
     // 1: Temp Caps
     // 2: Full Caps
+    protected static class CapsLockMode { public const int Off = 0, On = 1; }
+
     protected int capsLockMode
     {
         get => _capsLockMode;

@@ -27,6 +27,9 @@ namespace Autohand
         public GrabType grabType = GrabType.HandToGrabbable;
         public bool usingHighlight = true;
         public LayerMask highlightLayers;
+        public Material defaultHighlight;
+        public MonoBehaviour highlighter;
+        public Animator handAnimator;
         public LayerMask ignoreGrabCheckLayers;
 
         public Rigidbody body;

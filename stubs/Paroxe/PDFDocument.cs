@@ -1,5 +1,5 @@
 // Stands in for PDF Renderer's document types (Paroxe.PdfRenderer): the document is read for its page count and page
-// sizes (the /Type /Page objects and their /MediaBox, in points); pages are not rendered here.
+// sizes (the /Type /Page objects and their /MediaBox, in points); pages render as blank textures of the asked size.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -38,11 +38,18 @@ namespace Paroxe.PdfRenderer
 
         public int GetPageCount() => pageSizes.Count;
 
+        public PDFRenderer Renderer { get; } = new PDFRenderer();
+
         public PDFPage GetPage(int pageIndex) => new PDFPage(this, pageIndex);
 
         public Vector2 GetPageSize(int pageIndex) => pageSizes[pageIndex];
 
         public void Dispose() => pageSizes.Clear();
+    }
+
+    public class PDFRenderer
+    {
+        public Texture2D RenderPageToTexture(PDFPage page, int width, int height) => new Texture2D(width, height);
     }
 
     public class PDFPage

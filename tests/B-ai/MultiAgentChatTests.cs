@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using valvivel.web.ai;
 using Xunit;
+using AgentManager = valvivel.web.ai.AgentManager;
 
 namespace Program.Tests.B_ai
 {

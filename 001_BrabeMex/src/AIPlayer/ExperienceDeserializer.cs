@@ -306,7 +306,7 @@ namespace AIPlayer
             }
 
             // Freeze the player to disable movement
-            localPlayerManager.SetFreezeState(LocalPlayerManager.FreezeReason.Other, freeze: true);
+            localPlayerManager.SetFreezeState(LocalPlayerManager.FreezeReason.Other, shouldFreeze: true);
 
             // Disable teleport controls so the player can't override their position (starts active in inspector for editor reasons)
             localPlayerManager.TeleportSource.gameObject.SetActive(false);

@@ -6,6 +6,8 @@ using UnityEngine.XR;
 
 namespace Autohand.Demo
 {
+    public class OpenXRHandControllerLink : HandControllerLink { }
+
     public class XRHandControllerLink : HandControllerLink
     {
         public CommonButton grabButton = CommonButton.triggerButton;
