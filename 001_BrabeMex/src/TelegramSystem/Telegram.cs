@@ -70,6 +70,11 @@ namespace TelegramSystem
         public static void Register(string telegramName, PhotonView owner, Action<int, int> method) => Register(telegramName, owner, (Delegate)method);
         public static void Register(string telegramName, PhotonView owner, Action<int, bool> method) => Register(telegramName, owner, (Delegate)method);
         public static void Register(string telegramName, PhotonView owner, Action<string, string> method) => Register(telegramName, owner, (Delegate)method);
+        // Callers that name the handler's argument types use the generic forms.
+        public static void Register<T1>(string telegramName, PhotonView owner, Action<T1> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register<T1, T2>(string telegramName, PhotonView owner, Action<T1, T2> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register<T1, T2, T3>(string telegramName, PhotonView owner, Action<T1, T2, T3> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register<T1, T2, T3, T4, T5, T6, T7, T8>(string telegramName, PhotonView owner, Action<T1, T2, T3, T4, T5, T6, T7, T8> method) => Register(telegramName, owner, (Delegate)method);
 
         /// <summary>
         /// Appends "_&lt;ViewID&gt;" to the name, the same suffix PhotonViewExtension.SendTelegram
