@@ -238,7 +238,7 @@ public class ParticlePhysicsMixer : MonoBehaviourPun, ILazyTelegram
             // Counts only up and down quarks; any other particle leaves the counts alone and makes
             // the mix unstable. Two ups and one down give a proton, one up and two downs a
             // neutron.
-            if(particle.GetFamily == FamilyType.Quark)
+            if(particle.GetFamily == ParticleFamily.Quarks)
             {
                 switch (particle.GetParticleID)
                 {
