@@ -1,5 +1,5 @@
 // Stands in for LeanTween: tweens of position, rotation, scale and values, run each frame by the engine loop (scaled
-// time), with delayed calls, cancel and isTweening. Colour and canvas tweens (renderers, UI) are not here.
+// time), with delayed calls, cancel and isTweening; colour tweens of a renderer or a UI Graphic, and CanvasGroup fades.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -148,6 +148,10 @@ public class LeanTween : MonoBehaviour
     public static void cancel(int uniqueId) => tweens.RemoveAll(d => d.id == uniqueId);
 
     public static bool isTweening(int uniqueId) => tweens.Exists(d => d.id == uniqueId);
+
+    // Fades a CanvasGroup's alpha.
+    public static LTDescr alphaCanvas(CanvasGroup canvasGroup, float to, float time) =>
+        value(canvasGroup.gameObject, a => canvasGroup.alpha = a, canvasGroup.alpha, to, time, () => canvasGroup.alpha);
 
     // UI tweens of a RectTransform: scale, anchored position, and its Graphic's colour.
     public static void cancel(RectTransform rectTransform) => cancel(rectTransform.gameObject);
