@@ -397,6 +397,6 @@ public class ElectronCubeTemperatureControl : VXRLCallbacksPun, ILazyTelegram
     {
         Telegram.Register("IncreaseTemperature", photonView, IncreaseTemperature);
         Telegram.Register("DecreaseTemperature", photonView, DecreaseTemperature);
-        Telegram.Register<int>("BufferTemp", photonView, SetTempAtCurrentIndex);
+        Telegram.Register("BufferTemp", photonView, new System.Action<int>(SetTempAtCurrentIndex));
     }
 }

@@ -45,7 +45,7 @@ public class EnergyBar : MonoBehaviour, ILazyTelegram
         if (!photonView) Awake();
 
         Telegram.Register("DepleteBar", photonView, DepleteBar);
-        Telegram.Register<FoodSource>("IngestFood", photonView, OnIngestion);
+        Telegram.Register("IngestFood", photonView, new System.Action<FoodSource>(OnIngestion));
     }
 
     private void Start()

@@ -108,13 +108,13 @@ public class EquationGenerator : MonoBehaviour, ILazyTelegram
         // Handlers are registered with the PhotonView, so pView must be set in Start before
         // registration runs.
         Telegram.Register("GenerateEquation", pView, GenerateEquation);
-        Telegram.Register<int[]>("AddNewEquation", pView, AddNewEquation);
-        Telegram.Register<int>("SetNewEquation", pView, SetNewEquation);
+        Telegram.Register("AddNewEquation", pView, new System.Action<int[]>(AddNewEquation));
+        Telegram.Register("SetNewEquation", pView, new System.Action<int>(SetNewEquation));
         Telegram.Register("DisableEquation", pView, DisableEquation);
         Telegram.Register("DestroyObjects", pView, DestroyObjects);
-        Telegram.Register<int>("UpdateValue", pView, UpdateValue);
+        Telegram.Register("UpdateValue", pView, new System.Action<int>(UpdateValue));
         Telegram.Register("SubmitValue", pView, SubmitValue);
-        Telegram.Register<bool>("ToggleSimpleMode", pView, ToggleSimpleMode);
+        Telegram.Register("ToggleSimpleMode", pView, new System.Action<bool>(ToggleSimpleMode));
         Telegram.Register("StartSpawn", pView, StartSpawn);
     }
 

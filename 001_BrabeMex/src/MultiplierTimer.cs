@@ -37,8 +37,8 @@ public class MultiplierTimer : MonoBehaviour, ILazyTelegram
     {
         if (!photonView) Awake();
 
-        Telegram.Register("StartTimerNetworked", photonView, StartTimer);
-        Telegram.Register<float>("SendTimeNetworked", photonView, SendTime);
+        Telegram.Register("StartTimerNetworked", photonView, new System.Action(StartTimer));
+        Telegram.Register("SendTimeNetworked", photonView, new System.Action<float>(SendTime));
         Telegram.Register("StopTimerNetworked", photonView, StopTimer);
     }
 

@@ -311,6 +311,6 @@ public class ParticlePhysicsMixer : MonoBehaviourPun, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register<int>("SetSpawnedParticleProperties", photonView, SetSpawnedParticleProperties);
+        Telegram.Register("SetSpawnedParticleProperties", photonView, new System.Action<int>(SetSpawnedParticleProperties));
     }
 }

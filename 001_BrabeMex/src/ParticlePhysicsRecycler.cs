@@ -211,7 +211,7 @@ public class ParticlePhysicsRecycler : MonoBehaviourPun, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register<int>("ValidParticleEnter", photonView, InsertValidParticle);
-        Telegram.Register<int[]>("SetSpawnedParticleProperties", photonView, SetSpawnedParticleProperties);
+        Telegram.Register("ValidParticleEnter", photonView, new System.Action<int>(InsertValidParticle));
+        Telegram.Register("SetSpawnedParticleProperties", photonView, new System.Action<int[]>(SetSpawnedParticleProperties));
     }
 }

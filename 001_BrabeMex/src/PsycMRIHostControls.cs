@@ -57,7 +57,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
     /// </summary>
     public void LazyRegister()
     {
-        Telegram.Register("request_sync_image", photon_view, SyncImage);
+        Telegram.Register("request_sync_image", photon_view, new System.Action<int>(SyncImage));
         Telegram.Register("request_sync_scan", photon_view, StartScan);
         Telegram.Register("request_stop_all", photon_view, StopSequence);
         Telegram.Register("request_sync_progress", photon_view, ProgressScan);

@@ -31,7 +31,7 @@ public class PsycRoomLayoutManager : MonoBehaviour, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("request_sync_room", photon_view, ToggleRoom);
+        Telegram.Register("request_sync_room", photon_view, new System.Action<int>(ToggleRoom));
     }
 
     public void ToggleRoom(int index)
