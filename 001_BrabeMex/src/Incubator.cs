@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
 
 /// <summary>
 /// Runs a timed incubator cycle. During the cycle the door is locked and the culture cannot be
