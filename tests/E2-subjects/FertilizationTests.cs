@@ -78,5 +78,46 @@ namespace Program.Tests.E2Subjects
             Assert.True(funFacts.activeSelf);
             Assert.False(quizPage.activeSelf);
         }
+    
+
+        // The journey's steps raise scriptable events; the highlight manager shows the oviduct
+        // arrows, hands on to the uterus section and fades in the cervix highlight on them.
+        [Fact]
+        public void ScriptableEventsDriveTheHighlights()
+        {
+            var begin = ScriptableObject.CreateInstance<ScriptableEvent>();
+            var end = ScriptableObject.CreateInstance<ScriptableEvent>();
+            var cervix = ScriptableObject.CreateInstance<ScriptableEvent>();
+            var arrows = new[] { new GameObject("Left arrow"), new GameObject("Right arrow") };
+            var cervixHighlight = new GameObject("Cervix highlight");
+            var material = new Material((Shader)null) { color = Color.white };
+            var renderer = Child<MeshRenderer>("Cervix mesh");
+            renderer.sharedMaterial = material;
+            var manager = Child<FertilizationObjectHighlightManager>("Highlights")
+                .With("cervixHighlightObject", cervixHighlight)
+                .With("cervixHighlightMeshRenderer", renderer)
+                .With("cervixHighlightEvent", cervix)
+                .With("uterusHighlightObject", new GameObject("Uterus highlight"))
+                .With("oviductsBobArrows", arrows)
+                .With("beginOviductsArrowEvent", begin)
+                .With("endOviductsArrowEvent", end);
+            var arrowsShownAtUterus = new List<bool>();
+            manager.OnBeginUterusContractSection += () => arrowsShownAtUterus.Add(arrows[0].activeSelf);
+            EngineLoop.Run(1);
+            Assert.False(arrows[0].activeSelf);
+            Assert.False(cervixHighlight.activeSelf);
+            Assert.Equal(0f, material.color.a);
+
+            begin.Raise();
+            Assert.True(arrows[0].activeSelf && arrows[1].activeSelf);
+            end.Raise();
+            Assert.Equal(new[] { true }, arrowsShownAtUterus);
+            Assert.False(arrows[0].activeSelf || arrows[1].activeSelf);
+
+            cervix.Raise();
+            Assert.True(cervixHighlight.activeSelf);
+            EngineLoop.Run(30);
+            Assert.InRange(material.color.a, 0.3f, 0.7f);
+        }
     }
 }
