@@ -53,5 +53,33 @@ namespace Program.Tests.E2Subjects
             Assert.False(final.activeSelf);
             Assert.False(cloud.isPlaying);
         }
+    
+
+        // The tunneling demo: lowering the barrier moves energy from one stream to the other, and
+        // each stream stops once it has passed its limit (the check comes before the step).
+        [Fact]
+        public void TunnelingMovesEmissionBetweenTheStreamsUpToTheLimits()
+        {
+            var through = new GameObject("Through").AddComponent<ParticleSystem>();
+            var reflected = new GameObject("Reflected").AddComponent<ParticleSystem>();
+            var e1 = through.emission; e1.rateOverTime = new ParticleSystem.MinMaxCurve(2.2f);
+            var e2 = reflected.emission; e2.rateOverTime = new ParticleSystem.MinMaxCurve(0.15f);
+            var manager = new GameObject("Tunnel").AddComponent<QuantumTunnelingEnergyManager>()
+                .With("particleSystem1", through).With("particleSystem2", reflected);
+            EngineLoop.Run(1);
+
+            manager.IncreaseParticleEnergy();
+            Assert.Equal(2.7f, through.emission.rateOverTime.constant, 3);
+            Assert.Equal(0.05f, reflected.emission.rateOverTime.constant, 3);
+
+            manager.IncreaseParticleEnergy();
+            manager.IncreaseParticleEnergy();
+            Assert.Equal(3.2f, through.emission.rateOverTime.constant, 3);
+            Assert.Equal(-0.05f, reflected.emission.rateOverTime.constant, 3);
+
+            manager.DecreaseParticleEnergy();
+            Assert.Equal(2.7f, through.emission.rateOverTime.constant, 3);
+            Assert.Equal(0.05f, reflected.emission.rateOverTime.constant, 3);
+        }
     }
 }
