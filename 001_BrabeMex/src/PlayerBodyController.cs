@@ -1,23 +1,23 @@
 using UnityEngine;
 
 /// <summary>
-/// Settings of the player's physical body.
+/// Helpers for the player's physical body.
 /// </summary>
 public static class PlayerBodyController
 {
     /// <summary>
-    /// Copies a template Rigidbody's physics settings onto the body; position and velocity stay.
+    /// Copies a template Rigidbody's settings onto the player's body (its motion is kept).
     /// </summary>
-    public static void CopyRigidbodyComponent(Rigidbody body, Rigidbody template)
+    public static void CopyRigidbodyComponent(Rigidbody target, Rigidbody source)
     {
-        if (!body || !template) return;
-        body.mass = template.mass;
-        body.linearDamping = template.linearDamping;
-        body.angularDamping = template.angularDamping;
-        body.useGravity = template.useGravity;
-        body.isKinematic = template.isKinematic;
-        body.interpolation = template.interpolation;
-        body.collisionDetectionMode = template.collisionDetectionMode;
-        body.constraints = template.constraints;
+        if (target == null || source == null) return;
+        target.mass = source.mass;
+        target.linearDamping = source.linearDamping;
+        target.angularDamping = source.angularDamping;
+        target.useGravity = source.useGravity;
+        target.isKinematic = source.isKinematic;
+        target.interpolation = source.interpolation;
+        target.collisionDetectionMode = source.collisionDetectionMode;
+        target.constraints = source.constraints;
     }
 }
