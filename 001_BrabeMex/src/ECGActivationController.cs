@@ -1,4 +1,5 @@
 using Photon.Pun;
+using TelegramSystem;
 using UnityEngine;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
+using TelegramSystem;
 using UnityEngine;
 
 // Computerized EKG

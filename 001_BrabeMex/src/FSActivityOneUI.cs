@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
+using SELSABEXTranslation = VXRLTranslation;
 
 /// <summary>
 /// Activity one results page: fills fixed entry slots with the hazards picked and scores them on

@@ -184,7 +184,7 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
             LabReport.Instance.AddWithTimeStamp($"|+30 pts for completing drug test. Total player score: {LabReport.Instance.SessionPointsTotal}");
         }
 
-        photonView.SendTelegram("FinishShake");
+        photonView.SendTelegram("FinishShake", RpcTarget.All);
     }
 
     private void FinishShake()
@@ -282,7 +282,7 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
 
     private void BreakTubesNetworked(Hand hand, Grabbable grabbable)
     {
-        photonView.SendTelegram("BreakTubes");
+        photonView.SendTelegram("BreakTubes", RpcTarget.All);
     }
 
     private void BreakTubes()
@@ -326,7 +326,7 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
         // the hand.
         if (!isBagOpen && !isBlendingBag)
         {
-            photonView.SendTelegram("PlayBagGrab");
+            photonView.SendTelegram("PlayBagGrab", RpcTarget.All);
         }
     }
 
