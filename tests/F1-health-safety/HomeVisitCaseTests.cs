@@ -62,6 +62,89 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal("Avery", Get<TMP_Text>(page, "playerNicknameChildCaseText").text);
         }
 
+        [Fact]
+        public void TheFindingsAreCountedPerCaseAndTheirAnswersShowAfterTheReport()
+        {
+            var go = Inactive("Random Case");
+            var randomCase = go.AddComponent<HVRandomCase>();
+            var answers = new GameObject[3];
+            var findings = new HVReportableObject[3];
+            var kinds = new[] { (adult: true, positive: true), (adult: true, positive: false), (adult: false, positive: true) };
+            for (int i = 0; i < 3; i++)
+            {
+                var so = ScriptableObject.CreateInstance<ReportableEntrySO>();
+                so.isAdultCase = kinds[i].adult;
+                so.isPositiveElement = kinds[i].positive;
+                findings[i] = Child<HVReportableObject>(go, "Finding " + i);
+                findings[i].so = so;
+                answers[i] = new GameObject("Answer " + i);
+                answers[i].SetActive(false);
+                Set(findings[i], "answer", answers[i]);
+            }
+            randomCase.reportableObjects = findings;
+            go.SetActive(true);
+            EngineLoop.Run(1);
+
+            Assert.Equal((1, 1, 1, 0), (randomCase.adultPositiveElementTotal, randomCase.adultNegativeElementTotal,
+                randomCase.childPositiveElementTotal, randomCase.childNegativeElementTotal));
+            randomCase.SetAllReportableObjectsToAfterReport();
+            Assert.All(answers, a => Assert.True(a.activeSelf));
+            randomCase.SetAllReportableObjectsToPreReport();
+            Assert.All(answers, a => Assert.False(a.activeSelf));
+        }
+
+        [Fact]
+        public void TheMemoTabsSwitchPagesAndIgnoreClicksWhileTheySlide()
+        {
+            var go = Inactive("Memos");
+            var memos = go.AddComponent<HVMemosUILogic>();
+            var left = Child<Transform>(go, "Left Slot");
+            left.position = new Vector3(-1, 0, 0);
+            var right = Child<Transform>(go, "Right Slot");
+            right.position = new Vector3(1, 0, 0);
+            TabElement Tab(string name)
+            {
+                var parent = new GameObject(name + " Parent");
+                parent.transform.SetParent(go.transform, false);
+                var tab = new TabElement
+                {
+                    tabRect = Child<RectTransform>(parent, name),
+                    associatedPage = new GameObject(name + " Page"),
+                };
+                tab.background = tab.tabRect.gameObject.AddComponent<UnityEngine.UI.Image>();
+                tab.label = Child<TextMeshProUGUI>(tab.tabRect.gameObject, name + " Label");
+                return tab;
+            }
+            var voice = Tab("Voice");
+            var text = Tab("Text");
+            Set(memos, "voiceTab", voice);
+            Set(memos, "textTab", text);
+            Set(memos, "leftTabPos", left);
+            Set(memos, "rightTabPos", right);
+            go.SetActive(true);
+            EngineLoop.Run(1);
+            Assert.True(voice.associatedPage.activeSelf);
+            Assert.False(text.associatedPage.activeSelf);
+            Assert.Equal(left.position, voice.tabRect.position);
+
+            OnLoop(memos.SwitchToTextTab);
+            Assert.True(text.associatedPage.activeSelf);
+            Assert.False(voice.associatedPage.activeSelf);
+            Assert.Equal(Color.white, text.background.color);
+            Assert.Equal(Color.black, text.label.color);
+            // Back to the voice tab before the slide ends: ignored.
+            OnLoop(memos.SwitchToVoiceTab);
+            Assert.True(text.associatedPage.activeSelf);
+
+            EngineLoop.Run(30);
+            Assert.Equal(left.position, text.tabRect.position);
+            Assert.Equal(right.position, voice.tabRect.position);
+            Assert.Equal(Vector3.one, text.tabRect.localScale);
+            OnLoop(memos.SwitchToVoiceTab);
+            Assert.True(voice.associatedPage.activeSelf);
+            Assert.False(text.associatedPage.activeSelf);
+        }
+
         static HVCaseInfoPage MakeCaseInfoPage()
         {
             var go = Inactive("Case Info Page");
