@@ -19,7 +19,7 @@ public class EvidenceContainer : MonoBehaviourPun, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("store", photonView, Store);
+        Telegram.Register<int>("store", photonView, Store);
     }
 
     private void Store(int id)

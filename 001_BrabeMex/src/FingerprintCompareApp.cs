@@ -121,6 +121,6 @@ public class FingerprintCompareApp : LabComputerPage
 
     public override void LazyRegister()
     {
-        Telegram.Register("SelectDatabaseEntry", photonView, SelectDatabaseEntry);
+        Telegram.Register<int>("SelectDatabaseEntry", photonView, SelectDatabaseEntry);
     }
 }

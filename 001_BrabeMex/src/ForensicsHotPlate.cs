@@ -164,7 +164,7 @@ public class ForensicsHotPlate : Photon.Pun.MonoBehaviourPun, ILazyTelegram {
     public virtual void LazyRegister() {
         // Telegram names match the send calls in PlaceGlueTrayNetworked and
         // RemoveGlueTrayNetworked but route to the Buffered handlers.
-        Telegram.Register(nameof(PlaceGlueTray), this.photonView, PlaceGlueTrayBuffered);
+        Telegram.Register<int>(nameof(PlaceGlueTray), this.photonView, PlaceGlueTrayBuffered);
         Telegram.Register(nameof(RemoveGlueTray), this.photonView, RemoveGlueTrayBuffered);
 
     }

@@ -234,6 +234,6 @@ public class ForensicsRealtimeEventsManager : MonoBehaviourPun, ILazyTelegram {
     public void LazyRegister()
     {
         Telegram.Register(nameof(OnTimerFinished), photonView, OnTimerFinished);
-        Telegram.Register(nameof(SyncTime), photonView, SyncTime);
+        Telegram.Register<double>(nameof(SyncTime), photonView, SyncTime);
     }
 }

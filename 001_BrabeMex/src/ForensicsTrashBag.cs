@@ -246,11 +246,11 @@ public class ForensicsTrashBag : MonoBehaviourPun, ILazyTelegram
 		{
 			DiscardObject(objViewID);
 		});
-		Telegram.Register("FinalizeDiscard", base.photonView, delegate
+		Telegram.Register("FinalizeDiscard", base.photonView, delegate()
 		{
 			FinalizeDiscard();
 		});
-		Telegram.Register("ReturnDiscardedItems", base.photonView, delegate
+		Telegram.Register("ReturnDiscardedItems", base.photonView, delegate()
 		{
 			ReturnItems();
 		});

@@ -73,6 +73,6 @@ public class LabSpawnTable : MonoBehaviourPun, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("RemoveRotateTransform", photonView, RemoveRotateTransform);
+        Telegram.Register<int>("RemoveRotateTransform", photonView, RemoveRotateTransform);
     }
 }

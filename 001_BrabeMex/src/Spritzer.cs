@@ -212,8 +212,8 @@ public class Spritzer : MonoBehaviourPun, ILazyTelegram
     public void LazyRegister()
     {
         Telegram.Register("SprayNinhydrin", photonView, Spray);
-        Telegram.Register("SendRecieveSprayBuffered", photonView, SendRecieveSprayBuffered);
-        Telegram.Register("EnterSprayableSurface", photonView, EnterSprayableSurface);
+        Telegram.Register<int>("SendRecieveSprayBuffered", photonView, SendRecieveSprayBuffered);
+        Telegram.Register<int>("EnterSprayableSurface", photonView, EnterSprayableSurface);
         Telegram.Register("ExitSprayableSurface", photonView, ExitSprayableSurface);
     }
 }
