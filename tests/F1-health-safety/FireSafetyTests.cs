@@ -133,5 +133,72 @@ namespace Program.Tests.F1HealthSafety
             Hit(fire, 1);
             Assert.True(putOut);
         }
+            // A scenario as the scene holds it: the room's phone and the door handle to leave by.
+        static FireScenario MakeScenario(bool extinguishable, Fire[] fires, ParticleSystem[] flames)
+        {
+            var phoneGo = Inactive("Phone");
+            phoneGo.AddComponent<Grabbable>();
+            var go = Inactive("Scenario");
+            var scenario = go.AddComponent<FireScenario>();
+            scenario.isExtinguishable = extinguishable;
+            scenario.phone = phoneGo.AddComponent<FSPhone>();
+            Set(scenario, "firesToExtinguish", fires);
+            Set(scenario, "fireParticles", flames);
+            Set(scenario, "doorHandleGrabbable", Child<Grabbable>(go, "Door Handle"));
+            go.SetActive(true);
+            return scenario;
+        }
+
+        [Fact]
+        public void AnEvacuationMustReachTheDoorWithinFortySeconds()
+        {
+            var flames = Child<ParticleSystem>(new GameObject("Kitchen"), "Flames");
+            var scenario = MakeScenario(false, new Fire[0], new[] { flames });
+            FireScenario left = null;
+            scenario.OnEvacuateDelegate += s => left = s;
+            scenario.StartScenario();
+            flames.Play();
+
+            scenario.phone.On911CallMade();
+            Assert.True(scenario.CallMade);
+            EngineLoop.Run(60 * 30);
+            Assert.True(scenario.EvacuatedOnTime);
+            EngineLoop.Run(60 * 11);
+            Assert.False(scenario.EvacuatedOnTime);
+            Assert.InRange(scenario.evacuateTime, 40f, 40.03f);
+
+            MakeHand().TryGrab(Get<Grabbable>(scenario, "doorHandleGrabbable"));
+            Assert.True(scenario.Evacuated);
+            Assert.Same(scenario, left);
+            Assert.False(flames.isPlaying);
+
+            // A fresh start clears the run: the call and the timer count again.
+            scenario.StartScenario();
+            Assert.False(scenario.CallMade || scenario.Evacuated);
+            Assert.True(scenario.EvacuatedOnTime);
+        }
+
+        [Fact]
+        public void AnExtinguishingScenarioEndsWhenEveryFireIsOut()
+        {
+            MakeExtinguisher(ExtinguisherType.Foam);
+            var stove = MakeFire(FireType.ClassA);
+            var bin = MakeFire(FireType.ClassA);
+            var scenario = MakeScenario(true, new[] { stove, bin }, new ParticleSystem[0]);
+            int completions = 0;
+            scenario.OnFireExtinguishedDelegate += s => completions++;
+            scenario.StartScenario();
+            EngineLoop.Run(60);
+
+            Hit(stove, 59);
+            Assert.False(scenario.WasFireExtinguished);
+            Hit(bin, 59);
+            Assert.Equal(1, completions);
+            Assert.True(scenario.WasFireExtinguished);
+            Assert.Equal(ExtinguisherType.Foam, scenario.LastExtinguisherUsed);
+            Assert.InRange(scenario.extinguishTime, 0.9f, 1.1f);
+            Assert.Equal(HandType.none, Get<Grabbable>(scenario, "doorHandleGrabbable").handType);
+            Assert.Equal(stove.GetSweepingScore() + bin.GetSweepingScore(), scenario.ScenarioSweepScore);
+        }
     }
 }
