@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.F1HealthSafety
+{
+    // Taking a patient's vitals: the patient starts from the default chart, the weight reads only
+    // on the scale, and the pulse is taken by holding a hand on the wrist for the whole ten
+    // seconds; letting go starts the count again.
+    public class VitalsTests : HealthSafetyRun
+    {
+        [Fact]
+        public void ThePulseIsTakenAfterTenSecondsOfAHandOnTheWrist()
+        {
+            var defaults = ScriptableObject.CreateInstance<PatientData>();
+            defaults.PulseRate = 72;
+            defaults.Weight = 165;
+            var live = ScriptableObject.CreateInstance<PatientData>();
+            var patientGo = Inactive("Patient");
+            var patient = patientGo.AddComponent<PatientCondition>();
+            patient.data = live;
+            patient.defaultData = defaults;
+            patient.weightScale = Child<TextMeshPro>(new GameObject("Scale Display"), "Text");
+            patientGo.SetActive(true);
+
+            var wristGo = Inactive("Wrist");
+            wristGo.AddComponent<Light>();
+            wristGo.AddComponent<AudioSource>();
+            var pulse = wristGo.AddComponent<CheckPulse>();
+            pulse.patientCondition = patient;
+            pulse.text = Child<TextMeshProUGUI>(wristGo, "Countdown");
+            pulse.canvas = new GameObject("Countdown Canvas");
+            pulse.canvas.SetActive(false);
+            wristGo.SetActive(true);
+            EngineLoop.Run(1);
+            Assert.Equal(72, live.PulseRate);
+
+            var scale = new GameObject("Scale Spot").transform;
+            scale.position = new Vector3(3, 0, 1);
+            patient.MeasureWeight(scale);
+            Assert.Equal("", patient.weightScale.text);
+            patient.MovePatient(scale);
+            patient.MeasureWeight(scale);
+            Assert.Equal("165 lbs", patient.weightScale.text);
+
+            var logs = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+            var hand = MakeHand();
+            hand.gameObject.tag = "Hand";
+            var handCollider = hand.gameObject.AddComponent<SphereCollider>();
+            void Hold(int frames)
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    wristGo.SendMessage("OnTriggerStay", (Collider)handCollider);
+                    EngineLoop.Tick();
+                }
+            }
+
+            wristGo.SendMessage("OnTriggerEnter", (Collider)handCollider);
+            Assert.True(pulse.canvas.activeSelf);
+            Hold(60 * 5);
+            wristGo.SendMessage("OnTriggerExit", (Collider)handCollider);
+            Assert.False(pulse.canvas.activeSelf);
+            Assert.Equal(10f, pulse.timerCountDown);
+            Assert.DoesNotContain("Pulse Rate: 72", logs);
+
+            wristGo.SendMessage("OnTriggerEnter", (Collider)handCollider);
+            Hold(60 * 10 - 5);
+            Assert.DoesNotContain("Pulse Rate: 72", logs);
+            Hold(10);
+            Assert.Contains("Pulse Rate: 72", logs);
+        }
+    }
+}
