@@ -161,5 +161,93 @@ namespace Program.Tests.F2Trades
             Assert.True(t.stations[2].gameObject.activeSelf);
             Assert.Equal(0, t.wrongs);
         }
+
+        // The hand tools wall: each tool hangs on its own hook; a ghost of the tool shows where it
+        // would hang, and the tool glows green (right hook) or red (wrong hook) for five seconds.
+        class ToolWall
+        {
+            public AgricultureHandToolsLesson lesson;
+            public DalmebexPlacePoint[] hooks;
+            public GameObject[] tools, ghosts;
+            public Material right, wrong;
+        }
+
+        static ToolWall BuildToolWall()
+        {
+            var w = new ToolWall { right = new Material((Shader)null) { name = "right" }, wrong = new Material((Shader)null) { name = "wrong" } };
+            string[] names = { "Shovel", "Pitchfork" };
+            w.hooks = new DalmebexPlacePoint[names.Length];
+            w.tools = new GameObject[names.Length];
+            w.ghosts = new GameObject[names.Length];
+            var pairs = new AgricultureHandToolsLesson.PlacedAndPlaceholder[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                var tool = new GameObject(names[i]);
+                tool.AddComponent<Rigidbody>();
+                tool.AddComponent<BoxCollider>();
+                tool.AddComponent<Grabbable>();
+                tool.AddComponent<MeshRenderer>();
+                var flag = tool.AddComponent<MonoFlag>();
+                flag.onSetTrue = new UnityEngine.Events.UnityEvent(); flag.onSetFalse = new UnityEngine.Events.UnityEvent();
+                flag.onCheckTrue = new UnityEngine.Events.UnityEvent(); flag.onCheckFalse = new UnityEngine.Events.UnityEvent();
+                var ghost = Scene.Object(names[i] + " ghost", false);
+                ghost.transform.position = new Vector3(i, 1.5f, 0);
+                var hook = Scene.Make<DalmebexPlacePoint>(names[i] + " hook");
+                hook.transform.position = new Vector3(i, 1.4f, 2);
+                hook.gameObject.AddComponent<DalmebexPlacePointSeek>().acceptedObjects.Add(tool);
+                w.tools[i] = tool; w.ghosts[i] = ghost; w.hooks[i] = hook;
+                pairs[i] = new AgricultureHandToolsLesson.PlacedAndPlaceholder { placed = tool, placeholder = ghost };
+            }
+            var right = Scene.Make<HighlightManager>("Right highlight").Set("highlightMaterial", w.right);
+            var wrong = Scene.Make<HighlightManager>("Wrong highlight").Set("highlightMaterial", w.wrong);
+            w.lesson = Scene.Make<AgricultureHandToolsLesson>("Hand tools lesson")
+                .Set("toolPlaces", new System.Collections.Generic.List<DalmebexPlacePoint>(w.hooks))
+                .Set("correctHighlight", right).Set("wrongHighlight", wrong)
+                .Set("placedAndPlaceholders", pairs);
+            EngineLoop.Run(1);
+            return w;
+        }
+
+        static Material[] Glow(GameObject tool) => tool.GetComponent<MeshRenderer>().sharedMaterials;
+
+        [Fact]
+        public void ToolHungOnItsOwnHookSnapsToItsGhostIsMarkedRightAndGlowsForFiveSeconds()
+        {
+            var w = BuildToolWall();
+            w.hooks[0].Place(w.tools[0].GetComponent<Grabbable>());
+            EngineLoop.Run(1);
+
+            Assert.True(w.tools[0].GetComponent<MonoFlag>().Get());
+            Assert.Equal(new Vector3(0, 1.5f, 2), w.tools[0].transform.position);
+            Assert.False(w.ghosts[0].activeSelf);
+            Assert.Equal(new[] { w.right }, Glow(w.tools[0]));
+
+            EngineLoop.Run(5 * 60 + 2);
+            Assert.Empty(Glow(w.tools[0]));
+        }
+
+        [Fact]
+        public void ToolHeldOverAnEmptyHookShowsItsGhostAndLetGoOnTheWrongHookGlowsRed()
+        {
+            var w = BuildToolWall();
+            var hand = Scene.Make<Hand>("Hand");
+            var shovel = w.tools[0];
+            hand.TryGrab(shovel.GetComponent<Grabbable>());
+            w.hooks[1].gameObject.SendMessage("OnTriggerEnter", shovel.GetComponent<Collider>());
+            Assert.True(w.ghosts[0].activeSelf);
+            Assert.Equal(2f, w.ghosts[0].transform.position.z);
+
+            hand.Release();
+            EngineLoop.Run(1);
+            Assert.True(w.hooks[1].GetIsPlaced);
+            Assert.False(shovel.GetComponent<MonoFlag>().Get());
+            Assert.Equal(new[] { w.wrong }, Glow(shovel));
+
+            // A hook that holds a tool shows no other tool's ghost.
+            var fork = w.tools[1];
+            hand.TryGrab(fork.GetComponent<Grabbable>());
+            w.hooks[1].gameObject.SendMessage("OnTriggerEnter", fork.GetComponent<Collider>());
+            Assert.False(w.ghosts[1].activeSelf);
+        }
     }
 }
