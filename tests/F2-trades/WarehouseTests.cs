@@ -1,0 +1,59 @@
+using Autohand;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Program.Tests.F2Trades
+{
+    // Job: the cobot cell: the student sets a box on the pallet, the cobot's gripper takes it to the shelf.
+    public class WarehouseTests : EngineRun
+    {
+        [Fact]
+        public void BoxSetOnThePalletStartsTheCobotWhichCarriesItToTheShelfAndStops()
+        {
+            var cobot = Scene.Object("Cobot");
+            cobot.AddComponent<Animator>();
+            var arm = cobot.AddComponent<Cobot>();
+
+            var pallet = Scene.Make<BoxCollider>("palet");
+            var spot = Scene.Object("Box spot");
+            spot.transform.SetParent(pallet.transform);
+            spot.transform.position = new Vector3(1, 0.2f, 0);
+            var gripper = Scene.Make<BoxCollider>("GrabBox", cobot.transform);
+            var shelf = Scene.Make<BoxCollider>("raf");
+            var shelfSpot = Scene.Object("Shelf spot");
+            shelfSpot.transform.position = new Vector3(-2, 1.1f, 0.5f);
+
+            var box = Scene.Object("Box");
+            box.AddComponent<Rigidbody>();
+            var boxCollider = box.AddComponent<BoxCollider>();
+            box.AddComponent<Grabbable>();
+            var cell = box.AddComponent<CobotBox>().Set("rafPos", shelfSpot.transform);
+            cell.onPalet = new UnityEvent();
+            cell.onRaf = new UnityEvent();
+            cell.onPalet.AddListener(arm.StartAnimation);
+            cell.onRaf.AddListener(arm.StopAnimation);
+            EngineLoop.Run(1);
+
+            var hand = Scene.Make<Hand>("Hand");
+            hand.TryGrab(box.GetComponent<Grabbable>());
+            box.transform.rotation = Quaternion.Euler(0, 40, 10);
+            box.SendMessage("OnTriggerEnter", (Collider)pallet);
+            Assert.False(box.GetComponent<Grabbable>().IsHeld());
+            Assert.Equal(spot.transform.position, box.transform.position);
+            Assert.Equal(Quaternion.identity, box.transform.rotation);
+            Assert.True(cobot.GetComponent<Animator>().GetBool("Start"));
+
+            box.SendMessage("OnTriggerEnter", (Collider)gripper);
+            Assert.Same(gripper.transform, box.transform.parent);
+            Assert.False(box.GetComponent<Rigidbody>().useGravity);
+
+            box.SendMessage("OnTriggerEnter", (Collider)shelf);
+            Assert.Null(box.transform.parent);
+            Assert.Equal(shelfSpot.transform.position, box.transform.position);
+            Assert.True(box.GetComponent<Rigidbody>().isKinematic);
+            Assert.False(boxCollider.enabled);
+            Assert.False(cobot.GetComponent<Animator>().GetBool("Start"));
+        }
+    }
+}
