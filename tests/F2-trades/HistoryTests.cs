@@ -103,5 +103,36 @@ namespace Program.Tests.F2Trades
             wheel.transform.localEulerAngles = new Vector3(350f, 0f, 0f);
             Assert.Equal("A", wheel.returnCurrentLetter());
         }
+
+        [Fact]
+        public void LockerOpensOnlyWhenAHandPressesItWithTheFourWheelsSpellingTheCode()
+        {
+            var wheels = new GameObject[4];
+            for (int i = 0; i < wheels.Length; i++)
+                wheels[i] = Scene.Make<VXR.Codewheel>("Wheel " + i)
+                    .Set("letters", new[] { "L", "I", "A", "B", "C", "D", "F", "E" }).gameObject;
+            var smallLock = Scene.Object("Padlock");
+            var audio = Scene.Make<AudioSource>("Lock audio");
+            audio.clip = AudioClip.Create("unlock", 44100, 1, 44100, false);
+            var locker = Scene.Make<BoxCollider>("Locker button").gameObject.AddComponent<WW2LockTrigger>()
+                .Set("codeWheels", wheels).Set("animator", Scene.Make<Animator>("Locker"))
+                .Set("smallLock", smallLock).Set("lockAudio", audio);
+            var hand = Scene.Make<BoxCollider>("Hand");
+            hand.gameObject.tag = "Hand";
+            var elbow = Scene.Make<BoxCollider>("Elbow");
+            EngineLoop.Run(1);
+
+            float[] life = { 0f, 45f, 280f, 315f };
+            for (int i = 0; i < 3; i++) wheels[i].transform.localEulerAngles = new Vector3(life[i], 0, 0);
+            locker.SendMessage("OnTriggerEnter", (Collider)hand);
+            Assert.True(smallLock.activeSelf);
+
+            wheels[3].transform.localEulerAngles = new Vector3(life[3], 0, 0);
+            locker.SendMessage("OnTriggerEnter", (Collider)elbow);
+            Assert.True(smallLock.activeSelf);
+            locker.SendMessage("OnTriggerEnter", (Collider)hand);
+            Assert.False(smallLock.activeSelf);
+            Assert.True(audio.isPlaying);
+        }
     }
 }
