@@ -122,5 +122,30 @@ namespace Program.Tests.F2Trades
             Assert.True(quiz.activeSelf);
             Assert.True(ps.isPlaying);
         }
+
+        [Fact]
+        public void InstructorMovesOnToTheReturnVentsOnlyOnceAllFourSupplyVentsAreIdentified()
+        {
+            var canvas = Scene.Object("Instructor canvas").transform;
+            var atSupply = Scene.Object("By the supply vents").transform;
+            atSupply.position = new Vector3(3, 1.6f, 0);
+            var atReturn = Scene.Object("By the return vents").transform;
+            atReturn.position = new Vector3(-3, 1.6f, 2);
+            var mover = Scene.Make<MoveInstructorCanvas>("Canvas mover")
+                .Set("instructorCanvas", canvas).Set("canvasPos1", atSupply).Set("canvasPos2", atReturn);
+            var vents = Scene.Make<CYSAVO_HVAC.IdentifyVents>("Vents").Set("moveInstructorCanvas", mover);
+            vents.OnAllSupplyVentsIdentified = new UnityEngine.Events.UnityEvent();
+            vents.OnAllReturnVentsIdentified = new UnityEngine.Events.UnityEvent();
+            int supplyDone = 0;
+            vents.OnAllSupplyVentsIdentified.AddListener(() => supplyDone++);
+
+            for (int i = 0; i < 3; i++) vents.IncrementSupplyVentCount();
+            Assert.Equal(0, supplyDone);
+            Assert.Equal(Vector3.zero, canvas.position);
+
+            vents.IncrementSupplyVentCount();
+            Assert.Equal(1, supplyDone);
+            Assert.Equal(atReturn.position, canvas.position);
+        }
     }
 }
