@@ -150,5 +150,57 @@ namespace Program.Tests.F2Trades
             Assert.Same(belt, toolObject.transform.parent);
             Assert.Equal(new Vector3(0.1f, 0f, 0f), toolObject.transform.localPosition);
         }
+
+        [Fact]
+        public void TapeMeasureReadsFeetAlongItsTrackAndItsEndCannotGoBackPastTheCase()
+        {
+            var tape = Scene.Object("Tape measure", false);
+            var start = new GameObject("Case lip").transform;
+            start.SetParent(tape.transform);
+            var end = Scene.Object("Tape end");
+            end.transform.SetParent(tape.transform);
+            end.transform.localPosition = new Vector3(0, 0, 0.1f);
+            end.AddComponent<Rigidbody>();
+            end.AddComponent<Grabbable>();
+            var readout = Scene.Make<TMPro.TextMeshPro>("Readout");
+            tape.AddComponent<CarpentryTapeMeasure>()
+                .Set("tapeEndBody", end.GetComponent<Rigidbody>()).Set("tapeEndPoint", Scene.Object("End point"))
+                .Set("root", tape).Set("startPoint", start).Set("tmpMeasurement", readout)
+                .Set("audioSource", tape.AddComponent<AudioSource>());
+            tape.SetActive(true);
+            Assert.Equal($"{0.328084f:0.##} ft", readout.text);
+
+            end.transform.localPosition = new Vector3(0.3f, 0.2f, 1.5f);
+            EngineLoop.Run(1);
+            Assert.Equal(new Vector3(0, 0, 1.5f), end.transform.localPosition);
+            Assert.Equal($"{1.5f * 3.28084f:0.##} ft", readout.text);
+
+            end.transform.localPosition = new Vector3(0, 0, -1f);
+            EngineLoop.Run(1);
+            Assert.Equal(0.1f, end.transform.localPosition.z);
+        }
+
+        [Fact]
+        public void MiterSawShowsHowFarItsBaseIsTurnedInWholeDegreesAndSignalsOnlyAChange()
+        {
+            var sawBase = Scene.Object("Saw base").transform;
+            sawBase.rotation = Quaternion.Euler(0, 10, 0);
+            var readout = Scene.Make<TMPro.TextMeshPro>("Angle readout");
+            var saw = Scene.Object("Miter saw", false).AddComponent<MiterSaw>()
+                .Set("tmp", readout).Set("baseTransform", sawBase);
+            saw.onAngleChange = new UnityEngine.Events.UnityEvent();
+            int changes = 0;
+            saw.onAngleChange.AddListener(() => changes++);
+            saw.gameObject.SetActive(true);
+
+            sawBase.rotation = Quaternion.Euler(0, 55.7f, 0);
+            EngineLoop.Run(1);
+            Assert.Equal("45°", readout.text);
+            Assert.Equal(1, changes);
+
+            sawBase.rotation = Quaternion.Euler(0, 55.9f, 0);
+            EngineLoop.Run(1);
+            Assert.Equal(1, changes);
+        }
     }
 }
