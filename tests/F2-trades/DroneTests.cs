@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CYSAVO.Drones;
 using UnityEngine;
 using UnityEngine.Events;
@@ -72,6 +73,18 @@ namespace Program.Tests.F2Trades
             rings[1].RingReset();
             FlyThrough(rings[1]);
             Assert.Equal(1, ended);
+        }
+
+        // The photobook packs the drone's snapshots into square shells of plots on one atlas.
+        [Fact]
+        public void SnapshotsFillTheAtlasShellByShellAndNeverShareAPlot()
+        {
+            Assert.Equal(new[] { new Vector2Int(0, 2), new Vector2Int(1, 2), new Vector2Int(2, 0), new Vector2Int(2, 1), new Vector2Int(2, 2) },
+                new[] { 4, 5, 6, 7, 8 }.Select(Photobook.GetCoordinateByIndex));
+
+            var plots = Enumerable.Range(1, 15).Select(Photobook.GetCoordinateByIndex).ToList();
+            Assert.Equal(15, plots.Distinct().Count());
+            Assert.All(plots, p => Assert.True(p.x < 4 && p.y < 4));
         }
     }
 }

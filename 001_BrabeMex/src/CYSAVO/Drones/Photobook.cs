@@ -343,7 +343,7 @@ namespace CYSAVO.Drones
 
 		/// <summary>
 		/// Fills square shells outward, e.g. 4 and 5 give (0,2) and (1,2), then 6, 7 and 8 give
-		/// (2,2), (2,3) and (2,4).
+		/// (2,0), (2,1) and (2,2).
 		/// </summary>
 		public static Vector2Int GetCoordinateByIndex(int subtexIndex)
 		{
@@ -385,7 +385,7 @@ namespace CYSAVO.Drones
 			}
 			else
 			{
-				coordinate.y = o;
+				coordinate.y = o - x;
 			}
 
 			return coordinate;
