@@ -32,5 +32,33 @@ namespace Program.Tests.F2Trades
             Assert.Same(red, redLed.material);
             Assert.Equal(30f, shaft.transform.localEulerAngles.z, 1);
         }
+
+        [Fact]
+        public void DialTurnedByHandSnapsToItsStepsAndRefusesATurnPastItsStop()
+        {
+            var dialObject = Scene.Object("Speed dial", false);
+            dialObject.AddComponent<Rigidbody>();
+            var grab = dialObject.AddComponent<Autohand.Grabbable>();
+            dialObject.AddComponent<GrabbableController>().grabComponent = grab;
+            var dial = dialObject.AddComponent<RoboticsDial>().Set("MinimumAngle", -90f).Set("MaximumAngle", 90f);
+            dialObject.SetActive(true);
+            EngineLoop.Run(1);
+            int changes = 0;
+            dial.AngleChangedEvent.AddListener(() => changes++);
+
+            var hand = Scene.Make<Autohand.Hand>("Hand");
+            hand.TryGrab(grab);
+            dialObject.transform.localEulerAngles = new Vector3(0, 37, 0);
+            EngineLoop.Run(1);
+            Assert.Equal(25f, dial.GetCurrentAngle());
+            Assert.Equal(115f / 180f, dial.GetCurrentValue(), 4);
+            Assert.Equal(1, changes);
+
+            dialObject.transform.localEulerAngles = new Vector3(0, 120, 0);
+            EngineLoop.Run(1);
+            Assert.Equal(37f, dialObject.transform.localEulerAngles.y, 3);
+            Assert.Equal(25f, dial.GetCurrentAngle());
+            Assert.Equal(1, changes);
+        }
     }
 }
