@@ -17,9 +17,10 @@ namespace VRKeyboard.Utils
                 key.OnKeyClicked += GenerateInput;
         }
 
+        // As LobbyKeyboardManager: a key's button click is not typed, only its press.
         void GenerateInput(string s, bool clickedWithButton)
         {
-            if (!editText) return;
+            if (clickedWithButton || !editText) return;
             editText.text += s;
         }
     }
