@@ -86,5 +86,43 @@ namespace Program.Tests.F2Trades
             Assert.Equal(15, plots.Distinct().Count());
             Assert.All(plots, p => Assert.True(p.x < 4 && p.y < 4));
         }
+
+        [Fact]
+        public void RemoteInTheLeftHandFliesWithTheLeftStickAndGivesTheHandItsOwnActionsBackOnRelease()
+        {
+            var asset = ScriptableObject.CreateInstance<UnityEngine.InputSystem.InputActionAsset>();
+            var map = asset.AddActionMap("Drone");
+            foreach (var n in new[] { "Drone Left Stick", "Drone Right Stick", "Camera Left Stick", "Camera Right Stick" }) map.AddAction(n);
+            var input = Scene.Make<UnityEngine.InputSystem.PlayerInput>("Player input");
+            input.actions = asset;
+            var teleport = new UnityEngine.InputSystem.InputAction("Teleport (L)");
+            teleport.Enable();
+
+            var remote = Scene.Object("Drone remote", false);
+            remote.AddComponent<Rigidbody>();
+            var grab = remote.AddComponent<Autohand.Grabbable>();
+            var controls = remote.AddComponent<DroneRemote>().Set("_playerInput", input)
+                .Set("_leftHandActionRefs", new List<UnityEngine.InputSystem.InputActionReference> { UnityEngine.InputSystem.InputActionReference.Create(teleport) })
+                .Set("_rightHandActionRefs", new List<UnityEngine.InputSystem.InputActionReference>());
+            remote.SetActive(true);
+            map.Disable();
+
+            var left = Scene.Make<Autohand.Hand>("RPM Hand (L)");
+            left.TryGrab(grab);
+            controls.CheckHeldHands();
+            Assert.True(controls.HoldingLeft);
+            Assert.False(controls.HoldingRight);
+            Assert.True(map.FindAction("Drone Left Stick").enabled);
+            Assert.False(map.FindAction("Camera Left Stick").enabled);
+            Assert.False(map.FindAction("Drone Right Stick").enabled);
+
+            // While flying, the left hand's own teleport is switched off by its control scheme.
+            teleport.Disable();
+            left.Release();
+            controls.CheckHeldHands();
+            Assert.False(controls.HoldingLeft);
+            Assert.False(map.FindAction("Drone Left Stick").enabled);
+            Assert.True(teleport.enabled);
+        }
     }
 }
