@@ -15,7 +15,7 @@ public class Control
 		VerticalJoystick,
 		Unknown
 	}
-	public enum Status { Standby, Primed, Engaged, Unknown}
+	public enum Status { Standby, Primed, Engaged, Unknown, Blocked}
 
 	[HideInInspector] public Status state;
 	[HideInInspector] public Status previousState = Status.Unknown;

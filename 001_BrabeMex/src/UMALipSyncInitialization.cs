@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UMA;
 using UMA.CharacterSystem;
 using uLipSync;
 
