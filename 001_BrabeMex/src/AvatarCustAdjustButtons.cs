@@ -20,7 +20,7 @@ public class AvatarCustAdjustButtons : VXRLCallbacks
 
     [SerializeField] private TextMeshProUGUI numberText;
 
-    public AvatarCustomizeController customizeController => ExternalReferences.avatarCustomizeController;
+    public AvatarCustomizeController customizeController => VXRLMenu.Other.ExternalReferences.avatarCustomizeController;
 
     void OnEnable()
     {

@@ -16,7 +16,7 @@ public class AvatarCustButton : MonoBehaviour
     public bool isLogoable;
     private AvatarCustSection parentSection;
 
-    public AvatarCustomizeController customizeController => ExternalReferences.avatarCustomizeController;
+    public AvatarCustomizeController customizeController => VXRLMenu.Other.ExternalReferences.avatarCustomizeController;
 
     /// <summary>
     /// Called when the button is created; every field MakeChange depends on comes from here.

@@ -225,7 +225,7 @@ public class AvatarCustSection : MonoBehaviour
     }
 
     /// <summary>
-    /// Race None means the button fits every race. After the race check, a shown button is hidden
+    /// Race All means the button fits every race. After the race check, a shown button is hidden
     /// only when both it and the dependency name a specific compatibility and the two differ. All
     /// on either side always passes.
     /// </summary>
@@ -240,7 +240,7 @@ public class AvatarCustSection : MonoBehaviour
 
         foreach (AvatarCustButton button in buttons)
         {
-            if (button.race == AvatarConstants.Race.None)
+            if (button.race == AvatarConstants.Race.All)
             {
                 button.gameObject.SetActive(true);
             }

@@ -19,7 +19,7 @@ public class GestureIndicatorUI : MonoBehaviour
     [SerializeField] private float hideDelayAfterTrigger = 0.15f;
 
     [Header("Ring Fill")]
-    [SerializeField] private RingFillMode ringFillMode = RingFillMode.SimilarityDistance;
+    [SerializeField] private RingFillMode ringFillMode = RingFillMode.PoseProgress;
     [SerializeField] private float fillLerpSpeed = 12f;
     [SerializeField] private bool requireValidDirectionForPreview = true;
     [SerializeField] private bool requireEmptyHandForPreview = true;

@@ -1060,7 +1060,7 @@ public class HandTrackingLinker : MonoBehaviour
 
     private void UpdateLeftInputMode(bool handTracked)
     {
-        HandInputMode newMode = handTracked ? HandInputMode.HandTracking : HandInputMode.ManualController;
+        HandInputMode newMode = handTracked ? HandInputMode.HandTracking : HandInputMode.Controller;
         if (leftInputMode == newMode)
         {
             return;
@@ -1073,7 +1073,7 @@ public class HandTrackingLinker : MonoBehaviour
         // The very first binding (Inactive -> HandTracking while a controller is
         // already holding) must NOT release - that would silently drop a grab the
         // user is mid-flight on if hand tracking comes online afterwards.
-        if (previousMode != HandInputMode.Inactive && boundLeftHand != null)
+        if (previousMode != HandInputMode.None && boundLeftHand != null)
         {
             boundLeftHand.Release();
         }
@@ -1085,7 +1085,7 @@ public class HandTrackingLinker : MonoBehaviour
 
     private void UpdateRightInputMode(bool handTracked)
     {
-        HandInputMode newMode = handTracked ? HandInputMode.HandTracking : HandInputMode.ManualController;
+        HandInputMode newMode = handTracked ? HandInputMode.HandTracking : HandInputMode.Controller;
         if (rightInputMode == newMode)
         {
             return;
@@ -1098,7 +1098,7 @@ public class HandTrackingLinker : MonoBehaviour
         // The very first binding (Inactive -> HandTracking while a controller is
         // already holding) must NOT release - that would silently drop a grab the
         // user is mid-flight on if hand tracking comes online afterwards.
-        if (previousMode != HandInputMode.Inactive && boundRightHand != null)
+        if (previousMode != HandInputMode.None && boundRightHand != null)
         {
             boundRightHand.Release();
         }

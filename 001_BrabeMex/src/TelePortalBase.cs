@@ -89,14 +89,14 @@ public class TelePortalBase : MonoBehaviour
         }
 
         LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(
-            destination.position, rotateTowardsTransformY: true, destination.rotation,
-            nextTargetPosition: null, nextTargetRotation: null,
-            releaseObjectsInHand: shouldReleaseHeldObjects,
-            destroyObjectsInHand: shouldDestroyHeldObjects,
-            beforeTeleport: BeforeTeleport,
-            onTeleport: OnTeleport,
-            onCompletedTeleport: AfterTeleport,
-            onFailedTeleport: FailedTeleport);
+            destination.position, shouldRotate: true, destination.rotation,
+            teleportObject: null, additionalTeleports: null,
+            shouldReleaseHeldObjects: shouldReleaseHeldObjects,
+            shouldDestroyHeldObjects: shouldDestroyHeldObjects,
+            startEvent: BeforeTeleport,
+            midEvent: OnTeleport,
+            endEvent: AfterTeleport,
+            failedEvent: FailedTeleport);
     }
 
     /// <summary> Override to compute the destination transform. Default returns

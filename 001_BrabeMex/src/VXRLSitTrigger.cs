@@ -212,9 +212,9 @@ public class VXRLSitTrigger : MonoBehaviourPunCallbacks
 
         InformMasterOfSit(PhotonNetwork.LocalPlayer);
         LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(transform.position, true, transform.rotation,
-            teleportPreAction: () => LocalPlayerManager.GetInstance.SitComponent.SetSitting(this),
-            onCompleteAction: () => EnableDisableLeaveTriggers(true),
-            onTeleportComplete: () => onEnterSeat?.Invoke()
+            startEvent: () => LocalPlayerManager.GetInstance.SitComponent.SetSitting(this),
+            midEvent: () => EnableDisableLeaveTriggers(true),
+            endEvent: () => onEnterSeat?.Invoke()
         );
     }
 

@@ -28,6 +28,9 @@ namespace Autohand
         public bool usingHighlight = true;
         public LayerMask highlightLayers;
         public LayerMask ignoreGrabCheckLayers;
+        public Material defaultHighlight;
+        public Component highlighter;
+        public Animator handAnimator;
 
         public Rigidbody body;
 

@@ -1,4 +1,4 @@
-// Stands in for Autohand's OpenXR hand tracking (OpenXRAutoHandTracking, its grabber), the controller link base and
+// Stands in for Autohand's OpenXR hand tracking (OpenXRAutoHandTracking, its grabber), the controller link base, its OpenXR link and
 // AutoHandVRIK: no tracked hands here, so tracking stays inactive unless set.
 using UnityEngine;
 
@@ -7,6 +7,11 @@ namespace Autohand
     public class HandControllerLink : MonoBehaviour
     {
         public Hand hand;
+    }
+
+    // The OpenXR controller link of a hand (no controller is connected here).
+    public class OpenXRHandControllerLink : HandControllerLink
+    {
     }
 
     public class OpenXRAutoHandTracking : MonoBehaviour

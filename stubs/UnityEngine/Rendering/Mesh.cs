@@ -63,6 +63,7 @@ namespace UnityEngine
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) { SetTriangles(triangles.ToArray(), submesh, calculateBounds); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true) { SetTriangles(indices, submesh, calculateBounds); }
         public void SetVertices(List<Vector3> inVertices) { verticesRaw = inVertices.ToArray(); }
+        public void SetVertices(Vector3[] inVertices) { verticesRaw = (Vector3[])inVertices.Clone(); }
         public void SetNormals(List<Vector3> inNormals) { normalsRaw = inNormals.ToArray(); }
         public void SetColors(List<Color> inColors) { colorsRaw = inColors.ToArray(); }
         public void SetUVs(int channel, List<Vector2> uvs) { SetUV(channel, uvs.ToArray()); }
