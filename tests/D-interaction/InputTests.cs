@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.DInteraction
@@ -38,6 +40,54 @@ namespace Program.Tests.DInteraction
             Assert.Equal(0f, controller.Horizontal());
             Assert.Equal(Vector2.zero, handle.anchoredPosition);
             Assert.False(controller.Touched);
+        }
+
+        // Job: typing on the VR keyboard (InputKeyPress): a key touched by the keyboard selector types into the
+        // selected field, delete takes off the last letter and shows the text on the field's description, clear empties it.
+        [Fact]
+        public void KeysTouchedByTheSelectorTypeDeleteAndClearTheSelectedField()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var clicks = new GameObject("KeyAudioManager").AddComponent<KeyAudioManager>();
+            clicks.KeyClicks = new List<AudioClip> { AudioClip.Create("click", 441, 1, 44100, false) };
+            new GameObject("shift key").AddComponent<ShiftManager>();
+            var description = new GameObject("field description");
+            description.AddComponent<Text>();
+            description.AddComponent<VXRUIText>();
+            var field = new GameObject("Email").AddComponent<InputField>();
+            field.text = "me@vxr";
+            var selector = new GameObject("Selector") { tag = "KeyboardSelector" }.AddComponent<SphereCollider>();
+
+            InputKeyPress Key(string input)
+            {
+                var key = new GameObject("Key " + input);
+                key.AddComponent<AudioSource>();
+                new GameObject("Cap").AddComponent<Animator>().transform.SetParent(key.transform, false);
+                var press = key.AddComponent<InputKeyPress>();
+                press.PrimaryInput = input;
+                return press;
+            }
+            var letter = Key("a");
+            var dotCom = Key(".com");
+            var delete = Key("delete");
+            var clear = Key("clear");
+            EngineLoop.Run(1);
+            EventSystem.current.SetSelectedGameObject(field.gameObject);
+            void Touch(InputKeyPress key) => key.gameObject.SendMessage("OnTriggerEnter", (Collider)selector);
+
+            Touch(letter);
+            Touch(dotCom);
+            Assert.Equal("me@vxr.com", field.text);
+            Touch(delete);
+            Assert.Equal("me@vxr.co", field.text);
+            Assert.Equal("Text: me@vxr.co", description.GetComponent<Text>().text);
+            Touch(delete);
+            Assert.Equal("me@vxr.co", field.text);
+            EngineLoop.Run(15);
+            Touch(delete);
+            Assert.Equal("me@vxr.c", field.text);
+            Touch(clear);
+            Assert.Equal("", field.text);
         }
     }
 }
