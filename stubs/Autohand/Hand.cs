@@ -27,10 +27,10 @@ namespace Autohand
         public GrabType grabType = GrabType.HandToGrabbable;
         public bool usingHighlight = true;
         public LayerMask highlightLayers;
-        public Material defaultHighlight;
-        public MonoBehaviour highlighter;
-        public Animator handAnimator;
         public LayerMask ignoreGrabCheckLayers;
+        public Material defaultHighlight;
+        public Component highlighter;
+        public Animator handAnimator;
 
         public Rigidbody body;
 

@@ -6,8 +6,6 @@ using UnityEngine.XR;
 
 namespace Autohand.Demo
 {
-    public class OpenXRHandControllerLink : HandControllerLink { }
-
     public class XRHandControllerLink : HandControllerLink
     {
         public CommonButton grabButton = CommonButton.triggerButton;
