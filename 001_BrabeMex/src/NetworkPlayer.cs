@@ -613,9 +613,9 @@ public class NetworkPlayer : MonoBehaviourPunCallbacks, IPunObservable, IPunInst
 
     public void LazyRegister()
     {
-        Telegram.Register("apply_customizations", photonView, ApplyCustomizations);
+        Telegram.Register("apply_customizations", photonView, (Action<string>)ApplyCustomizations);
         Telegram.Register("set_prefab", photonView, SetPrefab);
-        Telegram.Register("change_height", photonView, NetworkChangeHeightRPC);
+        Telegram.Register("change_height", photonView, (Action<float>)NetworkChangeHeightRPC);
     }
 
     public void PlayerBuilt()

@@ -168,7 +168,7 @@ public class NetworkSyncVTT : MonoBehaviourPunCallbacks, ILazyTelegram
         Telegram.Register("set_playback_state", photonView, new System.Action<string, int, bool>(SetPlaybackStateRPC));
 
         Telegram.Register("request_scrub_position", photonView, ScrubPositionRequestRPC);
-        Telegram.Register("set_scrub_position", photonView, SetScrubPositionRPC);
+        Telegram.Register("set_scrub_position", photonView, (System.Action<double>)SetScrubPositionRPC);
 
         Telegram.Register("set_paused", photonView, SetPausedRPC);
         Telegram.Register("go_to_room", photonView, GoToRoomRPC);

@@ -12,7 +12,7 @@ public class PermissionsManager : MonoBehaviourPunCallbacks, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("sync_perms", photonView, ReceivePermissions);
+        Telegram.Register("sync_perms", photonView, (System.Action<int>)ReceivePermissions);
     }
 
     public override void OnCreatedRoom()

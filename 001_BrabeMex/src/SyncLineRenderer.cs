@@ -36,7 +36,7 @@ public class SyncLineRenderer : MonoBehaviourPun, IPunObservable, ILazyTelegram
     {
         // These names must match the strings passed to SendTelegram below.
         Telegram.Register("SyncColor", photonView, new System.Action<float, float, float, float, bool>(SetColor_Network));
-        Telegram.Register("SyncSetup", photonView, SetSetup_Network);
+        Telegram.Register("SyncSetup", photonView, (System.Action<float>)SetSetup_Network);
     }
 
     public void ManualColorSet(Color StartColor, Color EndColor)
