@@ -27,7 +27,7 @@ namespace BrabeMex.Crafting
 
         public virtual void LazyRegister()
         {
-            Telegram.Register("run_activation", photonView, ActivationRPC);
+            Telegram.Register("run_activation", photonView, new System.Action<int>(ActivationRPC));
         }
 
         protected virtual void Start()

@@ -1,3 +1,4 @@
+using Photon.Pun;
 using TelegramSystem;
 using UnityEngine;
 using BrabeMex.Crafting;

@@ -53,7 +53,7 @@ namespace BrabeMex.Experiments
         }
 
         public void LazyRegister() {
-            Telegram.Register("accept_salt", photonView, AcceptSaltRPC);
+            Telegram.Register("accept_salt", photonView, new System.Action<int>(AcceptSaltRPC));
         }
 
         public void AcceptData(GameObject interaction, Dictionary<string,object> data)

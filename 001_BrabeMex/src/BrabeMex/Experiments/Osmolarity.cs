@@ -71,7 +71,7 @@ namespace BrabeMex.Experiments {
         private void GetGraph() => _graph = _molarSolution.GetGraph();
 
         public void LazyRegister() {
-            Telegram.Register("accept_data", photonView, AcceptOsmolarityDataRPC);
+            Telegram.Register("accept_data", photonView, new System.Action<float>(AcceptOsmolarityDataRPC));
         }
 
         public void AcceptData(GameObject interaction, Dictionary<string,object> data) {

@@ -43,7 +43,7 @@ namespace BrabeMex.Experiments
         }
 
         public void LazyRegister() {
-            Telegram.Register(nameof(AcceptPotatoData), photonView, AcceptPotatoData);
+            Telegram.Register(nameof(AcceptPotatoData), photonView, new System.Action<float>(AcceptPotatoData));
         }
     }
 }

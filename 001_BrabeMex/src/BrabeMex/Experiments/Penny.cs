@@ -21,7 +21,7 @@ namespace BrabeMex.Experiments
         #region Public Methods
         public void LazyRegister()
         {
-            Telegram.Register("Penny_AcceptData", photonView, AcceptDataTelegram);
+            Telegram.Register("Penny_AcceptData", photonView, new System.Action<float>(AcceptDataTelegram));
         }
         public void AcceptData(GameObject interaction, Dictionary<string, object> data)
         {

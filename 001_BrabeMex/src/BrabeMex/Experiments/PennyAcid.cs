@@ -102,7 +102,7 @@ namespace BrabeMex.Experiments
         #region ILazyTelegram
         public void LazyRegister()
         {
-            Telegram.Register("AcceptPennyTelegram", photonView, AcceptDataTelegram);
+            Telegram.Register("AcceptPennyTelegram", photonView, new System.Action<float>(AcceptDataTelegram));
         }
         #endregion
         #region IFluidEventReceiver

@@ -167,7 +167,7 @@ namespace BrabeMex.Experiments
         public void LazyRegister()
         {
             Telegram.Register($"request_sync_sand{numShakes}_properties", photonView, ProcessSyncRequest);
-            Telegram.Register($"sync_sand{numShakes}_properties", photonView, SyncSandProperties);
+            Telegram.Register($"sync_sand{numShakes}_properties", photonView, new System.Action<int, float, bool>(SyncSandProperties));
         }
 
         private void SyncSandProperties(int swirls, float amtW, bool swld)

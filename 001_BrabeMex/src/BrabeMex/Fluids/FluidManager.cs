@@ -44,7 +44,7 @@ namespace BrabeMex.Fluids
         /// </summary>
         public void LazyRegister()
         {
-            if (Application.isPlaying) Telegram.Register("fluid_empty_fall", photonView, DoLiquidFallRPC);
+            if (Application.isPlaying) Telegram.Register("fluid_empty_fall", photonView, new System.Action<int>(DoLiquidFallRPC));
         }
 
         public void Awake()

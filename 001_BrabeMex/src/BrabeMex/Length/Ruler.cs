@@ -23,7 +23,7 @@ namespace BrabeMex.Length
         /// </summary>
         public void LazyRegister()
         {
-            Telegram.Register("display_ruler_measurement", photonView, DisplayMeasurementRPC);
+            Telegram.Register("display_ruler_measurement", photonView, new System.Action<string, string[]>(DisplayMeasurementRPC));
         }
 
         private void Start()

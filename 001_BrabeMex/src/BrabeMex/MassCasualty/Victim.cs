@@ -123,9 +123,9 @@ namespace BrabeMex.MassCasualty
             // the ones used in SendTelegram calls.
             Telegram.Register("player_enter_vicinity", this.photonView, NetworkPlayerEnterVicinity);
             Telegram.Register("player_exit_vicinity", this.photonView, NetworkPlayerExitVicinity);
-            Telegram.Register("enter_interaction", this.photonView, StartInteractionRPC);
+            Telegram.Register("enter_interaction", this.photonView, new System.Action<string, Player, SimulationEvent.Type, float>(StartInteractionRPC));
             Telegram.Register("exit_interaction", this.photonView, ExitInteractionRPC);
-            Telegram.Register("updateVictimForNewPlayer", this.photonView, UpdateVictimForNewPlayer);
+            Telegram.Register("updateVictimForNewPlayer", this.photonView, new System.Action<string, bool, bool, bool, int, int>(UpdateVictimForNewPlayer));
             Telegram.Register("emtFail", this.photonView, EMTFail);
             Telegram.Register("placeFail", this.photonView, PlaceFail);
         }

@@ -166,7 +166,7 @@ namespace BrabeMex.MassCasualty
         /// </summary>
         public void LazyRegister()
         {
-            Telegram.Register("sync_occupant", photonView, SyncOccupant);
+            Telegram.Register("sync_occupant", photonView, new System.Action<int>(SyncOccupant));
         }
 
         private void SyncOccupant(int photonViewId)
