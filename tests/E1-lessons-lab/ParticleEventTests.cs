@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ValriFen.Participle;
+using ValriFen.Participle.Examples;
 using Xunit;
 
 namespace Program.Tests.E1LessonsLab
@@ -40,6 +41,27 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal("died 2", seen[seen.Count - 1]);
             Assert.Equal(1, dispatcher.GetNumParticlesAlive());
             Assert.Equal(1, dispatcher.GetNumParticlesDeceased());
+        }
+
+        // An EH_ handler edits the particle it is raised for; the dispatcher pushes the edit back
+        // to the system unless the array update is off.
+        [Theory]
+        [InlineData(true, 0f)]
+        [InlineData(false, 5f)]
+        public void KillHandlerEndsTheParticleOnlyWhenTheArrayIsWrittenBack(bool writeBack, float lifetimeLeft)
+        {
+            var go = new GameObject("Sparks");
+            var system = go.AddComponent<ParticleSystem>();
+            var dispatcher = go.AddComponent<ParticleEventDispatcher>();
+            var killer = go.AddComponent<EH_KillParticle>();
+            dispatcher.SetParticleArrayUpdate(writeBack);
+            dispatcher.AddGlobalTimeLivedOneShot(0.05f, 0.2f, killer.KillParticle, "burn out", false);
+
+            Emit(system, 1);
+            EngineLoop.Run(20);
+            var particles = new ParticleSystem.Particle[1];
+            Assert.Equal(1, system.GetParticles(particles));
+            Assert.Equal(lifetimeLeft, particles[0].remainingLifetime);
         }
     }
 }
