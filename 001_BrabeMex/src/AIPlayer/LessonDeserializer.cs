@@ -855,7 +855,7 @@ namespace AIPlayer
         void AvatarSetup(GameObject avatarObject)
         {
             // Destroy the scripts used by NPCs
-            Destroy(avatarObject.GetComponent<NPC>());
+            Destroy(avatarObject.GetComponent<DorsaVel.NPC>());
             Destroy(avatarObject.GetComponent<valvivel.web.ai.Agent>());
 
             // Set parent for Avatar after removing the components that are not needed

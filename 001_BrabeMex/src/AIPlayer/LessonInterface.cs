@@ -583,7 +583,7 @@ namespace AIPlayer
 
             // The transcription is only placed in the field, not sent. The user confirms it with
             // the enter button.
-            userInputField.SetText(transcribedText);
+            userInputField.SetText(transcribedText, true);
         }
 
         private void OnRecordingStop()

@@ -8,6 +8,7 @@ using Photon.Realtime;
 using NaughtyAttributes;
 using System.Linq;
 using TelegramSystem;
+using BrabeMex.AI;
 
 namespace BRATAREL {
     [RequireComponent(typeof(AIConversationInterface))]

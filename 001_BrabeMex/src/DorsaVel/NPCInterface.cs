@@ -77,7 +77,7 @@ namespace DorsaVel
             {
                 // Only the master builds the transcript and pushes the full text to the others, so
                 // every client shows the master's version.
-                photon_view.SendTelegram("send_transcript", toOtherPlayers: RpcTarget.Others, npc.conversation_transcript);
+                photon_view.SendTelegram("send_transcript", RpcTarget.Others, npc.conversation_transcript);
                 
                 //update own transcript
                 transcript.text = npc.conversation_transcript;
@@ -100,7 +100,7 @@ namespace DorsaVel
 
         private void UpdateStatusSpriteNetworked(byte statusSpriteIndex)
         {
-            photonView.SendTelegram("update_status_sprite", toOtherPlayers: RpcTarget.Others, statusSpriteIndex);
+            photonView.SendTelegram("update_status_sprite", RpcTarget.Others, statusSpriteIndex);
         }
 
         /// <summary>

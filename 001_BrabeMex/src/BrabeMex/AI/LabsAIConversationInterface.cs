@@ -3,6 +3,7 @@ using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.Events;
+using TelegramSystem;
 using BRATAREL;
 
 namespace BrabeMex.AI {

@@ -1,5 +1,6 @@
 using Photon.Pun;
 using Photon.Realtime;
+using TelegramSystem;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
