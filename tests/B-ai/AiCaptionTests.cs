@@ -6,7 +6,7 @@ using Xunit;
 namespace Program.Tests.B_ai
 {
     // The AI avatars' captions: each spoken line is a new row under the speaker's name, in the user's row style when the
-    // user spoke; the row templates stay hidden and are never removed.
+    // user spoke; the row templates stay hidden and are never removed; an avatar's markdown is styled for the captions.
     public class AiCaptionTests : AiRun
     {
         static AiTranscriptLine Template(string name, Transform list, out TMP_Text label)
@@ -74,6 +74,16 @@ namespace Program.Tests.B_ai
             EngineLoop.Run(1);
             Assert.Equal(1, list.childCount);
             Assert.Same(avatarRow.transform, list.GetChild(0));
+        }
+    
+        [Fact]
+        public void RepliesInMarkdownAreStyledForTheCaptionsAndSpokenWithoutTags()
+        {
+            string caption = AiMarkdown.ToTranscriptRichText("**Water** is H~2~O, ~~not~~ *wet* x^2^ ==here==");
+
+            Assert.Equal("<b>Water</b> is H<sub>2</sub>O, <s>not</s> <i>wet</i> x<sup>2</sup> <u>here</u>", caption);
+            Assert.Equal("Water is H2O, not wet x2 here", AiMarkdown.StripRichTextTags(caption));
+            Assert.Equal("", AiMarkdown.ToTranscriptRichText(null));
         }
     }
 }

@@ -5,9 +5,9 @@ using Xunit;
 
 namespace Program.Tests.B_ai
 {
-    // The request a taught lesson is analysed from: the transcript is checked turn by turn before anything is sent, and
-    // the lesson's span is read from the turns' times.
-    public class LessonAnalysisRequestTests : EngineRun
+    // The lesson analysis: the request a taught lesson is analysed from (the transcript is checked turn by turn before
+    // anything is sent, and the lesson's span is read from the turns' times), and the report written from the answer.
+    public class LessonAnalysisTests : EngineRun
     {
         static AITranscriptEntryJson Turn(string role, string speaker, string text, string time = "")
         {
@@ -68,6 +68,34 @@ namespace Program.Tests.B_ai
                 new List<AITranscriptEntryJson> { Turn("student", "", "Hi.") }));
             Assert.Throws<ArgumentException>(() => AnalysisRequestBuilder.CreateAnalysisRequestJson("Ms Park", "Algebra", "8", 20, 0f,
                 new List<AITranscriptEntryJson> { Turn("student", "Sam", " ") }));
+        }
+    
+        [Fact]
+        public void ReportFromAnAnswerWithGapsPrintsWhatItHas()
+        {
+            var analysis = Newtonsoft.Json.JsonConvert.DeserializeObject<LessonAnalysis>(@"{
+                ""meta"": { ""subject"": ""Algebra"", ""grade"": ""8"", ""lesson_duration_minutes"": 20, ""eye_contact_percent"": 42.5,
+                          ""notes_on_limits"": null, ""transcript_span"": null },
+                ""overall_summary"": ""A clear start."",
+                ""central_focus"": { ""observations"": ""Slope."", ""strengths"": [""pacing""], ""evidence"": null },
+                ""questions_to_ask"": { ""observations"": null, ""action_steps"": [""ask why""] },
+                ""academic_language"": null,
+                ""answer_response_assessment"": null,
+                ""prioritized_next_steps"": [""wait longer"", ""use names""],
+                ""word_count_estimate"": 600 }");
+
+            string report = LessonAnalysisHumanizer.ToHumanReadable(analysis);
+
+            Assert.StartsWith("Subject: Algebra • Grade: 8 • Duration: 20 min", report);
+            Assert.DoesNotContain("Notes:", report);
+            Assert.Contains("Central Focus\nSlope.\nStrengths: pacing\n\n", report.Replace("\r", ""));
+            Assert.Contains("Questions to Ask\nAction Steps: ask why\n\n", report.Replace("\r", ""));
+            Assert.Contains("Academic Language\n\n", report.Replace("\r", ""));
+            Assert.Contains("• Accuracy & Content Knowledge: \n", report.Replace("\r", ""));
+            Assert.Contains("Eye Contact: 42.5%", report);
+            Assert.Contains("1. wait longer\n2. use names\n", report.Replace("\r", ""));
+            Assert.Contains("Transcript Span: n/a → n/a", report);
+            Assert.EndsWith("Word Count Estimate: 600" + Environment.NewLine, report);
         }
     }
 }
