@@ -2,6 +2,7 @@ using Autohand;
 using Photon.Pun;
 using TelegramSystem;
 using UnityEngine;
+using BrabeMex.AI;
 using UnityEngine.Events;
 using BRATAREL;
 using BrabeMex;

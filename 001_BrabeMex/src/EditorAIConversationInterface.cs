@@ -1,6 +1,7 @@
 using NaughtyAttributes;
 using Photon.Pun;
 using UnityEngine;
+using BrabeMex.AI;
 using BRATAREL;
 using DorsaVel;
 

@@ -3,6 +3,7 @@ using NaughtyAttributes;
 using DorsaVel;
 using System.Threading.Tasks;
 using UnityEngine;
+using BrabeMex.AI;
 using Photon.Pun;
 
 /// <summary>

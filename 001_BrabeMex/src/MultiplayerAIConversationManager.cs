@@ -1,4 +1,5 @@
 using UnityEngine;
+using BrabeMex.AI;
 using Photon.Pun;
 using BRATAREL;
 using DorsaVel;
