@@ -225,7 +225,7 @@ public class AvatarCustSection : MonoBehaviour
     }
 
     /// <summary>
-    /// Race None means the button fits every race. After the race check, a shown button is hidden
+    /// Race All means the button fits every race. After the race check, a shown button is hidden
     /// only when both it and the dependency name a specific compatibility and the two differ. All
     /// on either side always passes.
     /// </summary>
