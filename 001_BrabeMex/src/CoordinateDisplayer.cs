@@ -1,6 +1,8 @@
 using TMPro;
 using UnityEngine;
 using NaughtyAttributes;
+using SELSABEXCallbacks = VXRLCallbacks;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
 
 public class CoordinateDisplayer : SELSABEXCallbacks
 {

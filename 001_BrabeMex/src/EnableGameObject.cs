@@ -1,4 +1,5 @@
 using UnityEngine;
+using VXR;
 public class EnableGameObject : MonoBehaviour
 {
     //used for any instances where we want to enable a game object
