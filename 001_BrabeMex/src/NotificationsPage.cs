@@ -25,7 +25,7 @@ public class NotificationsPage : MonoBehaviour
         // The index must be within notificationEntries; repeating an index overwrites the slot and
         // still counts as unread.
         NotificationEntry notificationEntry = notificationEntries[notificationIndex];
-        if (notificationType == NotificationType.Witness)
+        if (notificationType == NotificationType.WitnessTestimony)
         {
             notificationEntry.entryIcon.sprite = witnessNotificationSprite;
         }

@@ -82,5 +82,33 @@ namespace Program.Tests.CreatorMedia
             EngineLoop.Run(70);
             Assert.Empty(Object.FindObjectsByType<Notification>(FindObjectsSortMode.None));
         }
+
+        [Fact]
+        public void ForensicsNotificationsTakeTheirTypesIcon()
+        {
+            var page = new GameObject("Notifications page").AddComponent<NotificationsPage>();
+            var entries = new List<NotificationEntry>();
+            for (int i = 0; i < 2; i++)
+            {
+                var entry = new GameObject("Entry " + i).AddComponent<NotificationEntry>();
+                entry.entryIcon = new GameObject("Icon").AddComponent<Image>();
+                entry.entryText = Text("Body");
+                entries.Add(entry);
+            }
+            var witness = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            var caseInfo = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            Set(page, "notificationEntries", entries);
+            Set(page, "unreadNotificationCountInHeader", Text("Unread"));
+            Set(page, "notificationNumberIndentifierInHeader", new GameObject("Badge"));
+            Set(page, "witnessNotificationSprite", witness);
+            Set(page, "caseInfoNotificationSprite", caseInfo);
+
+            page.RecieveNotification(NotificationType.WitnessTestimony, 0, "A neighbour heard a shout");
+            page.RecieveNotification(NotificationType.CaseInfo, 1, "Victim identified");
+
+            Assert.Same(witness, entries[0].entryIcon.sprite);
+            Assert.Same(caseInfo, entries[1].entryIcon.sprite);
+            Assert.Equal("A neighbour heard a shout", entries[0].entryText.text);
+        }
     }
 }
