@@ -1,4 +1,5 @@
-// Stands in for the Photon Voice demos' UI helper: a slider's value-changed listeners replaced by the one given.
+// Stands in for the Photon Voice demos' UI helpers: a slider's value-changed listeners replaced by the one given; a rect's height set.
+using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
@@ -10,6 +11,11 @@ namespace Photon.Voice.Unity.Demos
         {
             slider.onValueChanged.RemoveAllListeners();
             slider.onValueChanged.AddListener(callback);
+        }
+
+        public static void SetHeight(this RectTransform rect, float height)
+        {
+            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
         }
     }
 }
