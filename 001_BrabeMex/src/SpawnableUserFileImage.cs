@@ -14,7 +14,7 @@ public class SpawnableUserFileImage : SpawnableUserFile
     protected override async Task StartDownload(string fileURL, string mimeType)
     {
         await base.StartDownload(fileURL, mimeType);
-        dlSpriteRenderer.sprite = await VXRLMenuAssetRetriever.LoadSprite(fileURL, label: "spawnable");
+        dlSpriteRenderer.sprite = await VXRLMenuAssetRetriever.LoadSprite(fileURL, type: "spawnable");
         if (!dlSpriteRenderer.sprite)
         {
             dlSpriteRenderer.gameObject.SetActive(false);

@@ -26,8 +26,8 @@ public class VXRLKeyboard : VXRLKeyboard_Base
 
         if (!string.IsNullOrEmpty(keyOutput))
         {
-            if (capsLockMode == CapsLockMode.On)
-                capsLockMode = CapsLockMode.Off;
+            if (capsLockMode == 1)
+                capsLockMode = 0;
         }
 
         // An empty output still calls SetText and notifies listeners.

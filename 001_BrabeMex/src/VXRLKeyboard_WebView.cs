@@ -77,8 +77,8 @@ public class VXRLKeyboard_WebView : VXRLKeyboard_Base
         }
 
         // A single-use uppercase shift drops back to lowercase after one non-empty key.
-        if (!string.IsNullOrEmpty(keyOutput) && capsLockMode == capLockUsage.uppercase)
-            capsLockMode = capLockUsage.lowercase;
+        if (!string.IsNullOrEmpty(keyOutput) && capsLockMode == 1)
+            capsLockMode = 0;
 
         foreach (char ch in keyOutput)
             SendToWebView(ch.ToString());

@@ -274,7 +274,7 @@ public class VideoManagerVTT : MonoBehaviour
         {
             // Streamed 2D videos come from a different folder than 360 ones; every other browser
             // code uses the 360 folder.
-            var folder = browserCode == (int)VideoDatabaseManagerVTT.GTTBrowser.Field_Trips_2D
+            var folder = browserCode == (int)VideoDatabaseManagerVTT.GTTBrowser.TwoDVideo
                 ? "2D-Videos-New" : "360-Videos-High";
 
             // open Video

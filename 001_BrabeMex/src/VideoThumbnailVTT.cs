@@ -33,7 +33,7 @@ public class VideoThumbnailVTT : MonoBehaviour {
             int browserCode = _forcedThumnail.forced ? _forcedThumnail.browserCode : video.browserCode;
             string id = _forcedThumnail.forced ? _forcedThumnail.id : video.id;
 
-            return ((browserCode == (int)VideoDatabaseManagerVTT.GTTBrowser.Field_Trips_2D)
+            return ((browserCode == (int)VideoDatabaseManagerVTT.GTTBrowser.TwoDVideo)
                     ? "2D-Video-Thumbnails-" : "360-Video-Thumbnails-") +
                     (useHQTexture ? "High" : "Low") + "/" + id;
         }

@@ -49,6 +49,7 @@ namespace RenderHeads.Media.AVProVideo
     {
         bool SupportsTextureFrameCount();
         int GetTextureFrameCount();
+        Texture GetTexture(int index = 0);
     }
 
     public interface IMediaSubtitles { }
@@ -143,6 +144,9 @@ namespace RenderHeads.Media.AVProVideo
         public bool IsBuffering() => false;
         public bool SupportsTextureFrameCount() => true;
         public int GetTextureFrameCount() => frames;
+        // A blank frame texture once playback has counted a frame.
+        public Texture GetTexture(int index = 0) => frames > 0 ? frameTexture ??= new Texture2D(1, 1) : null;
+        Texture2D frameTexture;
 
         void Update()
         {
@@ -156,6 +160,7 @@ namespace RenderHeads.Media.AVProVideo
     public class ApplyToMesh : MonoBehaviour
     {
         public MediaPlayer Player;
+        public Renderer MeshRenderer;
 
         public void ForceUpdate() { }
     }

@@ -1,6 +1,7 @@
 // Stands in for mgGif's Decoder (MG.GIF): walks a GIF's blocks and hands out one Image per frame with its size and
-// delay (ms). Pixels are not decoded, and textures (CreateTexture) are not here.
+// delay (ms). Pixels are not decoded: a frame's texture (CreateTexture) is blank, of the frame's size.
 using System;
+using UnityEngine;
 
 namespace MG.GIF
 {
@@ -8,6 +9,8 @@ namespace MG.GIF
     {
         public int Width, Height;
         public int Delay;
+
+        public Texture2D CreateTexture() => new Texture2D(Width, Height);
     }
 
     public class Decoder : IDisposable

@@ -1,5 +1,6 @@
 // Stands in for PDF Renderer's document types (Paroxe.PdfRenderer): the document is read for its page count and page
-// sizes (the /Type /Page objects and their /MediaBox, in points); pages are not rendered here.
+// sizes (the /Type /Page objects and their /MediaBox, in points); pages are not rendered here (the renderer hands back
+// a blank texture of the size asked for).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -38,6 +39,8 @@ namespace Paroxe.PdfRenderer
 
         public int GetPageCount() => pageSizes.Count;
 
+        public PDFRenderer Renderer { get; } = new PDFRenderer();
+
         public PDFPage GetPage(int pageIndex) => new PDFPage(this, pageIndex);
 
         public Vector2 GetPageSize(int pageIndex) => pageSizes[pageIndex];
@@ -57,6 +60,11 @@ namespace Paroxe.PdfRenderer
         }
 
         public Vector2 GetPageSize(float scale = 1f) => Document.GetPageSize(PageIndex) * scale;
+    }
+
+    public class PDFRenderer
+    {
+        public Texture2D RenderPageToTexture(PDFPage page, int width, int height) => new Texture2D(width, height);
     }
 
     // A GET request whose downloaded bytes are the document.
