@@ -1,5 +1,6 @@
 using Autohand;
 using UnityEngine;
+using VXR;
 
 
 /// <summary>
