@@ -14,6 +14,7 @@ using BrabeMex.QuizSystem;
 using BrabeMex.Startup;
 using Button = UnityEngine.UI.Button;
 using Image = UnityEngine.UI.Image;
+using VALVIVELAccount = BrabeMex.Startup.VXRAccount;
 
 /// <summary>
 /// A quiz board: the host picks a quiz, the menu state is synced through Peer messages, and
