@@ -261,6 +261,6 @@ public abstract class BaseTablet : VXRLCallbacksPun, ILazyTelegram
     {
         // The receiver must be registered under the same name and argument types that
         // SendQueuedEvents sends.
-        Telegram.Register<string[], object[][]>("BufferQueuedEvents", photonView, ProcessQueuedEvents);
+        Telegram.Register("BufferQueuedEvents", photonView, (System.Action<string[], object[][]>)ProcessQueuedEvents);
     }
 }

@@ -248,10 +248,10 @@ public class EasyFlow_TabletManager : BaseTablet, ILazyTelegram
         base.LazyRegister(); // Always call this first
 
         // Telegram RPCs
-        Telegram.Register("ReceiveEasyFlowEvent_Text", this.photonView, (string sender, string body, int imageID) => { HandleTextMessageEvent(sender, body, imageID); });
+        Telegram.Register("ReceiveEasyFlowEvent_Text", this.photonView, (System.Action<string, string, int>)((string sender, string body, int imageID) => { HandleTextMessageEvent(sender, body, imageID); }));
         Telegram.Register("ReceiveEasyFlowEvent_Task", this.photonView, (int index, bool state) => { HandleToDoTaskEvent(index, state); });
-        Telegram.Register("ReceiveEasyFlowEvent_Video", this.photonView, (int voiceIndex, string body, bool startOnPageOpen) => { HandleVideoChatEvent(voiceIndex, body, startOnPageOpen); });
-        Telegram.Register("ReceiveEasyFlowEvent_UnityEvent", this.photonView, (int eventIndex, float delay) => { HandleUnityEvent(eventIndex, delay); });
+        Telegram.Register("ReceiveEasyFlowEvent_Video", this.photonView, (System.Action<int, string, bool>)((int voiceIndex, string body, bool startOnPageOpen) => { HandleVideoChatEvent(voiceIndex, body, startOnPageOpen); }));
+        Telegram.Register("ReceiveEasyFlowEvent_UnityEvent", this.photonView, (System.Action<int, float>)((int eventIndex, float delay) => { HandleUnityEvent(eventIndex, delay); }));
     }
   
 }

@@ -777,10 +777,10 @@ public class ObjPool : MonoBehaviourPunCallbacks, ILazyTelegram
     // ---------------------------------------------------------------------
     public void LazyRegister()
     {
-        Telegram.Register("RequestSpawn", photonView, (Vector3 pos, Quaternion rot, string key) => RequestSpawn(pos, rot, key));
-        Telegram.Register("RequestRelease", photonView, RequestRelease);
-        Telegram.Register("InitializeSpawnedObject", photonView, InitializeSpawnedObject);
+        Telegram.Register("RequestSpawn", photonView, (System.Action<Vector3, Quaternion, string>)((Vector3 pos, Quaternion rot, string key) => RequestSpawn(pos, rot, key)));
+        Telegram.Register("RequestRelease", photonView, (System.Action<int>)RequestRelease);
+        Telegram.Register("InitializeSpawnedObject", photonView, (System.Action<int>)InitializeSpawnedObject);
         Telegram.Register("SetObjectActive", photonView, SetObjectActive);
-        Telegram.Register("RequestConsume", photonView, RequestConsume);
+        Telegram.Register("RequestConsume", photonView, (System.Action<int>)RequestConsume);
     }
 }

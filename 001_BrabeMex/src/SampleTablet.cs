@@ -145,8 +145,8 @@ public class SampleTablet:BaseTablet, ILazyTelegram
     {
         base.LazyRegister();
         // The argument types must match the SendTelegram calls in HandleEventNetworked.
-        Telegram.Register<string, byte, string>("ReceiveSampleEvent", photonView, HandleSampleEvent);
-        Telegram.Register<string>("ReceiveTranscriptEvent", photonView, HandleTranscriptEvent);
-        Telegram.Register<string>("ReceiveGrabCubeEvent", photonView, HandleCubeGrabEvent);
+        Telegram.Register("ReceiveSampleEvent", photonView, (System.Action<string, byte, string>)HandleSampleEvent);
+        Telegram.Register("ReceiveTranscriptEvent", photonView, (System.Action<string>)HandleTranscriptEvent);
+        Telegram.Register("ReceiveGrabCubeEvent", photonView, (System.Action<string>)HandleCubeGrabEvent);
     }
 }

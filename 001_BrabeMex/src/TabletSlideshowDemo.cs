@@ -109,7 +109,7 @@ public class TabletSlideshowDemo :MonoBehaviourPun,ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register<int,Player>("InitTablet", photonView, InitTablet);
+        Telegram.Register("InitTablet", photonView, (System.Action<int, Player>)InitTablet);
     }
 
     [Button]
