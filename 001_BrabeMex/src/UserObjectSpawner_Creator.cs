@@ -48,7 +48,7 @@ public class UserObjectSpawner_Creator : MonoBehaviourPunCallbacks, IPunObservab
     public void LazyRegister()
     {
         Telegram.Register("SyncSpawnLimit", pView, (int updatedSpawnedCount) => SyncSpawnLimit(updatedSpawnedCount));
-        Telegram.Register("RequestMasterSpawn", pView, (string prefabName, Vector3 pos) => SpawnRPC(prefabName, pos));
+        Telegram.Register("RequestMasterSpawn", pView, (System.Action<string, Vector3>)((string prefabName, Vector3 pos) => SpawnRPC(prefabName, pos)));
         Telegram.Register("RequestMasterDestroy", pView, (int photonViewId) => DestroyRPC(photonViewId));
     }
 
