@@ -1,5 +1,5 @@
 // Stands in for mgGif's Decoder (MG.GIF): walks a GIF's blocks and hands out one Image per frame with its size and
-// delay (ms). Pixels are not decoded: a frame's texture (CreateTexture) is blank, of the frame's size.
+// delay (ms). Pixels are not decoded: CreateTexture gives a blank texture of the frame's size.
 using System;
 using UnityEngine;
 

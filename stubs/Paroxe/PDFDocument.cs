@@ -1,6 +1,5 @@
 // Stands in for PDF Renderer's document types (Paroxe.PdfRenderer): the document is read for its page count and page
-// sizes (the /Type /Page objects and their /MediaBox, in points); pages are not rendered here (the renderer hands back
-// a blank texture of the size asked for).
+// sizes (the /Type /Page objects and their /MediaBox, in points); pages render as blank textures of the asked size.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -48,6 +47,11 @@ namespace Paroxe.PdfRenderer
         public void Dispose() => pageSizes.Clear();
     }
 
+    public class PDFRenderer
+    {
+        public Texture2D RenderPageToTexture(PDFPage page, int width, int height) => new Texture2D(width, height);
+    }
+
     public class PDFPage
     {
         public PDFDocument Document { get; }
@@ -60,11 +64,6 @@ namespace Paroxe.PdfRenderer
         }
 
         public Vector2 GetPageSize(float scale = 1f) => Document.GetPageSize(PageIndex) * scale;
-    }
-
-    public class PDFRenderer
-    {
-        public Texture2D RenderPageToTexture(PDFPage page, int width, int height) => new Texture2D(width, height);
     }
 
     // A GET request whose downloaded bytes are the document.
