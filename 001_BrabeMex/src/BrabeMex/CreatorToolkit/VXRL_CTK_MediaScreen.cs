@@ -33,7 +33,7 @@ namespace BrabeMex.CreatorToolkit
             CreatorToolkitInitialization.InitializeUnderSafetyParent(transform, safetyParent =>
             {
                 GameObject mediaScreen = Instantiate(mediaScreenPrefab, transform.position, transform.rotation, transform);
-                MediaScreens.MediaScreenSpawnpoint spawnpoint = mediaScreen.GetComponent<MediaScreens.MediaScreenSpawnpoint>();
+                global::MediaScreens.MediaScreenSpawnpoint spawnpoint = mediaScreen.GetComponent<global::MediaScreens.MediaScreenSpawnpoint>();
 
                 if (spawnpoint == null)
                 {
