@@ -29,7 +29,7 @@ public class RandomEventFire : MonoBehaviour, ILazyTelegram
     {
         // Receivers handle the message with FireEvent, so each one invokes the entry at the sent
         // index locally.
-        Telegram.Register("FireEventNetwork", photonView, FireEvent);
+        Telegram.Register("FireEventNetwork", photonView, (System.Action<int>)FireEvent);
     }
 
     void OnEnable()
