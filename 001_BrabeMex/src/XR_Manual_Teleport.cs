@@ -2,8 +2,8 @@ using Autohand;
 using UnityEngine;
 
 /// <summary>
-/// Moves the local player to a point at once. A jump asked for while another is under way simply
-/// replaces it: the last point asked for is where the player stands.
+/// Moves the local player to a point at once, so jumps never overlap: the last point asked for is
+/// where the player stands.
 /// </summary>
 public static class XR_Manual_Teleport
 {
