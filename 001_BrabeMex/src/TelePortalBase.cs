@@ -89,8 +89,7 @@ public class TelePortalBase : MonoBehaviour
         }
 
         LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(
-            destination.position, shouldRotate: true, destination.rotation,
-            teleportObject: null, additionalTeleports: null,
+            destination.position, true, destination.rotation,
             shouldReleaseHeldObjects: shouldReleaseHeldObjects,
             shouldDestroyHeldObjects: shouldDestroyHeldObjects,
             startEvent: BeforeTeleport,

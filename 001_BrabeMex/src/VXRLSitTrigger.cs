@@ -213,8 +213,8 @@ public class VXRLSitTrigger : MonoBehaviourPunCallbacks
         InformMasterOfSit(PhotonNetwork.LocalPlayer);
         LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(transform.position, true, transform.rotation,
             startEvent: () => LocalPlayerManager.GetInstance.SitComponent.SetSitting(this),
-            midEvent: () => EnableDisableLeaveTriggers(true),
-            endEvent: () => onEnterSeat?.Invoke()
+            endEvent: () => EnableDisableLeaveTriggers(true),
+            midEvent: () => onEnterSeat?.Invoke()
         );
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CYSAVO.Drones;
 using UnityEngine;
 using UnityEngine.Events;
@@ -72,6 +73,56 @@ namespace Program.Tests.F2Trades
             rings[1].RingReset();
             FlyThrough(rings[1]);
             Assert.Equal(1, ended);
+        }
+
+        // The photobook packs the drone's snapshots into square shells of plots on one atlas.
+        [Fact]
+        public void SnapshotsFillTheAtlasShellByShellAndNeverShareAPlot()
+        {
+            Assert.Equal(new[] { new Vector2Int(0, 2), new Vector2Int(1, 2), new Vector2Int(2, 0), new Vector2Int(2, 1), new Vector2Int(2, 2) },
+                new[] { 4, 5, 6, 7, 8 }.Select(Photobook.GetCoordinateByIndex));
+
+            var plots = Enumerable.Range(1, 15).Select(Photobook.GetCoordinateByIndex).ToList();
+            Assert.Equal(15, plots.Distinct().Count());
+            Assert.All(plots, p => Assert.True(p.x < 4 && p.y < 4));
+        }
+
+        [Fact]
+        public void RemoteInTheLeftHandFliesWithTheLeftStickAndGivesTheHandItsOwnActionsBackOnRelease()
+        {
+            var asset = ScriptableObject.CreateInstance<UnityEngine.InputSystem.InputActionAsset>();
+            var map = asset.AddActionMap("Drone");
+            foreach (var n in new[] { "Drone Left Stick", "Drone Right Stick", "Camera Left Stick", "Camera Right Stick" }) map.AddAction(n);
+            var input = Scene.Make<UnityEngine.InputSystem.PlayerInput>("Player input");
+            input.actions = asset;
+            var teleport = new UnityEngine.InputSystem.InputAction("Teleport (L)");
+            teleport.Enable();
+
+            var remote = Scene.Object("Drone remote", false);
+            remote.AddComponent<Rigidbody>();
+            var grab = remote.AddComponent<Autohand.Grabbable>();
+            var controls = remote.AddComponent<DroneRemote>().Set("_playerInput", input)
+                .Set("_leftHandActionRefs", new List<UnityEngine.InputSystem.InputActionReference> { UnityEngine.InputSystem.InputActionReference.Create(teleport) })
+                .Set("_rightHandActionRefs", new List<UnityEngine.InputSystem.InputActionReference>());
+            remote.SetActive(true);
+            map.Disable();
+
+            var left = Scene.Make<Autohand.Hand>("RPM Hand (L)");
+            left.TryGrab(grab);
+            controls.CheckHeldHands();
+            Assert.True(controls.HoldingLeft);
+            Assert.False(controls.HoldingRight);
+            Assert.True(map.FindAction("Drone Left Stick").enabled);
+            Assert.False(map.FindAction("Camera Left Stick").enabled);
+            Assert.False(map.FindAction("Drone Right Stick").enabled);
+
+            // While flying, the left hand's own teleport is switched off by its control scheme.
+            teleport.Disable();
+            left.Release();
+            controls.CheckHeldHands();
+            Assert.False(controls.HoldingLeft);
+            Assert.False(map.FindAction("Drone Left Stick").enabled);
+            Assert.True(teleport.enabled);
         }
     }
 }

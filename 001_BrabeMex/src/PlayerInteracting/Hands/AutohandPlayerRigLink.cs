@@ -3,8 +3,7 @@ using UnityEngine;
 namespace PlayerInteracting.Hands
 {
     /// <summary>
-    /// The link between the local Autohand player rig and the network player's hands, named by the
-    /// rig linker's alias (AutoHandNetworkPlayerRigLinker); no file calls a member of it.
+    /// Marks the Autohand player rig that a network player's hands link to; the rig linker names it.
     /// </summary>
     public class AutohandPlayerRigLink : MonoBehaviour
     {
