@@ -1,4 +1,4 @@
-// Stands in for Autohand's OpenXR hand tracking (OpenXRAutoHandTracking, its grabber), the controller link base, its OpenXR link and
+// Stands in for Autohand's OpenXR hand tracking (OpenXRAutoHandTracking, its grabber), the controller link base and
 // AutoHandVRIK: no tracked hands here, so tracking stays inactive unless set.
 using UnityEngine;
 
