@@ -102,7 +102,7 @@ public class LevelRegulator : MonoBehaviour
         }
 
         terminal.OpenTerminal();
-                terminal.ShowPage(endPageIndex, addToCursor: false);
+                terminal.ShowPage(endPageIndex, instant: false);
 
         OnCompleteLevel?.Invoke();
         // Invoked after the terminal page is shown, so listeners see the end page already open.

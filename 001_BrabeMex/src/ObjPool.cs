@@ -778,9 +778,9 @@ public class ObjPool : MonoBehaviourPunCallbacks, ILazyTelegram
     public void LazyRegister()
     {
         Telegram.Register("RequestSpawn", photonView, (Vector3 pos, Quaternion rot, string key) => RequestSpawn(pos, rot, key));
-        Telegram.Register("RequestRelease", photonView, RequestRelease);
-        Telegram.Register("InitializeSpawnedObject", photonView, InitializeSpawnedObject);
-        Telegram.Register("SetObjectActive", photonView, SetObjectActive);
-        Telegram.Register("RequestConsume", photonView, RequestConsume);
+        Telegram.Register("RequestRelease", photonView, new System.Action<int>(RequestRelease));
+        Telegram.Register("InitializeSpawnedObject", photonView, new System.Action<int>(InitializeSpawnedObject));
+        Telegram.Register("SetObjectActive", photonView, new System.Action<int, bool>(SetObjectActive));
+        Telegram.Register("RequestConsume", photonView, new System.Action<int>(RequestConsume));
     }
 }

@@ -30,7 +30,7 @@ public class ParticlePhysicsTrash : MonoBehaviourPun, ILazyTelegram
         // enter here.
         GameObject other_go = other.attachedRigidbody.gameObject;
 
-        if (!other_go.IsTaggedAs(Tags.SpecialTags.CAN_TRASH))
+        if (!other_go.IsTaggedAs(BrabeMex.Misc.Tags.SpecialTags.CAN_TRASH))
             return;
 
         if (other_go.GetPhotonView() == null)

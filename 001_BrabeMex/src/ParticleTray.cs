@@ -453,10 +453,10 @@ public class ParticleTray : MonoBehaviourPun, ILazyTelegram
         Color familyColor = particleData.GetColor;
         outerBackgroundImage.color = familyColor;
 
-        particleNameText.Translate(particleData.GetParticleDisplayNameKey);
-        particleFamilyText.Translate(particleData.GetFamilyDisplayNameKey);
+        VXRLTranslationHandler.Translate(particleNameText, particleData.GetParticleDisplayNameKey);
+        VXRLTranslationHandler.Translate(particleFamilyText, particleData.GetFamilyDisplayNameKey);
         particleFamilyText.color = familyColor;
-        particleDescriptionText.Translate(particleData.GetParticleDescriptionKey);
+        VXRLTranslationHandler.Translate(particleDescriptionText, particleData.GetParticleDescriptionKey);
 
         // Cancels tweens on the tray object, so a new show stops the description fade of the last
         // one.

@@ -37,9 +37,9 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         Telegram.Register("AlgebraSyncSpawnLimit", pView,
             (int updatedSpawnLimit) => SyncSpawnLimitRPC(updatedSpawnLimit));
         Telegram.Register("AlgebraRequestMasterSpawn", pView,
-            (string prefabName, Vector3 pos, bool equationSpawn, int generatorID, bool onLeft, int count) => SpawnRPC(prefabName, pos, equationSpawn, generatorID, onLeft, count));
+            new System.Action<string, Vector3, bool, int, bool, int>(SpawnRPC));
         Telegram.Register("EquationSpawn", pView,
-            (int objectID, int generatorID, bool onLeft, int count) => EquationSpawnRPC(objectID, generatorID, onLeft, count));
+            new System.Action<int, int, bool, int>(EquationSpawnRPC));
         Telegram.Register("AlgebraRequestMasterDestroy", pView,
             (int photonViewId, bool equationSpawned) => DestroyRPC(photonViewId, equationSpawned));
     }

@@ -1,4 +1,4 @@
-// Stands in for Autohand's AutoHandExtensions: the GameObject helper that finds the object's Grabbable.
+// Stands in for Autohand's AutoHandExtensions: the helpers that find the object's Grabbable or another component.
 using UnityEngine;
 
 namespace Autohand
@@ -9,6 +9,12 @@ namespace Autohand
         {
             grabbable = obj.GetComponent<Grabbable>();
             return grabbable != null;
+        }
+
+        public static bool CanGetComponent<T>(this Component component, out T found)
+        {
+            found = component.GetComponent<T>();
+            return found != null;
         }
     }
 }
