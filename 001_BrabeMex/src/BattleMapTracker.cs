@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using VXR;
 
 /// <summary>
 /// Shows the completion UI once all ten battles are marked.

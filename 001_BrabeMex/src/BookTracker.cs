@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Autohand;
 using Unity.Mathematics;
 using UnityEngine;
+using VXR;
 
 
 /// <summary>

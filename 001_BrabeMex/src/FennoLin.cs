@@ -1,5 +1,6 @@
 using UnityEngine;
 using NaughtyAttributes;
+using VXR;
 
 public class FennoLin : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
+using VXR;
 
 /// <summary>
 /// Letters from the coderotors are appended to the text box. The code is accepted only when the box

@@ -2,6 +2,7 @@ using Autohand;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using BrabeMex.Misc;
 
 /// <summary>
 /// Sidebar entry for one page whose label shows a number or short string and a translated title,

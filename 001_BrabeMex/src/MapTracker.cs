@@ -1,6 +1,7 @@
 using Autohand;
 using UnityEngine;
 using UnityEngine.XR.Hands;
+using VXR;
 
 /// <summary>
 /// Four sticker sockets, each expecting a sticker matched by name. All four must be correct to

@@ -1,4 +1,5 @@
 using UnityEngine;
+using VXR;
 
 /// <summary>
 /// Four magnets, each raising its own flag. The box opens once all four are placed.

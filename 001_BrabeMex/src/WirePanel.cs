@@ -1,4 +1,5 @@
 using UnityEngine;
+using VXR;
 
 public class WirePanel : MonoBehaviour
 {

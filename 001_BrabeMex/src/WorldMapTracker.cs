@@ -1,5 +1,6 @@
 using UMA.Dynamics;
 using UnityEngine;
+using VXR;
 
 public class WorldMapTracker : MonoBehaviour
 {
