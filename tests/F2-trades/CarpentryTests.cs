@@ -1,5 +1,7 @@
 using Autohand;
 using Autohand.Demo;
+using System.Collections.Generic;
+using System.Linq;
 using BrabeMex.CYSAVO.Carpentry;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -7,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.F2Trades
 {
-    // Job: carpentry with a power drill and a floor plan.
+    // Job: carpentry with a power drill and a floor plan, and the tool wall's lab report.
     public class CarpentryTests : EngineRun
     {
         static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
@@ -201,6 +203,48 @@ namespace Program.Tests.F2Trades
             sawBase.rotation = Quaternion.Euler(0, 55.9f, 0);
             EngineLoop.Run(1);
             Assert.Equal(1, changes);
+        }
+            static MonoFlag Spot(string tool, Grabbable placed, bool correct)
+        {
+            var spot = Scene.Object(tool + "(flag)");
+            var point = spot.AddComponent<PlacePoint>();
+            var flag = spot.AddComponent<MonoFlag>();
+            if (placed != null) point.Place(placed);
+            flag.Set(correct);
+            return flag;
+        }
+
+        static Grabbable Tool(string name)
+        {
+            var tool = Scene.Object(name);
+            tool.AddComponent<Rigidbody>();
+            return tool.AddComponent<Grabbable>();
+        }
+
+        [Fact]
+        public void PegboardSubmissionReportsEachSpotAndPassesOnlyWithEverySpotRight()
+        {
+            var report = new GameObject("Lab report").AddComponent<LabReport>();
+            var saw = Spot("Saw", Tool("Chisel"), false);
+            var level = Spot("Level", null, false);
+            var wall = Scene.Make<CarpentryLabReport>("Tool wall")
+                .Set("lesson4Flags", new[] { Spot("Hammer", Tool("Hammer"), true), saw, level });
+            var log = report.Get<List<string>>("actionLog");
+
+            wall.ReportLesson4Submission();
+            Assert.Equal(new[] { "Lesson 4 Submission Attempt #1:", "\t Hammer pegboard spot contains Hammer, correct!",
+                "\t Saw pegboard spot contains Chisel, incorrect!", "\t Level pegboard spot is empty\n", "1/2, 1 spots left empty", "Result: failed." },
+                log.Select(l => l.Split(" [")[0]));
+
+            saw.GetComponent<PlacePoint>().Remove(saw.GetComponent<PlacePoint>().GetPlacedObject());
+            saw.GetComponent<PlacePoint>().Place(Tool("Saw"));
+            saw.Set(true);
+            level.GetComponent<PlacePoint>().Place(Tool("Level"));
+            level.Set(true);
+            log.Clear();
+            wall.ReportLesson4Submission();
+            Assert.Equal("Lesson 4 Submission Attempt #2:", log[0].Split(" [")[0]);
+            Assert.Equal(new[] { "3/3, 0 spots left empty", "Result: passed!" }, log.Skip(4).Select(l => l.Split(" [")[0]));
         }
     }
 }
