@@ -3,13 +3,14 @@ using Autohand.Demo;
 using System.Collections.Generic;
 using System.Linq;
 using BrabeMex.CYSAVO.Carpentry;
+using BrabeMex.Tasks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Program.Tests.F2Trades
 {
-    // Job: carpentry with a power drill and a floor plan, and the tool wall's lab report.
+    // Job: carpentry with a power drill and a floor plan, the task list checked on request, and the tool wall's lab report.
     public class CarpentryTests : EngineRun
     {
         static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
@@ -204,7 +205,45 @@ namespace Program.Tests.F2Trades
             EngineLoop.Run(1);
             Assert.Equal(1, changes);
         }
-            static MonoFlag Spot(string tool, Grabbable placed, bool correct)
+            [Fact]
+        public void TaskListCheckedWithATaskLeftFlagsItAndCountsWhatRemainsAndCompletesOnceAllAreDone()
+        {
+            new GameObject("Lab report").AddComponent<LabReport>();
+            var manager = Scene.Make<TaskManager>("Nailing tasks");
+            manager.onTasksRemainingChange = new UnityEngine.Events.UnityEvent<string>();
+            manager.onTaskListCompleteWhenChecked = new UnityEngine.Events.UnityEvent();
+            manager.onTaskListIncompleteWhenChecked = new UnityEngine.Events.UnityEvent();
+            string remaining = null;
+            int complete = 0, incomplete = 0, flagged = 0;
+            manager.onTasksRemainingChange.AddListener(r => remaining = r);
+            manager.onTaskListCompleteWhenChecked.AddListener(() => complete++);
+            manager.onTaskListIncompleteWhenChecked.AddListener(() => incomplete++);
+            TaskedObject Nail(string name)
+            {
+                var nail = Scene.Object(name, false);
+                var task = nail.AddComponent<TaskedObject>();
+                task.taskManager = manager;
+                task.onCheckFalse = new UnityEngine.Events.UnityEvent();
+                task.onCheckFalse.AddListener(() => flagged++);
+                nail.SetActive(true);
+                return task;
+            }
+            var first = Nail("Nail 1");
+            var second = Nail("Nail 2");
+            manager.BeginActivity();
+
+            manager.MarkTaskComplete(first.gameObject);
+            manager.CheckTasks();
+            Assert.Equal((1, "1", 1, 0), (incomplete, remaining, flagged, complete));
+
+            manager.MarkTaskComplete(second.gameObject);
+            manager.CheckTasks();
+            Assert.Equal((1, 1), (incomplete, complete));
+            Assert.True(manager.isComplete);
+            Assert.False(manager.isActive);
+        }
+
+        static MonoFlag Spot(string tool, Grabbable placed, bool correct)
         {
             var spot = Scene.Object(tool + "(flag)");
             var point = spot.AddComponent<PlacePoint>();
