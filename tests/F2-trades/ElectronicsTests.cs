@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests.F2Trades
 {
-    // Job: the electronics bench's ultrasonic distance sensor, its LCD and its two LEDs.
+    // Job: the electronics bench's ultrasonic distance sensor, its LCD and its two LEDs; rule: the multimeter reads a breadboard rail.
     public class ElectronicsTests : EngineRun
     {
         [Fact]
@@ -40,6 +40,50 @@ namespace Program.Tests.F2Trades
             Assert.Equal("OFF", lcd.text);
             Assert.Same(clear, greenLed.sharedMaterial);
             Assert.Same(red, redLed.sharedMaterial);
+        }
+            static BreadboardSlot RailSlot(string name, bool positive, Wire wire)
+        {
+            var rail = Scene.Make<BreadboardRail>(name);
+            rail.isPositive = positive;
+            var slot = Scene.Make<BreadboardSlot>(name + " hole", rail.transform);
+            slot.gameObject.AddComponent<BoxCollider>();
+            slot.rail = rail;
+            slot.connectedWireConnection = Scene.Make<WireConnection>(name + " wire end").Set("ownWire", wire);
+            rail.slots = new[] { slot };
+            rail.UpdateRailVoltageAndGrounding();
+            return slot;
+        }
+
+        static void Probe(Multimeter meter, string message, BreadboardSlot slot) =>
+            typeof(Multimeter).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(meter, new object[] { slot.GetComponent<Collider>() });
+
+        [Fact]
+        public void MultimeterReadsTheVoltageAndGroundOfTheRailTheMicrocontrollerFeedsAndZeroOffIt()
+        {
+            var power = Scene.Make<Wire>("5V wire");
+            power.voltage = 5f;
+            power.isConnectedToMicroController = true;
+            var ground = Scene.Make<Wire>("GND wire");
+            ground.isGround = true;
+            ground.isConnectedToMicroController = true;
+            var loose = Scene.Make<Wire>("Loose wire");
+            loose.voltage = 5f;
+            var meter = Scene.Make<Multimeter>("Multimeter");
+            var texts = new[] { "voltageText", "groundText", "ioText" };
+            foreach (var t in texts) meter.Set(t, Scene.Make<UnityEngine.UI.Text>(t));
+            meter.Set("lightMesh", Scene.Make<MeshRenderer>("Light")).Set("audioSource", Scene.Make<AudioSource>("Beep"));
+            string Read(string t) => meter.Get<UnityEngine.UI.Text>(t).text;
+
+            Probe(meter, "OnTriggerEnter", RailSlot("Power rail", true, power));
+            Assert.Equal(("5Volts", "No"), (Read("voltageText"), Read("groundText")));
+            Probe(meter, "OnTriggerEnter", RailSlot("Ground rail", false, ground));
+            Assert.Equal(("0Volts", "Yes"), (Read("voltageText"), Read("groundText")));
+            var unfed = RailSlot("Unfed rail", true, loose);   // a wire not from the microcontroller feeds nothing
+            Probe(meter, "OnTriggerEnter", unfed);
+            Assert.Equal(("0Volts", "No"), (Read("voltageText"), Read("groundText")));
+            Probe(meter, "OnTriggerExit", unfed);
+            Assert.Equal("0V", Read("voltageText"));
         }
     }
 }
