@@ -1,11 +1,13 @@
 using Autohand;
+using UnityEngine.AI;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
 
 namespace Program.Tests.F2Trades
 {
-    // Job: the cobot cell: the student sets a box on the pallet, the cobot's gripper takes it to the shelf.
+    // Job: the cobot cell: the student sets a box on the pallet, the cobot's gripper takes it to the shelf;
+    // the automated cart that pulls over when broken, halts for a person and resumes once its board is fixed.
     public class WarehouseTests : EngineRun
     {
         [Fact]
@@ -54,6 +56,46 @@ namespace Program.Tests.F2Trades
             Assert.True(box.GetComponent<Rigidbody>().isKinematic);
             Assert.False(boxCollider.enabled);
             Assert.False(cobot.GetComponent<Animator>().GetBool("Start"));
+        }
+            [Fact]
+        public void BrokenCartPullsOverHaltsForAPersonAndGoesBackToWorkOnlyOnceItsBoardIsFixed()
+        {
+            var cart = Scene.Object("AGV");
+            var agent = cart.AddComponent<NavMeshAgent>();
+            var brain = Scene.Object("AGV brain", false);
+            brain.transform.SetParent(cart.transform);
+            var hum = brain.AddComponent<AudioSource>();
+            hum.clip = AudioClip.Create("Motor hum", 44100, 1, 44100, false);
+            hum.loop = true;
+            var agv = brain.AddComponent<AGVAI>();
+            var board = Scene.Make<Breadboard>("AGV board");
+            var home = new GameObject("Idle spot").transform;
+            home.position = new Vector3(-5f, 0, 0);
+            agv.Set("stopPos", new Vector3(0, 0, 10f)).Set("AGVBreadboard", board);
+            agv.idlePos = home;
+            agv.myPaletizers = new IndustrialRobotPaletizer[0];
+            agv.currentState = AGVAI.AGVState.Broken;
+            brain.SetActive(true);
+            hum.Play();
+
+            EngineLoop.Run(200);
+            Assert.True(Vector3.Distance(cart.transform.position, new Vector3(0, 0, 10f)) <= 1.01f);
+            Assert.False(hum.isPlaying);
+
+            agv.DetectHuman();
+            Assert.True(agent.isStopped);
+            agv.ResumeMovement();                       // the board is still broken
+            Assert.Equal(AGVAI.AGVState.Broken, agv.currentState);
+
+            agv.DetectHuman();
+            agv.DetectHuman();                          // a repeat sighting keeps the state it halted in
+            board.isComplete = true;
+            agv.ResumeMovement();
+            Assert.Equal(AGVAI.AGVState.Idle, agv.currentState);
+            Assert.False(agent.isStopped);
+            EngineLoop.Run(2);
+            Assert.True(hum.isPlaying);
+            Assert.Equal(home.position, agent.destination);
         }
     }
 }
