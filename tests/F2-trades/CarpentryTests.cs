@@ -1,13 +1,16 @@
 using Autohand;
 using Autohand.Demo;
+using System.Collections.Generic;
+using System.Linq;
 using BrabeMex.CYSAVO.Carpentry;
+using BrabeMex.Tasks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Program.Tests.F2Trades
 {
-    // Job: carpentry with a power drill and a floor plan.
+    // Job: carpentry with a power drill and a floor plan, the task list checked on request, and the tool wall's lab report.
     public class CarpentryTests : EngineRun
     {
         static InputActionReference Action(string name) => InputActionReference.Create(new InputAction(name));
@@ -201,6 +204,86 @@ namespace Program.Tests.F2Trades
             sawBase.rotation = Quaternion.Euler(0, 55.9f, 0);
             EngineLoop.Run(1);
             Assert.Equal(1, changes);
+        }
+            [Fact]
+        public void TaskListCheckedWithATaskLeftFlagsItAndCountsWhatRemainsAndCompletesOnceAllAreDone()
+        {
+            new GameObject("Lab report").AddComponent<LabReport>();
+            var manager = Scene.Make<TaskManager>("Nailing tasks");
+            manager.onTasksRemainingChange = new UnityEngine.Events.UnityEvent<string>();
+            manager.onTaskListCompleteWhenChecked = new UnityEngine.Events.UnityEvent();
+            manager.onTaskListIncompleteWhenChecked = new UnityEngine.Events.UnityEvent();
+            string remaining = null;
+            int complete = 0, incomplete = 0, flagged = 0;
+            manager.onTasksRemainingChange.AddListener(r => remaining = r);
+            manager.onTaskListCompleteWhenChecked.AddListener(() => complete++);
+            manager.onTaskListIncompleteWhenChecked.AddListener(() => incomplete++);
+            TaskedObject Nail(string name)
+            {
+                var nail = Scene.Object(name, false);
+                var task = nail.AddComponent<TaskedObject>();
+                task.taskManager = manager;
+                task.onCheckFalse = new UnityEngine.Events.UnityEvent();
+                task.onCheckFalse.AddListener(() => flagged++);
+                nail.SetActive(true);
+                return task;
+            }
+            var first = Nail("Nail 1");
+            var second = Nail("Nail 2");
+            manager.BeginActivity();
+
+            manager.MarkTaskComplete(first.gameObject);
+            manager.CheckTasks();
+            Assert.Equal((1, "1", 1, 0), (incomplete, remaining, flagged, complete));
+
+            manager.MarkTaskComplete(second.gameObject);
+            manager.CheckTasks();
+            Assert.Equal((1, 1), (incomplete, complete));
+            Assert.True(manager.isComplete);
+            Assert.False(manager.isActive);
+        }
+
+        static MonoFlag Spot(string tool, Grabbable placed, bool correct)
+        {
+            var spot = Scene.Object(tool + "(flag)");
+            var point = spot.AddComponent<PlacePoint>();
+            var flag = spot.AddComponent<MonoFlag>();
+            if (placed != null) point.Place(placed);
+            flag.Set(correct);
+            return flag;
+        }
+
+        static Grabbable Tool(string name)
+        {
+            var tool = Scene.Object(name);
+            tool.AddComponent<Rigidbody>();
+            return tool.AddComponent<Grabbable>();
+        }
+
+        [Fact]
+        public void PegboardSubmissionReportsEachSpotAndPassesOnlyWithEverySpotRight()
+        {
+            var report = new GameObject("Lab report").AddComponent<LabReport>();
+            var saw = Spot("Saw", Tool("Chisel"), false);
+            var level = Spot("Level", null, false);
+            var wall = Scene.Make<CarpentryLabReport>("Tool wall")
+                .Set("lesson4Flags", new[] { Spot("Hammer", Tool("Hammer"), true), saw, level });
+            var log = report.Get<List<string>>("actionLog");
+
+            wall.ReportLesson4Submission();
+            Assert.Equal(new[] { "Lesson 4 Submission Attempt #1:", "\t Hammer pegboard spot contains Hammer, correct!",
+                "\t Saw pegboard spot contains Chisel, incorrect!", "\t Level pegboard spot is empty\n", "1/2, 1 spots left empty", "Result: failed." },
+                log.Select(l => l.Split(" [")[0]));
+
+            saw.GetComponent<PlacePoint>().Remove(saw.GetComponent<PlacePoint>().GetPlacedObject());
+            saw.GetComponent<PlacePoint>().Place(Tool("Saw"));
+            saw.Set(true);
+            level.GetComponent<PlacePoint>().Place(Tool("Level"));
+            level.Set(true);
+            log.Clear();
+            wall.ReportLesson4Submission();
+            Assert.Equal("Lesson 4 Submission Attempt #2:", log[0].Split(" [")[0]);
+            Assert.Equal(new[] { "3/3, 0 spots left empty", "Result: passed!" }, log.Skip(4).Select(l => l.Split(" [")[0]));
         }
     }
 }
