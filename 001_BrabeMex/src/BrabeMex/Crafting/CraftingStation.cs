@@ -367,7 +367,7 @@ namespace BrabeMex.Crafting
                     currentRecipe.StepsDone = currentRecipe.Recipe.revertTo;
                 }
                 
-                var recipeCompleted = currentRecipe.Recipe.steps.Length <= currentRecipe.StepsDone;
+                var recipeDone = currentRecipe.Recipe.steps.Length <= currentRecipe.StepsDone;
                 // if any of the step tags match and one of those is not "!" identical, its available. If the step also has no tags, its also available
                 var tagMatches = currentRecipe.Recipe.steps[currentRecipe.StepsDone].tags is null
                                  || currentRecipe.Recipe.steps[currentRecipe.StepsDone].tags.All(
@@ -391,20 +391,20 @@ namespace BrabeMex.Crafting
                     }
                 }
 
-                if (recipeCompleted || !tagMatches || !fluidMatches)
+                if (recipeDone || !tagMatches || !fluidMatches)
                 {
                     // If recipe steps are completed or don't match the tags, remove the recipe
                     // In the case of a recipe completing from the complete action,
                     // it will have already been removed and will continue to be ignored here
                     if (!currentRecipe.Global)
                     {
-                        if (recipeCompleted || !tagMatches)
+                        if (recipeDone || !tagMatches)
                         {
                             remainingRecipes.Remove(currentRecipe);
                         }
                     }
 
-                    if (recipeCompleted)
+                    if (recipeDone)
                     {
                         _logger?.Log($"Recipe {currentRecipe.Recipe.name} in {gameObject.name} has already completed", CraftingLogType.RECIPE);
                     }

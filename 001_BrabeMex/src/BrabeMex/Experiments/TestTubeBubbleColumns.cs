@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Photon.Pun;
+using TelegramSystem;
 using UnityEngine;
 using UnityEngine.Serialization;
 using BrabeMex.Crafting;

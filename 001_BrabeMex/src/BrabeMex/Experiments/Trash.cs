@@ -22,7 +22,7 @@ namespace BrabeMex.Experiments
 
             var obj = other.attachedRigidbody.gameObject;
 
-            if (!obj.IsTaggedAs(Tags.SpecialTags.CAN_TRASH))
+            if (!obj.IsTaggedAs(Misc.Tags.SpecialTags.CAN_TRASH))
                 return;
 
             // Sent before the destroy, so every client plays the effect and logs the deletion.

@@ -1,5 +1,6 @@
 using System.Collections;
 using Photon.Pun;
+using TelegramSystem;
 using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.Events;

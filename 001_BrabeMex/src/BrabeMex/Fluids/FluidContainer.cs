@@ -7,6 +7,7 @@ using NaughtyAttributes;
 using Photon.Pun;
 using Photon.Realtime;
 using TelegramSystem;
+using SELSABEXTranslationHandler = VXRLTranslationHandler;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CW.Common;
 using Photon.Pun;
+using TelegramSystem;
 using Photon.Realtime;
 using Telegram = TelegramSystem.Telegram;
 using UnityEngine;
