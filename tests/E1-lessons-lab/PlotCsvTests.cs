@@ -1,0 +1,46 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BrabeMex.Startup;
+using UnityEngine;
+using Utilities.Plotting;
+using Xunit;
+
+namespace Program.Tests.E1LessonsLab
+{
+    // Job: plot CSV data. The parser reads every .csv in the data folder's "Plot Data" on Start.
+    public class PlotCsvTests : EngineRun
+    {
+        [Fact]
+        public void CsvFilesBecomePlotsAndAFileWithOnlyANameRowIsInvalid()
+        {
+            var folder = Path.Combine(Application.persistentDataPath, "Plot Data");
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "growth.csv"), new[] { "Plant growth,1,1", "2,2,-4", "1,3,9", "x,," });
+            File.WriteAllLines(Path.Combine(folder, "empty.csv"), new[] { "Only a name" });
+            new GameObject("Account").AddComponent<VXRAccount>();
+            typeof(CsvParser).GetField("_isDataCompiled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            var compiled = false;
+            System.Action done = () => compiled = true;
+            CsvParser.OnPlotDataCompiled += done;
+            try
+            {
+                var parser = new GameObject("Plots").AddComponent<CsvParser>().Set("extraPlots", new PlotData[0]);
+                EngineLoop.RunUntil(() => compiled, 60);
+
+                Assert.Equal(2, parser.Plots.Length);
+                var growth = parser.Plots.Single(p => p.Name == "Plant growth");
+                Assert.True(growth.IsValid);
+                Assert.Equal(2f, growth.XScale);
+                Assert.Equal(1f, growth.YScale);
+                Assert.Equal(new Vector3(2, -4, 0), growth.Points[1].Point);
+                Assert.True(growth.HasNegative);
+                Assert.False(growth.HasZAxis);
+                Assert.Equal(9f, growth.LimY);
+                Assert.False(growth.Points[3].Valid);
+                Assert.False(parser.Plots.Single(p => p.Name == "Only a name").IsValid);
+            }
+            finally { CsvParser.OnPlotDataCompiled -= done; }
+        }
+    }
+}
