@@ -54,7 +54,7 @@ public class AutohandTeleporter : MonoBehaviour
     /// Only one teleport can run at a time, and a missing player counts as a failure too; both
     /// paths call the per-call and shared failure events.
     /// </summary>
-    public async Task InternalTeleport(Vector3 transformPoint, bool shouldRotate = false, Quaternion rotationPoint = default, GameObject teleportObject = null, Transform[] additionalTeleports = null, bool shouldReleaseHeldObjects = false, bool shouldDestroyHeldObjects = false, Action startEvent = null, Action midEvent = null, Action endEvent = null, Action failedEvent = null)
+    public async Task InternalTeleport(Vector3 transformPoint, bool shouldRotate = false, Quaternion rotationPoint = default, GameObject teleportObject = null, Transform[] additionalTeleports = null, bool shouldReleaseHeldObjects = false, bool shouldDestroyHeldObjects = false, Action startEvent = null, Action midEvent = null, Action endEvent = null, Action failedEvent = null, bool resetVelocity = true)
     {
         if (!cachedPlayer)
         {
@@ -107,7 +107,7 @@ public class AutohandTeleporter : MonoBehaviour
         //The actual execution of the majority of the tp
 
         await InternalStartTeleport();
-        InternalMidTeleport(transformPoint, shouldRotate, rotationPoint, teleportObject, additionalTeleports);
+        InternalMidTeleport(transformPoint, shouldRotate, rotationPoint, teleportObject, additionalTeleports, resetVelocity);
         await InternalEndTeleport();
 
         //Force a wait for a frame before allowing anything else to potentially begin again. Physics occur between frames, and this'll fix a lot of velocity issues
@@ -139,7 +139,7 @@ public class AutohandTeleporter : MonoBehaviour
         // Waits for the whole fade so the move happens on a fully covered screen.
         await Awaitable.WaitForSecondsAsync(TeleportFadeTime);
     }
-    private void InternalMidTeleport(Vector3 transformPoint, bool shouldRotate, Quaternion rotationPoint, GameObject teleportObject, Transform[] additionalTeleports)
+    private void InternalMidTeleport(Vector3 transformPoint, bool shouldRotate, Quaternion rotationPoint, GameObject teleportObject, Transform[] additionalTeleports, bool resetVelocity)
     {
         if (teleportObject != null)
         {
@@ -162,6 +162,11 @@ public class AutohandTeleporter : MonoBehaviour
         LatestMidEvent?.Invoke();
 
         cachedPlayer.SetPosition(transformPoint);
+        // The player arrives at rest unless the caller keeps its motion.
+        if (resetVelocity && cachedPlayer.body != null)
+        {
+            cachedPlayer.body.linearVelocity = Vector3.zero;
+        }
         if (shouldRotate)
         {
             cachedPlayer.SetRotation(rotationPoint);

@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using BrabeMex.Misc;
+using Forensics.ForensicsEvidence;
 
 /// <summary>
 /// Box that counts deposited evidence, spawns networked placeholder icons in fixed slots, and

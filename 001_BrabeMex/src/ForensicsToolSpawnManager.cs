@@ -254,9 +254,9 @@ public class ForensicsToolSpawnManager : MonoBehaviourPun, ILazyTelegram {
     /// </summary>
     public void LazyRegister() {
         Telegram.Register(nameof(ActivateToolInScene), photonView, ActivateToolInScene);
-        Telegram.Register(nameof(SetSpawnedObjectProperties), photonView, SetSpawnedObjectProperties);
-        Telegram.Register(nameof(ReleaseObjectBeforeTeleport), photonView, ReleaseObjectBeforeTeleport);
-        Telegram.Register("ReturnAllObjectsToInventory", photonView, ReturnObjectToInventory);
+        Telegram.Register<int, string, string>(nameof(SetSpawnedObjectProperties), photonView, SetSpawnedObjectProperties);
+        Telegram.Register<int>(nameof(ReleaseObjectBeforeTeleport), photonView, ReleaseObjectBeforeTeleport);
+        Telegram.Register<int>("ReturnAllObjectsToInventory", photonView, ReturnObjectToInventory);
     }
 
     [HideInInspector] public CrimeSceneSO currentCrimeScene;

@@ -490,12 +490,12 @@ public class PoliceDptInstructorManager : MonoBehaviourPun, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("RequestPracticeSelection", photonView, RequestPracticeSelection);
+        Telegram.Register<int>("RequestPracticeSelection", photonView, RequestPracticeSelection);
         Telegram.Register(
             "ApplyPracticeSelection",
             photonView,
             (Action<int, int>)ApplyPracticeSelection
         );
-        Telegram.Register("ChangeUIPage", photonView, ChangeUIPage);
+        Telegram.Register<int>("ChangeUIPage", photonView, ChangeUIPage);
     }
 }

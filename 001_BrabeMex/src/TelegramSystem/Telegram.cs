@@ -74,6 +74,7 @@ namespace TelegramSystem
         public static void Register<T1>(string telegramName, PhotonView owner, Action<T1> method) => Register(telegramName, owner, (Delegate)method);
         public static void Register<T1, T2>(string telegramName, PhotonView owner, Action<T1, T2> method) => Register(telegramName, owner, (Delegate)method);
         public static void Register<T1, T2, T3>(string telegramName, PhotonView owner, Action<T1, T2, T3> method) => Register(telegramName, owner, (Delegate)method);
+        public static void Register<T1, T2, T3, T4>(string telegramName, PhotonView owner, Action<T1, T2, T3, T4> method) => Register(telegramName, owner, (Delegate)method);
         public static void Register<T1, T2, T3, T4, T5, T6, T7, T8>(string telegramName, PhotonView owner, Action<T1, T2, T3, T4, T5, T6, T7, T8> method) => Register(telegramName, owner, (Delegate)method);
 
         /// <summary>
