@@ -268,6 +268,6 @@ public class FaradayBag : MonoBehaviourPun, ILazyTelegram {
     /// </summary>
     public void LazyRegister() {
         Telegram.Register("PlayBagGrab", this.photonView, PlayBagGrab);
-        Telegram.Register("PlaceEvidenceInBag", this.photonView, this.PlaceEvidence);
+        Telegram.Register<int>("PlaceEvidenceInBag", this.photonView, this.PlaceEvidence);
     }
 }

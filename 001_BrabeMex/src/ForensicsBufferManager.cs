@@ -93,8 +93,8 @@ public class ForensicsBufferManager : MonoBehaviourPunCallbacks, ILazyTelegram
 
     public void LazyRegister()
     {
-        Telegram.Register("BufferFumingHoodDoor", photonView, BufferOpenFumingHoodDoor);
-        Telegram.Register("BufferFumingHoodOn", photonView, BufferTurnFumingHoodOn);
-        Telegram.Register("BufferTurnOnHotplate", photonView, BufferTurnOnHotplate);
+        Telegram.Register<int>("BufferFumingHoodDoor", photonView, BufferOpenFumingHoodDoor);
+        Telegram.Register<int>("BufferFumingHoodOn", photonView, BufferTurnFumingHoodOn);
+        Telegram.Register<int>("BufferTurnOnHotplate", photonView, BufferTurnOnHotplate);
     }
 }

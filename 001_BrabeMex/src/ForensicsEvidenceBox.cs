@@ -305,7 +305,7 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 			this.positionOffsetOfSpawnedPlaceholder = faradayPlaceholderPositionOffset;
 			this.rotationOffsetOfSpawnedPlaceholder = faradayPlaceholderRotationOffset;
 			this.scaleOffsetOfSpawnedPlaceholder = faradayPlaceholderScaleOffset;
-		} else if (containerType == ForensicsCollectionContainerType.BrownPaperEvidenceBag) {
+		} else if (containerType == ForensicsCollectionContainerType.EvidenceBag) {
 			placeholderPrefabName = "BrownPaperEvidenceBag";
 			this.positionOffsetOfSpawnedPlaceholder = Vector3.zero;
 			this.rotationOffsetOfSpawnedPlaceholder = brownBagPlaceholderRotationOffset;

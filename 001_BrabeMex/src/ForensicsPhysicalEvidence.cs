@@ -1,6 +1,7 @@
 using NaughtyAttributes;
 
 using System.Collections.Generic;
+using System.Linq;
 
 using Photon.Pun;
 
@@ -75,7 +76,7 @@ public class ForensicsPhysicalEvidence : ForensicEvidence
 		// Any matching tag marks the evidence special. If several match, the last one in tag order
 		// sets the display name.
 		if (gameObject.GetTags() != null) {
-			tags = this.gameObject.GetTags();
+			tags = this.gameObject.GetTags().ToArray();
 			foreach (string tagValue in tags) {
 				if (tagValue != null) {
 					switch (tagValue) {

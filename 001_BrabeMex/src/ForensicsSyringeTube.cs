@@ -176,7 +176,7 @@ public class ForensicsSyringeTube : MonoBehaviourPun, ILazyTelegram
 	public void LazyRegister()
 	{
 		// Telegram names must match the strings used by SendTelegram above.
-		Telegram.Register("OpenTube", base.photonView, delegate
+		Telegram.Register("OpenTube", base.photonView, delegate()
 		{
 			OpenTube();
 		});

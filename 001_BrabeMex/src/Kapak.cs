@@ -307,7 +307,7 @@ public class Kapak : MonoBehaviourPun, ILazyTelegram
 
 	public void LazyRegister()
 	{
-		Telegram.Register("PlayBagGrab", base.photonView, delegate
+		Telegram.Register("PlayBagGrab", base.photonView, delegate()
 		{
 			PlayBagGrab();
 		});

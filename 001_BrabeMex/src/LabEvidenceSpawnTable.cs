@@ -64,6 +64,6 @@ public class LabEvidenceSpawnTable : MonoBehaviourPun, ILazyTelegram
     public void LazyRegister()
     {
         // The telegram name must match the one sent by RemoveRotateTransformNetworked.
-        Telegram.Register("RemoveRotateTransform", photonView, RemoveRotateTransform);
+        Telegram.Register<int>("RemoveRotateTransform", photonView, RemoveRotateTransform);
     }
 }
