@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using BrabeMex.Misc;
+using Forensics.ForensicsEvidence;
 
 /// <summary>
 /// Box that counts deposited evidence, spawns networked placeholder icons in fixed slots, and
@@ -304,7 +305,7 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 			this.positionOffsetOfSpawnedPlaceholder = faradayPlaceholderPositionOffset;
 			this.rotationOffsetOfSpawnedPlaceholder = faradayPlaceholderRotationOffset;
 			this.scaleOffsetOfSpawnedPlaceholder = faradayPlaceholderScaleOffset;
-		} else if (containerType == ForensicsCollectionContainerType.BrownPaperEvidenceBag) {
+		} else if (containerType == ForensicsCollectionContainerType.EvidenceBag) {
 			placeholderPrefabName = "BrownPaperEvidenceBag";
 			this.positionOffsetOfSpawnedPlaceholder = Vector3.zero;
 			this.rotationOffsetOfSpawnedPlaceholder = brownBagPlaceholderRotationOffset;
