@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Photon.Pun;
 using NaughtyAttributes;
+using BrabeMex.Misc;
 
 public partial class ForensicsWelcomeUI : VXRLCallbacks
 {
