@@ -21,7 +21,7 @@ public class ChessResetter : MonoBehaviourPun, TelegramSystem.ILazyTelegram
     {
         // Sent as a telegram rather than called directly, so every client runs InternalResetGame
         // through the photonView.
-        TelegramSystem.PhotonViewExtension.SendTelegram(photonView, "reset");
+        TelegramSystem.PhotonViewExtension.SendTelegram(photonView, "reset", RpcTarget.All);
     }
 
     /// <summary>
