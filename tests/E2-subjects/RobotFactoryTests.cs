@@ -1,0 +1,179 @@
+using System.Collections.Generic;
+using System.Linq;
+using BrabeMex.Misc.Tags;
+using Photon.Pun;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Program.Tests.E2Subjects
+{
+    // Job: the robot factory. A level sends its quota of robots, each with an equation, down the
+    // belt; robots burned in the furnace are cashed in, and the level's end pays their worth out as
+    // dollar bills and stacks.
+    public class RobotFactoryTests : EngineRun
+    {
+        static int viewId = 100;
+
+        static void JoinRoom()
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("E2");
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 10));
+            new GameObject("Lab Report").AddComponent<LabReport>();
+            var telegrams = new GameObject("TelegramSystem");
+            telegrams.AddComponent<PhotonView>();
+            telegrams.AddComponent<TelegramSystem.Telegram>();
+        }
+
+        static GameObject Inactive(string name, Transform parent = null)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent) go.transform.SetParent(parent);
+            return go;
+        }
+
+        static T Part<T>(GameObject root, string name) where T : Component => Inactive(name, root.transform).AddComponent<T>();
+
+        static GameObject RobotPrefab()
+        {
+            var go = Inactive("Robot");
+            go.AddComponent<PhotonView>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Tags>().With("tags", new[] { "Robot" });
+            go.AddComponent<ConveyorRider>();
+            var agent = go.AddComponent<RobotConveyorAgent>();
+            var slots = Part<RobotPlacepointManager>(go, "Slots").Wire();
+            foreach (var v in new[] { "x", "y", "z" })
+            {
+                var point = Part<PlacePointNetworked>(slots.gameObject, v + " slot");
+                point.OnPlaceLocal = new UnityEvent();
+                point.OnRemoveLocal = new UnityEvent();
+                point.gameObject.SetActive(true);
+                slots.With(v + "Placepoint", point);
+            }
+            slots.gameObject.SetActive(true);
+            var robot = go.AddComponent<AlgebraRobot>().Wire();
+            robot.hoverScreen = Part<HoverScreenFollower>(go, "Screen");
+            robot.problemDisplay = Part<RobotProblemDisplay>(robot.hoverScreen.gameObject, "Display").Wire();
+            robot.placepointManager = slots;
+            robot.With("selfConveyorLogic", agent).With("dissolvable", Part<Dissolvable>(go, "Dissolvable"));
+            foreach (Transform child in go.transform) child.gameObject.SetActive(true);
+            robot.hoverScreen.gameObject.SetActive(true);
+            robot.problemDisplay.gameObject.SetActive(true);
+            return go;
+        }
+
+        static GameObject Dollar(string name, params string[] tags)
+        {
+            var go = Inactive(name);
+            go.AddComponent<PhotonView>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Tags>().With("tags", tags);
+            go.AddComponent<Autohand.Grabbable>();
+            go.AddComponent<AlgebraDollar>();
+            return go;
+        }
+
+        static ObjPool Pool(string name, params GameObject[] prefabs)
+        {
+            var go = Inactive(name + " pool");
+            go.AddComponent<PhotonView>().ViewID = ++viewId;
+            var pool = go.AddComponent<ObjPool>().With("objName", name).With("maxObjCount", 20);
+            if (prefabs.Length == 1) pool.With("objPrefab", prefabs[0]);
+            else pool.With("usesMultiplePrefabs", true).With("objPrefabs", prefabs);
+            go.SetActive(true);
+            return pool;
+        }
+
+        [Fact]
+        public void BurnedRobotsOfALevelArePaidOutAtItsEnd()
+        {
+            JoinRoom();
+            var module = Inactive("Module");
+            module.AddComponent<VXRLModuleCompletion>().objectiveNames = new[] { "Level 1", "Level 2", "Level 3", "Level 4", "Level 5" };
+            module.SetActive(true);
+
+            var generator = new GameObject("Generator").AddComponent<AlgebraProblemGenerator>().With("useDeterministicSeed", true);
+            var robotPrefab = RobotPrefab();
+            var robots = Pool("Robot", robotPrefab);
+            var belt = Inactive("Belt").AddComponent<ConveyorBeltPhysics>().Wire();
+            belt.gameObject.SetActive(true);
+            var corralGo = Inactive("Corral");
+            var corral = corralGo.AddComponent<DisplayCorral>().With("displaySlots", new[] { new GameObject("Parking 1").transform, new GameObject("Parking 2").transform });
+            corralGo.SetActive(true);
+            var spawnPoint = new GameObject("Spawn point").transform;
+            spawnPoint.position = new Vector3(0f, 1f, -4f);
+            var spawnerGo = Inactive("Spawner");
+            var spawner = spawnerGo.AddComponent<RobotSpawner>().Wire()
+                .With("robotPrefab", robotPrefab)
+                .With("corral", corral).With("objectPool", robots).With("spawnPoint", spawnPoint)
+                .With("conveyorBelt", belt).With("algebraProblemGenerator", generator);
+            spawnerGo.SetActive(true);
+
+            var terminalGo = Inactive("Terminal");
+            var terminal = terminalGo.AddComponent<RetroTerminalPager>().Wire()
+                .With("leftPanelHover", Part<HoverScreenFollower>(terminalGo, "Left panel"))
+                .With("rightPanelHover", Part<HoverScreenFollower>(terminalGo, "Right panel"))
+                .With("animBus", terminalGo.AddComponent<DisplayAnimBus>())
+                .With("skipOrProceedArrows", new GameObject[0])
+                .With("pages", Enumerable.Range(0, 5).Select(i => new TerminalPage { translationKey = "page_" + i }).ToList());
+            terminal.indexOfLevelOneEndPage = 3;
+            terminalGo.SetActive(true);
+
+            var levels = new GameObject("Levels").AddComponent<LevelDatabase>().With("levels", new List<LevelConfig>
+            {
+                new LevelConfig { mathDifficulty = AlgebraProblemGenerator.DifficultyLevel.Easy, robotsToSpawnTotal = 2, dollarWorthOfEachRobot = 6, spawnInterval = 1f, maxActiveRobots = 3, conveyorBeltSpeed = 0.9f }
+            });
+            var regulatorGo = Inactive("Level regulator");
+            var regulator = regulatorGo.AddComponent<LevelRegulator>()
+                .With("db", levels).With("spawner", spawner).With("generator", generator).With("pool", robots)
+                .With("conveyorBelt", belt).With("terminal", terminal);
+            regulatorGo.SetActive(true);
+
+            var moneyPool = Pool("Money", Dollar("Dollar", "Dollar"), Dollar("Dollar Stack", "Dollar", "Dollar_Stack"));
+            var payoutGo = Inactive("Payout");
+            var payout = payoutGo.AddComponent<DollarSpawner>().Wire().With("objectPool", moneyPool).With("wallColliders", new Collider[0]);
+            payoutGo.SetActive(true);
+            var furnaceGo = Inactive("Furnace");
+            var burn = new GameObject("Burn trigger").AddComponent<TriggerDelegateObject>();
+            furnaceGo.AddComponent<AlgebraFurnace>().Wire()
+                .With("levelRegulator", regulator).With("burnTrigger", burn).With("dollarSpawner", payout);
+            furnaceGo.SetActive(true);
+            EngineLoop.Run(2);
+
+            regulator.LoadFirstLevel();
+            Assert.True(belt.isOn);
+            Assert.Equal(0.9f, belt.BaseBeltSpeed, 3);
+            Assert.True(EngineLoop.RunUntil(() => robots.ActiveCount == 2, 300));
+            EngineLoop.Run(120);
+            var spawned = Object.FindObjectsByType<AlgebraRobot>(FindObjectsSortMode.None);
+            Assert.Equal(2, spawned.Length);
+            foreach (var robot in spawned)
+            {
+                Assert.Equal(robot.Problem.ProblemText, robot.problemDisplay.CurrentText);
+                Assert.Contains(" = ", robot.Problem.ProblemText);
+            }
+
+            burn.OnTriggerEnterEvent(spawned[0].GetComponent<Collider>());
+            EngineLoop.Run(1);
+            Assert.False(spawned[0].gameObject.activeSelf);
+            Assert.False(VXRLModuleCompletion.GetObjectives()[0].IsComplete);
+
+            burn.OnTriggerEnterEvent(spawned[1].GetComponent<Collider>());
+            EngineLoop.Run(1);
+            Assert.True(VXRLModuleCompletion.GetObjectives()[0].IsComplete);
+            Assert.False(belt.isOn);
+            Assert.Equal(3, terminal.CurrentPageIndex);
+
+            // 2 robots at $6: two stacks of five and two single bills.
+            EngineLoop.Run(60 * 5);
+            var paid = Object.FindObjectsByType<AlgebraDollar>(FindObjectsSortMode.None).Where(d => d.gameObject.activeSelf).ToArray();
+            Assert.Equal(2, paid.Count(d => d.name.StartsWith("Dollar Stack")));
+            Assert.Equal(4, paid.Length);
+        }
+    }
+}
