@@ -110,9 +110,9 @@ public class FactoryVendingSlot : MonoBehaviour
                         SetSpringY(y0);
 
                         _isDispensing = false;
-                        // itemRb is kept here, so HasItem stays true after the slot is marked
-                        // empty.
+                        // The item has left the slot: it no longer has one to sell.
                         isEmpty = true;
+                        itemRb = null;
                         OnDispenseComplete?.Invoke(this);
                         objectFallSound.Play();
                         _tweenId = -1;

@@ -175,5 +175,75 @@ namespace Program.Tests.E2Subjects
             Assert.Equal(2, paid.Count(d => d.name.StartsWith("Dollar Stack")));
             Assert.Equal(4, paid.Length);
         }
+        // The vending machine: bills credit once their animation ends, a selection costing more than
+        // the credit is refused, a paid one releases its item, and an emptied slot sells nothing.
+        [Fact]
+        public void VendingMachineSellsOnlyWhatIsPaidForAndInStock()
+        {
+            JoinRoom();
+            var machineGo = Inactive("Vending machine");
+            var slots = new FactoryVendingSlot[2];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                var item = Inactive("Snack " + i);
+                item.AddComponent<PhotonView>();
+                item.AddComponent<Rigidbody>();
+                item.AddComponent<Autohand.Grabbable>();
+                slots[i] = Part<FactoryVendingSlot>(machineGo, "Slot " + i).Wire();
+                slots[i].itemPrefab = item;
+                slots[i].itemSpawnTransform = slots[i].transform;
+                slots[i].cost = 3 + i;
+                slots[i].isEmpty = true;
+                slots[i].translationKey = "snack_" + i;
+                slots[i].gameObject.SetActive(true);
+            }
+            var moneySlot = new GameObject("Money slot").AddComponent<TriggerDelegateObject>();
+            var machine = machineGo.AddComponent<FactoryVendingMachine>()
+                .With("slots", slots).With("moneyInsertTrigger", moneySlot)
+                .With("levelRegulator", Inactive("Level regulator").AddComponent<LevelRegulator>()).Wire();
+            machineGo.SetActive(true);
+            EngineLoop.Run(3);
+            var snack = slots[0].itemRb;
+            Assert.True(snack.isKinematic);
+            Assert.Equal(Autohand.HandType.none, snack.GetComponent<Autohand.Grabbable>().handType);
+
+            void Press(params string[] keys) { foreach (var k in keys) machine.HandleButtonPress(k); }
+            GameObject Insert(string name, params string[] tags)
+            {
+                var bill = Dollar(name, tags);
+                bill.SetActive(true);
+                moneySlot.OnTriggerEnterEvent(bill.GetComponent<Collider>());
+                return bill;
+            }
+            var insufficient = machineGo.transform.Find("insufficientText").gameObject;
+            var cost = machineGo.transform.Find("costSelectionText").GetComponent<TMPro.TMP_Text>();
+
+            Press("A", "1");
+            Assert.True(insufficient.activeSelf);
+            Assert.Equal("$ 3", cost.text);
+
+            Assert.False(Insert("Bill", "Dollar").activeSelf);
+            Assert.True(Insert("Too soon", "Dollar", "Dollar_Stack").activeSelf);
+            Assert.Equal(0, machine.amountOfDollarsInserted);
+            EngineLoop.Run(125);
+            Assert.Equal(1, machine.amountOfDollarsInserted);
+            Insert("Stack", "Dollar", "Dollar_Stack");
+            EngineLoop.Run(125);
+            Assert.Equal(6, machine.amountOfDollarsInserted);
+
+            Press("B", "A", "1");
+            Assert.Equal(3, machine.amountOfDollarsInserted);
+            EngineLoop.Run(60);
+            Assert.False(snack.isKinematic);
+            Assert.Equal(Autohand.HandType.both, snack.GetComponent<Autohand.Grabbable>().handType);
+            Assert.True(slots[0].isEmpty);
+
+            Press("B", "A", "1");
+            EngineLoop.Run(60);
+            Assert.Equal(3, machine.amountOfDollarsInserted);
+            Press("2");
+            Assert.Equal(3, machine.amountOfDollarsInserted);
+            Assert.True(slots[1].itemRb.isKinematic);
+        }
     }
 }
