@@ -25,8 +25,7 @@ namespace Program.Tests.E2Subjects
             return arm;
         }
 
-        [Fact]
-        public void BeamLevelsOnlyWhenBothArmsWeighTheSame()
+        static void Manager()
         {
             var managerGo = new GameObject("Scales manager");
             managerGo.SetActive(false);
@@ -36,6 +35,12 @@ namespace Program.Tests.E2Subjects
                 .With("tmpSigFig", new GameObject("Sig figs").AddComponent<TextMeshProUGUI>())
                 .collection = collection;
             managerGo.SetActive(true);
+        }
+
+        [Fact]
+        public void BeamLevelsOnlyWhenBothArmsWeighTheSame()
+        {
+            Manager();
 
             var go = new GameObject("Scale");
             go.SetActive(false);
@@ -75,6 +80,44 @@ namespace Program.Tests.E2Subjects
             EngineLoop.Run(2);
             Assert.Equal(new[] { "balanced", "left", "right" }, said);
             Assert.True(Mathf.DeltaAngle(0f, beam.transform.eulerAngles.z) < 0f);
+        }
+
+        // The floor scale counts each object once, however many colliders touch it, and sinks its
+        // platform along its line in proportion to the weight.
+        [Fact]
+        public void FloorScaleCountsEachObjectOnceAndSinksByWeight()
+        {
+            Manager();
+            var go = new GameObject("Floor scale");
+            go.SetActive(false);
+            var platform = new GameObject("Platform").transform;
+            var bottom = new GameObject("Bottom").transform;
+            bottom.position = new Vector3(0f, -1f, 0f);
+            go.AddComponent<PositionOnLine>().With("startPoint", new GameObject("Top").transform).With("endPoint", bottom).objectToMove = platform;
+            var text = new GameObject("Reading").AddComponent<TextMeshPro>();
+            var scale = go.AddComponent<AlgebraScalesFloorScale>().With("tmp", text).With("maximumWeight", 100f);
+            go.SetActive(true);
+            var crateGo = new GameObject("Crate");
+            crateGo.SetActive(false);
+            crateGo.AddComponent<Rigidbody>();
+            var lid = crateGo.AddComponent<BoxCollider>();
+            var box = crateGo.AddComponent<BoxCollider>();
+            var crate = crateGo.AddComponent<AlgebraScaleObject>().With("unscaledMass", 30f);
+            crate.objectName = "Crate";
+            crate.equationSpawned = true;
+            crateGo.SetActive(true);
+
+            scale.EnterScale(lid);
+            scale.EnterScale(box);
+            EngineLoop.Run(60);
+            Assert.Equal("30 kg", text.text);
+            Assert.Equal(-0.3f, platform.position.y, 3);
+
+            scale.ExitScale(box);
+            scale.ExitScale(lid);
+            EngineLoop.Run(60);
+            Assert.Equal("0 kg", text.text);
+            Assert.Equal(0f, platform.position.y, 3);
         }
     }
 }

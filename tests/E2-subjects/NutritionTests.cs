@@ -1,3 +1,4 @@
+using System.Linq;
 using BrabeMex.Misc.Tags;
 using Photon.Pun;
 using TMPro;
@@ -178,6 +179,55 @@ namespace Program.Tests.E2Subjects
             Assert.Equal("Reps Completed: 2. Rep Target: 2", texts[1].text);
             Assert.True(checks[1].activeSelf);
             Assert.False(checks[0].activeSelf);
+        }
+
+        // A player joining mid-game gets the host's snack bar: the food bank's slots and the food
+        // in the centre, looked up by food type (an empty slot stays as it is).
+        [Fact]
+        public void JoiningPlayerGetsTheHostsSnackBar()
+        {
+            var g = Start(20);
+            var foods = new[] { "Avocado", "Cookie", "Fish", "Ham", "Bread" }.Select(n =>
+            {
+                var food = Make<FoodSource>(n + " ");
+                food.foodType = (FoodType)System.Enum.Parse(typeof(FoodType), n);
+                food.foodSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                return food;
+            }).ToArray();
+            g.manager.foodSourcesInGame = foods;
+            SnackBarUIManager Bar(string name)
+            {
+                var bar = Make<SnackBarUIManager>(name);
+                bar.gameManager = g.manager;
+                bar.foodBankImages = Enumerable.Range(0, 3).Select(i => Make<UnityEngine.UI.Image>(name + " image " + i)).ToArray();
+                bar.foodSourcesInFoodBank = new FoodSource[3];
+                bar.foodItemSlotText = Enumerable.Range(0, 3).Select(i => Make<TextMeshProUGUI>(name + " text " + i)).ToArray();
+                bar.centerImage = Make<UnityEngine.UI.Image>(name + " centre");
+                bar.foodName = Make<TextMeshProUGUI>(name + " food name");
+                return bar;
+            }
+            var host = Bar("Host snack bar");
+            host.foodSourcesInFoodBank[0] = foods[2];
+            host.foodSourcesInFoodBank[1] = foods[0];
+            host.centerImage.sprite = foods[1].foodSprite;
+            var joiner = Bar("Joiner snack bar");
+            joiner.foodItemSlotText[2].text = "Ham";
+            var lookup = Make<AnatomyBufferLookup>("Lookup").With("snackBarUIManager", joiner).With("gameManager", g.manager);
+            var go = new GameObject("Join scene");
+            go.SetActive(false);
+            go.AddComponent<PhotonView>().ViewID = ++viewId;
+            var join = go.AddComponent<AnatomyNetworkJoinScene>().With("snackBarUIManager", host).With("bufferLookup", lookup);
+            go.SetActive(true);
+            EngineLoop.Run(1);
+
+            join.OnPlayerEnteredRoom(PhotonNetwork.LocalPlayer);
+            EngineLoop.Run(1);
+
+            Assert.Equal(new[] { foods[2], foods[0], null }, joiner.foodSourcesInFoodBank);
+            Assert.Same(foods[2].foodSprite, joiner.foodBankImages[0].sprite);
+            Assert.Equal(new[] { "Fish ", "Avocado ", "Ham" }, joiner.foodItemSlotText.Select(t => t.text));
+            Assert.Same(foods[1].foodSprite, joiner.centerImage.sprite);
+            Assert.Equal("Cookie", joiner.foodName.text);
         }
     }
 }
