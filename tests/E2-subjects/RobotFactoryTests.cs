@@ -245,5 +245,66 @@ namespace Program.Tests.E2Subjects
             Assert.Equal(3, machine.amountOfDollarsInserted);
             Assert.True(slots[1].itemRb.isKinematic);
         }
+
+        static AlgebraPiece Piece(string name, AlgebraPieceType type, int capability, bool sticky)
+        {
+            var go = Inactive(name);
+            go.AddComponent<PhotonView>().ViewID = ++viewId;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Autohand.Grabbable>();
+            var piece = go.AddComponent<AlgebraPiece>().With("baseCapability", capability).With("negativeMaterial", new Material((Shader)null));
+            piece.pieceType = type;
+            if (sticky) go.AddComponent<FactoryPieceSticky>();
+            else go.AddComponent<FactoryPieceStickable>().With("body", go.GetComponent<Rigidbody>()).Wire().OnStick = new UnityEvent();
+            go.SetActive(true);
+            if (sticky) piece.ActivateSticky();
+            return piece;
+        }
+
+        // Combining pieces: a live piece thrown hard enough at another sticks to it and adds its
+        // value; two non-negative pieces at most, while a negative piece flips the sign.
+        [Fact]
+        public void ThrownPiecesCombineUpToTwoAndANegativeFlipsTheSign()
+        {
+            var hands = Inactive("Local player");
+            Autohand.Hand NewHand(string name) => new GameObject(name).AddComponent<Autohand.Hand>();
+            var player = hands.AddComponent<LocalPlayerManager>()
+                .With("watchParent", new GameObject("Watch").transform)
+                .With("watchSelectionIndicator", new GameObject("Watch indicator").transform)
+                .With("teleportSource", Inactive("Teleport source").AddComponent<VXRLTeleportSource>());
+            player.RightHand = new VXRLHand(NewHand("Right"));
+            player.LeftHand = new VXRLHand(NewHand("Left"));
+            hands.SetActive(true);
+
+            var bolt = Piece("Bolt", AlgebraPieceType.Bolt, 1, false);
+            int sticks = 0;
+            bolt.stickable.OnStick.AddListener(() => sticks++);
+            void Throw(AlgebraPiece piece, float speed) => piece.gameObject.SendMessage("OnCollisionEnter", new Collision
+            {
+                collider = bolt.GetComponent<Collider>(),
+                relativeVelocity = new Vector3(0f, 0f, speed),
+                contacts = new[] { new ContactPoint { point = bolt.transform.position, normal = Vector3.forward } }
+            });
+
+            var gear = Piece("Gear", AlgebraPieceType.Gear, 2, true);
+            Throw(gear, 0.5f);
+            Assert.Equal(1, bolt.Capability);
+            Throw(gear, 3f);
+            Assert.Equal(3, bolt.Capability);
+            Assert.Same(bolt.transform, gear.transform.parent);
+            Assert.True(gear.GetComponent<Rigidbody>().isKinematic);
+            Assert.Equal("algebra_factory_upgrade_drive_stud", bolt.LatestTranslationKey);
+            EngineLoop.Run(2);
+            Assert.Null(gear.GetComponent<FactoryPieceSticky>());
+
+            Throw(Piece("Hammer", AlgebraPieceType.Hammer, 4, true), 3f);
+            Assert.Equal(3, bolt.Capability);
+
+            Throw(Piece("Minus", AlgebraPieceType.Negative, 0, true), 3f);
+            Assert.Equal(-3, bolt.Capability);
+            Assert.True(bolt.LatestPieceInverted);
+            Assert.Equal(2, sticks);
+        }
     }
 }
