@@ -37,8 +37,9 @@ public class AnatomyManager : MonoBehaviour
         if (anatomyBoxes[i].GetComponentInChildren<CheckAnatomy>().matchingLabel != null)
         {
             Debug.Log(anatomyBoxes[i].GetComponentInChildren<CheckAnatomy>().matchingLabel.name);
-            anatomyBoxes[i].gameObject.SetActive(false);
+            // The label is looked up before its box is hidden: a hidden box finds no CheckAnatomy.
             anatomyBoxes[i].GetComponentInChildren<CheckAnatomy>().matchingLabel.gameObject.SetActive(false);
+            anatomyBoxes[i].gameObject.SetActive(false);
             i++;
 
             if (i < (anatomyBoxes.Count))

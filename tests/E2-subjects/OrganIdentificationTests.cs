@@ -90,5 +90,63 @@ namespace Program.Tests.E2Subjects
             Assert.True(kidneyCheck.correct);
             Assert.True(hint.activeSelf);
         }
+
+        // Labelling anatomy: one box shows at a time; checking moves on only when the box holds the
+        // label named for its part, and the last right label completes the lesson.
+        [Fact]
+        public void LabelBoxesAdvanceOnlyOnTheRightLabel()
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("E2");
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 10));
+            var telegrams = new GameObject("TelegramSystem");
+            telegrams.AddComponent<PhotonView>();
+            telegrams.AddComponent<TelegramSystem.Telegram>();
+            var boxes = new System.Collections.Generic.List<GameObject>();
+            var spots = new System.Collections.Generic.List<PlacePointNetworked>();
+            foreach (var part in new[] { "Heart", "Liver" })
+            {
+                var box = new GameObject(part + " box");
+                box.AddComponent<PhotonView>().ViewID = ++viewId;
+                var point = box.AddComponent<PlacePointNetworked>();
+                var check = box.AddComponent<CheckAnatomy>();
+                check.targetAnatomy = new GameObject(part);
+                point.OnPlaceLocal = new UnityEvent();
+                point.OnPlaceLocal.AddListener(check.PlaceLabel);
+                boxes.Add(box);
+                spots.Add(point);
+            }
+            var manager = new GameObject("Anatomy").AddComponent<AnatomyManager>();
+            manager.anatomyBoxes = boxes;
+            manager.complete = new UnityEvent();
+            int completed = 0;
+            manager.complete.AddListener(() => completed++);
+            EngineLoop.Run(2);
+            Assert.True(boxes[0].activeSelf);
+            Assert.False(boxes[1].activeSelf);
+
+            var liverCard = Card("Liver Card", null);
+            spots[0].Place(liverCard.GetComponent<Grabbable>());
+            EngineLoop.Run(1);
+            manager.AnatomyIteration();
+            Assert.True(boxes[0].activeSelf);
+            boxes[0].GetComponent<CheckAnatomy>().RemoveLabel();
+            spots[0].Remove();
+
+            var heartCard = Card("Heart Card", null);
+            spots[0].Place(heartCard.GetComponent<Grabbable>());
+            EngineLoop.Run(1);
+            manager.AnatomyIteration();
+            Assert.False(boxes[0].activeSelf);
+            Assert.False(heartCard.activeSelf);
+            Assert.True(boxes[1].activeSelf);
+            EngineLoop.Run(1);
+
+            spots[1].Place(liverCard.GetComponent<Grabbable>());
+            EngineLoop.Run(1);
+            manager.AnatomyIteration();
+            Assert.Equal(1, completed);
+            Assert.False(boxes[1].activeSelf);
+        }
     }
 }

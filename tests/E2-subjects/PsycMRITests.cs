@@ -81,5 +81,61 @@ namespace Program.Tests.E2Subjects
             Assert.Same(blank, screen.sprite);
             Assert.Same(blank, copy.sprite);
         }
+
+        // Brain-region matching: a drop zone shows right or wrong for the region placed on it, by
+        // name, for everyone; nothing placed checks nothing, and a reset clears it.
+        [Fact]
+        public void DropZoneShowsRightOrWrongForThePlacedRegion()
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("E2");
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 10));
+            var telegrams = new GameObject("TelegramSystem");
+            telegrams.AddComponent<PhotonView>();
+            telegrams.AddComponent<TelegramSystem.Telegram>();
+
+            var zone = new GameObject("Amygdala zone").AddComponent<Autohand.PlacePoint>();
+            var right = new GameObject("Right");
+            var wrong = new GameObject("Wrong");
+            right.SetActive(false);
+            wrong.SetActive(false);
+            var go = new GameObject("Checker");
+            go.SetActive(false);
+            go.transform.SetParent(zone.transform);
+            go.AddComponent<PhotonView>().ViewID = 32;
+            int rights = 0, wrongs = 0;
+            var onRight = new UnityEngine.Events.UnityEvent();
+            var onWrong = new UnityEngine.Events.UnityEvent();
+            onRight.AddListener(() => rights++);
+            onWrong.AddListener(() => wrongs++);
+            var checker = go.AddComponent<PsycAnswerCheckerBrainMatching>().With("answer", "Amygdala")
+                .With("right_ui", right).With("wrong_ui", wrong).With("OnRight", onRight).With("OnWrong", onWrong);
+            go.SetActive(true);
+            EngineLoop.Run(1);
+            Autohand.Grabbable Region(string name) => new GameObject(name).AddComponent<Autohand.Grabbable>();
+
+            checker.CheckAnswer();
+            EngineLoop.Run(1);
+            Assert.Equal((0, 0), (rights, wrongs));
+
+            var hippocampus = Region("Hippocampus");
+            zone.Place(hippocampus);
+            checker.CheckAnswer();
+            EngineLoop.Run(1);
+            Assert.True(wrong.activeSelf);
+            Assert.False(right.activeSelf);
+
+            zone.Remove(hippocampus);
+            zone.Place(Region("Amygdala"));
+            checker.CheckAnswer();
+            EngineLoop.Run(1);
+            Assert.True(right.activeSelf);
+            Assert.False(wrong.activeSelf);
+            Assert.Equal((1, 1), (rights, wrongs));
+
+            checker.SyncReset();
+            EngineLoop.Run(1);
+            Assert.False(right.activeSelf || wrong.activeSelf);
+        }
     }
 }
