@@ -101,11 +101,13 @@ namespace Player
             return loader;
         }
 
-        // The prefab: kept under an inactive holder, so it is out of the running scene and its copy starts active.
+        // The prefab: kept under an inactive holder outside the scene (as an asset is), so that scans of the scene's objects
+        // don't find it and its copy starts active.
         static GameObject PersistentPrefab(Assembly project)
         {
             var holder = new GameObject("Prefabs");
             holder.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(holder);
             var prefab = new GameObject("DDOL");
             prefab.transform.SetParent(holder.transform, false);
             Add(project, prefab, "LabsDontDestroyOnLoad");
@@ -120,6 +122,15 @@ namespace Player
             if (account != null)
                 foreach (FieldInfo field in SerializedFields(account.GetType()).Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
                     field.SetValue(account, account.GetComponent(field.FieldType));
+            // The audio manager's mixer and its groups, named as the mixer asset names them ("Master", "MediaTablet"...).
+            Component audio = prefab.GetComponentInChildren(Find(project, "VXRLAudioManager") ?? typeof(Transform), true);
+            if (audio != null)
+            {
+                var mixer = new UnityEngine.Audio.AudioMixer { name = "Mixer" };
+                foreach (FieldInfo field in audio.GetType().GetFields().Where(f => f.FieldType == typeof(UnityEngine.Audio.AudioMixer))) field.SetValue(audio, mixer);
+                foreach (FieldInfo field in audio.GetType().GetFields().Where(f => f.FieldType == typeof(UnityEngine.Audio.AudioMixerGroup)))
+                    field.SetValue(audio, new UnityEngine.Audio.AudioMixerGroup { name = char.ToUpper(field.Name[0]) + field.Name.Substring(1).Replace("Group", ""), audioMixer = mixer });
+            }
             return prefab;
         }
 
