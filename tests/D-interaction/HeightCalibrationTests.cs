@@ -1,0 +1,128 @@
+using Autohand;
+using BrabeMex.Startup;
+using UMA.CharacterSystem;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.DInteraction
+{
+    // Job: height calibration (PlayerHeightHandler, LocalAvatarController): the floor plane follows the lowest
+    // controller down, and the height from it to the head is saved, drops what the hands hold and sizes the avatar.
+    public class HeightCalibrationTests : EngineRun
+    {
+        Transform head, left, right, plane;
+        GameObject calibration;
+        LocalAvatarController avatar;
+        PlayerHeightHandler handler;
+        Hand rightHand;
+
+        public HeightCalibrationTests()
+        {
+            var audio = new GameObject("Audio").AddComponent<VXRLAudioManager>();
+            audio.audioMixer = new UnityEngine.Audio.AudioMixer();
+            audio.masterGroup = audio.musicGroup = audio.aiGroup = audio.mediaTabletGroup = audio.playerGroup = audio.otherGroup = new UnityEngine.Audio.AudioMixerGroup();
+            new GameObject("Settings").AddComponent<VXRSettingsManager>();
+
+            var player = new GameObject("Player").AddComponent<AutoHandPlayer>();
+            player.handLeft = new GameObject("Left hand").AddComponent<Hand>();
+            player.handRight = rightHand = new GameObject("Right hand").AddComponent<Hand>();
+            player.handLeft.follow = new GameObject("Left follow").transform;
+            rightHand.follow = new GameObject("Right follow").transform;
+            var managerGo = new GameObject("Local player");
+            managerGo.SetActive(false);
+            var inactive = new GameObject("Teleport source");
+            inactive.SetActive(false);
+            var manager = managerGo.AddComponent<LocalPlayerManager>()
+                .With("watchParent", new GameObject("Watch parent").transform)
+                .With("watchSelectionIndicator", new GameObject("Watch indicator").transform)
+                .With("teleportSource", inactive.AddComponent<VXRLTeleportSource>());
+            manager.aHPlayer = player;
+            manager.LeftHand = new VXRLHand(player.handLeft);
+            manager.RightHand = new VXRLHand(rightHand);
+            managerGo.SetActive(true);
+
+            var uma = new GameObject("UMA").AddComponent<DynamicCharacterAvatar>();
+            uma.LoadFromRecipeString(AvatarConstants.defaultRecipeJSON);
+            head = new GameObject("Head camera").transform;
+            left = new GameObject("Left controller").transform;
+            right = new GameObject("Right controller").transform;
+            calibration = new GameObject("Calibration");
+            calibration.SetActive(false);
+            plane = new GameObject("Floor plane").transform;
+            plane.SetParent(calibration.transform, false);
+            var canvas = new GameObject("Calibration canvas");
+            canvas.transform.SetParent(calibration.transform, false);
+
+            var rig = new GameObject("Avatar");
+            rig.SetActive(false);
+            var customizer = rig.AddComponent<AvatarCustomizeController>();
+            avatar = rig.AddComponent<LocalAvatarController>()
+                .With("playerCtrlBase", player.gameObject)
+                .With("calibrationParent", calibration).With("calibrationPlane", plane.gameObject)
+                .With("headCamera", head.gameObject).With("calibrationCanvas", canvas)
+                .With("watchCanvas", new GameObject("Watch").transform).With("watchCanvasParent", rig.transform);
+            avatar.autoHandPlayer = player;
+            avatar.localPlayerManager = manager;
+            avatar.UMARoot = uma.gameObject;
+            avatar.umaAvatar = customizer.umaAvatar = uma;
+            avatar.avatarCustomizeController = customizer;
+            customizer.avatarController = avatar;
+            avatar.leftController = left;
+            avatar.rightController = right;
+            rig.SetActive(true);
+
+            handler = new GameObject("Height settings").AddComponent<PlayerHeightHandler>();
+            var menu = new GameObject("Menu");
+            menu.SetActive(false);
+            menu.AddComponent<VXRLMenu>().With("m_settings", new VXRLMenu.SettingsHolder { PlayerHeightHandler = handler });
+            menu.SetActive(true);
+            EngineLoop.Run(2);
+        }
+
+        [Fact]
+        public void ThePlaneFollowsTheLowestControllerDownAndTheHeadAboveItIsSaved()
+        {
+            var cup = new GameObject("Cup").AddComponent<Grabbable>();
+            rightHand.TryGrab(cup);
+            head.position = new Vector3(0.2f, 1.6f, 0f);
+            left.position = new Vector3(-0.3f, 0.3f, 0.2f);
+            right.position = new Vector3(0.3f, 0.1f, 0.2f);
+
+            handler.StartCalibration();
+            Assert.True(calibration.activeSelf);
+            Assert.Equal(0.1f, plane.position.y, 4);
+            right.position = new Vector3(0.3f, 0.08f, 0.2f);
+            EngineLoop.Run(1);
+            right.position = new Vector3(0.3f, 0.5f, 0.2f);
+            EngineLoop.Run(1);
+            Assert.Equal(0.08f, plane.position.y, 4);
+
+            avatar.CalculateHeight();
+            EngineLoop.Run(2);
+
+            Assert.False(calibration.activeSelf);
+            Assert.Equal(1.73f, VXRSettingsManager.Instance.HeightSetting, 4);
+            Assert.True(VXRSettingsManager.Instance.HasChangedHeight);
+            Assert.False(rightHand.IsHolding());
+            Assert.Equal(avatar.HeightSettingToDNAHeight(1.73f), avatar.umaAvatar.GetDNA()["Height"].Value, 4);
+        }
+
+        // The height is kept within 1.27 m to 2.29 m, by calibration and by the arrows (1 cm or 1 inch a step).
+        [Fact]
+        public void HeightsStayWithinTheLimits()
+        {
+            Assert.Equal(PlayerHeightHandler.TOP_LIMIT, handler.Calibrate(2.6f));
+            Assert.Equal(PlayerHeightHandler.BOTTOM_LIMIT, handler.Calibrate(0.9f));
+
+            handler.UpArrow(false);
+            Assert.Equal(PlayerHeightHandler.BOTTOM_LIMIT + 0.0254f, VXRSettingsManager.Instance.HeightSetting, 4);
+            handler.SwitchToCentimeters();
+            Assert.Equal(1.3f, VXRSettingsManager.Instance.HeightSetting, 4);
+            handler.DownArrow(false);
+            handler.DownArrow(false);
+            handler.DownArrow(false);
+            handler.DownArrow(false);
+            Assert.Equal(PlayerHeightHandler.BOTTOM_LIMIT, VXRSettingsManager.Instance.HeightSetting, 4);
+        }
+    }
+}
