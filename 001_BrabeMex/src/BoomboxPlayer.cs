@@ -16,7 +16,7 @@ public class BoomboxPlayer : MonoBehaviour
 
     bool FirstTimePress = false; // so when we spawn the boombox the original song wont be skipped, it will skip if we press the button
     [SerializeField] // drag button boombox in
-    AutoHandButton boomButton;
+    PushablePhysicalButton boomButton;
     [SerializeField] // drag dial that controls boombox volume
     NewGrabbableDial dial;
 
@@ -51,7 +51,7 @@ public class BoomboxPlayer : MonoBehaviour
         if (boomButton != null)
         {
             // whe n the boombox is enabled listen to the event
-            boomButton.OnPress.AddListener(ChangeStation);
+            boomButton.pressedEvent.AddListener(ChangeStation);
         }
     }
 
@@ -59,7 +59,7 @@ public class BoomboxPlayer : MonoBehaviour
     {
         if (boomButton != null)
         {
-            boomButton.OnPress.RemoveListener(ChangeStation);
+            boomButton.pressedEvent.RemoveListener(ChangeStation);
         }
     }
 

@@ -78,7 +78,7 @@ public class PhotoCameraMenu : VXRLToolMenu
         }
 
         display.color = Color.white;
-        display.texture = texProvider.ProvideDefault();
+        display.texture = texProvider.ProvideDefault(0);
     }
 
     public void OnTimerButtonPressed()

@@ -5,7 +5,7 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using BrabeMex.Temperature;
 using BrabeMex.Tickable;
-using Button = Autohand.Button;
+using Button = PushablePhysicalButton;
 
 namespace BrabeMex.Experiments
 {

@@ -16,6 +16,7 @@ namespace BrabeMex.Misc.Tags
         CAN_TRASH,
         CRAFT_ON_ACTIVATE,
         POUR_FILL_CONTAINER,
-        FEEDBACK
+        FEEDBACK,
+        Player
     }
 }

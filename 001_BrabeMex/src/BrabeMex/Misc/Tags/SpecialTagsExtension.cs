@@ -34,6 +34,7 @@ namespace BrabeMex.Misc.Tags
                 case SpecialTags.CRAFT_ON_ACTIVATE: return "craft_on_activate";
                 case SpecialTags.POUR_FILL_CONTAINER: return "pour_fill_container";
                 case SpecialTags.FEEDBACK: return "feedback";
+                case SpecialTags.Player: return "player";
                 default: return GetDefault(tag);
             }
         }
