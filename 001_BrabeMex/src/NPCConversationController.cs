@@ -4,6 +4,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using DorsaVel;
 
 /// <summary>
 /// Drives the tutor's question-and-answer panel: it shows input, loading, response and end groups
@@ -89,7 +90,7 @@ public class NPCConversationController : MonoBehaviour
         userUIAnim.SetTrigger("SlideOut");
 
         npc.OnResponseEnd.RemoveListener(OnResponseEnd);
-        npc.StopSpeech();
+        npc.PauseSpeech();
     }
 
     public void StartUserInput()

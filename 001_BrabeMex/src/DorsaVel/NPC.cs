@@ -247,7 +247,7 @@ namespace DorsaVel
         /// Run as a coroutine. Its last yielded value is the reply text, and the caller reads it
         /// from Current. The user line goes into the transcript before any request is sent.
         /// </summary>
-        public IEnumerator GetResponse(string input, string username)
+        public IEnumerator GetResponse(string input, string username = "USER")
         {
             OnStartThinking?.Invoke();
 
