@@ -27,7 +27,7 @@ namespace ProgramServer
     {
         public static readonly List<Route> Table = new List<Route>
         {
-            RoutesLessons.StartQuery, RoutesLessons.Usage, RoutesLessons.QueryTokenCheck, RoutesLessons.ElevenLabsStream, RoutesLessons.ElevenLabsTimestamps, RoutesLessons.XaiSpeech, RoutesLessons.ElevenLabsProxy, RoutesLessons.Lesson, RoutesLessons.LessonResource, RoutesLessons.Rate, RoutesLessons.Keymaps, RoutesLessons.CreateFile, RoutesLessons.GetFile, RoutesLessons.DeleteFile, RoutesLessons.CreateThread, RoutesLessons.AddMessage, RoutesLessons.ListMessages, RoutesLessons.CreateRun, RoutesLessons.GetRun,
+            RoutesLessons.StartQuery, RoutesLessons.Usage, RoutesLessons.QueryTokenCheck, RoutesLessons.ElevenLabsStream, RoutesLessons.ElevenLabsTimestamps, RoutesLessons.XaiSpeech, RoutesLessons.ElevenLabsProxy, RoutesLessons.Lesson, RoutesLessons.LessonResource, RoutesLessons.Rate, RoutesLessons.Keymaps, RoutesLessons.CreateFile, RoutesLessons.GetFile, RoutesLessons.DeleteFile, RoutesLessons.Stored, RoutesLessons.CreateThread, RoutesLessons.AddMessage, RoutesLessons.ListMessages, RoutesLessons.CreateRun, RoutesLessons.GetRun,
             RoutesPortico.Post, RoutesPortico.Get,
             RoutesCreator.CreateFile, RoutesCreator.Layout,
             RoutesStart.Get, RoutesStart.Post, RoutesStart.Put, RoutesStart.Delete,

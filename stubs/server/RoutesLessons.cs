@@ -45,6 +45,8 @@ namespace ProgramServer
         public static readonly Route CreateFile = new Route("POST", "(/.+)/files/create", (req, m) => SaveFile(req));
         public static readonly Route GetFile = new Route("GET", "(/.+)/files/([^/]+)/([^/]+)", (req, m) => RedirectToFile(req, m.Groups[2].Value, m.Groups[3].Value));
         public static readonly Route DeleteFile = new Route("DELETE", "(/.+)/files/([^/]+)/([^/]+)", (req, m) => RemoveFile(req, m.Groups[2].Value, m.Groups[3].Value));
+        // The stored copies that resources and kept files point at: the data folder's file under /stored/.
+        public static readonly Route Stored = new Route("GET", "/stored/(.+)", (req, m) => Routes.StaticFile(new Request { Method = req.Method, Path = "/" + m.Groups[1].Value, DataDir = req.DataDir }));
         public static readonly Route CreateThread = new Route("POST", "(/.*)?/threads", (req, m) => NewThread(req));
         public static readonly Route AddMessage = new Route("POST", "(/.*)?/threads/([^/]+)/messages", (req, m) => AddThreadMessage(req, m.Groups[2].Value));
         public static readonly Route ListMessages = new Route("GET", "(/.*)?/threads/([^/]+)/messages", (req, m) => ListThreadMessages(req, m.Groups[2].Value));
@@ -191,7 +193,7 @@ namespace ProgramServer
                 ? Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == resource || Path.GetFileName(f) == resource)
                 : null;
             if (file == null) return Message("Resource not found", 404);
-            string url = "https://" + (req.Header("X-Forwarded-Host") ?? "storage.example") + "/lessons/" + Uri.EscapeDataString(lesson)
+            string url = "https://" + (req.Header("X-Forwarded-Host") ?? "storage.example") + "/stored/lessons/" + Uri.EscapeDataString(lesson)
                 + "/resources/" + Uri.EscapeDataString(Path.GetFileName(file));
             return Response.Json(new JsonObject { ["id"] = resource, ["url"] = url }.ToJsonString());
         }
@@ -240,7 +242,7 @@ namespace ProgramServer
             folder = Uri.UnescapeDataString(folder);
             name = Uri.UnescapeDataString(name);
             if (!SafeName(folder) || !SafeName(name) || !File.Exists(Path.Combine(req.DataDir, folder, name))) return Message("File not found", 404);
-            return Response.Redirect("https://" + (req.Header("X-Forwarded-Host") ?? "storage.example") + "/" + Uri.EscapeDataString(folder) + "/" + Uri.EscapeDataString(name));
+            return Response.Redirect("https://" + (req.Header("X-Forwarded-Host") ?? "storage.example") + "/stored/" + Uri.EscapeDataString(folder) + "/" + Uri.EscapeDataString(name));
         }
 
         private static Response RemoveFile(Request req, string folder, string name)

@@ -31,7 +31,7 @@ namespace UnityEngine
                 if (oneShotEnd >= 0f && Time.time < oneShotEnd) return true;
                 if (!isPlayingRaw || paused) return false;
                 if (playing == null || loop) return playing != null;
-                if (startOffset + Elapsed >= playing.length) isPlayingRaw = false;
+                if (startOffset + Elapsed >= playing.length) { isPlayingRaw = false; startOffset = 0f; }
                 return isPlayingRaw;
             }
         }
@@ -57,13 +57,15 @@ namespace UnityEngine
             set { time = clip != null && clip.frequency > 0 ? (float)value / clip.frequency : 0f; }
         }
 
+        // Plays from the time set while stopped (as `time = t; Play()` does); a source already playing starts over.
         public void Play()
         {
+            bool restart = isPlaying;
             playing = clip;
             isPlayingRaw = clip != null;
             paused = false;
             startedAt = Time.time;
-            startOffset = 0f;
+            if (restart || playing == null || startOffset >= playing.length) startOffset = 0f;
         }
         public void Play(ulong delay) { Play(); }
         public void PlayDelayed(float delay)

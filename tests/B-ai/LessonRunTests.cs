@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using AIPlayer;
+using ProgramServer;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.B_ai
+{
+    // A lesson's run: its spoken nodes play in turn with the timeline, a pause holds the speech where it was, a seek on the
+    // timeline plays the node it falls in from the matching point, and the end opens the rating panel; a rating is posted
+    // for the experience.
+    public class LessonRunTests : AiRun
+    {
+        LessonManager lesson;
+        AudioSource voice;
+        TimelineSlider timeline;
+        LessonRatingManager rating;
+        GameObject ratingPanel;
+
+        static T Add<T>(GameObject root, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(root.transform);
+            return go.AddComponent<T>();
+        }
+
+        void Scene(string experienceId)
+        {
+            var root = new GameObject("Lesson");
+            root.SetActive(false);
+            Set(Add<ExperienceDeserializer>(root, "Experience"), "_experienceId", experienceId);
+            var audio = Add<AudioController>(root, "Voice");
+            voice = audio.audioSource = audio.gameObject.AddComponent<AudioSource>();
+            timeline = Add<Slider>(root, "Timeline").gameObject.AddComponent<TimelineSlider>();
+            timeline.totalTimeTracker = Add<TextMeshProUGUI>(root, "Time");
+            var link = Add<LessonManagerLink>(root, "Link");
+            link.timelineSlider = timeline;
+            link.homeButton = Add<Button>(root, "Home");
+            link.subtitleImage = Add<Image>(root, "Subtitles");
+            lesson = Add<LessonManager>(root, "Manager");
+            lesson.timelineSlider = timeline;
+            rating = Add<LessonRatingManager>(root, "Rating");
+            ratingPanel = rating.ratingParent = new GameObject("Panel");
+            ratingPanel.SetActive(false);
+            rating.confirmButton = new GameObject("Confirm");
+            rating.skipButton = new GameObject("Skip");
+            rating.stars = new List<Image> { Add<Image>(root, "Star1"), Add<Image>(root, "Star2"), Add<Image>(root, "Star3") };
+            rating.fullStarColor = Color.yellow;
+            rating.emptyStarColor = Color.gray;
+            root.SetActive(true);
+            EngineLoop.Run(1);
+        }
+
+        // A spoken node as the lesson deserializer adds it, with its place on the timeline as ConfigureTimeline sets it.
+        LessonNode Speech(int index, float seconds, float startValue)
+        {
+            var node = new LessonNode(index, LessonNode.LessonNodeType.Dialogue, null, false, false, 0, "Line " + index);
+            node.SetSpeechClip(AudioClip.Create("Lesson Audio " + index, (int)(seconds * 8000), 1, 8000, false));
+            node.startValue = startValue;
+            lesson.AddNodeToLesson(node);
+            return node;
+        }
+
+        [Fact]
+        public void LessonPlaysPausesResumesSeeksAndEndsWithTheRatingPanel()
+        {
+            Scene("L1");
+            var first = Speech(0, 4f, 0f);
+            var second = Speech(1, 6f, 0.4f);
+            timeline.SetTotalDuration(10f);
+            var switched = new List<int>();
+            lesson.OnNodeSwitched.AddListener(switched.Add);
+
+            lesson.StartLesson();
+            Assert.True(Until(() => voice.isPlaying, 600));
+            Assert.Same(first.speechClip, voice.clip);
+            EngineLoop.Run(60);
+
+            lesson.PauseLesson(userPause: true);
+            Assert.False(voice.isPlaying);
+            EngineLoop.Run(120);
+            Assert.False(voice.isPlaying);
+            lesson.ResumeLesson(userResume: true);
+            Assert.True(voice.isPlaying);
+            Assert.Equal(1f, voice.time, 1);
+
+            // 0.7 falls in the second node (0.4 to the end), halfway: its 6 s clip plays from 3 s.
+            timeline.SetTimelineValue(0.7f);
+            Assert.Equal(new[] { 1 }, switched);
+            EngineLoop.Run(1);
+            Assert.Same(second.speechClip, voice.clip);
+            Assert.Equal(3f, voice.time, 1);
+
+            Assert.True(Until(() => ratingPanel.activeSelf, 600));
+            Assert.False(voice.isPlaying);
+        }
+
+        [Fact]
+        public void RatingIsPostedForTheExperienceAndThePanelResets()
+        {
+            Scene("L7");
+            rating.ShowRatingPanel();
+            rating.SetRating(1);
+            rating.HoverRating(2);
+            Assert.Equal(Color.yellow, rating.stars[1].color);
+            Assert.Equal(Color.gray, rating.stars[2].color);
+            Assert.True(rating.confirmButton.activeSelf);
+
+            OnLoop(rating.ConfirmRating);
+            Assert.True(Until(() => !ratingPanel.activeSelf));
+            Assert.Equal(new[] { "L7:1.0" }, RoutesLessons.Ratings(Server));
+            Assert.Equal(Color.gray, rating.stars[0].color);
+            Assert.False(rating.confirmButton.activeSelf);
+        }
+    }
+}
