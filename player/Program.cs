@@ -115,6 +115,13 @@ namespace Player
                 child.transform.SetParent(prefab.transform, false);
                 foreach (string typeName in part.Skip(1)) Add(project, child, typeName);
             }
+            // The audio manager's mixer asset and its groups, each group named for its field (masterGroup: "Master").
+            var mixer = new UnityEngine.Audio.AudioMixer { name = "Mixer" };
+            foreach (Component c in prefab.GetComponentsInChildren<Component>(true))
+                foreach (FieldInfo field in SerializedFields(c.GetType()))
+                    if (field.FieldType == typeof(UnityEngine.Audio.AudioMixer)) field.SetValue(c, mixer);
+                    else if (field.FieldType == typeof(UnityEngine.Audio.AudioMixerGroup))
+                        field.SetValue(c, new UnityEngine.Audio.AudioMixerGroup { name = char.ToUpperInvariant(field.Name[0]) + field.Name.Substring(1).Replace("Group", ""), audioMixer = mixer });
             // The account's own helpers sit beside it, as the scene wires them.
             Component account = prefab.GetComponentInChildren(Find(project, "VXRAccount") ?? typeof(Transform), true);
             if (account != null)

@@ -19,6 +19,23 @@ namespace Program.Tests.AStart
             RoutesStart.Reset();
             Server = StandInServer.Start(0, StandInServer.DefaultDataDir());
             UnityWebRequest.ServerOverride = Server.BaseUrl;
+            SceneManager.sceneLoaded += AddSceneMenu;
+        }
+
+        // There are no scene files: the lobby holds the menu and a module's scene a mini menu, as their scenes would.
+        static void AddSceneMenu(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name == VXRLJoinState.StartingSceneName || scene.name == VXRLJoinState.IntermediarySceneName) return;
+            var menu = new GameObject("Menu").AddComponent<VXRLMenu>();
+            typeof(VXRLMenu).GetField("isMiniMenu", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, scene.name != VXRLJoinState.LobbySceneName);
+            // Its settings page (closed) holds the developer settings that the catalogue's rebuild clears.
+            var page = new GameObject("Settings");
+            page.SetActive(false);
+            page.transform.SetParent(menu.transform);
+            FieldInfo holder = typeof(VXRLMenu).GetField("m_settings", BindingFlags.Instance | BindingFlags.NonPublic);
+            object settings = holder.GetValue(menu);
+            settings.GetType().GetField("LocalDevCheatSettings").SetValue(settings, page.AddComponent<LocalDevCheatSettings>());
+            holder.SetValue(menu, settings);
         }
 
         public override void Dispose()

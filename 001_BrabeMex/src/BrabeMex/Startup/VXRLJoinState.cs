@@ -220,8 +220,16 @@ namespace BrabeMex.Startup
             // The host opens the room to others once inside; it was made closed.
             if (PhotonNetwork.IsMasterClient && PhotonNetwork.InRoom) PhotonNetwork.CurrentRoom.IsOpen = true;
             enteredModule = true;
-            VXRLModuleInfo module = VXRLDownloadState.Instance.CurrentStoredModule;
-            VXRLCallbackDispatch.TriggerVXRLCallback(VXRLCallbackMethod.OnModuleJoinedAndEntered, l => l.OnModuleJoinedAndEntered(module));
+            StartCoroutine(TriggerEnteredOnceListening(VXRLDownloadState.Instance.CurrentStoredModule));
+        }
+
+        // The dispatch scans the new scene's listeners after this load, so the module's own listeners hear of it once it has.
+        private System.Collections.IEnumerator TriggerEnteredOnceListening(VXRLModuleInfo module)
+        {
+            yield return null;
+            while (VXRLCallbackDispatch.Instance && !VXRLCallbackDispatch.Instance.ReadyForVXRLCallbacks) yield return null;
+            if (enteredModule)
+                VXRLCallbackDispatch.TriggerVXRLCallback(VXRLCallbackMethod.OnModuleJoinedAndEntered, l => l.OnModuleJoinedAndEntered(module));
         }
 
         private void ExitModule()

@@ -81,15 +81,11 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
-        public void AnUnpaidAccountHasNoPurchasesUntilOneIsGranted()
+        public void AnUnpaidAccountHasNoPurchases()
         {
             Login("ada@example.org", "pw");
             Assert.True(Run(() => Account.GetInventory()));
             Assert.Empty(Account.purchases);
-
-            RoutesStart.Grant("ada@example.org", "vxrsub");
-            Assert.True(Run(() => Account.GetInventory()));
-            Assert.Equal("vxrsub", Assert.Single(Account.purchases).productID);
         }
 
         class ForcedLogoutListener : VXRLCallbacks

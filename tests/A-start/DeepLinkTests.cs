@@ -41,10 +41,10 @@ namespace Program.Tests.AStart
                 Set(loader, "deepLinkString", LabsDeepLink.CreateUrl("TOUR", true));
             }, project);
 
-            // The link's module is free, so the login page offers to skip.
+            // The link's module is free, so the login page, shown in place of the loader's screen, offers to skip.
             object login = Get(loader, "login");
             Button skip = (Button)login.GetType().GetField("skipLoginButton").GetValue(login);
-            Assert.True(EngineLoop.RunUntil(() => skip.gameObject.activeSelf && ((GameObject)login.GetType().GetField("mainScreen").GetValue(login)).activeSelf, 6000));
+            Assert.True(EngineLoop.RunUntil(() => !((GameObject)Get(loader, "mainScreen")).activeSelf && skip.gameObject.activeSelf, 6000));
             skip.onClick.Invoke();
 
             Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InPhotonRoom" && SceneManager.GetActiveScene().name == "Tour", 6000));

@@ -26,8 +26,9 @@ namespace Program.Tests.AStart
         {
             StartToLobby();
             Rooms = new GameObject("Rooms").AddComponent<RoomManager>();
+            // A listener that lasts from scene to scene sits under the persistent object, where the dispatch finds it.
             Listener = new GameObject("Listener").AddComponent<EnteredListener>();
-            VXRLCallbackDispatch.RegisterListener(Listener);
+            Listener.transform.SetParent(LabsDontDestroyOnLoad.Instance.transform);
         }
 
         void EnterOfflineRoom(string moduleID)
@@ -40,7 +41,9 @@ namespace Program.Tests.AStart
         public void AnOfflineRoomOfAFreeModuleIsEnteredThroughTheIntermediaryScene()
         {
             EnterOfflineRoom("TOUR");
-            Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InPhotonRoom" && SceneManager.GetActiveScene().name == "Tour"));
+            // The module's listeners hear of the entry once the dispatch has found them in its scene.
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Tour" && Listener.Entered != null));
+            Assert.Equal("InPhotonRoom", VXRLJoinState.CurrentState);
 
             Assert.True(PhotonNetwork.OfflineMode);
             Assert.True(VXRLJoinState.LocalOffline);
