@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using BrabeMex.Startup;
 using ProgramServer;
@@ -86,6 +87,38 @@ namespace Program.Tests.AStart
             Login("ada@example.org", "pw");
             Assert.True(Run(() => Account.GetInventory()));
             Assert.Empty(Account.purchases);
+        }
+
+        [Fact]
+        public void TheUsersFilesAreLoadedFolderByFolderLeavingDotFoldersOut()
+        {
+            Login("ada@example.org", "pw");
+
+            Assert.True(Run(() => Account.FetchFilesFromNexus()));
+
+            Assert.Equal(new[] { "notes.txt", "week1.test" }, Account.UserFiles.Select(f => f.name).OrderBy(n => n));
+            Assert.Equal("quizzes", Account.UserFiles.Single(f => f.name == "week1.test").sourceFolder);
+        }
+
+        [Fact]
+        public void AssignmentsLoadWithTheirPlansAndAFinishedModuleMarksItsItem()
+        {
+            Login("ada@example.org", "pw");
+
+            Assert.True(Run(() => Account.GetAssignments()));
+
+            var assignments = NexusAssignmentManager.Instance.Assignments.OrderBy(a => a.id).ToList();
+            Assert.Equal(new[] { "a1", "a2" }, assignments.Select(a => a.id));
+            var tour = Assert.Single(assignments[0].lessonPlan.items);
+            Assert.Equal("TOUR", tour.assetInfo.reference);
+            Assert.Empty(assignments[0].CompleteIndices);
+            // A user file assignment becomes a one-item plan; a quiz file by its name.
+            Assert.Equal("user_files_quiz", Assert.Single(assignments[1].lessonPlan.items).assetInfo.type);
+            Assert.Equal(new[] { 0 }, assignments[1].CompleteIndices);
+
+            NexusAssignmentManager.MarkModuleComplete("TOUR");
+            Assert.True(EngineLoop.RunUntil(() => assignments[0].CompleteIndices.Contains(0), 600));
+            Assert.Equal(new[] { 0 }, NexusAssignmentManager.Instance.RecentlyMarkedItems["a1"]);
         }
 
         class ForcedLogoutListener : VXRLCallbacks
