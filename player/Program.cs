@@ -129,15 +129,6 @@ namespace Player
             if (account != null)
                 foreach (FieldInfo field in SerializedFields(account.GetType()).Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
                     field.SetValue(account, account.GetComponent(field.FieldType));
-            // The audio manager's mixer and its groups, named as the mixer asset names them ("Master", "MediaTablet"...).
-            Component audio = prefab.GetComponentInChildren(Find(project, "VXRLAudioManager") ?? typeof(Transform), true);
-            if (audio != null)
-            {
-                var mixer = new UnityEngine.Audio.AudioMixer { name = "Mixer" };
-                foreach (FieldInfo field in audio.GetType().GetFields().Where(f => f.FieldType == typeof(UnityEngine.Audio.AudioMixer))) field.SetValue(audio, mixer);
-                foreach (FieldInfo field in audio.GetType().GetFields().Where(f => f.FieldType == typeof(UnityEngine.Audio.AudioMixerGroup)))
-                    field.SetValue(audio, new UnityEngine.Audio.AudioMixerGroup { name = char.ToUpper(field.Name[0]) + field.Name.Substring(1).Replace("Group", ""), audioMixer = mixer });
-            }
             return prefab;
         }
 
