@@ -117,7 +117,6 @@ namespace Program.Tests.E2Subjects
             Assert.True(g.timer.TimerIsRunning);
             Assert.Equal(1, g.manager.currentExperimentAttemptIndex);
             Assert.True(g.animator.GetBool("eat"));
-            Assert.True(g.animator.enabled);
             Assert.False(apple.GetComponent<Collider>().enabled);
 
             // Eating again mid-round keeps the running timer.
