@@ -21,6 +21,7 @@ namespace UnityEngine
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
         public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
         public bool LoadAudioData() { return true; }
+        internal bool streamed { get { return reader != null; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {

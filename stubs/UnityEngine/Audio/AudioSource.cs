@@ -66,6 +66,15 @@ namespace UnityEngine
             paused = false;
             startedAt = Time.time;
             if (restart || playing == null || startOffset >= playing.length) startOffset = 0f;
+            if (playing != null && playing.streamed) { Application.onBeforeRender -= ReadStream; Application.onBeforeRender += ReadStream; }
+        }
+
+        // A streamed clip (read through its callback) is read as the engine's audio output reads it: each frame, the frames played.
+        void ReadStream()
+        {
+            if (!this || !isPlayingRaw || playing == null || !playing.streamed) { Application.onBeforeRender -= ReadStream; return; }
+            int frames = (int)(Time.deltaTime * playing.frequency * Mathf.Abs(pitch));
+            if (!paused && frames > 0) playing.GetData(new float[frames * playing.channels], 0);
         }
         public void Play(ulong delay) { Play(); }
         public void PlayDelayed(float delay)

@@ -207,6 +207,8 @@ namespace UnityEngine.Networking
                         stream = null;
                     }
                     else stream = await response.Content.ReadAsStreamAsync(token);
+                    // A script handler's body comes in after the frame that first sees the status, as over a real network.
+                    if (handler is DownloadHandlerScript) await FrameAfterHeaders();
                 }
                 if (stream != null)
                 {
@@ -243,6 +245,13 @@ namespace UnityEngine.Networking
             response?.Dispose();
             try { handler?.Close(complete); } catch (Exception) { }
             EngineLoop.Post(() => Finish(outcome, failure, complete ? handler : null));
+        }
+
+        private static Task FrameAfterHeaders()
+        {
+            var seen = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EngineLoop.Post(() => EngineLoop.Post(() => seen.TrySetResult(true)));
+            return Task.WhenAny(seen.Task, Task.Delay(1000));
         }
 
         private HttpRequestMessage Message(string method, Uri target, byte[] body)
