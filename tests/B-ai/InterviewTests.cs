@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using AIPlayer;
 using BrabeMex.Startup;
 using Newtonsoft.Json.Linq;
@@ -31,8 +30,6 @@ namespace Program.Tests.B_ai
 
         void Scene()
         {
-            // The query token is the program's own static state; each run starts without one, as the program does.
-            typeof(RestUtility).GetField("query_token", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
             RestUtility.SetExperienceID("I1");
             InterviewAIClient.Instance.ClearConversationContext();
             var root = new GameObject("Conversation");

@@ -1,4 +1,3 @@
-using System.Reflection;
 using AIPlayer;
 using BrabeMex.Startup;
 using Newtonsoft.Json.Linq;
@@ -24,7 +23,6 @@ namespace Program.Tests.B_ai
         public void QuestionIsAnsweredAloudAndTheUsedUpAccountSwitchesInputOff()
         {
             DataFile("ai/usage.json", "{ \"queries\": 1 }");
-            typeof(RestUtility).GetField("query_token", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
             var root = new GameObject("Lesson");
             root.SetActive(false);
             var account = Add<VXRAccount>(root, "Account");
