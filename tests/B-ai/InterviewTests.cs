@@ -13,7 +13,8 @@ namespace Program.Tests.B_ai
 {
     // An AI interview in person: the interviewer asks the experience's questions one by one, each answer is judged through
     // the AI proxy and the interview moves on, progress is saved for resuming, and the closing statement ends it; once the
-    // usage check says the account has no questions left, input is switched off and a further answer is not taken.
+    // usage check says the account has no questions left, input is switched off and a further answer is not taken; a saved
+    // interview is resumed at its question with its transcript.
     public class InterviewTests : AiRun
     {
         ConversationInterface conversation;
@@ -62,6 +63,10 @@ namespace Program.Tests.B_ai
             conversation.UIGroups = new List<GameObject> { new GameObject("In person"), new GameObject("Call") };
             conversation.closingStatementText = "Thank you, that is all.";
             conversation.closingStatementAudioGenerationFinished = true;
+            conversation.sessionGroup = new GameObject("Resume?");
+            conversation.sessionGroup.SetActive(false);
+            conversation.startNewSessionButton = Add<Button>(root, "New");
+            conversation.continueSessionButton = Add<Button>(root, "Continue");
             micButton = Add<Button>(root, "Mic off");
             Set(conversation, "micIsOffObj", micButton.gameObject);
             Set(conversation, "micIsOnObj", Add<Button>(root, "Mic on").gameObject);
@@ -78,6 +83,10 @@ namespace Program.Tests.B_ai
             avatar.AddComponent<AudioSource>();
             OnLoop(() => _ = AgentManager.Instance.CreateAgent(avatar, JObject.Parse("{ \"name\": \"Dana\", \"voice\": \"nova\", \"system_instructions\": \"Interview\" }")));
             Assert.True(Until(() => AgentManager.Instance.Agents.Count == 1));
+            // Opening the experience looks for a saved session before the conversation is set up.
+            System.Threading.Tasks.Task lookup = null;
+            OnLoop(() => lookup = ExperienceSessionManager.Instance.CheckForSavedExperienceData());
+            Assert.True(Until(() => lookup.IsCompleted));
             OnLoop(conversation.ConversationInitialization);
         }
 
@@ -118,6 +127,25 @@ namespace Program.Tests.B_ai
             OnLoop(() => conversation.SendUserInput("Another answer."));
             EngineLoop.Run(30);
             Assert.Equal(before, transcript.GetFullTranscript());
+        }
+
+        [Fact]
+        public void SavedInterviewIsResumedAtItsQuestion()
+        {
+            DataFile("ai-experiences/experienceSession_I1.json", "{ \"lastInterviewQuestionAnswered\": 1, \"last_response_id\": \"resp_9\", \"messages\": ["
+                + " { \"idx\": 0, \"role\": \"assistant\", \"content\": \"Tell me about a team you led.\" },"
+                + " { \"idx\": 1, \"role\": \"user\", \"content\": \"The robotics club.\" },"
+                + " { \"idx\": 2, \"role\": \"assistant\", \"content\": \"Why this school?\" } ] }");
+            Scene();
+            Assert.True(conversation.sessionGroup.activeSelf);
+
+            OnLoop(conversation.continueSessionButton.onClick.Invoke);
+            Assert.False(conversation.sessionGroup.activeSelf);
+            Assert.Equal(1, Flow.GetCurrentQuestionIndex());
+            Assert.Equal("Why this school?", transcript.GetLastAgentMessage());
+            Assert.Contains("The robotics club.", transcript.GetFullTranscript());
+            Assert.Equal("resp_9", InterviewAIClient.Instance.LastSafeResponseId);
+            Assert.True(Until(() => InputOn));
         }
     }
 }
