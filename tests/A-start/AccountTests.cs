@@ -121,6 +121,35 @@ namespace Program.Tests.AStart
             Assert.Equal(new[] { 0 }, NexusAssignmentManager.Instance.RecentlyMarkedItems["a1"]);
         }
 
+        [Fact]
+        public void ANewNicknameIsSavedToTheAccountAndNamesThePlayer()
+        {
+            Login("ada@example.org", "pw");
+            var nickname = new GameObject("Nickname").AddComponent<BrabeMex.Network.NicknameHandler>();
+            EngineLoop.Run(1);
+            Assert.Equal("ada", Photon.Pun.PhotonNetwork.NickName);
+            var field = new GameObject("Name field");
+            field.SetActive(false);
+            var input = field.AddComponent<NewVXRLInputField>();
+            input.SetText("Ada L.");
+
+            nickname.SaveDisplayName(input);
+
+            Assert.True(EngineLoop.RunUntil(() => Photon.Pun.PhotonNetwork.NickName == "Ada L.", 600));
+            Assert.True(Run(() => Account.GetAccountInfo(Account.apiKey.token)));
+            Assert.Equal("Ada L.", Account.accountInfo.name);
+        }
+
+        [Fact]
+        public void AGuestWithoutASavedNameGetsAGuestNameKeptOnThisMachine()
+        {
+            new GameObject("Nickname").AddComponent<BrabeMex.Network.NicknameHandler>();
+            EngineLoop.Run(1);
+
+            Assert.Matches("^Guest[0-9]{4}$", Photon.Pun.PhotonNetwork.NickName);
+            Assert.Equal(Photon.Pun.PhotonNetwork.NickName, PlayerPrefs.GetString("DisplayName"));
+        }
+
         class ForcedLogoutListener : VXRLCallbacks
         {
             public System.Action Forced;

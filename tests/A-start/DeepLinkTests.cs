@@ -51,11 +51,5 @@ namespace Program.Tests.AStart
             Assert.Equal(LabsDeepLink.DeepLinkSource.Debug, StartingSceneLoader.DeepLink.Source);
             Assert.True(StartingSceneLoader.DeepLink.NoLobby);
         }
-
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
-        static object Get(object target, string field) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 }

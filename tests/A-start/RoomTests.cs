@@ -82,6 +82,90 @@ namespace Program.Tests.AStart
             Assert.Null(VXRLDownloadState.Instance.CurrentStoredModule);
         }
 
+        // In the lobby, connected through the menu's network manager: the host sets up a room of the loaded module with a code and PIN and makes it.
+        Photon.Realtime.Room MakeOnlineRoom(string code, string pin, TMPro.TextMeshProUGUI codeDisplay = null)
+        {
+            var network = new GameObject("Network").AddComponent<NetworkManagerNew>();
+            Set(network, "DisconnectedGOs", new[] { new GameObject("Disconnected") });
+            Set(network, "ConnectingGOs", new[] { new GameObject("Connecting") });
+            var nameField = new GameObject("Room name");
+            nameField.SetActive(false);
+            Set(Rooms, "customNameField", nameField.AddComponent<NewVXRLInputField>());
+            Set(Rooms, "codeDisplay", codeDisplay ?? new GameObject("Code").AddComponent<TMPro.TextMeshProUGUI>());
+            network.ConnectToPhotonNetwork();
+            OfficialModuleListHolder.Modules["TOUR"].Download();
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InLobby && VXRLDownloadState.Instance.CurrentStoredModule != null));
+
+            Rooms.SetupRoom(code, pin);
+            Rooms.CreateNewRoom();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Tour" && Listener.Entered != null));
+            return PhotonNetwork.CurrentRoom;
+        }
+
+        [Fact]
+        public void ARoomMadeOnlineWithACodeAndPINIsEnteredAndOpenedByItsHost()
+        {
+            var codeDisplay = new GameObject("Code").AddComponent<TMPro.TextMeshProUGUI>();
+            var room = MakeOnlineRoom("123456", "4321", codeDisplay);
+
+            Assert.False(PhotonNetwork.OfflineMode);
+            Assert.Equal("123456", room.Name);
+            Assert.Equal("4321", room.CustomProperties["RoomPIN"]);
+            Assert.Equal(false, room.CustomProperties["IsPrivate"]);
+            // The room was made closed; its host opens it once inside the module.
+            Assert.True(room.IsOpen);
+            Assert.Contains("123456", codeDisplay.text);
+            Assert.Contains("4321", codeDisplay.text);
+        }
+
+        [Fact]
+        public void ATypedCodeFindsAListedRoomAndAsksForItsPINUntilItIsGiven()
+        {
+            var room = MakeOnlineRoom("123456", "4321");
+            // The lobby's list as Photon gives it to the other players.
+            OfficialRoomListHolder.Instance.OnRoomListUpdate(new System.Collections.Generic.List<Photon.Realtime.RoomInfo> { room });
+            var listing = new GameObject("Listing").AddComponent<RoomListingTwo>();
+            foreach (string badge in new[] { "sameVersion", "diffVersion", "notPurchased" }) Set(listing, badge, new GameObject(badge));
+            listing.joinButton = listing.gameObject.AddComponent<UnityEngine.UI.Button>();
+            var screen = new GameObject("Code screen").AddComponent<RoomCodeConfirmationScreen>();
+            foreach (string part in new[] { "foundScreen", "notFoundScreen", "needPINScreen", "confirm" }) Set(screen, part, new GameObject(part));
+            foreach (string header in new[] { "pinFoundHeader", "roomFoundHeader" }) Set(screen, header, new GameObject(header).AddComponent<TMPro.TextMeshProUGUI>());
+            Set(screen, "roomUI", listing);
+
+            screen.OpenConfirmation("123456");
+            Assert.True(screen.needPINScreen.activeSelf);
+            Assert.False(screen.foundScreen.activeSelf);
+
+            screen.SetLatestPIN("4321");
+            screen.OpenConfirmation("123456");
+            Assert.True(screen.foundScreen.activeSelf);
+            Assert.Same(room, listing.GetRoomInfo);
+
+            screen.OpenConfirmation("654321");
+            Assert.True(screen.notFoundScreen.activeSelf);
+            // A new code is never one that a listed room has.
+            Assert.False(RoomCodeManager.ValidateCode("123456"));
+            Assert.True(RoomCodeManager.ValidateCode("654321"));
+        }
+
+        [Fact]
+        public void TheHostsExileListIsKeptInTheRoomAndEndsWithIt()
+        {
+            EnterOfflineRoom("TOUR");
+            Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InPhotonRoom"));
+
+            // The host can't kick itself.
+            RoomKickModeration.Kick(PhotonNetwork.LocalPlayer, RoomKickReason.HostMenu);
+            Assert.Empty(RoomKickModeration.GetExiledActors());
+            RoomKickModeration.AddExiledActor(7);
+            Assert.True(RoomKickModeration.IsExiled(7));
+            Assert.Equal(new[] { 7 }, PhotonNetwork.CurrentRoom.CustomProperties["ExiledActors"]);
+
+            VXRLJoinState.Instance.EnterI_Leaving("", "test");
+            Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InLobby"));
+            Assert.False(RoomKickModeration.IsExiled(7));
+        }
+
         [Fact]
         public void APurchaseUnlocksThePaidModule()
         {

@@ -65,6 +65,13 @@ namespace Program.Tests.AStart
             return task.Result;
         }
 
+        // A serialized field of a component, set or read as its scene or prefab holds it.
+        protected static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        protected static object Get(object target, string field) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+
         protected static void Run(Func<System.Threading.Tasks.Task> start, int maxFrames = 3000)
         {
             Run(async () => { await start(); return true; }, maxFrames);
