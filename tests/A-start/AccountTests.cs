@@ -150,6 +150,23 @@ namespace Program.Tests.AStart
             Assert.Equal(Photon.Pun.PhotonNetwork.NickName, PlayerPrefs.GetString("DisplayName"));
         }
 
+        [Fact]
+        public void TheTravelerSignInRefusesAnAccountWithoutALicence()
+        {
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            foreach (string part in new[] { "loginCanvas", "loginErrorMsg", "noSubErrorMsg", "networkErrorMsg", "userInfoCanvas", "keyboardUI", "loadingUI" })
+                Set(login, part, new GameObject(part));
+            login.noSubErrorMsg.SetActive(false);
+
+            login.AttemptLogin("ada@example.org", "pw");
+
+            // Signed out again at once: the server's answer to a logout without a session counts as done.
+            Assert.True(EngineLoop.RunUntil(() => login.noSubErrorMsg.activeSelf && !PlayerPrefs.HasKey("userToken"), 600));
+            Assert.True(login.loginCanvas.activeSelf);
+            Assert.False(login.userInfoCanvas.activeSelf);
+            Assert.False(PlayerPrefs.HasKey("expirationDate"));
+        }
+
         class ForcedLogoutListener : VXRLCallbacks
         {
             public System.Action Forced;
