@@ -19,6 +19,12 @@ namespace Program.Tests.AStart
             public override void OnModuleExited() { Exited++; }
         }
 
+        class Board : MonoBehaviourPun, TelegramSystem.ILazyTelegram
+        {
+            public string Got;
+            public void LazyRegister() => TelegramSystem.Telegram.Register("Ping", photonView, new System.Action<string>(text => Got = text));
+        }
+
         RoomManager Rooms;
         EnteredListener Listener;
 
@@ -164,6 +170,24 @@ namespace Program.Tests.AStart
             VXRLJoinState.Instance.EnterI_Leaving("", "test");
             Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InLobby"));
             Assert.False(RoomKickModeration.IsExiled(7));
+        }
+
+        [Fact]
+        public void ANamedTelegramReachesTheObjectWhoseNameItCarries()
+        {
+            EnterOfflineRoom("TOUR");
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Tour" && Listener.Entered != null));
+            // The module's scene holds the telegram system and a networked object.
+            var system = new GameObject("TelegramSystem");
+            system.AddComponent<PhotonView>().ViewID = 1;
+            system.AddComponent<TelegramSystem.Telegram>();
+            var board = new GameObject("Board");
+            board.AddComponent<PhotonView>().ViewID = 7;
+            var handler = board.AddComponent<Board>();
+            EngineLoop.Run(2);
+
+            TelegramSystem.PhotonViewExtension.SendTelegram(handler.photonView, "Ping", RpcTarget.All, "hi");
+            Assert.True(EngineLoop.RunUntil(() => handler.Got == "hi", 60));
         }
 
         [Fact]
