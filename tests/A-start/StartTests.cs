@@ -18,6 +18,11 @@ namespace Program.Tests.AStart
             Assert.True(NexusRemoteSettings.Instance.FetchAttempted);
             Assert.Equal(new[] { "CHEMLAB", "TOUR" }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(OfficialModuleListHolder.Modules.Keys, k => k)));
             Assert.True(OfficialModuleListHolder.Modules["TOUR"].BundleExists);
+            // The spawnables come by collection; a deprecated one is left out, an alias names its spawnable.
+            Assert.True(OfficialSpawnableListHolder.Collections["LABKIT"].IsFree);
+            Assert.Contains("LABKIT:BEAKER", OfficialSpawnableListHolder.Spawnables.Keys);
+            Assert.DoesNotContain("LABKIT:OLDLAMP", OfficialSpawnableListHolder.Spawnables.Keys);
+            Assert.Equal("LABKIT:BEAKER", OfficialSpawnableListHolder.Aliases["GLASS"]);
             // The persistent object came with the start and stays.
             Assert.True(LabsDontDestroyOnLoad.Instance);
             Assert.Equal("InLobby", VXRLJoinState.CurrentState);
@@ -42,6 +47,23 @@ namespace Program.Tests.AStart
 
             Assert.True(OfficialModuleListHolder.Modules["TOUR"].Unlocked);
             Assert.False(OfficialModuleListHolder.Modules["CHEMLAB"].Unlocked);
+        }
+
+        [Fact]
+        public void SettingsSavedOnThisMachineComeBackAtTheNextStart()
+        {
+            StartToLobby();
+            VXRSettingsManager.Instance.SeatedSetting = true;
+            VXRSettingsManager.Instance.MasterVolume = 30f;
+            VXRSettingsManager.Instance.SaveSettings();
+
+            EngineLoop.Reset(DataRoot);
+            StartToLobby();
+
+            Assert.Equal(30f, VXRSettingsManager.Instance.MasterVolume);
+            // The user's own settings come with the menu's reload.
+            VXRSettingsManager.Instance.LoadSettings();
+            Assert.True(VXRSettingsManager.Instance.SeatedSetting);
         }
 
         // A sign-in of an earlier run, whose token was remembered.
