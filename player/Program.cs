@@ -101,11 +101,13 @@ namespace Player
             return loader;
         }
 
-        // The prefab: kept under an inactive holder, so it is out of the running scene and its copy starts active.
+        // The prefab: kept under an inactive holder, so it is out of the running scene and its copy starts active; the holder
+        // is kept out of the scenes' root objects too (as a prefab asset is), so no scene scan finds the prefab's components.
         static GameObject PersistentPrefab(Assembly project)
         {
             var holder = new GameObject("Prefabs");
             holder.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(holder);
             var prefab = new GameObject("DDOL");
             prefab.transform.SetParent(holder.transform, false);
             Add(project, prefab, "LabsDontDestroyOnLoad");
