@@ -50,6 +50,20 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
+        public void ModuleThumbnailsAreFetchedIntoTheLocalCacheOnceTheCatalogueIsLoaded()
+        {
+            StartToLobby();
+            string cached = System.IO.Path.Combine(Application.persistentDataPath, "CachedModuleImages", "TOUR.png");
+
+            Assert.True(EngineLoop.RunUntil(() => System.IO.File.Exists(cached), 600));
+            Assert.True(EngineLoop.RunUntil(() => VXRLMenuModuleImages.DownloadedImages.Contains("TOUR"), 60));
+            Assert.True(VXRLMenuModuleImages.Instance.CacheImage("TOUR"));
+            Assert.True(VXRLMenuModuleImages.CachedTextures["TOUR"]);
+            // A module with no image on the server isn't cached.
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "CachedModuleImages", "CHEMLAB.png")));
+        }
+
+        [Fact]
         public void SettingsSavedOnThisMachineComeBackAtTheNextStart()
         {
             StartToLobby();
