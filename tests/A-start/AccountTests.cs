@@ -54,14 +54,39 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
-        public void AnAccountWithTwoFactorAsksForTheCodeAndRefusesAWrongOne()
+        public void TheMenusSignInPageAsksATwoFactorAccountForItsCodeAndRefusesAWrongOne()
         {
             RoutesStart.RequireTwoFactor("bo@example.org", "123456");
+            var page = new GameObject("Sign in");
+            var handler = page.AddComponent<VXRLLoginLogoutHandler>();
+            handler.usernameInputField = new GameObject("User").AddComponent<NewVXRLInputField>();
+            handler.passwordInputField = new GameObject("Password").AddComponent<NewVXRLInputField>();
+            handler.twoFactorInputField = new GameObject("Code").AddComponent<NewVXRLInputField>();
+            foreach (string part in new[] { "keyboardUI", "signInButton", "twoFactorWindow", "hourglass", "orSection", "ssoButton" })
+                Set(handler, part, new GameObject(part));
+            handler.rememberMe = new GameObject("Remember").AddComponent<UnityEngine.UI.Image>();
+            handler.rememberMe.gameObject.SetActive(false);
+            handler.errorText = new GameObject("Error").AddComponent<TMPro.TextMeshProUGUI>();
+            EngineLoop.Run(1);
+            handler.usernameInputField.SetText("Bo@Example.org");
+            handler.passwordInputField.SetText("pw");
 
-            Assert.Equal((false, true), Login("bo@example.org", "pw"));
-            Assert.Equal((false, true), Login("bo@example.org", "pw", "000000"));
+            handler.Login();
+            Assert.True(EngineLoop.RunUntil(() => !handler.hourglass.activeSelf, 600));
+            Assert.True(handler.twoFactorWindow.activeSelf);
+            handler.twoFactorInputField.SetText("000000");
+            handler.LoginWith2FA();
+            Assert.True(EngineLoop.RunUntil(() => !handler.hourglass.activeSelf, 600));
+            Assert.True(handler.twoFactorWindow.activeSelf);
+            Assert.False(Account.IsLoggedIn);
             Assert.Equal("vxrlmenu_signin_error_nexus", Account.LatestLoginErrorKey);
-            Assert.Equal((true, false), Login("bo@example.org", "pw", "123456"));
+
+            handler.twoFactorInputField.SetText("123456");
+            handler.LoginWith2FA();
+            Assert.True(EngineLoop.RunUntil(() => Account.IsLoggedIn, 600));
+            // The address is sent in lower case; the unticked box remembers nothing.
+            Assert.Equal("bo@example.org", Account.accountInfo.email);
+            Assert.False(PlayerPrefs.HasKey("RememberMeToken"));
         }
 
         [Fact]
