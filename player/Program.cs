@@ -101,8 +101,8 @@ namespace Player
             return loader;
         }
 
-        // The prefab: kept under an inactive holder outside the scene (as an asset is), so that scans of the scene's objects
-        // don't find it and its copy starts active.
+        // The prefab: kept under an inactive holder, so it is out of the running scene and its copy starts active; the holder
+        // is kept out of the scenes' root objects too (as a prefab asset is), so no scene scan finds the prefab's components.
         static GameObject PersistentPrefab(Assembly project)
         {
             var holder = new GameObject("Prefabs");

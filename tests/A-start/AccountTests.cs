@@ -54,14 +54,39 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
-        public void AnAccountWithTwoFactorAsksForTheCodeAndRefusesAWrongOne()
+        public void TheMenusSignInPageAsksATwoFactorAccountForItsCodeAndRefusesAWrongOne()
         {
             RoutesStart.RequireTwoFactor("bo@example.org", "123456");
+            var page = new GameObject("Sign in");
+            var handler = page.AddComponent<VXRLLoginLogoutHandler>();
+            handler.usernameInputField = new GameObject("User").AddComponent<NewVXRLInputField>();
+            handler.passwordInputField = new GameObject("Password").AddComponent<NewVXRLInputField>();
+            handler.twoFactorInputField = new GameObject("Code").AddComponent<NewVXRLInputField>();
+            foreach (string part in new[] { "keyboardUI", "signInButton", "twoFactorWindow", "hourglass", "orSection", "ssoButton" })
+                Set(handler, part, new GameObject(part));
+            handler.rememberMe = new GameObject("Remember").AddComponent<UnityEngine.UI.Image>();
+            handler.rememberMe.gameObject.SetActive(false);
+            handler.errorText = new GameObject("Error").AddComponent<TMPro.TextMeshProUGUI>();
+            EngineLoop.Run(1);
+            handler.usernameInputField.SetText("Bo@Example.org");
+            handler.passwordInputField.SetText("pw");
 
-            Assert.Equal((false, true), Login("bo@example.org", "pw"));
-            Assert.Equal((false, true), Login("bo@example.org", "pw", "000000"));
+            handler.Login();
+            Assert.True(EngineLoop.RunUntil(() => !handler.hourglass.activeSelf, 600));
+            Assert.True(handler.twoFactorWindow.activeSelf);
+            handler.twoFactorInputField.SetText("000000");
+            handler.LoginWith2FA();
+            Assert.True(EngineLoop.RunUntil(() => !handler.hourglass.activeSelf, 600));
+            Assert.True(handler.twoFactorWindow.activeSelf);
+            Assert.False(Account.IsLoggedIn);
             Assert.Equal("vxrlmenu_signin_error_nexus", Account.LatestLoginErrorKey);
-            Assert.Equal((true, false), Login("bo@example.org", "pw", "123456"));
+
+            handler.twoFactorInputField.SetText("123456");
+            handler.LoginWith2FA();
+            Assert.True(EngineLoop.RunUntil(() => Account.IsLoggedIn, 600));
+            // The address is sent in lower case; the unticked box remembers nothing.
+            Assert.Equal("bo@example.org", Account.accountInfo.email);
+            Assert.False(PlayerPrefs.HasKey("RememberMeToken"));
         }
 
         [Fact]
@@ -119,6 +144,52 @@ namespace Program.Tests.AStart
             NexusAssignmentManager.MarkModuleComplete("TOUR");
             Assert.True(EngineLoop.RunUntil(() => assignments[0].CompleteIndices.Contains(0), 600));
             Assert.Equal(new[] { 0 }, NexusAssignmentManager.Instance.RecentlyMarkedItems["a1"]);
+        }
+
+        [Fact]
+        public void ANewNicknameIsSavedToTheAccountAndNamesThePlayer()
+        {
+            Login("ada@example.org", "pw");
+            var nickname = new GameObject("Nickname").AddComponent<BrabeMex.Network.NicknameHandler>();
+            EngineLoop.Run(1);
+            Assert.Equal("ada", Photon.Pun.PhotonNetwork.NickName);
+            var field = new GameObject("Name field");
+            field.SetActive(false);
+            var input = field.AddComponent<NewVXRLInputField>();
+            input.SetText("Ada L.");
+
+            nickname.SaveDisplayName(input);
+
+            Assert.True(EngineLoop.RunUntil(() => Photon.Pun.PhotonNetwork.NickName == "Ada L.", 600));
+            Assert.True(Run(() => Account.GetAccountInfo(Account.apiKey.token)));
+            Assert.Equal("Ada L.", Account.accountInfo.name);
+        }
+
+        [Fact]
+        public void AGuestWithoutASavedNameGetsAGuestNameKeptOnThisMachine()
+        {
+            new GameObject("Nickname").AddComponent<BrabeMex.Network.NicknameHandler>();
+            EngineLoop.Run(1);
+
+            Assert.Matches("^Guest[0-9]{4}$", Photon.Pun.PhotonNetwork.NickName);
+            Assert.Equal(Photon.Pun.PhotonNetwork.NickName, PlayerPrefs.GetString("DisplayName"));
+        }
+
+        [Fact]
+        public void TheTravelerSignInRefusesAnAccountWithoutALicence()
+        {
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            foreach (string part in new[] { "loginCanvas", "loginErrorMsg", "noSubErrorMsg", "networkErrorMsg", "userInfoCanvas", "keyboardUI", "loadingUI" })
+                Set(login, part, new GameObject(part));
+            login.noSubErrorMsg.SetActive(false);
+
+            login.AttemptLogin("ada@example.org", "pw");
+
+            // Signed out again at once: the server's answer to a logout without a session counts as done.
+            Assert.True(EngineLoop.RunUntil(() => login.noSubErrorMsg.activeSelf && !PlayerPrefs.HasKey("userToken"), 600));
+            Assert.True(login.loginCanvas.activeSelf);
+            Assert.False(login.userInfoCanvas.activeSelf);
+            Assert.False(PlayerPrefs.HasKey("expirationDate"));
         }
 
         class ForcedLogoutListener : VXRLCallbacks
