@@ -150,7 +150,12 @@ namespace CreatorSpace
                     Debug.LogWarning($"SelectionBubble {Bubble.name}: no handler for message \"{key}\" of peer {peerId}");
                     return;
                 }
-                try { handler.DynamicInvoke(args ?? Array.Empty<object>()); }
+                args ??= Array.Empty<object>();
+                // A handler of one object[] takes the values sent (Send(key, array) passes the array as the values).
+                var parameters = handler.Method.GetParameters();
+                if (parameters.Length == 1 && parameters[0].ParameterType == typeof(object[]) && !(args.Length == 1 && args[0] is object[]))
+                    args = new object[] { args };
+                try { handler.DynamicInvoke(args); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
                 catch (ArgumentException e) { Debug.LogError($"SelectionBubble {Bubble.name}: message \"{key}\" of peer {peerId} does not fit its handler: {e.Message}"); }
             }
