@@ -322,7 +322,6 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
 
     public void IncrementSpawnCount(int increment)
     {
-        spawnedCount += increment;
-        SyncSpawnLimitRPC(spawnedCount);
+        SyncSpawnLimitRPC(spawnedCount + increment);
     }
 }
