@@ -15,6 +15,32 @@ namespace MediaScreens
         [SerializeField] private AspectRatioFitter aspectRatioFitter;
         [SerializeField] private float pdfQuality = 1f;
 
+        // A screen in the room follows what the tablet casts; the tablet's own preview shows its selection instead.
+        private void OnEnable()
+        {
+            if (GetComponentInParent<MediaTablet>(true)) return;
+            MediaTablet.OnImageCast += SetImage;
+            MediaTablet.OnVideoCast += SetVideo;
+            MediaTablet.OnAudioCast += SetAudio;
+            MediaTablet.OnPdfCast += SetPdf;
+            MediaTablet.OnGifCast += SetGif;
+            MediaTablet.OnMediaCleared += ClearMedia;
+            MediaTablet.OnPdfPageChanged += ChangePdfPage;
+            MediaTablet.OnDynamicRatioToggle += ToggleAspectRatio;
+        }
+
+        private void OnDisable()
+        {
+            MediaTablet.OnImageCast -= SetImage;
+            MediaTablet.OnVideoCast -= SetVideo;
+            MediaTablet.OnAudioCast -= SetAudio;
+            MediaTablet.OnPdfCast -= SetPdf;
+            MediaTablet.OnGifCast -= SetGif;
+            MediaTablet.OnMediaCleared -= ClearMedia;
+            MediaTablet.OnPdfPageChanged -= ChangePdfPage;
+            MediaTablet.OnDynamicRatioToggle -= ToggleAspectRatio;
+        }
+
         public void SetVideo() => Show(MediaTabletPlayer.VideoPlayer ? MediaTabletPlayer.VideoPlayer.targetTexture : null);
 
         public void SetImage() => Show(MediaTabletPlayer.ImageCache);

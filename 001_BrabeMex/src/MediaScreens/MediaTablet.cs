@@ -580,7 +580,7 @@ namespace MediaScreens
 
                         if (IsCasting && shouldProceed)
                             TelegramSystem.Telegram.SendStaticTelegram("cast_media",
-                                new RaiseEventOptions {Receivers = ReceiverGroup.Others}, SelectedMediaLink,
+                                new RaiseEventOptions {Receivers = ReceiverGroup.All}, SelectedMediaLink,
                                 (int) SelectedMediaType);
 
                         if (mediaType == MediaType.Video || mediaType == MediaType.Audio || mediaType == MediaType.AudioMPEG)
@@ -927,13 +927,13 @@ namespace MediaScreens
         {
             if (SelectedMediaType == MediaType.None) return;
             TelegramSystem.Telegram.SendStaticTelegram("cast_media",
-                new RaiseEventOptions {Receivers = ReceiverGroup.Others}, SelectedMediaLink, (int) SelectedMediaType);
+                new RaiseEventOptions {Receivers = ReceiverGroup.All}, SelectedMediaLink, (int) SelectedMediaType);
         }
 
         private static void CastSetFalse(bool includeSelected = false)
         {
             TelegramSystem.Telegram.SendStaticTelegram("clear_media",
-                new RaiseEventOptions {Receivers = ReceiverGroup.Others}, includeSelected);
+                new RaiseEventOptions {Receivers = ReceiverGroup.All}, includeSelected);
         }
 
         public void PassBatonButton(Player player)
@@ -949,7 +949,7 @@ namespace MediaScreens
 
             WhoHasBaton = player;
             TelegramSystem.Telegram.SendStaticTelegram("give_baton",
-                new RaiseEventOptions {Receivers = ReceiverGroup.Others}, player.ActorNumber);
+                new RaiseEventOptions {Receivers = ReceiverGroup.All}, player.ActorNumber);
 
             CastSetFalse(true);
             UpdatePlayerList();
