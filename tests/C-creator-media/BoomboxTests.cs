@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -83,6 +84,34 @@ namespace Program.Tests.CreatorMedia
             Assert.True(source.isPlaying);
             Assert.Equal("Two", title.text);
             Assert.Equal("80", volume.text);
+        }
+
+        // The spawnable boombox (BoomboxPlayer): its push button changes station, the dial sets the volume.
+        [Fact]
+        public void TheBoomboxButtonArmsOnTheFirstPressThenStepsAndWrapsStations()
+        {
+            var go = new GameObject("Boombox");
+            go.SetActive(false);
+            var source = go.AddComponent<AudioSource>();
+            var panels = new List<GameObject> { new GameObject("A"), new GameObject("B") };
+            var button = new GameObject("Button").AddComponent<PushablePhysicalButton>()
+                .With("startPoint", go.transform).With("endPoint", go.transform);
+            button.pressedEvent = new UnityEngine.Events.UnityEvent();
+            go.AddComponent<BoomboxPlayer>()
+                .With("Songs", new List<AudioClip> { Song("A").song, Song("B").song })
+                .With("Player", source).With("InfoPanels", panels).With("boomButton", button);
+            go.SetActive(true);
+            Assert.Equal("A", source.clip.name);
+            Assert.True(source.isPlaying);
+
+            button.SimulateButtonClick();
+            Assert.Equal("A", source.clip.name);
+            button.SimulateButtonClick();
+            Assert.Equal("B", source.clip.name);
+            Assert.False(panels[0].activeSelf);
+            Assert.True(panels[1].activeSelf);
+            button.SimulateButtonClick();
+            Assert.Equal("A", source.clip.name);
         }
     }
 }

@@ -66,5 +66,42 @@ namespace Program.Tests.CreatorMedia
             CreatorToolkitInitialization.Begin();
             Assert.True(CreatorToolkitInitialization.IsComplete);
         }
+
+        // A web link in the room opens its page in the in-app browser when the player walks into it.
+        [Fact]
+        public void AWebLinkOpensItsPageForThePlayerOnly()
+        {
+            var browser = new GameObject("Desktop");
+            browser.SetActive(false);
+            var webView = browser.AddComponent<Vuplex.WebView.CanvasWebViewPrefab>();
+            browser.AddComponent<Desktop>().With("webViewPrefab", webView);
+            browser.SetActive(true);
+            var opened = new List<string>();
+            webView.WebView.UrlChanged += (_, e) => opened.Add(e.Url);
+
+            var go = new GameObject("Link");
+            go.SetActive(false);
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            int before = 0;
+            var beforeNavigation = new UnityEngine.Events.UnityEvent();
+            beforeNavigation.AddListener(() => before++);
+            go.AddComponent<WebLink>().With("redirect", "https://example.org/lesson").With("beforeNavigation", beforeNavigation);
+            go.SetActive(true);
+
+            var player = new GameObject("Player");
+            player.SetActive(false);
+            player.AddComponent<BrabeMex.Misc.Tags.Tags>().With("specialTags", new[] { BrabeMex.Misc.Tags.SpecialTags.Player });
+            player.SetActive(true);
+            var ball = new GameObject("Ball");
+
+            go.SendMessage("OnTriggerEnter", ball.AddComponent<SphereCollider>());
+            EngineLoop.Run(2);
+            Assert.Empty(opened);
+
+            go.SendMessage("OnTriggerEnter", player.AddComponent<CapsuleCollider>());
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "https://example.org/lesson" }, opened);
+            Assert.Equal(1, before);
+        }
     }
 }
