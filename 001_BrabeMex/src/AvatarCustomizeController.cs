@@ -1032,7 +1032,7 @@ public class AvatarCustomizeController : VXRLCallbacksPun
             }
         }
         else {
-            customization = PlayerPrefs.GetString("CustomAvatar1");
+            customization = PlayerPrefs.GetString("CustomAvatar3");
             // An empty stored string decodes to empty bytes here, and the empty check below then
             // picks a random avatar.
             byte[] data = Convert.FromBase64String(customization);

@@ -1,6 +1,5 @@
 using Autohand;
 using BrabeMex.Startup;
-using UMA.CharacterSystem;
 using UnityEngine;
 using Xunit;
 
@@ -8,69 +7,12 @@ namespace Program.Tests.DInteraction
 {
     // Job: height calibration (PlayerHeightHandler, LocalAvatarController): the floor plane follows the lowest
     // controller down, and the height from it to the head is saved, drops what the hands hold and sizes the avatar.
-    public class HeightCalibrationTests : EngineRun
+    public class HeightCalibrationTests : LocalRig
     {
-        Transform head, left, right, plane;
-        GameObject calibration;
-        LocalAvatarController avatar;
         PlayerHeightHandler handler;
-        Hand rightHand;
 
         public HeightCalibrationTests()
         {
-            var audio = new GameObject("Audio").AddComponent<VXRLAudioManager>();
-            audio.audioMixer = new UnityEngine.Audio.AudioMixer();
-            audio.masterGroup = audio.musicGroup = audio.aiGroup = audio.mediaTabletGroup = audio.playerGroup = audio.otherGroup = new UnityEngine.Audio.AudioMixerGroup();
-            new GameObject("Settings").AddComponent<VXRSettingsManager>();
-
-            var player = new GameObject("Player").AddComponent<AutoHandPlayer>();
-            player.handLeft = new GameObject("Left hand").AddComponent<Hand>();
-            player.handRight = rightHand = new GameObject("Right hand").AddComponent<Hand>();
-            player.handLeft.follow = new GameObject("Left follow").transform;
-            rightHand.follow = new GameObject("Right follow").transform;
-            var managerGo = new GameObject("Local player");
-            managerGo.SetActive(false);
-            var inactive = new GameObject("Teleport source");
-            inactive.SetActive(false);
-            var manager = managerGo.AddComponent<LocalPlayerManager>()
-                .With("watchParent", new GameObject("Watch parent").transform)
-                .With("watchSelectionIndicator", new GameObject("Watch indicator").transform)
-                .With("teleportSource", inactive.AddComponent<VXRLTeleportSource>());
-            manager.aHPlayer = player;
-            manager.LeftHand = new VXRLHand(player.handLeft);
-            manager.RightHand = new VXRLHand(rightHand);
-            managerGo.SetActive(true);
-
-            var uma = new GameObject("UMA").AddComponent<DynamicCharacterAvatar>();
-            uma.LoadFromRecipeString(AvatarConstants.defaultRecipeJSON);
-            head = new GameObject("Head camera").transform;
-            left = new GameObject("Left controller").transform;
-            right = new GameObject("Right controller").transform;
-            calibration = new GameObject("Calibration");
-            calibration.SetActive(false);
-            plane = new GameObject("Floor plane").transform;
-            plane.SetParent(calibration.transform, false);
-            var canvas = new GameObject("Calibration canvas");
-            canvas.transform.SetParent(calibration.transform, false);
-
-            var rig = new GameObject("Avatar");
-            rig.SetActive(false);
-            var customizer = rig.AddComponent<AvatarCustomizeController>();
-            avatar = rig.AddComponent<LocalAvatarController>()
-                .With("playerCtrlBase", player.gameObject)
-                .With("calibrationParent", calibration).With("calibrationPlane", plane.gameObject)
-                .With("headCamera", head.gameObject).With("calibrationCanvas", canvas)
-                .With("watchCanvas", new GameObject("Watch").transform).With("watchCanvasParent", rig.transform);
-            avatar.autoHandPlayer = player;
-            avatar.localPlayerManager = manager;
-            avatar.UMARoot = uma.gameObject;
-            avatar.umaAvatar = customizer.umaAvatar = uma;
-            avatar.avatarCustomizeController = customizer;
-            customizer.avatarController = avatar;
-            avatar.leftController = left;
-            avatar.rightController = right;
-            rig.SetActive(true);
-
             handler = new GameObject("Height settings").AddComponent<PlayerHeightHandler>();
             var menu = new GameObject("Menu");
             menu.SetActive(false);
