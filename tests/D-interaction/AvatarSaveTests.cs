@@ -15,7 +15,6 @@ namespace Program.Tests.DInteraction
         readonly StandInServer server;
         readonly string api = NorveVikLinks.NexusApiUrlInternal;
         readonly DynamicCharacterAvatar preview;
-        readonly VXRAccount account;
 
         public AvatarSaveTests()
         {
@@ -23,10 +22,6 @@ namespace Program.Tests.DInteraction
             server = StandInServer.Start(0, DataRoot);
             // The account's key-value calls use the system's web request, not the engine's: they are pointed at the server here.
             NorveVikLinks.NexusApiUrlInternal = server.BaseUrl + "/api/v1";
-            var accountGo = new GameObject("Account");
-            accountGo.SetActive(false);
-            account = accountGo.AddComponent<VXRAccount>().With("KVStore", accountGo.AddComponent<NexusKVStore>());
-            accountGo.SetActive(true);
             preview = new GameObject("Preview").AddComponent<DynamicCharacterAvatar>();
             preview.LoadFromRecipeString(AvatarConstants.defaultRecipeJSON);
             customizer.previewAvatar = preview;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Program.Tests.DInteraction
 {
-    // The local player's rig as the scene holds it: the settings, the body and hands, the local player manager,
+    // The local player's rig as the scene holds it: the settings and the (signed-out) account, the body and hands, the local player manager,
     // and the avatar (its UMA character, customizer and controller, with the height calibration parts).
     public abstract class LocalRig : EngineRun
     {
@@ -14,6 +14,7 @@ namespace Program.Tests.DInteraction
         protected LocalAvatarController avatar;
         protected AvatarCustomizeController customizer;
         protected Hand rightHand;
+        protected VXRAccount account;
 
         protected LocalRig()
         {
@@ -21,6 +22,10 @@ namespace Program.Tests.DInteraction
             audio.audioMixer = new UnityEngine.Audio.AudioMixer();
             audio.masterGroup = audio.musicGroup = audio.aiGroup = audio.mediaTabletGroup = audio.playerGroup = audio.otherGroup = new UnityEngine.Audio.AudioMixerGroup();
             new GameObject("Settings").AddComponent<VXRSettingsManager>();
+            var accountGo = new GameObject("Account");
+            accountGo.SetActive(false);
+            account = accountGo.AddComponent<VXRAccount>().With("KVStore", accountGo.AddComponent<NexusKVStore>());
+            accountGo.SetActive(true);
 
             var player = new GameObject("Player").AddComponent<AutoHandPlayer>();
             player.handLeft = new GameObject("Left hand").AddComponent<Hand>();

@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using Autohand;
+using Autohand.Demo;
+using BrabeMex.Startup;
+using UnityEngine;
+using UnityEngine.XR.Hands;
+using Xunit;
+
+namespace Program.Tests.DInteraction
+{
+    // Job: hand-tracking gestures (HandTrackingLinker, HandGestureTrackingManager, BoneDrivenHandGestureEvent,
+    // HandGestureResolver, HandFingerGestureTracker): once the platform tracks a hand, the linker binds it and turns
+    // its gesture features on; the one gesture whose finger pose matches starts after its hold time, holding an object
+    // stops it, a pinch is reported, and losing the hand gives it back to the controller.
+    public class HandGestureTests : LocalRig
+    {
+        static void MakeReady(Hand hand)
+        {
+            var fingers = new Finger[5];
+            for (int i = 0; i < 5; i++)
+            {
+                var finger = new GameObject(((FingerEnum)i).ToString()).AddComponent<Finger>();
+                finger.transform.SetParent(hand.transform, false);
+                finger.transform.localPosition = new Vector3(i * 0.03f, 0f, 0f);
+                finger.fingerType = (FingerEnum)i;
+                Transform Child(Transform parent) { var t = new GameObject("joint").transform; t.SetParent(parent, false); return t; }
+                finger.knuckleJoint = Child(finger.transform);
+                finger.middleJoint = Child(finger.knuckleJoint);
+                finger.distalJoint = Child(finger.middleJoint);
+                finger.tip = Child(finger.distalJoint);
+                fingers[i] = finger;
+            }
+            hand.fingers = fingers;
+            hand.highlighter = hand.transform;
+            hand.handAnimator = hand.gameObject.AddComponent<Animator>();
+            new GameObject("Controller link").AddComponent<XRHandControllerLink>().transform.SetParent(hand.transform, false);
+        }
+
+        static OpenXRAutoHandTracking TrackingRoot(string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<XRHandTrackingEvents>();
+            go.AddComponent<HandFingerGestureTracker>();
+            return go.AddComponent<OpenXRAutoHandTracking>();
+        }
+
+        // A gesture asking the index and middle fingers' first bones to be bent by these angles.
+        static BoneDrivenHandGestureEvent Gesture(string name, HandGestureTrackingManager manager, float index, float middle)
+        {
+            FingerRotationRequirement Bent(FingerEnum finger, float angle) => new FingerRotationRequirement
+            {
+                finger = finger,
+                bone1 = new BoneRotationRequirement { enabled = true, targetLocalEulerRotation = new Vector3(angle, 0f, 0f) },
+            };
+            var gesture = new GameObject(name).AddComponent<BoneDrivenHandGestureEvent>();
+            gesture.trackingManager = manager;
+            gesture.fingerRequirements = new List<FingerRotationRequirement> { Bent(FingerEnum.index, index), Bent(FingerEnum.middle, middle) };
+            return gesture;
+        }
+
+        [Fact]
+        public void ATrackedHandsMatchingGestureStartsAndHoldingOrLosingTheHandStopsIt()
+        {
+            VXRSettingsManager.Instance.LoadSettings();
+            Hand leftHand = avatar.autoHandPlayer.handLeft;
+            MakeReady(leftHand);
+            MakeReady(rightHand);
+            leftHand.fingers[1].knuckleJoint.localRotation = Quaternion.Euler(70f, 0f, 0f);
+            var vrik = new GameObject("VRIK");
+            vrik.SetActive(false);
+            vrik.AddComponent<AutohandVRIKInitializer>().handPlayerControllerLink = vrik.AddComponent<XRHandPlayerControllerLink>();
+            vrik.SetActive(true);
+            var leftTracking = TrackingRoot("Left tracking");
+            var linkerGo = new GameObject("Hand tracking");
+            linkerGo.SetActive(false);
+            var linker = linkerGo.AddComponent<HandTrackingLinker>()
+                .With("leftHandTracking", leftTracking).With("rightHandTracking", TrackingRoot("Right tracking"));
+            linkerGo.SetActive(true);
+            var gestures = new GameObject("Gestures");
+            gestures.SetActive(false);
+            var manager = gestures.AddComponent<HandGestureTrackingManager>().With("handTrackingLinker", linker);
+            var point = Gesture("Point", manager, 0f, 70f);
+            var fist = Gesture("Fist", manager, 70f, 70f);
+            var resolver = gestures.AddComponent<HandGestureResolver>()
+                .With("trackingManager", manager).With("gestures", new List<BoneDrivenHandGestureEvent> { point, fist });
+            gestures.SetActive(true);
+            var started = new List<string>();
+            var stopped = new List<string>();
+            foreach (var g in new[] { point, fist })
+            {
+                g.OnGestureStartEvent.AddListener((hand, data) => started.Add(g.name + " " + hand.name));
+                g.OnGestureStopEvent.AddListener((hand, data) => stopped.Add(g.name));
+            }
+            var touches = new List<string>();
+            var pinch = leftTracking.GetComponent<HandFingerGestureTracker>();
+            pinch.OnFingerTouchStart += (tracking, tracker, e) => touches.Add(e.finger1 + "+" + e.finger2);
+            pinch.OnFingerTouchStop += (tracking, tracker, e) => touches.Add("-" + e.finger1 + "+" + e.finger2);
+            EngineLoop.Run(3);
+            Assert.Same(leftHand, linker.BoundLeftHand);
+            Assert.False(pinch.enabled);
+
+            leftTracking.GetComponent<XRHandTrackingEvents>().SetTracked(true);
+            EngineLoop.Run(3);
+            Assert.Empty(started);
+            EngineLoop.Run(10);
+            Assert.Equal(HandInputMode.HandTracking, linker.LeftInputMode);
+            Assert.Equal(new[] { "Point Left hand" }, started);
+            Assert.Same(point, resolver.OwningGesture);
+
+            leftHand.fingers[4].tip.position = leftHand.fingers[0].tip.position;
+            EngineLoop.Run(1);
+            Assert.Equal(new[] { "index+thumb" }, touches);
+
+            leftHand.TryGrab(new GameObject("Cup").AddComponent<Grabbable>());
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "Point" }, stopped);
+            Assert.Null(resolver.OwningGesture);
+
+            leftTracking.GetComponent<XRHandTrackingEvents>().SetTracked(false);
+            Assert.Equal(HandInputMode.Controller, linker.LeftInputMode);
+            Assert.False(pinch.enabled);
+            Assert.Equal(new[] { "index+thumb", "-index+thumb" }, touches);
+        }
+    }
+}
