@@ -58,11 +58,16 @@ namespace Program.Tests.DInteraction
             return gesture;
         }
 
-        [Fact]
-        public void ATrackedHandsMatchingGestureStartsAndHoldingOrLosingTheHandStopsIt()
+        Hand leftHand;
+        OpenXRAutoHandTracking leftTracking, rightTracking;
+        HandTrackingLinker linker;
+        BoneDrivenHandGestureEvent point, fist;
+        HandGestureResolver resolver;
+
+        public HandGestureTests()
         {
             VXRSettingsManager.Instance.LoadSettings();
-            Hand leftHand = avatar.autoHandPlayer.handLeft;
+            leftHand = avatar.autoHandPlayer.handLeft;
             MakeReady(leftHand);
             MakeReady(rightHand);
             leftHand.fingers[1].knuckleJoint.localRotation = Quaternion.Euler(70f, 0f, 0f);
@@ -70,20 +75,26 @@ namespace Program.Tests.DInteraction
             vrik.SetActive(false);
             vrik.AddComponent<AutohandVRIKInitializer>().handPlayerControllerLink = vrik.AddComponent<XRHandPlayerControllerLink>();
             vrik.SetActive(true);
-            var leftTracking = TrackingRoot("Left tracking");
+            leftTracking = TrackingRoot("Left tracking");
+            rightTracking = TrackingRoot("Right tracking");
             var linkerGo = new GameObject("Hand tracking");
             linkerGo.SetActive(false);
-            var linker = linkerGo.AddComponent<HandTrackingLinker>()
-                .With("leftHandTracking", leftTracking).With("rightHandTracking", TrackingRoot("Right tracking"));
+            linker = linkerGo.AddComponent<HandTrackingLinker>()
+                .With("leftHandTracking", leftTracking).With("rightHandTracking", rightTracking);
             linkerGo.SetActive(true);
             var gestures = new GameObject("Gestures");
             gestures.SetActive(false);
             var manager = gestures.AddComponent<HandGestureTrackingManager>().With("handTrackingLinker", linker);
-            var point = Gesture("Point", manager, 0f, 70f);
-            var fist = Gesture("Fist", manager, 70f, 70f);
-            var resolver = gestures.AddComponent<HandGestureResolver>()
+            point = Gesture("Point", manager, 0f, 70f);
+            fist = Gesture("Fist", manager, 70f, 70f);
+            resolver = gestures.AddComponent<HandGestureResolver>()
                 .With("trackingManager", manager).With("gestures", new List<BoneDrivenHandGestureEvent> { point, fist });
             gestures.SetActive(true);
+        }
+
+        [Fact]
+        public void ATrackedHandsMatchingGestureStartsAndHoldingOrLosingTheHandStopsIt()
+        {
             var started = new List<string>();
             var stopped = new List<string>();
             foreach (var g in new[] { point, fist })
@@ -120,6 +131,40 @@ namespace Program.Tests.DInteraction
             Assert.Equal(HandInputMode.Controller, linker.LeftInputMode);
             Assert.False(pinch.enabled);
             Assert.Equal(new[] { "index+thumb", "-index+thumb" }, touches);
+        }
+
+        // The hand-tracking menu (HandTrackingUIHandler, MiniMenuLinker): the menu gesture toggles the mini menu,
+        // but only while both hands are tracked.
+        [Fact]
+        public void TheMenuGestureTogglesTheMiniMenuOnlyWithBothHandsTracked()
+        {
+            var menu = new GameObject("Mini menu");
+            menu.SetActive(false);
+            new GameObject("Menu parent").AddComponent<MiniMenuLinker>().With("menu", menu);
+            var uiGo = new GameObject("Hand tracking UI");
+            uiGo.SetActive(false);
+            var ui = uiGo.AddComponent<HandTrackingUIHandler>().With("handTrackingLinker", linker);
+            uiGo.SetActive(true);
+            point.OnGestureStartEvent.AddListener((hand, data) => ui.ToggleMenuOpen());
+            var middle = leftHand.fingers[1].knuckleJoint;
+            void Gesture()
+            {
+                middle.localRotation = Quaternion.Euler(70f, 0f, 0f);
+                EngineLoop.Run(12);
+                middle.localRotation = Quaternion.identity;
+                EngineLoop.Run(20);
+            }
+            EngineLoop.Run(3);
+
+            leftTracking.GetComponent<XRHandTrackingEvents>().SetTracked(true);
+            Gesture();
+            Assert.False(menu.activeSelf);
+
+            rightTracking.GetComponent<XRHandTrackingEvents>().SetTracked(true);
+            Gesture();
+            Assert.True(menu.activeSelf);
+            Gesture();
+            Assert.False(menu.activeSelf);
         }
     }
 }

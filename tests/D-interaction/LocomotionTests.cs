@@ -50,5 +50,26 @@ namespace Program.Tests.DInteraction
             Assert.Equal(0f, player.transform.position.x, 3);
             Assert.True(player.transform.position.y < -1f);
         }
+        // Job: footsteps (OnFootstep, AudioSourcePoolClip): each step of the walk animation plays one of the step
+        // sounds on the shared pool, where the foot is.
+        [Fact]
+        public void EachStepPlaysAStepSoundWhereTheFootIs()
+        {
+            var steps = ScriptableObject.CreateInstance<AudioSourcePoolClip>();
+            steps.clips = new[] { AudioClip.Create("step", 441, 1, 44100, false) };
+            steps.pitchRange = new Vector2(0.9f, 1.1f);
+            var feet = new GameObject("Avatar").AddComponent<OnFootstep>();
+            feet.clip = steps;
+            feet.transform.position = new Vector3(2f, 0f, 1f);
+
+            feet.FootStepLeft();
+            feet.transform.position = new Vector3(2.5f, 0f, 1f);
+            feet.FootStepRight();
+
+            var sources = BrabeMex.Audio.AudioSourcePoolImproved.Instance.GetComponentsInChildren<AudioSource>();
+            Assert.Equal(2, sources.Length);
+            Assert.All(sources, s => { Assert.True(s.isPlaying); Assert.Same(steps.clips[0], s.clip); Assert.InRange(s.pitch, 0.9f, 1.1f); });
+            Assert.Equal(new Vector3(2.5f, 0f, 1f), sources[1].transform.position);
+        }
     }
 }
