@@ -87,5 +87,30 @@ namespace Program.Tests.DInteraction
             PressAndRelease();
             Assert.Equal(new Vector3(4.8f, 0.1f, 2.5f), body.position);
         }
+        // With fading on, the view goes black (ColorFilter_Controller's fade panel) before the jump and clears after it.
+        [Fact]
+        public void WithFadingTheViewGoesBlackForTheJumpAndClearsAfterIt()
+        {
+            Rig().With("UsesFade", true);
+            var panel = new GameObject("Fade panel").AddComponent<MeshRenderer>();
+            panel.sharedMaterial = new Material((Shader)null);
+            var filter = new GameObject("Color filter");
+            filter.SetActive(false);
+            filter.AddComponent<ColorFilter_Controller>().With("fadePanel", panel);
+            filter.SetActive(true);
+            Assert.False(panel.gameObject.activeSelf);
+            AimAt(new Vector3(5f, 0f, 3f), true);
+
+            rightPress.Perform();
+            rightRelease.Perform();
+            EngineLoop.Run(10);
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal(Vector3.zero, body.position);
+            EngineLoop.Run(10);
+            Assert.Equal(new Vector3(4.8f, 0.1f, 2.5f), body.position);
+            EngineLoop.Run(20);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.False(body.isKinematic);
+        }
     }
 }
