@@ -166,5 +166,57 @@ namespace Program.Tests.DInteraction
             Gesture();
             Assert.False(menu.activeSelf);
         }
+        // Hand-tracking teleport (HandTrackingTeleporter): the teleport hand's show gesture starts aiming, letting it
+        // go cancels, and closing the hand from it executes; with no ground under the aim the player stays where it is.
+        [Fact]
+        public void TheTeleportHandsShowGestureAimsAndClosingTheHandExecutes()
+        {
+            var rig = new GameObject("Teleporter");
+            rig.SetActive(false);
+            var movement = rig.AddComponent<VXRLMovementTeleporter>()
+                .With("ahPlayer", avatar.autoHandPlayer).With("teleporter", rig.AddComponent<AutohandTeleporter>());
+            var source = rig.AddComponent<VXRLTeleportSource>();
+            source.teleporter = movement;
+            T Part<T>(string name, bool active = true) where T : Component { var go = new GameObject(name); go.SetActive(active); return go.AddComponent<T>(); }
+            source.indicator = new VXRLTeleportIndicator
+            {
+                indicator = new GameObject("Indicator"), line = rig.AddComponent<LineRenderer>(), particle = Part<ParticleSystem>("Particles"),
+                circle = Part<SpriteRenderer>("Circle"), secondaryCircle = Part<SpriteRenderer>("Circle 2"), secondaryBillboard = Part<Billboard>("Billboard", false),
+                fullBodyParent = new GameObject("Body").transform, fullBody1 = Part<SpriteRenderer>("Body 1"), fullBody2 = Part<SpriteRenderer>("Body 2"),
+            };
+            var gestures = new GameObject("Teleport gestures");
+            var manager = gestures.AddComponent<HandGestureTrackingManager>()
+                .With("handTrackingLinker", linker).With("trackingRole", HandTrackingRole.TeleportHand);
+            var show = Gesture("Show", manager, 0f, 70f);
+            var execute = Gesture("Execute", manager, 70f, 70f);
+            var teleporter = rig.AddComponent<HandTrackingTeleporter>().With("handTrackingLinker", linker)
+                .With("showTeleportGesture", show).With("executeTeleportGesture", execute);
+            show.OnGestureStartEvent.AddListener(teleporter.StartTeleport);
+            show.OnGestureStopEvent.AddListener(teleporter.CancelTeleportUnlessNearExecuteGesture);
+            execute.OnGestureStartEvent.AddListener(teleporter.ExecuteTeleport);
+            rig.SetActive(true);
+            EngineLoop.Run(3);
+            rightTracking.GetComponent<XRHandTrackingEvents>().SetTracked(true);
+            var index = rightHand.fingers[0].knuckleJoint;
+            var middle = rightHand.fingers[1].knuckleJoint;
+            Vector3 start = avatar.autoHandPlayer.transform.position;
+
+            middle.localRotation = Quaternion.Euler(70f, 0f, 0f);
+            EngineLoop.Run(12);
+            Assert.True(source.IsTeleporting());
+            middle.localRotation = Quaternion.identity;
+            EngineLoop.Run(20);
+            Assert.False(source.IsTeleporting());
+
+            middle.localRotation = Quaternion.Euler(70f, 0f, 0f);
+            EngineLoop.Run(12);
+            Assert.True(source.IsTeleporting());
+            index.localRotation = Quaternion.Euler(70f, 0f, 0f);
+            EngineLoop.Run(12);
+            Assert.False(source.IsTeleporting());
+            EngineLoop.Run(30);
+            Assert.False(movement.TeleportSequenceRunning);
+            Assert.Equal(start, avatar.autoHandPlayer.transform.position);
+        }
     }
 }
