@@ -12,6 +12,38 @@ namespace Program.Tests.E1LessonsLab
     public class PlotCsvTests : EngineRun
     {
         [Fact]
+        public void ABlankRowIsASkippedPointAndASavedPlotReadsBackTheSame()
+        {
+            var folder = Path.Combine(Application.persistentDataPath, "Plot Data");
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "growth.csv"), new[] { "Plant growth,1,2", "2,2,4", "", "1,3,9,,#FF0000,tall" });
+            new GameObject("Account").AddComponent<VXRAccount>();
+            var compiled = typeof(CsvParser).GetField("_isDataCompiled", BindingFlags.Static | BindingFlags.NonPublic);
+            compiled.SetValue(null, true);
+            var parser = new GameObject("Plots").AddComponent<CsvParser>().Set("extraPlots", new PlotData[0]);
+            PlotData Parse(int count)
+            {
+                compiled.SetValue(null, false);
+                parser.StartCoroutine(parser.CompilePlotData());
+                Assert.True(EngineLoop.RunUntil(() => (bool)compiled.GetValue(null), 60));
+                Assert.Equal(count, parser.Plots.Length);
+                return parser.Plots.Single(p => p.Name == "Plant growth" && (count == 1 || p.Points.Length > 4));
+            }
+
+            var growth = Parse(1);
+            Assert.True(growth.IsValid);
+            Assert.Equal(new[] { true, true, false, true }, growth.Points.Select(p => p.Valid));
+            Assert.Equal(9f, growth.LimY);
+            Assert.Equal("tall", growth.Points[3].Desc);
+
+            parser.WritePlotDataToCsv("growth", growth);
+            var saved = Parse(2);
+            Assert.True(saved.IsValid);
+            Assert.Equal(growth.Points.Where(p => p.Valid).Select(p => p.Point), saved.Points.Where(p => p.Valid).Select(p => p.Point));
+            Assert.Equal(Color.red, saved.Points.Last(p => p.Valid).Color);
+        }
+
+        [Fact]
         public void CsvFilesBecomePlotsAndAFileWithOnlyANameRowIsInvalid()
         {
             var folder = Path.Combine(Application.persistentDataPath, "Plot Data");

@@ -73,6 +73,23 @@ namespace Program.Tests.E1LessonsLab
         }
 
         [Fact]
+        public void PuttingTheToolInTheStepsZoneSetsItsFlagThroughTheTriggerAndTheLessonMovesOn()
+        {
+            var (_, steps, flags) = BuildLesson(2, 1);
+            var zone = flags[0][0].gameObject.AddComponent<ToggleMonoFlagOnEnter>();
+            var tool = new GameObject("Pipette");
+            tool.AddComponent<Rigidbody>();
+            var collider = tool.AddComponent<BoxCollider>();
+            EngineLoop.Run(1);
+
+            zone.SendMessage("OnTriggerExit", collider);
+            Assert.True(steps[0].activeSelf);
+            zone.SendMessage("OnTriggerEnter", collider);
+            Assert.False(steps[0].activeSelf);
+            Assert.True(steps[1].activeSelf);
+        }
+
+        [Fact]
         public void ConditionFiresOnlyWhenAFlagTurnsTrueWithAllOthersTrue()
         {
             var go = new GameObject("Condition");

@@ -289,10 +289,9 @@ namespace Utilities.Plotting
                         var point = dataToParse[j];
                         Plots[i].Points[j].Valid = true;
 
-                        // A row with fewer than 3 cells throws here and drops the whole file
-                        // through the catch.
-                        bool hasXPos = float.TryParse(point[1], out float xPos);
-                        bool hasYPos = float.TryParse(point[2], out float yPos);
+                        // A row with fewer than 3 cells (a blank line) has no x or y either.
+                        bool hasXPos = float.TryParse(point.ElementAtOrDefault(1), out float xPos);
+                        bool hasYPos = float.TryParse(point.ElementAtOrDefault(2), out float yPos);
 
                         //point is invalid if it doesn't have an x & y coordinate
                         if (!hasXPos || !hasYPos)
