@@ -40,7 +40,7 @@ public class VerifyClipboard : MonoBehaviour
         }
         onVerify.Invoke();
         
-        LabReport.Instance.AddWithTimeStamp("Student finished " + taskName + "%\n");
+        LabReport.Instance.AddWithTimeStamp("Student finished " + taskName + "\n");
     }
     
     public void CheckIfFirstCorrect()
