@@ -95,7 +95,11 @@ namespace UnityEngine
                 if (enabledRaw == value) return;
                 enabledRaw = value;
                 if (gameObject != null && gameObject.activeInHierarchy && awoken && !destroyed)
-                    EngineLoop.Call(this, value ? "OnEnable" : "OnDisable");
+                {
+                    // Enabling also queues a Start not run yet (a behaviour disabled when its object woke).
+                    if (value) EngineLoop.Awaken(this);
+                    else EngineLoop.Call(this, "OnDisable");
+                }
             }
         }
         public bool isActiveAndEnabled { get { return enabledRaw && gameObject != null && gameObject.activeInHierarchy; } }

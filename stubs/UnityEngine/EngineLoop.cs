@@ -206,7 +206,7 @@ namespace UnityEngine
             Awaken(c);
         }
 
-        static void Awaken(Component c)
+        internal static void Awaken(Component c)
         {
             if (!c.awoken)
             {

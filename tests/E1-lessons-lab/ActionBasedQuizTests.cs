@@ -45,7 +45,7 @@ namespace Program.Tests.E1LessonsLab
                 slot.stateFalse.AddListener(() => seen.Add(name + " off"));
                 return slot;
             }
-            var panel = new GameObject("Question panel").AddComponent<ActionBasedQuizQuestion>().Loaded();
+            var panel = new GameObject("Question panel").AddComponent<ActionBasedQuizQuestion>();
             panel.quizId = id;
             panel.questionText2D = new[] { Text("Question") };
             panel.answerText2D = new[] { Text("Explanation") };

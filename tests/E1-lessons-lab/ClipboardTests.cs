@@ -21,7 +21,7 @@ namespace Program.Tests.E1LessonsLab
             patient.defaultData = ScriptableObject.CreateInstance<PatientData>();
             patient.defaultData.Weight = 150;
             patient.defaultData.FVC1 = 3.1f;
-            var verify = new GameObject("Clipboard").AddComponent<VerifyClipboard>().Loaded();
+            var verify = new GameObject("Clipboard").AddComponent<VerifyClipboard>();
             verify.taskName = "Spirometry";
             int first = 0, all = 0;
             verify.onVerifyFirst.AddListener(() => first++);

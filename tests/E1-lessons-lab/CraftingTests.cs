@@ -45,8 +45,6 @@ namespace Program.Tests.E1LessonsLab
                 .Set("globalRecipes", new List<CraftingRecipe>()).Set("craftableRecipes", new List<CraftingRecipe>(recipes))
                 .Set("indicators", new List<CraftingStation.Indicator> { indicator }).Set("customReceivers", new GameObject[0]);
             var events = new List<string>();
-            station.onStep = new UnityEvent();
-            station.onRecipe = new UnityEvent();
             station.onStep.AddListener(() => events.Add("step"));
             station.onRecipe.AddListener(() => events.Add("recipe"));
             go.SetActive(true);

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using BrabeMex.Experiments;
 using BrabeMex.Fluids;
+using BrabeMex.Misc.Tags;
+using BrabeMex.Startup;
 using Photon.Pun;
 using UnityEngine;
 using UnityEngine.Events;
@@ -35,7 +38,7 @@ namespace Program.Tests.E1LessonsLab
             var go = new GameObject(name);
             go.SetActive(false);
             go.AddComponent<PhotonView>();
-            var container = go.AddComponent<FluidContainer>().Loaded().Set("maxMl", maxMl);
+            var container = go.AddComponent<FluidContainer>().Set("maxMl", maxMl);
             container.startingFluids.AddRange(start);
             return container;
         }
@@ -111,6 +114,43 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(new[] { "salt water", "salt water" }, reactions);
             Assert.Equal(new Dictionary<string, float> { ["acid"] = 5f, ["base"] = 5f, ["salt water"] = 40f }, beaker.Fluids);
             Assert.Equal(50f, beaker.FluidMl());
+        }
+    
+        [Fact]
+        public void APipetteColoursThePhPaperByItsReagentsPhOnceAndTheReadingIsLogged()
+        {
+            Scene.Room();
+            new GameObject("Account").AddComponent<VXRAccount>();
+            var log = (List<string>)new GameObject("Lab report").AddComponent<LabReport>().Get("actionLog");
+            var manager = Manager();
+            manager.genericFluid = NewFluid("none");
+            manager.GetFluid("acid").Set("usePH", true).Set("ph", 3.5f);
+            manager.GetFluid("base").Set("usePH", true).Set("ph", 12f);
+            GameObject Pipette(params string[] tags)
+            {
+                var go = new GameObject("Pipette");
+                go.SetActive(false);
+                go.AddComponent<Tags>().Set("tags", tags);
+                go.SetActive(true);
+                return go;
+            }
+            var strip = new GameObject("pH strip");
+            strip.AddComponent<PhotonView>().ViewID = 13;
+            var colour = new GameObject("Colour").AddComponent<MeshRenderer>();
+            colour.sharedMaterial = new Material((Shader)null);
+            var gradient = new Gradient { colorKeys = new[] { new GradientColorKey(Color.red, 0f), new GradientColorKey(Color.blue, 1f) } };
+            var paper = strip.AddComponent<PhPaper>().Set("phGradient", gradient).Set("colorRenderer", colour);
+            EngineLoop.Run(1);
+
+            paper.Activate(Pipette("acid"));
+            paper.Activate(Pipette("pippet", "water", "acid"));
+            EngineLoop.Run(1);
+            paper.Activate(Pipette("pippet", "base"));
+            EngineLoop.Run(1);
+
+            Assert.Equal(new Color(0.75f, 0f, 0.25f, 1f), colour.sharedMaterial.color);
+            Assert.Single(log, l => l.Contains("Determined pH to be 3.5"));
+            Assert.DoesNotContain(log, l => l.Contains("pH to be 12"));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Autohand;
+using BrabeMex.Experiments;
 using BrabeMex.Mass;
+using BrabeMex.Tickable;
 using BrabeMex.Microscope;
 using BrabeMex.Startup;
 using BrabeMex.Temperature;
@@ -151,8 +153,6 @@ namespace Program.Tests.E1LessonsLab
                 .Set("zoomInfo", Text<TextMeshPro>("Zoom info")).Set("panInfo", Text<TextMeshPro>("Pan info"))
                 .Set("camLight", new GameObject("Light").AddComponent<Light>())
                 .Set("panXDial", Dial("Pan X")).Set("panYDial", Dial("Pan Y")).Set("zoomDial", zoom).Set("focusDial", Dial("Focus"));
-            microscope.startUsingMicroscope = new UnityEvent();
-            microscope.stopUsingMicroscope = new UnityEvent();
             zoom.AngleChangedEvent.AddListener(microscope.OnZoomKnob);
             var slide = new GameObject("Onion slide");
             slide.AddComponent<Rigidbody>();
@@ -176,5 +176,37 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(120f, lenses.localEulerAngles.y, 2);
             Assert.Equal(6.5f, ((Light)microscope.Get("camLight")).intensity);
         }
-    }
+    
+        [Fact]
+        public void TheStopwatchStartsAndStopsOnATapAndAHoldResetsItWithoutStartingAgain()
+        {
+            var go = new GameObject("Stopwatch");
+            go.SetActive(false);
+            var ticks = go.AddComponent<NetworkedTickHandler>();
+            ticks.lifetime = 3600f;
+            ticks.autoTick = true;
+            ticks.enabled = false;
+            var clip = AudioClip.Create("click", 10, 1, 44100, false);
+            var watch = go.AddComponent<Stopwatch>().Set("textOutput", Text<TextMeshPro>("Face")).Set("hand", new GameObject("Hand").transform)
+                .Set("ticker", go.AddComponent<AudioSource>()).Set("buttonSound", clip).Set("buttonBeep", clip);
+            go.SetActive(true);
+            var face = (TMP_Text)watch.Get("textOutput");
+            void Tap() { watch.OnActivate(); EngineLoop.Run(1); watch.OnDeactivate(); }
+            EngineLoop.Run(1);
+            Assert.Equal("00:00:00", face.text);
+
+            Tap();
+            EngineLoop.Run(125);
+            Tap();
+            EngineLoop.Run(60);
+            Assert.Equal("00:00:02", face.text);
+
+            watch.OnActivate();
+            EngineLoop.Run(70);
+            watch.OnDeactivate();
+            EngineLoop.Run(60);
+            Assert.Equal("00:00:00", face.text);
+            Assert.False(ticks.enabled);
+        }
+}
 }

@@ -56,7 +56,6 @@ namespace Program.Tests.E1LessonsLab
             teObject.SetActive(true);
             var util = new GameObject("Report util").AddComponent<LabReportEventUtility>();
             var invoker = new GameObject("Task invoker").AddComponent<ModuleTaskInvoke>();
-            evaluator.OnTaskComplete = new UnityEvent();
             evaluator.OnTaskComplete.AddListener(() => invoker.InvokeCompleteTask("weigh"));
             evaluator.OnTaskComplete.AddListener(() => util.CompleteObjective(0));
 

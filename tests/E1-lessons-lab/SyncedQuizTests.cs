@@ -66,7 +66,6 @@ namespace Program.Tests.E1LessonsLab
             {
                 var events = new GameObject(name).AddComponent<QuizEvents>();
                 events.eventTypes = types; events.quizId = quizId; events.question = question; events.lastAnswers = answers;
-                events.onEvent = new UnityEngine.Events.UnityEvent();
                 counts[name] = 0;
                 events.onEvent.AddListener(() => counts[name]++);
             }

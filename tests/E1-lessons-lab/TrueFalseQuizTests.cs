@@ -19,7 +19,7 @@ namespace Program.Tests.E1LessonsLab
             var area = new GameObject("Answer area").AddComponent<TriggerArea>();
             var go = new GameObject("True/false quiz");
             go.SetActive(false);
-            var quiz = go.AddComponent<TrueFalseQuizManager>().Loaded().Set("quizName", "Acids").Set("totalTrueStatements", 2);
+            var quiz = go.AddComponent<TrueFalseQuizManager>().Set("quizName", "Acids").Set("totalTrueStatements", 2);
             quiz.triggerArea = area;
             go.SetActive(true);
             var grades = new List<string>();
@@ -30,7 +30,7 @@ namespace Program.Tests.E1LessonsLab
             {
                 var board = new GameObject(text);
                 board.AddComponent<TriggerAreaMember>();
-                var response = board.AddComponent<TrueFalseUserResponse>().Loaded();
+                var response = board.AddComponent<TrueFalseUserResponse>();
                 response.statement = ScriptableObject.CreateInstance<TrueFalseStatement>();
                 response.statement.statement = text;
                 response.statement.value = value;
