@@ -143,6 +143,8 @@ public class GramStainManager : MonoBehaviour
     //analyze the result
     public void AnalyzeResult()
     {
+        // The highlight shows the student's picks, before a correct answer resets them.
+        SignalSelectionDropdown();
         // The classification guess is only checked for the patient smear; the two reference smears
         // ignore it.
         if (pos && colorGuess == gramPositiveColor && shapeGuess == gramPositiveShape && arrangementGuess == gramPositiveArrangement)
@@ -167,9 +169,6 @@ public class GramStainManager : MonoBehaviour
         {
             wrongAnswer.SetActive(true);
         }
-        // Runs after the guesses may have been reset, so on a correct answer the highlight
-        // compares the default values rather than the student's picks.
-        SignalSelectionDropdown();
     }
 
     //swap the tecture on the microscope depening on the guess

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
 using Autohand;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.F1HealthSafety
@@ -199,6 +203,65 @@ namespace Program.Tests.F1HealthSafety
             Assert.InRange(scenario.extinguishTime, 0.9f, 1.1f);
             Assert.Equal(HandType.none, Get<Grabbable>(scenario, "doorHandleGrabbable").handType);
             Assert.Equal(stove.GetSweepingScore() + bin.GetSweepingScore(), scenario.ScenarioSweepScore);
+        }
+
+        [Fact]
+        public void ScenariosComeAtRandomWithoutRepeatsAndACalledTimelyEvacuationGradesAPlus()
+        {
+            Report();
+            var rig = Inactive("Player");
+            rig.AddComponent<AutohandTeleporter>();
+            var player = rig.AddComponent<LocalPlayerManager>();
+            Set(player, "watchParent", Child<Transform>(rig, "Watch"));
+            Set(player, "teleportSource", Child<VXRLTeleportSource>(rig, "Teleport Source"));
+            Set(player, "watchSelectionIndicator", Child<Transform>(rig, "Indicator"));
+            rig.SetActive(true);
+            var scenarios = new FireScenario[3];
+            for (int i = 0; i < 3; i++)
+            {
+                scenarios[i] = MakeScenario(false, new Fire[0], new ParticleSystem[0]);
+                scenarios[i].gameObject.SetActive(false);
+            }
+            var report = new GameObject("Report Card").AddComponent<ActivityTwoCompletePage>();
+            foreach (var f in typeof(ActivityTwoCompletePage).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                if (f.FieldType == typeof(TextMeshProUGUI)) f.SetValue(report, Child<TextMeshProUGUI>(report.gameObject, f.Name));
+            var go = Inactive("Fire Scenario Manager");
+            var manager = go.AddComponent<FireScenarioManager>();
+            Set(manager, "extinguisherStation", Inactive("Extinguisher Station").AddComponent<FireExtinguisherStation>());
+            Set(manager, "evacuateParentObj", new GameObject("Evacuate"));
+            Set(manager, "fireScenarios", scenarios);
+            Set(manager, "dramaticSoundEffectAudioSource", go.AddComponent<AudioSource>());
+            Set(manager, "doorOpenAudioSource", go.AddComponent<AudioSource>());
+            Set(manager, "songsToPlayRandom", new[] { go.AddComponent<AudioSource>(), go.AddComponent<AudioSource>() });
+            Set(manager, "startTransform", Child<Transform>(go, "Start"));
+            Set(manager, "tutorialStartTransform", Child<Transform>(go, "Tutorial Start"));
+            Set(manager, "activityTwoUI", report);
+            Set(manager, "newScenarioButton", Child<Button>(go, "New Scenario"));
+            go.SetActive(true);
+            EngineLoop.Run(1);
+            var started = new List<FireScenario>();
+            manager.OnStartFireScenario += s => started.Add(s);
+
+            for (int i = 0; i < 3; i++)
+            {
+                manager.SelectRandomFireScenarioAndStart();
+                EngineLoop.Run(2);
+            }
+            Assert.Equal(3, started.Distinct().Count());
+            Assert.Single(scenarios, s => s.gameObject.activeSelf);
+            Assert.True(started[2].gameObject.activeSelf);
+
+            var last = started[2];
+            last.phone.On911CallMade();
+            MakeHand().TryGrab(Get<Grabbable>(last, "doorHandleGrabbable"));
+            EngineLoop.Run(60 * 3);
+            Assert.False(last.gameObject.activeSelf);
+            Assert.Equal("A+", Get<TextMeshProUGUI>(report, "gradeText").text);
+
+            // Once all have been played, any may come again.
+            manager.SelectRandomFireScenarioAndStart();
+            EngineLoop.Run(2);
+            Assert.Equal(4, started.Count);
         }
     }
 }

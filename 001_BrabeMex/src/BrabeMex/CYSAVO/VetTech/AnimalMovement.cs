@@ -16,6 +16,7 @@ namespace BrabeMex.CYSAVO.VetTech
         [SerializeField] private float stopDistance = 1f;
         [SerializeField] private float turnSpeed = 180f;
 
+        private float walkSpeed;
         private Transform destination;
         private bool moving, following, sitting, lookAtPlayer;
 
@@ -23,6 +24,7 @@ namespace BrabeMex.CYSAVO.VetTech
         {
             if (agent == null) agent = GetComponentInParent<NavMeshAgent>();
             if (animator == null) animator = GetComponentInParent<Animator>();
+            if (agent != null) walkSpeed = agent.speed;
         }
 
         public void SetDestination(Transform target)
@@ -39,6 +41,8 @@ namespace BrabeMex.CYSAVO.VetTech
         public void SetMoving(bool value)
         {
             moving = value;
+            // Animal zeroes the agent's speed when it sits; moving again walks at the agent's own speed.
+            if (moving && agent != null) agent.speed = walkSpeed;
             if (!moving) Stop();
         }
 
