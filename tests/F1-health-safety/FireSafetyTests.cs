@@ -205,10 +205,9 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal(stove.GetSweepingScore() + bin.GetSweepingScore(), scenario.ScenarioSweepScore);
         }
 
-        [Fact]
-        public void ScenariosComeAtRandomWithoutRepeatsAndACalledTimelyEvacuationGradesAPlus()
+        // The local player's rig, which the scenarios move with its teleporter.
+        static void PlayerRig()
         {
-            Report();
             var rig = Inactive("Player");
             rig.AddComponent<AutohandTeleporter>();
             var player = rig.AddComponent<LocalPlayerManager>();
@@ -216,6 +215,13 @@ namespace Program.Tests.F1HealthSafety
             Set(player, "teleportSource", Child<VXRLTeleportSource>(rig, "Teleport Source"));
             Set(player, "watchSelectionIndicator", Child<Transform>(rig, "Indicator"));
             rig.SetActive(true);
+        }
+
+        [Fact]
+        public void ScenariosComeAtRandomWithoutRepeatsAndACalledTimelyEvacuationGradesAPlus()
+        {
+            Report();
+            PlayerRig();
             var scenarios = new FireScenario[3];
             for (int i = 0; i < 3; i++)
             {
@@ -262,6 +268,65 @@ namespace Program.Tests.F1HealthSafety
             manager.SelectRandomFireScenarioAndStart();
             EngineLoop.Run(2);
             Assert.Equal(4, started.Count);
+        }
+
+        [Fact]
+        public void TheTutorialGoesFromCallToEvacuationToGrabPinAndPuttingOutThePracticeFire()
+        {
+            PlayerRig();
+            MakeExtinguisher(ExtinguisherType.DryPowder);
+            var practiceFire = MakeFire(FireType.ClassA);
+            practiceFire.ResetFire();
+            var phoneGo = Inactive("Phone");
+            var phone = phoneGo.AddComponent<FSPhone>();
+            Set(phone, "grabComponent", phoneGo.AddComponent<Grabbable>());
+            var callPanel = new GameObject("Call Panel");
+            callPanel.SetActive(false);
+            Set(phone, "dial911Button", Child<Button>(callPanel, "Dial 911"));
+            var scenariosGo = Inactive("Fire Scenario Manager");
+            var scenarios = scenariosGo.AddComponent<FireScenarioManager>();
+            Set(scenarios, "doorOpenAudioSource", scenariosGo.AddComponent<AudioSource>());
+            Set(scenarios, "tutorialStartTransform", Child<Transform>(scenariosGo, "Tutorial Start"));
+
+            var go = Inactive("Extinguisher Tutorial");
+            var tutorial = go.AddComponent<FireExtinguisherTutorial>();
+            tutorial.dryPowderExtinguisher = extinguisher;
+            tutorial.phone = phone;
+            Set(tutorial, "fireScenarioManager", scenarios);
+            Set(tutorial, "practiceFire", practiceFire);
+            var door = Child<Grabbable>(go, "Evacuate Door");
+            Set(tutorial, "evacuateGrabbable", door);
+            foreach (var name in new[] { "dryPowderBobArrow", "phoneBobArrow", "evacuateBobArrow", "evacuateParentObj" })
+                Set(tutorial, name, new GameObject(name));
+            var slides = new GameObject[7];
+            var names = new[] { "One", "Two", "Three", "Four", "Five", "Six", "Seven" };
+            for (int i = 0; i < 7; i++) Set(tutorial, "slide" + names[i], slides[i] = Child<Transform>(go, "Slide " + names[i]).gameObject);
+            var next = Child<Button>(go, "Next");
+            Set(tutorial, "nextButtonSlideOne", next);
+            Set(tutorial, "resetButton", Child<Button>(go, "Reset"));
+            Set(tutorial, "slideCompleteAudioSource", go.AddComponent<AudioSource>());
+            go.SetActive(true);
+            EngineLoop.Run(1);
+            System.Func<int> shown = () => System.Array.FindIndex(slides, g => g.activeSelf) + 1;
+            Assert.Equal(1, shown());
+
+            next.onClick.Invoke();
+            Assert.Equal(2, shown());
+            Assert.True(callPanel.activeSelf);
+            phone.On911CallMade();
+            Assert.Equal(3, shown());
+            var right = MakeHand();
+            right.TryGrab(door);
+            Assert.Equal(4, shown());
+            right.Release();
+            right.TryGrab(extinguisher.grabComponent);
+            Assert.Equal(5, shown());
+            MakeHand(left: true).TryGrab(pin.GetComponent<Grabbable>());
+            Assert.Equal(6, shown());
+            right.Squeeze();
+            EngineLoop.Run(2);
+            Hit(practiceFire, 200);
+            Assert.True(slides[6].activeSelf);
         }
     }
 }
