@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using Autohand;
 using BrabeMex.MassCasualty;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Linq;
 using Xunit;
 
 namespace Program.Tests.F1HealthSafety
@@ -20,6 +22,7 @@ namespace Program.Tests.F1HealthSafety
             var go = Inactive(name);
             go.AddComponent<PhotonView>().ViewID = viewId;
             go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            go.AddComponent<UnityEngine.AI.NavMeshObstacle>();
             go.AddComponent<AINavigator>();
             go.AddComponent<AINavigatorNetworked>();
             var status = go.AddComponent<VictimStatus>();
@@ -47,6 +50,14 @@ namespace Program.Tests.F1HealthSafety
             pulse.AddComponent<HandCounter>();
             Set(victim, "heartBeat", pulse.AddComponent<Heartbeat>());
             pulse.SetActive(true);
+            // The radial pulse is felt only while a wrist is held.
+            var haptics = Inactive("Pulse Haptics", go.transform);
+            foreach (var arm in new[] { "vibrationForRadialIntensityLeftArm", "vibrationForRadialIntensityRightArm" })
+            {
+                var vibration = haptics.AddComponent<VibrationInstance>();
+                vibration.vibrationIntensity = 0f;
+                Set(victim, arm, vibration);
+            }
             foreach (var wrist in new[] { "wristL", "wristR" })
             {
                 var grab = Child<Grabbable>(go, wrist);
@@ -124,6 +135,77 @@ namespace Program.Tests.F1HealthSafety
             Tag(crush, "RED");
             Assert.Equal(1, unchanged);
             Assert.Same(red, Get<MeshRenderer>(crush, "leftWristBand").material);
+        }
+
+        static VictimPlace Seat(string name, int viewId)
+        {
+            var go = Inactive(name);
+            go.AddComponent<PhotonView>().ViewID = viewId;
+            var seat = go.AddComponent<VictimPlace>();
+            Set(seat, "exitTransform", Child<Transform>(go, "Exit"));
+            go.SetActive(true);
+            return seat;
+        }
+
+        [Fact]
+        public void TheAmbulanceTakesItsSeatedVictimOnANumberedTripAndIsAwayUntilItReturns()
+        {
+            var (crush, _) = MakeIncident();
+            var sim = SimulationInstance.Instance;
+            sim.labReportEventUtility = new GameObject("Lab Report Events").AddComponent<LabReportEventUtility>();
+            var notesGo = Inactive("Notifications");
+            var notes = notesGo.AddComponent<NotificationManager>();
+            var board = Child<VerticalLayoutGroup>(notesGo, "Board");
+            Set(notes, "group", board);
+            var noteGo = Inactive("Note");
+            notes.template = noteGo.AddComponent<Notification>();
+            Set(notes.template, "tmp", Child<TextMeshProUGUI>(noteGo, "Text"));
+            notesGo.SetActive(true);
+            var left = Seat("Ambulance Left", 944);
+            sim.ambulanceSeats = new List<VictimPlace> { left, Seat("Ambulance Right", 945) };
+            sim.yellowAmbulanceSeat = Seat("Ambulance Yellow", 946);
+            var redSeat = Seat("Red Tent Seat", 947);
+            sim.primaryTriageSeats = new List<VictimPlace> { redSeat };
+            var go = Inactive("Ambulance");
+            go.AddComponent<Timer>();
+            go.AddComponent<Animator>();
+            var ambulance = go.AddComponent<Ambulance>();
+            Set(ambulance, "ambulanceReturnCanvas", go.AddComponent<CanvasGroup>());
+            Set(ambulance, "ambulanceReturnSlider", Child<Image>(go, "Return Ring"));
+            Set(ambulance, "tmpTime", Child<TextMeshProUGUI>(go, "Return Time"));
+            ambulance.SetAmbulanceTravelTime(10f);
+            go.SetActive(true);
+            sim.ambulance = ambulance;
+            Tag(crush, "red");
+            crush.requiresAmbulance = true;
+
+            // A red victim gets the red tent's seat, then the ambulance's left seat, and keeps it.
+            Assert.Same(redSeat, sim.GetAvailableSeat(Location.TRIAGE, crush));
+            Assert.Same(left, sim.GetAvailableSeat(Location.AMBULANCE, crush));
+            Assert.Same(left, sim.GetAvailableSeat(Location.AMBULANCE, crush));
+            left.Sit(crush);
+            int tripsBefore = SimulationInstance.totalAmbulanceTrips;
+            sim.SendAmbulance();
+            EngineLoop.Run(2);
+
+            Assert.True(ambulance.Busy);
+            var trip = Assert.Single(ambulance.trips);
+            Assert.Equal(1, trip.tripNumber);
+            Assert.Same(crush, trip.victim1);
+            Assert.Same(trip, crush.trip);
+            Assert.False(left.Occupied);
+            Assert.Equal(tripsBefore + 1, SimulationInstance.totalAmbulanceTrips);
+            Assert.True(crush.ExitSceneTime >= 0);
+            Assert.Equal(1, sim.userVictimPriorityOrder[crush]);
+            Assert.Null(sim.GetAvailableSeat(Location.AMBULANCE, crush));
+
+            sim.SendAmbulance();
+            EngineLoop.Run(60 * 11);
+            Assert.Single(ambulance.trips);
+            Assert.Contains(board.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.StartsWith("The ambulance is gone!"));
+            Assert.True(ambulance.Busy);
+            ambulance.OnReturned();
+            Assert.False(ambulance.Busy);
         }
     }
 }
