@@ -12,6 +12,8 @@ using NaughtyAttributes;
 using BrabeMex.AI;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
+using System;
+using System.Linq;
 using TelegramSystem;
 
 public class Negotiation : VXRLCallbacksPun, ILazyTelegram, IPunObservable
@@ -104,7 +106,7 @@ public class Negotiation : VXRLCallbacksPun, ILazyTelegram, IPunObservable
         Telegram.Register("on_counter_offer", photonView, () => OnCounterOfferNetworked());
         Telegram.Register("on_contract_signed", photonView, () => OnContractSignedNetworked());
         Telegram.Register("on_ready_to_write", photonView, () => OnReadyToWriteNetworked());
-        Telegram.Register("set_contract_text", photonView, (string rent, string deposit, string parking, string sublet, string cleaning) => SetContractText(rent, deposit, parking, sublet, cleaning));
+        Telegram.Register("set_contract_text", photonView, (Action<string, string, string, string, string>)((string rent, string deposit, string parking, string sublet, string cleaning) => SetContractText(rent, deposit, parking, sublet, cleaning)));
     }
 
     public override void OnPlayerEnteredRoom(Player newPlayer) {
@@ -225,7 +227,7 @@ public class Negotiation : VXRLCallbacksPun, ILazyTelegram, IPunObservable
                 new JObject()
                 {
                     ["role"] = "user",
-                    ["content"] = $"Here is the conversation history: {conversationManager.Messages}"
+                    ["content"] = $"Here is the conversation history: {string.Join("\n", conversationManager.Messages.Select(m => m.GetFormattedMessage()))}"
                 }
             },
             ["temperature"] = 0.8,
@@ -233,7 +235,7 @@ public class Negotiation : VXRLCallbacksPun, ILazyTelegram, IPunObservable
             ["model"] = "gpt-4o-mini",
         };
 
-        await conversationManager.GetResponse("", User.LocalUser.ConversationParticipant, null, null, jsonObject, requireFunctionCall: false, stream: true);
+        await conversationManager.GetResponse("", User.LocalUser.ConversationParticipant, null, null, jsonObject, bypassTranscript: true);
     }
 
     public void EndSession()
@@ -314,7 +316,7 @@ public class Negotiation : VXRLCallbacksPun, ILazyTelegram, IPunObservable
             $"Result='{counterOfferPrompt}'"
         );
 
-        agentInterface.SendPromptRequestNetworked(PhotonNetwork.LocalPlayer, counterOfferPrompt, speak: true);
+        agentInterface.SendPromptRequestNetworked(PhotonNetwork.LocalPlayer, counterOfferPrompt, true);
         photonView.SendTelegram("on_counter_offer", RpcTarget.All);
         state = State.Negotiating;
     }
