@@ -71,10 +71,11 @@ namespace Program.Tests.GSimHelpers
                 market.open = i == 0;
                 market.population = 10;
                 market.dc = dc;
-                market.scoopShop = market.gameObject.AddComponent<IceCreamStore>();
-                market.retailer = market.gameObject.AddComponent<IceCreamStore>();
+                market.scoopShop = new GameObject("Scoop Shop").AddComponent<IceCreamStore>();
+                market.retailer = new GameObject("Retailer").AddComponent<IceCreamStore>();
                 foreach (IceCreamStore store in new[] { market.scoopShop, market.retailer })
                 {
+                    store.transform.SetParent(market.transform, false);
                     store.controller = controller;
                     store.market = market;
                 }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 namespace Program.Tests.GSimHelpers
@@ -54,6 +56,34 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(11 * 100 * 2 + 100 * 2.5, shipment.freightCost);
             Assert.Equal(1, shipment.orderLeadTime);
             Assert.Same(shipment, company.Market.retailer.inboundShipments.Single());
+        }
+
+        [Fact]
+        public void TheDaysShipmentLeavesTheCentreAsATruckThatDrivesItsRouteToTheMarketAndIsGone()
+        {
+            var company = new SimCompany();
+            var populator = company.Dc.gameObject.AddComponent<AiPrefabPopulator>();
+            var prefab = new GameObject("Truck").AddComponent<SimpleAiPathFollow>();
+            prefab.Started = false;
+            prefab.DestroyOnComplete = true;
+            company.time.secondsToIncrement = 0.1f; // a sim hour in 6 frames: a day is 2.4 seconds
+            foreach (var (field, value) in new (string, object)[] { ("AIPrefab", prefab.gameObject), ("TimeController", company.time) })
+                typeof(AiPrefabPopulator).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(populator, value);
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 40000, Jan1);
+            company.Load();
+            company.RunUntil(1, 5);
+
+            // The order's one day of lead time is the truck's 2.4 seconds on the road.
+            populator.SpawnAIBots();
+            EngineLoop.Tick();
+            SimpleAiPathFollow truck = company.Dc.transform.Find("AIBot 0").GetComponent<SimpleAiPathFollow>();
+            Assert.Equal(new[] { company.Market.transform }, truck.PathPoints);
+            Assert.Equal(2.4f, truck.MovementTime, 3);
+            Assert.Equal(1, truck.leadTime);
+            EngineLoop.Run(71); // half way: 1.2 seconds after it left
+            Assert.Equal(50, truck.transform.position.z, 1);
+            EngineLoop.Run(75);
+            Assert.True(truck == null);
         }
 
         [Fact]
