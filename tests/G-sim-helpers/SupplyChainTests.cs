@@ -211,6 +211,32 @@ namespace Program.Tests.GSimHelpers
         }
 
         [Fact]
+        public void TheMorningShiftMakesTheScheduledRetailChocolateFromTheDaysMaterials()
+        {
+            var company = new SimCompany();
+            ManufacturingPlant plant = company.plant;
+            Shift Make(int num, int quantity) => new Shift { shiftNum = num, hours = 8, prodCost = 12.4f, flavor = Flavor.Chocolate, quantity = quantity };
+            plant.retailShifts = new ProductionDay[7];
+            plant.retailShifts[0] = new ProductionDay { shifts = new[] { Make(1, 1000), Make(2, 0), Make(3, 0) } }; // Sunday
+            plant.chocoSugar.rmPrice = 0.5f;
+            company.Load();
+            company.RunUntil(1, 5);
+            int sugar = plant.chocoSugar.records.Last().boh, stock = plant.chocoRetailRecords.Last().boh;
+
+            company.RunUntil(1, 7);
+
+            // The 950 additives in stock make 950 of the 1000; the other 50 wait as a backorder.
+            ProductionRecord made = plant.chocoRetailProdRecords.Single();
+            Assert.Equal(950, made.quantity);
+            Assert.Equal(50, made.backorderQuantity);
+            Assert.Equal(100, made.productionCost); // 12.4 an hour for 8 hours, rounded up
+            Assert.Equal(475, made.totalRMCost);    // only the sugar is priced
+            Assert.Equal(0, plant.additives.records.Last().boh);
+            Assert.Equal(sugar - 950, plant.chocoSugar.records.Last().boh);
+            Assert.Equal(stock + 950 / 2, plant.chocoRetailRecords.Last().boh); // two units a retail case
+        }
+
+        [Fact]
         public void TheSalesKPIsProfitIsTheDaysRevenueLessEveryCostGroup()
         {
             var company = new SimCompany();
