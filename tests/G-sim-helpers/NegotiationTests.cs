@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using BrabeMex.AI;
 using BRATAREL;
 using Newtonsoft.Json.Linq;
 using Photon.Pun;
@@ -14,8 +16,16 @@ namespace Program.Tests.GSimHelpers
     // she pushes across, and the signed contract ends with her closing statement and feedback.
     public class NegotiationTests : AgentRun
     {
-        [Fact]
-        public void TheAgentWritesTheAgreedTermsAndTheSignedContractEndsWithHerFeedback()
+        Negotiation negotiation;
+        Agent amina;
+        NegotiationContractTool tool;
+        AIConversationManager conversation;
+        SignDocument sign;
+        GameObject talkArea, offer;
+
+        // The negotiation table as its scene holds it, in a room on this machine, in English. Amina
+        // has spoken her opening statement and the talk area is open.
+        void OpenTheNegotiation()
         {
             PhotonNetwork.OfflineMode = true;
             PhotonNetwork.CreateRoom("G");
@@ -26,7 +36,7 @@ namespace Program.Tests.GSimHelpers
             var db = ScriptableObject.CreateInstance<VXRLTranslationDatabase>();
             db.defaultLanguage.id = "english";
             db.languages = new[] { db.defaultLanguage };
-            db.entries = new[] { "opening_statement", "contract_ready", "closing_statement" }.Select(key => new VXRLTranslationDatabase.Entry
+            db.entries = new[] { "opening_statement", "contract_ready", "closing_statement", "counter_offer_prompt" }.Select(key => new VXRLTranslationDatabase.Entry
             {
                 key = "negotiation_" + key,
                 translations = new[] { new VXRLTranslationDatabase.LanguageString { language = "english", text = key.Replace('_', ' ') } }
@@ -35,18 +45,18 @@ namespace Program.Tests.GSimHelpers
             VXRLTranslationHandler.SelectedLanguage = "english";
             new GameObject("Lab report").AddComponent<LabReport>();
             MakeUser();
-            Agent amina = MakeAgent("Amina");
+            amina = MakeAgent("Amina");
             amina.avatarRoot.gameObject.AddComponent<Animator>();
-            var tool = amina.gameObject.AddComponent<NegotiationContractTool>();
-            AIConversationManager conversation = MakeConversation("Conversation", Vector3.zero, amina);
+            tool = amina.gameObject.AddComponent<NegotiationContractTool>();
+            conversation = MakeConversation("Conversation", Vector3.zero, amina);
 
             var table = new GameObject("Table");
             table.SetActive(false);
             table.AddComponent<PhotonView>().ViewID = 901;
-            var negotiation = table.AddComponent<Negotiation>();
+            negotiation = table.AddComponent<Negotiation>();
             var contractMesh = Child(table, "Contract Mesh").AddComponent<SkinnedMeshRenderer>();
             contractMesh.gameObject.AddComponent<Animator>();
-            var sign = Child(table, "Contract").AddComponent<SignDocument>();
+            sign = Child(table, "Contract").AddComponent<SignDocument>();
             Set(sign, "penTrigger", Child(table, "Pen Trigger").AddComponent<TriggerDelegateObject>());
             negotiation.contract = sign.gameObject;
             negotiation.start_position = Child(table, "AI holding").transform;
@@ -67,21 +77,32 @@ namespace Program.Tests.GSimHelpers
             Set(negotiation, "signDocument", sign);
             foreach (GameObject hidden in new[] { negotiation.landlordSignature, negotiation.tenantSignature, Get<GameObject>(negotiation, "contractOfferGroup") })
                 hidden.SetActive(false);
-            GameObject talkArea = Get<GameObject>(negotiation, "conversationDetectionAreaObject");
+            talkArea = Get<GameObject>(negotiation, "conversationDetectionAreaObject");
             table.SetActive(true);
             Assert.True(Until(() => conversation.IsInitialized && amina.IsInitialized));
-
-            // The opening statement is spoken; when Amina stops, the talk area opens.
+            offer = Get<GameObject>(negotiation, "contractOfferGroup");
             Assert.True(Until(() => talkArea.activeSelf));
             Assert.Equal("[Amina] opening statement", conversation.Messages.Last().GetFormattedMessage());
+        }
 
+        // Amina's finalize_contract tool, called as the model calls it, writes the terms and she
+        // pushes the contract across when she has said it is ready.
+        void AgreeTheTerms()
+        {
             Call(tool, amina, new JObject { ["rent"] = "1150", ["deposit"] = "1150", ["parking"] = "One space included", ["sublet"] = "With written consent", ["cleaning"] = "Tenant cleans" });
-            Assert.True(Until(() => negotiation.landlordSignature.activeSelf));
+            Assert.True(Until(() => offer.activeSelf));
+        }
+
+        [Fact]
+        public void TheAgentWritesTheAgreedTermsAndTheSignedContractEndsWithHerFeedback()
+        {
+            OpenTheNegotiation();
+
+            AgreeTheTerms();
+            Assert.True(negotiation.landlordSignature.activeSelf);
             Assert.Equal("1150.00", negotiation.rent.text);
             Assert.Equal("With written consent", negotiation.sublet.text);
             Assert.Equal("[Amina] contract ready", conversation.Messages.Last().GetFormattedMessage());
-            GameObject offer = Get<GameObject>(negotiation, "contractOfferGroup");
-            Assert.True(offer.activeSelf);
             EngineLoop.Run(70);
             Assert.Equal(negotiation.offer_position.position, negotiation.contract.transform.position);
 
@@ -98,8 +119,31 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(4, conversation.Messages.Count);
         }
 
+        [Fact]
+        public void ACounterOfferTakesTheContractBackAndPutsTheCounterOfferPromptToAmina()
+        {
+            OpenTheNegotiation();
+            conversation.gameObject.SetActive(false);
+            var labs = conversation.gameObject.AddComponent<LabsAIConversationInterfaceBase>();
+            Set(labs, "conversationManager", conversation);
+            conversation.gameObject.SetActive(true);
+            Set(negotiation, "agentInterface", labs);
+            // The local player speaks as the conversation's user (the player rig would register it).
+            typeof(PlayerUsersManager).GetMethod("AddPlayerUser", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(PlayerUsersManager.Instance, new object[] { PhotonNetwork.LocalPlayer.ActorNumber, User.LocalUser });
+            AgreeTheTerms();
+
+            OnLoop(() => sign.OnCounterOffer());
+            Assert.False(offer.activeSelf);
+            Assert.True(Until(() => !conversation.IsBusy && conversation.Messages.Count > 3));
+            Assert.Equal(new[] { "[User] counter offer prompt", "[Amina] counter offer prompt" }, conversation.Messages.Skip(2).Select(m => m.GetFormattedMessage()));
+            EngineLoop.Run(70);
+            Assert.Equal(negotiation.start_position.position, negotiation.contract.transform.position);
+            Assert.False(negotiation.tenantSignature.activeSelf);
+        }
+
         public override void Dispose()
         {
+            TelegramSystem.Telegram.Deregister(negotiation?.photonView);
             VXRLTranslationRuntimeData.Unload();
             VXRLTranslationHandler.SelectedLanguage = string.Empty;
             base.Dispose();
