@@ -5,6 +5,7 @@ using BRATAREL;
 using Newtonsoft.Json.Linq;
 using Photon.Pun;
 using Program.Tests.P002;
+using ProgramServer;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -22,17 +23,13 @@ namespace Program.Tests.GSimHelpers
         AIConversationManager conversation;
         SignDocument sign;
         GameObject talkArea, offer;
+        PhotonView tableView;
+        Route toolOutputs;
 
         // The negotiation table as its scene holds it, in a room on this machine, in English. Amina
         // has spoken her opening statement and the talk area is open.
         void OpenTheNegotiation()
         {
-            PhotonNetwork.OfflineMode = true;
-            PhotonNetwork.CreateRoom("G");
-            Assert.True(Until(() => PhotonNetwork.InRoom, 10));
-            var telegrams = new GameObject("TelegramSystem");
-            telegrams.AddComponent<PhotonView>().ViewID = 900;
-            telegrams.AddComponent<TelegramSystem.Telegram>();
             var db = ScriptableObject.CreateInstance<VXRLTranslationDatabase>();
             db.defaultLanguage.id = "english";
             db.languages = new[] { db.defaultLanguage };
@@ -50,33 +47,12 @@ namespace Program.Tests.GSimHelpers
             tool = amina.gameObject.AddComponent<NegotiationContractTool>();
             conversation = MakeConversation("Conversation", Vector3.zero, amina);
 
-            var table = new GameObject("Table");
-            table.SetActive(false);
-            table.AddComponent<PhotonView>().ViewID = 901;
-            negotiation = table.AddComponent<Negotiation>();
-            var contractMesh = Child(table, "Contract Mesh").AddComponent<SkinnedMeshRenderer>();
-            contractMesh.gameObject.AddComponent<Animator>();
-            sign = Child(table, "Contract").AddComponent<SignDocument>();
-            Set(sign, "penTrigger", Child(table, "Pen Trigger").AddComponent<TriggerDelegateObject>());
-            negotiation.contract = sign.gameObject;
-            negotiation.start_position = Child(table, "AI holding").transform;
-            negotiation.offer_position = Child(table, "Center table").transform;
-            negotiation.offer_position.position = new Vector3(0, 1, 2);
-            foreach (string field in new[] { "rent", "deposit", "parking", "sublet", "cleaning" })
-                typeof(Negotiation).GetField(field).SetValue(negotiation, Child(table, field).AddComponent<TextMeshProUGUI>());
-            negotiation.landlordSignature = Child(table, "Landlord Signature");
-            negotiation.tenantSignature = Child(table, "Tenant Signature");
-            foreach (string field in new[] { "contractOfferGroup", "endGroup", "conversationDetectionAreaObject" })
-                Set(negotiation, field, Child(table, field));
-            Set(negotiation, "agent", amina);
-            Set(negotiation, "contractSkinnedMeshRenderer", contractMesh);
-            Set(negotiation, "audio", table.AddComponent<AudioSource>());
+            negotiation = LayTheTable<Negotiation>(amina, out sign);
+            GameObject table = negotiation.gameObject;
+            Set(negotiation, "conversationDetectionAreaObject", Child(table, "Talk Area"));
             Set(negotiation, "tutorialTextAnimator", Child(table, "Tutorial Text").AddComponent<Animator>());
             Set(negotiation, "conversationManager", conversation);
             Set(negotiation, "contractTool", tool);
-            Set(negotiation, "signDocument", sign);
-            foreach (GameObject hidden in new[] { negotiation.landlordSignature, negotiation.tenantSignature, Get<GameObject>(negotiation, "contractOfferGroup") })
-                hidden.SetActive(false);
             talkArea = Get<GameObject>(negotiation, "conversationDetectionAreaObject");
             table.SetActive(true);
             Assert.True(Until(() => conversation.IsInitialized && amina.IsInitialized));
@@ -141,12 +117,83 @@ namespace Program.Tests.GSimHelpers
             Assert.False(negotiation.tenantSignature.activeSelf);
         }
 
+        [Fact]
+        public void TheAssistantsContractCallWritesTheTermsSendsThemBackAndTheSignedContractEndsTheSession()
+        {
+            string submitted = null;
+            toolOutputs = new Route("POST", "(/.*)?/threads/thread_1/runs/run_1/submit_tool_outputs", (request, match) => { submitted = request.BodyText; return Response.Json("{}"); });
+            Routes.Table.Insert(0, toolOutputs);
+            Agent amina = MakeAgent("Amina");
+            amina.avatarRoot.gameObject.AddComponent<Animator>();
+            var manager = LayTheTable<NegotiationManager>(amina, out SignDocument contract);
+            manager.gameObject.SetActive(true);
+            EngineLoop.Tick();
+
+            OnLoop(() => manager.WriteContract("write_contract", "{\"rent\":\"1200\",\"deposit\":\"600\",\"parking\":\"None\",\"surprise\":\"x\"}", "call_1", "thread_1", "run_1"));
+            Assert.True(Until(() => submitted != null));
+            var output = (JObject)JObject.Parse(submitted)["tool_outputs"][0];
+            Assert.Equal("call_1", (string)output["tool_call_id"]);
+            Assert.Equal("Rent: 1200.00\n Deposit: 600.00\n Sublet: \n Cleaning: \n Parking: None", (string)output["output"]);
+            // She pushes the contract across when she stops speaking.
+            Assert.False(manager.landlordSignature.activeSelf);
+            OnLoop(() => amina.OnStopSpeaking.Invoke());
+            Assert.True(manager.landlordSignature.activeSelf);
+            Assert.True(Get<GameObject>(manager, "contractOfferGroup").activeSelf);
+
+            OnLoop(() => contract.OnSignDocument());
+            Assert.True(manager.tenantSignature.activeSelf);
+            GameObject end = Get<GameObject>(manager, "endGroup");
+            EngineLoop.Run(110);
+            Assert.False(end.activeSelf);
+            EngineLoop.Run(20);
+            Assert.True(end.activeSelf); // two seconds after the signing
+        }
+
         public override void Dispose()
         {
-            TelegramSystem.Telegram.Deregister(negotiation?.photonView);
+            TelegramSystem.Telegram.Deregister(tableView);
+            Routes.Table.Remove(toolOutputs);
             VXRLTranslationRuntimeData.Unload();
             VXRLTranslationHandler.SelectedLanguage = string.Empty;
             base.Dispose();
+        }
+
+        // The table both negotiations are played at, in a room on this machine: the contract with its
+        // pen trigger, its two poses, its text fields and signatures (hidden), the offer and end
+        // groups (hidden), the agent across the table. Left inactive for the caller to finish.
+        T LayTheTable<T>(Agent agent, out SignDocument contract) where T : MonoBehaviourPun
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("G");
+            Assert.True(Until(() => PhotonNetwork.InRoom, 10));
+            var telegrams = new GameObject("TelegramSystem");
+            telegrams.AddComponent<PhotonView>().ViewID = 900;
+            telegrams.AddComponent<TelegramSystem.Telegram>();
+            var table = new GameObject("Table");
+            table.SetActive(false);
+            tableView = table.AddComponent<PhotonView>();
+            tableView.ViewID = 901;
+            T manager = table.AddComponent<T>();
+            var contractMesh = Child(table, "Contract Mesh").AddComponent<SkinnedMeshRenderer>();
+            contractMesh.gameObject.AddComponent<Animator>();
+            contract = Child(table, "Contract").AddComponent<SignDocument>();
+            Set(contract, "penTrigger", Child(table, "Pen Trigger").AddComponent<TriggerDelegateObject>());
+            Set(manager, "contract", contract.gameObject);
+            Set(manager, "start_position", Child(table, "AI holding").transform);
+            Set(manager, "offer_position", Child(table, "Center table").transform);
+            Get<Transform>(manager, "offer_position").position = new Vector3(0, 1, 2);
+            foreach (string field in new[] { "rent", "deposit", "parking", "sublet", "cleaning" })
+                Set(manager, field, Child(table, field).AddComponent<TextMeshProUGUI>());
+            foreach (string field in new[] { "landlordSignature", "tenantSignature", "contractOfferGroup", "endGroup" })
+            {
+                Set(manager, field, Child(table, field));
+                Get<GameObject>(manager, field).SetActive(false);
+            }
+            Set(manager, "agent", agent);
+            Set(manager, "contractSkinnedMeshRenderer", contractMesh);
+            Set(manager, "audio", table.AddComponent<AudioSource>());
+            Set(manager, "signDocument", contract);
+            return manager;
         }
 
         private static GameObject Child(GameObject parent, string name)
