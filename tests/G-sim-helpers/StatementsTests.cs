@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,37 @@ namespace Program.Tests.GSimHelpers
             int holding = sales.inventoryCosts.fgInventoryCosts.GetTotalCosts(q) + sales.inventoryCosts.dcInventoryCosts.GetTotalCost(q, company.controller.DCs);
             Assert.Equal(statement.netIncome - holding, sheet.retainedEarnings);
             Assert.Equal("$" + sheet.retainedEarnings.ToString("N0"), balance.retainedEarnings.text);
+        }
+
+        [Fact]
+        public void TheProfitDashboardShowsYesterdaysProfitAndLastMonthsLossWhenTheMonthIsPicked()
+        {
+            var company = new SimCompany();
+            SalesKPI sales = company.AddKpis();
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 40000, new DateTime(2023, 1, 1));
+            var dashboard = company.Make<ProfitKPIDataHandler>("Profit");
+            foreach (string field in new[] { "tmpTotalRevenue", "tmpTotalCost", "tmpProfit" })
+                typeof(ProfitKPIDataHandler).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dashboard, Panel(dashboard, field));
+            var period = Panel(dashboard, "Period").gameObject.AddComponent<TMP_Dropdown>();
+            period.options.Add(new TMP_Dropdown.OptionData("Month"));
+            period.options.Add(new TMP_Dropdown.OptionData("Quarter"));
+            period.value = 1;
+            period.onValueChanged.AddListener(dashboard.SetTimePeriod);
+            company.Load();
+
+            company.RunUntil(2, 0);
+            TextMeshProUGUI profit = dashboard.transform.Find("tmpProfit").GetComponent<TextMeshProUGUI>();
+            Assert.Equal("$" + (38000 * 50).ToString("N0"), dashboard.transform.Find("tmpTotalRevenue").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("$" + sales.profit.ToString("N0"), profit.text);
+            Assert.Equal(Color.green, profit.color);
+
+            // December: no sales, but the lease and depreciation run on.
+            period.value = 0;
+            Assert.Equal(TimePeriod.Month, sales.profitTimePeriod);
+            Assert.Equal(0, sales.totalRevenue);
+            Assert.Equal("$" + sales.profit.ToString("N0"), profit.text);
+            Assert.True(sales.profit < 0);
+            Assert.Equal(Color.red, profit.color);
         }
 
         private static TextMeshProUGUI Panel(Component sheet, string name)
