@@ -104,5 +104,23 @@ namespace Program.Tests.CreatorMedia
             EngineLoop.Run(2);
             Assert.Empty(messages);
         }
+
+        [Fact]
+        public void ADataWireIsAskedWhenTheLogRunsAndItsNumberBecomesText()
+        {
+            Manager();
+            var screen = Node<TouchscreenNode>(out _);
+            screen.menu = screen.gameObject.AddComponent<BrabeMexContextMenuProvider>();
+            var log = Log("unwired", out var last);
+            Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.IsBubbleRegistered(last), 20));
+            EngineLoop.Run(2);
+            WiringManager.AddWire(screen.onButton, log.log);
+            WiringManager.AddWire(screen.whichButton, log.customMessage);
+            EngineLoop.Run(2);
+
+            screen.HandleButton(3);
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "3" }, messages);
+        }
     }
 }
