@@ -15,6 +15,7 @@ namespace Program.Tests.CreatorMedia
 
         WiringManager Manager()
         {
+            WiringManager.ClearStatics();
             CreatorRoom.Enter();
             var go = new GameObject("Wiring");
             go.SetActive(false);
