@@ -25,9 +25,12 @@ namespace Program.Tests.CreatorMedia
             new GameObject("Spawnables").AddComponent<OfficialSpawnableListHolder>();
             var collection = new VXRLSpawnableCollectionInfo();
             collection.InitInternalCollection();
-            var unknown = new VXRLSpawnableInfo();
-            unknown.InitInternalSpawnable("internal_unknown_spawnable", new OfficialSpawnableListHolder.InternalHardcodedSpawnable("Unknown Object"), collection);
-            OfficialSpawnableListHolder.Spawnables[unknown.CombinedID] = unknown;
+            foreach (var id in new[] { "internal_unknown_spawnable", "internal_files_image" })
+            {
+                var info = new VXRLSpawnableInfo();
+                info.InitInternalSpawnable(id, new OfficialSpawnableListHolder.InternalHardcodedSpawnable(id), collection);
+                OfficialSpawnableListHolder.Spawnables[info.CombinedID] = info;
+            }
             VXRLDeviceManager.DeviceFingerprint = "device-1";
         }
 

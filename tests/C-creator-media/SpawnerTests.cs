@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using BrabeMex.Misc;
 using CreatorSpace;
 using Photon.Pun;
 using UnityEngine;
@@ -77,6 +79,48 @@ namespace Program.Tests.CreatorMedia
             Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.IsBubbleRegistered(bubble), 20));
             Assert.Equal(CreatorRoom.Unknown, bubble.Info.CombinedID);
             Assert.False(bubble.IsLocked);
+        }
+
+        // A user's image file as the spawn menu's file button spawns it; the image spawnable is placed under the
+        // bubble as its prefab would be.
+        static SpawnableUserFileImage SpawnFile(CreatorRoomObjectSpawner spawner, string creatorId, out GameObject notYours)
+        {
+            string dir = Path.Combine(Application.persistentDataPath, "usercontent", "user-files", "f1", "user-7");
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "photo.png"), new Texture2D(6, 3).EncodeToPNG());
+            string url = new System.Uri(Path.Combine(dir, "photo.png")).AbsoluteUri;
+            var bubble = spawner.CreateSpawnable("internal:internal_files_image", ("device-1", creatorId), Facing,
+                (typeof(SpawnableUserFileImage), new object[] { url.ApplyXor(90), "image/png".ApplyXor(90) }));
+            var file = CreatorRoom.Part<SpawnableUserFileImage>(bubble.gameObject, "Image file");
+            file.xSpriteRenderer = CreatorRoom.Part<SpriteRenderer>(file.gameObject, "X");
+            file.dlSpriteRenderer = CreatorRoom.Part<SpriteRenderer>(file.gameObject, "Picture");
+            notYours = new GameObject("Not yours");
+            notYours.SetActive(false);
+            file.With("belongsToSomeoneElseObject", notYours);
+            return file;
+        }
+
+        [Fact]
+        public void TheUsersOwnImageFileSpawnsShowingItsPicture()
+        {
+            var spawner = Spawner(Point(Vector3.zero, false));
+
+            var file = SpawnFile(spawner, "user-7", out var notYours);
+            Assert.True(EngineLoop.RunUntil(() => file.dlSpriteRenderer.sprite != null, 60));
+            Assert.Equal(new Vector2(6, 3), new Vector2(file.dlSpriteRenderer.sprite.texture.width, file.dlSpriteRenderer.sprite.texture.height));
+            Assert.False(file.xSpriteRenderer.gameObject.activeSelf);
+            Assert.False(notYours.activeSelf);
+        }
+
+        [Fact]
+        public void AnotherUsersFileIsNotFetchedAndSaysSo()
+        {
+            var spawner = Spawner(Point(Vector3.zero, false));
+
+            var file = SpawnFile(spawner, "user-9", out var notYours);
+            EngineLoop.Run(30);
+            Assert.True(notYours.activeSelf);
+            Assert.Null(file.dlSpriteRenderer.sprite);
         }
     }
 }
