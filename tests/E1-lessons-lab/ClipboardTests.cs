@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using Autohand;
+using BrabeMex.Misc.Tags;
 using BrabeMex.Startup;
+using Photon.Pun;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -59,5 +63,54 @@ namespace Program.Tests.E1LessonsLab
             Assert.Contains(log, l => l.Contains("correctly identified the weight of the patient as 150 lbs"));
             Assert.Contains(log, l => l.EndsWith("Student finished Spirometry\n"));
         }
-    }
+    
+        [Fact]
+        public void APenTouchingTheLineSignsWithThePlayersNameAndAHeldContractInTheCounterOfferTrayIsLetGo()
+        {
+            Scene.Room();
+            PhotonNetwork.NickName = "Ada";
+            GameObject Tagged(string name, params string[] tags)
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                go.AddComponent<Tags>().Set("tags", tags);
+                go.SetActive(true);
+                return go;
+            }
+            var contract = new GameObject("Contract");
+            contract.AddComponent<PhotonView>().ViewID = 14;
+            contract.AddComponent<Rigidbody>();
+            var paper = contract.AddComponent<Grabbable>();
+            var line = new GameObject("Signature line").AddComponent<TriggerDelegateObject>();
+            var signature = new GameObject("Signature").AddComponent<TextMeshProUGUI>();
+            var document = contract.AddComponent<SignDocument>().Set("signatureToShow", signature)
+                .Set("signatureSound", contract.AddComponent<AudioSource>()).Set("penTrigger", line);
+            int signed = 0, countered = 0;
+            document.OnSignDocument += () => signed++;
+            document.OnCounterOffer += () => countered++;
+            var pen = new GameObject("Pen");
+            pen.AddComponent<PhotonView>().ViewID = 15;
+            pen.AddComponent<Rigidbody>();
+            var penGrab = pen.AddComponent<Grabbable>();
+            var tip = Tagged("Tip", "Pen");
+            tip.transform.SetParent(pen.transform);
+            var cap = Tagged("Cap");
+            cap.transform.SetParent(pen.transform);
+            EngineLoop.Run(1);
+            new GameObject("Left hand").AddComponent<Hand>().TryGrab(penGrab);
+
+            line.SendMessage("OnTriggerEnter", cap.AddComponent<BoxCollider>());
+            Assert.Equal(0, signed);
+            line.SendMessage("OnTriggerEnter", tip.AddComponent<BoxCollider>());
+            Assert.Equal(1, signed);
+            Assert.Equal("Ada", signature.text);
+            Assert.Equal(Color.black, signature.color);
+
+            var hand = new GameObject("Right hand").AddComponent<Hand>();
+            hand.TryGrab(paper);
+            contract.SendMessage("OnTriggerEnter", Tagged("Tray", "CounterOffer").AddComponent<BoxCollider>());
+            Assert.Equal(1, countered);
+            Assert.False(paper.IsHeld());
+        }
+}
 }

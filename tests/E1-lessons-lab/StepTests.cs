@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Program.Tests.E1LessonsLab
@@ -246,5 +248,42 @@ namespace Program.Tests.E1LessonsLab
             EngineLoop.Run(40);
             Assert.Equal(new[] { "show beaker", "pour" }, fired);
         }
-    }
+    
+        [Fact]
+        public void PointingAtAHintPieceShowsItsClipAndTextInTheTutorialWindowUntilClosed()
+        {
+            var root = new GameObject("Tutorial");
+            root.SetActive(false);
+            var window = new GameObject("Window");
+            window.SetActive(false);
+            var loading = new GameObject("Loading");
+            var player = new GameObject("Player").AddComponent<VideoPlayer>();
+            var text = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+            var tutorial = root.AddComponent<BrabeMexTutorial>().Set("topWindow", window).Set("loadingScreen", loading).Set("player", player).Set("text", text);
+            BrabeMexTutorialPiece Piece(string desc, VideoClip clip)
+            {
+                var piece = new GameObject(desc).AddComponent<BrabeMexTutorialPiece>();
+                piece.transform.SetParent(root.transform);
+                piece.desc = desc; piece.video = clip;
+                return piece;
+            }
+            var grab = Piece("Squeeze the grip to grab.", new VideoClip { length = 4 });
+            var empty = Piece("No clip yet", null);
+            root.SetActive(true);
+            EngineLoop.Run(1);
+            Assert.Equal(Vector3.down * 10000, root.transform.localPosition);
+
+            empty.OnPointerEnter(null);
+            Assert.False(window.activeSelf);
+            grab.OnPointerEnter(null);
+            Assert.True(window.activeSelf);
+            Assert.Equal("Squeeze the grip to grab.", text.text);
+            Assert.True(EngineLoop.RunUntil(() => player.isPlaying && !loading.activeSelf, 60));
+
+            tutorial.CloseWindow();
+            Assert.False(window.activeSelf);
+            Assert.False(player.isPlaying);
+            Assert.Equal("", text.text);
+        }
+}
 }
