@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using ValriFen.Participle;
 using ValriFen.Participle.Examples;
 using Xunit;
@@ -63,5 +65,69 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(1, system.GetParticles(particles));
             Assert.Equal(lifetimeLeft, particles[0].remainingLifetime);
         }
-    }
+    
+        // The dashboard canvas as the scene holds it: its controls are found by name.
+        static void Dashboard()
+        {
+            var panel = new GameObject("Participle Dashboard");
+            GameObject Control(string name, GameObject parent = null)
+            {
+                var row = new GameObject(name + " row");
+                row.transform.SetParent((parent ?? panel).transform);
+                var go = new GameObject(name);
+                go.transform.SetParent(row.transform);
+                return go;
+            }
+            foreach (var name in new[] { "Pause", "Play" })
+            {
+                var button = Control("Button - " + name);
+                button.AddComponent<Button>();
+                button.AddComponent<Animator>();
+                Control("Text - " + name, button).AddComponent<Text>();
+            }
+            foreach (var name in new[] { "Num Living Value", "Num Deceased Value", "Num Dispatch Disabled Value", "Time Lived Value", "Distance Traveled Value",
+                         "Trigger Type Value", "Trigger Mode Value", "Target Label", "Target Value", "Target Transform Label", "Target Transform Value", "Delta Label",
+                         "Delta Value", "Trigger Limit Value", "Tolerance Value", "Num Times Triggered Value", "Next Trigger Label", "Next Trigger Value",
+                         "Num Event Handlers Value", "Ticks In Handlers Value" })
+                Control("Text - " + name).AddComponent<Text>();
+            Control("Toggle - Dispatch Events").AddComponent<Toggle>();
+            Control("Dropdown - Particle ID").AddComponent<DashboardDropdown>();
+            Control("Dropdown - Trigger Monitor").AddComponent<DashboardDropdown>();
+            Control("Content - Trigger Monitor");
+        }
+
+        [Fact]
+        public void TheDashboardListsTheDispatchersAndShowsThePickedOnesCountsAndPauseState()
+        {
+            Dashboard();
+            var systems = new[] { "Bubbles", "Sparks" }.Select(n => new GameObject(n).AddComponent<ParticleSystem>()).ToArray();
+            foreach (var system in systems) system.gameObject.AddComponent<ParticleEventDispatcher>();
+            var manager = new GameObject("Dashboard manager");
+            manager.SetActive(false);
+            var dropdown = new GameObject("Dropdown - Dispatcher").AddComponent<DashboardDropdown>();
+            dropdown.transform.SetParent(manager.transform);
+            var data = new GameObject("Panel - Dashboard Data");
+            data.transform.SetParent(manager.transform);
+            manager.AddComponent<DashboardManager>();
+            manager.SetActive(true);
+            EngineLoop.Run(1);
+            Assert.Equal(new[] { "none", "000 Bubbles", "001 Sparks" }, dropdown.options.Select(o => o.text));
+            Assert.False(data.activeSelf);
+
+            dropdown.value = 2;
+            Emit(systems[1], 3);
+            EngineLoop.Run(2);
+            Assert.True(data.activeSelf);
+            Text Field(string name) => GameObject.Find(name).GetComponent<Text>();
+            Assert.Equal("3", Field("Text - Num Living Value").text);
+            Assert.Equal("Playing", Field("Text - Play").text);
+
+            GameObject.Find("Button - Pause").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Paused", Field("Text - Pause").text);
+            Assert.False(systems[1].isPlaying);
+
+            dropdown.value = 0;
+            Assert.False(data.activeSelf);
+        }
+}
 }
