@@ -1,15 +1,15 @@
 using System.Collections.Generic;
 using Autohand;
 using BrabeMex.Experiments;
+using BrabeMex.Length;
 using BrabeMex.Mass;
-using BrabeMex.Tickable;
 using BrabeMex.Microscope;
 using BrabeMex.Startup;
 using BrabeMex.Temperature;
+using BrabeMex.Tickable;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 
 namespace Program.Tests.E1LessonsLab
@@ -207,6 +207,47 @@ namespace Program.Tests.E1LessonsLab
             EngineLoop.Run(60);
             Assert.Equal("00:00:00", face.text);
             Assert.False(ticks.enabled);
+        }
+
+        [Fact]
+        public void AHeldRulerMeasuresWhatItTouchesAtMostTwiceASecond()
+        {
+            Scene.Room();
+            new GameObject("Account").AddComponent<VXRAccount>();
+            var log = (List<string>)new GameObject("Lab report").AddComponent<LabReport>().Get("actionLog");
+            var go = new GameObject("Ruler");
+            go.AddComponent<PhotonView>().ViewID = 16;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<GrabbableNetworkController>();
+            var display = Text<TextMeshProUGUI>("Reading");
+            display.enabled = false;
+            var ruler = go.AddComponent<Ruler>().Set("display", display);
+            int readings = 0;
+            ruler.onRecieveLength.AddListener(() => readings++);
+            var pencil = new GameObject("Pencil");
+            pencil.AddComponent<Rigidbody>();
+            var length = pencil.AddComponent<LengthProvider>();
+            length.value = 12.5f;
+            var collider = pencil.AddComponent<BoxCollider>();
+            EngineLoop.Run(1);
+
+            go.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.Run(1);
+            Assert.Equal(0, readings);
+
+            new GameObject("Hand").AddComponent<Hand>().TryGrab(go.GetComponent<Grabbable>());
+            go.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.Run(1);
+            go.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.Run(1);
+            Assert.Equal(1, readings);
+            Assert.True(display.enabled);
+            Assert.Single(log, l => l.Contains("Recorded length of"));
+
+            EngineLoop.Run(30);
+            go.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.Run(1);
+            Assert.Equal(2, readings);
         }
 }
 }
