@@ -24,7 +24,7 @@ namespace Program.Tests.E1LessonsLab
             fluids.SetActive(false);
             fluids.AddComponent<ParticleSystem>();
             var manager = fluids.AddComponent<FluidManager>()
-                .Set("fluids", new[] { NewFluid("water", Color.blue), NewFluid("acid", Color.red), NewFluid("base"), NewFluid("salt water") })
+                .Set("fluids", new[] { NewFluid("water", Color.blue), NewFluid("acid", Color.red), NewFluid("base"), NewFluid("salt water"), NewFluid("water1ml"), NewFluid("calcium_hydroxide") })
                 .Set("fluidGrouping", new FluidManager.FluidGrouping[0])
                 .Set("fluidFiltrationSet", new FluidManager.FluidFiltration[0])
                 .Set("genericFluidMaterial", new Material((Shader)null));
@@ -152,5 +152,29 @@ namespace Program.Tests.E1LessonsLab
             Assert.Single(log, l => l.Contains("Determined pH to be 3.5"));
             Assert.DoesNotContain(log, l => l.Contains("pH to be 12"));
         }
-    }
+    
+        [Fact]
+        public void CalciumInWaterTurnsThreeMillilitresOfWaterIntoCalciumHydroxideOverTenSecondsAndDissolves()
+        {
+            Manager();
+            var beaker = Container("Beaker", 100f, new FluidContainer.FluidAndMl { fluidName = "water1ml", fluidMl = 50 });
+            beaker.gameObject.SetActive(true);
+            var calcium = new GameObject("Calcium");
+            calcium.SetActive(false);
+            var reaction = calcium.AddComponent<CalciumInWater>().Set("bubbles", calcium.AddComponent<ParticleSystem>()).Set("fluid", beaker);
+            int dissolved = 0;
+            reaction.onDissolved.AddListener(() => dissolved++);
+            EngineLoop.Run(1);
+
+            calcium.SetActive(true);
+            EngineLoop.Run(300);
+            Assert.Equal(0.5f, calcium.transform.localScale.x, 1);
+            Assert.Equal(1.5f, beaker.Fluids["calcium_hydroxide"], 1);
+            EngineLoop.Run(310);
+
+            Assert.Equal(1, dissolved);
+            Assert.Equal(Vector3.zero, calcium.transform.localScale);
+            Assert.Equal(new Dictionary<string, float> { ["water1ml"] = 47f, ["calcium_hydroxide"] = 3f }, beaker.Fluids);
+        }
+}
 }
