@@ -249,5 +249,33 @@ namespace Program.Tests.E1LessonsLab
             EngineLoop.Run(1);
             Assert.Equal(2, readings);
         }
+
+        [Fact]
+        public void AHeldThermometerInTheBeakerShowsItsTemperatureAndTheMercuryRisesToIt()
+        {
+            var (beaker, beakerCollider) = Sample(62f);
+            var go = new GameObject("Thermometer");
+            go.AddComponent<PhotonView>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<GrabbableNetworkController>();
+            var display = Text<TextMeshProUGUI>("Reading");
+            var mercury = new GameObject("Mercury").transform;
+            var scale = Text<TextMeshPro>("Celsius scale");
+            var thermometer = go.AddComponent<Thermometer>().Set("display", display).Set("mercury", mercury)
+                .Set("cText", scale).Set("fText", Text<TextMeshPro>("Fahrenheit scale"));
+            EngineLoop.Run(1);
+
+            thermometer.SendMessage("OnTriggerEnter", beakerCollider);
+            EngineLoop.Run(1);
+            Assert.Equal("", display.text);
+
+            new GameObject("Hand").AddComponent<Hand>().TryGrab(go.GetComponent<Grabbable>());
+            thermometer.SendMessage("OnTriggerEnter", beakerCollider);
+            EngineLoop.Run(1);
+            Assert.Equal("62°C", display.text);
+            EngineLoop.Run(600);
+            Assert.StartsWith("100\n90\n", scale.text);
+            Assert.Equal(72.486f, mercury.localScale.y, 2);
+        }
 }
 }
