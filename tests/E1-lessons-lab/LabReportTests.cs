@@ -31,5 +31,22 @@ namespace Program.Tests.E1LessonsLab
             Assert.False(File.Exists(cached));
             Assert.Equal(text, File.ReadAllText(Path.Combine(logs, "Saved", Path.GetFileName(cached))));
         }
-    }
+    
+        [Fact]
+        public void ASignedInUsersCachedSessionWaitsInTheCacheWhileNobodyIsSignedIn()
+        {
+            new GameObject("Account").AddComponent<VXRAccount>();
+            var report = new GameObject("Lab report").AddComponent<LabReport>();
+            EngineLoop.Run(2);
+            var cached = Path.Combine(Application.persistentDataPath, "ActivityLogs", "Cached");
+            File.WriteAllText(Path.Combine(cached, "session_u42.json"), "{\"userID\":\"u42\",\"timestamp\":\"1\",\"logEntries\":[\"Weighed the salt\"]}");
+            File.WriteAllText(Path.Combine(cached, "session_user.json"), "{\"userID\":\"\",\"timestamp\":\"2\",\"logEntries\":[\"Poured the acid\"]}");
+
+            report.SaveCachedLabReports();
+            EngineLoop.Run(3);
+
+            Assert.Equal(new[] { "session_u42.json" }, Directory.GetFiles(cached).Select(Path.GetFileName));
+            Assert.True(File.Exists(Path.Combine(cached, "..", "Saved", "session_user.json")));
+        }
+}
 }
