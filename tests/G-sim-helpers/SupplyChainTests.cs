@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 namespace Program.Tests.GSimHelpers
@@ -54,6 +56,34 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(11 * 100 * 2 + 100 * 2.5, shipment.freightCost);
             Assert.Equal(1, shipment.orderLeadTime);
             Assert.Same(shipment, company.Market.retailer.inboundShipments.Single());
+        }
+
+        [Fact]
+        public void TheDaysShipmentLeavesTheCentreAsATruckThatDrivesItsRouteToTheMarketAndIsGone()
+        {
+            var company = new SimCompany();
+            var populator = company.Dc.gameObject.AddComponent<AiPrefabPopulator>();
+            var prefab = new GameObject("Truck").AddComponent<SimpleAiPathFollow>();
+            prefab.Started = false;
+            prefab.DestroyOnComplete = true;
+            company.time.secondsToIncrement = 0.1f; // a sim hour in 6 frames: a day is 2.4 seconds
+            foreach (var (field, value) in new (string, object)[] { ("AIPrefab", prefab.gameObject), ("TimeController", company.time) })
+                typeof(AiPrefabPopulator).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(populator, value);
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 40000, Jan1);
+            company.Load();
+            company.RunUntil(1, 5);
+
+            // The order's one day of lead time is the truck's 2.4 seconds on the road.
+            populator.SpawnAIBots();
+            EngineLoop.Tick();
+            SimpleAiPathFollow truck = company.Dc.transform.Find("AIBot 0").GetComponent<SimpleAiPathFollow>();
+            Assert.Equal(new[] { company.Market.transform }, truck.PathPoints);
+            Assert.Equal(2.4f, truck.MovementTime, 3);
+            Assert.Equal(1, truck.leadTime);
+            EngineLoop.Run(71); // half way: 1.2 seconds after it left
+            Assert.Equal(50, truck.transform.position.z, 1);
+            EngineLoop.Run(75);
+            Assert.True(truck == null);
         }
 
         [Fact]
@@ -178,6 +208,32 @@ namespace Program.Tests.GSimHelpers
             var day6 = packaging.records.Single(x => x.date.dateTime == new DateTime(2023, 1, 6));
             Assert.Equal(1600 + order.totalInventoriedQuantity, day6.boh);
             Assert.Single(packaging.orders);
+        }
+
+        [Fact]
+        public void TheMorningShiftMakesTheScheduledRetailChocolateFromTheDaysMaterials()
+        {
+            var company = new SimCompany();
+            ManufacturingPlant plant = company.plant;
+            Shift Make(int num, int quantity) => new Shift { shiftNum = num, hours = 8, prodCost = 12.4f, flavor = Flavor.Chocolate, quantity = quantity };
+            plant.retailShifts = new ProductionDay[7];
+            plant.retailShifts[0] = new ProductionDay { shifts = new[] { Make(1, 1000), Make(2, 0), Make(3, 0) } }; // Sunday
+            plant.chocoSugar.rmPrice = 0.5f;
+            company.Load();
+            company.RunUntil(1, 5);
+            int sugar = plant.chocoSugar.records.Last().boh, stock = plant.chocoRetailRecords.Last().boh;
+
+            company.RunUntil(1, 7);
+
+            // The 950 additives in stock make 950 of the 1000; the other 50 wait as a backorder.
+            ProductionRecord made = plant.chocoRetailProdRecords.Single();
+            Assert.Equal(950, made.quantity);
+            Assert.Equal(50, made.backorderQuantity);
+            Assert.Equal(100, made.productionCost); // 12.4 an hour for 8 hours, rounded up
+            Assert.Equal(475, made.totalRMCost);    // only the sugar is priced
+            Assert.Equal(0, plant.additives.records.Last().boh);
+            Assert.Equal(sugar - 950, plant.chocoSugar.records.Last().boh);
+            Assert.Equal(stock + 950 / 2, plant.chocoRetailRecords.Last().boh); // two units a retail case
         }
 
         [Fact]
