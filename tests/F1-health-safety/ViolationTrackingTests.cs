@@ -1,4 +1,6 @@
 using TMPro;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +33,40 @@ namespace Program.Tests.F1HealthSafety
             tracker.FoundViolation();
             tracker.FoundViolation();
             Assert.Equal("2", found.text);
+        }
+    }
+
+    // A reportable finding on the home visit tablet: a click marks it reported (the button waits
+    // for the check mark's spin), the next click unmarks it.
+    public class ReportableEntryTests : HealthSafetyRun
+    {
+        [Fact]
+        public void AClickMarksTheFindingReportedAndTheNextUnmarksIt()
+        {
+            var go = Inactive("Entry");
+            var entry = go.AddComponent<ReportableEntry>();
+            var button = Child<Button>(go, "Button");
+            button.targetGraphic = Child<Image>(go, "Frame");
+            Set(entry, "button", button);
+            Set(entry, "addStatusIcon", Child<Image>(go, "Status"));
+            Set(entry, "selectedColor", Color.green);
+            entry.entrySO = ScriptableObject.CreateInstance<ReportableEntrySO>();
+            int added = 0;
+            entry.OnAddReportEntry += e => added++;
+            go.SetActive(true);
+            EngineLoop.Run(1);
+            System.Action click = () => OnLoop(() => button.OnPointerClick(new PointerEventData(null)));
+
+            click();
+            Assert.True(entry.entrySO.isReported);
+            Assert.Equal(1, added);
+            Assert.Equal(Color.green, button.targetGraphic.color);
+            click();
+            Assert.True(entry.entrySO.isReported);
+            EngineLoop.Run(30);
+            click();
+            Assert.False(entry.entrySO.isReported);
+            Assert.Equal(1, added);
         }
     }
 }
