@@ -14,22 +14,33 @@ namespace Program.Tests.F1HealthSafety
     // Gram stain lab grades the trainee's reading of each smear.
     public class VetTechTests : HealthSafetyRun
     {
+        // A dog as the vet clinic holds it: its walking, collar and muzzle points, and its eyes.
+        static Animal Dog(string name)
+        {
+            var go = Inactive(name);
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<Grabbable>();
+            go.AddComponent<NavMeshAgent>();
+            go.AddComponent<Animator>();
+            var dog = go.AddComponent<Animal>();
+            Child<AnimalMovement>(go, "Movement");
+            Set(dog, "leashPlace", Child<DalmebexPlacePoint>(go, "Collar"));
+            Set(dog, "muzzlePlace", Child<DalmebexPlacePoint>(go, "Snout"));
+            Set(dog, "visionStart", Child<Transform>(go, "Eyes"));
+            return dog;
+        }
+
         [Fact]
         public void TheDogFollowsOnlyWhileTheLeashIsOnAndHeld()
         {
             var player = new GameObject("Player Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             player.transform.position = new Vector3(6, 0, 0);
-            var go = Inactive("Dog");
-            var body = go.AddComponent<Rigidbody>();
-            var grab = go.AddComponent<Grabbable>();
-            var agent = go.AddComponent<NavMeshAgent>();
-            go.AddComponent<Animator>();
-            var dog = go.AddComponent<Animal>();
-            Child<AnimalMovement>(go, "Movement");
-            var collar = Child<DalmebexPlacePoint>(go, "Collar");
-            Set(dog, "leashPlace", collar);
-            Set(dog, "muzzlePlace", Child<DalmebexPlacePoint>(go, "Snout"));
-            Set(dog, "visionStart", Child<Transform>(go, "Eyes"));
+            var dog = Dog("Dog");
+            var go = dog.gameObject;
+            var body = dog.GetComponent<Rigidbody>();
+            var grab = dog.GetComponent<Grabbable>();
+            var agent = dog.GetComponent<NavMeshAgent>();
+            var collar = Get<DalmebexPlacePoint>(dog, "leashPlace");
             go.SetActive(true);
 
             var leashGo = new GameObject("Leash");
@@ -108,6 +119,46 @@ namespace Program.Tests.F1HealthSafety
             lab.ClassificationGuess(Option("Gram-positive"));
             lab.AnalyzeResult();
             Assert.Equal(2, steps.GetState);
+        }
+
+        [Fact]
+        public void OfThreeKennelsOnlyTheDogToTreatIsUnlockedWhenPicked()
+        {
+            var go = Inactive("Vet Tech Lesson");
+            var lesson = go.AddComponent<VetTechLessonManager>();
+            lesson.maleDogNames = ScriptableObject.CreateInstance<ListOfNames>();
+            lesson.maleDogNames.names.Add("Rex");
+            lesson.femaleDogNames = ScriptableObject.CreateInstance<ListOfNames>();
+            lesson.femaleDogNames.names.Add("Bella");
+            Set(lesson, "helpHighlight", go.AddComponent<HighlightManager>());
+            lesson.kennels.dogKennels = new List<Kennel>();
+            for (int i = 0; i < 3; i++)
+            {
+                var kennel = Child<Kennel>(go, "Kennel " + i);
+                kennel.animal = Dog("Dog " + i);
+                kennel.button = Child<Button>(kennel.gameObject, "Select");
+                kennel.door = Child<Rigidbody>(kennel.gameObject, "Door");
+                kennel.door.gameObject.AddComponent<MeshRenderer>();
+                kennel.tmpName = Child<TextMeshProUGUI>(kennel.gameObject, "Name");
+                kennel.tmpSex = Child<TextMeshProUGUI>(kennel.gameObject, "Sex");
+                lesson.kennels.dogKennels.Add(kennel);
+            }
+            int right = 0, wrong = 0;
+            lesson.onCorrectKennel.AddListener(() => right++);
+            lesson.onIncorrectKennel.AddListener(() => wrong++);
+            go.SetActive(true);
+            EngineLoop.Run(1);
+
+            foreach (var kennel in lesson.kennels.dogKennels)
+            {
+                Assert.True(kennel.animal.gameObject.activeSelf);
+                Assert.True(kennel.door.isKinematic);
+                Assert.Equal(kennel.animal.info.sex == Sex.Male ? "Rex" : "Bella", kennel.tmpName.text);
+                kennel.button.onClick.Invoke();
+            }
+            Assert.Equal((1, 2), (right, wrong));
+            var open = Assert.Single(lesson.kennels.dogKennels, k => !k.door.isKinematic);
+            Assert.Single(lesson.GetComponent<HighlightManager>().GetHighlightedMeshRenderers, r => r.gameObject == open.door.gameObject);
         }
     }
 }
