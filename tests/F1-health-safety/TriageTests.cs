@@ -207,5 +207,68 @@ namespace Program.Tests.F1HealthSafety
             ambulance.OnReturned();
             Assert.False(ambulance.Busy);
         }
+
+        static EMT MakeEmt()
+        {
+            var go = Inactive("EMT");
+            go.AddComponent<PhotonView>().ViewID = 948;
+            go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            var navigator = go.AddComponent<AINavigator>();
+            Set(navigator, "destinationFollow", new GameObject("EMT Destination").AddComponent<CW.Common.CwFollow>());
+            go.AddComponent<AINavigatorNetworked>();
+            var emt = go.AddComponent<EMT>();
+            emt.wheelChair = Child<Transform>(go, "Wheelchair").gameObject;
+            Child<MeshRenderer>(emt.wheelChair, "Chair").sharedMaterial = new Material((Shader)null);
+            emt.stretcher = Child<Transform>(go, "Stretcher").gameObject;
+            Child<MeshRenderer>(emt.stretcher, "Bed");
+            var body = Child<SkinnedMeshRenderer>(go, "Body");
+            body.sharedMaterial = new Material((Shader)null);
+            Set(emt, "bodyRenderer", body);
+            Set(emt, "animator", go.AddComponent<Animator>());
+            Set(emt, "dialogGroup", go.AddComponent<CanvasGroup>());
+            Set(emt, "dialogText", Child<TextMeshProUGUI>(go, "Speech"));
+            Set(emt, "dialogAudioSource", go.AddComponent<AudioSource>());
+            Set(emt, "victimTransportPlace", Seat("Carry", 949));
+            return emt;
+        }
+
+        [Fact]
+        public void AnEmtCarriesATaggedVictimToTheAmbulanceAndRefusesAnUntaggedOne()
+        {
+            var (crush, sprain) = MakeIncident();
+            var sim = SimulationInstance.Instance;
+            var waiting = new GameObject("EMT Area").transform;
+            waiting.position = new Vector3(-2, 0, 0);
+            Set(CallaTixManager.instance, "emtAreaLocation", waiting);
+            var left = Seat("Ambulance Left", 944);
+            left.transform.position = new Vector3(0, 0, 4);
+            sim.ambulanceSeats = new List<VictimPlace> { left, Seat("Ambulance Right", 945) };
+            sim.yellowAmbulanceSeat = Seat("Ambulance Yellow", 946);
+            sim.ambulance = Inactive("Ambulance").AddComponent<Ambulance>();
+            var emt = MakeEmt();
+            emt.gameObject.SetActive(true);
+            sim.emts.Add(emt);
+            crush.transform.position = new Vector3(3, 0, 0);
+            sprain.transform.position = new Vector3(3, 0, -2);
+            Tag(crush, "red");
+
+            Assert.Same(emt, sim.GetAvailableEMT());
+            crush.SetTransporting(true);
+            emt.CallForTransport(crush, Location.AMBULANCE);
+            Assert.Null(sim.GetAvailableEMT());
+            Assert.True(EngineLoop.RunUntil(() => emt.GetState == EMT.State.RETURN_TO_WAITING, 60 * 30));
+            Assert.Same(left, crush.CurrentPlace);
+            Assert.Equal(Location.AMBULANCE, crush.currentLocation);
+            Assert.Equal(new Vector3(0, 0, 4), crush.transform.position);
+            Assert.True(EngineLoop.RunUntil(() => !emt.Busy, 60 * 30));
+            Assert.Equal(EMT.State.WAITING, emt.GetState);
+
+            // With no tag the EMT only says so: the victim stays where it is.
+            emt.CallForTransport(sprain, Location.AMBULANCE);
+            Assert.True(EngineLoop.RunUntil(() => emt.GetState == EMT.State.RETURN_TO_WAITING, 60 * 30));
+            Assert.Null(sprain.CurrentPlace);
+            Assert.Equal(Location.NONE, sprain.currentLocation);
+            Assert.False(sim.ambulanceSeats[1].Occupied);
+        }
     }
 }

@@ -131,10 +131,13 @@ namespace BrabeMex.MassCasualty
                 targetArea = CallaTixManager.instance.GetWaitingArea(location, victim);
                 victim.SetWorkingPlace(lastPlace);
             }
-            else if (victim.CurrentTag == TriageTag.NONE)
-                yield return StartCoroutine(EMTError(dialogNoTag));
-            else if (location == Location.RED_SEATS && !victim.canMoveOnOwn)
-                yield return StartCoroutine(EMTError(dialogCantWalk));
+            else if (victim.CurrentTag == TriageTag.NONE || location == Location.RED_SEATS && !victim.canMoveOnOwn)
+            {
+                // A refused victim gives back the seat just claimed for it (every client runs this).
+                if (victim.WorkingPlace != lastPlace)
+                    victim.WorkingPlace.SetOccupied(null);
+                yield return StartCoroutine(EMTError(victim.CurrentTag == TriageTag.NONE ? dialogNoTag : dialogCantWalk));
+            }
             else
             {
                 // Frees the old seat before carrying, so it becomes available again.
