@@ -270,5 +270,28 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal(Location.NONE, sprain.currentLocation);
             Assert.False(sim.ambulanceSeats[1].Occupied);
         }
+
+        [Fact]
+        public void TeleportingInStartsTheIncidentAndItsClockCountsWholeSeconds()
+        {
+            MakeIncident();
+            var sim = SimulationInstance.Instance;
+            Set(CallaTixManager.instance, "simulationInstance", sim);
+            int starts = 0;
+            var seconds = new List<int>();
+            sim.onSimulationStart.AddListener(() => starts++);
+            sim.onSecondUpdate.AddListener(seconds.Add);
+            EngineLoop.Run(60);
+            Assert.Empty(seconds);
+
+            CallaTixManager.instance.OnTeleportToSim();
+            EngineLoop.Run(60 * 3 + 1);
+            Assert.True(sim.InSimulation);
+            Assert.Equal(1, starts);
+            Assert.Equal(new[] { 1, 2, 3 }, seconds);
+            sim.Pause();
+            EngineLoop.Run(60);
+            Assert.Equal(3, seconds.Count);
+        }
     }
 }
