@@ -83,5 +83,35 @@ namespace Program.Tests.F1HealthSafety
             Assert.All(entries.FindAll(e => e.IsInitialized), e => Assert.Equal(85f / 255f, Get<Image>(e, "background").color.r, 3));
             Assert.Equal(4, entries.FindAll(e => e.IsInitialized).Count);
         }
+
+        [Fact]
+        public void TheLabReportTimesTheHazardHuntLeavingOutThePause()
+        {
+            var report = Report();
+            var go = Inactive("Fire Safety Lab Report");
+            var labReport = go.AddComponent<FireSafetyLabReport>();
+            var manager = Inactive("Hazards").AddComponent<FSRaycastablesManager>();
+            var raycaster = Inactive("Raycaster").AddComponent<RaycastFireSafetyObj>();
+            Set(raycaster, "rightRaycastSpriteObj", new GameObject("Ray Sprite"));
+            Set(manager, "raycaster", raycaster);
+            Set(manager, "allFireHazards", new List<FSRaycastable>());
+            var ui = Inactive("Results Page").AddComponent<FSActivityOneUI>();
+            Set(labReport, "raycastManager", manager);
+            Set(labReport, "activityOneUI", ui);
+            Set(labReport, "extinguisherTutorial", Inactive("Tutorial").AddComponent<FireExtinguisherTutorial>());
+            Set(labReport, "fireScenarioManager", Inactive("Scenarios").AddComponent<FireScenarioManager>());
+            go.SetActive(true);
+            EngineLoop.Run(1);
+
+            manager.StartActivity();
+            EngineLoop.Run(60 * 40);
+            manager.PauseActivity();
+            EngineLoop.Run(60 * 100);
+            manager.StartActivity();
+            EngineLoop.Run(60 * 85 + 30);
+            ui.OnSubmitActivityOne(4, 6);
+            var log = Get<List<string>>(report, "actionLog");
+            Assert.StartsWith("Player completed Activity One - Identify Fire Hazards. Timer stop. Total time: 02:05 --- Total Score: 4/6.", log[log.Count - 1]);
+        }
     }
 }
