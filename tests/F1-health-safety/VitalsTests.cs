@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -71,6 +72,51 @@ namespace Program.Tests.F1HealthSafety
             Assert.DoesNotContain("Pulse Rate: 72", logs);
             Hold(10);
             Assert.Contains("Pulse Rate: 72", logs);
+        }
+
+        [Fact]
+        public void TheVitalSignMachineReadsThePatientOnlyWithCuffAndThermometerOn()
+        {
+            Room();
+            Report();
+            var data = ScriptableObject.CreateInstance<HealthData>();
+            data.HeartRate = 88;
+            data.OxygenSaturation = 97;
+            data.SystolicArterialPressure = 128;
+            data.DiastolicArterialPressure = 84;
+            data.BodyTemperatureC = "37.4";
+            var patient = Inactive("Patient").AddComponent<PatientHealth>();
+            patient.resetValuesOnStart = false;
+            patient.data = data;
+            var go = Inactive("Vital Sign Machine");
+            go.AddComponent<PhotonView>().ViewID = 980;
+            var machine = go.AddComponent<VitalSignMachine>();
+            machine.patientHealth = patient;
+            machine.vitalMachineGraphPlotObject = new GameObject("Graph");
+            machine.HeartRateReading = Child<TextMeshProUGUI>(go, "HR");
+            machine.OxygenSaturationReading = Child<TextMeshProUGUI>(go, "SpO2");
+            machine.TemperatureReading = Child<TextMeshProUGUI>(go, "Temp");
+            machine.BloodPressureReading = Child<TextMeshProUGUI>(go, "BP");
+            go.SetActive(true);
+            Assert.False(machine.vitalMachineGraphPlotObject.activeSelf);
+
+            machine.ActivateVitalSignMachine(true);
+            EngineLoop.Run(90);
+            Assert.Equal("", machine.BloodPressureReading.text);
+            machine.ActivateTemperatureSensor(true);
+            EngineLoop.Run(90);
+            Assert.Equal("128/84", machine.BloodPressureReading.text);
+            Assert.Equal("37.4", machine.TemperatureReading.text);
+            Assert.InRange(int.Parse(machine.HeartRateReading.text), 87, 89);
+            Assert.InRange(int.Parse(machine.OxygenSaturationReading.text), 96, 98);
+            Assert.True(machine.vitalMachineGraphPlotObject.activeSelf);
+
+            machine.ActivateVitalSignMachine(false);
+            EngineLoop.Run(1);
+            Assert.True(machine.vitalMachineGraphPlotObject.activeSelf);
+            machine.ActivateTemperatureSensor(false);
+            EngineLoop.Run(1);
+            Assert.False(machine.vitalMachineGraphPlotObject.activeSelf);
         }
     }
 }
