@@ -111,6 +111,7 @@ namespace Player
             var prefab = new GameObject("DDOL");
             prefab.transform.SetParent(holder.transform, false);
             Add(project, prefab, "LabsDontDestroyOnLoad");
+            Add(project, prefab, "VXRLOtherDDOLData");
             foreach (string[] part in PersistentParts)
             {
                 var child = new GameObject(part[0]);
@@ -124,11 +125,14 @@ namespace Player
                     if (field.FieldType == typeof(UnityEngine.Audio.AudioMixer)) field.SetValue(c, mixer);
                     else if (field.FieldType == typeof(UnityEngine.Audio.AudioMixerGroup))
                         field.SetValue(c, new UnityEngine.Audio.AudioMixerGroup { name = char.ToUpperInvariant(field.Name[0]) + field.Name.Substring(1).Replace("Group", ""), audioMixer = mixer });
-            // The account's own helpers sit beside it, as the scene wires them.
-            Component account = prefab.GetComponentInChildren(Find(project, "VXRAccount") ?? typeof(Transform), true);
-            if (account != null)
-                foreach (FieldInfo field in SerializedFields(account.GetType()).Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
-                    field.SetValue(account, account.GetComponent(field.FieldType));
+            // The account's own helpers sit beside it, as do the persistent root's other data: wired as the prefab has them.
+            foreach (string ownerName in new[] { "VXRAccount", "LabsDontDestroyOnLoad" })
+            {
+                Component owner = prefab.GetComponentInChildren(Find(project, ownerName) ?? typeof(Transform), true);
+                if (owner != null)
+                    foreach (FieldInfo field in SerializedFields(owner.GetType()).Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
+                        field.SetValue(owner, owner.GetComponent(field.FieldType));
+            }
             return prefab;
         }
 

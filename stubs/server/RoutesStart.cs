@@ -2,7 +2,7 @@
 // /files (but /files/create), /kvstore, /assignments, /lesson-plans, /groups, /assets, /metrics, /debug), answered from what is sent and
 // from the data folder's labs/ folder. Sign-in accepts the account it is given (any email and password); an account has no
 // purchases (unpaid) unless a test's own call grants one; a test may also ask an account for a two-factor code or end its
-// sessions. The blob files (brabemex/..., media/...) are the data folder's static files.
+// sessions, and read the bug reports sent. The blob files (brabemex/..., media/...) are the data folder's static files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,6 +36,7 @@ namespace ProgramServer
         static readonly object gate = new object();
         static readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, Account> sessions = new Dictionary<string, Account>();
+        static readonly List<System.Collections.Specialized.NameValueCollection> reports = new List<System.Collections.Specialized.NameValueCollection>();
 
         // ---- a test's own calls ----
 
@@ -59,13 +60,20 @@ namespace ProgramServer
                     sessions.Remove(token);
         }
 
-        /// <summary>Forgets every account and session.</summary>
+        /// <summary>The bug reports sent to /debug/report, each as its form's fields.</summary>
+        public static List<System.Collections.Specialized.NameValueCollection> Reports
+        {
+            get { lock (gate) return reports.ToList(); }
+        }
+
+        /// <summary>Forgets every account, session and report.</summary>
         public static void Reset()
         {
             lock (gate)
             {
                 accounts.Clear();
                 sessions.Clear();
+                reports.Clear();
             }
         }
 
@@ -91,9 +99,11 @@ namespace ProgramServer
                     case "groups": return Signed(req) == null ? Refused() : DataJson(req, "labs/groups/" + Safe(rest) + ".json", null);
                     case "assets": return Signed(req) == null ? Refused() : DataJson(req, "labs/assets/" + Safe(rest) + ".json", null);
                     case "lessons": return Signed(req) == null ? Refused() : DataJson(req, "labs/lessons/" + Safe(rest.Replace("/info", "")) + ".json", null);
-                    // Metrics and debug reports are taken and kept nowhere.
+                    // Metrics and debug logs are taken and kept nowhere; bug reports are kept for a test to read.
                     case "metrics": return Response.Json("{}");
-                    case "debug": return Response.Json("{}");
+                    case "debug":
+                        if (rest == "report" && req.Method == "POST") reports.Add(HttpUtility.ParseQueryString(req.BodyText));
+                        return Response.Json("{}");
                 }
             }
             return Response.NotFound();

@@ -91,14 +91,11 @@ namespace Program.Tests.AStart
         // In the lobby, connected through the menu's network manager: the host sets up a room of the loaded module with a code and PIN and makes it.
         Photon.Realtime.Room MakeOnlineRoom(string code, string pin, TMPro.TextMeshProUGUI codeDisplay = null)
         {
-            var network = new GameObject("Network").AddComponent<NetworkManagerNew>();
-            Set(network, "DisconnectedGOs", new[] { new GameObject("Disconnected") });
-            Set(network, "ConnectingGOs", new[] { new GameObject("Connecting") });
             var nameField = new GameObject("Room name");
             nameField.SetActive(false);
             Set(Rooms, "customNameField", nameField.AddComponent<NewVXRLInputField>());
             Set(Rooms, "codeDisplay", codeDisplay ?? new GameObject("Code").AddComponent<TMPro.TextMeshProUGUI>());
-            network.ConnectToPhotonNetwork();
+            VXRLMenu.Main.NetworkManager.ConnectToPhotonNetwork();
             OfficialModuleListHolder.Modules["TOUR"].Download();
             Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InLobby && VXRLDownloadState.Instance.CurrentStoredModule != null));
 

@@ -28,14 +28,24 @@ namespace Program.Tests.AStart
             if (scene.name == VXRLJoinState.StartingSceneName || scene.name == VXRLJoinState.IntermediarySceneName) return;
             var menu = new GameObject("Menu").AddComponent<VXRLMenu>();
             typeof(VXRLMenu).GetField("isMiniMenu", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, scene.name != VXRLJoinState.LobbySceneName);
-            // Its settings page (closed) holds the developer settings that the catalogue's rebuild clears.
+            // Its settings page (closed) holds the developer settings that the catalogue's rebuild clears; the menu itself its
+            // network manager, with its connection status objects.
             var page = new GameObject("Settings");
             page.SetActive(false);
             page.transform.SetParent(menu.transform);
-            FieldInfo holder = typeof(VXRLMenu).GetField("m_settings", BindingFlags.Instance | BindingFlags.NonPublic);
-            object settings = holder.GetValue(menu);
-            settings.GetType().GetField("LocalDevCheatSettings").SetValue(settings, page.AddComponent<LocalDevCheatSettings>());
-            holder.SetValue(menu, settings);
+            Hold(menu, "m_settings", "LocalDevCheatSettings", page.AddComponent<LocalDevCheatSettings>());
+            var network = menu.gameObject.AddComponent<BrabeMex.Network.NetworkManagerNew>();
+            Set(network, "DisconnectedGOs", new[] { new GameObject("Disconnected") });
+            Set(network, "ConnectingGOs", new[] { new GameObject("Connecting") });
+            Hold(menu, "m_main", "NetworkManager", network);
+        }
+
+        static void Hold(VXRLMenu menu, string holderField, string member, Component part)
+        {
+            FieldInfo holder = typeof(VXRLMenu).GetField(holderField, BindingFlags.Instance | BindingFlags.NonPublic);
+            object value = holder.GetValue(menu);
+            value.GetType().GetField(member).SetValue(value, part);
+            holder.SetValue(menu, value);
         }
 
         public override void Dispose()
