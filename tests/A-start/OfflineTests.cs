@@ -57,3 +57,32 @@ namespace Program.Tests.AStart
         }
     }
 }
+namespace Program.Tests.AStart
+{
+    // Saving the loaded module for offline use, from the lobby.
+    public class OfflineSaveTests : StartRun
+    {
+        [Fact]
+        public void AFreeModuleSavedForOfflineIsListedUntilItsFortnightEnds()
+        {
+            StartToLobby();
+            var host = new GameObject("Offline downloads");
+            host.SetActive(false);
+            var handler = host.AddComponent<OfflineModuleDownloadHandler>();
+            Set(handler, "asyncDownloadWindow", new GameObject("Saving"));
+            var window = (OfflineModuleDownloadHandler.OfflineModuleDownloadsWindow)Get(handler, "window");
+            window.gameObject = new GameObject("Window");
+            window.gameObject.SetActive(false);
+            host.SetActive(true);
+            BrabeMex.Startup.OfficialModuleListHolder.Modules["TOUR"].Download();
+            Assert.True(EngineLoop.RunUntil(() => BrabeMex.Startup.VXRLDownloadState.CurrentState == "DownloadsComplete"));
+
+            handler.ClickedDownloadButton();
+
+            Assert.True(EngineLoop.RunUntil(() => OfflineModuleDownloadHandler.OfflineModuleDownloads.ContainsKey("TOUR"), 600));
+            Assert.Single(Directory.GetFiles(OfflineModuleDownloadHandler.ModuleDirectory, "*.bin"));
+            var saved = OfflineModuleDownloadHandler.OfflineModuleDownloads["TOUR"];
+            Assert.InRange(new DateTime(saved.expiresUtcTicks) - DateTime.UtcNow, TimeSpan.FromDays(13.9), TimeSpan.FromDays(14));
+        }
+    }
+}
