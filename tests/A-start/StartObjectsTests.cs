@@ -29,6 +29,22 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
+        public void OnAPlatformItDoesNotKnowTheXRDetectorReportsUnknownAndStillCompletesItsSetup()
+        {
+            var detector = new GameObject("XR").AddComponent<XR_Detector>();
+            bool unknown = false;
+            detector.OnUnknownEnvironmentDetected.AddListener(() => unknown = true);
+            EngineLoop.Run(1);
+
+            Assert.True(EngineLoop.RunUntil(() => XR_Detector.IsSetupComplete, 60));
+
+            Assert.True(unknown);
+            Assert.Equal(XR_Detector.PlatformFamily.Unknown, detector.CurrentPlatformFamily);
+            Assert.Equal(XR_Detector.DeviceFamily.Unknown, detector.CurrentDeviceFamily);
+            Assert.False(XR_Detector.IsXRRunning);
+        }
+
+        [Fact]
         public void ThePersistentObjectOutlivesSceneLoadsAndAccountsForOneCopy()
         {
             LabsDontDestroyOnLoad.Instance = null;
