@@ -12,7 +12,7 @@ public class WhackAMoleHandler : MonoBehaviour
 
     private void OnCollisionEnter(Collision other)
     {
-        if (other.articulationBody.gameObject.IsTaggedAs("hand"))
+        if (other.rigidbody.gameObject.IsTaggedAs("hand"))
             OnCollideWithMole?.Invoke();
     }
 }

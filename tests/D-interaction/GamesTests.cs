@@ -1,4 +1,7 @@
+using BrabeMex.Misc.Tags;
+using Photon.Pun;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
 namespace Program.Tests.DInteraction
@@ -43,6 +46,74 @@ namespace Program.Tests.DInteraction
             Assert.Equal(3, die.CurrentResult);
             Assert.Equal(1, settled);
             Assert.Equal(3, settledValue);
+        }
+        // A body carrying these multi-tags, hit through a collider on a child (as a hand's finger is).
+        static Collider TaggedBody(string name, params string[] tags)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<Tags>().With("tags", tags);
+            go.SetActive(true);
+            var part = new GameObject(name + " collider");
+            part.transform.SetParent(go.transform, false);
+            return part.AddComponent<SphereCollider>();
+        }
+
+        // Job: whack-a-mole (WhackAMoleHandler): a hand hitting the mole counts, a ball does not.
+        [Fact]
+        public void AHandHittingTheMoleCountsAndABallDoesNot()
+        {
+            int whacked = 0;
+            var onWhack = new UnityEvent();
+            onWhack.AddListener(() => whacked++);
+            var mole = new GameObject("Mole").AddComponent<WhackAMoleHandler>().With("OnCollideWithMole", onWhack);
+
+            mole.SendMessage("OnCollisionEnter", new Collision { collider = TaggedBody("Ball", "Ball") });
+            Assert.Equal(0, whacked);
+            mole.SendMessage("OnCollisionEnter", new Collision { collider = TaggedBody("Right hand", "hand") });
+            Assert.Equal(1, whacked);
+        }
+
+        // Job: basketball (BasketballHoop): a ball this player owns going through the rim sets the confetti off for
+        // everyone; a ball another player owns is left to its owner to report.
+        [Fact]
+        public void ABallThroughTheRimSetsOffTheConfettiOnceByItsOwner()
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("D");
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 10));
+            var telegrams = new GameObject("TelegramSystem");
+            telegrams.AddComponent<PhotonView>().ViewID = 701;
+            telegrams.AddComponent<TelegramSystem.Telegram>();
+            var hoopGo = new GameObject("Hoop");
+            hoopGo.SetActive(false);
+            hoopGo.AddComponent<PhotonView>().ViewID = 702;
+            var rim = new GameObject("Rim").AddComponent<TriggerDelegateObject>();
+            var confettiGo = new GameObject("Confetti");
+            confettiGo.SetActive(false);
+            var confetti = confettiGo.AddComponent<ParticleSystem>();
+            var main = confetti.main;
+            main.playOnAwake = false;
+            confettiGo.SetActive(true);
+            hoopGo.AddComponent<BasketballHoop>().With("trigger", rim).With("confettiParticle", confetti);
+            hoopGo.SetActive(true);
+            Collider Ball(int viewId, int owner)
+            {
+                var ball = TaggedBody("Ball", "Ball");
+                var view = ball.attachedRigidbody.gameObject.AddComponent<PhotonView>();
+                view.ViewID = viewId;
+                view.TransferOwnership(owner);
+                return ball;
+            }
+            EngineLoop.Run(1);
+
+            rim.SendMessage("OnTriggerEnter", Ball(703, 2));
+            EngineLoop.Run(1);
+            Assert.False(confetti.isPlaying);
+            rim.SendMessage("OnTriggerEnter", Ball(704, PhotonNetwork.LocalPlayer.ActorNumber));
+            EngineLoop.Run(1);
+            Assert.True(confetti.isPlaying);
         }
     }
 }
