@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.XR.ARFoundation;
 using UnityEngine.XR.ARSubsystems;
 using Xunit;
@@ -25,6 +26,41 @@ namespace Program.Tests.DInteraction
             Assert.False(floor.gameObject.activeSelf);
             Assert.True(table.gameObject.activeSelf);
             Assert.True(wall.gameObject.activeSelf);
+        }
+        // Job: the table height in mixed reality (TableHeightManager, TableHeightData): the arrows move the table a step
+        // at a time while it is within its limits, and the next scene's table starts at the height kept.
+        [Fact]
+        public void TheTableMovesInStepsWithinItsLimitsAndKeepsItsHeightIntoTheNextScene()
+        {
+            new GameObject("Table height").AddComponent<TableHeightData>().savedHeight = 0.9f;
+            (TableHeightManager, Transform) Table()
+            {
+                var go = new GameObject("Table manager");
+                go.SetActive(false);
+                var table = new GameObject("Table").transform;
+                table.position = new Vector3(1f, 0.7f, 2f);
+                var manager = go.AddComponent<TableHeightManager>()
+                    .With("tableGroup", table).With("maxHeight", 1f).With("minHeight", 0.6f).With("incrementAmount", 0.05f);
+                go.SetActive(true);
+                EngineLoop.Run(1);
+                return (manager, table);
+            }
+            var (first, firstTable) = Table();
+            Assert.Equal(0.9f, firstTable.position.y, 4);
+            int changes = 0;
+            first.OnTableHeightChanged += () => changes++;
+
+            first.OnUp();
+            first.OnUp();
+            first.OnUp();
+            Assert.Equal(1f, firstTable.position.y, 4);
+            Assert.Equal(2, changes);
+            first.OnDown();
+
+            SceneManager.LoadScene("Lab");
+            EngineLoop.Run(1);
+            var (_, nextTable) = Table();
+            Assert.Equal(new Vector3(1f, 0.95f, 2f), nextTable.position);
         }
     }
 }
