@@ -134,10 +134,10 @@ public class GrabbableNetworkController : MonoBehaviourPunCallbacks, ILazyTelegr
 
     private void Update()
     {
-        // If the object is still marked grabbed on its owner while no hand holds it or the XR hold
-        // has ended, a release is sent. Place-point holds are exempt because no hand holds them.
+        // If the object is still marked grabbed on its owner while neither a hand nor an XR tool
+        // holds it, a release is sent. Place-point holds are exempt because no hand holds them.
         if (photonView.IsMine && !IsPlacePointGrabbed)
-            if (_isBeingGrabbed && (grabComponent.HeldCount() <= 0 || !_isHeldByXR)) //Checking if being grabbed isn't getting set to false somehow
+            if (_isBeingGrabbed && grabComponent.HeldCount() <= 0 && !_isHeldByXR) //Checking if being grabbed isn't getting set to false somehow
                 ReleaseObject(null, grabComponent);
     }
 

@@ -127,5 +127,26 @@ namespace Program.Tests.DInteraction
             point.Place(battery);
             Assert.False(point.CanPlace(Item("Battery C")));
         }
+        // An object held by a tool instead of a hand (ControlObjectXRTool, as the grabbing tongs call it) is carried
+        // kinematic until the tool lets it go, and then falls again.
+        [Fact]
+        public void AnObjectHeldByAToolStaysHeldUntilTheToolLetsGo()
+        {
+            var (view, grab, body) = Shared("Beaker", OwnershipOption.Takeover);
+            view.TransferOwnership(PhotonNetwork.LocalPlayer);
+            body.isKinematic = false;
+            var controller = grab.GetComponent<GrabbableNetworkController>();
+            EngineLoop.Run(2);
+
+            controller.ControlObjectXRTool(grab);
+            EngineLoop.Run(5);
+            Assert.True(body.isKinematic);
+            Assert.True(controller.IsHeldNetworked);
+
+            controller.ReleaseObjectXRTool(grab);
+            EngineLoop.Run(2);
+            Assert.False(body.isKinematic);
+            Assert.False(controller.IsHeldNetworked);
+        }
     }
 }
