@@ -1,0 +1,211 @@
+using System.Collections.Generic;
+using Autohand;
+using BrabeMex.MassCasualty;
+using Photon.Pun;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using System.Linq;
+using Xunit;
+
+namespace Program.Tests.F1HealthSafety
+{
+    // Mass-casualty triage: the trainee tags each victim; the tag shows on the victim and both
+    // wristbands, and at the end the grade sheets score each tag against the victim's true one.
+    public class TriageTests : HealthSafetyRun
+    {
+        readonly Material red = new Material((Shader)null), yellow = new Material((Shader)null);
+        GradeSystem grades;
+
+        Victim MakeVictim(string name, TriageTag correct, int viewId)
+        {
+            var go = Inactive(name);
+            go.AddComponent<PhotonView>().ViewID = viewId;
+            go.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            go.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+            go.AddComponent<AINavigator>();
+            go.AddComponent<AINavigatorNetworked>();
+            var status = go.AddComponent<VictimStatus>();
+            status.canBeStabilizedNow = false;
+            var victim = go.AddComponent<Victim>();
+            Set(victim, "correctTag", correct);
+            Set(victim, "status", status);
+            Set(victim, "interactionHandler", go.AddComponent<VictimInteractionHandler>());
+            var ui = Inactive("Interaction UI", go.transform);
+            var panel = ui.AddComponent<VictimInteractionInterface>();
+            Set(panel, "canvasGroup", ui.AddComponent<CanvasGroup>());
+            Set(panel, "radialLayout", Child<RadialLayout>(ui, "Radial"));
+            Set(victim, "interactionInterface", panel);
+            var dialog = ScriptableObject.CreateInstance<NPCDialog>();
+            dialog.firstName = name;
+            dialog.lastName = "Doe";
+            Set(victim, "dialog", dialog);
+            var tag = Child<MeshRenderer>(go, "Tag");
+            tag.sharedMaterial = new Material((Shader)null);
+            Set(victim, "tagRenderer", tag);
+            Set(victim, "leftWristBand", Child<MeshRenderer>(go, "Left Band"));
+            Set(victim, "rightWristBand", Child<MeshRenderer>(go, "Right Band"));
+            Set(victim, "controlChildRenderers", go.AddComponent<ControlChildRenderers>());
+            var pulse = Inactive("Pulse", go.transform);
+            pulse.AddComponent<HandCounter>();
+            Set(victim, "heartBeat", pulse.AddComponent<Heartbeat>());
+            pulse.SetActive(true);
+            // The radial pulse is felt only while a wrist is held.
+            var haptics = Inactive("Pulse Haptics", go.transform);
+            foreach (var arm in new[] { "vibrationForRadialIntensityLeftArm", "vibrationForRadialIntensityRightArm" })
+            {
+                var vibration = haptics.AddComponent<VibrationInstance>();
+                vibration.vibrationIntensity = 0f;
+                Set(victim, arm, vibration);
+            }
+            foreach (var wrist in new[] { "wristL", "wristR" })
+            {
+                var grab = Child<Grabbable>(go, wrist);
+                grab.gameObject.AddComponent<GrabbablePose>();
+                Set(victim, wrist, grab);
+            }
+            var sheet = Child<VictimGradeSheet>(go, "Grade Sheet");
+            sheet.template = Child<TextMeshProUGUI>(go, "Line");
+            Set(sheet, "group", Child<VerticalLayoutGroup>(sheet.gameObject, "Lines"));
+            Set(victim, "victimGradeSheet", sheet);
+            return victim;
+        }
+
+        (Victim, Victim) MakeIncident()
+        {
+            Room();
+            Report();
+            var manager = Inactive("CallaTix Manager");
+            manager.AddComponent<PhotonView>().ViewID = 940;
+            var calla = manager.AddComponent<CallaTixManager>();
+            calla.redTriageTagMat = red;
+            calla.yellowTriageTagMat = yellow;
+            manager.SetActive(true);
+            grades = new GameObject("Grade System").AddComponent<GradeSystem>();
+            var crush = MakeVictim("Crush", TriageTag.RED, 941);
+            var sprain = MakeVictim("Sprain", TriageTag.GREEN, 942);
+            var sim = Inactive("Simulation");
+            sim.AddComponent<PhotonView>().ViewID = 943;
+            sim.AddComponent<SimulationInstance>().victims = new[] { crush, sprain };
+            sim.SetActive(true);
+            crush.gameObject.SetActive(true);
+            sprain.gameObject.SetActive(true);
+            EngineLoop.Run(2);
+            return (crush, sprain);
+        }
+
+        static void Tag(Victim victim, string tag)
+        {
+            OnLoop(() => victim.SetTag(tag));
+            EngineLoop.Run(1);
+        }
+
+        [Fact]
+        public void TaggedVictimsWearTheirTagAndTheGradeCountsTheRightOnes()
+        {
+            var (crush, sprain) = MakeIncident();
+            Tag(crush, "red");
+            Tag(sprain, "Yellow");
+
+            Assert.Equal(TriageTag.RED, crush.CurrentTag);
+            Assert.Same(red, Get<MeshRenderer>(crush, "leftWristBand").material);
+            Assert.Same(red, Get<MeshRenderer>(crush, "rightWristBand").material);
+            Assert.True(Get<MeshRenderer>(crush, "tagRenderer").gameObject.activeSelf);
+            Assert.Equal(TriageTag.YELLOW, sprain.CurrentTag);
+            Assert.False(crush.Busy);
+
+            // Per victim: the tag, and whether an ambulance was needed and used (neither was).
+            grades.Grade();
+            Assert.Equal(4, grades.bestPossibleScore);
+            Assert.Equal(3, grades.currentScore);
+            var lines = sprain.GradeSheet.GetComponentsInChildren<TextMeshProUGUI>(true);
+            Assert.Contains(lines, l => l.text == "Given Tag: <color=red>YELLOW");
+        }
+
+        [Fact]
+        public void AnUnknownTagOrTheSameTagAgainChangesNothing()
+        {
+            var (crush, _) = MakeIncident();
+            Tag(crush, "red");
+            int unchanged = 0;
+            Get<Victim.TagEvents>(crush, "tagEvents").onTagNoChange.AddListener(() => unchanged++);
+
+            Tag(crush, "purple");
+            Assert.Equal(TriageTag.RED, crush.CurrentTag);
+            Tag(crush, "RED");
+            Assert.Equal(1, unchanged);
+            Assert.Same(red, Get<MeshRenderer>(crush, "leftWristBand").material);
+        }
+
+        static VictimPlace Seat(string name, int viewId)
+        {
+            var go = Inactive(name);
+            go.AddComponent<PhotonView>().ViewID = viewId;
+            var seat = go.AddComponent<VictimPlace>();
+            Set(seat, "exitTransform", Child<Transform>(go, "Exit"));
+            go.SetActive(true);
+            return seat;
+        }
+
+        [Fact]
+        public void TheAmbulanceTakesItsSeatedVictimOnANumberedTripAndIsAwayUntilItReturns()
+        {
+            var (crush, _) = MakeIncident();
+            var sim = SimulationInstance.Instance;
+            sim.labReportEventUtility = new GameObject("Lab Report Events").AddComponent<LabReportEventUtility>();
+            var notesGo = Inactive("Notifications");
+            var notes = notesGo.AddComponent<NotificationManager>();
+            var board = Child<VerticalLayoutGroup>(notesGo, "Board");
+            Set(notes, "group", board);
+            var noteGo = Inactive("Note");
+            notes.template = noteGo.AddComponent<Notification>();
+            Set(notes.template, "tmp", Child<TextMeshProUGUI>(noteGo, "Text"));
+            notesGo.SetActive(true);
+            var left = Seat("Ambulance Left", 944);
+            sim.ambulanceSeats = new List<VictimPlace> { left, Seat("Ambulance Right", 945) };
+            sim.yellowAmbulanceSeat = Seat("Ambulance Yellow", 946);
+            var redSeat = Seat("Red Tent Seat", 947);
+            sim.primaryTriageSeats = new List<VictimPlace> { redSeat };
+            var go = Inactive("Ambulance");
+            go.AddComponent<Timer>();
+            go.AddComponent<Animator>();
+            var ambulance = go.AddComponent<Ambulance>();
+            Set(ambulance, "ambulanceReturnCanvas", go.AddComponent<CanvasGroup>());
+            Set(ambulance, "ambulanceReturnSlider", Child<Image>(go, "Return Ring"));
+            Set(ambulance, "tmpTime", Child<TextMeshProUGUI>(go, "Return Time"));
+            ambulance.SetAmbulanceTravelTime(10f);
+            go.SetActive(true);
+            sim.ambulance = ambulance;
+            Tag(crush, "red");
+            crush.requiresAmbulance = true;
+
+            // A red victim gets the red tent's seat, then the ambulance's left seat, and keeps it.
+            Assert.Same(redSeat, sim.GetAvailableSeat(Location.TRIAGE, crush));
+            Assert.Same(left, sim.GetAvailableSeat(Location.AMBULANCE, crush));
+            Assert.Same(left, sim.GetAvailableSeat(Location.AMBULANCE, crush));
+            left.Sit(crush);
+            int tripsBefore = SimulationInstance.totalAmbulanceTrips;
+            sim.SendAmbulance();
+            EngineLoop.Run(2);
+
+            Assert.True(ambulance.Busy);
+            var trip = Assert.Single(ambulance.trips);
+            Assert.Equal(1, trip.tripNumber);
+            Assert.Same(crush, trip.victim1);
+            Assert.Same(trip, crush.trip);
+            Assert.False(left.Occupied);
+            Assert.Equal(tripsBefore + 1, SimulationInstance.totalAmbulanceTrips);
+            Assert.True(crush.ExitSceneTime >= 0);
+            Assert.Equal(1, sim.userVictimPriorityOrder[crush]);
+            Assert.Null(sim.GetAvailableSeat(Location.AMBULANCE, crush));
+
+            sim.SendAmbulance();
+            EngineLoop.Run(60 * 11);
+            Assert.Single(ambulance.trips);
+            Assert.Contains(board.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.StartsWith("The ambulance is gone!"));
+            Assert.True(ambulance.Busy);
+            ambulance.OnReturned();
+            Assert.False(ambulance.Busy);
+        }
+    }
+}
