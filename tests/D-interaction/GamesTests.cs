@@ -47,6 +47,17 @@ namespace Program.Tests.DInteraction
             Assert.Equal(1, settled);
             Assert.Equal(3, settledValue);
         }
+        // This player's room, with the telegram system that the networked games send through.
+        static void Room()
+        {
+            PhotonNetwork.OfflineMode = true;
+            PhotonNetwork.CreateRoom("D");
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 10));
+            var telegrams = new GameObject("TelegramSystem");
+            telegrams.AddComponent<PhotonView>().ViewID = 701;
+            telegrams.AddComponent<TelegramSystem.Telegram>();
+        }
+
         // A body carrying these multi-tags, hit through a collider on a child (as a hand's finger is).
         static Collider TaggedBody(string name, params string[] tags)
         {
@@ -80,12 +91,7 @@ namespace Program.Tests.DInteraction
         [Fact]
         public void ABallThroughTheRimSetsOffTheConfettiOnceByItsOwner()
         {
-            PhotonNetwork.OfflineMode = true;
-            PhotonNetwork.CreateRoom("D");
-            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 10));
-            var telegrams = new GameObject("TelegramSystem");
-            telegrams.AddComponent<PhotonView>().ViewID = 701;
-            telegrams.AddComponent<TelegramSystem.Telegram>();
+            Room();
             var hoopGo = new GameObject("Hoop");
             hoopGo.SetActive(false);
             hoopGo.AddComponent<PhotonView>().ViewID = 702;
@@ -114,6 +120,47 @@ namespace Program.Tests.DInteraction
             rim.SendMessage("OnTriggerEnter", Ball(704, PhotonNetwork.LocalPlayer.ActorNumber));
             EngineLoop.Run(1);
             Assert.True(confetti.isPlaying);
+        }
+        // Job: resetting the chess board (ChessResetter): every piece goes back to its start, kinematic as it began,
+        // and a hand holding one lets go.
+        [Fact]
+        public void ResettingTheBoardPutsEveryPieceBackAndFreesTheHand()
+        {
+            Room();
+            GrabbableNetworkController Piece(string name, Vector3 at, int viewId)
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                go.transform.position = at;
+                go.AddComponent<PhotonView>().ViewID = viewId;
+                go.AddComponent<Rigidbody>().isKinematic = true;
+                go.AddComponent<Autohand.Grabbable>();
+                var piece = go.AddComponent<GrabbableNetworkController>();
+                go.SetActive(true);
+                return piece;
+            }
+            var king = Piece("King", new Vector3(0.1f, 1f, 0f), 711);
+            var queen = Piece("Queen", new Vector3(0.2f, 1f, 0f), 712);
+            var board = new GameObject("Board");
+            board.SetActive(false);
+            board.AddComponent<PhotonView>().ViewID = 710;
+            var resetter = board.AddComponent<ChessResetter>().With("chessPieces", new[] { king, queen });
+            board.SetActive(true);
+            var hand = new GameObject("Hand").AddComponent<Autohand.Hand>();
+            EngineLoop.Run(2);
+            hand.TryGrab(queen.GetGrabbable);
+            EngineLoop.Run(2);
+            Assert.False(queen.GetComponent<Rigidbody>().isKinematic);
+            queen.transform.position = new Vector3(1f, 1.5f, 0.5f);
+            king.transform.position = new Vector3(-2f, 0f, 3f);
+
+            resetter.ResetGame();
+            EngineLoop.Run(2);
+
+            Assert.False(hand.IsHolding());
+            Assert.Equal(new Vector3(0.1f, 1f, 0f), king.transform.position);
+            Assert.Equal(new Vector3(0.2f, 1f, 0f), queen.transform.position);
+            Assert.True(queen.GetComponent<Rigidbody>().isKinematic);
         }
     }
 }
