@@ -61,7 +61,7 @@ namespace Program.Tests.DInteraction
         Hand leftHand;
         OpenXRAutoHandTracking leftTracking, rightTracking;
         HandTrackingLinker linker;
-        BoneDrivenHandGestureEvent point, fist;
+        BoneDrivenHandGestureEvent point, loosePoint;
         HandGestureResolver resolver;
 
         public HandGestureTests()
@@ -86,9 +86,10 @@ namespace Program.Tests.DInteraction
             gestures.SetActive(false);
             var manager = gestures.AddComponent<HandGestureTrackingManager>().With("handTrackingLinker", linker);
             point = Gesture("Point", manager, 0f, 70f);
-            fist = Gesture("Fist", manager, 70f, 70f);
+            // The loose point also matches the pose, but less well than the point: the resolver lets only the point start.
+            loosePoint = Gesture("Loose point", manager, 0f, 62f);
             resolver = gestures.AddComponent<HandGestureResolver>()
-                .With("trackingManager", manager).With("gestures", new List<BoneDrivenHandGestureEvent> { point, fist });
+                .With("trackingManager", manager).With("gestures", new List<BoneDrivenHandGestureEvent> { point, loosePoint });
             gestures.SetActive(true);
         }
 
@@ -97,7 +98,7 @@ namespace Program.Tests.DInteraction
         {
             var started = new List<string>();
             var stopped = new List<string>();
-            foreach (var g in new[] { point, fist })
+            foreach (var g in new[] { point, loosePoint })
             {
                 g.OnGestureStartEvent.AddListener((hand, data) => started.Add(g.name + " " + hand.name));
                 g.OnGestureStopEvent.AddListener((hand, data) => stopped.Add(g.name));
