@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -208,6 +209,46 @@ namespace Program.Tests.GSimHelpers
             var day6 = packaging.records.Single(x => x.date.dateTime == new DateTime(2023, 1, 6));
             Assert.Equal(1600 + order.totalInventoriedQuantity, day6.boh);
             Assert.Single(packaging.orders);
+        }
+
+        [Fact]
+        public void AtTheNewYearTheClockStopsForTheYearlySetupUntilThePlayerStartsTheNextYear()
+        {
+            var company = new SimCompany();
+            company.time.startMonth = 12;
+            company.time.startDay = 30;
+            company.controller.setupMaster = company.setup;
+            company.setup.windows = new List<SetupWindow>();
+            for (int i = 0; i < 12; i++)
+            {
+                var window = new GameObject("Window " + i).AddComponent<SetupWindow>();
+                window.shouldDisplay = true;
+                window.gameObject.SetActive(i == 10); // the one open when setup finished
+                company.setup.windows.Add(window);
+            }
+            int yearly = 0;
+            company.time.yearlyEvent.AddListener(() => yearly++);
+            company.Load();
+            EngineLoop.Tick();
+            company.setup.gameObject.SetActive(false); // hidden once the game has started
+
+            Assert.True(EngineLoop.RunUntil(() => company.time.year == 2024, 24 * 3));
+            EngineLoop.Run(24);
+            Assert.Equal(0, company.time.hours);
+            Assert.True(company.time.processPaused);
+            Assert.Equal(1, yearly);
+            // Setup opens again at its third window; the windows past the ninth are skipped this year.
+            Assert.True(company.setup.gameObject.activeSelf);
+            Assert.True(company.setup.windows[2].gameObject.activeSelf);
+            Assert.False(company.setup.windows[10].gameObject.activeSelf);
+            Assert.False(company.setup.windows[9].shouldDisplay);
+            Assert.True(company.setup.windows[11].shouldDisplay);
+
+            company.setup.StartNextYear();
+            Assert.False(company.setup.gameObject.activeSelf);
+            company.RunUntil(1, 5);
+            Assert.False(company.time.processPaused);
+            Assert.Equal(new DateTime(2024, 1, 1), company.time.GetDate());
         }
 
         [Fact]
