@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.GSimHelpers
@@ -249,6 +250,41 @@ namespace Program.Tests.GSimHelpers
             company.RunUntil(1, 5);
             Assert.False(company.time.processPaused);
             Assert.Equal(new DateTime(2024, 1, 1), company.time.GetDate());
+        }
+
+        [Fact]
+        public void ACentreAcquiredInSetupOpensOnMarchFirstAndTakesOverItsMarket()
+        {
+            var company = new SimCompany();
+            DistributionCenter mason = company.dcs[1];
+            Market masonMarket = company.markets[1];
+            masonMarket.open = true;
+            masonMarket.dc = company.Dc; // served from Mingo until its own centre opens
+            company.Dc.assignedMarkets.Add(masonMarket);
+            var panel = company.Make<OpenDCUI>("Mason Panel");
+            panel.dc = mason;
+            mason.openDCUI = panel;
+            panel.palletCapacityUI = company.Make<PalletCapacityUI>("Mason Capacity");
+            panel.tabs = new GameObject("Mason Tabs");
+            panel.tabs.SetActive(false);
+            panel.mesh = mason.gameObject.AddComponent<MeshRenderer>();
+            panel.openMaterial = new Material(Shader.Find("Standard"));
+            panel.acquireButton = new GameObject("Acquire").AddComponent<Button>();
+            panel.cancelButton = new GameObject("Cancel").AddComponent<Button>();
+            panel.buttonDescription = new GameObject("Description").AddComponent<Text>();
+            panel.constructionText = new GameObject("Construction").AddComponent<Text>();
+            panel.windowsToDisplay = new List<SetupWindow>();
+            panel.OpenDCSetup();
+            panel.ExecuteSetup();
+            company.Load();
+
+            Assert.True(EngineLoop.RunUntil(() => company.time.month == 3 && company.time.hours == 5, 24 * 62));
+            Assert.True(mason.open);
+            Assert.Same(mason, masonMarket.dc);
+            Assert.DoesNotContain(masonMarket, company.Dc.assignedMarkets);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.True(panel.tabs.activeSelf);
+            Assert.Same(panel.openMaterial, panel.mesh.material);
         }
 
         [Fact]
