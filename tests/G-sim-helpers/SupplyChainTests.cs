@@ -288,6 +288,44 @@ namespace Program.Tests.GSimHelpers
         }
 
         [Fact]
+        public void ChocolateOnlyNarrowsEachMarketsChoiceAndTheStoresOrderNoVanilla()
+        {
+            var company = new SimCompany();
+            var strategy = company.Make<MarketingStrategy>("Marketing");
+            strategy.controller = company.controller;
+            Dropdown Choice(string name, params string[] options)
+            {
+                var dropdown = new GameObject(name).AddComponent<Dropdown>();
+                foreach (string option in options)
+                    dropdown.options.Add(new Dropdown.OptionData(option));
+                return dropdown;
+            }
+            var mix = company.Market.gameObject.AddComponent<ProductMarketMix>();
+            mix.market = company.Market;
+            mix.flavorDropdown = Choice("Flavour", "Both", "Chocolate Only", "Vanilla Only");
+            mix.channelDropdown = Choice("Channel", "Both", "Retail Only", "Scoop Shop Only");
+            strategy.marketMixes = new List<ProductMarketMix> { mix };
+            strategy.flavorDropdown = Choice("Company Flavours", "Both", "Chocolate Only", "Vanilla Only");
+            strategy.channelDropdown = Choice("Company Channels", "Both", "Retail Only", "Scoop Shop Only");
+
+            strategy.flavorDropdown.value = 1;
+            strategy.UpdateFlavors();
+            strategy.UpdateChannels();
+            Assert.Equal(new[] { "Chocolate Only" }, mix.flavorDropdown.options.Select(o => o.text));
+            Assert.Equal(3, mix.channelDropdown.options.Count);
+            Assert.True(company.Market.servesChocolate && company.Market.servesRetail && company.Market.servesScoop);
+            Assert.False(company.Market.servesVanilla);
+
+            // Sunday the scoop shop orders its week, Monday the retailer a third of one: chocolate only.
+            company.Load();
+            company.RunUntil(2, 1);
+            Assert.NotEmpty(company.controller.chocoScoopOrders);
+            Assert.Single(company.controller.chocoRetailOrders);
+            Assert.Empty(company.controller.vanillaScoopOrders);
+            Assert.Empty(company.controller.vanillaRetailOrders);
+        }
+
+        [Fact]
         public void TheMorningShiftMakesTheScheduledRetailChocolateFromTheDaysMaterials()
         {
             var company = new SimCompany();
