@@ -79,8 +79,7 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal("1150.00", negotiation.rent.text);
             Assert.Equal("With written consent", negotiation.sublet.text);
             Assert.Equal("[Amina] contract ready", conversation.Messages.Last().GetFormattedMessage());
-            EngineLoop.Run(70);
-            Assert.Equal(negotiation.offer_position.position, negotiation.contract.transform.position);
+            Assert.True(Until(() => negotiation.contract.transform.position == negotiation.offer_position.position));
 
             // Signed: Amina closes, then gives her feedback, and the talk area opens again.
             OnLoop(() => sign.OnSignDocument());
@@ -88,7 +87,7 @@ namespace Program.Tests.GSimHelpers
             Assert.False(offer.activeSelf);
             Assert.True(Until(() => !talkArea.activeSelf));
             Assert.True(Until(() => talkArea.activeSelf));
-            Assert.Equal(negotiation.start_position.position, negotiation.contract.transform.position);
+            Assert.True(Until(() => negotiation.contract.transform.position == negotiation.start_position.position));
             Assert.Contains("[Amina] closing statement", conversation.Messages.Select(m => m.GetFormattedMessage()));
             // The feedback is asked of the model (said back here) and spoken as her last line.
             Assert.Contains(Requests, r => r.EndsWith("/responses"));
@@ -112,8 +111,7 @@ namespace Program.Tests.GSimHelpers
             Assert.False(offer.activeSelf);
             Assert.True(Until(() => !conversation.IsBusy && conversation.Messages.Count > 3));
             Assert.Equal(new[] { "[User] counter offer prompt", "[Amina] counter offer prompt" }, conversation.Messages.Skip(2).Select(m => m.GetFormattedMessage()));
-            EngineLoop.Run(70);
-            Assert.Equal(negotiation.start_position.position, negotiation.contract.transform.position);
+            Assert.True(Until(() => negotiation.contract.transform.position == negotiation.start_position.position));
             Assert.False(negotiation.tenantSignature.activeSelf);
         }
 
@@ -140,13 +138,12 @@ namespace Program.Tests.GSimHelpers
             Assert.True(manager.landlordSignature.activeSelf);
             Assert.True(Get<GameObject>(manager, "contractOfferGroup").activeSelf);
 
+            float signedAt = Time.time;
             OnLoop(() => contract.OnSignDocument());
             Assert.True(manager.tenantSignature.activeSelf);
             GameObject end = Get<GameObject>(manager, "endGroup");
-            EngineLoop.Run(110);
-            Assert.False(end.activeSelf);
-            EngineLoop.Run(20);
-            Assert.True(end.activeSelf); // two seconds after the signing
+            Assert.True(Until(() => end.activeSelf));
+            Assert.True(Time.time - signedAt >= 2); // two seconds after the signing
         }
 
         public override void Dispose()
