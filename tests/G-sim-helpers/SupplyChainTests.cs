@@ -372,6 +372,8 @@ namespace Program.Tests.GSimHelpers
             int dcStock = (int)Math.Ceiling(((20000 + 16500) * 60 + 31000 * 50) * 0.25 / 365);
             Assert.Equal(dcHandling + freight + lease + depreciation + plantStock + dcStock, sales.totalExpense);
             Assert.Equal(sales.totalRevenue - sales.totalExpense, sales.profit);
+            // Customer service: 38000 of the 40000 cases ordered went out.
+            Assert.Equal(95, sales.inventoryCosts.customerService.chocoRetailService, 3);
         }
     }
 }
