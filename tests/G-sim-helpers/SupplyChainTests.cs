@@ -288,6 +288,33 @@ namespace Program.Tests.GSimHelpers
         }
 
         [Fact]
+        public void CapacityBoughtInSetupIsBuiltInTwoMonthsAndAddedToTheCentre()
+        {
+            var company = new SimCompany();
+            var panel = company.Make<PalletCapacityUI>("Mingo Capacity");
+            foreach (var field in typeof(PalletCapacityUI).GetFields())
+                if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(DistributionCenter) && field.FieldType != typeof(ManufacturingPlant))
+                    field.SetValue(panel, new GameObject(field.Name).AddComponent(field.FieldType));
+            panel.dc = company.Dc;
+            company.Dc.palletCapacityUI = panel;
+            panel.increment = 1000;
+            panel.max = 3000;
+            panel.expandCost = 50000;
+            for (int i = 0; i < 4; i++)
+                panel.AddPallets();
+            Assert.Equal(3000, panel.expandSize); // the fourth step would pass the most
+            Assert.Equal("Purchase for $150k", panel.costText.text);
+            panel.PurchaseExpansionSetup(2);
+            panel.ExecuteSetup(company.Dc.expandDCDates, 2);
+            company.Load();
+
+            Assert.True(EngineLoop.RunUntil(() => company.time.month == 3 && company.time.hours == 1, 24 * 62));
+            Assert.Equal(10000 + 3000, company.Dc.totalPallets);
+            Assert.Equal("Current Capacity: " + 13000.ToString("N0") + " pallets\n(" + 130000.ToString("N0") + " sq. ft.)", panel.currentCapacityText.text);
+            Assert.True(panel.acquireButton.interactable);
+        }
+
+        [Fact]
         public void ChocolateOnlyNarrowsEachMarketsChoiceAndTheStoresOrderNoVanilla()
         {
             var company = new SimCompany();
