@@ -24,15 +24,13 @@ public class RMTransportationSetup : MonoBehaviour
 
     public void ChangeService()
     {
-        // The route decides the starting lane; the mode and quality dropdowns then choose the lane
-        // that replaces it.
-        DomesticTransportData lane;
+        // The route decides which of the carrier's lanes is set; the mode and quality dropdowns
+        // choose the preset it is set to.
+        ref DomesticTransportData lane = ref carrier.supplierToPlant;
         if (domesticRoute == DomesticRoute.supplierToPort)
-            lane = carrier.supplierToPort;
+            lane = ref carrier.supplierToPort;
         else if (domesticRoute == DomesticRoute.portToPlant)
-            lane = carrier.portToPlant;
-        else
-            lane = carrier.supplierToPlant;
+            lane = ref carrier.portToPlant;
         // Option 0 is rail and any other value is truck.
         if (typeDropdown.value == 0)
         {

@@ -59,5 +59,30 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(9000, dc.vanillaRetailReorderPoint);
             Assert.Equal(9000, dc.chocoRetailReorderPoint);
         }
+
+        [Fact]
+        public void TheCarrierPanelSetsTheRoutesServiceToThePickedModeAndQuality()
+        {
+            var carrier = new GameObject("Carrier").AddComponent<CarrierData>();
+            EngineLoop.Tick();
+            Assert.Same(carrier.goodRail, carrier.portToPlant);
+            var panel = new GameObject("Port to Plant").AddComponent<RMTransportationSetup>();
+            panel.carrier = carrier;
+            panel.domesticRoute = DomesticRoute.portToPlant;
+            panel.typeDropdown = new GameObject("Mode").AddComponent<Dropdown>();
+            panel.qualityDropdown = new GameObject("Quality").AddComponent<Dropdown>();
+            foreach (Dropdown dropdown in new[] { panel.typeDropdown, panel.qualityDropdown })
+                for (int i = 0; i < 3; i++)
+                    dropdown.options.Add(new Dropdown.OptionData(i.ToString()));
+
+            panel.typeDropdown.value = 1;   // truck
+            panel.qualityDropdown.value = 2; // poor
+            panel.ChangeService();
+
+            Assert.NotNull(carrier.portToPlant);
+            Assert.Same(carrier.poorTruck, carrier.portToPlant);
+            Assert.Same(carrier.goodTruck, carrier.supplierToPlant);
+            Assert.Same(carrier.goodRail, carrier.supplierToPort);
+        }
     }
 }
