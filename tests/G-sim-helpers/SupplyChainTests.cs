@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.GSimHelpers
@@ -211,6 +213,146 @@ namespace Program.Tests.GSimHelpers
         }
 
         [Fact]
+        public void AtTheNewYearTheClockStopsForTheYearlySetupUntilThePlayerStartsTheNextYear()
+        {
+            var company = new SimCompany();
+            company.time.startMonth = 12;
+            company.time.startDay = 30;
+            company.controller.setupMaster = company.setup;
+            company.setup.windows = new List<SetupWindow>();
+            for (int i = 0; i < 12; i++)
+            {
+                var window = new GameObject("Window " + i).AddComponent<SetupWindow>();
+                window.shouldDisplay = true;
+                window.gameObject.SetActive(i == 10); // the one open when setup finished
+                company.setup.windows.Add(window);
+            }
+            int yearly = 0;
+            company.time.yearlyEvent.AddListener(() => yearly++);
+            company.Load();
+            EngineLoop.Tick();
+            company.setup.gameObject.SetActive(false); // hidden once the game has started
+
+            Assert.True(EngineLoop.RunUntil(() => company.time.year == 2024, 24 * 3));
+            EngineLoop.Run(24);
+            Assert.Equal(0, company.time.hours);
+            Assert.True(company.time.processPaused);
+            Assert.Equal(1, yearly);
+            // Setup opens again at its third window; the windows past the ninth are skipped this year.
+            Assert.True(company.setup.gameObject.activeSelf);
+            Assert.True(company.setup.windows[2].gameObject.activeSelf);
+            Assert.False(company.setup.windows[10].gameObject.activeSelf);
+            Assert.False(company.setup.windows[9].shouldDisplay);
+            Assert.True(company.setup.windows[11].shouldDisplay);
+
+            company.setup.StartNextYear();
+            Assert.False(company.setup.gameObject.activeSelf);
+            company.RunUntil(1, 5);
+            Assert.False(company.time.processPaused);
+            Assert.Equal(new DateTime(2024, 1, 1), company.time.GetDate());
+        }
+
+        [Fact]
+        public void ACentreAcquiredInSetupOpensOnMarchFirstAndTakesOverItsMarket()
+        {
+            var company = new SimCompany();
+            DistributionCenter mason = company.dcs[1];
+            Market masonMarket = company.markets[1];
+            masonMarket.open = true;
+            masonMarket.dc = company.Dc; // served from Mingo until its own centre opens
+            company.Dc.assignedMarkets.Add(masonMarket);
+            var panel = company.Make<OpenDCUI>("Mason Panel");
+            panel.dc = mason;
+            mason.openDCUI = panel;
+            panel.palletCapacityUI = company.Make<PalletCapacityUI>("Mason Capacity");
+            panel.tabs = new GameObject("Mason Tabs");
+            panel.tabs.SetActive(false);
+            panel.mesh = mason.gameObject.AddComponent<MeshRenderer>();
+            panel.openMaterial = new Material(Shader.Find("Standard"));
+            panel.acquireButton = new GameObject("Acquire").AddComponent<Button>();
+            panel.cancelButton = new GameObject("Cancel").AddComponent<Button>();
+            panel.buttonDescription = new GameObject("Description").AddComponent<Text>();
+            panel.constructionText = new GameObject("Construction").AddComponent<Text>();
+            panel.windowsToDisplay = new List<SetupWindow>();
+            panel.OpenDCSetup();
+            panel.ExecuteSetup();
+            company.Load();
+
+            Assert.True(EngineLoop.RunUntil(() => company.time.month == 3 && company.time.hours == 5, 24 * 62));
+            Assert.True(mason.open);
+            Assert.Same(mason, masonMarket.dc);
+            Assert.DoesNotContain(masonMarket, company.Dc.assignedMarkets);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.True(panel.tabs.activeSelf);
+            Assert.Same(panel.openMaterial, panel.mesh.material);
+        }
+
+        [Fact]
+        public void CapacityBoughtInSetupIsBuiltInTwoMonthsAndAddedToTheCentre()
+        {
+            var company = new SimCompany();
+            var panel = company.Make<PalletCapacityUI>("Mingo Capacity");
+            foreach (var field in typeof(PalletCapacityUI).GetFields())
+                if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(DistributionCenter) && field.FieldType != typeof(ManufacturingPlant))
+                    field.SetValue(panel, new GameObject(field.Name).AddComponent(field.FieldType));
+            panel.dc = company.Dc;
+            company.Dc.palletCapacityUI = panel;
+            panel.increment = 1000;
+            panel.max = 3000;
+            panel.expandCost = 50000;
+            for (int i = 0; i < 4; i++)
+                panel.AddPallets();
+            Assert.Equal(3000, panel.expandSize); // the fourth step would pass the most
+            Assert.Equal("Purchase for $150k", panel.costText.text);
+            panel.PurchaseExpansionSetup(2);
+            panel.ExecuteSetup(company.Dc.expandDCDates, 2);
+            company.Load();
+
+            Assert.True(EngineLoop.RunUntil(() => company.time.month == 3 && company.time.hours == 1, 24 * 62));
+            Assert.Equal(10000 + 3000, company.Dc.totalPallets);
+            Assert.Equal("Current Capacity: " + 13000.ToString("N0") + " pallets\n(" + 130000.ToString("N0") + " sq. ft.)", panel.currentCapacityText.text);
+            Assert.True(panel.acquireButton.interactable);
+        }
+
+        [Fact]
+        public void ChocolateOnlyNarrowsEachMarketsChoiceAndTheStoresOrderNoVanilla()
+        {
+            var company = new SimCompany();
+            var strategy = company.Make<MarketingStrategy>("Marketing");
+            strategy.controller = company.controller;
+            Dropdown Choice(string name, params string[] options)
+            {
+                var dropdown = new GameObject(name).AddComponent<Dropdown>();
+                foreach (string option in options)
+                    dropdown.options.Add(new Dropdown.OptionData(option));
+                return dropdown;
+            }
+            var mix = company.Market.gameObject.AddComponent<ProductMarketMix>();
+            mix.market = company.Market;
+            mix.flavorDropdown = Choice("Flavour", "Both", "Chocolate Only", "Vanilla Only");
+            mix.channelDropdown = Choice("Channel", "Both", "Retail Only", "Scoop Shop Only");
+            strategy.marketMixes = new List<ProductMarketMix> { mix };
+            strategy.flavorDropdown = Choice("Company Flavours", "Both", "Chocolate Only", "Vanilla Only");
+            strategy.channelDropdown = Choice("Company Channels", "Both", "Retail Only", "Scoop Shop Only");
+
+            strategy.flavorDropdown.value = 1;
+            strategy.UpdateFlavors();
+            strategy.UpdateChannels();
+            Assert.Equal(new[] { "Chocolate Only" }, mix.flavorDropdown.options.Select(o => o.text));
+            Assert.Equal(3, mix.channelDropdown.options.Count);
+            Assert.True(company.Market.servesChocolate && company.Market.servesRetail && company.Market.servesScoop);
+            Assert.False(company.Market.servesVanilla);
+
+            // Sunday the scoop shop orders its week, Monday the retailer a third of one: chocolate only.
+            company.Load();
+            company.RunUntil(2, 1);
+            Assert.NotEmpty(company.controller.chocoScoopOrders);
+            Assert.Single(company.controller.chocoRetailOrders);
+            Assert.Empty(company.controller.vanillaScoopOrders);
+            Assert.Empty(company.controller.vanillaRetailOrders);
+        }
+
+        [Fact]
         public void TheMorningShiftMakesTheScheduledRetailChocolateFromTheDaysMaterials()
         {
             var company = new SimCompany();
@@ -257,6 +399,8 @@ namespace Program.Tests.GSimHelpers
             int dcStock = (int)Math.Ceiling(((20000 + 16500) * 60 + 31000 * 50) * 0.25 / 365);
             Assert.Equal(dcHandling + freight + lease + depreciation + plantStock + dcStock, sales.totalExpense);
             Assert.Equal(sales.totalRevenue - sales.totalExpense, sales.profit);
+            // Customer service: 38000 of the 40000 cases ordered went out.
+            Assert.Equal(95, sales.inventoryCosts.customerService.chocoRetailService, 3);
         }
     }
 }
