@@ -114,11 +114,12 @@ namespace UnityEngine
         }
 
         // Ticks until the condition holds; false if it still doesn't after maxFrames, and not before a few seconds
-        // of real time, so that background work (file and network I/O) that the frames wait on can come back.
+        // of real time (longer while a network operation is still in flight), so that background work (file and network
+        // I/O) that the frames wait on can come back on a busy machine.
         public static bool RunUntil(Func<bool> condition, int maxFrames = 100000)
         {
             var started = DateTime.UtcNow;
-            for (int i = 0; i < maxFrames || DateTime.UtcNow - started < TimeSpan.FromSeconds(5); i++)
+            for (int i = 0; i < maxFrames || DateTime.UtcNow - started < TimeSpan.FromSeconds(Volatile.Read(ref externalPending) > 0 ? 30 : 5); i++)
             {
                 if (condition()) return true;
                 if (i >= maxFrames) Thread.Sleep(1);
