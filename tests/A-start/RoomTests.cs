@@ -8,7 +8,8 @@ using Xunit;
 
 namespace Program.Tests.AStart
 {
-    // Rooms from the lobby: an offline room of a module, entered through the intermediary scene once its bundle is in.
+    // Rooms from the lobby: made offline or online (code, PIN), entered through the intermediary scene once the module's bundle
+    // is in, left for the lobby; found by code; the host's moderation; named messages inside.
     public class RoomTests : StartRun
     {
         class EnteredListener : VXRLCallbacks
@@ -46,9 +47,19 @@ namespace Program.Tests.AStart
         [Fact]
         public void AnOfflineRoomOfAFreeModuleIsEnteredThroughTheIntermediaryScene()
         {
+            var scenes = new System.Collections.Generic.List<string>();
+            EnteredListener inModule = null;
+            // The module's scene holds its own listener, there before its load is announced.
+            SceneManager.activeSceneChanged += (from, to) =>
+            {
+                scenes.Add(to.name);
+                if (to.name == "Tour") inModule = new GameObject("Module listener").AddComponent<EnteredListener>();
+            };
+
             EnterOfflineRoom("TOUR");
             // The module's listeners hear of the entry once the dispatch has found them in its scene.
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Tour" && Listener.Entered != null));
+            Assert.True(EngineLoop.RunUntil(() => inModule != null && inModule.Entered != null));
+            Assert.Equal(new[] { "IntermediaryScene", "Tour" }, scenes);
             Assert.Equal("InPhotonRoom", VXRLJoinState.CurrentState);
 
             Assert.True(PhotonNetwork.OfflineMode);
