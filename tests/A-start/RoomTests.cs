@@ -100,7 +100,7 @@ namespace Program.Tests.AStart
         }
 
         // In the lobby, connected through the menu's network manager: the host sets up a room of the loaded module with a code and PIN and makes it.
-        Photon.Realtime.Room MakeOnlineRoom(string code, string pin, TMPro.TextMeshProUGUI codeDisplay = null)
+        Photon.Realtime.Room MakeOnlineRoom(string code, string pin, TMPro.TextMeshProUGUI codeDisplay = null, bool makePrivate = false)
         {
             var nameField = new GameObject("Room name");
             nameField.SetActive(false);
@@ -111,6 +111,8 @@ namespace Program.Tests.AStart
             Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InLobby && VXRLDownloadState.Instance.CurrentStoredModule != null));
 
             Rooms.SetupRoom(code, pin);
+            // The privacy toggle's "public" off.
+            if (makePrivate) Rooms.ToggleRoomPrivacy(false);
             Rooms.CreateNewRoom();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Tour" && Listener.Entered != null));
             return PhotonNetwork.CurrentRoom;
@@ -133,11 +135,15 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
-        public void ATypedCodeFindsAListedRoomAndAsksForItsPINUntilItIsGiven()
+        public void APrivateRoomIsLeftOffThePublicListButItsCodeFindsItAndAsksForItsPIN()
         {
-            var room = MakeOnlineRoom("123456", "4321");
+            // A private room keeps a code that starts with A, and its PIN.
+            var room = MakeOnlineRoom("A12345", "4321", makePrivate: true);
+            Assert.Equal(true, room.CustomProperties["IsPrivate"]);
+            Assert.Equal("4321", room.CustomProperties["RoomPIN"]);
             // The lobby's list as Photon gives it to the other players.
             OfficialRoomListHolder.Instance.OnRoomListUpdate(new System.Collections.Generic.List<Photon.Realtime.RoomInfo> { room });
+            Assert.Empty(OfficialRoomListHolder.Instance.GetPublicRoomList);
             var listing = new GameObject("Listing").AddComponent<RoomListingTwo>();
             foreach (string badge in new[] { "sameVersion", "diffVersion", "notPurchased" }) Set(listing, badge, new GameObject(badge));
             listing.joinButton = listing.gameObject.AddComponent<UnityEngine.UI.Button>();
@@ -146,19 +152,19 @@ namespace Program.Tests.AStart
             foreach (string header in new[] { "pinFoundHeader", "roomFoundHeader" }) Set(screen, header, new GameObject(header).AddComponent<TMPro.TextMeshProUGUI>());
             Set(screen, "roomUI", listing);
 
-            screen.OpenConfirmation("123456");
+            screen.OpenConfirmation("A12345");
             Assert.True(screen.needPINScreen.activeSelf);
             Assert.False(screen.foundScreen.activeSelf);
 
             screen.SetLatestPIN("4321");
-            screen.OpenConfirmation("123456");
+            screen.OpenConfirmation("A12345");
             Assert.True(screen.foundScreen.activeSelf);
             Assert.Same(room, listing.GetRoomInfo);
 
             screen.OpenConfirmation("654321");
             Assert.True(screen.notFoundScreen.activeSelf);
             // A new code is never one that a listed room has.
-            Assert.False(RoomCodeManager.ValidateCode("123456"));
+            Assert.False(RoomCodeManager.ValidateCode("A12345"));
             Assert.True(RoomCodeManager.ValidateCode("654321"));
         }
 
