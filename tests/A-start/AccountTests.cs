@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Program.Tests.AStart
 {
-    // Signing in and out through VXRAccount against the stand-in labs API.
+    // The account against the stand-in labs API: signing in (menu page, 2FA) and out, the session re-check, purchases, files,
+    // assignments, the nickname, and the traveler sign-in's licence check.
     public class AccountTests : StartRun
     {
         VXRAccount Account;
