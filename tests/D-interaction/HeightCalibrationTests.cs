@@ -66,5 +66,39 @@ namespace Program.Tests.DInteraction
             handler.DownArrow(false);
             Assert.Equal(PlayerHeightHandler.BOTTOM_LIMIT, VXRSettingsManager.Instance.HeightSetting, 4);
         }
+        // Once the height is known the rig's seated offset is set (BaseAvatarController.UpdateCorrectHeight, run on
+        // the settings update): seated, the head is lifted to the user's height; standing, nothing is lifted; in a
+        // seat, the body is lowered by half the height.
+        [Fact]
+        public void TheSeatedOffsetLiftsASeatedUsersHeadToTheirHeight()
+        {
+            var sit = LocalPlayerManager.GetInstance.gameObject.AddComponent<PlayerSit>();
+            LocalPlayerManager.GetInstance.avatarController = avatar;
+            avatar.BodyPlaceTarget = new GameObject("Body place").AddComponent<VXRLSitTriggerBodyPlaceTarget>();
+            var seated = new GameObject("Seated offset").transform;
+            head.SetParent(seated, false);
+            head.localPosition = new Vector3(0f, 1.2f, 0f);
+            avatar.seatedOffset = seated;
+            handler.Calibrate(1.8f);
+
+            avatar.UpdateCorrectHeight();
+            EngineLoop.Run(2);
+            Assert.Equal(1.8f - 1.2f - 0.26f, seated.localPosition.y, 4);
+            Assert.Equal(0f, avatar.autoHandPlayer.heightOffset);
+
+            var chair = new GameObject("Chair");
+            chair.SetActive(false);
+            sit.CurrentSeat = chair.AddComponent<VXRLSitTrigger>();
+            VXRSettingsManager.Instance.SeatedSetting = false;
+            avatar.UpdateCorrectHeight();
+            EngineLoop.Run(2);
+            Assert.Equal(0f, seated.localPosition.y, 4);
+            Assert.Equal(-1f, avatar.autoHandPlayer.heightOffset);
+
+            VXRSettingsManager.Instance.SeatedSetting = true;
+            avatar.UpdateCorrectHeight();
+            EngineLoop.Run(2);
+            Assert.Equal(-0.9f, avatar.autoHandPlayer.heightOffset, 4);
+        }
     }
 }
