@@ -113,6 +113,34 @@ namespace Program.Tests.GSimHelpers
             Assert.False(steps.TryGetAtIndex(2, out _));
         }
 
+        [Fact]
+        public void TransformFollowerKeepsTheOffsetInTheTargetsFrameOnTheAxesItFollows()
+        {
+            var target = new GameObject("Tray").transform;
+            target.position = new Vector3(1, 2, 3);
+            target.rotation = Quaternion.Euler(0, 90, 0);
+            var go = new GameObject("Label");
+            go.SetActive(false);
+            go.transform.position = new Vector3(0, 5, 0);
+            var follower = go.AddComponent<VXRLTransformFollower>();
+            Set(follower, "target", target);
+            Set(follower, "updateMode", VXRLTransformFollower.UpdateMode.Update);
+            Set(follower, "followType", VXRLTransformFollower.FollowType.Position);
+            Set(follower, "positionOffset", new Vector3(0, 0, 1)); // one ahead of the tray
+            Set(follower, "positionMask", new Vector3(1, 0, 1));   // keeps its own height
+            go.SetActive(true);
+
+            EngineLoop.Tick();
+            Assert.True(Vector3.Distance(new Vector3(2, 5, 3), go.transform.position) < 1e-4f);
+            Assert.Equal(Quaternion.identity, go.transform.rotation);
+
+            // Smoothed, it closes 1 - e^(-speed x frame time) of the gap each frame.
+            Set(follower, "followSpeed", 10f);
+            target.position += new Vector3(0, 0, 10);
+            EngineLoop.Tick();
+            Assert.Equal(3 + (1 - Mathf.Exp(-10f / 60)) * 10, go.transform.position.z, 3);
+        }
+
         private class ScoreKeeper : MonoBehaviour { }
         private class HintKeeper : MonoBehaviour { }
 
