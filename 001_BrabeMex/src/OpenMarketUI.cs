@@ -75,8 +75,10 @@ public class OpenMarketUI : MonoBehaviour
             meshRenderer.material = openMaterial;
         }
 
-        // Needs at least one open centre, or the index is out of range.
+        // Needs at least one open centre, or the index is out of range. ChangeDC takes the market
+        // off its old centre's list only, so the chosen centre lists it here.
         market.ChangeDC(availableDCs[dcDropdown.value]);
+        market.dc.assignedMarkets.Add(market);
         
         // Option order is both, retail only, scoop only. The flavour dropdown follows the same
         // pattern.

@@ -315,6 +315,40 @@ namespace Program.Tests.GSimHelpers
         }
 
         [Fact]
+        public void UpdatingAnOpenMarketsChannelsKeepsItWithItsCentreWhichStillFillsItsOrders()
+        {
+            var company = new SimCompany();
+            var panel = company.Make<OpenMarketUI>("Mingo Market Panel");
+            panel.market = company.Market;
+            panel.dcs = company.dcs;
+            panel.meshRenderer = company.Market.gameObject.AddComponent<MeshRenderer>();
+            panel.title = new GameObject("Title").AddComponent<Text>();
+            panel.buttonText = new GameObject("Button Text").AddComponent<Text>();
+            panel.dcDropdown = new GameObject("Centre").AddComponent<Dropdown>();
+            panel.dcDropdown.captionText = new GameObject("Caption").AddComponent<Text>();
+            panel.channelDropdown = new GameObject("Channel").AddComponent<Dropdown>();
+            panel.flavorDropdown = new GameObject("Flavour").AddComponent<Dropdown>();
+            foreach (string option in new[] { "Both", "Retail Only", "Scoop Shop Only" })
+                panel.channelDropdown.options.Add(new Dropdown.OptionData(option));
+            company.Load();
+            EngineLoop.Tick();
+            Assert.Equal("Update Mingo Market", panel.title.text);
+            Assert.Equal("Mingo DC", panel.dcDropdown.captionText.text);
+
+            panel.channelDropdown.value = 1; // retail only
+            panel.UpdateMarket();
+            Assert.True(company.Market.servesRetail);
+            Assert.False(company.Market.servesScoop);
+            Assert.Same(company.Dc, company.Market.dc);
+            Assert.Contains(company.Market, company.Dc.assignedMarkets);
+
+            StoreOrder order = company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 1000, Jan2);
+            company.RunUntil(2, 5);
+            Assert.Same(company.Dc, order.DC);
+            Assert.Equal(1000, order.amountToShip);
+        }
+
+        [Fact]
         public void ChocolateOnlyNarrowsEachMarketsChoiceAndTheStoresOrderNoVanilla()
         {
             var company = new SimCompany();
