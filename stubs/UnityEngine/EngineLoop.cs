@@ -21,7 +21,8 @@ namespace UnityEngine
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static readonly Dictionary<Component, CancellationTokenSource> destroyTokens = new Dictionary<Component, CancellationTokenSource>();
         static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
-        static readonly LoopSynchronizationContext syncContext = new LoopSynchronizationContext();
+        static LoopSynchronizationContext syncContext = new LoopSynchronizationContext();
+        static int runNumber;
         static int externalPending;
         static DateTime lastTick = DateTime.UtcNow;
         static float fixedAccumulator;
@@ -135,6 +136,9 @@ namespace UnityEngine
             foreach (var a in assets.ToArray()) if (!a.destroyed) a.DestroyNow();
             gameObjects.Clear(); assets.Clear(); pendingStart.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
             while (posted.TryDequeue(out _)) { }
+            // Work that an earlier run's background operations post from now on is dropped: a new context, a new number.
+            Interlocked.Increment(ref runNumber);
+            syncContext = new LoopSynchronizationContext();
             foreach (var cts in destroyTokens.Values) cts.Cancel();
             destroyTokens.Clear();
             fixedAccumulator = 0f;
@@ -182,6 +186,9 @@ namespace UnityEngine
         }
 
         public static void Post(Action action) { posted.Enqueue(action); }
+        // Posts work for the run that was current when it began (RunNumber then); a later run drops it.
+        public static void Post(Action action, int run) { if (run == Volatile.Read(ref runNumber)) posted.Enqueue(action); }
+        public static int RunNumber => Volatile.Read(ref runNumber);
         public static void BeginExternal() { Interlocked.Increment(ref externalPending); }
         public static void EndExternal() { Interlocked.Decrement(ref externalPending); }
 
@@ -480,7 +487,7 @@ namespace UnityEngine
 
         sealed class LoopSynchronizationContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) { posted.Enqueue(() => d(state)); }
+            public override void Post(SendOrPostCallback d, object state) { if (this == syncContext) posted.Enqueue(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state) { d(state); }
             public override SynchronizationContext CreateCopy() { return this; }
         }

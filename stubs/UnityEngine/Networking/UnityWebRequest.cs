@@ -30,6 +30,7 @@ namespace UnityEngine.Networking
         private readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> _responseHeaders;
         private UnityWebRequestAsyncOperation _operation;
+        private int _run;
         private CancellationTokenSource _cancel;
         private long _responseCode, _received, _expected = -1;
         private int _finished;
@@ -135,6 +136,7 @@ namespace UnityEngine.Networking
             if (timeout > 0) _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             DownloadHandler handler = downloadHandler;
             CancellationToken token = _cancel.Token;
+            _run = EngineLoop.RunNumber;
             EngineLoop.BeginExternal();
             Task.Run(async () => { try { await Run(handler, token); } finally { EngineLoop.EndExternal(); } });
             return _operation;
@@ -244,7 +246,7 @@ namespace UnityEngine.Networking
             }
             response?.Dispose();
             try { handler?.Close(complete); } catch (Exception) { }
-            EngineLoop.Post(() => Finish(outcome, failure, complete ? handler : null));
+            EngineLoop.Post(() => Finish(outcome, failure, complete ? handler : null), _run);
         }
 
         private static Task FrameAfterHeaders()
@@ -283,7 +285,7 @@ namespace UnityEngine.Networking
             {
                 byte[] copy = new byte[length];
                 Buffer.BlockCopy(buffer, 0, copy, 0, length);
-                EngineLoop.Post(() => { if (!_done && !handler.Receive(copy, length)) Abort(); });
+                EngineLoop.Post(() => { if (!_done && !handler.Receive(copy, length)) Abort(); }, _run);
                 return;
             }
             _inHandler = true;
