@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Photon.Pun;
 using VRKeyboard.Utils;
+using TelegramSystem;
 
 /// <summary>
 /// Keeps the shared keyboard text the same on all clients and runs the video search on each of
