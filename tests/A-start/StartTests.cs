@@ -80,6 +80,30 @@ namespace Program.Tests.AStart
             Assert.True(VXRSettingsManager.Instance.SeatedSetting);
         }
 
+        [Fact]
+        public void SettingsChangedWhileSignedInComeBackAtTheNextStartFromTheAccount()
+        {
+            // The account's key-value calls use the system's web request, not the engine's: they are pointed at the server here.
+            string api = NorveVikLinks.NexusApiUrlInternal;
+            NorveVikLinks.NexusApiUrlInternal = Server.BaseUrl + "/api/v1";
+            try
+            {
+                StartToLobby();
+                Assert.True(Run(() => VXRAccount.Instance.Login("ada@example.org", "pw", "", true)).success);
+                VXRSettingsManager.Instance.PrimaryHandRight = false;
+                VXRSettingsManager.Instance.SaveSettings();
+                Assert.False(PlayerPrefs.HasKey("UserSettings"));
+
+                EngineLoop.Reset(DataRoot);
+                StartToLobby();
+
+                Assert.True(VXRAccount.Instance.IsLoggedIn);
+                VXRSettingsManager.Instance.LoadSettings();
+                Assert.False(VXRSettingsManager.Instance.PrimaryHandRight);
+            }
+            finally { NorveVikLinks.NexusApiUrlInternal = api; }
+        }
+
         // A sign-in of an earlier run, whose token was remembered.
         string SignInThroughServer(string email)
         {
