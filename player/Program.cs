@@ -148,12 +148,15 @@ namespace Player
             var node = new GameObject(field.Name);
             node.transform.SetParent(parent, false);
             object group = Activator.CreateInstance(field.FieldType);
+            VXRLKeyboard keyboard = null; // the one keyboard the group's input fields (the login page's) share
             foreach (FieldInfo member in field.FieldType.GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
                 if (member.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(member.FieldType))
                     member.SetValue(group, Plain(member, node.transform));
                 else if (member.FieldType == typeof(Material))
                     member.SetValue(group, new Material(Shader.Find("UI/Default")));
+                if (member.GetValue(group) is NewVXRLInputField input)
+                    input.SetKeyboard(keyboard ??= (VXRLKeyboard)Plain(typeof(NewVXRLInputField).GetField("connectedKeyboard", BindingFlags.Instance | BindingFlags.NonPublic), node.transform));
             }
             return group;
         }
