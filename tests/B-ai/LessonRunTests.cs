@@ -9,8 +9,8 @@ using Xunit;
 namespace Program.Tests.B_ai
 {
     // A lesson's run: its spoken nodes play in turn with the timeline, a pause holds the speech where it was, a seek on the
-    // timeline plays the node it falls in from the matching point, and the end opens the rating panel; a rating is posted
-    // for the experience.
+    // timeline plays the node it falls in from the matching point, and the end opens the rating panel; a pause node holds the
+    // lesson until its Continue button; a rating is posted for the experience.
     public class LessonRunTests : AiRun
     {
         LessonManager lesson;
@@ -49,6 +49,10 @@ namespace Program.Tests.B_ai
             rating.stars = new List<Image> { Add<Image>(root, "Star1"), Add<Image>(root, "Star2"), Add<Image>(root, "Star3") };
             rating.fullStarColor = Color.yellow;
             rating.emptyStarColor = Color.gray;
+            Add<LessonAnchorManager>(root, "Anchors");
+            var tablet = Add<LessonTabletManager>(root, "Tablet");
+            tablet.pauseEventParent = new GameObject("Pauses").transform;
+            Set(tablet, "minimizeAnimator", tablet.gameObject.AddComponent<Animator>());
             root.SetActive(true);
             EngineLoop.Run(1);
         }
@@ -95,6 +99,32 @@ namespace Program.Tests.B_ai
 
             Assert.True(Until(() => ratingPanel.activeSelf, 600));
             Assert.False(voice.isPlaying);
+        }
+
+        [Fact]
+        public void APauseNodeHoldsTheLessonUntilItsContinueButton()
+        {
+            Scene("L1");
+            Speech(0, 1f, 0f);
+            var bubble = new GameObject("Pause");
+            bubble.SetActive(false);
+            var pause = bubble.AddComponent<LessonPauseNode>();
+            pause.resumeButton = new GameObject("Continue").AddComponent<Button>();
+            lesson.AddNodeToLesson(new LessonNode(1, LessonNode.LessonNodeType.Pause, bubble, true, false));
+            var after = Speech(2, 1f, 0.5f);
+            timeline.SetTotalDuration(2f);
+
+            lesson.StartLesson();
+            Assert.True(Until(() => bubble.activeSelf, 600));
+            EngineLoop.Run(120);
+            Assert.False(voice.isPlaying);
+            Assert.False(ratingPanel.activeSelf);
+
+            OnLoop(pause.resumeButton.onClick.Invoke);
+            Assert.False(bubble.activeSelf);
+            Assert.True(Until(() => voice.isPlaying, 600));
+            Assert.Same(after.speechClip, voice.clip);
+            Assert.True(Until(() => ratingPanel.activeSelf, 600));
         }
 
         [Fact]

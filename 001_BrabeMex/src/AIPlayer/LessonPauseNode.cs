@@ -18,7 +18,7 @@ namespace AIPlayer
         // On "Continue" for a pause node, we resume the lesson and deactivate the bubble
         void OnResumeButtonClicked()
         {
-            LessonManager.Instance.ResumeLesson();
+            LessonManager.Instance.ResumeLesson(internalResume: true, pauseEventResume: true);
             gameObject.SetActive(false);
         }
     }

@@ -72,7 +72,7 @@ namespace AIPlayer
         IEnumerator DelayResumeLesson()
         {
             yield return new WaitForSeconds(0.95f);
-            LessonManager.Instance.ResumeLesson();
+            LessonManager.Instance.ResumeLesson(internalResume: true, pauseEventResume: true);
             gameObject.SetActive(false);
         }
 

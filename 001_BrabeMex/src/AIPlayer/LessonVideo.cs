@@ -65,7 +65,7 @@ namespace AIPlayer
         /// </summary>
         public void ResumeLesson()
         {
-            LessonManager.Instance.ResumeLesson();
+            LessonManager.Instance.ResumeLesson(internalResume: true, pauseEventResume: true);
             videoCanvas.SetActive(false);
             gameObject.SetActive(false);
             
