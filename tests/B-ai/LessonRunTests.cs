@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using AIPlayer;
 using ProgramServer;
 using TMPro;
@@ -18,6 +19,7 @@ namespace Program.Tests.B_ai
         TimelineSlider timeline;
         LessonRatingManager rating;
         GameObject ratingPanel;
+        LessonTabletManager tablet;
 
         static T Add<T>(GameObject root, string name) where T : Component
         {
@@ -49,9 +51,12 @@ namespace Program.Tests.B_ai
             rating.stars = new List<Image> { Add<Image>(root, "Star1"), Add<Image>(root, "Star2"), Add<Image>(root, "Star3") };
             rating.fullStarColor = Color.yellow;
             rating.emptyStarColor = Color.gray;
-            Add<LessonAnchorManager>(root, "Anchors");
-            var tablet = Add<LessonTabletManager>(root, "Tablet");
+            Add<LessonAnchorManager>(root, "Anchors").whiteboardAnchor = new ExperienceAnchorPoint { point = new GameObject("Board").transform };
+            tablet = Add<LessonTabletManager>(root, "Tablet");
             tablet.pauseEventParent = new GameObject("Pauses").transform;
+            tablet.imageObjectAnchor = new GameObject("Images").transform;
+            tablet.videoObjectAnchor = new GameObject("Videos").transform;
+            Set(tablet, "cycleButtonsParent", new GameObject("Cycle"));
             Set(tablet, "minimizeAnimator", tablet.gameObject.AddComponent<Animator>());
             root.SetActive(true);
             EngineLoop.Run(1);
@@ -125,6 +130,48 @@ namespace Program.Tests.B_ai
             Assert.True(Until(() => voice.isPlaying, 600));
             Assert.Same(after.speechClip, voice.clip);
             Assert.True(Until(() => ratingPanel.activeSelf, 600));
+        }
+
+        // An image as the lesson's image prefabs hold it: the picture with its frame, or the tablet's numbered copy.
+        static LessonImage Picture(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var image = go.AddComponent<LessonImage>();
+            image.imageRef = go.AddComponent<RawImage>();
+            image.aspectFitter = go.AddComponent<AspectRatioFitter>();
+            image.numberTextObj = go.AddComponent<TextMeshProUGUI>();
+            return image;
+        }
+
+        [Fact]
+        public void AnImageNodeShowsItsPictureOnTheBoardAndTheTablet()
+        {
+            Directory.CreateDirectory(Path.Combine(DataRoot, "lessons/L1/resources"));
+            File.WriteAllBytes(Path.Combine(DataRoot, "lessons/L1/resources/heart.png"), new Texture2D(8, 4).EncodeToPNG());
+            Scene("L1");
+            new GameObject("Downloader").AddComponent<ExperienceAssetDownloader>();
+            var account = new GameObject("Account");
+            account.SetActive(false);
+            account.AddComponent<BrabeMex.Startup.VXRAccount>().apiKey = new ApiKey { token = "tok" };
+            account.GetComponent<BrabeMex.Startup.VXRAccount>().enabled = false;
+            account.SetActive(true);
+            Speech(0, 1f, 0f);
+            Set(tablet, "imageLessonObjectPrefab", Picture("Tablet image").gameObject);
+            var board = Picture("Board image");
+            board.SetImageId("heart");
+            lesson.AddNodeToLesson(new LessonNode(1, LessonNode.LessonNodeType.Image, board.gameObject, false, false));
+            tablet.CreateNewImageObject(1, "heart");
+            GameObject onTablet = tablet.imageObjectAnchor.GetChild(0).gameObject;
+            Assert.Equal("Image_1", onTablet.name);
+            Assert.Equal("1.", onTablet.GetComponent<LessonImage>().numberTextObj.text);
+
+            lesson.StartLesson();
+            Assert.True(Until(() => board.gameObject.activeSelf, 600));
+            Assert.Same(LessonAnchorManager.Instance.whiteboardAnchor.point, board.transform.parent);
+            Assert.True(onTablet.activeSelf);
+            Assert.True(Until(() => board.imageRef.texture != null));
+            Assert.Equal(2f, board.aspectFitter.aspectRatio);
         }
 
         [Fact]
