@@ -5,6 +5,7 @@ using ProgramServer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Program.Tests.B_ai
@@ -130,6 +131,37 @@ namespace Program.Tests.B_ai
             Assert.True(Until(() => voice.isPlaying, 600));
             Assert.Same(after.speechClip, voice.clip);
             Assert.True(Until(() => ratingPanel.activeSelf, 600));
+        }
+
+        [Fact]
+        public void AVideoNodePlaysOnTheTabletAndItsContinueResumesTheLesson()
+        {
+            Scene("L1");
+            Speech(0, 1f, 0f);
+            var clip = new GameObject("Video event");
+            var video = clip.AddComponent<LessonVideo>();
+            video.videoCanvas = new GameObject("Screen");
+            video.video = clip.AddComponent<VideoPlayer>();
+            video.continueButton = new GameObject("Continue");
+            video.SetVideo("file:///heart.mp4", false, 1);
+            clip.SetActive(false);
+            lesson.AddNodeToLesson(new LessonNode(1, LessonNode.LessonNodeType.Video, clip, true, false));
+            tablet.CreateNewVideoObject(clip, 1);
+            var after = Speech(2, 1f, 0.5f);
+            timeline.SetTotalDuration(2f);
+
+            lesson.StartLesson();
+            Assert.True(Until(() => clip.activeSelf && video.video.isPlaying, 600));
+            Assert.Same(tablet.videoObjectAnchor, clip.transform.parent);
+            Assert.False(video.continueButton.activeSelf);
+            EngineLoop.Run(60);
+            Assert.False(voice.isPlaying);
+
+            OnLoop(video.ResumeLesson);
+            Assert.False(clip.activeSelf);
+            Assert.True(tablet.imageObjectAnchor.gameObject.activeSelf);
+            Assert.True(Until(() => voice.isPlaying, 600));
+            Assert.Same(after.speechClip, voice.clip);
         }
 
         // An image as the lesson's image prefabs hold it: the picture with its frame, or the tablet's numbered copy.
