@@ -248,6 +248,8 @@ public class VXRLSitTrigger : MonoBehaviourPunCallbacks
     /// </summary>
     bool IsPlayerInChairTrigger()
     {
+        if (!cachedPlayerSit)
+            cachedPlayerSit = LocalPlayerManager.GetInstance.SitComponent;
         foreach (var leaveTrigger in leaveTriggers)
         {
             Vector3 worldCenter = leaveTrigger.transform.TransformPoint(leaveTrigger.center);
@@ -257,8 +259,6 @@ public class VXRLSitTrigger : MonoBehaviourPunCallbacks
             var hits = Physics.OverlapBox(worldCenter, halfExtents, worldRotation, playerLayer, QueryTriggerInteraction.Collide);
             foreach (var hit in hits)
             {
-                if (!cachedPlayerSit)
-                    cachedPlayerSit = LocalPlayerManager.GetInstance.SitComponent;
                 if (cachedPlayerSit && hit == cachedPlayerSit.MainCollider)
                 {
                     return true;
