@@ -2,7 +2,8 @@
 // /files (but /files/create), /kvstore, /assignments, /lesson-plans, /groups, /assets, /metrics, /debug), answered from what is sent and
 // from the data folder's labs/ folder. Sign-in accepts the account it is given (any email and password); an account has no
 // purchases (unpaid) unless a test's own call grants one; a test may also ask an account for a two-factor code or end its
-// sessions, and read the bug reports sent. The blob files (brabemex/..., media/...) are the data folder's static files.
+// sessions, and read the bug reports and the lab reports (/metrics/goals, kept per account) sent. The blob files (brabemex/...,
+// media/...) are the data folder's static files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +32,7 @@ namespace ProgramServer
             public readonly List<(string productId, string expires)> Purchases = new List<(string, string)>();
             public readonly Dictionary<string, string> Values = new Dictionary<string, string>();
             public readonly HashSet<string> Marked = new HashSet<string>();
+            public readonly List<string> Goals = new List<string>();
         }
 
         static readonly object gate = new object();
@@ -66,6 +68,12 @@ namespace ProgramServer
             get { lock (gate) return reports.ToList(); }
         }
 
+        /// <summary>The lab reports (JSON bodies) sent to /metrics/goals under the account's sign-ins, oldest first.</summary>
+        public static List<string> Goals(string email)
+        {
+            lock (gate) return accounts.TryGetValue(email, out Account account) ? account.Goals.ToList() : new List<string>();
+        }
+
         /// <summary>Forgets every account, session and report.</summary>
         public static void Reset()
         {
@@ -99,8 +107,14 @@ namespace ProgramServer
                     case "groups": return Signed(req) == null ? Refused() : DataJson(req, "labs/groups/" + Safe(rest) + ".json", null);
                     case "assets": return Signed(req) == null ? Refused() : DataJson(req, "labs/assets/" + Safe(rest) + ".json", null);
                     case "lessons": return Signed(req) == null ? Refused() : DataJson(req, "labs/lessons/" + Safe(rest.Replace("/info", "")) + ".json", null);
-                    // Metrics and debug logs are taken and kept nowhere; bug reports are kept for a test to read.
-                    case "metrics": return Response.Json("{}");
+                    // A lab report (/metrics/goals) is kept on the signed-in account; other metrics and debug logs are taken and
+                    // kept nowhere; bug reports are kept for a test to read.
+                    case "metrics":
+                        if (rest != "goals" || req.Method != "POST") return Response.Json("{}");
+                        Account reporter = Signed(req);
+                        if (reporter == null) return Refused();
+                        reporter.Goals.Add(req.BodyText);
+                        return Response.Json("{}");
                     case "debug":
                         if (rest == "report" && req.Method == "POST") reports.Add(HttpUtility.ParseQueryString(req.BodyText));
                         return Response.Json("{}");
