@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Polls every wash point each frame. Fires onTriggerHasSoap once all are soaped, then
-/// onTriggerHasNoSoap while all are rinsed.
+/// onTriggerHasNoSoap once all are rinsed.
 /// </summary>
 public class WashCheck : MonoBehaviour
 {
@@ -13,6 +13,7 @@ public class WashCheck : MonoBehaviour
     public event EventHandler onTriggerHasNoSoap;
 
     bool Washed;
+    bool Rinsed;
     int hasSoap;
     int hasNoSoap;
 
@@ -28,7 +29,7 @@ public class WashCheck : MonoBehaviour
             CheckHasSoap();
         }
 
-        if(Washed)
+        if(Washed && !Rinsed)
         {
             CheckHasNoSoap();
         }
@@ -69,10 +70,10 @@ public class WashCheck : MonoBehaviour
             }
         }
 
-        // Not latched: this fires every frame while all points stay rinsed, so listeners must
-        // tolerate repeats.
+        // Latched too: a finished part must not answer for the rinse of a later one.
         if(hasNoSoap == WashPoints.Length)
         {
+            Rinsed = true;
             onTriggerHasNoSoap?.Invoke(this, System.EventArgs.Empty);
         }
     }

@@ -95,5 +95,99 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal(1, soaped);
             Assert.Equal(2, eyeWashes);
         }
+
+        [Fact]
+        public void TheLessonWalksTheBathInOrderAndCompletesOnce()
+        {
+            var report = Report();
+            var go = Inactive("Bed Bath Lesson");
+            var lesson = go.AddComponent<BedBathLesson>();
+            var sink = Child<SinkHapticsOld>(go, "Sink");
+            Set(sink, "timerText", Child<TMPro.TextMeshProUGUI>(go, "Sink Timer"));
+            var towels = Child<PaperTowels_TriggerEvent>(go, "Paper Towels");
+            var basin = Child<BathBasinWaterTrigger>(go, "Basin Water");
+            Set(basin, "water", new GameObject("Water"));
+            var hamper = Child<HamperTrigger>(go, "Hamper");
+            Set(hamper, "Spawntransform", new GameObject("Pan").transform);
+            Set(lesson, "sinkHaptics", sink);
+            Set(lesson, "paperTowelsTrigger", towels);
+            Set(lesson, "bathFilledTrigger", basin);
+            Set(lesson, "hamperTrigger", hamper);
+            Set(lesson, "lessonText", Child<TMPro.TextMeshProUGUI>(go, "Lesson Text"));
+            Set(lesson, "successAudioClip", go.AddComponent<AudioSource>());
+            Set(lesson, "flippedTransform", new GameObject("Flipped") { transform = { position = new Vector3(0, 1, 0) } }.transform);
+            foreach (var name in new[] { "eyesClosed", "eyesOpen", "basin", "blanketUnfolded", "blanketShowTorso", "blanketShowLeftArm", "blanketShowRightArm", "blanketShowLeftLeg", "blanketShowRightLeg", "patient" })
+                Set(lesson, name, new GameObject(name));
+            CheckSoap Point(string name)
+            {
+                var point = Inactive(name);
+                point.AddComponent<MeshRenderer>();
+                var soap = point.AddComponent<CheckSoap>();
+                Set(soap, "rubWashCloth", point.AddComponent<AudioSource>());
+                return soap;
+            }
+            var eyes = Point("Eyes");
+            Set(lesson, "eyesWashedTrigger", eyes);
+            string[] parts = { "washFaceCheck", "washLeftArmCheck", "washRightArmCheck", "washTorsoCheck", "washLeftLegCheck", "washRightLegCheck", "washBackCheck" };
+            var points = new CheckSoap[parts.Length];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                var check = Child<WashCheck>(go, parts[i]);
+                points[i] = Point(parts[i] + " Point");
+                Set(check, "WashPoints", new[] { points[i].gameObject });
+                Set(lesson, parts[i], check);
+            }
+            int completed = 0;
+            lesson.complete = new UnityEngine.Events.UnityEvent();
+            lesson.complete.AddListener(() => completed++);
+            var clothGo = new GameObject("WashCloth");
+            clothGo.AddComponent<MeshRenderer>();
+            var cloth = clothGo.AddComponent<BoxCollider>();
+            var clothTrigger = clothGo.AddComponent<WashClothTrigger>();
+            clothTrigger.dripping = clothGo.AddComponent<AudioSource>();
+            Set(clothTrigger, "bathBasinWaterTrigger", basin);
+            go.SetActive(true);
+            EngineLoop.Run(1);
+            var log = Get<System.Collections.Generic.List<string>>(report, "actionLog");
+            int start = log.Count;
+
+            // Hands are washed with soap for 20 seconds, then dried.
+            var hands = new GameObject("Hand") { tag = "Hand" }.AddComponent<SphereCollider>();
+            sink.SetHasSoap();
+            sink.SendMessage("OnTriggerStay", (Collider)hands);
+            EngineLoop.Run(20 * 60 + 2);
+            towels.SendMessage("OnTriggerEnter", (Collider)hands);
+            towels.SendMessage("OnTriggerEnter", (Collider)hands);
+            basin.SendMessage("OnTriggerEnter", Touch("Running Water"));
+            Assert.True(Get<GameObject>(lesson, "basin").activeSelf);
+            Assert.True(eyes.gameObject.activeSelf);
+            EngineLoop.Run(1);
+            eyes.SendMessage("OnTriggerEnter", (Collider)cloth);
+            Assert.False(eyes.gameObject.activeSelf);
+
+            void Dip(bool soap)
+            {
+                clothGo.SendMessage("OnTriggerEnter", Touch("Water Trigger"));
+                if (soap) clothGo.SendMessage("OnTriggerEnter", Touch("Bubbles"));
+            }
+            bool[] disposeAfter = { true, false, true, true, false, true, true };
+            for (int i = 0; i < parts.Length; i++)
+            {
+                Assert.True(points[i].gameObject.activeSelf);
+                EngineLoop.Run(1);
+                Dip(true);
+                points[i].SendMessage("OnTriggerEnter", (Collider)cloth);
+                EngineLoop.Run(3);
+                // Soaped: the lesson waits for this part to be rinsed.
+                Assert.StartsWith("Student successfully applied soap", log[log.Count - 1]);
+                Dip(false);
+                points[i].SendMessage("OnTriggerEnter", (Collider)cloth);
+                EngineLoop.Run(3);
+                if (disposeAfter[i]) hamper.SendMessage("OnTriggerEnter", (Collider)cloth);
+                if (i == parts.Length - 2) Assert.Equal(new Vector3(0, 1, 0), Get<GameObject>(lesson, "patient").transform.position);
+            }
+            Assert.Equal(1, completed);
+            Assert.Equal(4 + 2 * parts.Length + 5, log.Count - start);
+        }
     }
 }
