@@ -40,7 +40,7 @@ namespace Program.Tests.AStart
             Hold(menu, "m_main", "NetworkManager", network);
         }
 
-        static void Hold(VXRLMenu menu, string holderField, string member, Component part)
+        protected static void Hold(VXRLMenu menu, string holderField, string member, Component part)
         {
             FieldInfo holder = typeof(VXRLMenu).GetField(holderField, BindingFlags.Instance | BindingFlags.NonPublic);
             object value = holder.GetValue(menu);
