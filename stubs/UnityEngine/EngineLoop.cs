@@ -442,6 +442,7 @@ namespace UnityEngine
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); co.Finish(); return; }
+                if (co.Done) return; // stopped from within its own step (its object switched off)
                 if (!moved)
                 {
                     co.Stack.Pop();

@@ -57,6 +57,7 @@ namespace Program.Tests.B_ai
             tablet.pauseEventParent = new GameObject("Pauses").transform;
             tablet.imageObjectAnchor = new GameObject("Images").transform;
             tablet.videoObjectAnchor = new GameObject("Videos").transform;
+            tablet.questionObjectAnchor = new GameObject("Questions").transform;
             Set(tablet, "cycleButtonsParent", new GameObject("Cycle"));
             Set(tablet, "minimizeAnimator", tablet.gameObject.AddComponent<Animator>());
             root.SetActive(true);
@@ -161,6 +162,45 @@ namespace Program.Tests.B_ai
             Assert.False(clip.activeSelf);
             Assert.True(tablet.imageObjectAnchor.gameObject.activeSelf);
             Assert.True(Until(() => voice.isPlaying, 600));
+            Assert.Same(after.speechClip, voice.clip);
+        }
+
+        [Fact]
+        public void AQuestionNodeHoldsTheLessonUntilItIsAnsweredRight()
+        {
+            Scene("L1");
+            Speech(0, 1f, 0f);
+            var card = new GameObject("Question");
+            card.SetActive(false);
+            var question = card.AddComponent<LessonQuestion>();
+            question.borderImage = card.AddComponent<Image>();
+            question.audioSrc = card.AddComponent<AudioSource>();
+            question.questionText = card.AddComponent<RTLTMPro.RTLTextMeshPro>();
+            question.answerButtons = new List<GameObject>();
+            question.answerTexts = new List<RTLTMPro.RTLTextMeshPro>();
+            for (int i = 0; i < 5; i++)
+            {
+                question.answerButtons.Add(new GameObject("Answer " + i));
+                question.answerTexts.Add(question.answerButtons[i].AddComponent<RTLTMPro.RTLTextMeshPro>());
+            }
+            question.SetMultipleChoiceQuestion(1, new Newtonsoft.Json.Linq.JArray("Two", "Four", "Six"), "How many chambers has the heart?", 1);
+            lesson.AddNodeToLesson(new LessonNode(1, LessonNode.LessonNodeType.Question, card, true, false));
+            var after = Speech(2, 1f, 0.5f);
+            timeline.SetTotalDuration(2f);
+            Assert.False(question.answerButtons[3].activeSelf);
+
+            lesson.StartLesson();
+            Assert.True(Until(() => card.activeSelf, 600));
+            Assert.Same(tablet.questionObjectAnchor, card.transform.parent);
+            OnLoop(() => question.SubmitAnswer(0));
+            Assert.Equal(question.incorrectColor, question.borderImage.color);
+            EngineLoop.Run(120);
+            Assert.False(voice.isPlaying);
+
+            OnLoop(() => question.SubmitAnswer(1));
+            Assert.Equal(question.correctColor, question.borderImage.color);
+            Assert.True(Until(() => voice.isPlaying, 600));
+            Assert.False(card.activeSelf);
             Assert.Same(after.speechClip, voice.clip);
         }
 
