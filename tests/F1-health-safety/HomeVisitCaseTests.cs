@@ -145,7 +145,7 @@ namespace Program.Tests.F1HealthSafety
             Assert.False(text.associatedPage.activeSelf);
         }
 
-        static HVCaseInfoPage MakeCaseInfoPage()
+        internal static HVCaseInfoPage MakeCaseInfoPage()
         {
             var go = Inactive("Case Info Page");
             var page = go.AddComponent<HVCaseInfoPage>();
