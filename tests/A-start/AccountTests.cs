@@ -142,7 +142,8 @@ namespace Program.Tests.AStart
             Assert.Equal("user_files_quiz", Assert.Single(assignments[1].lessonPlan.items).assetInfo.type);
             Assert.Equal(new[] { 0 }, assignments[1].CompleteIndices);
 
-            NexusAssignmentManager.MarkModuleComplete("TOUR");
+            // On the frame loop, as the module's end runs it, so that the post's reply comes back there.
+            EngineLoop.Post(() => NexusAssignmentManager.MarkModuleComplete("TOUR"));
             Assert.True(EngineLoop.RunUntil(() => assignments[0].CompleteIndices.Contains(0), 600));
             Assert.Equal(new[] { 0 }, NexusAssignmentManager.Instance.RecentlyMarkedItems["a1"]);
         }

@@ -50,7 +50,10 @@ namespace Program.Tests.P002
             int updates = -1;
             first.OnUpdatesFound += n => updates = n;
 
-            Assert.True(Until(() => updates >= 0));
+            // The check ends once it has cached the texts it fetched, after it reports the updates.
+            bool cached = false;
+            Application.logMessageReceived += (message, stack, type) => cached |= message.StartsWith("Cached new JSON data");
+            Assert.True(Until(() => updates >= 0 && cached));
             Assert.Equal(2, updates);
             Assert.Equal(2, Requests.Count(r => r.EndsWith("/audio/speech")));
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "AudioCache", "Kaz_greeting.wav")));
