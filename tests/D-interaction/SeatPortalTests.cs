@@ -63,7 +63,8 @@ namespace Program.Tests.DInteraction
             Assert.False(teleporter.CurrentlyTeleporting);
 
             body.gameObject.layer = 26;
-            portal.gameObject.SendMessage("OnTriggerEnter", (Collider)body);
+            // On the frame loop, as the engine calls it, so that the teleport's awaits come back there.
+            EngineLoop.Post(() => portal.gameObject.SendMessage("OnTriggerEnter", (Collider)body));
             EngineLoop.Run(15);
             Assert.True(teleporter.CurrentlyTeleporting);
             Assert.True(fadePanel.gameObject.activeSelf);
@@ -105,7 +106,8 @@ namespace Program.Tests.DInteraction
             seat.SetActive(true);
             EngineLoop.Run(1);
 
-            trigger.StartSitting();
+            EngineLoop.Post(trigger.StartSitting);
+            EngineLoop.Run(1);
             Assert.Same(trigger, sit.CurrentSeat);
             Assert.True(LocalPlayerManager.GetInstance.Sitting);
             Assert.False(highlight.enabled);
