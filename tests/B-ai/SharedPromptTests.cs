@@ -34,7 +34,8 @@ namespace Program.Tests.B_ai
             var labs = conversation.gameObject.AddComponent<LabsAIConversationInterface>();
             Set(labs, "conversationManager", conversation);
             conversation.gameObject.SetActive(true);
-            Assert.True(Until(() => conversation.IsInitialized && ana.IsInitialized && Get<bool>(labs, "hasRegisteredAgents")));
+            // Ready for a prompt: a busy conversation turns one away.
+            Assert.True(Until(() => conversation.IsInitialized && ana.IsInitialized && Get<bool>(labs, "hasRegisteredAgents") && !conversation.IsBusy));
 
             OnLoop(() => labs.SendPromptRequestNetworked(PhotonNetwork.LocalPlayer, "Hello Ana"));
             Assert.True(Until(() => !conversation.IsBusy && conversation.Messages.Count == 2));
