@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using BrabeMex.Startup;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -15,14 +16,7 @@ namespace Program.Tests.AStart
         public void TheLobbyMenusReloadLoadsBehindTheLoadingScreenAndLiftsIt()
         {
             StartToLobby();
-            var menu = UnityEngine.Object.FindObjectOfType<VXRLMenu>();
-            // The lobby menu's pages that the reload reaches, each plain, as the scene holds them.
-            Hold(menu, "m_shop", "ShopifyPage", Plain<VXRLShopifyPage>());
-            Hold(menu, "m_profile", "AvatarMenuContentManager", Plain<CustomizationsMenuManager>());
-            Hold(menu, "m_other", "ExternalReferences", Plain<VXRLMenuExternalReferences>());
-            Hold(menu, "m_other", "FeaturedButton", Plain<VXRLMenuFeaturedButton>());
-            Hold(menu, "m_other", "FirstTimeBadges", Plain<FirstTimeBadges>());
-            Hold(menu, "m_assignments", "AssignmentHandler", Plain<VXRLMenuAssignmentHandler>());
+            HoldMenuPages();
             bool complete = false;
             var listener = new GameObject("Listener").AddComponent<ReloadListener>();
             listener.Complete = () => complete = true;
@@ -37,6 +31,49 @@ namespace Program.Tests.AStart
             Assert.Equal(1f, ((Slider)Get(reload, "loadBar")).value);
             Assert.True(((Button)Get(reload, "reloadButton")).interactable);
             Assert.False(((GameObject)Get(reload, "organizationButton")).activeSelf);
+        }
+
+        [Fact]
+        public void AModuleEnteredBeforeTheLobbyMenusReloadIsEnteredAgainAfterIt()
+        {
+            StartToLobby();
+            VXRLModuleInfo before = OfficialModuleListHolder.Modules["TOUR"];
+            EnterTour();
+            VXRLJoinState.Instance.EnterI_Leaving("", "test");
+            Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InLobby" && SceneManager.GetActiveScene().name == "Lobby"));
+
+            HoldMenuPages();
+            bool complete = false;
+            var listener = new GameObject("Listener").AddComponent<ReloadListener>();
+            listener.Complete = () => complete = true;
+            VXRLCallbackDispatch.RegisterListener(listener);
+            Plain<VXRLReload>();
+            Assert.True(EngineLoop.RunUntil(() => complete, 3000));
+            Assert.NotSame(before, OfficialModuleListHolder.Modules["TOUR"]);
+
+            EnterTour();
+        }
+
+        // The module is asked for and an offline room of it made, as the lobby's buttons do; its bundle comes in and its scene is reached.
+        static void EnterTour()
+        {
+            OfficialModuleListHolder.Modules["TOUR"].Download();
+            new GameObject("Rooms").AddComponent<BrabeMex.Network.RoomManager>().SetupAndCreateOfflineRoom();
+            Assert.True(EngineLoop.RunUntil(() => VXRLDownloadState.CurrentState == "DownloadsComplete" || VXRLDownloadState.CurrentState == "DownloadsFailed"));
+            Assert.Equal("DownloadsComplete", VXRLDownloadState.CurrentState);
+            Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InPhotonRoom" && SceneManager.GetActiveScene().name == "Tour"));
+        }
+
+        // The lobby menu's pages that the reload reaches, each plain, as the scene holds them.
+        static void HoldMenuPages()
+        {
+            var menu = UnityEngine.Object.FindObjectOfType<VXRLMenu>();
+            Hold(menu, "m_shop", "ShopifyPage", Plain<VXRLShopifyPage>());
+            Hold(menu, "m_profile", "AvatarMenuContentManager", Plain<CustomizationsMenuManager>());
+            Hold(menu, "m_other", "ExternalReferences", Plain<VXRLMenuExternalReferences>());
+            Hold(menu, "m_other", "FeaturedButton", Plain<VXRLMenuFeaturedButton>());
+            Hold(menu, "m_other", "FirstTimeBadges", Plain<FirstTimeBadges>());
+            Hold(menu, "m_assignments", "AssignmentHandler", Plain<VXRLMenuAssignmentHandler>());
         }
 
         // A component whose serialized engine objects are each a plain object of the field's type (arrays empty, as the engine gives

@@ -95,7 +95,7 @@ namespace BrabeMex.Startup
             if (module == null) return;
             if (OnTheDocketToDownload == module && (GetCurrentState == "CheckingForCache" || GetCurrentState == "DownloadingModule"))
                 return;
-            if (CurrentStoredModule == module && StoredBundle && storedVersion == module.NexusVersionHash && GetCurrentState == "DownloadsComplete")
+            if (CurrentStoredModule?.ModuleID == module.ModuleID && StoredBundle && storedVersion == module.NexusVersionHash && GetCurrentState == "DownloadsComplete")
             {
                 OnTheDocketToDownload = module;
                 CurrentModule = module;
@@ -126,7 +126,7 @@ namespace BrabeMex.Startup
                 return;
             }
 
-            if (CurrentStoredModule == module && StoredBundle && storedVersion == module.NexusVersionHash)
+            if (CurrentStoredModule?.ModuleID == module.ModuleID && StoredBundle && storedVersion == module.NexusVersionHash)
             {
                 SetState("DownloadsComplete");
                 return;
