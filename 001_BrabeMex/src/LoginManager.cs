@@ -20,7 +20,7 @@ public class UserInfoData
     public string id;
     public string name;
     public string role;   
-    public string current_group;
+    public VXRAccountInfo.AccountGroup current_group;
 }
 
 //variables to hold information on a specific product in users inventory

@@ -194,6 +194,47 @@ namespace Program.Tests.AStart
             Assert.False(PlayerPrefs.HasKey("expirationDate"));
         }
 
+        [Fact]
+        public void TheTravelerSignInWithALicenceShowsTheAccountPageAndGeneratesTheMenu()
+        {
+            RoutesStart.Grant("ada@example.org", "vxrglobaltraveler.license.annual", "2099-01-01");
+            // The traveler menu as its scene holds it; its catalogues load (empty) from the stand-in media store.
+            var menu = new GameObject("Traveler menu").AddComponent<MenuManager_FieldTripsVTT>();
+            menu.Images = menu.gameObject.AddComponent<VXRLGTTImages>();
+            menu.loadScreen = new GameObject("Load screen");
+            menu.videoDatabaseManager = menu.gameObject.AddComponent<VideoDatabaseManagerVTT>();
+            menu.videoDatabaseManager.menuManager = menu;
+            menu.rowPrefab = new GameObject("Row");
+            menu.rowPrefab.SetActive(false);
+            var row = menu.rowPrefab.AddComponent<MenuRow>();
+            row.rowTitle = menu.rowPrefab.AddComponent<TMPro.TextMeshProUGUI>();
+            row.mover = menu.rowPrefab.AddComponent<HorizontalMover>();
+            foreach (var browser in new[] { menu.gtBrowser, menu.jsBrowser, menu.tdBrowser })
+            {
+                browser.scrollRect = new GameObject("Browser").AddComponent<UnityEngine.UI.ScrollRect>();
+                browser.content = new GameObject("Content").AddComponent<RectTransform>();
+                browser.topBannerReferences.thumbnailRef = new GameObject("Banner").AddComponent<VideoThumbnailVTT>();
+                browser.topBannerReferences.thumbnailRef.thumbnail = browser.topBannerReferences.thumbnailRef.gameObject.AddComponent<UnityEngine.UI.RawImage>();
+            }
+            Assert.True(EngineLoop.RunUntil(() => menu.videoDatabaseManager.fullVideoDatabase != null, 600));
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            foreach (string part in new[] { "loginCanvas", "loginErrorMsg", "noSubErrorMsg", "networkErrorMsg", "userInfoCanvas", "keyboardUI", "loadingUI" })
+                Set(login, part, new GameObject(part));
+            login.userInfoCanvas.SetActive(false);
+            login.usernameText = new GameObject("Name").AddComponent<TMPro.TextMeshProUGUI>();
+            login.menuManager = menu;
+
+            login.AttemptLogin("ada@example.org", "pw");
+
+            // The menu hides its load screen once it is built: one row (the featured one) per browser.
+            Assert.True(EngineLoop.RunUntil(() => !menu.loadScreen.activeSelf, 600));
+            Assert.True(login.userInfoCanvas.activeSelf);
+            Assert.False(login.loginCanvas.activeSelf);
+            Assert.Equal("ada", login.usernameText.text);
+            Assert.Equal(1, menu.gtBrowser.content.childCount);
+            Assert.Equal("2099-01-01", PlayerPrefs.GetString("expirationDate"));
+        }
+
         class ForcedLogoutListener : VXRLCallbacks
         {
             public System.Action Forced;
