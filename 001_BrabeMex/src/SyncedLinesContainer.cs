@@ -42,7 +42,7 @@ public class SyncedLinesContainer : MonoBehaviourPunCallbacks, IPunObservable, I
 
     public string PrefabName
     {
-        get { return _prefabName ??= "VXRLTool-Instantiatable-Finalized Drawing"; }
+        get { return _prefabName ??= "SELSABEXTool-Instantiatable-Finalized Drawing"; }
         private set { _prefabName = value; }
     }
 
@@ -357,7 +357,7 @@ public class SyncedLinesContainer : MonoBehaviourPunCallbacks, IPunObservable, I
             PhotonNetwork.Destroy(photonView);
             return;
         }
-        var go = PhotonNetwork.Instantiate("VXRLTool-Instantiatable-Finalized Drawing", center,
+        var go = PhotonNetwork.Instantiate("SELSABEXTool-Instantiatable-Finalized Drawing", center,
             Quaternion.identity);
         var bubble = go.GetComponentInChildren<NonCSBubbleForPen>(true);
         if (bubble)

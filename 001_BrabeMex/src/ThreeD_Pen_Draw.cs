@@ -322,7 +322,7 @@ public class ThreeD_Pen_Draw : MonoBehaviourPun
     private void CreateLineContainer()
     {
         // Create a stroke container
-        GameObject networkedmanager = PhotonNetwork.Instantiate("VXRLTool-Instantiatable-" + linePrefab.name, Vector3.zero, Quaternion.identity);
+        GameObject networkedmanager = PhotonNetwork.Instantiate("SELSABEXTool-Instantiatable-" + linePrefab.name, Vector3.zero, Quaternion.identity);
         CurrentContainer = networkedmanager.GetComponent<SyncedLinesContainer>();
         _timeSinceLastPoint = 0f;
         Vector3 penTipPos = PenTip.position;
