@@ -132,6 +132,8 @@ public class SELSABEXTools : MonoBehaviour
 
             tool.theSpawnedObject = PhotonNetwork.Instantiate("SELSABEXTool-" + tool.spawnPrefab.name, spawnPosition, rotQ,
                 0, null).GetComponent<SELSABEXToolSpawned>();
+            // A copy takes none of the prefab's handlers, so the menu's despawn hook is joined to it here.
+            tool.theSpawnedObject.DespawnEvent += tool.spawnPrefab.DespawnEvent;
 
             if (tool.menu)
             {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Program.Tests.CreatorMedia
 {
     // Job: the tools from the watch's tools menu (SELSABEXToolsMenuWatch over SELSABEXTools): a tool picked in the menu
-    // is spawned by the player's hand and works there.
+    // is spawned by the player's hand and works there; left unheld for 150 s it is despawned and can be spawned again.
     public class ToolsMenuTests : EngineRun
     {
         GameObject prefabs;
@@ -143,6 +143,22 @@ namespace Program.Tests.CreatorMedia
             Assert.StartsWith("Finalized Drawing", drawing.name);
             Assert.Same(stroke, Assert.Single(drawing.PenLines.LineList));
             Assert.Single(drawing.GetComponentsInChildren<LineRenderer>());
+        }
+
+        [Fact]
+        public void AToolLeftUnheldIsDespawnedAndCanBeSpawnedAgain()
+        {
+            Watch(Tool("Camera"));
+            var first = Spawn();
+            EngineLoop.Run(149 * 60);
+            Assert.True(first);
+
+            EngineLoop.Run(2 * 60);
+            Assert.False(first);
+            Assert.Null(tool.theSpawnedObject);
+            var second = Spawn();
+            Assert.True(second);
+            Assert.NotSame(first, second);
         }
     }
 }
