@@ -18,10 +18,17 @@ public class PsycRoomLayoutManager : MonoBehaviour, ILazyTelegram
 {
     private PhotonView photon_view;
 
+    [System.Serializable]
+    public class RoomObjects
+    {
+        public Button button;
+        public List<GameObject> objects;
+    }
+
     /// <summary>
-    /// Unity does not serialize Dictionary fields, so this stays null unless it is filled in code.
+    /// Each room button with its room objects; a button's index is its place in this list.
     /// </summary>
-    [SerializeField] private Dictionary<Button, List<GameObject>> rooms;
+    [SerializeField] private List<RoomObjects> rooms;
 
     private void Start()
     {
@@ -36,6 +43,13 @@ public class PsycRoomLayoutManager : MonoBehaviour, ILazyTelegram
 
     public void ToggleRoom(int index)
     {
+        for (int i = 0; i < rooms.Count; i++)
+        {
+            foreach (var room_object in rooms[i].objects)
+            {
+                room_object.SetActive(i == index);
+            }
+        }
     }
 
     private void OnButtonClicked(int index)
@@ -55,11 +69,10 @@ public class PsycRoomLayoutManager : MonoBehaviour, ILazyTelegram
             int i = 0;
             foreach (var pair in rooms)
             {
+                int index = i;
                 i += 1;
-                var buttonKey = pair.Key;
-                // The lambda captures i itself, not a copy, so each listener reads i's final
-                // value, which equals the number of rooms.
-                buttonKey.onClick.AddListener(() => OnButtonClicked(i));
+                var buttonKey = pair.button;
+                buttonKey.onClick.AddListener(() => OnButtonClicked(index));
             }
         }
     }
