@@ -10,7 +10,7 @@ public class NA_PPE_Lesson : MonoBehaviour
 {
     [SerializeField] private TextMeshProUGUI lessonText;
     [SerializeField] private AudioSource successAudioClip;
-    [SerializeField] private SinkHaptics sinkHaptics;
+    [SerializeField] private SinkHapticsOld sinkHaptics;
     [SerializeField] private PaperTowels_TriggerEvent paperTowelsTrigger;
     [SerializeField] private HamperTrigger hamperTrigger;
     /// <summary>
@@ -23,6 +23,7 @@ public class NA_PPE_Lesson : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        sinkHaptics.onTriggerHandsWashed += SinkHaptics_OnTriggerHandsWashed;
         paperTowelsTrigger.onTriggerHandsDry += PaperTowels_onTriggerHandsDry;
         hamperTrigger.onTriggerDispose += HamperTrigger_onTriggerDispose;
         // Shows step 1 silently, since the success sound plays only for states above 1.
@@ -118,8 +119,13 @@ public class NA_PPE_Lesson : MonoBehaviour
 
     private void HamperTrigger_onTriggerDispose(Collider sender)
     {
-        // Removal order is mask, bottoms, gown (named T-shirt_and_cap), shoes, gloves. Names must
-        // match the collider's object exactly.
+        // Removal order is goggles, mask, bottoms, gown (named T-shirt_and_cap), shoes, gloves. Names
+        // must match the collider's object exactly.
+        if(state == 9 && sender.name == "Goggles"){
+            state = 10;
+            ChangeState();
+        }
+
         if(state == 10 && sender.name == "Mask"){
             state = 11;
             ChangeState();
