@@ -52,6 +52,14 @@ public class HomeVisitTablet : BaseTablet
         tabletTouchAudioSource.Play();
     }
 
+    /// <summary>
+    /// The report page's Submit button: the submit goes out on the tablet's bus, as case switches do.
+    /// </summary>
+    public void SubmitReport()
+    {
+        eventBus.Publish(ScriptableObject.CreateInstance<TabletSubmitReportEvent>());
+    }
+
     public override void OnSpawnIn(Player playerWhoSpawned)
     {
         base.OnSpawnIn(playerWhoSpawned);
