@@ -29,7 +29,7 @@ namespace ProgramServer
         {
             RoutesLessons.StartQuery, RoutesLessons.Usage, RoutesLessons.QueryTokenCheck, RoutesLessons.ElevenLabsStream, RoutesLessons.ElevenLabsTimestamps, RoutesLessons.XaiSpeech, RoutesLessons.ElevenLabsProxy, RoutesLessons.Lesson, RoutesLessons.LessonResource, RoutesLessons.Rate, RoutesLessons.Keymaps, RoutesLessons.CreateFile, RoutesLessons.GetFile, RoutesLessons.DeleteFile, RoutesLessons.Stored, RoutesLessons.CreateThread, RoutesLessons.AddMessage, RoutesLessons.ListMessages, RoutesLessons.CreateRun, RoutesLessons.GetRun,
             RoutesPortico.Post, RoutesPortico.Get,
-            RoutesCreator.CreateFile, RoutesCreator.Layout,
+            RoutesCreator.Layout,
             RoutesStart.Get, RoutesStart.Post, RoutesStart.Put, RoutesStart.Delete,
             RoutesAI.Responses, RoutesAI.ChatCompletions, RoutesAI.Speech, RoutesAI.Transcriptions, RoutesAI.GetPersona, RoutesAI.CreatePersona, RoutesAI.UpdatePersona,
         };

@@ -41,7 +41,7 @@ namespace ProgramServer
         public static readonly Route LessonResource = new Route("GET", "/api/v\\d+/lessons/([^/]+)/resources/([^/]+)", (req, m) => FindResource(req, m.Groups[1].Value, m.Groups[2].Value));
         public static readonly Route Rate = new Route("POST", "/api/v\\d+/lessons/([^/]+)/rate", (req, m) => KeepRating(req, m.Groups[1].Value));
         public static readonly Route Keymaps = new Route("GET", "(/.*)?/v1_keymaps\\.json", (req, m) => ReadKeymaps(req));
-        // Under the API's base path; a bare /files/create is the creator routes'.
+        // Under the API's base path; the creator space's uploads come here too.
         public static readonly Route CreateFile = new Route("POST", "(/.+)/files/create", (req, m) => SaveFile(req));
         public static readonly Route GetFile = new Route("GET", "(/.+)/files/([^/]+)/([^/]+)", (req, m) => RedirectToFile(req, m.Groups[2].Value, m.Groups[3].Value));
         public static readonly Route DeleteFile = new Route("DELETE", "(/.+)/files/([^/]+)/([^/]+)", (req, m) => RemoveFile(req, m.Groups[2].Value, m.Groups[3].Value));

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using BrabeMex.Startup;
 using CreatorSpace;
+using ProgramServer;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace Program.Tests.CreatorMedia
@@ -12,7 +16,7 @@ namespace Program.Tests.CreatorMedia
     // Job: save, copy and delete room layouts as .vxrl files in the data folder (LayoutManager).
     public class LayoutTests : EngineRun
     {
-        static LayoutManager Manager()
+        internal static LayoutManager Manager()
         {
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
             camera.AddComponent<Camera>();
@@ -68,6 +72,62 @@ namespace Program.Tests.CreatorMedia
             manager.LoadLayout(data);
 
             Assert.Contains(errors, e => e.Contains("version mismatch (expected version 8, got 7)"));
+        }
+    }
+
+    // Job: a layout shared through the user's online files is loaded back into the room by its id
+    // (LayoutManager.LoadInstancedLibraryLayout), from the labs API of the stand-in server.
+    public class LibraryLayoutTests : EngineRun
+    {
+        readonly StandInServer server;
+
+        public LibraryLayoutTests()
+        {
+            RoutesStart.Reset();
+            server = StandInServer.Start(0, DataRoot);
+            UnityWebRequest.ServerOverride = server.BaseUrl;
+        }
+
+        public override void Dispose()
+        {
+            UnityWebRequest.ServerOverride = null;
+            server.Stop();
+            base.Dispose();
+        }
+
+        [Fact]
+        public void AnUploadedLayoutIsLoadedBackByItsId()
+        {
+            var spawner = SpawnerTests.Spawner();
+            spawner.SpawnLockedToggle(false);
+            var account = new GameObject("Account").AddComponent<VXRAccount>();
+            new GameObject("Assignments").AddComponent<NexusAssignmentManager>();
+            var manager = LayoutTests.Manager();
+            manager.captureShared = true;
+            Task<(bool, bool)> login = null;
+            EngineLoop.Post(() => login = account.Login("ada@example.org", "pw", "", false));
+            Assert.True(EngineLoop.RunUntil(() => login != null && login.IsCompleted, 3000));
+
+            var at = new Vector3(1, 0, 3);
+            var bubble = spawner.CreateSpawnable(CreatorRoom.Unknown, default,
+                new CreatorRoomObjectSpawner.SpawnParams { overridePosition = at, overrideRotation = Quaternion.identity });
+            Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.IsBubbleRegistered(bubble), 20));
+            manager.SaveLayout("Room");
+            Task<bool> upload = null;
+            EngineLoop.Post(async () =>
+            {
+                await OfficialLayoutListHolder.Instance.LoadLayoutList();
+                upload = OfficialLayoutListHolder.Instance.UploadToNexusFromDevice(OfficialLayoutListHolder.Layouts.Keys.Single());
+            });
+            Assert.True(EngineLoop.RunUntil(() => upload != null && upload.IsCompleted, 3000));
+            Assert.True(upload.Result);
+            CreatorRoomObjectSpawner.DeleteSpawnable(bubble);
+            EngineLoop.Run(3);
+            Assert.Empty(SelectionBubble.Registry.GetBubbles());
+
+            EngineLoop.Post(() => manager.LoadInstancedLibraryLayout("Room"));
+            Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.GetBubbles().Any(), 3000));
+            Assert.Equal(at, SelectionBubble.Registry.GetBubbles().Single().transform.position);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Program.Tests.CreatorMedia
             return point;
         }
 
-        static CreatorRoomObjectSpawner Spawner(params ObjectSpawnPointDetection[] points)
+        internal static CreatorRoomObjectSpawner Spawner(params ObjectSpawnPointDetection[] points)
         {
             CreatorRoom.Enter();
             // The bubble prefab, kept out of the running scene as a prefab is.
