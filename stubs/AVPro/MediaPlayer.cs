@@ -1,8 +1,10 @@
 // Stands in for AVPro Video's MediaPlayer and its control interfaces (RenderHeads.Media.AVProVideo): no video is
-// decoded here; an opened media plays on a clock that runs with the frames. Its length is not known (0), so it plays
+// decoded here; an opened media plays on a clock that runs with the frames. Its length is an MP4's (its mvhd box), read
+// from the local file or fetched from its address; playback stops there. A length that can't be read is 0: it plays
 // until paused, stopped or closed.
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Networking;
 
 namespace RenderHeads.Media.AVProVideo
 {
@@ -68,9 +70,10 @@ namespace RenderHeads.Media.AVProVideo
         public ITextureProducer TextureProducer => this;
         public IMediaSubtitles Subtitles => MediaOpened && subtitlesEnabled ? this : null;
 
-        double time;
-        bool playing, started, subtitlesEnabled;
+        double time, duration;
+        bool playing, started, subtitlesEnabled, playOnOpen;
         int frames;
+        UnityWebRequest fetch;
 
         void Raise(MediaPlayerEvent.EventType type) => Events?.Invoke(this, type, ErrorCode.None);
 
@@ -82,12 +85,58 @@ namespace RenderHeads.Media.AVProVideo
             if (MediaOpened) CloseMedia();
             MediaPath = path;
             MediaOpened = true;
-            time = 0;
+            time = duration = 0;
             frames = 0;
             started = false;
+            string file = path.PathType == MediaPathType.RelativeToPersistentDataFolder
+                ? System.IO.Path.Combine(Application.persistentDataPath, path.Path) : path.Path;
+            // A media at an address opens once it has been fetched.
+            if (file.Contains("://"))
+            {
+                fetch = UnityWebRequest.Get(file);
+                fetch.SendWebRequest();
+                playOnOpen = autoPlay;
+                return true;
+            }
+            if (System.IO.File.Exists(file)) duration = Mp4Duration(System.IO.File.ReadAllBytes(file));
+            Opened(autoPlay);
+            return true;
+        }
+
+        void Opened(bool autoPlay)
+        {
             Raise(MediaPlayerEvent.EventType.FirstFrameReady);
             if (autoPlay) Play();
-            return true;
+        }
+
+        // The movie header's duration over its timescale (mvhd in moov; version 1 has 64-bit times), else 0.
+        static double Mp4Duration(byte[] data)
+        {
+            for (long at = 0, end = data.Length; at + 8 <= end;)
+            {
+                long size = ReadBig(data, at, 4), body = at + 8;
+                if (size == 1 && at + 16 <= end) { size = ReadBig(data, at + 8, 8); body += 8; }
+                else if (size == 0) size = end - at;
+                if (size < body - at || at + size > end) return 0;
+                string type = System.Text.Encoding.ASCII.GetString(data, (int)at + 4, 4);
+                if (type == "moov") { end = at + size; at = body; continue; }
+                if (type == "mvhd" && body + 32 <= end)
+                {
+                    bool wide = data[body] == 1;
+                    long timescale = ReadBig(data, body + (wide ? 20 : 12), 4);
+                    long length = ReadBig(data, body + (wide ? 24 : 16), wide ? 8 : 4);
+                    return timescale > 0 ? (double)length / timescale : 0;
+                }
+                at += size;
+            }
+            return 0;
+        }
+
+        static long ReadBig(byte[] data, long at, int count)
+        {
+            long value = 0;
+            for (int i = 0; i < count; i++) value = (value << 8) | data[at + i];
+            return value;
         }
 
         public void CloseMedia()
@@ -96,6 +145,7 @@ namespace RenderHeads.Media.AVProVideo
             Raise(MediaPlayerEvent.EventType.Closing);
             MediaOpened = playing = false;
             time = 0;
+            fetch = null;
         }
 
         public bool EnableSubtitles(MediaPath path)
@@ -110,6 +160,7 @@ namespace RenderHeads.Media.AVProVideo
         public void Play()
         {
             if (!MediaOpened) return;
+            if (fetch != null) { playOnOpen = true; return; }
             playing = true;
             if (!started)
             {
@@ -118,7 +169,7 @@ namespace RenderHeads.Media.AVProVideo
             }
         }
 
-        public void Pause() => playing = false;
+        public void Pause() => playing = playOnOpen = false;
 
         public void Stop()
         {
@@ -130,17 +181,17 @@ namespace RenderHeads.Media.AVProVideo
 
         public void SeekFast(double t)
         {
-            time = System.Math.Max(0, t);
+            time = System.Math.Max(0, duration > 0 ? System.Math.Min(t, duration) : t);
             Raise(MediaPlayerEvent.EventType.FinishedSeeking);
         }
 
         public void SetVolume(float volume) => AudioVolume = volume;
 
         public double GetCurrentTime() => time;
-        public double GetDuration() => 0;
+        public double GetDuration() => duration;
         public bool IsPlaying() => playing;
         public bool IsPaused() => MediaOpened && !playing;
-        public bool IsFinished() => false;
+        public bool IsFinished() => MediaOpened && duration > 0 && time >= duration;
         public bool IsBuffering() => false;
         public bool SupportsTextureFrameCount() => true;
         public int GetTextureFrameCount() => frames;
@@ -150,9 +201,21 @@ namespace RenderHeads.Media.AVProVideo
 
         void Update()
         {
+            if (fetch != null && fetch.isDone)
+            {
+                if (fetch.result == UnityWebRequest.Result.Success) duration = Mp4Duration(fetch.downloadHandler.data);
+                fetch = null;
+                Opened(playOnOpen);
+            }
             if (!playing) return;
             time += Time.deltaTime;
             frames++;
+            if (duration > 0 && time >= duration)
+            {
+                time = duration;
+                playing = false;
+                Raise(MediaPlayerEvent.EventType.FinishedPlaying);
+            }
         }
     }
 
