@@ -88,6 +88,8 @@ namespace AIPlayer
 
         private void Start()
         {
+            Instance = this;
+            AgentManager.Instance.OnAgentCreated.AddListener(OnAgentCreated);
         }
 
         private void OnAgentCreated(ExperienceAgent arg0)
@@ -160,6 +162,14 @@ namespace AIPlayer
             currentConversation = user.CurrentConversation;
             currentConversation.onFullResponseGenerated += OnFullResponseGenerated;
             currentConversation.onResponseChunkGenerated += OnChunkGenerated;
+            // The conversation's agents answer the question, so their thinking and speaking are the reply's.
+            foreach (var answering in currentConversation.Agents)
+            {
+                answering.OnStartThinking.AddListener(OnStartThinking);
+                answering.OnStopThinking.AddListener(OnStopThinking);
+                answering.OnStopSpeaking.AddListener(OnStopSpeaking);
+                answering.OnStartSpeaking.AddListener(OnStartSpeaking);
+            }
             currentConversationListenersSet = true;
         }
 

@@ -578,6 +578,7 @@ namespace BRATAREL
 
 
                 UnityEngine.Debug.Log("(Response Received)\n");
+                onFullResponseGenerated?.Invoke(response);
 
                 AudioClip responseAudio = null;
 
