@@ -119,8 +119,8 @@ public class AIPlacepointQuery : MonoBehaviourPun, ILazyTelegram
         // after they leave.
         AIConversationParticipant other = targetUser != null ? targetUser.ConversationParticipant : User.LocalUser.ConversationParticipant;
 
-        // The empty prompt string means the prebuilt payload carries the whole request.
-        await conversationManager.GetResponse("", other, null, null, payload);
+        // The empty prompt with bypassTranscript means the prebuilt payload carries the whole request.
+        await conversationManager.GetResponse("", other, null, null, payload, bypassTranscript: true);
     }
 
     /// <summary>
@@ -130,7 +130,7 @@ public class AIPlacepointQuery : MonoBehaviourPun, ILazyTelegram
         string customPayload = customPayloadPrompt.Replace("{placedObjectName}", placedObjectName) + $" IMPORTANT: keep your entire response under {maxWordCount} words. Try to keep your response above {minWordCount} words. Do not use emojis or emoticons in your response.";
 
         JObject payload = BuildOpenAIPayload(agent.instructions, customPayload, 0.7f, maxTokens, "gpt-4o-mini");
-        await conversationManager.GetResponse("", null, null, null, payload);
+        await conversationManager.GetResponse("", null, null, null, payload, bypassTranscript: true);
     }
 
     /// <summary>

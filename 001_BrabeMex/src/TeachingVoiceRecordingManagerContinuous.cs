@@ -229,7 +229,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
             }
             else
             {
-                EndConversation(
+                _ = EndConversation(
                     result,
                     currentContext.studentProfile,
                     currentContext.conversationManager,
@@ -432,11 +432,11 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
     }
 
     /// <summary>
-    /// The closing prompt is started without awaiting. Flags and context are cleared right away, so
-    /// the next teacher line is treated as lecture input even if the reply is still being
-    /// generated.
+    /// The closing prompt is awaited before OnConversationEnd, whose listeners take the students out
+    /// of the conversation. Flags are cleared right away, so the next teacher line is treated as
+    /// lecture input even if the reply is still being generated.
     /// </summary>
-    private void EndConversation(string result, AIStudentProfileSO studentProfile, AIConversationManager conversationManager, AIConversationParticipant conversationParticipant)
+    private async Task EndConversation(string result, AIStudentProfileSO studentProfile, AIConversationManager conversationManager, AIConversationParticipant conversationParticipant)
     {
         isInCallOnConversation = false;
         isInQuestionConversation = false;
@@ -444,7 +444,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
 
         endTimeThreshold = lectureEndTimeThreshold;
 
-        PromptStudentEndQuestionConversation(result, studentProfile, conversationManager, conversationParticipant);
+        await PromptStudentEndQuestionConversation(result, studentProfile, conversationManager, conversationParticipant);
         OnConversationEnd?.Invoke(studentProfile);
 
         currentContext = null;
@@ -508,7 +508,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
             model: "gpt-4o-mini"
         );
 
-        await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody);
+        await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody, bypassTranscript: true);
     }
     
     public async Task PromptStudentAskQuestionDuringWorksheet(AIStudentProfileSO studentProfile, AIConversationManager conversationManager, AIConversationParticipant conversationParticipant)
@@ -522,7 +522,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
             model: "gpt-4o-mini"
         );
 
-        await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody);
+        await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody, bypassTranscript: true);
     }
 
     private async Task PromptStudentEndQuestionConversation(string result, AIStudentProfileSO studentProfile, AIConversationManager conversationManager, AIConversationParticipant conversationParticipant)
@@ -632,7 +632,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
                 "gpt-4o-mini"
             );
 
-            await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody);
+            await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody, bypassTranscript: true);
         }
         catch (Exception ex)
         {
@@ -662,7 +662,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
             model: "gpt-4o-mini"
         );
 
-        await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody);
+        await conversationManager.GetResponse("", conversationParticipant, null, null, jsonBody, bypassTranscript: true);
     }
 
     /// <summary>
