@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Program.Tests
@@ -18,6 +19,10 @@ namespace Program.Tests
 
         public virtual void Dispose()
         {
+            // The local labs user and the lab report are static state of the program; the next run starts without them, as the
+            // program does.
+            typeof(BrabeMex.AI.LabsAIConversationUser).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(LabReport).GetProperty("Instance").SetValue(null, null);
             EngineLoop.Reset();
             try { Directory.Delete(DataRoot, true); } catch (IOException) { }
         }

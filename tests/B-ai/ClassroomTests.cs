@@ -24,13 +24,6 @@ namespace Program.Tests.B_ai
             return go;
         }
 
-        // The local labs user is static state of the program; the next run starts without one, as the program does.
-        public override void Dispose()
-        {
-            typeof(LabsAIConversationUser).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            base.Dispose();
-        }
-
         [Fact]
         public void ARaisedHandTheEndOfTheExchangeAndACallOnEachBringTheStudentsLine()
         {
