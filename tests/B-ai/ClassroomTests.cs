@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Reflection;
-using Autohand;
 using BRATAREL;
 using BrabeMex.AI;
 using Photon.Pun;
@@ -31,12 +29,7 @@ namespace Program.Tests.B_ai
             PhotonNetwork.CreateRoom("Class");
             Assert.True(Until(() => PhotonNetwork.InRoom, 10));
             // The teacher: the local player's rig and conversation user, known by their actor number, in the class conversation.
-            new GameObject("Player").AddComponent<AutoHandPlayer>().headCamera = new GameObject("Head").AddComponent<Camera>();
-            var teacherObject = new GameObject("Teacher");
-            teacherObject.AddComponent<AIConversationParticipant>();
-            User teacher = teacherObject.AddComponent<LabsAIConversationUser>();
-            typeof(PlayerUsersManager).GetMethod("AddPlayerUser", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(PlayerUsersManager.Instance, new object[] { PhotonNetwork.LocalPlayer.ActorNumber, teacher });
+            User teacher = MakeLocalLabsUser("Teacher");
             AIConversationManager conversation = MakeConversation("Class", Vector3.zero);
             conversation.AddUser(teacher);
             // Students join it only when the teacher takes a hand or calls on them, not by being near.

@@ -1,6 +1,4 @@
-using System.Reflection;
 using AIPlayer;
-using Autohand;
 using BRATAREL;
 using BrabeMex.AI;
 using Newtonsoft.Json.Linq;
@@ -36,12 +34,7 @@ namespace Program.Tests.B_ai
             var telegrams = new GameObject("TelegramSystem");
             telegrams.AddComponent<PhotonView>().ViewID = 900;
             telegrams.AddComponent<TelegramSystem.Telegram>();
-            new GameObject("Player").AddComponent<AutoHandPlayer>().headCamera = new GameObject("Head").AddComponent<Camera>();
-            var userObject = new GameObject("Labs User");
-            userObject.AddComponent<AIConversationParticipant>();
-            User user = userObject.AddComponent<LabsAIConversationUser>();
-            typeof(PlayerUsersManager).GetMethod("AddPlayerUser", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(PlayerUsersManager.Instance, new object[] { PhotonNetwork.LocalPlayer.ActorNumber, user });
+            User user = MakeLocalLabsUser("Labs User");
             var mic = new GameObject("Microphone");
             mic.SetActive(false);
             var microphone = mic.AddComponent<LabsAIMicrophoneManager>();
