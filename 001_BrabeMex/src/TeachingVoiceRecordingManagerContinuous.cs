@@ -536,7 +536,7 @@ public class TeachingVoiceRecordingManagerContinuous : LabsVoiceRecordingManager
             model: "gpt-4o-mini"
         );
 
-        await conversationManager.GetResponse(result, conversationParticipant, null, null, jsonBody);
+        await conversationManager.GetResponse(result, conversationParticipant, null, null, jsonBody, bypassTranscript: true);
     }
 
     /// <summary>

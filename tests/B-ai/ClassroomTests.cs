@@ -95,8 +95,10 @@ namespace Program.Tests.B_ai
             EngineLoop.Run(120);
             microphone.Volume = 0f;
             Assert.True(Until(() => !conversation.Agents.Contains(carl)));
+            // The teacher's answer is stored once, followed by Carl's closing line.
+            Assert.Equal(3, conversation.Messages.Count);
             Assert.StartsWith("[Mr. Shaw] I heard", conversation.Messages[1].GetFormattedMessage());
-            Assert.StartsWith("[Carl] ", conversation.Messages.Last().GetFormattedMessage());
+            Assert.StartsWith("[Carl] ", conversation.Messages[2].GetFormattedMessage());
 
             // Called on, Carl answers the teacher.
             int before = conversation.Messages.Count;
