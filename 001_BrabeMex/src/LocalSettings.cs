@@ -64,11 +64,11 @@ public class LocalSettings : VXRLCallbacks
 
     // Paramaterized translations:
 
-    private readonly VXRLTranslation paramDefault = "common_default";
-    private readonly VXRLTranslation paramSnapInfo = "vxrlmenu_settings_snap_turn_info";
-    private readonly VXRLTranslation paramSnapWarning = "vxrlmenu_settings_snap_turn_warning";
-    private readonly VXRLTranslation paramHeightSeated = "vxrlmenu_settings_tracking_height_desc_seated";
-    private readonly VXRLTranslation paramHeightStanding = "vxrlmenu_settings_tracking_height_desc_standing";
+    private readonly VXRLTranslation paramDefault = new VXRLTranslation("common_default");
+    private readonly VXRLTranslation paramSnapInfo = new VXRLTranslation("vxrlmenu_settings_snap_turn_info");
+    private readonly VXRLTranslation paramSnapWarning = new VXRLTranslation("vxrlmenu_settings_snap_turn_warning");
+    private readonly VXRLTranslation paramHeightSeated = new VXRLTranslation("vxrlmenu_settings_tracking_height_desc_seated");
+    private readonly VXRLTranslation paramHeightStanding = new VXRLTranslation("vxrlmenu_settings_tracking_height_desc_standing");
 
 
 

@@ -41,6 +41,8 @@ namespace Program.Tests.AStart
             Assert.Equal("crash", form["type"]);
             Assert.Equal("Door stuck", form["title"]);
             Assert.Equal("The lab door does not open.", form["steps"]);
+            // The type options show their entries' texts.
+            Assert.Equal("Crash in a Room", type.options[4].text);
         }
     }
 }
