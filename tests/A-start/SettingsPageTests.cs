@@ -1,5 +1,5 @@
-using System.Reflection;
 using BrabeMex.Startup;
+using Program.Tests.E2Subjects;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -29,15 +29,7 @@ namespace Program.Tests.AStart
                 player.SetActive(true);
                 var page = new GameObject("Settings page");
                 page.SetActive(false);
-                settings = page.AddComponent<LocalSettings>();
-                foreach (FieldInfo field in typeof(LocalSettings).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-                {
-                    if (field.GetCustomAttribute<SerializeField>() == null) continue;
-                    var control = new GameObject(field.Name);
-                    control.transform.SetParent(page.transform);
-                    field.SetValue(settings, field.FieldType == typeof(GameObject) ? control
-                        : field.FieldType == typeof(Transform) ? control.transform : control.AddComponent(field.FieldType));
-                }
+                settings = page.AddComponent<LocalSettings>().Wire();
                 page.SetActive(true);
             }
             SceneManager.sceneLoaded += AddPage;
