@@ -18,6 +18,11 @@ namespace Player
                 if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
                 else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
             }
+            // The account's key-value store sends with the system's web request, not the engine's: PROGRAM_SERVER reaches it
+            // through the labs API's address, whose path stays.
+            string server = UnityEngine.Networking.UnityWebRequest.ServerOverride;
+            if (!string.IsNullOrEmpty(server))
+                NorveVikLinks.NexusApiUrlInternal = server.TrimEnd('/') + new Uri(NorveVikLinks.NexusApiUrlInternal).AbsolutePath;
             Assembly project = Assembly.Load("Program");
             Type scriptType = null;
             if (script != null)
