@@ -1,9 +1,9 @@
 // The labs API routes of 001's start path (NorveVikLinks.NexusApiUrl + /auth, /account, /inventory, /subjects, /remote-settings,
 // /files (but /files/create), /kvstore, /assignments, /lesson-plans, /groups, /assets, /metrics, /debug), answered from what is sent and
 // from the data folder's labs/ folder. Sign-in accepts the account it is given (any email and password); an account has no
-// purchases (unpaid) unless a test's own call grants one; a test may also ask an account for a two-factor code or end its
-// sessions, and read the bug reports and the lab reports (/metrics/goals, kept per account) sent. The blob files (brabemex/...,
-// media/...) are the data folder's static files.
+// purchases (unpaid) and no organisation unless a test's own call grants one or puts it in one; a test may also ask an account
+// for a two-factor code or end its sessions, and read the bug reports and the lab reports (/metrics/goals, kept per account)
+// sent. The blob files (brabemex/..., media/...) are the data folder's static files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,7 +28,7 @@ namespace ProgramServer
 
         sealed class Account
         {
-            public string Id, Email, Name, TwoFactorCode;
+            public string Id, Email, Name, TwoFactorCode, GroupId = "", GroupName = "";
             public readonly List<(string productId, string expires)> Purchases = new List<(string, string)>();
             public readonly Dictionary<string, string> Values = new Dictionary<string, string>();
             public readonly HashSet<string> Marked = new HashSet<string>();
@@ -46,6 +46,17 @@ namespace ProgramServer
         public static void Grant(string email, string productId, string expires = null)
         {
             lock (gate) AccountOf(email).Purchases.Add((productId, expires ?? ""));
+        }
+
+        /// <summary>Puts the account in the organisation; account/info then answers it as the account's current group.</summary>
+        public static void JoinGroup(string email, string groupId, string groupName)
+        {
+            lock (gate)
+            {
+                Account account = AccountOf(email);
+                account.GroupId = groupId;
+                account.GroupName = groupName;
+            }
         }
 
         /// <summary>The account's sign-in then asks for this two-factor code.</summary>
@@ -165,7 +176,7 @@ namespace ProgramServer
                     ["email"] = account.Email,
                     ["pfp"] = "",
                     ["role"] = "user",
-                    ["current_group"] = new JsonObject { ["id"] = "", ["name"] = "" },
+                    ["current_group"] = new JsonObject { ["id"] = account.GroupId, ["name"] = account.GroupName },
                 }.ToJsonString());
             if (rest == "display-name" && req.Method == "POST")
             {

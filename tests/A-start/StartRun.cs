@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using BrabeMex.Startup;
 using ProgramServer;
@@ -14,10 +15,13 @@ namespace Program.Tests.AStart
     {
         protected readonly StandInServer Server;
 
-        protected StartRun()
+        protected StartRun() : this(StandInServer.DefaultDataDir()) { }
+
+        // A start against a data folder of the test's own (its own catalogue, say).
+        protected StartRun(string dataDir)
         {
             RoutesStart.Reset();
-            Server = StandInServer.Start(0, StandInServer.DefaultDataDir());
+            Server = StandInServer.Start(0, dataDir);
             UnityWebRequest.ServerOverride = Server.BaseUrl;
             SceneManager.sceneLoaded += AddSceneMenu;
         }
@@ -85,6 +89,41 @@ namespace Program.Tests.AStart
         protected static void Run(Func<System.Threading.Tasks.Task> start, int maxFrames = 3000)
         {
             Run(async () => { await start(); return true; }, maxFrames);
+        }
+
+        // The lobby menu's pages that the reload reaches, each plain, as the scene holds them.
+        protected static void HoldMenuPages()
+        {
+            var menu = UnityEngine.Object.FindObjectOfType<VXRLMenu>();
+            Hold(menu, "m_shop", "ShopifyPage", Plain<VXRLShopifyPage>());
+            Hold(menu, "m_profile", "AvatarMenuContentManager", Plain<CustomizationsMenuManager>());
+            Hold(menu, "m_other", "ExternalReferences", Plain<VXRLMenuExternalReferences>());
+            Hold(menu, "m_other", "FeaturedButton", Plain<VXRLMenuFeaturedButton>());
+            Hold(menu, "m_other", "FirstTimeBadges", Plain<FirstTimeBadges>());
+            Hold(menu, "m_assignments", "AssignmentHandler", Plain<VXRLMenuAssignmentHandler>());
+        }
+
+        // A component whose serialized engine objects are each a plain object of the field's type (arrays empty, as the engine gives
+        // them); the project's own parts it names are left out.
+        protected static T Plain<T>() where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            T component = go.AddComponent<T>();
+            for (Type t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    if (f.FieldType == typeof(GameObject)) f.SetValue(component, new GameObject(f.Name));
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == typeof(GameObject).Assembly) f.SetValue(component, new GameObject(f.Name, typeof(RectTransform)).AddComponent(f.FieldType));
+                    else if (f.FieldType.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+            go.SetActive(true);
+            return component;
+        }
+
+        protected class ReloadListener : VXRLCallbacks
+        {
+            public Action Complete;
+            public override void OnReloadComplete() { Complete?.Invoke(); }
         }
     }
 }
