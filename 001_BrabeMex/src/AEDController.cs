@@ -6,8 +6,8 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Defibrillator simulation. The master client steps the heart rate and picks the suggested energy,
-/// and the owner rolls the shock count. These values reach the other clients through
+/// Defibrillator simulation. The photon view owner steps the heart rate, picks the suggested energy
+/// and rolls the shock count. These values reach the other clients through
 /// OnPhotonSerializeView.
 /// </summary>
 public class AEDController : MonoBehaviourPunCallbacks, IPunObservable, ILazyTelegram
@@ -68,9 +68,9 @@ public class AEDController : MonoBehaviourPunCallbacks, IPunObservable, ILazyTel
     {
         if (isLeftPaddleActivated && isRightPaddleActivated)
         {
-            if (PhotonNetwork.IsMasterClient)
+            if (photonView.IsMine)
             {
-                // The heart rate is stepped only on the master client, every 0.5 s. Other clients
+                // The heart rate is stepped only on the owner, every 0.5 s. Other clients
                 // receive _currentHeartRate from the stream.
                 _timer -= Time.deltaTime;
 
@@ -208,9 +208,9 @@ public class AEDController : MonoBehaviourPunCallbacks, IPunObservable, ILazyTel
             text.text = "Analyzing";
         }
 
-        // Only the master picks the energy. Other clients get it through serialization during the
+        // Only the owner picks the energy. Other clients get it through serialization during the
         // delay.
-        if (PhotonNetwork.IsMasterClient)
+        if (photonView.IsMine)
         {
             suggestedEnergyJoules = energyOutputRange[storedValue];
         }
