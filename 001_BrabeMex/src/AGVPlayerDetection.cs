@@ -13,10 +13,13 @@ public class AGVPlayerDetection : MonoBehaviour
     public UnityEvent OnPlayerDetected;
     public UnityEvent OnPlayerLeft;
 
+    private int playersInside;
+
     private void OnTriggerEnter(Collider other)
     {
         if(other.CompareTag("Player"))
         {
+            playersInside++;
             if(RoboticsLessonManager.Instance.currentLessonNum == 1)
             {
                 magnets.SetActive(true);
@@ -29,11 +32,16 @@ public class AGVPlayerDetection : MonoBehaviour
     {
         if(other.CompareTag("Player"))
         {
+            playersInside = Mathf.Max(0, playersInside - 1);
+            if(playersInside > 0)
+            {
+                return;
+            }
             if(RoboticsLessonManager.Instance.currentLessonNum == 1)
             {
                 magnets.SetActive(false);
             }
-            // The first exit resumes the AGV, even if another Player collider is still inside.
+            // Resumes the AGV only once no Player collider remains inside.
             agvAI.ResumeMovement();
             OnPlayerLeft.Invoke();
         }
