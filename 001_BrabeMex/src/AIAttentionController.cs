@@ -35,6 +35,12 @@ public class AIAttentionController : MonoBehaviour
         _mainCam = Camera.main;
     }
 
+    private void OnEnable()
+    {
+        if (attentionRoutine != null) StopCoroutine(attentionRoutine);
+        attentionRoutine = StartCoroutine(AttentionRoutine());
+    }
+
     /// <summary>
     /// Only the flag is set. The transform passed in is ignored, so any existing target choice
     /// stays in place.
@@ -77,7 +83,7 @@ public class AIAttentionController : MonoBehaviour
     }
 
     /// <summary>
-    /// This routine is never started in this class. When running, it retargets every 0.1 to 3
+    /// This routine is started when the component is enabled. When running, it retargets every 0.1 to 3
     /// seconds and idles while attention is forced or no targets are in range.
     /// </summary>
     IEnumerator AttentionRoutine()
