@@ -84,11 +84,11 @@ namespace AIPlayer
             // becomes the one that static callers reach.
             Instance = this;
 
-            // The events are replaced with fresh instances, so any listeners wired in the
-            // Inspector are dropped before Start runs.
-            OnBusy = new UnityEvent();
-            OnFree = new UnityEvent();
-            OnAgentCreated = new UnityEvent<ExperienceAgent>();
+            // The events are created only when missing, so listeners wired in the Inspector are
+            // kept.
+            if (OnBusy == null) OnBusy = new UnityEvent();
+            if (OnFree == null) OnFree = new UnityEvent();
+            if (OnAgentCreated == null) OnAgentCreated = new UnityEvent<ExperienceAgent>();
         }
 
         /// <summary>
@@ -175,6 +175,9 @@ namespace AIPlayer
                 {
                     return;
                 }
+
+                if (multi_agent && !string.IsNullOrEmpty(response.text))
+                    await AddMessage("[" + response.agent.name + "] " + response.text, response.agent);
 
                 // Continue the conversation between agents
                 if (multi_agent && current_continuations < max_continuations)
@@ -334,8 +337,8 @@ namespace AIPlayer
             // Get continuation text
             string response = await agent.GetResponse();
 
-            // The speaking agent is passed as exclude, but AddMessage as written still adds the
-            // message to every agent, including this one.
+            // The speaking agent is passed as exclude, so AddMessage adds the message to every
+            // other agent.
             await AddMessage("[" + agent.name + "] " + response, agent);
 
             // Stream and play continuation audio with interruption checking
@@ -478,7 +481,7 @@ Based on this context, determine the index of the next agent who should respond.
 
 
         /// <summary>
-        /// Broadcasts the message to every agent's history and then to the shared history used when
+        /// Broadcasts the message to every agent's history except exclude, and then to the shared history used when
         /// choosing who speaks next. Empty messages are ignored.
         /// </summary>
         public async Task AddMessage(string message, ExperienceAgent exclude=null)
@@ -490,6 +493,9 @@ Based on this context, determine the index of the next agent who should respond.
 
             foreach(ExperienceAgent agent in agents)
             {
+                if (agent == exclude)
+                    continue;
+
                 agent.AddRawMessage(message);
 
                 count++;
