@@ -90,11 +90,13 @@ namespace AIPlayer
             var avatarSetupTask = AvatarSetup();
             yield return new WaitUntil(() => avatarSetupTask.IsCompleted);
 
-            // A failed avatar setup is only logged. Setup still continues, so agent may be
-            // unassigned when it is used below.
+            // A failed avatar setup is logged, an error is shown and setup stops, so the
+            // conversation never starts without an agent.
             if (avatarSetupTask.Exception != null)
             {
                 Debug.LogException(avatarSetupTask.Exception);
+                LoadingScreenManager.Instance.ShowErrorMessage("Error: failed setting up avatar", "");
+                yield break;
             }
 
             // END //
@@ -230,8 +232,8 @@ namespace AIPlayer
                 (bundle) =>
                 {
                     // On any failure the loading screen shows an error and avatarPreset stays
-                    // null. AvatarSetup dereferences it, so the task then faults and is only
-                    // logged.
+                    // null. AvatarSetup dereferences it, so the task then faults and setup
+                    // stops.
                     if (bundle != null)
                     {
                         // Load the prefab from the bundle
@@ -347,9 +349,9 @@ namespace AIPlayer
                 {
                     systemInstructions = string.Join(" ", prompts);
 
-                    // This reads avatar "name" even when an id was supplied, so the name field
-                    // must exist whenever any prompt module has text.
-                    systemInstructions += " YOU ARE " + conversationData["avatar"]["name"].ToString() +
+                    // This reads avatar "name" even when an id was supplied. A missing name
+                    // field leaves the name out of the text.
+                    systemInstructions += " YOU ARE " + conversationData["avatar"]["name"]?.ToString() +
                                           ".  Always stay in character and follow these instructions: " +
                                           additionalInstructions;
                 }
