@@ -159,8 +159,12 @@ namespace AIPlayer
 
         private void OnDestroy()
         {
-            // UnregisterEvents reads agent, which is set only by ConversationInitialization; if
-            // that never ran, this call throws on the null agent.
+            // A duplicate removed in Awake never ran Start, so it registered nothing. The agent
+            // listener is removed only if ConversationInitialization set the agent.
+            if (Instance != this)
+            {
+                return;
+            }
             UnregisterEvents();
         }
         #endregion
@@ -670,7 +674,10 @@ namespace AIPlayer
 
         private void UnregisterEvents()
         {
-            agent.OnStartSpeaking.RemoveListener(OnAgentSpeechStart);
+            if (agent != null)
+            {
+                agent.OnStartSpeaking.RemoveListener(OnAgentSpeechStart);
+            }
 
             if (forceSendMicrophoneDataButtonObj != null)
             {
@@ -741,7 +748,8 @@ namespace AIPlayer
         {
             ActivateInputInteractions(false);
             microphoneManager.StopRecording(false);
-            StopResponse();
+            skipButton.gameObject.SetActive(false);
+            AgentManager.Instance.StopStreamingResponse();
             endGroups[1].SetActive(true);
         }
 
@@ -752,7 +760,8 @@ namespace AIPlayer
             // recording.
             OnMicIsOnButtonClicked();
             microphoneManager.StopRecording(false);
-            StopResponse();
+            skipButton.gameObject.SetActive(false);
+            AgentManager.Instance.StopStreamingResponse();
             endGroups[0].SetActive(true);
         }
         #endregion
