@@ -113,6 +113,8 @@ namespace AIPlayer
 
         public async void SendDataToDeserializer(string data = null)
         {
+            try
+            {
             if (data != null)
             {
                 _experienceData = JObject.Parse(data);
@@ -172,6 +174,13 @@ namespace AIPlayer
 
             NexusAssignmentManager.MarkAILessonComplete(_experienceId);
             SendMetricToNexus("Entered AI Conversation: ");
+            }
+            catch (System.Exception ex)
+            {
+                Debug.LogError($"SendDataToDeserializer failed: {ex.Message}");
+                LoadingScreenManager.Instance.ShowErrorMessage($"Error: failed loading experience data: {_experienceId}", ex.Message);
+                StartCoroutine(ResetCatalogCountdown());
+            }
         }
 
         /// <summary>
