@@ -33,6 +33,7 @@ namespace AIPlayer
 
         private TaskCompletionSource<bool> _activePlaybackTcs;
         private Coroutine _activeFallbackCoroutine;
+        private AudioSource _activeFallbackSource;
         private bool _userStopRequested;
 
         public static bool HasInstance => _instance != null;
@@ -159,6 +160,8 @@ namespace AIPlayer
                 // TrySetResult below is what unblocks the awaiting caller.
                 StopCoroutine(_activeFallbackCoroutine);
                 _activeFallbackCoroutine = null;
+                if (_activeFallbackSource != null) _activeFallbackSource.Stop();
+                _activeFallbackSource = null;
             }
 
             // Completing the pending task releases the awaiting PlaySpeechAsync with false.
@@ -448,7 +451,7 @@ namespace AIPlayer
             }
 
             bool succeeded = await tcs.Task;
-            _activePlaybackTcs = null;
+            if (_activePlaybackTcs == tcs) _activePlaybackTcs = null;
             return succeeded;
         }
 
@@ -463,11 +466,16 @@ namespace AIPlayer
             _activePlaybackTcs = tcs;
             // The coroutine runs on this component, so destroying its GameObject stops it without
             // completing the task. StopSpeech completes it explicitly.
+            _activeFallbackSource = audioSource;
             _activeFallbackCoroutine = StartCoroutine(PlayChunkedFallbackCoroutine(
                 text, voice, voiceInstructions, audioSource, onPlaybackStarted, tcs));
             bool result = await tcs.Task;
-            _activePlaybackTcs = null;
-            _activeFallbackCoroutine = null;
+            if (_activePlaybackTcs == tcs)
+            {
+                _activePlaybackTcs = null;
+                _activeFallbackCoroutine = null;
+                _activeFallbackSource = null;
+            }
             return result;
         }
 
