@@ -733,10 +733,20 @@ namespace AIPlayer
             if (objectBundle != null)
             {
                 LoadPrefabFromBundle(objectBundle, id, "Objects");
-                // This wait has no timeout. If the prefab is missing from the bundle,
-                // LoadPrefabFromBundle only logs the error, current3DObject stays null and the
-                // coroutine never continues, so lessonNodesComplete is never set.
-                yield return new WaitUntil(() => current3DObject != null);
+                // If the prefab is missing from the bundle, LoadPrefabFromBundle only logs the
+                // error and current3DObject stays null, so the node is marked as errored instead
+                // of waiting.
+                if (current3DObject == null)
+                {
+                    if (newObjectEventObject != null)
+                    {
+                        newObjectEventObject.SetErrored(true);
+                    }
+                }
+                else
+                {
+                    yield return new WaitUntil(() => current3DObject != null);
+                }
             }
             else
             {
