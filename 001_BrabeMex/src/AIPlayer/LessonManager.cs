@@ -204,6 +204,13 @@ namespace AIPlayer
             // Reset lesson state
             currentLessonNodeIndex = 0;
             nodeInProgress = false;
+            allowLessonSequence = false;
+            userPaused = false;
+            internallyPaused = false;
+            dialogueInProgress = false;
+            audioController.StopAudio();
+            audioPaused = false;
+            timelineSlider.SetTimelineInteractable(true);
 
             // Restart lesson with a delay
             StartCoroutine(StartLessonWithDelay());
@@ -266,7 +273,7 @@ namespace AIPlayer
                 {
                     // The clip counts as finished only while nothing holds the lesson paused, so a
                     // paused AudioSource is not mistaken for the end of the dialogue.
-                    if (!userPaused && !internallyPaused && !audioController.audioSource.isPlaying)
+                    if (!userPaused && !internallyPaused && !audioPaused && !audioController.audioSource.isPlaying)
                     {
                         timelineSlider.StopTimeline();
                         dialogueInProgress = false;
@@ -477,6 +484,7 @@ namespace AIPlayer
         private void StartDialogueNode()
         {
             audioController.PlayAudioFromTime(currentLessonNode.speechClip, currentAudioTime);
+            audioPaused = false;
             timelineSlider.StartTimeline();
         }
 
