@@ -13,21 +13,22 @@ namespace AIPlayer
     public class LessonQuestion : MonoBehaviour
     {
         /// <summary>
-        /// Color takes 0..1 floats, so these values above 1 are treated as components far beyond
-        /// the usual range.
+        /// Color takes 0..1 floats, so these values are given as 0..255 bytes and converted.
         /// </summary>
-        public Color correctColor = new Color(62, 207, 61, 255);
-        public Color incorrectColor = new Color(202, 49, 47, 255);
+        public Color correctColor = new Color32(62, 207, 61, 255);
+        public Color incorrectColor = new Color32(202, 49, 47, 255);
 
         /// <summary>
-        /// Shared across all questions, so at most one token refresh runs at a time. The cached
-        /// task is reused even after it finishes.
+        /// Shared across all questions, so at most one token refresh runs at a time. A finished
+        /// task is replaced by a new refresh when needed.
         /// </summary>
         static Task<bool> s_refreshQueryTokenOnceTask;
         static Task<bool> EnsureQueryTokenOnceAsync()
         {
             if (RestUtility.HasValidQueryToken()) return Task.FromResult(true);
-            return s_refreshQueryTokenOnceTask ??= RestUtility.RefreshQueryToken();
+            if (s_refreshQueryTokenOnceTask == null || s_refreshQueryTokenOnceTask.IsCompleted)
+                s_refreshQueryTokenOnceTask = RestUtility.RefreshQueryToken();
+            return s_refreshQueryTokenOnceTask;
         }
 
         bool questionAnsweredCorrectly = false;
@@ -112,7 +113,7 @@ namespace AIPlayer
             {
                 if(!string.IsNullOrEmpty(answer))
                 {
-                    answerTexts[answerCount].text = TextUtility.NormalizeText(answerTextList[answerCount]);
+                    answerTexts[answerCount].text = TextUtility.NormalizeText(answer);
                     answerCount++;
                 }
             }
