@@ -293,6 +293,7 @@ namespace AIPlayer
                 {
                     Debug.Log($"LessonTabletManager: Found lesson object by filename - {imageLessonObjects[i].name}");
                     SetCarouselPosition(i, currentImgIndex, imageObjectAnchor, ref imageLessonObjects);
+                    currentImgIndex.Value = i;
 
                     // Update max img index
                     if (i > currentImgIndex.GetMaxIndex())
@@ -344,8 +345,7 @@ namespace AIPlayer
                 if (activeIndex.Value > activeIndex.GetMaxIndex())
                 {
                     // The wrapped value can still be past the end of the list when max index is
-                    // -1, as it is after a reset. Going back from 0 then gives -1, which
-                    // SetCarouselPosition cannot index.
+                    // -1, as it is after a reset. Going back from 0 then stays at 0.
                     activeIndex.Value = 0;
                 }
 
@@ -361,7 +361,7 @@ namespace AIPlayer
                 // If we are at -1, set to max index
                 if (activeIndex.Value < 0)
                 {
-                    activeIndex.Value = activeIndex.GetMaxIndex();
+                    activeIndex.Value = Mathf.Max(activeIndex.GetMaxIndex(), 0);
                 }
 
                 // Set the Carousel to that index
