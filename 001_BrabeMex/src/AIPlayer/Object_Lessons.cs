@@ -118,6 +118,10 @@ namespace AIPlayer
         void OnDisable()
         {
             ResetLessonObject();
+            renderPlane.enabled = true;
+            objectParent.transform.GetChild(0).gameObject.SetActive(false);
+            returnCircleAnim.SetBool("objectPlaced", true);
+            returnCircleAnim.SetBool("objectActive", false);
         }
 
         void GetObjectAnchorPoint()
