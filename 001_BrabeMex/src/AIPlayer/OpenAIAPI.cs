@@ -190,8 +190,8 @@ namespace AIPlayer
             }
             else if (sourceSampleRate < 16000)
             {
-                // Skip processing for low quality audio as it will suffers from aliasing artifacts
-                samplesToProcess = audioData;
+                // Upsample low quality audio so it matches the 16kHz rate declared in the header
+                samplesToProcess = ResampleLinear(audioData, sourceSampleRate, 16000);
             }
             else
             {
@@ -215,9 +215,9 @@ namespace AIPlayer
                 // 2.
                 int byteRate = 16000 * channels * bitsPerSample / 8;
                 short blockAlign = (short)(channels * bitsPerSample / 8);
-                // sampleCount already counts every interleaved value, so multiplying by channels
-                // makes dataSize larger than the bytes written whenever channels is more than 1.
-                int dataSize = sampleCount * channels * bitsPerSample / 8;
+                // sampleCount already counts every interleaved value, so it is not multiplied by
+                // channels.
+                int dataSize = sampleCount * bitsPerSample / 8;
                 int chunkSize = 36 + dataSize; // 36 = 44 - 8 (RIFF chunk size excludes first 8 bytes)
 
                 // Write RIFF chunk
