@@ -543,7 +543,7 @@ namespace AIPlayer {
             {
                 session.AudioSource.Stop();
                 session.AudioSource.loop = false;
-                if (session.AudioSource.clip != null)
+                if (session.AudioSource.clip != null && session.AudioSource.clip == session.StreamingClip)
                 {
                     // The streaming clip is created per session, so it is destroyed here rather
                     // than left for the next session.
@@ -730,7 +730,8 @@ namespace AIPlayer {
                         yield return null;
                     }
 
-                    if (session.IsStopped)
+                    // A failure inside the loop has already been reported.
+                    if (session.IsStopped || session.IsStreamFailed)
                     {
                         break;
                     }
@@ -747,6 +748,14 @@ namespace AIPlayer {
                         {
                             session.IsResponseValidated = true;
                             FlushPreValidationBytes(session);
+                        }
+                        else
+                        {
+                            session.IsStreamFailed = true;
+                            string wrongType = $"Stream response content-type '{contentType ?? "(none)"}' is not recognized as audio.";
+                            session.Callbacks?.OnError?.Invoke(wrongType);
+                            Debug.LogWarning($"[SpeechHandler] {wrongType}");
+                            break;
                         }
                     }
 
@@ -890,7 +899,8 @@ namespace AIPlayer {
                 // buffered for playback.
                 if (session.IsStreamFailed && !session.IsPlaybackStarted)
                 {
-                    StopPlaybackAndFinalize(session, "Streaming session failed before playback started.");
+                    // The failure was already reported where it was detected.
+                    if (activeSession == session) StopStream();
                     yield break;
                 }
 
@@ -1205,12 +1215,10 @@ namespace AIPlayer {
         {
             if (session == null || session.IsStopped) return;
 
-            // If the body ends before headers were accepted, the held bytes are never decoded and
-            // the session fails.
+            // If the body ends before headers were accepted, the request coroutine validates the
+            // held bytes once the request is done and settles the session.
             if (!session.IsResponseValidated)
             {
-                session.IsStreamFailed = true;
-                session.Callbacks?.OnError?.Invoke("Stream completed before response could be validated.");
                 return;
             }
 
@@ -1287,8 +1295,10 @@ namespace AIPlayer {
                 return StreamPayloadFormat.Mp3;
             }
 
-            // MP3 frame sync
-            if (data[0] == 0xFF && (data[1] & 0xE0) == 0xE0)
+            // MP3 frame sync with a Layer III header, valid version, bitrate and sample rate
+            if (data[0] == 0xFF && (data[1] & 0xE0) == 0xE0 &&
+                (data[1] & 0x18) != 0x08 && (data[1] & 0x06) == 0x02 &&
+                (data[2] & 0xF0) != 0xF0 && (data[2] & 0x0C) != 0x0C)
             {
                 return StreamPayloadFormat.Mp3;
             }
