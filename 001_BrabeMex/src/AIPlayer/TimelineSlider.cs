@@ -286,7 +286,7 @@ namespace AIPlayer
 
         public float GetCurrentTime()
         {
-            return currentTime;
+            return slider.value * totalDuration;
         }
 
         public void ResetTimelineInitialization()
