@@ -64,11 +64,13 @@ namespace AIPlayer
             ClearTranscriptDisplay();
 
             string[] lines = transcript.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            bool lastIsUser = false;
             foreach (string line in lines)
             {
-                // Lines that were restored carry their prefix. Anything that is not a "[User]"
-                // line shows as an agent entry.
-                bool isUser = line.StartsWith("[User]");
+                // Lines that were restored carry their prefix. A line with no speaker prefix
+                // continues the previous message and keeps its speaker.
+                bool isUser = line.StartsWith("[User]") || (!line.StartsWith("[Agent]") && lastIsUser);
+                lastIsUser = isUser;
                 if (isBubbleTranscript)
                 {
                     AddBubbleToTranscriptUI(line, isUser);
@@ -266,11 +268,16 @@ namespace AIPlayer
             string[] lines = internalTranscript.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             // Scans from the end, so the first "[Agent]" line found is the most recent one.
             // Returns null if the agent has said nothing.
+            int end = lines.Length;
             for (int i = lines.Length - 1; i >= 0; i--)
             {
                 if (lines[i].StartsWith("[Agent]"))
                 {
-                    return StripSpeakerPrefix(lines[i]);
+                    return StripSpeakerPrefix(string.Join("\n", lines, i, end - i));
+                }
+                if (lines[i].StartsWith("[User]"))
+                {
+                    end = i;
                 }
             }
             return null;
