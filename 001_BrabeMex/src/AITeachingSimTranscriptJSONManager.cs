@@ -165,7 +165,7 @@ public class AITeachingSimTranscriptJSONManager : MonoBehaviour
     }
     private void OnMessageAddedToTranscript(string incomingMessage)
     {
-        var NPC_Name = "Dr. Shaw";
+        var NPC_Name = teacherPropertiesManager != null ? teacherPropertiesManager.GetTeacherName : "Dr. Shaw";
 
         // ADD a new turn to the end of the list!
         AITranscriptEntryJson transcriptEntry = new AITranscriptEntryJson();
@@ -173,7 +173,7 @@ public class AITeachingSimTranscriptJSONManager : MonoBehaviour
         // assumes.
         transcriptEntry.timestamp = DateTime.Now.ToString("HH:mm:ss");
         transcriptEntry.speakerName = FindSpeakerNameInString(incomingMessage);
-        // Only a speaker named exactly "Dr. Shaw", compared with case, is tagged as the teacher.
+        // Only a speaker named exactly as the teacher, compared with case, is tagged as the teacher.
         // Every other speaker, including an empty name, becomes a student.
         bool isTeacher = transcriptEntry.speakerName == NPC_Name;
         transcriptEntry.role = isTeacher ? "teacher" : "student";
