@@ -281,9 +281,14 @@ public class ActionBasedQuizQuestion : MonoBehaviourPun, ILazyTelegram
             questionContent = optionalImageHandler.HandleImage(questionContent); 
         }
         
-        // Picks from any earlier run are dropped, but each answer's state flag and events stay as
-        // they were.
+        // Picks from any earlier run are dropped, and each ticked answer is unticked.
         _answers.Clear();
+        foreach (QuizAnswerSet quizAnswer in quizAnswers)
+        {
+            if (!quizAnswer.state) continue;
+            quizAnswer.state = false;
+            quizAnswer.stateFalse.Invoke();
+        }
 
         if (questionText.Length != 0)
         { 
