@@ -77,8 +77,8 @@ private void Start()
 }
 
   /// <summary>
-  /// Reuses an existing collider and rigidbody and adds only missing ones. It needs a parent
-  /// transform, because transform.parent is read without a check.
+  /// Reuses an existing collider and rigidbody and adds only missing ones. A bone without a parent
+  /// transform gets no joint.
   /// </summary>
   public void Create(ActiveRagdollCreator creator)
   {
@@ -97,7 +97,7 @@ private void Start()
 
     // Only a bone under another bone gets a joint, so the top bone stays a free rigidbody. The
     // parent must be created first, or it has no rigidbody for connectedBody.
-    if (transform.parent.TryGetComponent(out parentBone))
+    if (transform.parent != null && transform.parent.TryGetComponent(out parentBone))
     {
       joint = gameObject.AddComponent<ConfigurableJoint>();
       joint.connectedBody = parentBone.GetRigidbody;
