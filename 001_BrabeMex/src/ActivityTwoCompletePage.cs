@@ -119,7 +119,7 @@ public class ActivityTwoCompletePage : MonoBehaviour
         else // if the fire is not extinguishable, set the UI for evacuate scenario end
         {
             // set the left side UI to reflect if the call and evacuation were done correctly, or not
-            SetLeftSideHeader(fireScenario.CallMade, fireScenario.Evacuated);
+            SetLeftSideHeader(fireScenario.CallMade, fireScenario.EvacuatedOnTime);
 
             // set the left side text to reflect their decisions and outcome in the scenario
             SetLeftSideDescriptionEvacuate(fireScenario.CallMade, fireScenario.EvacuatedOnTime);
