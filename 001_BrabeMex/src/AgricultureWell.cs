@@ -22,6 +22,7 @@ public class AgricultureWell : MonoBehaviour
     private void Awake()
     {
         grab = dynamicEnd.GetComponent<Grabbable>();
+        lastPos = dynamicEnd.position.y;
     }
     
     // Update is called once per frame
@@ -40,6 +41,7 @@ public class AgricultureWell : MonoBehaviour
                 {
                     dynamicEnd.position += new Vector3(0, _delta, 0);
                     currentLength += _delta;
+                    lastPos = dynamicEnd.position.y;
                 }
                 else
                 {
