@@ -88,6 +88,7 @@ public class AiSupplierPopulator : MonoBehaviour
                 ListOfDestinations.Clear();
                 int NumberofAIBots = 0;
                 List<float> OrderLeadTimes = new();
+                List<GameObject> DestinationPrefabs = new();
 
                 foreach (RawMaterial material in rawMaterials)
                 {
@@ -131,8 +132,7 @@ public class AiSupplierPopulator : MonoBehaviour
                         // ListOfDestinations[i].
                         OrderLeadTimes.Add(destination.leadTime);
                         // Any transport type other than Road, Rail or Sea gets the plane prefab.
-                        // Each matching material overwrites AIPrefab, and the spawn loop below
-                        // uses the value left after the last one.
+                        // The chosen prefab is stored per destination for the spawn loop below.
                         if (destination.type == TransportType.Road)
                         {
                             AIPrefab = TruckPrefab;
@@ -149,6 +149,7 @@ public class AiSupplierPopulator : MonoBehaviour
                         {
                             AIPrefab = PlanePrefab;
                         }
+                        DestinationPrefabs.Add(AIPrefab);
                     }
                 }
 
@@ -158,6 +159,7 @@ public class AiSupplierPopulator : MonoBehaviour
                 for (int i = 0; i < ListOfDestinations.Count; i++)
                 {
                     TestShortestPoints.Add(ListOfDestinations[i].transform);
+                    AIPrefab = DestinationPrefabs[i];
                     List<SLRoute> pathsToConsider = Location.ShortestPaths;
                     // Ships follow WaterPaths instead of ShortestPaths.
                     if (AIPrefab == ShipPrefab)
