@@ -57,8 +57,8 @@ public class AlgebraFurnace : MonoBehaviour{
         }else{
             burnParticle.Play();
             burnAudio.Play();
-            if (other.GetComponent<PhotonView>()){
-                PhotonNetwork.Destroy(other.gameObject);
+            if (other.attachedRigidbody.GetComponent<PhotonView>()){
+                PhotonNetwork.Destroy(other.attachedRigidbody.gameObject);
             }else{
                 Destroy(other.gameObject);
             }
