@@ -67,7 +67,7 @@ public class AlgebraGlasses : MonoBehaviour{
 
     private void OnGrab(Hand hand, Grabbable grabbable){
         if (isOnHead){
-            meshRenderer.enabled = true;
+            meshRenderer.gameObject.SetActive(true);
         }
     }
 }
