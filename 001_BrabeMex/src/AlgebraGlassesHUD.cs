@@ -328,8 +328,7 @@ public class AlgebraGlassesHUD : MonoBehaviour
             return false;
 
         // store original ON REVEAL so it never gets overwritten by the solved text
-        if (!originalProblemText.ContainsKey(robot))
-            originalProblemText[robot] = display.CurrentText;
+        originalProblemText[robot] = display.CurrentText;
 
         // show solved version
         string solvedText = BuildRevealedProblemText(display.CurrentText, robot.Problem);
