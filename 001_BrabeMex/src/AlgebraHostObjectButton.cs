@@ -31,6 +31,7 @@ public class AlgebraHostObjectButton : MonoBehaviour
 
     public void ConfigureCell(GameObject obj)
     {
+        this.obj = obj;
         AlgebraScaleObject asObj = obj.GetComponent<AlgebraScaleObject>();
         nameLabel.text = obj.name;
         thumbnail.sprite = Sprite.Create(asObj.thumbnailTexture, new Rect(0, 0, asObj.thumbnailTexture.width, asObj.thumbnailTexture.height), Vector2.zero);
@@ -54,7 +55,7 @@ public class AlgebraHostObjectButton : MonoBehaviour
             colors.normalColor = Color.gray;
         }
         button.colors = colors;
-        // Uses the serialized obj's name, not the object passed to ConfigureCell.
+        // Uses the name of the object passed to ConfigureCell.
         AlgebraScalesManager.instance.SetObjectWeightKnown(obj.name, isOn);
     }
 }
