@@ -41,6 +41,7 @@ public class AlgebraPiece : MonoBehaviour, ICrushable
     [SerializeField] private MeshRenderer meshRenderer;
     [SerializeField] private Material negativeMaterial;
     private readonly List<MeshRenderer> compositeRenderers = new List<MeshRenderer>();
+    private readonly Dictionary<MeshRenderer, Material> positiveMaterials = new Dictionary<MeshRenderer, Material>();
 
     public Material GetNegativeMaterialForComposite() => negativeMaterial;
     
@@ -77,6 +78,7 @@ public class AlgebraPiece : MonoBehaviour, ICrushable
     {
         if (!r) return;
         if (!compositeRenderers.Contains(r)) compositeRenderers.Add(r);
+        if (!positiveMaterials.ContainsKey(r)) positiveMaterials[r] = r.sharedMaterial;
     }
 
     // Spawner calls this right after SpawnObject once the piece parent object is being spawned.
@@ -112,8 +114,8 @@ public class AlgebraPiece : MonoBehaviour, ICrushable
 
     public void ActivateSticky()
     {
-        // Throws if the piece has no FactoryPieceSticky, because sticky stays null in Awake.
-        sticky.active = true;
+        // Does nothing if the piece has no FactoryPieceSticky, because sticky stays null in Awake.
+        if (sticky) sticky.active = true;
     }
 
     /// <summary>
@@ -191,6 +193,7 @@ public class AlgebraPiece : MonoBehaviour, ICrushable
             var r = other.compositeRenderers[i];
             if (!r) continue;
             if (!compositeRenderers.Contains(r)) compositeRenderers.Add(r);
+            if (!positiveMaterials.ContainsKey(r) && other.positiveMaterials.TryGetValue(r, out var m)) positiveMaterials[r] = m;
         }
     }
 
@@ -206,8 +209,8 @@ public class AlgebraPiece : MonoBehaviour, ICrushable
     /// </summary>
     public void ApplyNegative()
     {
-        // Each call toggles the sign, but the material is always set to the negative one; flipping
-        // twice gives a positive value that still shows the negative material.
+        // Each call toggles the sign, and the material follows it: negative material when the sign
+        // is negative, the renderer's original material when it is positive again.
         signMultiplier *= -1;
 
         // Update ALL renderers that represent this piece (host + absorbed)
@@ -220,7 +223,8 @@ public class AlgebraPiece : MonoBehaviour, ICrushable
                 continue;
             }
 
-            r.sharedMaterial = negativeMaterial;
+            if (signMultiplier < 0) r.sharedMaterial = negativeMaterial;
+            else if (positiveMaterials.TryGetValue(r, out var positive)) r.sharedMaterial = positive;
         }
     }
     
