@@ -120,15 +120,15 @@ public class AlgebraPieceSpawner : GenericSpawner
             // finish.
             yield return StartCoroutine(VacuumPieceToTarget(piece, vacuumTarget));
 
-            // Only cleanup if the piece still exists (it can disappear if consumed).
-            if (piece != null)
+            // Only cleanup if the piece still exists and is still free (it can disappear if consumed).
+            if (IsPieceVacuumable(piece))
             {
                 piece.OnGrabEvent -= OnPieceGrabbedNotify;
                 piece.OnCombinedEvent -= OnPieceCombinedNotify;
                 // Unsubscribed before pooling, so a reused piece does not raise events twice
                 // through old handlers.
                 allSpawnedPieces.Remove(piece);
-                // Reached even when the flight broke off early, e.g. because the piece was grabbed
+                // Skipped when the flight broke off early, e.g. because the piece was grabbed
                 // mid-flight.
                 piece.ReturnToObjectPool();
             }
@@ -196,7 +196,7 @@ public class AlgebraPieceSpawner : GenericSpawner
         float elapsed = 0f;
         while (elapsed < duration)
         {
-            // Stops if the piece gets grabbed or placed mid-flight, leaving it partly shrunk.
+            // Stops if the piece gets grabbed or placed mid-flight; its scale is restored below.
             if (!IsPieceVacuumable(piece)) break;
 
             elapsed += Time.deltaTime;
@@ -208,11 +208,13 @@ public class AlgebraPieceSpawner : GenericSpawner
             yield return null;
         }
 
-        if (piece != null && target != null)
+        if (piece != null && target != null && elapsed >= duration)
         {
             t.position = target.position;
             t.localScale = Vector3.zero;
         }
+        else if (piece != null)
+            t.localScale = startScale;
 
         // Restore physics state so post-processing/reuse isn't polluted by kinematic/interpolation changes.
         if (hadRb && rb != null)
@@ -236,7 +238,7 @@ public class AlgebraPieceSpawner : GenericSpawner
         if (piece.grabbable.placePoint != null) return false;
         
         //Don't vacuum composite host
-        if (piece.stickable.IsCompositeHost) return false;
+        if (piece.stickable != null && piece.stickable.IsCompositeHost) return false;
         
         return true;
     }
