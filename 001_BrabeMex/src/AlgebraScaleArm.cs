@@ -252,11 +252,11 @@ public class AlgebraScaleArm : MonoBehaviour
         {
             float m;
             if (obj.useCustomRigidbodyMass)
-                m = obj.GetMass() * obj.count;
+                m = AlgebraScale.GetConvertedValue(obj.GetUnit, unit, obj.GetMass()) * obj.count;
             else
-                m = obj.GetBody.mass * obj.count;
+                m = AlgebraScale.GetConvertedValue(AlgebraScaleObject.Unit.kg, unit, obj.GetBody.mass) * obj.count;
 
-            val += AlgebraScale.GetConvertedValue(AlgebraScaleObject.Unit.kg, unit, m);
+            val += m;
         }
         scaleValue = val;
     }
