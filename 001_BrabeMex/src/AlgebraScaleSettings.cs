@@ -34,7 +34,7 @@ public class AlgebraScaleSettings : MonoBehaviour, IPunObservable
 
     /// <summary>
     /// Each control has two listeners: one claims ownership and one applies the value. Remote
-    /// updates that raise these events also try to claim ownership.
+    /// updates set the values without raising these events.
     /// </summary>
     private void Start()
     {
@@ -173,22 +173,22 @@ public class AlgebraScaleSettings : MonoBehaviour, IPunObservable
 
             if(newMaxWeight != maxWeightSlider.value)
             {
-                // Assigning .value already raises onValueChanged, so the explicit Invoke runs the
-                // listeners a second time.
-                maxWeightSlider.value = newMaxWeight;
-                maxWeightSlider.onValueChanged?.Invoke(newMaxWeight);
+                // The value is set without raising onValueChanged, so the listeners do not claim
+                // ownership on receivers.
+                maxWeightSlider.SetValueWithoutNotify(newMaxWeight);
+                UpdateMaxWeightSlider();
             }
 
             if(newSize != sizeSlider.value)
             {
-                sizeSlider.value = newSize;
-                sizeSlider.onValueChanged?.Invoke(newSize);
+                sizeSlider.SetValueWithoutNotify(newSize);
+                UpdateSizeSlider();
             }
             
             if(newUnitDropdown != unitDropdown.value)
             {
-                unitDropdown.value = newUnitDropdown;
-                unitDropdown.onValueChanged?.Invoke(newUnitDropdown);
+                unitDropdown.SetValueWithoutNotify(newUnitDropdown);
+                UpdateUnits(newUnitDropdown);
             }
 
             // Applies all three values unconditionally, even when nothing changed, so the scale
