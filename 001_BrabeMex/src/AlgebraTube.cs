@@ -189,7 +189,7 @@ public class AlgebraTube : MonoBehaviour
                 suctionStarted = true;
                 if (suctionOneShot) suctionOneShot.Play();
 
-                victimRobot.ReleasePlacedParts();
+                if (victimRobot != null) victimRobot.ReleasePlacedParts();
 
                 // Runs in parallel so the robot moves while the elastic scale-up finishes;
                 // moveDone signals completion.
