@@ -9,7 +9,7 @@ public class AlgebraTutorialStep{
     [Header("Visuals")]
     [SerializeField] private GameObject arrow;
 
-    [Header("Condition")] [SerializeReference]
+    [Header("Condition")] [SerializeField]
     private AlgebraTutorialConditionSO condition;
     public bool isActive;
 
