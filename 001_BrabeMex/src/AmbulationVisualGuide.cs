@@ -15,7 +15,7 @@ public class AmbulationVisualGuide : MonoBehaviour
         // index is changed before the bounds check, so stepping past either end keeps moving it.
         // Coming back inside then needs as many opposite steps.
         index++;
-        if (index < positions.Length) 
+        if (index >= 0 && index < positions.Length) 
         {
             gameObject.SetActive(true);
             gameObject.transform.position = positions[index].position;
@@ -26,7 +26,7 @@ public class AmbulationVisualGuide : MonoBehaviour
     public void PreviousGuidePosition()
     {
         index--;
-        if (index >= 0)
+        if (index >= 0 && index < positions.Length)
         {
             gameObject.SetActive(true);
             gameObject.transform.position = positions[index].position;
