@@ -42,6 +42,17 @@ public class AnimalPet : MonoBehaviour
         pettingTrigger.OnTriggerExitEvent += CheckTriggerExit;
     }
 
+    private void Update()
+    {
+        // A collider that is disabled or destroyed inside the trigger sends no exit event.
+        if (collidersInPetTrigger.Count > 0
+            && collidersInPetTrigger.RemoveWhere(c => c == null || !c.enabled || !c.gameObject.activeInHierarchy) > 0
+            && collidersInPetTrigger.Count == 0 && isBeingPet)
+        {
+            StopPetting();
+        }
+    }
+
     private void CheckTriggerEnter(Collider other)
     {
         // The Contains check stops a repeated enter from adding the same collider twice.
