@@ -24,6 +24,7 @@ public class ApplyMaterialToHand : MonoBehaviour
         leftHand = AutoHandPlayer.Instance.handLeft;
         rightHand = AutoHandPlayer.Instance.handRight;
 
+        leftRenderer = leftHand.transform.GetChild(0).GetChild(0).gameObject.GetComponentInChildren<SkinnedMeshRenderer>();
         originalHandMat = leftRenderer.material;
     }
 
