@@ -178,9 +178,8 @@ public class Assignment : ScriptableObject
 
     public virtual void PreviousTask(GameTask task)
     {
-        // Moving back is only allowed from the current task; at index 0 the decrement makes
-        // CurrentTask throw.
-        if (task != tasks[taskIndex]) return;
+        // Moving back is only allowed from the current task, and never from the first task.
+        if (task != tasks[taskIndex] || taskIndex == 0) return;
 
         taskIndex--;
 
