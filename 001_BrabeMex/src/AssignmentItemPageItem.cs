@@ -442,10 +442,10 @@ public class AssignmentItemPageItem : MonoBehaviour, IPointerEnterHandler {
 
     private void OnDestroy()
     {
-        // Destroys whatever GoodImage returns now, so for modules and spawnables this is the
-        // shared texture held by their info object.
+        // Only drops this entry's reference; the texture is shared and owned by its info object
+        // or the placeholder set, so it is not destroyed here.
         if (hasGoodImage)
-            Destroy(GoodImage);
+            mainImage.texture = null;
     }
 
     public enum ButtonStatus {
