@@ -38,6 +38,10 @@ public class AudioNodeManager : MonoBehaviour
 
     void Awake()
     {
+        if (audioSource == null)
+        {
+            audioSource = GetComponent<AudioSource>();
+        }
         timeSlider.minValue = 0f;
         // With no clip the slider spans zero and the total text is a bare "0".
         if (!audioSource || !audioSource.clip)
