@@ -209,7 +209,8 @@ public class AudioPlayerManager : MonoBehaviourPun, ILazyTelegram
     }
     private void SkipInternal(int seconds)
     {
-        audioSource.time += seconds;
+        if (audioSource.clip == null) return;
+        audioSource.timeSamples = Mathf.Clamp(audioSource.timeSamples + seconds * audioSource.clip.frequency, 0, audioSource.clip.samples - 1);
     }
 
     public void HandleMuteAudio()
