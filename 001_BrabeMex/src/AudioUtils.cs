@@ -22,9 +22,8 @@ public static class AudioUtils
 
     public static AudioClip TrimClip(float[] samples)
     {
-        // Throws when there are fewer than SampleStep samples, because the modulo then divides by
-        // zero.
-        var audioWindows = new float[samples.Length / SampleStep];
+        // Holds the most recent WindowSampleSize levels.
+        var audioWindows = new float[WindowSampleSize];
         var fastLevel = 0f;
         var trimSize = 0;
         // Scans backward in steps of 800, keeping a running sum of the most recent absolute
@@ -47,10 +46,13 @@ public static class AudioUtils
             break;
         }
 
-        // Stays at length 0 if the level never crosses the threshold. The clip is mono at 22050
+        // Keeps a single silent sample if the level never crosses the threshold. The clip is mono at 22050
         // Hz, not Frequency.
+        trimSize = Math.Max(trimSize, 1);
         var newClip = AudioClip.Create("ReceivedAudio", trimSize, 1, 22050, false);
-        newClip.SetData(samples, 0);
+        var trimmed = new float[trimSize];
+        Array.Copy(samples, trimmed, Math.Min(trimSize, samples.Length));
+        newClip.SetData(trimmed, 0);
         return newClip;
     }
 
@@ -95,7 +97,7 @@ public static class AudioUtils
     public static byte[] ConvertSamplesToBytes(float[] samples)
     {
         // The buffer is twice the size needed; only the first samples.Length × 2 bytes are
-        // written, and the rest stay zero.
+        // written, and the rest stay zero. The recorders' endSamplesToTrim cuts this tail off.
         var bytes = new byte[samples.Length * 4];
         for (var i = 0; i < samples.Length; i++)
         {
