@@ -18,6 +18,7 @@ public class Autoclave : MonoBehaviour
     [SerializeField] public Transform door;
     public GameObject button;
     private Quaternion doorOriginalRotation;
+    private Coroutine checkSlotsRoutine;
 
     private void Start()
     {
@@ -64,14 +65,16 @@ public class Autoclave : MonoBehaviour
     }
 
     /// <summary>
-    /// Stopping all coroutines also ends any running Cycle, leaving its items disabled and the door
-    /// frozen.
+    /// Only the previous slot check is stopped, so any running Cycle completes normally.
     /// </summary>
     public void EnableButton()
     {
-        // Stop any old coroutine and update the button state after a frame
-        StopAllCoroutines();
-        StartCoroutine(CheckSlotsAndSetButtonState());
+        // Stop any old check coroutine and update the button state after a frame
+        if (checkSlotsRoutine != null)
+        {
+            StopCoroutine(checkSlotsRoutine);
+        }
+        checkSlotsRoutine = StartCoroutine(CheckSlotsAndSetButtonState());
     }
 
     private IEnumerator CheckSlotsAndSetButtonState()
