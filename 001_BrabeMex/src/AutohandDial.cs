@@ -91,6 +91,8 @@ public class AutohandDial : MonoBehaviour
         }
 
         currentAngle = GetAxisValue();
+        if (currentAngle > maxRotation && currentAngle - 360f >= minRotation) currentAngle -= 360f;
+        if (currentAngle < minRotation && currentAngle + 360f <= maxRotation) currentAngle += 360f;
         // The value is computed from the raw angle before snapping and clamping change it this
         // frame.
         CalculateValue();
@@ -259,9 +261,9 @@ public class AutohandDial : MonoBehaviour
 
     private void SetLimits(float startingRotation)
     {
-        minRotation = Mathf.Abs(startingRotation + minDecrease);
+        minRotation = startingRotation + minDecrease;
 
-        maxRotation = Mathf.Abs(startingRotation + maxIncrease);
+        maxRotation = startingRotation + maxIncrease;
     }
 
     public float GetCurrentValue()
