@@ -38,6 +38,7 @@ public class AvatarVRIKController : MonoBehaviour
     private float rightCurrentAngle;
 
     private float cachedMaintainPelvis;
+    private bool isPelvisZeroed;
 
     private Transform left, right;
 
@@ -206,10 +207,12 @@ public class AvatarVRIKController : MonoBehaviour
             SetBoneRefsFromSource(ref fullBodyRefs, ref halfBodyRefs, true);
             // Only the spine and head bones are given, so the arms and legs are not solved.
             vrik.solver.SetToReferences(halfBodyRefs);
-            // The current pelvis setting is saved before being zeroed, so switching back to full
-            // body restores it.
-            cachedMaintainPelvis = vrik.solver.spine.maintainPelvisPosition;
+            // The current pelvis setting is saved before being zeroed (only if not already zeroed),
+            // so switching back to full body restores it.
+            if (!isPelvisZeroed)
+                cachedMaintainPelvis = vrik.solver.spine.maintainPelvisPosition;
             vrik.solver.spine.maintainPelvisPosition = 0;
+            isPelvisZeroed = true;
         }
         else
         {
@@ -259,5 +262,6 @@ public class AvatarVRIKController : MonoBehaviour
         yield return new WaitForEndOfFrame();
         vrik.solver.SetToReferences(fullBodyRefs);
         vrik.solver.spine.maintainPelvisPosition = cachedMaintainPelvis;
+        isPelvisZeroed = false;
     }
 }
