@@ -36,7 +36,7 @@ namespace BRATAREL
             "viseme_RR",   // 9
             "viseme_aa",   // 10
             "viseme_E",    // 11
-            "viseme_l",    // 12
+            "viseme_I",    // 12
             "viseme_O",    // 13
             "viseme_U"     // 14
         };
