@@ -222,6 +222,7 @@ public abstract class BaseTablet : VXRLCallbacksPun, ILazyTelegram
         }
 
         currentPage.ClosePage();
+        currentPage = null;
     }
 
 
