@@ -188,12 +188,27 @@ public class BasketballSpawner : MonoBehaviourPun, ILazyTelegram
     }
 
     /// <summary>
-    /// Each client uses its own setSpawnParent, which is set only when this client's trigger saw
-    /// the same exit; a client that saw no exit keeps its default.
+    /// Each client picks the parent from the spawned object's own tag, so the result does not
+    /// depend on which exits this client's trigger saw.
     /// </summary>
     private void SetParent(int viewID)
     {
-        PhotonView.Find(viewID).gameObject.transform.parent = setSpawnParent;
+        var spawned = PhotonView.Find(viewID).gameObject;
+        spawned.transform.parent = SpawnParentFor(spawned);
+    }
+
+    private Transform SpawnParentFor(GameObject spawned)
+    {
+        if (spawned.IsTaggedAs("Basketball")) return basketBallSpawnParent;
+        if (spawned.IsTaggedAs("Mercury")) return mercurySpawnParent;
+        if (spawned.IsTaggedAs("Venus")) return venusSpawnParent;
+        if (spawned.IsTaggedAs("Earth")) return earthSpawnParent;
+        if (spawned.IsTaggedAs("Mars")) return marsSpawnParent;
+        if (spawned.IsTaggedAs("Jupiter")) return jupiterSpawnParent;
+        if (spawned.IsTaggedAs("Saturn")) return saturnSpawnParent;
+        if (spawned.IsTaggedAs("Uranus")) return uranusSpawnParent;
+        if (spawned.IsTaggedAs("Neptune")) return neptuneSpawnParent;
+        return transform;
     }
 
     public void LazyRegister()
