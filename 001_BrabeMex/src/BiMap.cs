@@ -14,11 +14,13 @@ public class BiMap<K, V>
     public K GetKey(V value) => _reverse[value];
 
     /// <summary>
-    /// Overwriting a key or value leaves the old counterpart in the other map, so the two
-    /// directions can disagree.
+    /// Overwriting a key or value removes the old counterpart from the other map, so the two
+    /// directions stay in agreement.
     /// </summary>
     public void Set(K key, V value)
     {
+        if (_forward.ContainsKey(key)) _reverse.Remove(_forward[key]);
+        if (_reverse.ContainsKey(value)) _forward.Remove(_reverse[value]);
         _forward[key] = value;
         _reverse[value] = key;
     }
