@@ -13,6 +13,7 @@ public class BlendShapeOnTrigger : MonoBehaviour
 
     private Coroutine coroutine;
     private bool isComplete;
+    private bool lastEnter;
 
     private void Awake()
     {
@@ -21,10 +22,11 @@ public class BlendShapeOnTrigger : MonoBehaviour
 
     public void BlendShape(bool enter)
     {
-        // Calls made during a blend are ignored, so quick enter and exit events can leave the
-        // shape in the wrong state.
-        if (isComplete)
+        // Repeated calls made during a blend are ignored; a call in the other direction
+        // restarts the blend toward its own target.
+        if (isComplete || enter != lastEnter)
         {
+            lastEnter = enter;
             if (coroutine != null)
                 StopCoroutine(coroutine);
             // enter true blends in toward 100; enter false blends out toward 0.
@@ -66,7 +68,7 @@ public class BlendShapeOnTrigger : MonoBehaviour
                 yield return null;
             }
         }
-        // Only now can a new blend start.
+        // Only now can a repeated call start a new blend.
         isComplete = true;
         yield return null;
     }
