@@ -77,6 +77,11 @@ public class Blueprint : MonoBehaviour
 
         stakeCount--;
 
+        if (rootStake == stake)
+        {
+            rootStake = stake.nextStake;
+        }
+
         UpdateStakeBounds();
     }
 
@@ -212,10 +217,9 @@ public class Blueprint : MonoBehaviour
 
     private void UpdateBoard(BlueprintPiece piece, Vector2Int oldPos, Vector2Int newPos)
     {
-        // The old cell is freed only when it is in range and present, so a first move from an
-        // unregistered spot does not throw.
-        if (oldPos.x < width && oldPos.y < height && oldPos.y >= 0 && oldPos.x >= 0
-            && board.ContainsKey(oldPos))
+        // The old cell is freed only when this piece holds it, so a move never frees a cell
+        // another piece occupies.
+        if (board.TryGetValue(oldPos, out BlueprintPiece occupant) && occupant == piece)
         {
             board.Remove(oldPos);
             closedSpotsDebug.Remove(oldPos);
