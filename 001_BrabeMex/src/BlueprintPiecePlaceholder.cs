@@ -21,7 +21,7 @@ public class BlueprintPiecePlaceholder : MonoBehaviour
         if(collider.gameObject == this.gameObject) return;
 
         // The Contains check keeps repeated enter events from adding duplicates.
-        TryGetComponent(out BlueprintPiece other);
+        collider.TryGetComponent(out BlueprintPiece other);
 
         if (collidingWith.Contains(other)) return;
 
@@ -33,7 +33,7 @@ public class BlueprintPiecePlaceholder : MonoBehaviour
         if (!collider.CompareTag("Blueprint_Piece")) return;
         if (collider.gameObject == this.gameObject) return;
 
-        TryGetComponent(out BlueprintPiece other);
+        collider.TryGetComponent(out BlueprintPiece other);
 
         if (!collidingWith.Contains(other)) return;
         
