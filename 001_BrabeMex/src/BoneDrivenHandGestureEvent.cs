@@ -100,11 +100,13 @@ public class BoneDrivenHandGestureEvent : MonoBehaviour
 
         // Switching to a different hand stops the gesture for the old hand and skips evaluation
         // this frame. The stored hand stays the same, so the stop timer keeps running against it
-        // until the stop event fires.
+        // until the stop event fires, after which the new hand is stored.
         if (lastEvaluatedHand != null && frameData.hand != lastEvaluatedHand)
         {
             currentGestureData.canActivate = false;
             OnGestureStop(lastEvaluatedHand, currentGestureData);
+            if (!currentGestureData.currentActivatedPoseState)
+                lastEvaluatedHand = frameData.hand;
             return;
         }
 
