@@ -29,8 +29,9 @@ public class BoomboxManager : MonoBehaviour
         Debug.LogError(songIndex);
         // Stop also halts one-shot clips already playing on this source.
         audioSource.Stop();
-        // PlayOneShot clips ignore audioSource.loop.
-        audioSource.PlayOneShot(songs[songIndex]);
+        // Playing through the source's clip lets audioSource.loop apply.
+        audioSource.clip = songs[songIndex];
+        audioSource.Play();
     }
     public void PlayPreviousSong()
     {
@@ -42,7 +43,8 @@ public class BoomboxManager : MonoBehaviour
         }
         Debug.LogError(songIndex);
         audioSource.Stop();
-        audioSource.PlayOneShot(songs[songIndex]);
+        audioSource.clip = songs[songIndex];
+        audioSource.Play();
     }
 
     public void ToggleMute()
