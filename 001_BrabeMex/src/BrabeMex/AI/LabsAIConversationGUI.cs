@@ -49,12 +49,31 @@ namespace BrabeMex.AI {
 
             User.LocalUser.onChangeConversation.AddListener(EnterConversation);
 
-            LabsAIMicrophoneManager.Instance.OnStartListening += () => onStartListening?.Invoke();
-            LabsAIMicrophoneManager.Instance.OnStopListening += () => onEndListening?.Invoke();
+            LabsAIMicrophoneManager.Instance.OnStartListening += HandleStartListening;
+            LabsAIMicrophoneManager.Instance.OnStopListening += HandleStopListening;
 
             interruptButton.onClick.AddListener(InvokeInterrupt);
 
             labsConversationInterface.conversationInterface.OnTranscriptNewMessage.AddListener(AddNewTranscriptLine);
+        }
+
+        private void OnDestroy() {
+            if (User.LocalUser != null) {
+                User.LocalUser.onChangeConversation.RemoveListener(EnterConversation);
+            }
+
+            if (LabsAIMicrophoneManager.Instance != null) {
+                LabsAIMicrophoneManager.Instance.OnStartListening -= HandleStartListening;
+                LabsAIMicrophoneManager.Instance.OnStopListening -= HandleStopListening;
+            }
+        }
+
+        private void HandleStartListening() {
+            onStartListening?.Invoke();
+        }
+
+        private void HandleStopListening() {
+            onEndListening?.Invoke();
         }
 
         private void EnterDetectionRadius(Rigidbody c) {
