@@ -230,6 +230,15 @@ namespace BrabeMex.AI {
             ClearAllPlayers();
         }
 
+        public override void OnJoinedRoom() {
+            base.OnJoinedRoom();
+            if (networkPlayerSpawner == null) {
+                networkPlayerSpawner = FindFirstObjectByType<NetworkPlayerSpawner>();
+            }
+            StartCoroutine(WaitForNetworkPlayer(PhotonNetwork.LocalPlayer));
+            StartCoroutine(WaitForPlayers());
+        }
+
         private System.Collections.IEnumerator WaitForNetworkPlayer(Player player) 
         {
             // Offline sessions skip the connection wait when the labs settings say not to connect
