@@ -106,7 +106,7 @@ namespace BrabeMex.AI
             {
                 OnStartTranscription.Invoke();
                 // Marks the conversation busy during transcription; if ProcessClip throws, the
-                // catch below never clears the flag.
+                // catch below clears the flag.
                 conversation?.SetBusy(true);
 
                 string cleanText = await stt.ProcessClip(audioClip);
@@ -140,6 +140,7 @@ namespace BrabeMex.AI
             }
             catch (Exception e)
             {
+                conversation?.SetBusy(false);
                 UnityEngine.Debug.LogError("Error processing clip: " + e.Message);
             }
         }
