@@ -43,8 +43,9 @@ namespace BrabeMex.CYSAVO.Carpentry
             {
                 if (col == null) continue;
                 // Each collider's parent needs to be the placeholder, and a collider with no
-                // parent will throw here.
-                if (col.transform.parent.TryGetComponent(out PlankPlaceholder placeholder) &&
+                // parent is skipped.
+                if (col.transform.parent != null &&
+                    col.transform.parent.TryGetComponent(out PlankPlaceholder placeholder) &&
                     placeholder.TryGetComponent(out MonoFlag flag))
                 {
                     planksToBePlaced.flags.Add(flag);
