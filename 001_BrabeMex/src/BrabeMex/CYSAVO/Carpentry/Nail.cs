@@ -126,6 +126,7 @@ namespace BrabeMex.CYSAVO.Carpentry
             // Upper clamp is the current value, so the tail can only pull the nail out, never push
             // it in.
             inValue = Mathf.Clamp(inValue - Vector3.Distance(tailPosition, hammerTailCollider.transform.position), -1f, inValue);
+            tailPosition = hammerTailCollider.transform.position;
             transform.position = initialStuckPosition + (transform.forward * (inValue * tipToHeadDistance));
             // Pulled out past its entry point, the nail drops free.
             if (inValue < 0)
@@ -171,6 +172,7 @@ namespace BrabeMex.CYSAVO.Carpentry
             rigidbody.isKinematic = false;
             grabbable.enabled = true;
             isStuck = false;
+            hammerTailCollider = null;
             onRemoveFromWall?.Invoke();
         }
 
