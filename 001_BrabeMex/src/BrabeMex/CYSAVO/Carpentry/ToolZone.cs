@@ -72,6 +72,9 @@ namespace BrabeMex.CYSAVO.Carpentry
             // A zone disabled by FinishHole accepts no more tools.
             if (!enabled) { return; }
 
+            // Any tool already borrowed is returned first, so only one stays hooked.
+            ReturnTool();
+
             tool = _tool;
             tool.rb.isKinematic = true;
 
