@@ -178,8 +178,8 @@ namespace BrabeMex.CYSAVO.Carpentry
             }
             mesh.uv = uv;
 
-            // The built mesh is never assigned, so the filter only ever receives data.plankMesh.
-            if (data.plankMesh == null | regenerateMesh) { return; }
+            // The built mesh is used when there is no data mesh or a regenerate is asked for.
+            if (data.plankMesh == null | regenerateMesh) { meshFilter.sharedMesh = mesh; return; }
             meshFilter.sharedMesh = data.plankMesh;
         }
 
@@ -215,10 +215,9 @@ namespace BrabeMex.CYSAVO.Carpentry
             {
                 return false; // Meshes are not similar if vertex count is different.
             }
-            // Vertices are matched after sorting by X alone, so ties in X can pair vertices in
-            // different orders.
-            Vector3[] meshAvertsOrdered = meshA.vertices.OrderBy(v => v.x).ToArray();
-            Vector3[] meshBVertsOrdered = meshB.vertices.OrderBy(v => v.x).ToArray();
+            // Vertices are matched after sorting by X, then Y, then Z.
+            Vector3[] meshAvertsOrdered = meshA.vertices.OrderBy(v => v.x).ThenBy(v => v.y).ThenBy(v => v.z).ToArray();
+            Vector3[] meshBVertsOrdered = meshB.vertices.OrderBy(v => v.x).ThenBy(v => v.y).ThenBy(v => v.z).ToArray();
             float[] vertDisFromMesh = new float[vertexCount];
 
             for (int i = 0; i < vertexCount; i++)
