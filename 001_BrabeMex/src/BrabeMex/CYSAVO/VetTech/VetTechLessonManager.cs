@@ -48,7 +48,7 @@ namespace BrabeMex.CYSAVO.VetTech
         {
             for(int i = 0; i < currentKennels.Count; i++)
             {
-                currentKennels[i].button.onClick.AddListener(() => CheckSelectedAnimal(currentKennels[i]));
+                currentKennels[i].button.onClick.RemoveAllListeners();
             }
 
             currentKennels.Clear();
@@ -75,8 +75,8 @@ namespace BrabeMex.CYSAVO.VetTech
 
                 kennel.animal.gameObject.SetActive(true);
                 currentKennels.Add(kennel);
-                // Each run adds another listener; repeated runs leave old listeners on the same
-                // buttons.
+                // Each run adds another listener; the next run removes it from the same
+                // buttons first.
                 kennel.button.onClick.AddListener(() => CheckSelectedAnimal(kennel));
                 kennel.SetDoorLocked(true);
                 kennel.SetClipboardText();
