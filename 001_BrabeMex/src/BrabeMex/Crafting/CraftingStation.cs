@@ -169,13 +169,13 @@ namespace BrabeMex.Crafting
                 _fluidContainer.Reset();
                 ResetIndicatorsWithFluid();
             }
+            _previouslyStored.Clear();
             ResetIndicators();
 
             _tags.Reset();
             
             _dataStorage.Clear();
             _incomingStorage.Clear();
-            _previouslyStored.Clear();
             
             // Aka "re-enable crafting"
             enabled = true;
@@ -369,7 +369,7 @@ namespace BrabeMex.Crafting
                 
                 var recipeDone = currentRecipe.Recipe.steps.Length <= currentRecipe.StepsDone;
                 // if any of the step tags match and one of those is not "!" identical, its available. If the step also has no tags, its also available
-                var tagMatches = currentRecipe.Recipe.steps[currentRecipe.StepsDone].tags is null
+                var tagMatches = recipeDone || currentRecipe.Recipe.steps[currentRecipe.StepsDone].tags is null
                                  || currentRecipe.Recipe.steps[currentRecipe.StepsDone].tags.All(
                                      stepTag =>
                                          {
@@ -378,7 +378,7 @@ namespace BrabeMex.Crafting
                                              return interaction ? interaction.IsTaggedAs(stepTag) : stepTag[0] != '!' ? tagsViaCode.Contains(stepTag) : !tagsViaCode.Contains(stepTag[1..]);
                                          });
                 // if fluidContainer exists, check if the fluid matches the meter
-                var fluidChecksOrNoFluidContainer = currentRecipe.Recipe.steps[currentRecipe.StepsDone].fluidCheck;
+                var fluidChecksOrNoFluidContainer = recipeDone ? null : currentRecipe.Recipe.steps[currentRecipe.StepsDone].fluidCheck;
                 var fluidMatches = !_fluidContainer ||( _fluidContainer && fluidChecksOrNoFluidContainer is not null);
                 if (_fluidContainer && fluidMatches)
                 {
@@ -839,6 +839,7 @@ namespace BrabeMex.Crafting
                 {
                     foreach (var toCreate in step.thingsToCreate)
                     {
+                        if (toCreate == null) continue;
                         PhotonNetwork.PrefabPool.RegisterPrefab(step.directoryToCreate + toCreate.name, toCreate);
                     }
                 }
