@@ -34,8 +34,8 @@ namespace BrabeMex.Experiments
             // the value used.
             _length = lengthOverride > 0 ? lengthOverride : Mathf.Round(Random.Range(8f, 20f) * 100f) / 100f;
             _width = widthOverride > 0 ? widthOverride : Mathf.Round(Random.Range(8f, 20f) * 100f) / 100f;
-            // The scale is set from the local values only, so a size received over the network
-            // later does not resize the mesh.
+            // The scale is set from the local values here, and again when a size is received over
+            // the network.
             transform.localScale = new Vector3(_length, 1, _width);
         }
         
@@ -61,6 +61,7 @@ namespace BrabeMex.Experiments
             else if (stream.IsReading) {
                 _length = (float) stream.ReceiveNext();
                 _width = (float) stream.ReceiveNext();
+                transform.localScale = new Vector3(_length, 1, _width);
             }
         }
     }
