@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 using BrabeMex.Breakables;
@@ -24,6 +25,7 @@ namespace BrabeMex.Experiments
 
         private FluidContainer[] _containers = Array.Empty<FluidContainer>();
         private bool _getContainersAgain = false;
+        private readonly HashSet<FluidContainer> _handled = new HashSet<FluidContainer>();
         
         
         public static CabbageDontMix Instance;
@@ -47,6 +49,7 @@ namespace BrabeMex.Experiments
             // been found yet.
             if (_getContainersAgain || _containers.Length == 0) {
                 _containers = FindObjectsByType<FluidContainer>(FindObjectsSortMode.None);
+                _handled.RemoveWhere(h => !h);
                 _getContainersAgain = false;
             }
             
@@ -68,7 +71,7 @@ namespace BrabeMex.Experiments
                         return;
                     }
                     
-                    if (fc.Fluids.ContainsKey(c.a) && fc.Fluids.ContainsKey(c.b) && fc.TryGetComponent<BreakableItem>(out var item)) {
+                    if (fc.Fluids.ContainsKey(c.a) && fc.Fluids.ContainsKey(c.b) && fc.TryGetComponent<BreakableItem>(out var item) && _handled.Add(fc)) {
                         // Every client shows the warning, but only the master breaks the item,
                         // which keeps the break from repeating.
                         Instantiate(warning, fc.gameObject.transform.position, Quaternion.identity);
