@@ -96,6 +96,9 @@ namespace BrabeMex.Experiments
                 }
             }
 
+            if (!_hasStuff)
+                return;
+
             foreach (ICraftingResetReceiver receiver in rbGameObject.GetComponents<ICraftingResetReceiver>())
             {
                 // Resets every receiver on the source except enabled crafting stations.
