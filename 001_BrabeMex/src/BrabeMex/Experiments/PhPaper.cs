@@ -116,14 +116,16 @@ namespace BrabeMex.Experiments
             {
                 stream.SendNext(_reagentLinked);
                 stream.SendNext(_phOfStrip);
-                stream.SendNext(hintText.enabled);
+                stream.SendNext(hintText != null && hintText.enabled);
                 stream.SendNext(colorRenderer.gameObject.activeSelf);
             }
             else if (stream.IsReading)
             {
                 _reagentLinked = (bool) stream.ReceiveNext();
                 _phOfStrip = (float) stream.ReceiveNext();
-                hintText.enabled = (bool) stream.ReceiveNext();
+                var hintEnabled = (bool) stream.ReceiveNext();
+                if (hintText != null)
+                    hintText.enabled = hintEnabled;
                 colorRenderer.gameObject.SetActive((bool)stream.ReceiveNext());
             }
         }
