@@ -28,6 +28,7 @@ namespace BrabeMex.Experiments
         
         private float _columnHeight;
         private NetworkedTempHandler _tempHandler;
+        private bool _bubbleDataParsed;
 
         public void LazyRegister()
         {
@@ -138,16 +139,16 @@ namespace BrabeMex.Experiments
                 return;
             }
 
+            _bubbleDataParsed = true;
             SetBubbleColumn();
         }
 
         /// <summary>
-        /// Runs ParseBubbleData every frame, so fluids and the column are set again on every frame
-        /// once the tube is tagged.
+        /// Runs ParseBubbleData each frame until the bubble data has been parsed once.
         /// </summary>
         void Update()
         {
-            ParseBubbleData();
+            if (!_bubbleDataParsed) ParseBubbleData();
         }
         
         private void SetBubbleColumn()
