@@ -147,8 +147,9 @@ namespace BrabeMex.Experiments
                 display.enabled = (bool)stream.ReceiveNext();
                 int viewId = (int)stream.ReceiveNext();
 
-                // With nothing to read, remote clients keep their current source instead of
-                // clearing it.
+                // With nothing to read, remote clients clear their current source.
+                if (viewId == -1)
+                    _handlerCache = null;
                 if (!display.enabled || viewId == -1) 
                     return;
                 
