@@ -173,6 +173,8 @@ namespace BrabeMex.Fluids
         [HideInInspector]
         public Material latestMat;
 
+        private Material _indicatorMaterial;
+
         private float _lastAddedTime;
 
         private bool ShowPourableGo => (infiniteSource && canInfinitePour) || (!infiniteSource && canPour);
@@ -1042,6 +1044,12 @@ namespace BrabeMex.Fluids
                             CheckForKey(r.fluidA, out string keyA);
                             CheckForKey(r.fluidB, out string keyB);
 
+                            if (!Fluids.TryGetValue(keyA, out float aAmt) || aAmt < r.mLFluidA ||
+                                !Fluids.TryGetValue(keyB, out float bAmt) || bAmt < r.mLFluidB)
+                            {
+                                continue;
+                            }
+
                             // The inputs lose their amounts and the output gains their sum, so
                             // _totalMl is left unchanged. For example, 5 mL of A plus 3 mL of B
                             // becomes 8 mL of output.
@@ -1191,7 +1199,12 @@ namespace BrabeMex.Fluids
                     float offset = 0;
                     float trueMl = 0;
 
-                    Material color = new Material(FluidManager.Instance.GetColoredMaterial());
+                    if (!_indicatorMaterial)
+                    {
+                        _indicatorMaterial = new Material(FluidManager.Instance.GetColoredMaterial());
+                    }
+
+                    Material color = _indicatorMaterial;
 
                     if (!infiniteSource)
                     {
@@ -1604,9 +1617,11 @@ namespace BrabeMex.Fluids
                 Dictionary<string, float> newFluidList = new Dictionary<string, float>();
                 for (int i = 0; i < indexList.Length; i++)
                 {
-                    // Keys are rebuilt by appending the init data directly, with no braces. This
-                    // assumes the value returned by GetFluid(int) brings its own formatting.
-                    newFluidList.Add(FluidManager.Instance.GetFluid(indexList[i]) + initDataList[i], amountList[i]);
+                    // Keys are rebuilt by appending the init data wrapped in braces, matching the
+                    // key held by the master.
+                    newFluidList.Add(FluidManager.Instance.GetFluid(indexList[i]) +
+                                     (string.IsNullOrEmpty(initDataList[i]) ? "" : "{" + initDataList[i] + "}"),
+                        amountList[i]);
                 }
 
                 // Equals on a Dictionary compares references, so the received dictionary always
