@@ -91,11 +91,13 @@ namespace BrabeMex.GIF
 
             _betweenTime += Time.deltaTime;
             // A loop rather than an if, so a long frame skips several GIF frames. Delays of 0.1
-            // and a deltaTime of 0.25 advance two frames and leave 0.05. If every delay is zero,
-            // this never exits.
-            while(_betweenTime >= LoadedGif.Delays[CurrentFrame]) {
+            // and a deltaTime of 0.25 advance two frames and leave 0.05. At most one full cycle
+            // of frames is advanced per Update.
+            int steps = 0;
+            while(steps < LoadedGif.Frames.Count && _betweenTime >= LoadedGif.Delays[CurrentFrame]) {
                 _betweenTime -= LoadedGif.Delays[CurrentFrame];
                 CurrentFrame = (CurrentFrame+1) % LoadedGif.Frames.Count;
+                steps++;
             }
             UpdateTargetTexture();
         }
@@ -125,6 +127,11 @@ namespace BrabeMex.GIF
         private void OnDestroy() {
             LoadedGif?.Dispose();
             LoadedGif = null;
+            if (_rt != null) {
+                _rt.Release();
+                Destroy(_rt);
+                _rt = null;
+            }
         }
     }
 
