@@ -17,7 +17,6 @@ namespace BrabeMex.Mass
         private void Start()
         {
             OGVal = value;
-            childMasses = 0;
             _massEnabled = true;
         }
 
