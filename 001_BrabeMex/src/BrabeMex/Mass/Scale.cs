@@ -17,6 +17,8 @@ namespace BrabeMex.Mass
 
         private readonly HashSet<GameObject> _massList = new();
 
+        private readonly HashSet<Collider> _colliders = new();
+
         private float _totalMass;
 
         private float _tare;
@@ -38,6 +40,7 @@ namespace BrabeMex.Mass
             if (massRef == null) return;
             if (other.gameObject.IsTaggedAs("ignore_mass") || other.attachedRigidbody.gameObject.IsTaggedAs("ignore_mass")) return;
 
+            _colliders.Add(other);
             _massList.Add(other.attachedRigidbody.gameObject);
 
             LabReport.Instance.AddWithTimeStamp($"Place object with mass of {massRef.GetMass()} onto scale");
@@ -51,9 +54,19 @@ namespace BrabeMex.Mass
             var massRef = other.GetComponentInParent<IMass>();
             if (massRef == null) return;
             if (other.gameObject.IsTaggedAs("ignore_mass") || other.attachedRigidbody.gameObject.IsTaggedAs("ignore_mass")) return;
+            _colliders.Remove(other);
+            _colliders.RemoveWhere(c => !c);
+            if (HasColliderOf(other.attachedRigidbody.gameObject)) return;
             _massList.Remove(other.attachedRigidbody.gameObject);
 
             LabReport.Instance.AddWithTimeStamp($"Removed object with mass of {massRef.GetMass()} from scale");
+        }
+
+        private bool HasColliderOf(GameObject body)
+        {
+            foreach (var c in _colliders)
+                if (c && c.attachedRigidbody && c.attachedRigidbody.gameObject == body) return true;
+            return false;
         }
 
         private void Update()
