@@ -55,6 +55,15 @@ namespace BrabeMex.MassCasualty
                 bestPossibleScore += gd.bestPossibleScore;
                 currentScore += gd.currentScore;
             }
+
+            if (tmpBestPossibleScore != null)
+            {
+                tmpBestPossibleScore.text = "Best Possible Score: " + bestPossibleScore;
+            }
+            if (tmpCurrentScore != null)
+            {
+                tmpCurrentScore.text = "Current Score: " + currentScore;
+            }
         }
     }
 }
