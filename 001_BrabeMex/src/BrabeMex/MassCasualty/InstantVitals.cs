@@ -65,6 +65,7 @@ namespace BrabeMex.MassCasualty
             }
             ClearVitalsCanvasValues();
             currentVictim = null;
+            lastVictim = null;
         }
 
         private void Start()
