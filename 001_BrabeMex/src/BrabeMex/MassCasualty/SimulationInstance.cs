@@ -563,9 +563,9 @@ namespace BrabeMex.MassCasualty
       if (!trueVictimPriorityOrder.ContainsKey(victim))
         return -1;
 
-      // Ranks are grouped in threes per trip. Rank 1 or 2 gives trip 1, rank 3 gives trip 2, and
-      // rank 6 gives trip 3, so the first group holds only two victims.
-      return ((trueVictimPriorityOrder[victim] / 3) + 1); // For whatever reason we need to add one here
+      // Ranks are grouped in threes per trip. Ranks 1 to 3 give trip 1, ranks 4 to 6 give trip 2,
+      // and so on.
+      return (((trueVictimPriorityOrder[victim] - 1) / 3) + 1); // For whatever reason we need to add one here
     }
   }
 }
