@@ -44,7 +44,8 @@ namespace BrabeMex.MassCasualty
       // stop the running wait.
       StopCoroutine(WaitForSimulationInstance());
 
-      SimulationInstance.Instance.onSecondUpdate.RemoveListener(OnSecondUpdate);
+      if (SimulationInstance.Instance != null)
+        SimulationInstance.Instance.onSecondUpdate.RemoveListener(OnSecondUpdate);
     }
 
     private void OnSecondUpdate(int second)
