@@ -1099,7 +1099,7 @@ namespace BrabeMex.MassCasualty
                     }
                 }
                 this.inTreatment = inTreatment;
-                this.inObservationMode = inObservationMode;
+                this.inObservationMode = false;
 
                 if(inObservationMode)
                 {
