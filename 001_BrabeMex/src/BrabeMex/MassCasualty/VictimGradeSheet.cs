@@ -103,20 +103,20 @@ namespace BrabeMex.MassCasualty
 
             // Tag Verification
             tmpTagHeader = NewTMP("<b><u>IDENTIFICATION");
-            labReportString += "<b><u>IDENTIFICATION";
+            labReportString += "<b><u>IDENTIFICATION</u></b>\n";
 
             // First/Last Name verification
             string nameRevealedText = "Name: " + ((victimRef.GetNameRevealed) ? "<color=green>" : "<color=red>") + victimRef.Dialog.firstName + " " + victimRef.Dialog.lastName;
             tmpName = NewTMP(nameRevealedText);
-            labReportString += nameRevealedText;
+            labReportString += nameRevealedText + "</color>\n";
 
             tmpTagVS = NewTMP($"Correct Tag: {victimRef.CorrectTag}");
-            labReportString += $"Correct Tag: {victimRef.CorrectTag}";
+            labReportString += $"Correct Tag: {victimRef.CorrectTag}\n";
 
             // Both feedback strings are the given tag, so the text is the same either way and only
             // the colour shows whether it matched.
             GradeSingle(correctTag, ref tmpTagResult, "Given Tag", $"{victimRef.CurrentTag}", $"{victimRef.CurrentTag}");
-            labReportString += "Given Tag: " + $"{victimRef.CurrentTag}";
+            labReportString += "Given Tag: " + $"{victimRef.CurrentTag}\n";
 
             // TREATMENT VERIFICATION
             tmpAilmentsHeader = NewTMP("<b><u>TREATMENT");
@@ -198,7 +198,7 @@ namespace BrabeMex.MassCasualty
         {
             tmp = NewTMP("");
             tmp.text = label + ": " + ((res) ? "<color=green>" + correctFeedback : "<color=red>" + incorrectFeedback);
-            labReportString += label + ": " + ((res) ? "<color=green>" + correctFeedback : "<color=red>" + incorrectFeedback);
+            labReportString += label + ": " + ((res) ? "<color=green>" + correctFeedback : "<color=red>" + incorrectFeedback) + "</color>\n";
 
             result.GradeSingle(res, val);
         }
