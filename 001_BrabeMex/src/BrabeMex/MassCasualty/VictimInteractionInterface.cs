@@ -223,7 +223,9 @@ namespace BrabeMex.MassCasualty
 
         private void Start()
         {
-            foreach (string activatedStateLabel in this.activated)
+            List<string> presetStateLabels = new List<string>(this.activated);
+            this.activated.Clear();
+            foreach (string activatedStateLabel in presetStateLabels)
             {
                 ActivateNewState(activatedStateLabel);
             }
