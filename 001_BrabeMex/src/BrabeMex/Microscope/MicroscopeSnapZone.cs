@@ -63,7 +63,7 @@ namespace BrabeMex.Microscope
                 // there were no networked grabbables to snap, try any unheld one
                 if (currSnapped) return;
                 foreach (var snappable in _snappableStack
-                             .Where(snappable => !snappable.grabbable.IsHeld()))
+                             .Where(snappable => !snappable.grabbableNetworked && !snappable.grabbable.IsHeld()))
                 {
                     currSnapped = snappable;
                     currSnapped.grabbable.body.constraints = RigidbodyConstraints.FreezeAll;
