@@ -49,12 +49,12 @@ namespace BrabeMex.Misc
 
         public static void UpdateTags(this GameObject gameObject, IEnumerable<string> updateList)
         {
-            // An existing Tags component that is not yet cached is not added here, so the indexer
-            // below throws KeyNotFoundException for it.
-            if (!TagCache.ContainsKey(gameObject.GetInstanceID()) &&
-                !gameObject.TryGetComponent<Tags.Tags>(out _))
+            // An existing Tags component that is not yet cached is cached here; otherwise a new
+            // one is added and cached.
+            if (!TagCache.ContainsKey(gameObject.GetInstanceID()))
             {
-                var newTags = gameObject.AddComponent<Tags.Tags>();
+                if (!gameObject.TryGetComponent<Tags.Tags>(out var newTags))
+                    newTags = gameObject.AddComponent<Tags.Tags>();
                 TagCache.Add(gameObject.GetInstanceID(), newTags);
             }
             TagCache[gameObject.GetInstanceID()].UpdateTags(updateList);
