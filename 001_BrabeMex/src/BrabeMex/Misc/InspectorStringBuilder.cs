@@ -54,6 +54,7 @@ namespace BrabeMex.Misc
                     // inside a returned value are expanded again. For "a`k`b" with k giving "X",
                     // the result is "aXb".
                     input = input.Substring(0, a) + result + input[(b + 1)..];
+                    a--;
                 }
             }
 
