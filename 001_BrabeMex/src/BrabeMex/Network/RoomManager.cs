@@ -233,6 +233,7 @@ namespace BrabeMex.Network
 
             roomOptions = GenerateOfflineRoomProps();
             VXRLJoinState.Instance.EnterI_Create(roomOptions);
+            offlineRoomCo = null;
         }
 
         public static Photon.Realtime.RoomOptions GenerateOfflineRoomProps()
