@@ -35,6 +35,7 @@ namespace BrabeMex.NewAI
         private const float ViewYaw = 70f;
         private const float ViewPitch = 60f;
         private static readonly Dictionary<string, AssetBundle> Bundles = new Dictionary<string, AssetBundle>();
+        private static readonly Dictionary<string, Task<AssetBundle>> PendingBundles = new Dictionary<string, Task<AssetBundle>>();
         private static readonly string[][] Visemes =
         {
             new[] { "sil", "viseme_sil" },
@@ -730,6 +731,25 @@ namespace BrabeMex.NewAI
             {
                 return cached;
             }
+            // A download already running for this URL is shared rather than started again.
+            if (PendingBundles.TryGetValue(url, out Task<AssetBundle> pending))
+            {
+                return await pending;
+            }
+            Task<AssetBundle> download = DownloadBundle(url);
+            PendingBundles[url] = download;
+            try
+            {
+                return await download;
+            }
+            finally
+            {
+                PendingBundles.Remove(url);
+            }
+        }
+
+        private static async Task<AssetBundle> DownloadBundle(string url)
+        {
             Hash128 version = await ReadVersion(url);
             // Unity's cache holds one copy per URL and version hash. Without a version the request
             // skips the cache and always downloads.
