@@ -608,7 +608,8 @@ namespace BrabeMex.NewAI
             replyActor = actorNumber;
             turnActive = true;
             talking = false;
-            photonSession.BroadcastBusy(true);
+            if (photonSession != null)
+                photonSession.BroadcastBusy(true);
             PublishStatus();
             RememberGaze(actorNumber);
             // Read the token once. If OnDisable swaps lifetime mid-reply, this reply still
@@ -641,7 +642,8 @@ namespace BrabeMex.NewAI
                         Destroy(reply.Clip);
                     return;
                 }
-                photonSession.BroadcastTranscript(displayName, reply.Text, false);
+                if (photonSession != null)
+                    photonSession.BroadcastTranscript(displayName, reply.Text, false);
                 talking = true;
                 PublishStatus();
                 await PresentSpeech(reply.Clip, reply.Mp3);
