@@ -483,6 +483,11 @@ namespace BrabeMex.NewAI
             listener.SetTranscribing(true);
             string text;
             try { text = await AiSpeechClient.Transcribe(clip, lifetime.Token, logPayloads); }
+            catch
+            {
+                AbortPendingTurn();
+                throw;
+            }
             finally
             {
                 listener.SetTranscribing(false);
@@ -710,7 +715,7 @@ namespace BrabeMex.NewAI
             replyActor = actorNumber;
             turnActive = true;
             talking = false;
-            photonSession.BroadcastBusy(true);
+            if (photonSession != null) photonSession.BroadcastBusy(true);
             PublishStatus();
             // Remember who the gaze points at, if it points anywhere.
             for (int i = 0; i < members.Count; i++)
@@ -832,7 +837,7 @@ namespace BrabeMex.NewAI
                     }
 
                     // The transcript shows the turn's authored name; the takeover is invisible on purpose.
-                    photonSession.BroadcastTranscript(chosen.DisplayName, reply.Text, false);
+                    if (photonSession != null) photonSession.BroadcastTranscript(chosen.DisplayName, reply.Text, false);
                     talking = true;
                     PublishStatus();
                     await chosen.PresentSpeech(reply.Clip, reply.Mp3);
