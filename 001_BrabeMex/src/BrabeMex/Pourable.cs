@@ -63,6 +63,9 @@ namespace BrabeMex
             // pourRoutine is kept.
             StopCoroutine(pourRoutine);
             isPouring = false;
+            if (lastFillable != null)
+                lastFillable.EndFill();
+            lastFillable = null;
             // A zero-filled array puts both points at the local origin, which hides the stream.
             lineRenderer.SetPositions(new Vector3[2]);
         }
@@ -114,8 +117,8 @@ namespace BrabeMex
                     fillable = null;
                 }
 
-                // EndFill is sent only once the stream stops landing on any Fillable.
-                if(lastFillable != null && fillable == null)
+                // EndFill is sent once the stream stops landing on the previous Fillable.
+                if(lastFillable != null && fillable != lastFillable)
                     lastFillable.EndFill();
 
                 lastFillable = fillable;
@@ -129,6 +132,10 @@ namespace BrabeMex
                     amountLeft = Mathf.Clamp(amountLeft - pourSpeed * 1f, 0f, 1f);
                     if(amountLeft == 0f)
                     {
+                        if(lastFillable != null)
+                            lastFillable.EndFill();
+                        lastFillable = null;
+                        lineRenderer.SetPositions(new Vector3[2]);
                         isPouring = false;
                         yield break;
                     }
