@@ -159,6 +159,7 @@ namespace BrabeMex.QuizSystem
 			AnswerSubmitEvent     = null;
 			AttemptsExceededEvent = null;
 			CorrectAnswerEvent    = null;
+			LastAttemptCorrectEvent = null;
 			IncorrectAnswerEvent  = null;
 			QuizCompleteEvent     = null;
 			QuizResetEvent        = null;
