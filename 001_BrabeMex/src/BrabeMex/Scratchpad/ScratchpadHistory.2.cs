@@ -359,7 +359,7 @@ namespace BrabeMex.Scratchpad
             {
                 // A new generation number commits the previous batch. The same number keeps
                 // appending to the open step.
-                if (_openGeneration != 0 && _openGeneration != generation)
+                if (_groupDepth == 0 && _openGeneration != 0 && _openGeneration != generation)
                     CommitOpen();
                 _openGeneration = generation;
             }
