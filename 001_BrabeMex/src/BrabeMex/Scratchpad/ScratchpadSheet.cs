@@ -2023,8 +2023,8 @@ namespace BrabeMex.Scratchpad
             SyncDrawingHierarchy();
             for (int p = 0; p < _pages.Count; p++)
             {
-                // Only the first page gets the live draft stroke.
-                CollectPage(_pages[p], p == 0, into);
+                // Only the active page gets the live draft stroke.
+                CollectPage(_pages[p], p == Mathf.Clamp(_activePageIndex, 0, _pages.Count - 1), into);
             }
         }
 
@@ -3043,9 +3043,9 @@ namespace BrabeMex.Scratchpad
             page.idShared = true;
             index = Mathf.Clamp(index, 0, _pages.Count);
             _pages.Insert(index, page);
-            // Inserting before the active page shifts it, so the index is moved to keep the same
-            // page showing.
-            if (index < _activePageIndex) _activePageIndex++;
+            // Inserting at or before the active page shifts it, so the index is moved to keep the
+            // same page showing.
+            if (index <= _activePageIndex) _activePageIndex++;
         }
 
         /// <summary>
