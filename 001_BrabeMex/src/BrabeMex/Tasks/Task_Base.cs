@@ -84,7 +84,10 @@ namespace BrabeMex.Tasks
             // shows on every Task built from the same definition.
             this.taskSteps = definition.taskSteps;
 
-            tasksLeft = taskSteps.Count;
+            tasksLeft = 0;
+            foreach(TaskStep step in taskSteps)
+                if(!step.isComplete)
+                    tasksLeft++;
         }
 
 
