@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using BrabeMex.Breakables;
@@ -21,6 +22,8 @@ namespace BrabeMex.Temperature
 	    /// temperature.
 	    /// </summary>
 	    private bool _powered;
+
+	    private readonly Dictionary<BreakableItem, float> _originalBreakImpulses = new Dictionary<BreakableItem, float>();
 
 	    private CapillaryTubes _slot1;
 	    private CapillaryTubes _slot2;
@@ -56,6 +59,8 @@ namespace BrabeMex.Temperature
 		    if (capillaryTube.TryGetComponent(out BreakableItem breakableItem))
 		    {
 			    // A seated tube cannot be broken by impacts.
+			    if (!_originalBreakImpulses.ContainsKey(breakableItem))
+				    _originalBreakImpulses[breakableItem] = breakableItem.breakImpulse;
 			    breakableItem.breakImpulse = Mathf.Infinity;
 		    }
 		    // Tubes fill slot 1, then 2, then 3. Removal clears from the top slot down.
@@ -73,7 +78,11 @@ namespace BrabeMex.Temperature
 		    if (!g.TryGetComponent(out CapillaryTubes capillaryTube)) return;
 		    if (capillaryTube.TryGetComponent(out BreakableItem breakableItem))
 		    {
-			    breakableItem.breakImpulse = Mathf.NegativeInfinity;
+			    if (_originalBreakImpulses.TryGetValue(breakableItem, out float originalImpulse))
+			    {
+				    breakableItem.breakImpulse = originalImpulse;
+				    _originalBreakImpulses.Remove(breakableItem);
+			    }
 		    }
 		    if (_slot3 == capillaryTube) _slot3 = null;
 		    else if (_slot2 == capillaryTube) _slot2 = null;
