@@ -154,7 +154,7 @@ namespace BrabeMex.Temperature
 
 		public void OnPowerButton()
 		{
-			if (unitDial.IsGrabbed()) return;
+			if (unitDial && unitDial.IsGrabbed()) return;
 			_running = !_running;
 			UpdateTemp();
 			UpdateVFX();
