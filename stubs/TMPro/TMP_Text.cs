@@ -9,6 +9,7 @@ namespace TMPro
         [SerializeField] string m_text = string.Empty;
         [SerializeField] Color m_fontColor = Color.white;
         [SerializeField] bool m_isRichText = true;
+        [SerializeField] TMP_FontAsset m_fontAsset;
         [SerializeField] float m_fontSize = 36f;
         [SerializeField] FontStyles m_fontStyle;
         [SerializeField] TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
@@ -32,6 +33,7 @@ namespace TMPro
         // The alpha of the text colour.
         public float alpha { get { return m_fontColor.a; } set { m_fontColor.a = value; } }
         public bool richText { get { return m_isRichText; } set { m_isRichText = value; } }
+        public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; } }
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
         public FontStyles fontStyle { get { return m_fontStyle; } set { m_fontStyle = value; } }
         public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }

@@ -86,10 +86,10 @@ namespace BrabeMex.Utils
         {
             _filter = _filter != null ? _filter : GetComponent<MeshFilter>();
             _renderer = _renderer != null ? _renderer : GetComponent<MeshRenderer>();
-            // The cache key is only the text string. Two labels with the same text but different
-            // fonts or sizes share whichever mesh was baked first.
-            string meshKey = _text.text;
-            if (meshKey == null) { return; }
+            // The cache key combines the text string with font, size, alignment and color, so
+            // labels differing in those settings get their own mesh.
+            if (_text.text == null) { return; }
+            string meshKey = $"{_text.text}|{(_text.font ? _text.font.GetInstanceID() : 0)}|{_text.fontSize}|{_text.alignment}|{(Color32)_text.color}";
             // Return baked mesh from cache therefore
             if (!TryGetValidCache(meshKey, out var baked))
             {
