@@ -24,11 +24,11 @@ public class BreathingListener : MonoBehaviour
     }
 
     /// <summary>
-    /// Counts one breath on every call, whatever the held value.
+    /// Records whether the breathing button is held.
     /// </summary>
     public void SetPressed(bool held)
     {
-        Count++;
+        _isButtonHeld = held;
     }
 
     public bool IsBreathing()
