@@ -20,6 +20,8 @@ public class BriefcaseSpawner : MonoBehaviourPunCallbacks, ILazyTelegram
     [SerializeField] private OnInputEvent cameraTakePictureInput;
 
     private readonly GameObject[] practiceBriefcaseRoots = new GameObject[4];
+    private readonly Dictionary<BriefcaseObject, BriefcaseObjectResetState> practiceHomePoses =
+        new Dictionary<BriefcaseObject, BriefcaseObjectResetState>();
     private int activeOutgoingPracticeIndex = -1;
     private int queuedOutgoingPracticeIndex = -1;
     private bool activeCleanupIsPracticeSwitch;
@@ -1150,11 +1152,19 @@ public class BriefcaseSpawner : MonoBehaviourPunCallbacks, ILazyTelegram
                         continue;
                     }
 
-                    // The pose is captured before hands are forced to release, so the restore step
-                    // below puts the original back where it sat in the case, not where a trainee
-                    // dropped it.
+                    // The pose recorded when the practice roots were set is used, so the restore
+                    // step below puts the original back where it sat in the case, not where a
+                    // trainee dropped it.
                     Transform objectTransform =
                         briefcaseObject.transform;
+
+                    if (practiceHomePoses.TryGetValue(
+                            briefcaseObject,
+                            out BriefcaseObjectResetState homePose))
+                    {
+                        objectsToReset.Add(homePose);
+                        continue;
+                    }
 
                     objectsToReset.Add(
                         new BriefcaseObjectResetState
@@ -1689,6 +1699,49 @@ public class BriefcaseSpawner : MonoBehaviourPunCallbacks, ILazyTelegram
         practiceBriefcaseRoots[1] = drugRoot;
         practiceBriefcaseRoots[2] = evidenceRoot;
         practiceBriefcaseRoots[3] = cameraRoot;
+
+        CapturePracticeHomePoses();
+    }
+
+    private void CapturePracticeHomePoses()
+    {
+        for (int rootIndex = 0; rootIndex < practiceBriefcaseRoots.Length; rootIndex++)
+        {
+            GameObject root = practiceBriefcaseRoots[rootIndex];
+
+            if (root == null)
+            {
+                continue;
+            }
+
+            BriefcaseObject[] rootObjects =
+                root.GetComponentsInChildren<BriefcaseObject>(true);
+
+            for (int objectIndex = 0; objectIndex < rootObjects.Length; objectIndex++)
+            {
+                BriefcaseObject briefcaseObject = rootObjects[objectIndex];
+
+                if (briefcaseObject == null ||
+                    practiceHomePoses.ContainsKey(briefcaseObject))
+                {
+                    continue;
+                }
+
+                Transform objectTransform = briefcaseObject.transform;
+
+                practiceHomePoses[briefcaseObject] =
+                    new BriefcaseObjectResetState
+                    {
+                        BriefcaseObject = briefcaseObject,
+                        Parent = objectTransform.parent,
+                        LocalPosition = objectTransform.localPosition,
+                        LocalRotation = objectTransform.localRotation,
+                        LocalScale = objectTransform.localScale,
+                        Rigidbody =
+                            briefcaseObject.GetComponent<Rigidbody>()
+                    };
+            }
+        }
     }
 
     public void CleanupForPracticeSwitch(
