@@ -27,8 +27,8 @@ namespace CYSAVO.Drones {
         Vector3 dir = cachedCamera.transform.position - transform.position;
         RaycastHit info;
         // The mask keeps only layer _targetLayer: 1 << 8 = 256.
-        Physics.Raycast(cachedCamera.transform.position, -dir, out info, dir.magnitude, 1 << _targetLayer);
-        _isInLos = false;
+        bool hit = Physics.Raycast(cachedCamera.transform.position, -dir, out info, dir.magnitude, 1 << _targetLayer);
+        _isInLos = hit && info.transform.IsChildOf(transform);
       }
     }
   }
