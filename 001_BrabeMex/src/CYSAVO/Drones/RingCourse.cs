@@ -46,7 +46,7 @@ namespace CYSAVO.Drones
             {
                 return;
             }
-            if (_ringIndex != -1)
+            if (_ringIndex != -1 && ObstacleRings[_ringIndex] != null)
             {
                 // Only one ring is subscribed at a time, so a ring hit out of order is ignored.
                 ObstacleRings[_ringIndex].OnRingTriggeredEvent -= RingCourse_OnRingTriggeredEvent;
