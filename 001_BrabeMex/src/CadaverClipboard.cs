@@ -61,8 +61,8 @@ public class CadaverClipboard : MonoBehaviour
 
     private IEnumerator PlayWritingAnimation()
     {
-        // Plays only once per clipboard because animationPlayed is never reset; currentMask must
-        // be set by ActivateClipboard first.
+        // Plays only once per entry because animationPlayed is reset only by ActivateClipboard;
+        // currentMask must be set by ActivateClipboard first.
         if (animationPlayed == false) 
         {
             float elapsedTime = 0f;
@@ -87,6 +87,7 @@ public class CadaverClipboard : MonoBehaviour
         // entries.Length throws.
         currentEntry = entries[gameManager.currentExperimentAttemptIndex - 1];
         currentMask = masks[gameManager.currentExperimentAttemptIndex - 1];
+        animationPlayed = false;
 
         currentEntry.SetEntryText();
         currentEntry.gameObject.SetActive(true);
