@@ -39,7 +39,7 @@ public class CadaverMouth : MonoBehaviour, ILazyTelegram
     {
         // Skips the food just eaten, so a second trigger contact while it is still inside does not
         // send again.
-        if (other.gameObject.IsTaggedAs("food") && other.gameObject != lastIngestedFood)
+        if (photonView.IsMine && other.gameObject.IsTaggedAs("food") && other.gameObject != lastIngestedFood)
         {
             // Food must carry a PhotonView, because the view ID is how every client finds the same
             // item.
