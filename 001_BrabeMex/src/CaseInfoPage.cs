@@ -139,10 +139,11 @@ public class CaseInfoPage : MonoBehaviourPun, ISpawnableTabletPage, ILazyTelegra
     private void SelectOfficersOnSceneSubpage()
     {
         //Uses string formatting to add underline to name to indicate which subpage is selected
-        string text = officersOnSceneLabel.text;
-        // Each selection wraps the label again without removing earlier tags, so repeated clicks
-        // nest underline tags; the other label keeps its old tags.
+        string text = officersOnSceneLabel.text.Replace("<u>", "").Replace("</u>", "");
+        // Earlier underline tags are removed from both labels before the selected one is wrapped
+        // again, so only one label is underlined at a time.
         officersOnSceneLabel.text = "<u>" + text + "</u>";
+        dispatcherLabel.text = dispatcherLabel.text.Replace("<u>", "").Replace("</u>", "");
         officersOnSceneLabel.color = subHeaderButtonSelectedColor;
         dispatcherLabel.color = subHeaderButtonDisabledColor;
         officersOnScenePage.SetActive(true);
@@ -151,8 +152,9 @@ public class CaseInfoPage : MonoBehaviourPun, ISpawnableTabletPage, ILazyTelegra
     private void SelectDispatcherSubpage()
     {
         //Uses string formatting to add underline to name to indicate which subpage is selected
-        string text = dispatcherLabel.text;
+        string text = dispatcherLabel.text.Replace("<u>", "").Replace("</u>", "");
         dispatcherLabel.text = "<u>" + text + "</u>";
+        officersOnSceneLabel.text = officersOnSceneLabel.text.Replace("<u>", "").Replace("</u>", "");
         dispatcherLabel.color = subHeaderButtonSelectedColor;
         officersOnSceneLabel.color = subHeaderButtonDisabledColor;
         officersOnScenePage.SetActive(false);
