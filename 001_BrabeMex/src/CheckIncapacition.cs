@@ -84,7 +84,7 @@ public class CheckIncapacition : MonoBehaviour
     public void Reset()
     {
         ShakeValue = 0;
-        shakeRate = 1;
+        shakeRate = startRate;
     }
 
     public float ShakeValue
