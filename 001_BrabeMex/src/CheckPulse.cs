@@ -31,12 +31,12 @@ public class CheckPulse : MonoBehaviour
     {
         timerStart = timerCountDown;
         text.text = timerCountDown.ToString();
-        // Beats in a 10 second window: 72 bpm / 6 gives 12 beats, and 12 / 10 gives a pulseSpeed
-        // of 1.2.
+        // Beats in a 10 second window: 72 bpm / 6 gives 12 beats, and 10 / 12 gives a pulseSpeed
+        // of 0.83.
         pulseRate = patientCondition.data.PulseRate / 6f;
         // Despite its name, pulseSpeed is used below as the beat interval the pulse timer is
         // compared against.
-        pulseSpeed = pulseRate / timerCountDown;
+        pulseSpeed = timerCountDown / pulseRate;
         pulseLight = GetComponent<Light>();
         heartbeat = this.GetComponent<AudioSource>();
     }
