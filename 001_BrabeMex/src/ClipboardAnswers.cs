@@ -164,8 +164,9 @@ public class ClipboardAnswers : MonoBehaviour
     public void Fvc1()
     {
         Debug.Log("FVC 1");
-        // float.Parse throws on empty or non-numeric input, so nothing after it runs.
-        if (System.Math.Abs(float.Parse(_inputField.text) - patientCondition.data.FVC1) <= 0.1f)
+        // Empty or non-numeric input is treated as a wrong answer.
+        float fvc;
+        if (float.TryParse(_inputField.text, out fvc) && System.Math.Abs(fvc - patientCondition.data.FVC1) <= 0.1f)
         {
             correct = true;
             _button.interactable = false;
@@ -184,7 +185,8 @@ public class ClipboardAnswers : MonoBehaviour
     }
     public void Fvc2()
     {
-        if (System.Math.Abs(float.Parse(_inputField.text) - patientCondition.data.FVC2) <= 0.1f)
+        float fvc;
+        if (float.TryParse(_inputField.text, out fvc) && System.Math.Abs(fvc - patientCondition.data.FVC2) <= 0.1f)
         {
             correct = true;
             _button.interactable = false;
@@ -199,7 +201,8 @@ public class ClipboardAnswers : MonoBehaviour
     }
     public void Fvc3()
     {
-        if (System.Math.Abs(float.Parse(_inputField.text) - patientCondition.data.FVC3) <= 0.1f)
+        float fvc;
+        if (float.TryParse(_inputField.text, out fvc) && System.Math.Abs(fvc - patientCondition.data.FVC3) <= 0.1f)
         {
             correct = true;
             _button.interactable = false;
@@ -215,7 +218,8 @@ public class ClipboardAnswers : MonoBehaviour
     }
     public void Fvc4()
     {
-        if (System.Math.Abs(float.Parse(_inputField.text) - patientCondition.data.FVC4) <= 0.1f)
+        float fvc;
+        if (float.TryParse(_inputField.text, out fvc) && System.Math.Abs(fvc - patientCondition.data.FVC4) <= 0.1f)
         {
             correct = true;
             _button.interactable = false;
