@@ -59,8 +59,8 @@ IEnumerator HandWaitCoroutine()
                     ClipboardHand.Hand.Release();
                 }
                 clipboardObject.gameObject.SetActive(true);
-                // Only the yaw is set, and it is taken from the camera's z (roll) angle.
-                clipboardObject.transform.rotation = Quaternion.Euler(0, cachedCamera.transform.eulerAngles.z, 0);
+                // Only the yaw is set, and it is taken from the camera's y (heading) angle.
+                clipboardObject.transform.rotation = Quaternion.Euler(0, cachedCamera.transform.eulerAngles.y, 0);
                 clipboardObject.body.isKinematic = false;
                 // grab it 
                 ClipboardHand.Hand.TryGrab(clipboardObject);
