@@ -83,15 +83,15 @@ public class CollisionSoundImproved:MonoBehaviour
     }
     private void OnCollisionEnter(Collision collision)
     {
-        // The body is looked up in Start, so this object gets no sound at all without a Rigidbody,
-        // whatever requiresRigidbody says.
-        if (body == null)
+        // The body is looked up in Start. When requiresRigidbody is set, this object gets no sound
+        // without a Rigidbody.
+        if (requiresRigidbody && body == null)
         {
             return;
         }
-        // The || binds last, so with the pool enabled the cooldown and source checks are skipped
-        // here.
-        if(canPlaySound && source != null && source.enabled || useSourcePool)
+        // With the pool enabled the source checks are skipped here, but the cooldown still
+        // applies.
+        if(canPlaySound && (source != null && source.enabled || useSourcePool))
         {
             // The checks run in order and the first match wins. At most one sound plays per
             // collision.
@@ -99,7 +99,7 @@ public class CollisionSoundImproved:MonoBehaviour
             {
                 PlaySoundIfAllowed(collision);
             }
-            else if(usesGameObjectTag && acceptedGameobjectTag.Contains(tag))
+            else if(usesGameObjectTag && acceptedGameobjectTag.Contains(collision.gameObject.tag))
             {
                 PlaySoundIfAllowed(collision);
             }
