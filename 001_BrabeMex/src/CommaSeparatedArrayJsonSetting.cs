@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using NaughtyAttributes;
 using Newtonsoft.Json;
@@ -63,7 +64,7 @@ public class CommaSeparatedArrayJsonConverter : JsonConverter
                 }
                 else
                 {
-                    stringValues[i] = item.ToString() ?? string.Empty;
+                    stringValues[i] = Convert.ToString(item, CultureInfo.InvariantCulture) ?? string.Empty;
                 }
             }
             else
@@ -150,11 +151,11 @@ public class CommaSeparatedArrayJsonConverter : JsonConverter
         }
         else if (targetType == typeof(float))
         {
-            return float.TryParse(value, out float floatResult) ? (object)floatResult : 0f;
+            return float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float floatResult) ? (object)floatResult : 0f;
         }
         else if (targetType == typeof(double))
         {
-            return double.TryParse(value, out double doubleResult) ? (object)doubleResult : 0.0;
+            return double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double doubleResult) ? (object)doubleResult : 0.0;
         }
         else if (targetType == typeof(bool))
         {
