@@ -95,9 +95,9 @@ public class CompressionListener : MonoBehaviour
     public CompState GetState()
     {
         var bpm = _bpm;
-        if (_timeSinceLeft > handTimeout && CompressionTime > 0) return CompState.TOO_FAR;
+        if (_timeSinceLeft > handTimeout && bpm > 0) return CompState.TOO_FAR;
         if (bpm > maxBpm) return CompState.TOO_FAST;
-        if (bpm < minBpm && CompressionTime > 0) return CompState.TOO_SLOW;
+        if (bpm < minBpm && bpm > 0) return CompState.TOO_SLOW;
         if (bpm < maxBpm && bpm > minBpm) return CompState.STAYING_ALIVE;
         return CompState.NOT_STARTED;
     }
