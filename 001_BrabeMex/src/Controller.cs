@@ -141,6 +141,11 @@ public class Controller : TrackedDevice
     private void EnableController(UnityEngine.InputSystem.InputDevice device, bool enable)
     {
         // Setting enabled fires OnEnable or OnDisable at once, so subscription follows tracking.
+        if (enable && isActiveAndEnabled) {
+            // Already enabled, so OnEnable will not rerun; refresh the handlers without doubling them.
+            TryUnsubscribe();
+            TrySubscribe();
+        }
         enabled = enable;
         if (device is XRControllerWithRumble) {
             Device = device as XRControllerWithRumble;
