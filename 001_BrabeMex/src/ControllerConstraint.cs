@@ -121,6 +121,7 @@ public class ControllerConstraint
     {
         if (transform == null) return;
         int currentTotalSources = sources.Count;
+        bool removed = false;
         for (int i = 1; i < currentTotalSources; i++)
         {
             if (sources[i].sourceTransform == transform)
@@ -129,11 +130,12 @@ public class ControllerConstraint
                 constraint.transform.rotation = sources[i].sourceTransform.rotation;
                 sources.RemoveAt(i);
                 currentTotalSources -= 1;
+                removed = true;
                 break;
             }
         }
         // Nothing matched, so weights are left as they were.
-        if (sources.Count == currentTotalSources) return;
+        if (!removed) return;
         // Back to only the main source, which is reset to full weight.
         if (currentTotalSources == 1)
         {
