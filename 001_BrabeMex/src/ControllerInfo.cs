@@ -48,7 +48,7 @@ public class ControllerInfo : TrackedDeviceInfo
     }
 
     /// <summary>
-    /// SecondaryButton has no case and falls through to null, as does any other unknown type.
+    /// Any unknown type falls through to null.
     /// </summary>
     public ControlInfo ControlInfo(Control.Type type)
     {
@@ -59,6 +59,8 @@ public class ControllerInfo : TrackedDeviceInfo
                 return Grip;
             case  (Control.Type.PrimaryButton):
                 return PrimaryButton;
+            case  (Control.Type.SecondaryButton):
+                return SecondaryButton;
             case  (Control.Type.HorizontalJoystick):
                 return HorizontalJoystick;
             case  (Control.Type.VerticalJoystick):
