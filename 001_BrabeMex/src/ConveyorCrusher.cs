@@ -279,7 +279,8 @@ public class ConveyorCrusher : MonoBehaviour
             // press comes down.
             robotRb.isKinematic = true;
         }
-        audioSource.Play();
+        if (audioSource != null)
+            audioSource.Play();
 
         yield return new WaitForSeconds(waitTime);
         // Move to contact point
