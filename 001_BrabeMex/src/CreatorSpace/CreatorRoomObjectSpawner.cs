@@ -337,7 +337,7 @@ namespace CreatorSpace {
             switch (eventCode) {
                 case (byte)VXRLayoutEventItemizationPool.CustomEventTypes.SpawnoidSync: {
                     PhotonView view = PhotonView.Find((int)photonEvent.CustomData);
-                    view.FindObservables(sync: true);
+                    if (view) view.FindObservables(sync: true);
                     
                     break;
                 }
@@ -544,7 +544,7 @@ namespace CreatorSpace {
 
             foreach (var file in userFileCollectionManager.spawnableUserFiles) {
                 // Check if the file's source folder starts with the current folder path
-                if (file.sourceFolder.StartsWith(currentFolderPath)) {
+                if (string.IsNullOrEmpty(currentFolderPath) || file.sourceFolder == currentFolderPath || file.sourceFolder.StartsWith(currentFolderPath + "/")) {
                     string relativePath;
                     if (!string.IsNullOrEmpty(currentFolderPath)) {
                         // Remove the current folder path prefix and any leading slash
