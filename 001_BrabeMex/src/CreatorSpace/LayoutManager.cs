@@ -82,6 +82,8 @@ namespace CreatorSpace
 	        
             isLoadingInstancedLayout = true;
             
+            try
+            {
             var bytes = await VXRLMenuAssetRetriever.LoadBytesFromFile(path);
 
             if (bytes is not null)
@@ -106,8 +108,12 @@ namespace CreatorSpace
                 LoadLayout(bytes);
             }
 	        
+            }
+            finally
+            {
             // Reset even when no bytes were read, so a failed read does not block later loads.
             isLoadingInstancedLayout = false;
+            }
         }
 
         public async void LoadInstancedLibraryLayout(string referenceID)
@@ -116,6 +122,8 @@ namespace CreatorSpace
 	        
             isLoadingInstancedLayout = true;
             
+            try
+            {
             byte[] bytes = null;
             if (VXRAccount.Instance.IsLoggedIn && !string.IsNullOrEmpty(referenceID))
             {
@@ -180,7 +188,11 @@ namespace CreatorSpace
                 LoadLayout(bytes);
             }
 
+            }
+            finally
+            {
 	        isLoadingInstancedLayout = false;
+            }
         }
 
         public static bool WillOverwrite(string fileName, bool device = false, bool nexus = false)
