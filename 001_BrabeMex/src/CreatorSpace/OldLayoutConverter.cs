@@ -131,7 +131,7 @@ namespace CreatorSpace
                     {
                         int settingLength = reader.ReadInt32();
                         object settingValue =
-                            PhotonSerialization.PhotonDeserialize(ReadLengthBlock(reader, settingLength)) as object[];
+                            PhotonSerialization.PhotonDeserialize(ReadLengthBlock(reader, settingLength));
 
                         // settings now hold the ApplyXor form written above, so ApplyXor is
                         // applied again here to get the id that the switch cases compare against.
@@ -160,7 +160,7 @@ namespace CreatorSpace
                             }
                             // Only the first element of a non-empty value is converted, and only
                             // for layouts older than v6.
-                            case "SpawnableStringSync" when settingValue != null && ((object[])settingValue).Length != 0 && v < 6:
+                            case "SpawnableStringSync" when settingValue is object[] { Length: > 0 } && v < 6:
                                 ((object[])settingValue)[0] = ((string)((object[])settingValue)[0]).ApplyXor();
                                 break;
                         }
