@@ -80,9 +80,9 @@ public class CreatorSpaceObjectSpawnPoint : MonoBehaviour
         }
         // Each provider key is resolved as a type name and providers whose type does not resolve
         // are dropped; non-array data is wrapped, so value 5 becomes { 5 } and an array passes
-        // through as is.
+        // through with the same elements.
         var c = GetComponents<IDataProvider>().Select(provider => new { provider, type = Type.GetType(provider.GetKey()) })
-            .Where(a => a.type != null).Select(a => new { a, value = a.provider.GetData()}).Select(a => new { a, packedValue = a.value.GetType().IsArray ? a.value : new[] { a.value } }).Select(a => (a.a.a.type, (object[])a.packedValue)).ToArray();
+            .Where(a => a.type != null).Select(a => new { a, value = a.provider.GetData()}).Select(a => new { a, packedValue = a.value as object[] ?? (a.value is Array arr ? arr.Cast<object>().ToArray() : new[] { a.value }) }).Select(a => (a.a.a.type, (object[])a.packedValue)).ToArray();
         var otherArgs = (VXRLDeviceManager.DeviceFingerprint, VXRAccount.NexusUserId);
         // The spawnable is addressed as "collectionId:spawnableId", for example "props:chair".
         CreatorRoomObjectSpawner.Instance.CreateSpawnable(manualSpawnable.collectionId + ":" + manualSpawnable.spawnableId, otherArgs, config, c);
