@@ -117,8 +117,8 @@ public class CubeBreakNetworked : MonoBehaviourPun, ILazyTelegram
         // Pieces inherit the parent's velocity, then get an outward impulse along their octant
         // direction scaled by force.
         component2.linearVelocity = GetComponent<Rigidbody>().linearVelocity;
-        component2.AddRelativeForce(transform.rotation * (offsets[i] * force), ForceMode.Impulse);
-        component2.AddRelativeTorque(
+        component2.AddForce(transform.rotation * (offsets[i] * force), ForceMode.Impulse);
+        component2.AddTorque(
             transform.rotation
                 * (offsets[i] * force + Vector3.one * (UnityEngine.Random.value / 200f)),
             ForceMode.Impulse
