@@ -12,6 +12,8 @@ public class CustomRayInteractor : MonoBehaviour
     public LayerMask uiLayerMask;
     public LineRenderer lineRenderer;
 
+    private GameObject lastHitObject;
+
     void OnEnable()
     {
         // Hooked to onBeforeRender so the ray follows the controller pose that is actually
@@ -46,12 +48,17 @@ public class CustomRayInteractor : MonoBehaviour
         // Only colliders on uiLayerMask count, and nothing past rayLength is hit.
         if (Physics.Raycast(ray, out RaycastHit hit, rayLength, uiLayerMask))
         {
-            // A click is sent on every rendered frame for as long as the ray rests on a collider.
-            HandleUIInteraction(hit);
+            // A click is sent once when the ray first comes to rest on a collider.
+            if (hit.collider.gameObject != lastHitObject)
+            {
+                lastHitObject = hit.collider.gameObject;
+                HandleUIInteraction(hit);
+            }
             DrawRay(ray.origin, hit.point); // Update the line to the hit point
         }
         else
         {
+            lastHitObject = null;
             DrawRay(ray.origin, ray.origin + ray.direction * rayLength); // No hit, draw max length
         }
     }
