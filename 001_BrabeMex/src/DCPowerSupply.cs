@@ -77,14 +77,14 @@ public class DCPowerSupply : MonoBehaviour {
         }
 
         // Falls back to the tube's own transform and keeps it for later reveals; the tween below
-        // always targets the tube object itself.
+        // always targets that same transform.
         if (!steelTubeTransform) {
             // Fallback: use the steel tube's own transform
             steelTubeTransform = steelTubeObj.transform;
         }
 
         // Cancel existing tweens on the steel tube
-        LeanTween.cancel(steelTubeObj);
+        LeanTween.cancel(steelTubeTransform.gameObject);
 
         // Snap to start scale instantly
         steelTubeTransform.localScale = steelTubeStartScale;
@@ -93,7 +93,7 @@ public class DCPowerSupply : MonoBehaviour {
         steelTubeObj.SetActive(true);
 
         // Punchy, top-heavy scale-up
-        LeanTween.scale(steelTubeObj, steelTubeTargetScale, steelTubeScaleDuration)
+        LeanTween.scale(steelTubeTransform.gameObject, steelTubeTargetScale, steelTubeScaleDuration)
                  .setEase(steelTubeEase);
     }
     
