@@ -299,7 +299,7 @@ public class DarkMatterActivity : MonoBehaviourPun, ILazyTelegram, IPunObservabl
             isWaitingforSimulationToStart = true;
             startPage.SetActive(false);
 
-            CloseDoor();
+            CloseDoorNetworked();
             // The countdown waits until the door animation reports completion, and BeginCountdown
             // removes this listener so it runs only once.
             onDoorAnimComplete.eventsOnAnimComplete.AddListener(OnCountdownStart);
