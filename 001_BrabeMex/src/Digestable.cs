@@ -64,9 +64,8 @@ public class Digestable : MonoBehaviourPun, ILazyTelegram
             // Move towards the target position until close enough
             if (photonView.IsMine)
             {
-                // The owner only waits for the height to match, so it can move on before x and z
-                // arrive; other clients wait until within 0.05 units.
-                while (transform.position.y != targetPosition.y)
+                // The owner, like other clients, waits until within 0.05 units.
+                while (Vector3.Distance(transform.position, targetPosition) > 0.05f)
                 {
                     transform.position = Vector3.MoveTowards(transform.position, targetPosition, speed * Time.deltaTime);
                     yield return null;
@@ -110,8 +109,9 @@ public class Digestable : MonoBehaviourPun, ILazyTelegram
                 UnhighlightOrganIfHighlighted(organs[3], 3, "Large Intestine");
 
                 mesh.enabled = true;
-                // Deactivating the object stops this coroutine at the next yield, so the lines
-                // after it, including onDigestEnd, are not reached from this branch.
+                // Deactivating the object stops this coroutine at the next yield, so onDigestEnd
+                // is invoked before it.
+                onDigestEnd?.Invoke();
                 gameObject.SetActive(false);
                 yield return null;
             }
