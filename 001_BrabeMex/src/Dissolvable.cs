@@ -115,7 +115,11 @@ public class Dissolvable : MonoBehaviour
         }
 
         // Assign dissolve material
-        _originalMaterial = targetRenderer.material; // instance cache
+        // A restart finds the dissolve copy already on the renderer; the cached original is kept.
+        if (targetRenderer.sharedMaterial != _runtimeDissolveInstance)
+        {
+            _originalMaterial = targetRenderer.material; // instance cache
+        }
         targetRenderer.material = _runtimeDissolveInstance;
 
         // Start of acidify particle effect
