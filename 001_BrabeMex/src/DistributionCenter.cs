@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class DistributionCenter : MonoBehaviour
@@ -184,11 +185,11 @@ public class DistributionCenter : MonoBehaviour
 
                     if (chocoOrder != null)
                     {
-                        chocoAmountToShip = chocoOrder.amountToShip;
+                        chocoAmountToShip = chocoOrders.FindAll(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0).Sum(x => x.amountToShip);
                     }
                     if (vanillaOrder != null)
                     {
-                        vanillaAmountToShip = vanillaOrder.amountToShip;
+                        vanillaAmountToShip = vanillaOrders.FindAll(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0).Sum(x => x.amountToShip);
                     }
 
                     int amountToShip = chocoAmountToShip + vanillaAmountToShip;
@@ -202,11 +203,11 @@ public class DistributionCenter : MonoBehaviour
                         // pallets on the last truck.
                         int palletCount = (int)Math.Ceiling(amountToShip * 1.0f / unitsPerPallet);
                         int truckLoads = Mathf.CeilToInt(palletCount * 1.0f / 26);
-                        int lastTruckPalletCount = palletCount % 26;
+                        int lastTruckPalletCount = palletCount > 0 && palletCount % 26 == 0 ? 26 : palletCount % 26;
                         // Every truck but the last is charged at the full-load rate per distance;
                         // the last is charged at the LTL tier for its pallet count. With 2 trucks:
                         // 1 × distance × loadCost + distance × LTL(4).
-                        int cost = (int)Math.Ceiling(((truckLoads - 1) * route.travelDistance * carrier.selectedLtl.loadCost) + (route.travelDistance * carrier.selectedLtl.GetLessThanLoad(lastTruckPalletCount)));
+                        int cost = (int)Math.Ceiling((Math.Max(truckLoads - 1, 0) * route.travelDistance * carrier.selectedLtl.loadCost) + (route.travelDistance * carrier.selectedLtl.GetLessThanLoad(lastTruckPalletCount)));
                         // Travel hours are converted to whole days, rounded up, before the random
                         // delay from the carrier's weights and values is added.
                         int leadtime = (int)Math.Ceiling((route.travelDistance / carrier.selectedLtl.speed) / 24.0);
