@@ -158,6 +158,8 @@ namespace DorsaVel
                 yield return new WaitUntil(() => audioTask.IsCompleted);
 
                 AudioClip audioClip = audioTask.Result;
+
+                agent.Speak(audioClip);
             }
         }
 
