@@ -278,10 +278,10 @@ namespace DorsaVel
                     Model = GetModel(),
                     Messages = messages.ToList()
                 };
-                // Once the queue holds more than five messages, one is dropped after the request
-                // has been built. The current request still includes it, and the queue then grows
-                // by one per call: +2, −1, then +1 for the reply.
-                if (messages.Count > 5)
+                // Once the queue holds more than five messages, the oldest are dropped after the
+                // request has been built. The current request still includes them, and the queue is
+                // trimmed back to five on every call before the reply is added.
+                while (messages.Count > 5)
                 {
                     messages.Dequeue();
                 }
@@ -347,7 +347,7 @@ namespace DorsaVel
                 tool_choice = "auto";
 
                 bool completed = false;
-                bool function_called = false;
+                var forwarded_calls = new HashSet<string>();
                 while (!completed)
                 {
                     var run_retrieval_task = openai.CreateRunRetrieval(current_thread_id, run_id);
@@ -362,24 +362,32 @@ namespace DorsaVel
                         completion_tokens = int.Parse(run_retrieval_response.Usage["completion_tokens"]);
                     }
 
-                    // Only the first requires_action is forwarded. Later tool calls in the same
-                    // run, or calls after index 0, are not reported, so the loop keeps polling
-                    // until the run completes.
-                    if (run_retrieval_response.Status == "requires_action" && function_called == false)
+                    // Each tool call in a requires_action is forwarded once, by its call id, so
+                    // later calls in the same run are reported as well.
+                    if (run_retrieval_response.Status == "requires_action")
                     {
-                        var function_name = run_retrieval_response.RequiredAction.SubmitToolOutputs.ToolCalls[0].Function.Name;
-                        var function_arg = run_retrieval_response.RequiredAction.SubmitToolOutputs.ToolCalls[0].Function.Arguments;
-                        var call_id = run_retrieval_response.RequiredAction.SubmitToolOutputs.ToolCalls[0].Id;
-                        on_function_called?.Invoke(function_name, function_arg, call_id, current_thread_id, run_id);
-                        function_called = true;
+                        foreach (var tool_call in run_retrieval_response.RequiredAction.SubmitToolOutputs.ToolCalls)
+                        {
+                            if (!forwarded_calls.Add(tool_call.Id))
+                            {
+                                continue;
+                            }
+                            on_function_called?.Invoke(tool_call.Function.Name, tool_call.Function.Arguments, tool_call.Id, current_thread_id, run_id);
+                        }
                     }
                     else if (run_retrieval_response.Status == "completed")
                     {
                         completed = true;
                     }
+                    else if (run_retrieval_response.Status == "failed" || run_retrieval_response.Status == "cancelled" || run_retrieval_response.Status == "expired")
+                    {
+                        OnStopThinking?.Invoke();
+                        yield return null;
+                        yield break;
+                    }
 
                     // Polls about once a second with no limit. A run that fails, expires or is
-                    // cancelled never sets completed, so the loop keeps going.
+                    // cancelled ends the coroutine without a reply.
                     yield return new WaitForSeconds(1f);
                 }
 
