@@ -215,14 +215,23 @@ namespace DorsaVel
                     yield return res;
                 }
                 
-                // Assumes the response coroutine yielded at least once. If it never yields, res
-                // stays null.
+                // If the response coroutine never yields, res stays null and the busy lock is released.
+                if (res == null)
+                {
+                    busy = false;
+                    yield break;
+                }
                 var res_str = res.ToString();
                 
                 var audioTask = npc.TextToSpeech(res_str);
-                // Waits until the task completes, including when it faults. A failed task then
-                // throws when Result is read.
+                // Waits until the task completes, including when it faults. A failed task releases
+                // the busy lock instead of reading Result.
                 yield return new WaitUntil(() => audioTask.IsCompleted);
+                if (audioTask.IsFaulted || audioTask.IsCanceled)
+                {
+                    busy = false;
+                    yield break;
+                }
                 var clip = audioTask.Result;
                 npc.Speak(clip, true);
                 
