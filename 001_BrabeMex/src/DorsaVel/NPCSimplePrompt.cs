@@ -136,9 +136,14 @@ namespace DorsaVel
             if (GeneratedClip == null || !ReferenceEquals(OriginalTranslation, translation))
             {
                 var AudioTask = TextToSpeech(resolvedText);
-                // Waits only for successful completion. If the request faults or is cancelled,
-                // this coroutine never resumes.
-                yield return new WaitUntil(() => AudioTask.IsCompletedSuccessfully);
+                // Waits for the request to finish. If it faults or is cancelled, the failure is
+                // logged and nothing is played.
+                yield return new WaitUntil(() => AudioTask.IsCompleted);
+                if (!AudioTask.IsCompletedSuccessfully)
+                {
+                    Debug.LogError("Speech request failed for " + this.gameObject.name + ": " + (AudioTask.IsCanceled ? "cancelled" : AudioTask.Exception?.ToString()));
+                    yield break;
+                }
                 GeneratedClip = AudioTask.Result;
                 OriginalTranslation = translation;
             }
