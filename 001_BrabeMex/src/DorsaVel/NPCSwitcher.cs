@@ -118,8 +118,8 @@ namespace DorsaVel
             // enabled.
             yield return new WaitForEndOfFrame();
 
-            // Turn on the first NPC
-            _npcs[0].EnableNPC();
+            // Turn on the current NPC, which is the first one unless a switch already arrived
+            _npcs[currentIndex].EnableNPC();
 
         }
 
@@ -180,7 +180,8 @@ namespace DorsaVel
 
                 //...either way our NPCs are instantiated!
                 _npcs[i] = preset;
-                _npcsByPhotonViewID[i] = preset.GetComponent<PhotonView>().ViewID;
+                PhotonView presetView = preset.GetComponent<PhotonView>();
+                _npcsByPhotonViewID[i] = presetView != null ? presetView.ViewID : -1;
                 preset.DisableNPC(); // disable, so only one at a time will appear.
 
                 //add it to the dropdown.
