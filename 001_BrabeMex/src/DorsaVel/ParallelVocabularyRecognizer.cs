@@ -85,10 +85,13 @@ namespace DorsaVel
 
             // Swapping runs before censoring, so a swapped-in word can still be censored.
             if (usesSwapWords)
+            {
                 result.result = SwapWordsInResult(result);
+                finalResult = string.Join(' ', result.result.Select(w => w.word));
+            }
 
-            // When censoring is off, finalResult is the raw result.text and any swaps are dropped
-            // from what is sent.
+            // When censoring is off, finalResult is the raw result.text, or the swapped words
+            // when swapping is on.
             if (usesCensoredWords)
             {
                 finalResult = string.Join(' ', 
