@@ -166,9 +166,10 @@ public class DustableFingerprintSurface : FingerprintSurface, TelegramSystem.ILa
             if (setMagneticApplicator)
             {
                 if (setMagneticApplicator.grabComponent.IsHeld() || setMagneticApplicator.photonView.IsMine) {
-                    // Assumes at least one hand is holding the applicator when the haptic pulse
-                    // fires.
-                    setMagneticApplicator.grabComponent.GetHeldBy()[0].PlayHapticVibration(0.2f, 0.5f);
+                    // The haptic pulse fires only while a hand is holding the applicator.
+                    if (setMagneticApplicator.grabComponent.IsHeld()) {
+                        setMagneticApplicator.grabComponent.GetHeldBy()[0].PlayHapticVibration(0.2f, 0.5f);
+                    }
 
                     FinishVisibilityLerpNetworked(newColor.r, newColor.g, newColor.b, newColor.a);
                     LabReport.Instance.AddWithTimeStamp("Fully dusted a latent fingerprint.");
