@@ -54,9 +54,8 @@ public class DynamicMaskUpdater : MonoBehaviour
     }
 
     /// <summary>
-    /// Maps a hit to texture coordinates from the bounds' x and y extents. The point is in local
-    /// space but renderer.bounds is world-space, so the two line up only when the object sits near
-    /// the origin without rotation or scale. Depth (z) is ignored.
+    /// Maps a hit to texture coordinates from the bounds' x and y extents. The point and the
+    /// renderer's local bounds are both in local space. Depth (z) is ignored.
     /// </summary>
     Vector2 WorldToUV(Vector3 worldPos)
     {
@@ -66,7 +65,7 @@ public class DynamicMaskUpdater : MonoBehaviour
         Vector3 localPos = renderer.transform.InverseTransformPoint(worldPos);
     
         // Calculate UV from the renderer's bounds
-        Bounds bounds = renderer.bounds;
+        Bounds bounds = renderer.localBounds;
         
         // InverseLerp clamps to 0..1, so hits outside the bounds land on the mask edge.
         float u = Mathf.InverseLerp(bounds.min.x, bounds.max.x, localPos.x);

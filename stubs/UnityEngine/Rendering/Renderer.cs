@@ -94,6 +94,11 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
+        public override Bounds localBounds
+        {
+            get { var mesh = GetComponent<MeshFilter>()?.sharedMesh; return mesh != null ? mesh.bounds : base.localBounds; }
+            set { base.localBounds = value; }
+        }
         public override Bounds bounds
         {
             get
