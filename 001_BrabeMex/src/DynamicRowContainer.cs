@@ -16,19 +16,26 @@ public class DynamicRowContainer : MonoBehaviour
     {
         containerRectTransform = GetComponent<RectTransform>();
 
-        RectTransform[] children = transform.GetComponentsInChildren<RectTransform>();
+        RectTransform[] children = new RectTransform[transform.childCount];
         for (int i = 0; i < children.Length; i++)
         {
-            AddChild(children[i]);
+            children[i] = transform.GetChild(i) as RectTransform;
+        }
+        for (int i = 0; i < children.Length; i++)
+        {
+            if (children[i] != null)
+            {
+                AddChild(children[i]);
+            }
         }
     }
 
     public void AddChild(RectTransform childRectTransform)
     {
-        childElements.Add(childRectTransform);
         childRectTransform.SetParent(containerRectTransform); // Set child's parent to the container
 
-        CalculateChildPosition(childRectTransform, childElements.Count - 1);
+        CalculateChildPosition(childRectTransform, childElements.Count);
+        childElements.Add(childRectTransform);
     }
 
     private void CalculateChildPosition(RectTransform childRectTransform, int index)
@@ -38,18 +45,18 @@ public class DynamicRowContainer : MonoBehaviour
 
         Vector2 lastChildPosition = GetLastChildPosition();
         // Example: last child centred at x=100, width 50, spacing 10 gives 135 from
-        // GetLastChildPosition, so a 40-wide child lands at 185.
-        float x = lastChildPosition.x + childWidth + spacing;
+        // GetLastChildPosition, so a 40-wide child lands at 155.
+        float x = lastChildPosition.x + childWidth / 2;
 
         // If the child would exceed the maximum width, start a new row
         if (x > maxRowWidth)
         {
             // A wrapped row drops by this child's height plus spacing.
-            x = childWidth / 2 + spacing;
+            x = -containerRectTransform.rect.width / 2 + spacing + childWidth / 2;
             lastChildPosition.y -= childHeight + spacing;
         }
 
-        Vector2 newPosition = new Vector2(x, lastChildPosition.y - childHeight / 2);
+        Vector2 newPosition = new Vector2(x, childElements.Count > 0 ? lastChildPosition.y : lastChildPosition.y - childHeight / 2);
         childRectTransform.anchoredPosition = newPosition;
         // Set the sibling index of the child to maintain the order
         childRectTransform.SetSiblingIndex(index);
