@@ -255,15 +255,14 @@ public class EKGSimulation : MonoBehaviourPunCallbacks, IPunObservable
     /// </summary>
     public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
     {
-        // Writing also requires master, so a non-master that owns the view falls into the reading
-        // branch instead.
+        // Writing also requires master, so a non-master that owns the view sends nothing.
         if(stream.IsWriting && PhotonNetwork.IsMasterClient)
         {
             stream?.SendNext(_heartRate);
             stream?.SendNext(currentBloodPressure);
             stream?.SendNext(_oxygenSaturation);
         }
-        else
+        else if (stream.IsReading)
         {
             _heartRate = (float)stream?.ReceiveNext();
             currentBloodPressure = (float)stream.ReceiveNext();
