@@ -76,7 +76,7 @@ public class ElectronMovement : MonoBehaviour
 
     public void UpdateElectron(Vector3[] allElectronPositions, int index)
     {
-        Vector3 pos = transform.position;
+        Vector3 pos = transform.position - oscillationOffset;
         // Oscillation and repulsion are rebuilt each frame as an offset on top of the grid path,
         // so the stored path position never drifts from the lattice.
         oscillationOffset = Vector3.zero;
@@ -94,7 +94,8 @@ public class ElectronMovement : MonoBehaviour
         if (!isStuck)
         {
             Vector3 move = (targetPosition - pos).normalized;
-            pos += move * actualSpeed * Time.deltaTime;
+            float step = Mathf.Min(actualSpeed * Time.deltaTime, (targetPosition - pos).magnitude);
+            pos += move * step;
             transform.position = pos + oscillationOffset;
 
             if ((targetPosition - pos).sqrMagnitude < REPATH_THRESHOLD * REPATH_THRESHOLD)
@@ -105,6 +106,7 @@ public class ElectronMovement : MonoBehaviour
         }
         else
         {
+            transform.position = pos + oscillationOffset;
             stuckTimer += Time.deltaTime;
             if (stuckTimer > 0.5f)
                 ResetElectronMovement();
@@ -192,6 +194,7 @@ public class ElectronMovement : MonoBehaviour
     {
         Vector3 delta = latticeManager.transform.position - previousLatticePosition;
         transform.position += delta;
+        targetPosition += delta;
         previousLatticePosition = latticeManager.transform.position;
 
         int n = latticeManager.GetValidDirectionsNonAlloc(transform.position, directionBuffer);
