@@ -74,7 +74,7 @@ public class ElectronVisuals : MonoBehaviour
         var existingParticle = GetComponent<ParticleSystem>();
         // A particle system already on the electron is replaced, so this script owns the one it
         // configures.
-        if (existingParticle != null) Destroy(existingParticle);
+        if (existingParticle != null) DestroyImmediate(existingParticle);
 
         trailEffect = gameObject.AddComponent<ParticleSystem>();
         var main = trailEffect.main;
@@ -91,7 +91,7 @@ public class ElectronVisuals : MonoBehaviour
     private void SetupGlow()
     {
         var existingLight = GetComponent<Light>();
-        if (existingLight != null) Destroy(existingLight);
+        if (existingLight != null) DestroyImmediate(existingLight);
 
         electronGlow = gameObject.AddComponent<Light>();
         electronGlow.type = LightType.Point;
@@ -157,6 +157,7 @@ public class ElectronVisuals : MonoBehaviour
         // Turning this component off does not stop UpdateVisual, which the manager calls directly,
         // so enableVisualEffects is the flag that gates the visuals.
         this.enabled = enable;
+        enableVisualEffects = enable;
         
         if (electronRenderer != null)
         {
