@@ -32,11 +32,11 @@ namespace ElleNix.PelraTec
         /// Only acts while the player is on the tractor; after the reset it seats the player again
         /// through the given seat trigger.
         /// </summary>
-        public void CheckIfShouldReset(VXRLSitTrigger seat)
+        public async void CheckIfShouldReset(VXRLSitTrigger seat)
         {
             if (isOnTractor)
             {
-                HandleClick();
+                await BeginResetting();
                 seat.StartSitting();
             }
         }
