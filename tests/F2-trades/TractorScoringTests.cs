@@ -51,13 +51,13 @@ namespace Program.Tests.F2Trades
             Assert.Equal("7", score.text);
             Assert.Equal(2, ui.GetItems()[cone]);
 
-            scoring.Dismount(false);      // counted, shown at the next update
-            Assert.Equal("7", score.text);
+            scoring.Dismount(false);      // counted and shown at once
+            Assert.Equal("8", score.text);
             scoring.ResetScore();
             Assert.Equal("4", score.text);
 
-            scoring.Mount();
-            Assert.Equal("2", score.text);
+            scoring.Mount();              // the wrong dismount stays counted
+            Assert.Equal("3", score.text);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace ElleNix.PelraTec
         [SerializeField] TractorScoringUI ui;
 
         private int preOp;
-        readonly private int preOn;
+        private int preOn;
         private int driving;
 
         private readonly VXRLTranslation paramQuestion = new("common_question");
@@ -59,15 +59,16 @@ namespace ElleNix.PelraTec
         }
 
         /// <summary>
-        /// A wrong dismount adds to preOp without calling UpdateScore, so it appears only at the
-        /// next score update.
+        /// A wrong dismount adds a point kept apart from preOp, so the next mount does not clear
+        /// it, and the score is updated at once.
         /// </summary>
         public void Dismount(bool correctMounting = true)
         {
             if (!correctMounting)
             {
-                preOp++;
+                preOn++;
                 AddLog(new VXRLTranslation("cysavo_tractor_fail_dismount"));
+                UpdateScore();
             }
         }
 
