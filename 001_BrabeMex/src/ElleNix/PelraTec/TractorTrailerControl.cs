@@ -32,13 +32,13 @@ namespace ElleNix.PelraTec
             // maxRotation 15, values from 15 to 180 and from 180 to 345 both count as too far.
             rotationZ = transform.rotation.eulerAngles.z;
 
-            // Both branches push with the same sign, about the local up axis.
+            // Each branch pushes back toward upright, about the local forward (roll) axis.
             if (rotationZ > maxRotation && rotationZ < 180)
-                RotateForce(1);
+                RotateForce(-1);
             else if (rotationZ < 360f - maxRotation && rotationZ >= 180)
                 RotateForce(1);
         }
 
-        private void RotateForce(int multiplier) => _rigidbody.AddRelativeTorque(Vector3.up * (torque * multiplier));
+        private void RotateForce(int multiplier) => _rigidbody.AddRelativeTorque(Vector3.forward * (torque * multiplier));
     }
 }
