@@ -117,7 +117,7 @@ public class EngineAudio : MonoBehaviour
     [Range(0, 1)]
     public float MinEngineReverseVolume = 0.75f;
     [Range(0, 1)]
-    public float MaxEngineReversePitch = 9f;
+    public float MaxEngineReversePitch = 0.9f;
     [Range(0, 1)]
     public float MinEngineReversePitch = 0.75f;
 
@@ -511,6 +511,12 @@ public class EngineAudio : MonoBehaviour
 
         // Jumps straight to full ignition with no ignition audio or ignition events. EngineSound
         // then skips phase one and raises OnEngineStart.
+        if (ignitionReset != null)
+        {
+            StopCoroutine(ignitionReset);
+            ignitionReset = null;
+        }
+
         IgnitionLevel = 1;
 
         if (engineRoutine == null)
