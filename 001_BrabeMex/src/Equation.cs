@@ -84,15 +84,14 @@ public class Equation : MonoBehaviour
         List<Term> canGetMysteryTerm = new List<Term>();
         List<Term> allTerms = new List<Term>();
 
-        // A fresh unseeded generator per call; with the exclusive upper bound below, index Count-1
-        // is never drawn, so the last listed object is never picked and a one-item list could
-        // never start the loop.
+        // A fresh unseeded generator per call; the upper bound of Next is exclusive, so passing
+        // Count lets every listed object be picked.
         System.Random random = new System.Random();
-        // Stops once the left sum reaches min; each pass removes the picked object, so the loop
-        // always ends when objects run out.
+        // Stops once the left sum reaches min; each pass removes the picked object, and the last
+        // object left is kept for the right side.
         while (leftSum < collection_.min && leftObjects.Count > 1)
         {
-            int index = random.Next(0, leftObjects.Count - 1);
+            int index = random.Next(0, leftObjects.Count);
             GameObject obj = leftObjects[index];
 
             int maxCoefficient = collection_.max - leftSum;
@@ -149,7 +148,7 @@ public class Equation : MonoBehaviour
             // Only an object that divides the remainder exactly, or leaves a leftover divisible by
             // commonDenominator, is used. Example: remainder 25, mass 10, denominator 5:
             // coefficient 2, leftover 5 filled by the common object.
-            if (remainder % objectMass == 0 || remainder % objectMass % collection_.commonDenominator == 0)
+            if (remainder >= objectMass && (remainder % objectMass == 0 || remainder % objectMass % collection_.commonDenominator == 0))
             {
                 // Integer division drops the leftover, which the common-object step below fills.
                 int coefficient = remainder / objectMass;
@@ -158,6 +157,7 @@ public class Equation : MonoBehaviour
                 Term term = new Term(coefficient, obj, false);
                 rightSide.Add(term);
                 allTerms.Add(term);
+                if (term.coefficient < 10) canGetMysteryTerm.Add(term);
                 rightSum += coefficient * objectMass;
 
                 //Use common object to fill blank weight
@@ -172,7 +172,6 @@ public class Equation : MonoBehaviour
                     Term commonTerm = new Term(coefficient, collection_.commonObject, false);
                     rightSide.Add(commonTerm);
                     allTerms.Add(commonTerm);
-                    if (term.coefficient < 10) canGetMysteryTerm.Add(term);
                     objectMass = GetCorrectObjectMass(collection_.unit, collection_.commonObject.GetComponent<AlgebraScaleObject>());
                     rightSum += coefficient * objectMass;
                 }         
@@ -196,10 +195,10 @@ public class Equation : MonoBehaviour
             }
             else //otherwise use the term with the smallest coefficient
             {
-                // When no candidate qualifies the smallest-coefficient term is chosen but not
-                // marked as mystery, so the string and the serialized mystery index do not show
-                // it.
+                // When no candidate qualifies the smallest-coefficient term is chosen and marked
+                // as mystery.
                 term = allTerms.OrderBy(t => t.coefficient).FirstOrDefault();
+                if (term != null) term.mystery = true;
             }
 
             //Save term info
