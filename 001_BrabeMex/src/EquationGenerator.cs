@@ -138,9 +138,9 @@ public class EquationGenerator : MonoBehaviour, ILazyTelegram
         Equation equation = Instantiate(equationBase, equationHolder);
 
         System.Random random = new System.Random();
-        // The upper bound is exclusive, so the last collection is never chosen and a single
+        // The upper bound is exclusive, so any collection may be chosen and a single
         // collection list always gives index 0.
-        int index = random.Next(0, collections.Count - 1);
+        int index = random.Next(0, collections.Count);
         EquationCollection collection = collections[index];
 
         bool generationSuccessful = false;
