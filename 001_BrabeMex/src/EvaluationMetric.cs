@@ -18,7 +18,7 @@ public class EvaluationMetric : Metric<bool>
 
     public override bool Init(GameTask task)
     {
-        if (base.Init(task))
+        if (!base.Init(task))
         {
             return false;
         }
@@ -55,6 +55,7 @@ public class EvaluationMetric : Metric<bool>
         groupTaskPassed = true;
         foreach (var t in groupTasks)
         {
+            t.OnComplete -= CountGroupNodes;
             t.OnComplete += CountGroupNodes;
             groupTotal++;
         }
