@@ -43,10 +43,13 @@ public abstract class EventCycle<T, E>
     public float interval;
 
     private Coroutine routine;
+    private bool finished;
     public virtual void Begin() {
         // A running routine is not started a second time.
         if (routine != null) return;
-        routine = behaviour.StartCoroutine(EventRoutine());
+        finished = false;
+        var started = behaviour.StartCoroutine(EventRoutine());
+        if (!finished) routine = started;
         beginAction?.Invoke();
     }
 
@@ -71,6 +74,7 @@ public abstract class EventCycle<T, E>
         // With no continuous event the routine stops at once and End is not called.
         if (ContinousEvent == null) {
             routine = null;
+            finished = true;
             yield break;
         }
 
@@ -92,6 +96,7 @@ public abstract class EventCycle<T, E>
 			}
         }
         // A natural finish calls End, which runs OnEnd in the FullEventCycle override as well.
+        finished = true;
         End();
     }
 }
