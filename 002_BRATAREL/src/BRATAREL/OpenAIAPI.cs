@@ -447,16 +447,15 @@ namespace BRATAREL
             // --- Resample if needed, ensure the audio is in 16 kHz format for STT ---
 
             List<float> processedSamples;
-            // Rates at or below 16000 are passed through unchanged, but the header always declares
-            // 16000, so lower-rate audio is labelled with the wrong rate.
+            // Any rate other than 16000 is resampled, because the header always declares 16000.
             if (sourceSampleRate == 16000)
             {
                 processedSamples = audioData;
             }
             else if (sourceSampleRate < 16000)
             {
-                // no need to resample
-                processedSamples = audioData;
+                // Upsample so the audio matches the 16 kHz rate declared in the header
+                processedSamples = ResampleLinear(audioData, sourceSampleRate, 16000);
             }
             else
             {
@@ -475,8 +474,8 @@ namespace BRATAREL
             // --- WAV Conversion ---
 
             int targetSampleRate = 16000;
-            // The samples are written one value per entry whatever the channel count, so the size
-            // fields are correct only when channels is 1.
+            // The samples are written one value per entry whatever the channel count, so numSamples
+            // already counts every interleaved value.
             short bitsPerSample = 16;
             int numChannels = channels;
 
@@ -488,7 +487,7 @@ namespace BRATAREL
             // For mono 16-bit audio at 16 kHz: 16000 × 1 × 2 = 32000 bytes per second.
             int byteRate = targetSampleRate * numChannels * bytesPerSample;
             short blockAlign = (short)(numChannels * bytesPerSample);
-            int subchunk2Size = numSamples * numChannels * bytesPerSample;
+            int subchunk2Size = numSamples * bytesPerSample;
             // 36 covers the header bytes after this field up to the data payload: 4 for "WAVE", 8
             // for the fmt header, 16 for the fmt body and 8 for the data header.
             int chunkSize = 36 + subchunk2Size; // 36 + size of data chunk
