@@ -61,6 +61,7 @@ public class FactoryPieceStickable : MonoBehaviour
 
     // Composite rendering and physics state
     readonly List<MeshRenderer> compositeRenderers = new List<MeshRenderer>();
+    readonly Dictionary<MeshRenderer, Material> positiveMaterials = new Dictionary<MeshRenderer, Material>();
     bool antiGravPresent;
     bool defaultHostUseGravity;
     bool cachedDefaultGravity;
@@ -284,7 +285,7 @@ public class FactoryPieceStickable : MonoBehaviour
         if (incomingPiece.pieceType == AlgebraPieceType.Negative)
         {
             negativeCount++;
-            compositeIsNegative = true;
+            compositeIsNegative = !compositeIsNegative;
 
             // Apply negative to host color.
             algebraPiece.ApplyNegative();
@@ -337,12 +338,13 @@ public class FactoryPieceStickable : MonoBehaviour
             MeshRenderer r = renderers[i];
             if (r && !compositeRenderers.Contains(r))
                 compositeRenderers.Add(r);
+            if (r && !positiveMaterials.ContainsKey(r))
+                positiveMaterials[r] = r.sharedMaterial;
         }
     }
 
     void ApplyNegativeToAllCompositeRenderers()
     {
-        if (!compositeIsNegative) return;
         if (!algebraPiece) return;
 
         Material neg = algebraPiece.GetNegativeMaterialForComposite();
@@ -354,7 +356,10 @@ public class FactoryPieceStickable : MonoBehaviour
         {
             MeshRenderer r = compositeRenderers[i];
             if (!r) { compositeRenderers.RemoveAt(i); continue; }
-            r.material = neg;
+            // A second negative turns the composite positive again, so each renderer gets back
+            // the material it had when it was registered.
+            if (compositeIsNegative) r.material = neg;
+            else if (positiveMaterials.TryGetValue(r, out var positive)) r.sharedMaterial = positive;
         }
     }
 
