@@ -75,6 +75,14 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(2, manager.Score);
             Assert.Equal("Made in photosynthesis. \n", panel.answerText2D[0].text);
             Assert.Equal(1, complete);
+
+            // A restarted quiz starts with every answer unticked: a pick of the earlier run shows no explanation.
+            manager.StartQuiz();
+            EngineLoop.Run(3);
+            Assert.False(panel.quizAnswers[1].state);
+            panel.SelectAnswer(0);
+            panel.Submit();
+            Assert.Equal("Plants take it in. \n", panel.answerText2D[0].text);
         }
     }
 }
