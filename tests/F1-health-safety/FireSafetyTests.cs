@@ -217,6 +217,26 @@ namespace Program.Tests.F1HealthSafety
             rig.SetActive(true);
         }
 
+        // A called but late evacuation is headed as failed, as its description and grade say.
+        [Fact]
+        public void ACalledButLateEvacuationIsHeadedAsFailed()
+        {
+            Report();
+            new GameObject("Translation").AddComponent<VXRLTranslationHandler>();
+            var scenario = MakeScenario(false, new Fire[0], new ParticleSystem[0]);
+            var report = new GameObject("Report Card").AddComponent<ActivityTwoCompletePage>();
+            foreach (var f in typeof(ActivityTwoCompletePage).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                if (f.FieldType == typeof(TextMeshProUGUI)) f.SetValue(report, Child<TextMeshProUGUI>(report.gameObject, f.Name));
+            scenario.StartScenario();
+            scenario.phone.On911CallMade();
+            EngineLoop.Run(60 * 41);
+            MakeHand().TryGrab(Get<Grabbable>(scenario, "doorHandleGrabbable"));
+            Assert.True(scenario.Evacuated && !scenario.EvacuatedOnTime);
+
+            report.SetEndUI(scenario);
+            Assert.Equal(VXRLTranslationHandler.Translate("fire_safety_failed"), Get<TextMeshProUGUI>(report, "leftSideHeaderText").text);
+        }
+
         [Fact]
         public void ScenariosComeAtRandomWithoutRepeatsAndACalledTimelyEvacuationGradesAPlus()
         {
