@@ -21,7 +21,7 @@ public class UMALipSyncInitialization : MonoBehaviour
     {
         "viseme_sil", "viseme_PP", "viseme_FF", "viseme_TH", "viseme_DD",
         "viseme_kk", "viseme_CH", "viseme_SS", "viseme_nn", "viseme_RR",
-        "viseme_aa", "viseme_E", "viseme_l", "viseme_O", "viseme_U"
+        "viseme_aa", "viseme_E", "viseme_I", "viseme_O", "viseme_U"
     };
 
     /// <summary>
