@@ -89,5 +89,18 @@ namespace Program.Tests.E1LessonsLab
             Assert.True(a.Available);
             Assert.False(a.Completed);
         }
+
+        [Fact]
+        public void GoingBackFromTheFirstTaskKeepsIt()
+        {
+            var a = Task("Weigh");
+            var assignment = Assignment(false, a, Task("Heat"));
+            assignment.Start();
+
+            a.CallPreviousTask();
+
+            Assert.Equal(0, assignment.CurrentTaskIndex);
+            Assert.Same(a, assignment.CurrentTask);
+        }
     }
 }
