@@ -67,6 +67,31 @@ namespace Program.Tests.F1HealthSafety
         }
 
         [Fact]
+        public void AClosedPageOpensAgain()
+        {
+            Room();
+            new GameObject("Event Bus").AddComponent<EventAggregatorQueued>();
+            var go = Inactive("Home Visit Tablet");
+            go.AddComponent<PhotonView>().ViewID = 970;
+            var tablet = go.AddComponent<HomeVisitTablet>();
+            Set(tablet, "headerPageTitle", Child<TextMeshProUGUI>(go, "Header"));
+            var notes = Child<HVNotesPage>(go, "Notes Page");
+            var notesUi = new GameObject("Notes UI");
+            Set(notes, "pageID", "Notes_Page");
+            Set(notes, "pageUIParent", notesUi);
+            Set(tablet, "pages", new System.Collections.Generic.List<BaseTabletPage> { notes });
+            go.SetActive(true);
+            EngineLoop.Run(2);
+
+            tablet.OpenPage("Notes_Page");
+            tablet.CloseCurrentPage();
+            Assert.False(notesUi.activeSelf);
+            tablet.OpenPage("Notes_Page");
+
+            Assert.True(notesUi.activeSelf);
+        }
+
+        [Fact]
         public void TheSubmitButtonScoresTheFlaggedFindingsOfTheCase()
         {
             Room();
