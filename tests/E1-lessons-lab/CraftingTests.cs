@@ -94,5 +94,18 @@ namespace Program.Tests.E1LessonsLab
             Add(station, "base");
             Assert.Equal(new[] { "step", "recipe", "step" }, events);
         }
+
+        [Fact]
+        public void ARecipeThatCompletedBesideAnotherDoesNotStopTheStationsNextUse()
+        {
+            var (station, _, _, events) = Station(
+                Recipe("Swirl", CraftingRecipe.CompletionActions.REVERT, Step(null, null, "acid")),
+                Recipe("Fizz", CraftingRecipe.CompletionActions.RESET, Step(null, null, "acid")));
+
+            // Both recipes complete on the acid; only the first one's completion action runs.
+            Add(station, "acid");
+            Add(station, "acid");
+            Assert.Equal(new[] { "step", "step" }, events);
+        }
     }
 }
