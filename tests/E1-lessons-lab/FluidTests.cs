@@ -115,6 +115,27 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(new Dictionary<string, float> { ["acid"] = 5f, ["base"] = 5f, ["salt water"] = 40f }, beaker.Fluids);
             Assert.Equal(50f, beaker.FluidMl());
         }
+
+        [Fact]
+        public void TwoRecipesThatShareAnInputReactOnlyAsFarAsItLasts()
+        {
+            var reactions = new List<string>();
+            var neutralise = new FluidManager.FluidRecipe { fluidA = "acid", mLFluidA = 10, fluidB = "base", mLFluidB = 10, output = "salt water", onRecipe = new UnityEvent<FluidManager.FluidRecipe>() };
+            var dilute = new FluidManager.FluidRecipe { fluidA = "acid", mLFluidA = 10, fluidB = "water", mLFluidB = 10, output = "water1ml", onRecipe = new UnityEvent<FluidManager.FluidRecipe>() };
+            neutralise.onRecipe.AddListener(r => reactions.Add(r.output));
+            dilute.onRecipe.AddListener(r => reactions.Add(r.output));
+            Manager(neutralise, dilute);
+            var beaker = Container("Beaker", 100f);
+            beaker.gameObject.SetActive(true);
+            EngineLoop.Run(2);
+
+            beaker.AddFluid("base", 10);
+            beaker.AddFluid("water", 10);
+            beaker.AddFluid("acid", 10);
+
+            Assert.Equal(new[] { "salt water" }, reactions);
+            Assert.Equal(new Dictionary<string, float> { ["water"] = 10f, ["salt water"] = 20f }, beaker.Fluids);
+        }
     
         [Fact]
         public void APipetteColoursThePhPaperByItsReagentsPhOnceAndTheReadingIsLogged()
