@@ -148,6 +148,20 @@ namespace Program.Tests.F1HealthSafety
         }
 
         [Fact]
+        public void TheFirstThreeVictimsInNeedOfAnAmbulanceBelongOnItsFirstTrip()
+        {
+            var victims = new[] { "First", "Second", "Third", "Fourth" }.Select(n => Inactive(n).AddComponent<Victim>()).ToList();
+            victims.ForEach(v => v.requiresAmbulance = true);
+            var sim = Inactive("Simulation").AddComponent<SimulationInstance>();
+            sim.victims = victims.ToArray();
+            Set(sim, "victimOrder", victims);
+            sim.gameObject.SetActive(true);
+
+            // The ambulance seats two red victims and one yellow.
+            Assert.Equal(new[] { 1, 1, 1, 2 }, victims.Select(sim.GetCorrectAmbulanceTripForVictim));
+        }
+
+        [Fact]
         public void TheAmbulanceTakesItsSeatedVictimOnANumberedTripAndIsAwayUntilItReturns()
         {
             var (crush, _) = MakeIncident();
