@@ -36,5 +36,23 @@ namespace Program.Tests.B_ai
             Assert.Equal(AiTranscriptLine.Highlight("The free AI demo time is used up. Sign in to keep talking."),
                 Get<TMP_Text>(lines[0], "label").text);
         }
+
+        [Fact]
+        public void AScriptedPromptToACharacterWithoutASessionIsSpokenAndFreesItForTheNext()
+        {
+            NexusRemoteSettings.AIKillSwitch = false;
+            var root = new GameObject("Scene");
+            root.SetActive(false);
+            new GameObject("Translation").AddComponent<VXRLTranslationHandler>();
+            var avatar = new GameObject("Guide").AddComponent<AiAvatar>();
+            avatar.transform.SetParent(root.transform);
+            Set(avatar, "audioSource", avatar.gameObject.AddComponent<AudioSource>());
+            root.SetActive(true);
+
+            OnLoop(() => avatar.SubmitPrompt("What is a cell?"));
+
+            Assert.True(Until(() => avatar.IsPlayingSpeech));
+            Assert.True(Until(() => avatar.CanAcceptPrompt));
+        }
     }
 }
