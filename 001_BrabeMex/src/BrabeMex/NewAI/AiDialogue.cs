@@ -65,7 +65,7 @@ namespace BrabeMex.NewAI
             // history cleanup entirely.
             if (!string.IsNullOrWhiteSpace(transcriptLine))
             {
-                session.BroadcastUserLine(string.Empty, transcriptLine);
+                if (session != null) session.BroadcastUserLine(string.Empty, transcriptLine);
                 return true;
             }
 
@@ -81,7 +81,7 @@ namespace BrabeMex.NewAI
                     ForgetUser(text);
                     return false;
                 }
-                session.BroadcastUserLine(speaker, cleaned);
+                if (session != null) session.BroadcastUserLine(speaker, cleaned);
                 return true;
             }
             finally
