@@ -41,9 +41,7 @@ public class PulseRate : MonoBehaviour
         // Converts beats per minute to beats in ten seconds, for example 72 / 6 = 12.
         pulseRate = patientHealth.data.PulseRate / 6; // divide the pulse rate by 6 to get the beats in 10 seconds.
 
-        // This gives beats per second, yet pulseTimer is compared against it as a number of
-        // seconds.
-        pulseSpeed = pulseRate / timerCountDown; // pulse speed will be the pulse rate divide by 10;
+        pulseSpeed = timerCountDown / pulseRate; // pulse speed will be the seconds between beats: 10 divided by the beats in 10 seconds;
 
         pulseLight = GetComponent<Light>();
 
