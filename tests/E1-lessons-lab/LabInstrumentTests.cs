@@ -67,6 +67,23 @@ namespace Program.Tests.E1LessonsLab
         }
 
         [Fact]
+        public void ThePowerButtonSwitchesAMachineWithoutAUnitDialOffAndOnAgain()
+        {
+            var plate = Machine("Hot plate", 40f, 60f);
+            EngineLoop.Run(1);
+            var heat = (ParticleSystem)plate.Get("heatParticles");
+            Assert.True(heat.isPlaying);
+
+            plate.OnPowerButton();
+            EngineLoop.Run(1);
+            Assert.False(heat.isPlaying);
+            Assert.True(((TMP_Text)plate.Get("idleText")).gameObject.activeSelf);
+            plate.OnPowerButton();
+            EngineLoop.Run(1);
+            Assert.True(heat.isPlaying);
+        }
+
+        [Fact]
         public void CraftingBoundsStopTheChangeAndAResetReturnsToTheStartTemperature()
         {
             Scene.Room();
