@@ -50,11 +50,15 @@ namespace Program.Tests.F1HealthSafety
             var hand = MakeHand();
             hand.gameObject.tag = "Hand";
             var handCollider = hand.gameObject.AddComponent<SphereCollider>();
+            var light = wristGo.GetComponent<Light>();
+            int beats = 0;
             void Hold(int frames)
             {
                 for (int i = 0; i < frames; i++)
                 {
+                    bool wasOn = light.enabled;
                     wristGo.SendMessage("OnTriggerStay", (Collider)handCollider);
+                    if (!wasOn && light.enabled) beats++;
                     EngineLoop.Tick();
                 }
             }
@@ -68,10 +72,13 @@ namespace Program.Tests.F1HealthSafety
             Assert.DoesNotContain("Pulse Rate: 72", logs);
 
             wristGo.SendMessage("OnTriggerEnter", (Collider)handCollider);
+            beats = 0;
             Hold(60 * 10 - 5);
             Assert.DoesNotContain("Pulse Rate: 72", logs);
             Hold(10);
             Assert.Contains("Pulse Rate: 72", logs);
+            // 72 beats a minute flash about 12 times in the ten seconds.
+            Assert.InRange(beats, 11, 12);
         }
 
         [Fact]
