@@ -54,6 +54,10 @@ namespace Program.Tests.E1LessonsLab
             weight.CheckWeight();
             Assert.False(weight.GetComponent<Button>().interactable);
 
+            fvcInput.text = "";
+            fvc.Fvc1();
+            Assert.False(fvc.correct);
+            Assert.Equal(Color.red, fvc.GetComponent<Button>().colors.normalColor);
             fvcInput.text = "3.05";
             fvc.Fvc1();
             Assert.True(fvc.correct);
