@@ -151,11 +151,22 @@ namespace DorsaVel
                     yield return res;
                 }
 
-                // Throws if the routine yielded nothing, since res is still null.
+                // If the routine yielded nothing, res is still null and the busy lock is released.
+                if (res == null)
+                {
+                    busy = false;
+                    yield break;
+                }
                 string response = res.ToString();
                 Task<AudioClip> audioTask = agent.TextToSpeech(response);
 
                 yield return new WaitUntil(() => audioTask.IsCompleted);
+                // A failed speech request releases the busy lock instead of reading Result.
+                if (audioTask.IsFaulted || audioTask.IsCanceled)
+                {
+                    busy = false;
+                    yield break;
+                }
 
                 AudioClip audioClip = audioTask.Result;
 
