@@ -342,6 +342,12 @@ namespace valvivel.web.ai {
                 yield return response;
             }
 
+            // A run that ended without a reply leaves null as the last value.
+            if (response == null) {
+                busy = false;
+                yield break;
+            }
+
             // The response is the last value yielded, which is the text of the first message in
             // the thread's message list.
             string res = response.ToString();
@@ -404,22 +410,30 @@ namespace valvivel.web.ai {
             tool_choice = "auto";
 
             bool completed = false;
-            bool function_called = false;
+            string function_called = null;
             string status;
 
-            // Polls the run every 0.5 seconds. The loop ends only when the status is "completed".
+            // Polls the run every 0.5 seconds. The loop ends when the status is "completed", or
+            // without a reply when the run failed, was cancelled or expired.
             while (!completed) {
                 var run = FetchRun(current_thread_id, current_run_id);
                 yield return new WaitUntil(() => run.IsCompleted);
                 status = (string)run.Result.SelectToken("status");
-                // function_called makes the tool-call handler fire only once per run, even if
-                // later polls still report "requires_action".
-                if (status == "requires_action" && !function_called) {
-                    function_called = ParseFunction(run);
+                // function_called holds the id of the last forwarded tool call, so each call fires
+                // the tool-call handler once, even if later polls still report "requires_action".
+                string call_id = (string)run.Result.SelectToken("required_action.submit_tool_outputs.tool_calls[0].id");
+                if (status == "requires_action" && call_id != function_called) {
+                    ParseFunction(run);
+                    function_called = call_id;
                 }
 
                 if (status == "completed") {
                 completed = true;
+                }
+                else if (status == "failed" || status == "cancelled" || status == "expired") {
+                    OnStopThinking?.Invoke();
+                    yield return null;
+                    yield break;
                 }
 
                 yield return new WaitForSeconds(0.5f);
