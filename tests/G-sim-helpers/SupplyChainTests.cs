@@ -61,6 +61,21 @@ namespace Program.Tests.GSimHelpers
         }
 
         [Fact]
+        public void AShipmentThatFillsItsLastTruckPaysForThatTruck()
+        {
+            var company = new SimCompany();
+            company.PlaceRetailOrder(company.Market, Flavor.Chocolate, 26 * 125, Jan1);
+            company.Load();
+
+            company.RunUntil(1, 5);
+
+            // 26 pallets fill one truck, charged at the 20-26 pallet rate of 2 over 100.
+            var shipment = company.Dc.outboundRetailShipments.Single();
+            Assert.Equal(1, shipment.truckLoads);
+            Assert.Equal(100 * 2, shipment.freightCost);
+        }
+
+        [Fact]
         public void TheDaysShipmentLeavesTheCentreAsATruckThatDrivesItsRouteToTheMarketAndIsGone()
         {
             var company = new SimCompany();
