@@ -73,6 +73,29 @@ namespace Program.Tests.CreatorMedia
 
             Assert.Contains(errors, e => e.Contains("version mismatch (expected version 8, got 7)"));
         }
+
+        [Fact]
+        public void AFileTooShortToBeALayoutDoesNotBlockTheNextLoad()
+        {
+            var spawner = SpawnerTests.Spawner();
+            spawner.SpawnLockedToggle(false);
+            new GameObject("Assignments").AddComponent<NexusAssignmentManager>();
+            var manager = Manager();
+            manager.captureShared = true;
+            var bubble = spawner.CreateSpawnable(CreatorRoom.Unknown, default,
+                new CreatorRoomObjectSpawner.SpawnParams { overridePosition = Vector3.one, overrideRotation = Quaternion.identity });
+            Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.IsBubbleRegistered(bubble), 20));
+            manager.SaveLayout("Room");
+            CreatorRoomObjectSpawner.DeleteSpawnable(bubble);
+            EngineLoop.Run(3);
+            File.WriteAllBytes(PathOf("Short.vxrl"), new byte[] { 1, 2, 3 });
+
+            EngineLoop.Post(() => manager.LoadInstancedLayout("file://" + PathOf("Short.vxrl")));
+            EngineLoop.Run(10);
+            EngineLoop.Post(() => manager.LoadInstancedLayout("file://" + PathOf("Room.vxrl")));
+
+            Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.GetBubbles().Any(), 300));
+        }
     }
 
     // Job: a layout shared through the user's online files is loaded back into the room by its id
