@@ -106,7 +106,7 @@ namespace Program.Tests.AStart
             Assert.Equal("Northwind Academy", module.OrgPrettyName);
 
             var signOut = new GameObject("Sign out").AddComponent<VXRLLoginLogoutHandler>();
-            Reloaded(signOut.Logout);
+            Reloaded(() => EngineLoop.Post(signOut.Logout));
             Assert.False(VXRAccount.Instance.OneOfTheDevThingsEnabled);
             Assert.False(options.activeSelf);
             Assert.True(OfficialModuleListHolder.Modules["NORTHWINDONLY"].IsHidden);
