@@ -1155,28 +1155,12 @@ public class BriefcaseSpawner : MonoBehaviourPunCallbacks, ILazyTelegram
                     // The pose recorded when the practice roots were set is used, so the restore
                     // step below puts the original back where it sat in the case, not where a
                     // trainee dropped it.
-                    Transform objectTransform =
-                        briefcaseObject.transform;
-
-                    if (practiceHomePoses.TryGetValue(
-                            briefcaseObject,
-                            out BriefcaseObjectResetState homePose))
-                    {
-                        objectsToReset.Add(homePose);
-                        continue;
-                    }
-
                     objectsToReset.Add(
-                        new BriefcaseObjectResetState
-                        {
-                            BriefcaseObject = briefcaseObject,
-                            Parent = objectTransform.parent,
-                            LocalPosition = objectTransform.localPosition,
-                            LocalRotation = objectTransform.localRotation,
-                            LocalScale = objectTransform.localScale,
-                            Rigidbody =
-                                briefcaseObject.GetComponent<Rigidbody>()
-                        }
+                        practiceHomePoses.TryGetValue(
+                            briefcaseObject,
+                            out BriefcaseObjectResetState homePose)
+                            ? homePose
+                            : CurrentPoseOf(briefcaseObject)
                     );
                 }
             }
@@ -1727,21 +1711,27 @@ public class BriefcaseSpawner : MonoBehaviourPunCallbacks, ILazyTelegram
                     continue;
                 }
 
-                Transform objectTransform = briefcaseObject.transform;
-
                 practiceHomePoses[briefcaseObject] =
-                    new BriefcaseObjectResetState
-                    {
-                        BriefcaseObject = briefcaseObject,
-                        Parent = objectTransform.parent,
-                        LocalPosition = objectTransform.localPosition,
-                        LocalRotation = objectTransform.localRotation,
-                        LocalScale = objectTransform.localScale,
-                        Rigidbody =
-                            briefcaseObject.GetComponent<Rigidbody>()
-                    };
+                    CurrentPoseOf(briefcaseObject);
             }
         }
+    }
+
+    private static BriefcaseObjectResetState CurrentPoseOf(
+        BriefcaseObject briefcaseObject)
+    {
+        Transform objectTransform = briefcaseObject.transform;
+
+        return new BriefcaseObjectResetState
+        {
+            BriefcaseObject = briefcaseObject,
+            Parent = objectTransform.parent,
+            LocalPosition = objectTransform.localPosition,
+            LocalRotation = objectTransform.localRotation,
+            LocalScale = objectTransform.localScale,
+            Rigidbody =
+                briefcaseObject.GetComponent<Rigidbody>()
+        };
     }
 
     public void CleanupForPracticeSwitch(
