@@ -8,10 +8,9 @@ public class EventsOnTriggerEnterExit : MonoBehaviour
     public UnityEvent EventsOnTriggerExit;
 
     /// <summary>
-    /// Fires the enter event on every physics step while a matching collider stays inside, not once
-    /// on entry.
+    /// Fires the enter event once when a matching collider enters the trigger.
     /// </summary>
-    private void OnTriggerStay(Collider other)
+    private void OnTriggerEnter(Collider other)
     {
         if (other.tag == acceptableTag)
         {
