@@ -29,6 +29,7 @@ public class EvidenceContainer : MonoBehaviourPun, ILazyTelegram
         // The menu is enabled only once something is held.
         Holding = item;
         menu.enabled = true;
+        obj.SetActive(false);
     }
 
     private void OnTriggerEnter(Collider other)
