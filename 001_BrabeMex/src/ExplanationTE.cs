@@ -101,5 +101,10 @@ public class ExplanationTE : TaskEvaluator
             Debug.Log("Setting Active False!!");
             display.gameObject.SetActive(false);
         }
+
+        if (questionDisplay)
+        {
+            questionDisplay.gameObject.SetActive(false);
+        }
     }
 }
