@@ -53,7 +53,7 @@ public class ExtinguisherPin : MonoBehaviour
     {
         transform.parent = null;
 
-        // Stop the flashing if the pin is not already pulled
+        // Stop the flashing
         OnExtinguisherReleased(grabbable);
     }
 
@@ -91,7 +91,7 @@ public class ExtinguisherPin : MonoBehaviour
     // Call this when the extinguisher is released
     public void OnExtinguisherReleased(Grabbable extinguisherGrabbable)
     {
-        if (!isPinPulled && flashingCoroutine != null)
+        if (flashingCoroutine != null)
         {
             StopCoroutine(flashingCoroutine);
             flashingCoroutine = null;
