@@ -326,7 +326,10 @@ public class EyeBlink : MonoBehaviour
             Debug.LogWarning("Right bottom eyelid not found");
         }
 
-        Init();
+        if (leftEyeLidTop != null && rightEyeLidTop != null && leftEye != null && rightEye != null)
+        {
+            Init();
+        }
     }
 
     /// <summary>
