@@ -204,6 +204,7 @@ public class FastParentConstraintManager : MonoBehaviour
         {
             if (constraints[i].objectTransform == null || constraints[i].targetTransform == null)
             {
+                registeredObjects.Remove(constraints[i].objectTransform);
                 constraints.RemoveAt(i);
                 isDirty = true;
             }
