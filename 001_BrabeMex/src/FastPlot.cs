@@ -259,7 +259,7 @@ public class FastPlot : MonoBehaviour
 			Graphics.CopyTexture(_fill, 0, 0, 0, 0, 1, _fill.height, lineTex, 0, 0, _pixIndex, 0);
 			break;
 		}
-		if (graphicsMode == GraphicsState.Performance)
+		if (graphicsMode == GraphicsState.Performance || graphicsMode == GraphicsState.StableFallback)
 		{
 			Graphics.CopyTexture(_color, 0, 0, 0, 0, 1, height, lineTex, 0, 0, _pixIndex, sourceY);
 		}
