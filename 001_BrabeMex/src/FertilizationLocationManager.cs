@@ -66,6 +66,7 @@ public class FertilizationLocationManager : MonoBehaviour
 
     public void TeleportToBirthingRoom()
     {
+        currentRespawnPos = birthingRoomSpawnTransform;
         birthingRoomAmbient.Play();
 
         ActivateTeleportEvent(FertilizationTeleportTarget.BirthingRoom);
