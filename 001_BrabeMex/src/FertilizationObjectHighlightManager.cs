@@ -63,12 +63,20 @@ public class FertilizationObjectHighlightManager : MonoBehaviour
 
         uterusHighlightObject.SetActive(false);
 
-        // Handlers are added in Start and never removed; the events must exist before this object
+        // Handlers are added in Start and removed in OnDestroy; the events must exist before this object
         // starts.
         beginOviductsArrowEvent.onEventRaised += PlayOviductsBob;
         endOviductsArrowEvent.onEventRaised += EndOvidutsBob;
 
         cervixHighlightEvent.onEventRaised += PlayCervixHighlightAnimation;
+    }
+
+    void OnDestroy()
+    {
+        beginOviductsArrowEvent.onEventRaised -= PlayOviductsBob;
+        endOviductsArrowEvent.onEventRaised -= EndOvidutsBob;
+
+        cervixHighlightEvent.onEventRaised -= PlayCervixHighlightAnimation;
     }
 
 
