@@ -90,8 +90,7 @@ public class FertilizationTranscript : MonoBehaviour
 
     public void AddEntryToTranscript(string message)
     {
-        // The prefabs are registered once, on the first entry, before the first Instantiate by
-        // name.
+        // The prefabs are registered once, on the first entry.
         if (hasRegisteredPrefabsToSpawn == false)
         {
             Photon.Pun.PhotonNetwork.PrefabPool.RegisterPrefab("TranscriptEntry", transcriptEntryPrefab);
@@ -101,7 +100,7 @@ public class FertilizationTranscript : MonoBehaviour
 
         // Each message adds an entry followed by a divider, so the content children alternate
         // entry, divider.
-        FertilizationTranscriptEntry entry = Photon.Pun.PhotonNetwork.Instantiate("TranscriptEntry", Vector3.zero, Quaternion.identity, 0).GetComponent<FertilizationTranscriptEntry>();
+        FertilizationTranscriptEntry entry = Instantiate(transcriptEntryPrefab, Vector3.zero, Quaternion.identity).GetComponent<FertilizationTranscriptEntry>();
         // The entry must be under contentTransform before InitializeText, which reads the parent's
         // RectTransform. The local transform is reset so the layout places it.
         entry.transform.parent = contentTransform;
@@ -111,7 +110,7 @@ public class FertilizationTranscript : MonoBehaviour
         entry.InitializeText(message);
         entries.Add(entry);
 
-        GameObject divider = Photon.Pun.PhotonNetwork.Instantiate("TranscriptDivider", Vector3.zero, Quaternion.identity, 0);
+        GameObject divider = Instantiate(transcriptDividerPrefab, Vector3.zero, Quaternion.identity);
         divider.transform.parent = contentTransform;
         divider.transform.localPosition = Vector3.zero;
         divider.transform.localRotation = Quaternion.identity;
