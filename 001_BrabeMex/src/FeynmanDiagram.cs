@@ -116,6 +116,10 @@ public class FeynmanDiagram : MonoBehaviourPun, ILazyTelegram
         // Set the closest piece (and its releaseEvent), so when the player releases it, the particle snaps into the proximity
         if (closestPiece != null)
         {
+            if (this.closestPiece != null && this.closestPiece != closestPiece)
+            {
+                this.closestPiece.ReleaseEvent -= PieceReleasedInsideZone;
+            }
             this.closestPiece = closestPiece;
             // Subscribes only when the delegate is empty. Repeated polls then never stack
             // duplicate handlers, but a piece already subscribed elsewhere is not hooked here.
@@ -208,10 +212,12 @@ public class FeynmanDiagram : MonoBehaviourPun, ILazyTelegram
     // Snap the given piece into the given slot
     private void InsertPieceIntoSlot(int closestParticleViewID, int closestSlotViewID)
     {
-        // Both view IDs must still resolve to live objects on this client, or Find returns null
-        // and this throws.
-        FeynmanPiece closestParticle = PhotonView.Find(closestParticleViewID).GetComponent<FeynmanPiece>();
-        FeynmanSlot closestSlot = PhotonView.Find(closestSlotViewID).GetComponent<FeynmanSlot>();
+        // If either view ID no longer resolves to a live object on this client, the message is skipped.
+        PhotonView particleView = PhotonView.Find(closestParticleViewID);
+        PhotonView slotView = PhotonView.Find(closestSlotViewID);
+        if (particleView == null || slotView == null) return;
+        FeynmanPiece closestParticle = particleView.GetComponent<FeynmanPiece>();
+        FeynmanSlot closestSlot = slotView.GetComponent<FeynmanSlot>();
 
         closestParticle.SnapToSlot(closestSlot);
 
