@@ -13,6 +13,7 @@ public class FeynmanDiagramManager : MonoBehaviourPun, ILazyTelegram
     [SerializeField] private GameObject diagramPrefab;
 
     bool isResetting = false;
+    private readonly List<FeynmanDiagram> replacedDiagrams = new List<FeynmanDiagram>(); // Diagrams being replaced by a reset
 
     private float lastProximityUpdateTime = 0f; // Store last update time
     private const float PROXIMITY_UPDATE_INTERVAL = 0.1f; // Update every 0.1s
@@ -30,20 +31,28 @@ public class FeynmanDiagramManager : MonoBehaviourPun, ILazyTelegram
     /// </summary>
     public void ResetAllDiagramsNetworked()
     {
-        // Only the master client can start a reset. The buffered message then runs the reset on
-        // every client.
+        // Only the master client can start a reset. The message then runs the reset on
+        // every client currently in the room.
         if (!PhotonNetwork.IsMasterClient)
         {
             return;
         }
 
         isResetting = true;
-        photonView.SendTelegram("ResetAllDiagrams", Photon.Pun.RpcTarget.AllBuffered);
+        photonView.SendTelegram("ResetAllDiagrams", Photon.Pun.RpcTarget.All);
     }
 
     private void ResetAllDiagrams()
     {
         isResetting = true;
+
+        // Only the master client destroys and respawns; the networked copies reach the others.
+        if (!PhotonNetwork.IsMasterClient)
+        {
+            replacedDiagrams.AddRange(activeDiagrams);
+            activeDiagrams.Clear();
+            return;
+        }
 
         // A copy is taken because the list is cleared before the respawn loop. Destroyed objects
         // still expose their transforms for the rest of this frame.
@@ -70,6 +79,18 @@ public class FeynmanDiagramManager : MonoBehaviourPun, ILazyTelegram
     private void DoneResetting()
     {
         isResetting = false;
+
+        if (!PhotonNetwork.IsMasterClient)
+        {
+            foreach (FeynmanDiagram diagram in FindObjectsOfType<FeynmanDiagram>())
+            {
+                if (!replacedDiagrams.Contains(diagram) && !activeDiagrams.Contains(diagram))
+                {
+                    activeDiagrams.Add(diagram);
+                }
+            }
+            replacedDiagrams.Clear();
+        }
     }
 
     
