@@ -352,7 +352,7 @@ public class FingerprintAnalysisPaper : MonoBehaviour {
     public void StartThirdTimer() {
         timeUI.OnFastTimerComplete += PingThirdTimerFinished;
 
-        timeUI.SetupTimer(firstTimerDurationInSeconds, false, true, false, 0, 3, 0);
+        timeUI.SetupTimer(thirdTimerDurationInSeconds, false, true, false, 0, 3, 0);
         timeUI.gameObject.SetActive(true);
         timeUI.enabled = true;
         timeUI.StartTimer();
