@@ -42,6 +42,8 @@ public class FingerprintCompareApp : LabComputerPage
         }
 
         pictureSelectBackButton.onClick.AddListener(RequestReturnToDesktop);
+        if (fingerprintCompareBackButton)
+            fingerprintCompareBackButton.onClick.AddListener(OpenBeforeSelectionPage);
         pictureSelectIncrementPhotoButton.onClick.AddListener(IncreaseFCPPhotoIndex);
         pictureSelectDecrementPhotoButton.onClick.AddListener(DecreaseFCPPhotoIndex);
     }
@@ -49,6 +51,7 @@ public class FingerprintCompareApp : LabComputerPage
     public override void OpenPage(string detectiveName)
     {
         base.OpenPage();
+        OpenBeforeSelectionPage();
 
         // With no photos the image and time keep their previous values, and the counter reads
         // "0/0".
