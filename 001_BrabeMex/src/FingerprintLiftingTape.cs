@@ -52,7 +52,8 @@ public class FingerprintLiftingTape : MonoBehaviourPun, TelegramSystem.ILazyTele
         if (!hasFingerprint) {
             // Lifting needs the tape to be held. The lift is sent over the network, but points and
             // report lines are only added on the local client that touched the print.
-            if (other.gameObject.IsTaggedAs("FingerprintSurface") && grabComponent.IsHeld()) {
+            if (other.gameObject.IsTaggedAs("FingerprintSurface") && grabComponent.IsHeld()
+                && other.gameObject.GetPhotonView().GetComponent<FingerprintSurface>().isFingerprintReadyForCollection) {
                 CollectFingerprintNetworked(other.gameObject.GetPhotonView().ViewID);
 
                 // On the local client the buffered call has already run, so
@@ -74,7 +75,8 @@ public class FingerprintLiftingTape : MonoBehaviourPun, TelegramSystem.ILazyTele
         }
         // Place Fingerprint.
         else {
-            if (other.gameObject.IsTaggedAs("FingerprintRecordingPaper") && grabComponent.IsHeld()) {
+            if (other.gameObject.IsTaggedAs("FingerprintRecordingPaper") && grabComponent.IsHeld()
+                && !other.gameObject.GetPhotonView().GetComponent<SingleFingerprintCard>().hasFingerprint) {
                 PlaceFingerprintOnRecordingPaperNetworked(PhotonNetwork.NickName, other.gameObject.GetPhotonView().ViewID);
 
                 if (cachedFingerprintSurface) {
