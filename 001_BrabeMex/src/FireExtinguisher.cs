@@ -122,9 +122,9 @@ public class FireExtinguisher : MonoBehaviour
         if (isSpraying)
         {
             timeSinceLastFireHit += Time.deltaTime;
-            // Once past the threshold the check stops running until a fire target clears the
-            // counter, which only happens within the threshold.
-            if(timeSinceLastFireHit < fireLossThreshold)
+            // Once past the threshold the check runs again only when a fire target clears the
+            // counter.
+            if(timeSinceLastFireHit < fireLossThreshold || currentTargetFire)
             {
                 if (currentTargetFire)
                 {
@@ -278,10 +278,14 @@ public class FireExtinguisher : MonoBehaviour
             // Update Fire sweeping info
             if (currentTargetFire)
             {
-                // Passes this extinguisher's running totals, which the fire adds on top of its
-                // own, so each call adds cumulative time rather than this frame's share.
-                currentTargetFire.AddSweepingTime(timeSpentSweeping, timeSpentSpraying);
+                // Passes this frame's share, which the fire adds on top of its own totals.
+                currentTargetFire.AddSweepingTime(Time.deltaTime, Time.deltaTime);
             }
+        }
+        else if (currentTargetFire)
+        {
+            // A frame sprayed on the fire without sweeping still counts as spraying time.
+            currentTargetFire.AddSweepingTime(0f, Time.deltaTime);
         }
 
         // Update the last known local position and rotation for future comparisons
