@@ -81,8 +81,9 @@ public class FireScenario : MonoBehaviour
         foreach (var fire in firesToExtinguish)
         {
             fire.StartFire();
-            // Fire events are added here without a matching removal in ResetScenario, so each
-            // start adds one more handler per fire.
+            // The fire handler is removed before it is added, so each fire keeps a single handler
+            // across repeated starts.
+            fire.OnFireExtinguished -= OnFireExtinguished;
             fire.OnFireExtinguished += OnFireExtinguished;
         }
 
@@ -133,6 +134,7 @@ public class FireScenario : MonoBehaviour
     private void OnEvacuate(Hand hand, Grabbable grabbable)
     {
         evacuated = true;
+        evacuateTimerIsRunning = false;
 
         OnEvacuateDelegate?.Invoke(this);
 
