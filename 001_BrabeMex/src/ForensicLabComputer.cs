@@ -42,6 +42,7 @@ public class ForensicLabComputer : MonoBehaviourPun, ILazyTelegram
     [SerializeField] private AudioSource mouseClickAudioSource;
 
     private bool isOn;
+    private Coroutine startupRoutine;
 
     private void Start()
     {
@@ -104,13 +105,13 @@ public class ForensicLabComputer : MonoBehaviourPun, ILazyTelegram
         screenCoverFilter.color = screenCoverColor;
         screenCoverFilterAlpha = 1f;
 
-        StartCoroutine(StartupCoroutine());
+        startupRoutine = StartCoroutine(StartupCoroutine());
     }
 
     private IEnumerator StartupCoroutine()
     {
         // Startup timeline: sound at 3 s, chime plus screen fade at 7 s, ambient loop at 10 s.
-        // TurnOff does not stop a coroutine already running.
+        // TurnOff stops this coroutine if it is still running.
         yield return new WaitForSeconds(3f);
         computerStartupAudioSource.Play();
         yield return new WaitForSeconds(4f);
@@ -137,6 +138,8 @@ public class ForensicLabComputer : MonoBehaviourPun, ILazyTelegram
 
     private void TurnOff()
     {
+        if (startupRoutine != null) StopCoroutine(startupRoutine);
+        startupRoutine = null;
         screenParentObject.SetActive(false);
         computerAmbientAudioSource.Stop();
         isOn = false;
