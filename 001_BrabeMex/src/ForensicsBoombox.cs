@@ -105,8 +105,8 @@ public class ForensicsBoombox : MonoBehaviour
             VXRLTranslationHandler.Translate(volumeText, "forensics_boombox_volume_muted");
         }
         else {
-            // Shows volume times 700, reversing the 1/7 dial scaling into the dial's units.
-            VXRLTranslationHandler.Translate(volumeText, "forensics_boombox_volume", ((int)(audioSource.volume * 700)).ToString());
+            // Shows volume times 7, reversing the 1/7 dial scaling into the dial's units.
+            VXRLTranslationHandler.Translate(volumeText, "forensics_boombox_volume", ((int)(audioSource.volume * 7)).ToString());
         }
     }
 }
