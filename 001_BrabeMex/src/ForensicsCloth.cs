@@ -55,6 +55,7 @@ public class ForensicsCloth : MonoBehaviour
         grabComponent.handType = HandType.none;
 
         thisMeshFilter.mesh = flatMesh;
+        transform.localScale = flatScale;
         foldedCollider.SetActive(false);
         flatCollider.SetActive(true);
 
