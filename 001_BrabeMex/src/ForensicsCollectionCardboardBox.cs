@@ -343,11 +343,11 @@ public class ForensicsCollectionCardboardBox : MonoBehaviourPun, ILazyTelegram
         });
         LeanTween.delayedCall(1.05f, () =>
         {
-            LeanTween.rotateAroundLocal(flap3, Vector3.right, -flap3OpenRotationAdd, .7f);
-        }).setOnComplete(() =>
-        {
-            ResetFlapRotations();
-        }); ;
+            LeanTween.rotateAroundLocal(flap3, Vector3.right, -flap3OpenRotationAdd, .7f).setOnComplete(() =>
+            {
+                ResetFlapRotations();
+            });
+        });
     }
 
     private void ResetFlapRotations()
