@@ -96,7 +96,7 @@ public class ForensicsGunBox : MonoBehaviourPun, ILazyTelegram
                     collectionContainerComponent.containsDesiredEvidence = true;
 
                     //If being held, add to report
-                    if (grabComponent.IsHeld())
+                    if (grabComponent.IsHeld() && IsStachedEvidenceHeld())
                     {
                         LabReport.Instance.AddWithTimeStamp($"Collected evidence: |{PrivateStachedEvidenceRef.GetEvidenceDisplayName}| in proper evidence container - Handgun Box.");
 
@@ -107,7 +107,9 @@ public class ForensicsGunBox : MonoBehaviourPun, ILazyTelegram
                 }
                 else
                 {
-                    if (grabComponent.IsHeld())
+                    collectionContainerComponent.containsDesiredEvidence = false;
+
+                    if (grabComponent.IsHeld() && IsStachedEvidenceHeld())
                     {
                         LabReport.Instance.AddWithTimeStamp($"Collected evidence: |{PrivateStachedEvidenceRef.GetEvidenceDisplayName}| in incorrect evidence container - Handgun Box. Correct container was: {PrivateStachedEvidenceRef.correctContainerDisplayName}");
 
@@ -154,6 +156,12 @@ public class ForensicsGunBox : MonoBehaviourPun, ILazyTelegram
         photonView.SendTelegram("PlaceEvidenceInBag", RpcTarget.AllBuffered, hasGun, evidenceViewID);
     }
 
+    private bool IsStachedEvidenceHeld()
+    {
+        Grabbable stachedGrabbable = PrivateStachedEvidenceRef.GetComponent<Grabbable>();
+        return stachedGrabbable != null && stachedGrabbable.IsHeld();
+    }
+
     /// <summary>
     /// Runs on every client, including late joiners through the buffer. It re-resolves the evidence
     /// from the view ID because the local stash reference may be unset or differ on remote clients.
@@ -179,6 +187,10 @@ public class ForensicsGunBox : MonoBehaviourPun, ILazyTelegram
         if (PrivateStachedEvidenceRef.gameObject.IsTaggedAs(collectionContainerComponent.desiredEvidenceTag))
         {
             collectionContainerComponent.containsDesiredEvidence = true;
+        }
+        else
+        {
+            collectionContainerComponent.containsDesiredEvidence = false;
         }
 
         boxCloseAudioSource.Play();
