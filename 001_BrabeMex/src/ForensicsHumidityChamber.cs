@@ -93,6 +93,7 @@ public class ForensicsHumidityChamber : MonoBehaviourPun, ILazyTelegram
             
             placedEvidence = null;
             fingerPrintsOnEvidence.Clear();
+            hasStartedLerpingFingerprints = false;
             placeEvidenceSphere.SetActive(true);
         }
     }
