@@ -39,14 +39,18 @@ public class ForensicsLabTableManager : MonoBehaviourPun, ILazyTelegram
             if (respectiveEvidenceBox.evidenceInBox[i].dontShowInLab) continue;
             
             var evidence = respectiveEvidenceBox.evidenceInBox[i].gameObject;
-            // Moves on only one table at a time, so two full tables in a row index past the array.
-            if (!spawnTables[spawnTableIndex].isFullOfEvidence)
+            // Moves past every full table in turn, and stops once no table has room left.
+            if (spawnTableIndex < spawnTables.Length && !spawnTables[spawnTableIndex].isFullOfEvidence)
             {
                 spawnTables[spawnTableIndex].SetEvidence(evidence);
             }
             else
             {
-                spawnTableIndex++;
+                while (spawnTableIndex < spawnTables.Length && spawnTables[spawnTableIndex].isFullOfEvidence)
+                {
+                    spawnTableIndex++;
+                }
+                if (spawnTableIndex >= spawnTables.Length) break;
                 spawnTables[spawnTableIndex].SetEvidence(evidence);
             }
         }
