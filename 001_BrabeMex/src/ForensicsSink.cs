@@ -103,6 +103,7 @@ public class ForensicsSink : MonoBehaviourPun, ILazyTelegram
         isMovingFaucet = true;
         // Clears whatever was being filled so containers stop receiving water.
         sinkPourable.FluidContainer.EmptyPourList();
+        sinkPourable.enabled = false;
         waterParticleSystem.Stop();
         waterSplashParticleSystem.Stop();
         waterSplashIsPlaying = false;
