@@ -67,7 +67,8 @@ public class ForensicsSoapDispenser : MonoBehaviour
     {
         // && binds tighter than ||, so the isColliding check applies only to the right-hand test;
         // a left hand passes regardless.
-        if (!isColliding && other.gameObject == PlayerRightHand || other.gameObject == PlayerLeftHand)
+        Hand hand = other.GetComponentInParent<Hand>();
+        if (!isColliding && hand == PlayerRightHand || hand == PlayerLeftHand)
         {
             // The sound is not restarted while it is still playing, but the particles play on
             // every accepted entry.
@@ -83,7 +84,8 @@ public class ForensicsSoapDispenser : MonoBehaviour
 
     private void OnHandExit(Collider other)
     {
-        if (isColliding && other.gameObject == PlayerRightHand || other.gameObject == PlayerLeftHand)
+        Hand hand = other.GetComponentInParent<Hand>();
+        if (isColliding && hand == PlayerRightHand || hand == PlayerLeftHand)
         {
             isColliding = false;
         }
