@@ -61,7 +61,7 @@ public class ForensicsTablet : MonoBehaviourPunCallbacks, ILazyTelegram
     private Color redColor;
     private GameObject photoDisplayImageObj;
     /// <summary>
-    /// Index into photoManager.photoSprites; reset to 0 whenever the photos page opens.
+    /// Index into photoManager.photoSprites; set to the newest photo whenever the photos page opens.
     /// </summary>
     private int photoIndex = 0;
 
@@ -480,15 +480,15 @@ public class ForensicsTablet : MonoBehaviourPunCallbacks, ILazyTelegram
         SetHeaderText("forensics_tablet_my_photos");
         backButton.gameObject.SetActive(true);
         logoLeftSectorObj.SetActive(false);
-        // Shows the newest photo, but photoIndex is set to 0 below, so the next and previous
-        // buttons step from the first photo, not the shown one.
+        // Shows the newest photo and points photoIndex at it, so the next and previous
+        // buttons step from the shown one.
         if (photoManager.photoSprites.Count > 0)
         {
             photoDisplayImage.sprite = photoManager.photoSprites[photoManager.photoSprites.Count - 1];
             // Assumes dateTimes is at least as long as photoSprites, with matching order.
             photoDisplayTimeText.text = photoManager.dateTimes[photoManager.photoSprites.Count - 1];
         }
-        photoIndex = 0;
+        photoIndex = Math.Max(0, photoManager.photoSprites.Count - 1);
         photosPageParent.SetActive(true);
     }
     //Voice Memos Page
