@@ -162,7 +162,7 @@ public class ForensicsToolSpawnManager : MonoBehaviourPun, ILazyTelegram {
     }
 
     public void ActivateToolInSceneNetworked(int pView, bool active) {
-        photonView.SendTelegram(nameof(ActivateToolInScene), RpcTarget.All, pView, active);
+        photonView.SendTelegram(nameof(ActivateToolInScene), RpcTarget.AllBuffered, pView, active);
     }
 
     private void ActivateToolInScene(int pView, bool active) {
