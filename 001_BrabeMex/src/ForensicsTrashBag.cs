@@ -200,9 +200,8 @@ public class ForensicsTrashBag : MonoBehaviourPun, ILazyTelegram
 
 	public void FinalizeDiscardNetworked()
 	{
-		// Not buffered, unlike DiscardObject. A late joiner replays the discards but not this
-		// clear, so the items stay listed as pending.
-		base.photonView.SendTelegram("FinalizeDiscard", RpcTarget.All);
+		// Buffered like DiscardObject, so a late joiner replays this clear after the discards.
+		base.photonView.SendTelegram("FinalizeDiscard", RpcTarget.AllBuffered);
 	}
 
 	private void FinalizeDiscard()
@@ -232,6 +231,7 @@ public class ForensicsTrashBag : MonoBehaviourPun, ILazyTelegram
 			item.SetActive(value: true);
 		}
 		itemsInBag.Clear();
+		hasItemsButHasntDiscarded = false;
 		areYouSurePrompt.SetActive(value: false);
 	}
 
