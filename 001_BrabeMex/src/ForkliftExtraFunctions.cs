@@ -846,7 +846,8 @@ public class ForkliftExtraFunctions : MonoBehaviour
 
         // The speed is saved before it is zeroed, so RestoreMovement can put it back.
         // moveSpeedCached prevents a restore when nothing was saved.
-        cachedMoveSpeed = player.maxMoveSpeed;
+        if (!moveSpeedCached)
+            cachedMoveSpeed = player.maxMoveSpeed;
         moveSpeedCached = true;
         player.maxMoveSpeed = 0f;
     }
@@ -874,6 +875,7 @@ public class ForkliftExtraFunctions : MonoBehaviour
         {
             StopCoroutine(sitRoutine);
             sitRoutine = null;
+            VXRLPlayerColorFilter.FadePanelChange(Color.clear, fadePanelTime, true);
         }
 
         if (ignitionKeyToggleRoutine != null)
