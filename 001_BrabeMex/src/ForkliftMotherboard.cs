@@ -1222,6 +1222,27 @@ public class ForkliftMotherboard : MonoBehaviour
          newFlatVelocity.z);
    }
 
+   private void OnEnable()
+   {
+      if (incorrectForkHeightWarning != null)
+      {
+         incorrectForkHeightWarning.shouldThrow -= IncorrectForksHeight;
+         incorrectForkHeightWarning.shouldThrow += IncorrectForksHeight;
+      }
+
+      if (reverseHornWarning != null)
+      {
+         reverseHornWarning.shouldThrow -= NotGrabbingAssistGripWhileInReverse;
+         reverseHornWarning.shouldThrow += NotGrabbingAssistGripWhileInReverse;
+      }
+
+      if (shiftGearsWarning != null)
+      {
+         shiftGearsWarning.shouldThrow -= ShiftGearsWarning;
+         shiftGearsWarning.shouldThrow += ShiftGearsWarning;
+      }
+   }
+
    private void OnDisable()
    {
       if (incorrectForkHeightWarning != null)
