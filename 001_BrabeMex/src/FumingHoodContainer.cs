@@ -18,14 +18,15 @@ public class FumingHoodContainer : MonoBehaviourPun, ILazyTelegram
 
 	private bool isClosing;
 	private bool isOpening;
+	private int pendingToggles;
 
 	[Header("Audio")] 
 	[SerializeField] private AudioSource doorCloseAudio;
 	[SerializeField] private AudioSource doorOpenAudio;
 	
 	/// <summary>
-	/// isClosed and IsDoorOpen are both false while a tween runs, which blocks ToggleDoor in
-	/// mid-motion.
+	/// isClosed and IsDoorOpen are both false while a tween runs, so ToggleDoor defers toggles
+	/// received in mid-motion until the tween ends.
 	/// </summary>
 	private bool isClosed = true;
 	public bool IsDoorOpen { get; set; }
@@ -49,8 +50,8 @@ public class FumingHoodContainer : MonoBehaviourPun, ILazyTelegram
 	{
 		if (!isOpening && !isClosing)
 		{
-			// The mid-motion check runs locally before sending, and ToggleDoor guards again on
-			// each client.
+			// The mid-motion check runs locally before sending, and ToggleDoor defers toggles
+			// arriving mid-motion on each client.
 			photonView.SendTelegram(nameof(ToggleDoor), RpcTarget.AllBuffered);
 		}
 		
@@ -64,6 +65,12 @@ public class FumingHoodContainer : MonoBehaviourPun, ILazyTelegram
 
 	private void ToggleDoor()
 	{
+		if (isOpening || isClosing)
+		{
+			pendingToggles++;
+			return;
+		}
+
 		if (isClosed)
 		{
 			FennoLin();
@@ -99,6 +106,11 @@ public class FumingHoodContainer : MonoBehaviourPun, ILazyTelegram
 	{
 		isOpening = false;
 		IsDoorOpen = true;
+		if (pendingToggles > 0)
+		{
+			pendingToggles--;
+			ToggleDoor();
+		}
 	}
 	
 	private void CloseDoor()
@@ -123,6 +135,11 @@ public class FumingHoodContainer : MonoBehaviourPun, ILazyTelegram
 		doorCloseAudio.Play();
 		isClosing = false;
 		isClosed = true;
+		if (pendingToggles > 0)
+		{
+			pendingToggles--;
+			ToggleDoor();
+		}
 	}
 	
 	private void SetDoorRigidbodyKinematicNetworked(bool kinematic)
