@@ -30,6 +30,7 @@ public class Gameboard : MonoBehaviour
 
     public void CorrectAnswer()
     {
+        StopAllCoroutines();
         questionText = QuestionPanel.GetComponent<TextMeshProUGUI>().text;
         // A correct answer leaves the feedback in place; the question is not restored.
         QuestionPanel.GetComponent<TextMeshProUGUI>().text = "Correct!";
