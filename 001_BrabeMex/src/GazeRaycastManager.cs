@@ -24,6 +24,8 @@ public class GazeRaycastManager : MonoBehaviour
     /// come back in no guaranteed distance order.
     /// </summary>
     static readonly RaycastHit[] _hits = new RaycastHit[16];
+    static readonly System.Collections.Generic.IComparer<RaycastHit> _byDistance =
+        System.Collections.Generic.Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance));
 
     float _timeSinceValidHit;
     GazeNumberTarget _current;
@@ -92,6 +94,8 @@ public class GazeRaycastManager : MonoBehaviour
         if (hitCount == 0)
             return null;
 
+        System.Array.Sort(_hits, 0, hitCount, _byDistance);
+
         for (int i = 0; i < hitCount; i++)
         {
             RaycastHit hit = _hits[i];
@@ -109,10 +113,10 @@ public class GazeRaycastManager : MonoBehaviour
             // colliders still count as the piece.
             Rigidbody rb = hit.rigidbody != null ? hit.rigidbody : col.attachedRigidbody;
             if (rb == null)
-                continue;
+                return null;
 
             if (!rb.gameObject.IsTaggedAs("Algebra_Piece"))
-                continue;
+                return null;
 
             GazeNumberTarget target = rb.GetComponent<GazeNumberTarget>();
             if (target != null)
