@@ -31,14 +31,16 @@ public class GenericMovable : MonoBehaviour, ILazyTelegram
 
     private bool IsMoving;
 
+    private int PendingNetworkMoves;
+
     private const string TelegramName = "GenericMovable_MoveObject";
 
     /// <summary>
-    /// A received telegram runs MoveObject locally on each client.
+    /// A received telegram runs MoveObject locally on each client, after any transition in progress.
     /// </summary>
     public void LazyRegister()
     {
-        Telegram.Register(TelegramName, photonView, () => { MoveObject(); });
+        Telegram.Register(TelegramName, photonView, () => { if (IsMoving) { PendingNetworkMoves++; return; } MoveObject(); });
     }
 
     public void MoveObject()
@@ -109,5 +111,11 @@ public class GenericMovable : MonoBehaviour, ILazyTelegram
         }
 
         IsMoving = false;
+
+        if (PendingNetworkMoves > 0)
+        {
+            PendingNetworkMoves--;
+            MoveObject();
+        }
     }
 }
