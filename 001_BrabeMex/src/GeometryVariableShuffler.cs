@@ -46,7 +46,7 @@ public class GeometryVariableShuffler : MonoBehaviour
     public void CheckAnswer(PlacePoint p)
     {
         // Compared as text, so a placed label reading "7.5" matches 7.5, and "10" matches 10.
-        if(p.GetPlacedObject().GetComponent<TextMeshProUGUI>().text == answer.ToString())
+        if(p.GetPlacedObject().GetComponent<TextMeshProUGUI>().text == answer.ToString(System.Globalization.CultureInfo.InvariantCulture))
         {
             gameBoard.CorrectAnswer();
         }
