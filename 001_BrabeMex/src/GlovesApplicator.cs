@@ -111,10 +111,12 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
 
     public void ApplyGloveToHand(Autohand.Hand hand, Autohand.Grabbable grabbable)
     {
-        // With applyBothAtOnce, the first grab fires both hand events and recipes, but neither
-        // flag is set here; the branches below then set only the grabbing hand's flag.
+        // With applyBothAtOnce, the first grab fires both hand events and recipes and sets both
+        // flags; the per-hand branches below are then skipped.
         if(applyBothAtOnce && !hasAppliedRightHand && !hasAppliedLeftHand)
         {
+            hasAppliedLeftHand = true;
+            hasAppliedRightHand = true;
             OnLeftGloveApply?.Invoke();
             applyUMARecipie.SetGloveRecipe("Left");
             OnRightGloveApply?.Invoke();
@@ -122,7 +124,7 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
         }
         // A hand that already wears its glove puts the glove on the other hand instead, so one
         // hand can glove both.
-        if (hand == PlayerLeftHand && !hasAppliedLeftHand)
+        else if (hand == PlayerLeftHand && !hasAppliedLeftHand)
         {
             hasAppliedLeftHand = true;
             OnLeftGloveApply?.Invoke();
@@ -222,6 +224,7 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
         {
             newColor = yellowGloveColor;
         }
+        StartCoroutine(WaitUntilUMAObjectIsSet(LocalPlayerManager.NetworkPlayerRef.networkPlayerSpawner.NetworkPlayerList[player], newColor));
     }
     private IEnumerator WaitUntilUMAObjectIsSet(NetworkPlayer cachedPlayer, Color newColor)
     {
