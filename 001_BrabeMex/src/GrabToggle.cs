@@ -103,9 +103,13 @@ public class GrabToggle : SimpleMachine
 
     public void HardSetValue(int value)
     {
-        // Direction is not updated, so the next toggle continues in the old direction from the new
-        // value.
+        // Direction is only updated at the ends; from the middle the next toggle continues in the old
+        // direction.
         this.value = value;
+        if (value == 1)
+            direction = -1;
+        else if (value == -1)
+            direction = 1;
         ValueChanged(0);
     }
 
