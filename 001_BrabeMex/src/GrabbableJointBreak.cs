@@ -179,7 +179,7 @@ public class GrabbableJointBreak : MonoBehaviour
     /// </summary>
     void OnJointBreak(float breakForce)
     {
-        CheckJointBreak();
+        Invoke("CheckJointBreak", 0f);
     }
 
     //This is called if the breakforce is met or exceeded
@@ -189,13 +189,15 @@ public class GrabbableJointBreak : MonoBehaviour
         // undone.
         if (SecondObjectJoint == null)
         {
-            // Unlinks the bodies both ways and stops listening to the second part, so the grab
+            // Unlinks the bodies both ways and stops listening to both parts, so the grab
             // rule no longer applies.
+            CancelInvoke("CheckJointBreak");
             SecondObject.maintainGrabOffset = false;
             SecondObject.RemoveJointedBody(PrimaryObject.body);
             PrimaryObject.RemoveJointedBody(SecondObject.body);
 
             RemoveSecondObjectEvents();
+            RemovePrimaryObjectEvents();
 
             JointBreakEvent?.Invoke();
         }
