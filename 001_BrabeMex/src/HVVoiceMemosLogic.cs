@@ -11,7 +11,7 @@ using Recognissimo.Components;
 
 
 /// <summary>
-/// Drives the voice memo page: entries are used in list order as slots, filled from index 0 upward,
+/// Drives the voice memo page: entries are used as slots, each new memo taking the first free one,
 /// each saved to its own wav file under persistent data.
 /// </summary>
 public class HVVoiceMemosLogic : MonoBehaviour
@@ -32,7 +32,7 @@ public class HVVoiceMemosLogic : MonoBehaviour
     private VoiceMemoEntry currentlySelectedMemo;
 
     /// <summary>
-    /// Count of shown memos and index of the next slot to fill; always between 0 and maxMemoCount.
+    /// Count of shown memos; always between 0 and maxMemoCount.
     /// </summary>
     private int memoCurrentIndex;
 
@@ -159,10 +159,10 @@ public class HVVoiceMemosLogic : MonoBehaviour
         }
 
         //fetch the entry and showcase it, append currently selected entry so we can save its properties while recording
-        voiceMemoEntries[memoCurrentIndex].gameObject.SetActive(true);
-        // Takes the next slot, not a freed one, so this relies on memos being removed from the
-        // end.
-        currentlySelectedMemo = voiceMemoEntries[memoCurrentIndex];
+        VoiceMemoEntry freeEntry = voiceMemoEntries.Find(e => !e.gameObject.activeSelf);
+        freeEntry.gameObject.SetActive(true);
+        // Takes the first free slot, so memos may be removed in any order.
+        currentlySelectedMemo = freeEntry;
 
         //increment all necessary info
         memoCurrentIndex++;
@@ -241,7 +241,7 @@ public class HVVoiceMemosLogic : MonoBehaviour
         recordingAudioSource.PlayOneShot(deleteMemoClip);
 
         //finally, if we had hit max memo count and were disabled, activate the button again
-        if(memoCurrentIndex < maxMemoCount)
+        if(memoCurrentIndex < maxMemoCount && !isRecording)
         {
             createNewMemoButton.interactable = true;
         }
