@@ -37,6 +37,8 @@ public class HandPresence : MonoBehaviour
         if (devices.Count > 0)
         {
             targetDevice = devices[0];
+            if (spawnedController) { Destroy(spawnedController); spawnedController = null; }
+            if (spawnedHandModel) { Destroy(spawnedHandModel); }
             // Exact name match; with no matching prefab no controller is spawned, but the hand
             // still is.
             GameObject prefab = controllerPrefabs.Find(controller => controller.name == targetDevice.name);
