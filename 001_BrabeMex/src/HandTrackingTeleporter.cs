@@ -152,6 +152,9 @@ public class HandTrackingTeleporter : MonoBehaviour
         ClearPendingExecuteGrace();
         ClearQueuedShowStart();
 
+        if (teleportActive && teleporter != null)
+            teleporter.ManualCancelTeleport();
+
         RestoreOriginalAimer();
 
         initialized = false;
