@@ -120,10 +120,13 @@ public class HealthScienceAssetQuiz : MonoBehaviour
         // Every spawn flags Update to pick the next prompt.
         CorrectObject = true;
 
-        deviceList[deviceIndex].Grabbable.enabled = true;
-        Rigidbody deviceRigidbody = deviceList[deviceIndex].Grabbable.GetComponent<Rigidbody>();
-        deviceRigidbody.useGravity = false;
-        deviceRigidbody.isKinematic = false;
+        if (deviceIndex < deviceList.Length)
+        {
+            deviceList[deviceIndex].Grabbable.enabled = true;
+            Rigidbody deviceRigidbody = deviceList[deviceIndex].Grabbable.GetComponent<Rigidbody>();
+            deviceRigidbody.useGravity = false;
+            deviceRigidbody.isKinematic = false;
+        }
     }
 
     private void AssignDeviceToText(Grabbable device)
@@ -150,7 +153,7 @@ public class HealthScienceAssetQuiz : MonoBehaviour
 
             Point.Remove(playerGrab);
 
-            // Next device index; once it reaches deviceList.Length, SpawnDevice's indexing throws.
+            // Next device index; once it reaches deviceList.Length, SpawnDevice spawns nothing.
             UnidentifiedDevices += 1;       // For which placePoint to use
 
             SpawnDevice(lastPlacePoint, UnidentifiedDevices);
