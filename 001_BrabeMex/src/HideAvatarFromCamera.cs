@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Puts the object on "HiddenLayer" and adds that layer to the camera's culling mask.
+/// Puts the object on "HiddenLayer" and removes that layer from the camera's culling mask.
 /// </summary>
 public class HideAvatarFromCamera : MonoBehaviour
 {
@@ -16,7 +16,7 @@ public class HideAvatarFromCamera : MonoBehaviour
             objectToHide.layer = LayerMask.NameToLayer("HiddenLayer");
             // If the layer does not exist, NameToLayer returns -1 and the shift gives an
             // unintended bit.
-            specificCamera.cullingMask |= 1 << LayerMask.NameToLayer("HiddenLayer"); 
+            specificCamera.cullingMask &= ~(1 << LayerMask.NameToLayer("HiddenLayer")); 
         }
         else
         {
