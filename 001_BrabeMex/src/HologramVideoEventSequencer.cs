@@ -575,6 +575,9 @@ private readonly Dictionary<Renderer, bool> rendererOriginalStates = new Diction
         videoStarted = false;
         VideoEnded = false;
 
+        // Put tracked objects back to the state captured at the beginning
+        ReturnToSavePointsAtTime(0);
+
         // Start coroutine after resetting everything
         StartCoroutine(PlaySequence());
     }
