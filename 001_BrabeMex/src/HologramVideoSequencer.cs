@@ -68,6 +68,8 @@ public class HologramVideoSequencer : MonoBehaviour
 
     private float mediaOpenedSince = -1f;
 
+    private bool sequencePending;
+
     void OnEnable()
     {
         VideoComplete = false;
@@ -78,6 +80,11 @@ public class HologramVideoSequencer : MonoBehaviour
     void OnDisable()
     {
         StopAllCoroutines();
+        if (sequencePending)
+        {
+            sequencePending = false;
+            VideoStarted = false;
+        }
     }
 
     // Update is called once per frame
@@ -211,8 +218,10 @@ public class HologramVideoSequencer : MonoBehaviour
     private IEnumerator PlaySequence()
     {
         Debug.Log("BeginSequence");
+        sequencePending = true;
         // Play is delayed by BeginDelay after the sequence starts; Update does not wait for it.
         yield return new WaitForSeconds(BeginDelay);
+        sequencePending = false;
 
         VideoComplete = false;
         HologramScreenAnim.SetTrigger("Appear");
