@@ -78,16 +78,9 @@ public class HomeVisitTablet : BaseTablet
                 // place.
                 if (page.GetType() != typeof(BaseTabletPage))
                 {
-                    // Networked pages must go through PhotonNetwork.Destroy; plain pages are
-                    // destroyed locally.
-                    if (page.GetComponent<PhotonView>())
-                    {
-                        PhotonNetwork.Destroy(page.gameObject);
-                    }
-                    else
-                    {
-                        GameObject.Destroy(page.gameObject);
-                    }
+                    // Networked pages too are destroyed only locally, so the creator's pages on
+                    // other clients stay intact.
+                    GameObject.Destroy(page.gameObject);
                 }
             }
 
