@@ -16,11 +16,24 @@ public class HorizontalMover : MonoBehaviour
     public GameObject leftButton;
     public GameObject rightButton;
     private bool isMoving = false; // Flag to check if the box is currently moving
+    private float targetX; // End position of the slide in progress
     private RectTransform rectTransform;
 
     private void Awake()
     {
         rectTransform = gameObject.GetComponent<RectTransform>();
+    }
+
+    private void OnDisable()
+    {
+        // Unity stops coroutines on disable, so finish an interrupted slide at its end position.
+        if (isMoving)
+        {
+            Vector3 temp = rectTransform.localPosition;
+            temp.x = targetX;
+            rectTransform.localPosition = temp;
+            isMoving = false;
+        }
     }
 
     public void moveRight()
@@ -63,6 +76,7 @@ public class HorizontalMover : MonoBehaviour
         {
             end = temp.x + moveDistance;
         }
+        targetX = end;
         // The last Lerp step stays below t = 1, so the position is snapped to end afterwards. With
         // a duration of 0 the loop is skipped and the panel jumps.
         while (timeElapsed < transitionDuration)
