@@ -11,7 +11,7 @@ public class IGuidReferenceJsonConverter : JsonConverter
     public override bool CanConvert(Type objectType)
     {
         // Check if this type implements IGuidReference
-        return typeof(IGuidReference).IsAssignableFrom(objectType) && objectType.IsValueType;
+        return typeof(IGuidReference).IsAssignableFrom(objectType) && !objectType.IsAbstract;
     }
 
     public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
