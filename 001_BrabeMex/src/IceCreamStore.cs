@@ -72,9 +72,9 @@ public class IceCreamStore : MonoBehaviour
 
         if (type == ShopType.ScoopShop)
         {
-            // High draws, at or above the mean plus 0.674 sd, scaled by the month index, are split
+            // High draws, at or above the mean plus 0.674 sd, are split
             // into two deliveries.
-            if (d1 >= (average + (sd * zscore)) * monthlyIndex[controller.time.month - 1]) 
+            if (d1 >= average + (sd * zscore))
             {
                 System.Random rdom = new System.Random();
                 // The first part is 20–50% of the draw, and the second part is the rest.
