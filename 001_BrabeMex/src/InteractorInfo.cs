@@ -10,7 +10,7 @@ public static class InteractionExtensions
     {
         if(info is T)
         {
-            return (T)Convert.ChangeType(info, typeof(T));
+            return (T)(object)info;
         }
         return default;
     }
