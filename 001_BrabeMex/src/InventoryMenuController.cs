@@ -30,6 +30,11 @@ public class InventoryMenuController : MonoBehaviour, IInit
     {
         InventoryManager.OnInventoryUpdate -= UpdateInventoryList;
     }
+
+    private void OnDestroy()
+    {
+        InventoryManager.OnInventoryUpdate -= UpdateInventoryList;
+    }
     
     private void OnPress(Item item)
     {
