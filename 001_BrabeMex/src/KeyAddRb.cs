@@ -49,7 +49,7 @@ public class KeyAddRb : MonoBehaviour
     {
         yield return new WaitForSeconds(0.01f);
         this.transform.parent = null;
-        this.GetComponent<Rigidbody>().isKinematic = true;
+        this.GetComponent<Rigidbody>().isKinematic = false;
         this.GetComponent<Rigidbody>().useGravity = true;
         parent.GetComponent<Autohand.Grabbable>().ForceHandsRelease();
         grabbableController.enabled = true;
