@@ -153,7 +153,7 @@ public class KeyPressManager : MonoBehaviour
     /// </summary>
     public void InsertCharacter(string character)
     {
-        if (ReadingInput.text.Contains("-"))
+        if (ReadingInput.text == "-")
         {
             ReadingInput.text = "";
         }
