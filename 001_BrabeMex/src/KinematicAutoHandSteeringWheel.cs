@@ -65,6 +65,7 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
     /// </summary>
     private readonly List<Autohand.Hand> grabbedHands = new List<Autohand.Hand>();
     private Autohand.Hand activeSteeringHand;
+    private bool steeringHandReleased;
     private Quaternion neutralLocalRotation;
     private Quaternion neutralWorldRotation;
     /// <summary>
@@ -149,6 +150,7 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
 
         grabbedHands.Clear();
         activeSteeringHand = null;
+        steeringHandReleased = false;
         hasPreviousRawHandAngle = false;
         isGrabbed = false;
 
@@ -263,6 +265,7 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
         if (hand == activeSteeringHand)
         {
             activeSteeringHand = null;
+            steeringHandReleased = true;
             hasPreviousRawHandAngle = false;
 
             if (allowSteeringHandTransfer)
@@ -452,7 +455,8 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
 
         if (activeSteeringHand == null)
         {
-            TryChooseAnotherHeldHand();
+            if (allowSteeringHandTransfer || !steeringHandReleased)
+                TryChooseAnotherHeldHand();
 
             if (activeSteeringHand == null)
                 return false;
@@ -594,6 +598,9 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
     private void SetActiveSteeringHand(Autohand.Hand hand)
     {
         activeSteeringHand = hand;
+
+        if (hand != null)
+            steeringHandReleased = false;
         hasPreviousRawHandAngle = false;
 
         if (activeSteeringHand != null && TryGetRawHandAngle(activeSteeringHand, out float rawHandAngle))
@@ -626,6 +633,9 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
         {
             // Without a grabbable, the event-built hand list is the only grab source.
             isGrabbed = grabbedHands.Count > 0;
+
+            if (!isGrabbed)
+                steeringHandReleased = false;
             return;
         }
 
@@ -646,6 +656,7 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
         if (!isGrabbed)
         {
             activeSteeringHand = null;
+            steeringHandReleased = false;
             hasPreviousRawHandAngle = false;
             return;
         }
@@ -655,6 +666,7 @@ public class KinematicAutoHandSteeringWheel : MonoBehaviour
         if (activeSteeringHand != null && !grabbedHands.Contains(activeSteeringHand))
         {
             activeSteeringHand = null;
+            steeringHandReleased = true;
 
             if (allowSteeringHandTransfer)
                 TryChooseAnotherHeldHand();
