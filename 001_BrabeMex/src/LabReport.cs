@@ -347,6 +347,9 @@ public class LabReport : VXRLCallbacks
     /// </summary>
     IEnumerator UploadAllPendingLogs()
     {
+        // Waits a frame so the handle is stored before a pass with no upload ends and clears it.
+        yield return null;
+
         string[] files = Directory.GetFiles(CachedPath, "session_*.json");
 
         string currentUserID = GetCurrentUserID();
@@ -444,7 +447,12 @@ public class LabReport : VXRLCallbacks
         }
 
         string newPath = Path.Combine(SavedPath, Path.GetFileName(file));
-        // File.Move throws if a file with the same name already exists in Saved.
+        // File.Move throws if a file with the same name already exists in Saved, so the older copy
+        // is replaced; the cached file always holds the full session.
+        if (File.Exists(newPath))
+        {
+            File.Delete(newPath);
+        }
         File.Move(file, newPath);
     }
 
