@@ -14,6 +14,9 @@ public class LayoutSlideTransition : MonoBehaviour
     private RectTransform parentRT;
     private HorizontalOrVerticalLayoutGroup layout;
     private Coroutine running;
+    private bool layoutFrozen;
+    private bool frozenLayoutWasEnabled;
+    private readonly HashSet<GameObject> forcedActive = new HashSet<GameObject>();
 
     void Awake()
     {
@@ -30,9 +33,15 @@ public class LayoutSlideTransition : MonoBehaviour
     public void ShowChildren(params (GameObject child, bool visible)[] changes)
     {
         if (!layout || changes == null || changes.Length == 0) return;
-        // A new batch cancels the running one mid-way; the layout may then stay disabled and
-        // forced activations stay on, and the new batch snapshots those half-moved positions.
-        if (running != null) StopCoroutine(running);
+        // A new batch cancels the running one mid-way; its layout state and forced activations are
+        // restored, and the new batch snapshots those half-moved positions.
+        if (running != null)
+        {
+            StopCoroutine(running);
+            if (layoutFrozen) { layout.enabled = frozenLayoutWasEnabled; layoutFrozen = false; }
+            foreach (var go in forcedActive) if (go) go.SetActive(false);
+            forcedActive.Clear();
+        }
         running = StartCoroutine(DoSlideBatch(changes));
     }
 
@@ -81,6 +90,8 @@ public class LayoutSlideTransition : MonoBehaviour
 
         // F) FREEZE layout and put children back to "before" (base) so our lerp drives motion
         bool layoutWasEnabled = layout.enabled;
+        frozenLayoutWasEnabled = layoutWasEnabled;
+        layoutFrozen = true;
         // Disabled so the layout group does not overwrite anchoredPosition while the lerp drives
         // it.
         layout.enabled = false;
@@ -124,7 +135,8 @@ public class LayoutSlideTransition : MonoBehaviour
 
 
         // Track any objects we had to force-enable just to get a valid rect
-        var reenableAfter = new HashSet<GameObject>();
+        var reenableAfter = forcedActive;
+        reenableAfter.Clear();
 
         // figure alphas & states
         if (fadeToggledChild)
@@ -224,6 +236,8 @@ public class LayoutSlideTransition : MonoBehaviour
 
         // H) unfreeze layout and rebuild for final, clean alignment
         layout.enabled = layoutWasEnabled;
+        layoutFrozen = false;
+        reenableAfter.Clear();
         // Final rebuild corrects any drift between the lerped positions and the real layout
         // result.
         LayoutRebuilder.ForceRebuildLayoutImmediate(parentRT);
