@@ -404,10 +404,13 @@ Write 4–7 natural paragraphs (no headings/bullets/lists):
 
         // Case A: Already raw strict JSON containing overall_summary
         string rawTrim = raw.Trim();
-        // The shortcut accepts any text that starts with "{" and contains the overall_summary key,
-        // even an envelope that merely quotes it, so the order of these checks matters.
+        // The shortcut accepts text that starts with "{" and has the overall_summary key at its top
+        // level, so an envelope that merely quotes it falls through to the checks below.
         if (rawTrim.StartsWith("{") && rawTrim.Contains("\"overall_summary\""))
-            return rawTrim;
+        {
+            try { if (JObject.Parse(rawTrim)["overall_summary"] != null) return rawTrim; }
+            catch { return rawTrim; }
+        }
 
         JObject root;
         try
