@@ -187,6 +187,10 @@ public class LeverV2 : SimpleMachine {
         // frame.
         yield return null;
         while(t < 1.0f) {
+            if(activeInteractors.Count > 0) {
+                yield break;
+            }
+
             t += 0.1f;
             totalAngle = Mathf.Lerp(absolute, notch, t);
             // Turns only by the change since the last step, because the rotation builds on the
