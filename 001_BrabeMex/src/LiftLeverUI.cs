@@ -78,7 +78,7 @@ public class LiftLeverUI : MonoBehaviour
                 // 50 inches gives 4 feet 2 inches. Below one foot the sign stays on the inches: -6
                 // shows as 0 feet, -6 inches. Past a foot only feet keep the sign: -14 shows as -1
                 // foot, 2 inches.
-                int inches = feet < 1 ? (int) (totalInches % 12) : (int) Mathf.Abs(totalInches % 12);
+                int inches = feet == 0 ? (int) (totalInches % 12) : (int) Mathf.Abs(totalInches % 12);
 
                 return feet.ToString() + GetSufix(ValueType.Feet) + inches + GetSufix(ValueType.Inches);
         }
