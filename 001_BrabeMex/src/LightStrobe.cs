@@ -30,9 +30,12 @@ public partial class LightStrobe : MonoBehaviour
     Light lightComponent;
     private void Start()
     {
-        // Runs before the fixed-timer setup, so with a non-random timer the inspector value is
-        // replaced by Random.Range(minTime, maxTime) and min and max are then set to that result.
-        timer = Random.Range(minTime, maxTime);
+        // With a random timer the first period is picked from Random.Range(minTime, maxTime);
+        // a non-random timer keeps its inspector value and min and max are then set to it.
+        if(isTimerRandom)
+        {
+            timer = Random.Range(minTime, maxTime);
+        }
         lightComponent = GetComponent<Light>();
 
         if(isCeilingLight)
