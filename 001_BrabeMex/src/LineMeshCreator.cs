@@ -64,7 +64,7 @@ public class LineMeshCreator : MonoBehaviour
 
                 // Calculate triangles for the segment
                 int index = i * 6;
-                if (i < verticesCount)
+                if (i < verticesCount && j == 0)
                 {
                     int offsetIndex = j * 2;
                     triangles[index] = i * 2 + offsetIndex;
