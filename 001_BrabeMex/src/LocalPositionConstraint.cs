@@ -55,8 +55,8 @@ public class LocalPositionConstraint : MonoBehaviour
             {
                 // Limits are read from the transforms' current positions every frame, so moving
                 // them moves the limits.
-                Vector3 localMinTransform = transform.InverseTransformPoint(minTransform.position);
-                Vector3 localMaxTransform = transform.InverseTransformPoint(maxTransform.position);
+                Vector3 localMinTransform = transform.parent != null ? transform.parent.InverseTransformPoint(minTransform.position) : minTransform.position;
+                Vector3 localMaxTransform = transform.parent != null ? transform.parent.InverseTransformPoint(maxTransform.position) : maxTransform.position;
                 
                 newPos.x = Mathf.Clamp(newPos.x, localMinTransform.x, localMaxTransform.x);
                 newPos.y = Mathf.Clamp(newPos.y, localMinTransform.y, localMaxTransform.y);
