@@ -136,6 +136,8 @@ public class LoginManager : MonoBehaviour
             }
 
             //on error login failed
+            loadingUI.SetActive(false);
+            keyboardUI.SetActive(true);
             yield break;
         }
 
@@ -173,10 +175,13 @@ public class LoginManager : MonoBehaviour
         infoRequest.SetRequestHeader("Authorization", "Bearer " + loginData.token);
         yield return infoRequest.SendWebRequest();
 
-        // On failure this only logs, and the sign-in chain stops here.
+        // On failure this shows the network error, and the sign-in chain stops here.
         if (infoRequest.result != UnityWebRequest.Result.Success)
         {
             Debug.Log(infoRequest.error);
+            loadingUI.SetActive(false);
+            keyboardUI.SetActive(true);
+            networkErrorMsg.SetActive(true);
             yield break;
         }
 
