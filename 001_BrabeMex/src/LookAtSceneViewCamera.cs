@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEditor;
 #endif
 
+[ExecuteInEditMode]
 public class LookAtSceneViewCamera : MonoBehaviour
 {
 #if UNITY_EDITOR
