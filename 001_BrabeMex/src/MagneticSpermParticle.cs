@@ -121,7 +121,13 @@ public class MagneticSpermParticle : MonoBehaviour
                 Vector3 direction = currentCrypt[i].position - particlePosition;
                 float distance = direction.magnitude;
 
-                if (float.IsFinite(distance) && distance > stoppingDistance)
+                if (float.IsFinite(distance) && distance > attractionRadius)
+                {
+                    // Beyond attractionRadius the particle is released without a cooldown.
+                    isMagnetized[i] = false;
+                    currentCrypt[i] = null;
+                }
+                else if (float.IsFinite(distance) && distance > stoppingDistance)
                 {
                     // The pull drops linearly with distance. With strength 0.5 and radius 5, a
                     // distance of 4 gives 0.5 × 0.2 = 0.1 units per second.
