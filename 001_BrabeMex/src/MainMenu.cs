@@ -40,6 +40,11 @@ public class MainMenu : MonoBehaviour
             officeBarrier.SetActive(false);
         }
 
+        foreach (GameObject extra in lessonThreeExtras)
+        {
+            extra.SetActive(false);
+        }
+
         lessonObjectList[lesson].SetActive(true);
 
         // Lesson three (index 2) and lesson one leave the AGV Broken. Lesson three also turns the
