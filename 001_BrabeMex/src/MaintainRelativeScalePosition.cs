@@ -44,9 +44,8 @@ public class MaintainRelativeScalePosition : MonoBehaviour, ILazyTelegram
                     parentScale.y / lastParentScale.y,
                     parentScale.z / lastParentScale.z);
 
-                // Scales the original position, not the current one, so repeated changes never
-                // build up rounding drift.
-                transform.localPosition = Vector3.Scale(initialPosition, percentChange);
+                // Scales the current position, so repeated changes build on each other.
+                transform.localPosition = Vector3.Scale(transform.localPosition, percentChange);
                 lastParentScale = parentScale;
             }
         }
