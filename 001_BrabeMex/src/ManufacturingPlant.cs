@@ -618,11 +618,15 @@ public class ManufacturingPlant : MonoBehaviour
                 }
                 else
                 {
-                    // Only this record's running total is reduced; StartProduction then creates
-                    // its own record from the previous one.
                     record.runningBackorderQuantity -= backorderQuantity;
                 }
+                int recordCount = ProdRecords.Count;
                 DetermineProduction(ProdRecords, type, shift, shiftHours, minQuantity, backorderQuantity);
+                // the new record's running total drops by the backorder this shift worked on
+                if (ProdRecords.Count > recordCount)
+                {
+                    ProdRecords[ProdRecords.Count - 1].runningBackorderQuantity -= backorderQuantity;
+                }
             }
         }
     }
@@ -693,11 +697,11 @@ public class ManufacturingPlant : MonoBehaviour
 
             int discreteQuantity = new int[]
             {
-                (int) Math.Floor(todaysHalfAndHalf.boh * halfAndHalf.bom),
-                (int) Math.Floor(todaysHeavyCream.boh * heavyCream.bom),
-                (int) Math.Floor(todaysFlavoredSugar.boh * flavoredSugar.bom),
-                (int) Math.Floor(todaysAdditives.boh * additives.bom),
-                (int) Math.Floor(todaysPackaging.boh * packaging.bom)
+                (int) Math.Floor(todaysHalfAndHalf.boh / halfAndHalf.bom),
+                (int) Math.Floor(todaysHeavyCream.boh / heavyCream.bom),
+                (int) Math.Floor(todaysFlavoredSugar.boh / flavoredSugar.bom),
+                (int) Math.Floor(todaysAdditives.boh / additives.bom),
+                (int) Math.Floor(todaysPackaging.boh / packaging.bom)
             }.Min();
             finishedGoodPallets = UnityEngine.Mathf.CeilToInt(discreteQuantity / 250);
             // produce this quantity
@@ -714,7 +718,7 @@ public class ManufacturingPlant : MonoBehaviour
                     // otherwise, if remaining pallets multiplied by minimum quantity is still greater than min
                     // fill it up to the brim
                     // determine discrete quantity
-                    int newDiscreteQuantity = (totalFGPallets - currentFGPallets - UnityEngine.Mathf.CeilToInt(discreteQuantity / 250)) * 250;
+                    int newDiscreteQuantity = (totalFGPallets - currentFGPallets) * 250;
                     StartProduction(quantity, newDiscreteQuantity, shift, type, todaysHalfAndHalf, todaysHeavyCream, todaysFlavoredSugar, todaysAdditives, todaysPackaging, flavoredSugar, packaging, productionRecords);
                 }
                 else
@@ -1414,8 +1418,10 @@ public class ManufacturingPlant : MonoBehaviour
                     if (prevRecord != null)
                     {
                         // track outstanding orders -- subtract the amount we received
-                        todayRecord.outstandingOrders = prevRecord.outstandingOrders -
-                                                                    todayMaterialOrders[k].totalInventoriedQuantity;
+                        todayRecord.outstandingOrders = SLGameController.SubtractNoNegative(todayRecord.outstandingOrders,
+                            todayMaterialOrders[k].totalInventoriedQuantity);
+                        tomorrowRecord.outstandingOrders = SLGameController.SubtractNoNegative(tomorrowRecord.outstandingOrders,
+                            todayMaterialOrders[k].totalInventoriedQuantity);
                     }
                 } else
                 {
@@ -1426,25 +1432,29 @@ public class ManufacturingPlant : MonoBehaviour
             }
         }
 
-        // while the detention queue isn't empty, and we have room for the next inventoried order
-        while (detentionQueue.Count > 0 && (totalRMPallets - currentRMPallets) > (detentionQueue[0].quantity / rawMaterial.plwg)) {
+        // while this material has an order in detention, and we have room for the next inventoried order
+        int detainedIndex = detentionQueue.FindIndex(x => x.rawMaterial == rawMaterial.material);
+        while (detainedIndex >= 0 && (totalRMPallets - currentRMPallets) > (detentionQueue[detainedIndex].quantity / rawMaterial.plwg)) {
             // track safety stock
             tomorrowRecord.safetyStock = todayRecord.boh;
             // add pounds to record for non-dairy product
             // material pounds arrive either at 9am or at 4pm
-            tomorrowRecord.boh += detentionQueue[0].quantity;
+            tomorrowRecord.boh += detentionQueue[detainedIndex].quantity;
             if (prevRecord != null)
             {
                 // track outstanding orders -- subtract the amount we received
-                todayRecord.outstandingOrders = prevRecord.outstandingOrders -
-                                                            todayMaterialOrders[0].quantity;
+                todayRecord.outstandingOrders = SLGameController.SubtractNoNegative(todayRecord.outstandingOrders,
+                    detentionQueue[detainedIndex].quantity);
+                tomorrowRecord.outstandingOrders = SLGameController.SubtractNoNegative(tomorrowRecord.outstandingOrders,
+                    detentionQueue[detainedIndex].quantity);
             }
 
-            int daysInDetention = SLGameController.SubtractNoNegative((controller.time.GetDate() - (DateTime) detentionQueue[0].startDate).Days,
+            int daysInDetention = SLGameController.SubtractNoNegative((controller.time.GetDate() - (DateTime) detentionQueue[detainedIndex].startDate).Days,
                     freeDays) * detentionRate;
-            detentionCosts.Add(new RMDetentionCost(detentionQueue[0].startDate, controller.time.GetDate(), detentionQueue[0].rawMaterial, detentionQueue[0].orderNum, detentionQueue[0].quantity, daysInDetention));
-            detentionQueue.RemoveAt(0);
+            detentionCosts.Add(new RMDetentionCost(detentionQueue[detainedIndex].startDate, controller.time.GetDate(), detentionQueue[detainedIndex].rawMaterial, detentionQueue[detainedIndex].orderNum, detentionQueue[detainedIndex].quantity, daysInDetention));
+            detentionQueue.RemoveAt(detainedIndex);
             GetCurrentRMPallets();
+            detainedIndex = detentionQueue.FindIndex(x => x.rawMaterial == rawMaterial.material);
         }
     }
 
