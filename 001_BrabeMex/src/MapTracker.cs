@@ -22,21 +22,24 @@ public class MapTracker : MonoBehaviour
     //check each placepoint and if all the right stickers occupy the right spots, complete the experience
     public void CheckPlacePoints()
     {
-        // Flags are only ever set, never cleared, so a sticker that was once correct still counts
-        // after it is removed.
-        if (stickerPlacePoint[0].placedObject.name == "Sputnik Sticker")
+        // Flags are cleared and re-evaluated on every check, so only stickers currently in place count.
+        placepointOne = false;
+        placepointTwo = false;
+        placepointThree = false;
+        placepointFour = false;
+        if (stickerPlacePoint[0].placedObject != null && stickerPlacePoint[0].placedObject.name == "Sputnik Sticker")
         {
             placepointOne = true;
         }
-        if (stickerPlacePoint[1].placedObject.name == "Nuclear Weapon Sticker")
+        if (stickerPlacePoint[1].placedObject != null && stickerPlacePoint[1].placedObject.name == "Nuclear Weapon Sticker")
         {
             placepointTwo = true;
         }
-        if (stickerPlacePoint[2].placedObject.name == "Apollo 11 Sticker")
+        if (stickerPlacePoint[2].placedObject != null && stickerPlacePoint[2].placedObject.name == "Apollo 11 Sticker")
         {
             placepointThree = true;
         }
-        if (stickerPlacePoint[3].placedObject.name == "Nixon Sticker")
+        if (stickerPlacePoint[3].placedObject != null && stickerPlacePoint[3].placedObject.name == "Nixon Sticker")
         {
             placepointFour = true;
         }
