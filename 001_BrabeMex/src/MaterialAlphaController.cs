@@ -23,7 +23,7 @@ public class MaterialAlphaController : MonoBehaviour
     private Material targetMaterial;
     private Color originalColor;
     /// <summary>
-    /// Once true, Initialize never runs again, so a renderer assigned afterwards is ignored.
+    /// Once true, Initialize returns at once until a new renderer is assigned through TargetRenderer.
     /// </summary>
     private bool isInitialized = false;
 
@@ -34,8 +34,8 @@ public class MaterialAlphaController : MonoBehaviour
         set
         {
             targetRenderer = value;
-            // Because Initialize returns at once when already initialised, this only takes effect
-            // if no material was found earlier.
+            // The flag is cleared so Initialize takes the material of the newly assigned renderer.
+            isInitialized = false;
             Initialize();
         }
     }
