@@ -705,13 +705,15 @@ namespace MediaScreens
             
             if (ShouldAbort(audioLink)) return false;
 
-            // A failed request only sets _error. It is caught by ShouldAbort inside the load-state
-            // wait that follows.
+            // A failed request only sets _error. It is caught by the ShouldAbort check that
+            // follows.
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"Failed to load audio from {audioLink}, reason: {www.error}");
                 _error = true;
             }
+            
+            if (ShouldAbort(audioLink)) return false;
             
             // Wait for the clip to be loaded
             AudioClip clip = DownloadHandlerAudioClip.GetContent(www);
@@ -738,6 +740,7 @@ namespace MediaScreens
                 }
             }
 
+            ClearCache();
             _instance.audioVisualizer.SetAudioClip(clip, clipLength);
             _instance.audioVisualizer.audioSource.Play();
             await Awaitable.NextFrameAsync();
