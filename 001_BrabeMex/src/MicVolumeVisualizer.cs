@@ -148,7 +148,7 @@ public class MicVolumeVisualizer : MonoBehaviour {
         volumeBar.sizeDelta = newSizeDelta;
 
         // Determine the color based on the loudness
-        if(!vrm.AllowProcessing())
+        if(!vrm || !vrm.AllowProcessing())
             volumeBarImage.color = grayColor; // disable when microphone is not allowed to process
         else if (!vrm.IsRecording) 
             volumeBarImage.color = Color.red;
