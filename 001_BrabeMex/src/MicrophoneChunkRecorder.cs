@@ -149,6 +149,8 @@ public class MicrophoneChunkRecorder : MonoBehaviour
         }
 
         onChunk?.Invoke(floatsAll.ToArray());
+
+        if(floatsAll.Count == 0) return;
         
         // Named by its position in the list, so chunks are numbered 0, 1, 2 and so on.
         AudioClip clip = AudioClip.Create(string.Format("{0}",chunkClips.Count), floatsAll.Count, 1,44100,false);
