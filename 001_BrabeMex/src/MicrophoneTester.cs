@@ -31,6 +31,11 @@ public class MicrophoneTester : MonoBehaviour
 
         // Get the capabilities of the selected microphone
         Microphone.GetDeviceCaps(microphoneDevice, out minFreq, out maxFreq);
+        // Zero for both caps means any frequency is supported; use the output sample rate
+        if (minFreq == 0 && maxFreq == 0)
+        {
+            maxFreq = AudioSettings.outputSampleRate;
+        }
 
         // Start recording from the microphone
         microphoneClip = Microphone.Start(microphoneDevice, true, 10, maxFreq);
