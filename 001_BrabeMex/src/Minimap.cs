@@ -159,7 +159,7 @@ public class Minimap : MonoBehaviour
             }
             else
             {
-                rect.localEulerAngles = Vector3.Lerp(new Vector3(0, 0, icon.trackedObject.transform.eulerAngles.y), rect.localEulerAngles, zoomt);
+                rect.localEulerAngles = Vector3.Lerp(rect.localEulerAngles, Vector3.zero, zoomt);
                 normalizedpos = Vector2.Lerp(mapRect.anchorMin, new Vector2(0.5f, 0.5f), zoomt);
                 mapRect.anchorMin = normalizedpos;
                 mapRect.anchorMax = normalizedpos;
