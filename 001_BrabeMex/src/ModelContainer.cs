@@ -166,9 +166,10 @@ public class ModelContainer : MonoBehaviour, ILazyTelegram, IMediaContainer
             
         }
         
-        // childMeshRenderer is read on the root object only; if the root has none, the event is
-        // given an unassigned renderer.
-        if (LoadedModel.TryGetComponent(out childMeshRenderer))
+        // childMeshRenderer is the first MeshRenderer on the root or its children; if there is
+        // none, the event is given null.
+        childMeshRenderer = LoadedModel.GetComponentInChildren<MeshRenderer>();
+        if (childMeshRenderer != null)
         {
             bubble.Bounds.bounds.Encapsulate(childMeshRenderer.bounds);
         }
