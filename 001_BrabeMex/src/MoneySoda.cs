@@ -40,9 +40,9 @@ using BrabeMex.Misc;
     private Grabbable grabbable;
     private LevelRegulator levelRegulator;
     private ParticleSystem dollarParticle;
-    private bool moneyBuffActive;
-    private int cachedBaseDollarWorth;
-    private float moneyBuffEndTime;
+    private static bool moneyBuffActive;
+    private static int cachedBaseDollarWorth;
+    private static float moneyBuffEndTime;
     bool hasDrank;
 
     private void Start()
@@ -165,5 +165,13 @@ using BrabeMex.Misc;
         levelRegulator.SetDollarWorthForLevel(cachedBaseDollarWorth);
         moneyBuffActive = false;
         moneyAffectRoutine = null;
+    }
+
+    private void OnDestroy()
+    {
+        // The buff flag is shared by all cans, so a can destroyed mid-buff (a scene change)
+        // releases it; otherwise no later can would apply the buff.
+        if (moneyAffectRoutine != null)
+            moneyBuffActive = false;
     }
 }
