@@ -26,7 +26,9 @@ public class MonoInstantiate : MonoBehaviour
         if (!gameObject.activeInHierarchy) { return; }
         if (prefab == null) { return; }
 
-        instantiated.Add(Object.Instantiate(prefab, parent));
+        instantiated.Add(spawnPoint != null && spawnPoint != parent
+            ? Object.Instantiate(prefab, spawnPoint.position, spawnPoint.rotation, parent)
+            : Object.Instantiate(prefab, parent));
         onInstantiate?.Invoke();
     }
 }
