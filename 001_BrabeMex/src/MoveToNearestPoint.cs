@@ -28,6 +28,7 @@ public class MoveToNearestPoint : MonoBehaviour
         if (changedTransform.hasChanged)
         {
             minDistance = (target.position - points[currentPoint].position).magnitude;
+            int nearest = currentPoint;
             for (int i = 0; i < points.Count; i++)
             {
                 if (i != currentPoint)
@@ -38,14 +39,18 @@ public class MoveToNearestPoint : MonoBehaviour
                     if (distance < minDistance)
                     {
                         minDistance = distance;
-                        previousPoint = currentPoint;
-                        currentPoint = i;
-                        // Flipping t makes the slide start from where the old slide had reached,
-                        // so the object does not jump when the goal changes.
-                        t = 1 - t;
+                        nearest = i;
                     }
                 }
 
+            }
+            if (nearest != currentPoint)
+            {
+                previousPoint = currentPoint;
+                currentPoint = nearest;
+                // Flipping t makes the slide start from where the old slide had reached,
+                // so the object does not jump when the goal changes.
+                t = 1 - t;
             }
         }
 
