@@ -67,7 +67,7 @@ public static class Mp3Duration
 
             int samplesPerFrame = (version == 3) ? 1152 : 576;
             // 128 kbps at 44100 Hz gives 144*128000/44100 = 417 bytes, plus padding.
-            int frameLength = (144 * bitrate / sampleRate) + padding;
+            int frameLength = (((version == 3) ? 144 : 72) * bitrate / sampleRate) + padding;
 
             totalSamples += samplesPerFrame;
 
