@@ -85,7 +85,7 @@ public class MultiSelectDropdown : MonoBehaviour
             if (toggle != null)
             {
                 // Changing the template affects every item cloned from it when the list opens.
-                toggle.enabled = false; // Disable the toggle component to prevent deselecting
+                toggle.enabled = true; // Keep the toggle component enabled so cloned items receive clicks
             }
         }
     }
