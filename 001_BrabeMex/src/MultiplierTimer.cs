@@ -16,6 +16,7 @@ public class MultiplierTimer : MonoBehaviour, ILazyTelegram
 
     public float TimeRemaining;
     public float initialTimeRemaining;
+    private float fullDuration;
     public bool TimerIsRunning { get; private set;  }
 
     #region Events
@@ -107,10 +108,11 @@ public class MultiplierTimer : MonoBehaviour, ILazyTelegram
             // Restarting after StopTimer, which sets the time to 0, reuses the last full duration.
             if (TimeRemaining == 0f)
             {
-                TimeRemaining = initialTimeRemaining;
+                TimeRemaining = fullDuration > 0f ? fullDuration : initialTimeRemaining;
             }
 
             initialTimeRemaining = this.TimeRemaining;
+            fullDuration = this.TimeRemaining;
         }
     }
 
