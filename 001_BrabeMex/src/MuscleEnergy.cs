@@ -13,6 +13,7 @@ public class MuscleEnergy : MonoBehaviour
     private SkinnedMeshRenderer skinnedMeshRenderer;
 
     private Material originalMaterial;
+    private Material highlightInstance;
 
     private Shader highlight;
     private Shader normal;
@@ -36,11 +37,13 @@ public class MuscleEnergy : MonoBehaviour
 
         if (energyTotal.localScale.y > 0f && energyStarted)
         {
-            // Reading material afterwards gives a per-renderer instance, so changing its colour
+            // A per-renderer copy, made once, so changing its colour
             // leaves the shared highlight asset alone.
-            skinnedMeshRenderer.material = highlightMaterial;
+            if (highlightInstance == null)
+                highlightInstance = new Material(highlightMaterial);
+            skinnedMeshRenderer.sharedMaterial = highlightInstance;
 
-            Material material = skinnedMeshRenderer.material;
+            Material material = highlightInstance;
             Color currentColor = material.GetColor("_MainColor");
             Color newColor = new Color(currentColor.r, currentColor.g, currentColor.b, energyTotal.localScale.y);
 
@@ -58,5 +61,11 @@ public class MuscleEnergy : MonoBehaviour
             skinnedMeshRenderer.material = originalMaterial;
             energyStarted = false;
         }
+    }
+
+    private void OnDestroy()
+    {
+        if (highlightInstance != null)
+            Destroy(highlightInstance);
     }
 }
