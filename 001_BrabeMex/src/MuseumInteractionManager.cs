@@ -241,13 +241,9 @@ public class MuseumInteractionManager : MonoBehaviourPun, ILazyTelegram
 
     IEnumerator SetHostDisplayInactiveOnceAudioEnds ()
     {
-        // Every client runs its own timer and sends a buffered message, so each one's timer
-        // produces its own SetHostDisplayInactive message.
+        // Every client runs its own timer and clears its own flag when the clip ends.
         yield return displayAudioLength;
-        photonView.SendTelegram (
-            "MuseumInteractionManager_SetHostDisplayInactive",
-            RpcTarget.AllBuffered
-        );
+        SetHostDisplayInactive ();
     }
     void SetHostDisplayInactive ()
     {
@@ -433,7 +429,10 @@ public class MuseumInteractionManager : MonoBehaviourPun, ILazyTelegram
             currentMusic.ButtonUnPress (true);
             currentMusic.source.Stop ();
             currentMusic = newMusic;
-            newMusic.source.Play ();
+            if (!isMusicDisabled)
+            {
+                newMusic.source.Play ();
+            }
         }
 
         // While music is disabled, the mute state is kept so that EnableMusic honours it later.
