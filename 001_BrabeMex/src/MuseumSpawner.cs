@@ -123,9 +123,14 @@ public class MuseumSpawner : MonoBehaviourPun, ILazyTelegram
                     obj.ForceHandsRelease ();
                 }
             }
+            spawnedObjectGrabbables.Clear ();
             if (PhotonNetwork.IsMasterClient)
             {
                 StartCoroutine (DestoryObjsCoroutine ());
+            }
+            else
+            {
+                spawnedObjects.Clear ();
             }
         }
     }
@@ -142,6 +147,7 @@ public class MuseumSpawner : MonoBehaviourPun, ILazyTelegram
                 PhotonNetwork.Destroy (obj);
             }
         }
+        spawnedObjects.Clear ();
     }
 
     public void LazyRegister ()
