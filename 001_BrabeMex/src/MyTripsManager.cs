@@ -76,6 +76,12 @@ public class MyTripsManager : MonoBehaviour
             //Search database for the video by the id in the file name
             VideoVTT tempVideo = videoDatabaseManager.fullVideoDatabase.videos.Find(video => video.id == file.Substring(file.Length - 12, 8)); //12 is the index of where the id (in the filename) starts from the end of the file name
 
+            if (tempVideo == null)
+            {
+                Destroy(newRow);
+                continue;
+            }
+
             tr.video = tempVideo;
             tr.SetVideoInfo();
             downloadedVideos.Add(tr);
