@@ -50,6 +50,12 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
     }
 
     private ForensicsEvidenceBox associatedEvidenceBox;
+
+    private bool IsStachedEvidenceHeld()
+    {
+        Grabbable evidenceGrabbable = privateStachedEvidenceRef.GetComponent<Grabbable>();
+        return evidenceGrabbable != null && evidenceGrabbable.IsHeld();
+    }
  
     private void Start()
     {
@@ -93,7 +99,7 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
                     {
                         // The report line is written only by the client holding the bag, so the
                         // entry is not repeated once per player when the trigger fires everywhere.
-                        if (grabComponent.IsHeld())
+                        if (grabComponent.IsHeld() && IsStachedEvidenceHeld())
                         {
                             LabReport.Instance.AddWithTimeStamp("Player collected evidence in CORRECT container: " +
                                                                 privateStachedEvidenceRef.name + " in " +
@@ -104,7 +110,7 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
                     }
                     else
                     {
-                        if (grabComponent.IsHeld())
+                        if (grabComponent.IsHeld() && IsStachedEvidenceHeld())
                         {
                             LabReport.Instance.AddWithTimeStamp("Player collected evidence in INCORRECT container: " +
                                                                 privateStachedEvidenceRef.name + " in " +
@@ -167,7 +173,8 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
                     
                     powderCollectAudioSource.Play();
                     PlaceEvidenceNetworked(privateStachedEvidenceRef.PhotonView.ViewID);
-                    collectionContainerComponent.containsDesiredEvidence = true;
+                    if (privateStachedEvidenceRef.gameObject.IsTaggedAs(collectionContainerComponent.desiredEvidenceTag))
+                        collectionContainerComponent.containsDesiredEvidence = true;
                 }
             }
         }
@@ -217,8 +224,8 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
             //if open
             if (isBagOpen)
             {
-                // The sign of bagBlendSpeed sets the direction: negative moves toward 0 (closed
-                // flat), positive toward 50 (open).
+                // The sign of bagBlendSpeed follows the direction: negative toward 0 (closed
+                // flat), positive toward 50 (open); the step moves toward the target either way.
                 if (bagBlendSpeed > 0)
                 {
                     bagBlendSpeed *= -1;
@@ -292,7 +299,7 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
         if (Mathf.Abs(desiredBagEndBlendProgress - bagBlendProgress) > 0.1f)
         {
             bagSkinnedMeshRenderer.SetBlendShapeWeight(0, bagBlendProgress);
-            bagBlendProgress += bagBlendSpeed;
+            bagBlendProgress = Mathf.MoveTowards(bagBlendProgress, desiredBagEndBlendProgress, Mathf.Abs(bagBlendSpeed));
         }
         else
         {
