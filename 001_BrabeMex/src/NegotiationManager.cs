@@ -231,6 +231,7 @@ public class NegotiationManager : VXRLCallbacksPun, ILazyTelegram
 	private void OnContractSignedNetworked() 
 	{
 		// Runs on every client that receives the telegram.
+		state = State.NegotiationComplete;
 		VXRLModuleCompletion.CompleteObjective(1);
 		tenantSignature.SetActive(true);
 		contractOfferGroup.SetActive(false);
@@ -247,6 +248,7 @@ public class NegotiationManager : VXRLCallbacksPun, ILazyTelegram
 
 	private void OnCounterOfferNetworked()
     {
+		state = State.Negotiating;
 		ReturnContract();
 		contractAnimator.SetTrigger("ContractClose");
 		contractOfferGroup.SetActive(false);
