@@ -55,8 +55,9 @@ public class NetworkAvatarController : BaseAvatarController
 
         avatarVrikController.enabled = true;
 
-        // This adds OnCharacterCreated a second time; the handler removes the listener on its
+        // Keeps exactly one OnCharacterCreated registered; the handler removes the listener on its
         // first run.
+        umaAvatar.CharacterCreated.RemoveListener(OnCharacterCreated);
         umaAvatar.CharacterCreated.AddListener(OnCharacterCreated);
         umaAvatar.CharacterUpdated.AddListener(OnCharacterUpdated);
         
