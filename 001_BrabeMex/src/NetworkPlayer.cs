@@ -536,9 +536,9 @@ public class NetworkPlayer : MonoBehaviourPunCallbacks, IPunObservable, IPunInst
             string customizationJSON = sceneAvatarController.avatarCustomizeController.GetCustomizationJson();
             prefabToSpawn = AvatarConstants.GetPrefabNameFromJson(customizationJSON);
 
-            // Sent only to others and not buffered; remote instances wait in InitiateRemote until
-            // it arrives.
-            photonView.SendTelegram("set_prefab", RpcTarget.Others, prefabToSpawn);
+            // Sent to others and buffered so later joiners get it too; remote instances wait in
+            // InitiateRemote until it arrives.
+            photonView.SendTelegram("set_prefab", RpcTarget.OthersBuffered, prefabToSpawn);
 
             InitiateLocal();
             isRemote = false;
