@@ -42,7 +42,7 @@ public class NetworkPlayerTransformSynchronizer : MonoBehaviourPun, IPunObservab
     [SerializeField] private int PositionPrecision = 1000;
     [SerializeField] private int RotationPrecision = 1000;
     /// <summary>
-    /// At 1000, finger local positions are limited to +0.511 m and -0.255 m per axis by the 9-bit
+    /// At 1000, finger local positions are limited to +0.255 m and -0.255 m per axis by the 9-bit
     /// packing.
     /// </summary>
     private readonly int FingerPositionPrecision = 1000;
@@ -644,13 +644,13 @@ public class NetworkPlayerTransformSynchronizer : MonoBehaviourPun, IPunObservab
 
     private static int PackPosition(float x, float y, float z, int precision)
     {
-        int packedX = Mathf.Clamp(Mathf.RoundToInt(x * precision), -511, 511);
-        int packedY = Mathf.Clamp(Mathf.RoundToInt(y * precision), -511, 511);
-        int packedZ = Mathf.Clamp(Mathf.RoundToInt(z * precision), -511, 511);
+        int packedX = Mathf.Clamp(Mathf.RoundToInt(x * precision), -255, 255);
+        int packedY = Mathf.Clamp(Mathf.RoundToInt(y * precision), -255, 255);
+        int packedZ = Mathf.Clamp(Mathf.RoundToInt(z * precision), -255, 255);
 
         // Negative values are stored as sign-magnitude in 9 bits: bit 8 is the sign, bits 0-7 the
-        // magnitude. Because of this a clamped 511 cannot survive a round trip, since the reader
-        // keeps only the low 8 bits of the magnitude when the sign bit is set.
+        // magnitude. Because of this values are clamped to ±255, so the sign bit is never set by a
+        // positive value.
         int xBits = packedX < 0 ? 0x100 | -packedX : packedX; // Sign-magnitude encoding.
         int yBits = packedY < 0 ? 0x100 | -packedY : packedY;
         int zBits = packedZ < 0 ? 0x100 | -packedZ : packedZ;
@@ -699,9 +699,9 @@ public class NetworkPlayerTransformSynchronizer : MonoBehaviourPun, IPunObservab
         int yBits = (packed >> 10) & 0x1FF;
         int zBits = (packed >> 20) & 0x1FF;
         // This reverses the 9-bit sign-magnitude encoding. When the sign bit is clear, all 9 bits
-        // are kept as the value (0 to 511). When it is set, only the low 8 bits are negated, so
+        // are kept as the value (0 to 255). When it is set, only the low 8 bits are negated, so
         // the smallest value is -255. At precision 1000, -0.2 m packs to 0x100|200 and reads back
-        // as -0.2, while +0.3 m packs to 300 and reads back as 0.3.
+        // as -0.2, while +0.3 m is clamped to 255 and reads back as 0.255.
         int x = (xBits & 0x100) != 0 ? -(xBits & 0xFF) : xBits;
         int y = (yBits & 0x100) != 0 ? -(yBits & 0xFF) : yBits;
         int z = (zBits & 0x100) != 0 ? -(zBits & 0xFF) : zBits;
