@@ -45,10 +45,23 @@ public class NetworkTeleportVisual : MonoBehaviourPun, ILazyTelegram
         // effect on their copy.
         if (!photonView.IsMine) { return; }
 
-        LocalPlayerManager.GetInstance.Teleporter.onStartTeleport += () =>
+        LocalPlayerManager.GetInstance.Teleporter.onStartTeleport += OnLocalStartTeleport;
+    }
+
+    private void OnLocalStartTeleport()
+    {
+        photonView.SendTelegram("network_teleport", RpcTarget.Others);
+    }
+
+    private void OnDestroy()
+    {
+        if (!photonView.IsMine) { return; }
+
+        var manager = LocalPlayerManager.GetInstance;
+        if (manager != null && manager.Teleporter != null)
         {
-            photonView.SendTelegram("network_teleport", RpcTarget.Others);
-        };
+            manager.Teleporter.onStartTeleport -= OnLocalStartTeleport;
+        }
     }
 
     private void NetworkStartTeleport()
