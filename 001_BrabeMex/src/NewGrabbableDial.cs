@@ -119,9 +119,9 @@ public class NewGrabbableDial : MonoBehaviour
     {
         // Example with the defaults: range -360..360, a 25° snap and a dial angle of 90° give
         // round(3.6)*25 = 100, so t = (100+360)/720 ≈ 0.64. When invertValue is set, the value is
-        // negative.
+        // mirrored to 1 - t.
         float t = (CalculateSnappedAngle() - MinimumAngle) / (MaximumAngle - MinimumAngle);
-        t = invertValue ? -t : t;
+        t = invertValue ? 1 - t : t;
         // The event and haptic fire only when the snapped value actually changes.
         if (_currentValue != t)
         {
