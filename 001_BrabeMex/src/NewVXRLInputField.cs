@@ -349,8 +349,9 @@ public partial class NewVXRLInputField : MonoBehaviour, ISelectHandler, IDeselec
             return;
         }
 
-        // Disconnects the keyboard on disable even when another field is using it.
-        connectedKeyboard.ConnectInputFieldToKeyboard(null);
+        // Disconnects the keyboard on disable only when this field is the selected one.
+        if (_isSelected)
+            connectedKeyboard.ConnectInputFieldToKeyboard(null);
     }
     void OnDestroy()
     {
