@@ -81,6 +81,7 @@ public class NewZeroGravHandler : MonoBehaviour
 
     public void ResetProfiles()
     {
+        SetSelectedProfile(0);
         selectedProfileIndex = 0;
         for (int i = 0; i < ProfileCounter.Length; i++)
         {
