@@ -28,9 +28,8 @@ public class NexusKVStore : MonoBehaviour
             httpWebRequest.Headers.Add("Authorization", "Bearer " + VXRAccount.Instance.apiKey.token);
             
             
-            // The body is {"value": ...}; ASCII encoding turns non-ASCII characters in the value
-            // into '?'.
-            var data = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(new { value }));
+            // The body is {"value": ...}, encoded as UTF-8.
+            var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { value }));
             using (var stream = httpWebRequest.GetRequestStream())
             {
                 stream.Write(data, 0, data.Length);
