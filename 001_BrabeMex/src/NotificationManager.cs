@@ -27,8 +27,8 @@ public class NotificationManager : MonoBehaviour
 
         var tmp = n.GetTMP;
 
-        // The text, not the notification root, is reparented into the layout group.
-        tmp.transform.parent = group.transform;
+        // The notification root, which carries the text, is reparented into the layout group.
+        n.transform.parent = group.transform;
 
         tmp.transform.localPosition = Vector3.zero;
         tmp.transform.localRotation = Quaternion.identity;
