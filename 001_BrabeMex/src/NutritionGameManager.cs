@@ -68,8 +68,8 @@ public class NutritionGameManager : MonoBehaviour
         trialsSystem.OnTimerFinished();
         energyBar.DepleteBar();
         cadaverRoot.EndLift();
-        // The rep collider is switched on again, not off, when the round ends.
-        SetRepColliderActive(true);
+        // The rep collider is switched off when the round ends.
+        SetRepColliderActive(false);
     }
 
     void OnFoodEat(FoodSource food)
