@@ -264,9 +264,12 @@ public class ObjPool : MonoBehaviourPunCallbacks, ILazyTelegram
                 continue;
             }
 
-            string key = (prefabKeys != null && prefabKeys.Length > 0)
+            string key = (prefabKeys != null && prefabKeys.Length > 0 && !string.IsNullOrEmpty(prefabKeys[0]))
                 ? prefabKeys[0]
                 : objName;
+
+            if (!availableByKey.ContainsKey(key))
+                availableByKey.Add(key, new Queue<int>());
 
             viewIdToKey[pv.ViewID] = key;
 
@@ -483,7 +486,7 @@ public class ObjPool : MonoBehaviourPunCallbacks, ILazyTelegram
         PhotonView pv;
 
         // Reuse comes before growth, so objects are created only when nothing of that key is idle.
-        if (TryClaimAvailable(prefabKey, out pv))
+        if (inUseViewIds.Count < maxObjCount && TryClaimAvailable(prefabKey, out pv))
         {
             // The position is set only on the master; other clients rely on the object's own
             // network sync to move it.
