@@ -3,8 +3,8 @@ using ObjectReset;
 namespace ObjectReset
 {
     /// <summary>
-    /// Captures activeInHierarchy, so a child inactive only through its parent is saved as inactive
-    /// and later switched off itself.
+    /// Captures activeSelf, so a child inactive only through its parent keeps its own active state
+    /// when reset.
     /// </summary>
     public class ActiveSavePoint : BaseSavePoint
     {
@@ -15,11 +15,11 @@ namespace ObjectReset
         }
 
         public ActiveSavePoint(GameObject g) {
-            active = g.activeInHierarchy;
+            active = g.activeSelf;
             targetGameObject = g;
         }
         public override void SetSavePoint() {
-            active = targetGameObject.activeInHierarchy;
+            active = targetGameObject.activeSelf;
         }
 
         /// <summary>
