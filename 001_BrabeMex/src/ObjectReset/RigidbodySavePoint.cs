@@ -16,6 +16,7 @@ namespace ObjectReset
 
 
         public GameObject gObject;
+        private bool savedIsKinematic;
         public override void Clear() {
             // Making the body kinematic first stops physics moving it while velocities are
             // cleared.
@@ -27,20 +28,22 @@ namespace ObjectReset
         public override void SetSavePoint() {
             gObject.GetComponent<Rigidbody>().linearVelocity = TargetBody.linearVelocity;
             gObject.GetComponent<Rigidbody>().angularVelocity = TargetBody.angularVelocity;
+            savedIsKinematic = TargetBody.isKinematic;
         }
 
         public override void ResetToSavePoint() {
             Clear();
             TargetBody.linearVelocity = gObject.GetComponent<Rigidbody>().linearVelocity;
             TargetBody.angularVelocity = gObject.GetComponent<Rigidbody>().angularVelocity;
-            // Always leaves the body non-kinematic, whatever its setting before the reset.
-            TargetBody.isKinematic = false;
+            // Restores the kinematic setting the body had when the save point was taken.
+            TargetBody.isKinematic = savedIsKinematic;
         }
 
         public RigidbodySavePoint(Rigidbody r)
         {
             TargetBody = r;
             gObject = r.gameObject;
+            savedIsKinematic = r.isKinematic;
         }
     }
 }
