@@ -19,13 +19,15 @@ namespace ObjectReset
         GameObject TargetObject;
 
         /// <summary>
-        /// Calls each part without null checks, so this throws for objects without an Animator or
-        /// Rigidbody.
+        /// Calls each part, skipping the Animator and Rigidbody parts when the object lacks those
+        /// components.
         /// </summary>
         public override void Clear() {
-            AnimatorSP.Clear();
+            if (AnimatorSP != null)
+                AnimatorSP.Clear();
             TransformSP.Clear();
-            RigidBodySP.Clear();
+            if (RigidBodySP != null)
+                RigidBodySP.Clear();
             ActiveSP.Clear();
         }
         public override void SetSavePoint() {
