@@ -155,12 +155,17 @@ public class ObjectRespawner : MonoBehaviourPun, IInit, TelegramSystem.ILazyTele
     }
 
     /// <summary>
-    /// Throws if the view ID is not found on this client yet.
+    /// Does nothing if the view ID is not found on this client.
     /// </summary>
     public void SetCurrentSpawnedObject(int viewID)
     {
         Debug.LogError("test");
-        currentSpawnedObject = PhotonView.Find(viewID).transform.gameObject;
+        PhotonView foundView = PhotonView.Find(viewID);
+        if (foundView == null)
+        {
+            return;
+        }
+        currentSpawnedObject = foundView.transform.gameObject;
         objectSpawned = true;
         spawnedObjects.Add(currentSpawnedObject);
         currentSpawnedObject.transform.parent = this.transform;
