@@ -273,11 +273,25 @@ public class OfflineSpawnableDownloadHandler : OfflineDownloadHandlerBase
                     return;
                 }
 
-                // An item saved before under the same id has its old file removed first, so only
-                // one file per id remains when the new version is saved.
+                // A file of this same version is set aside and written back if the save fails, so
+                // saving again renews its expiry without losing the copy.
+                string sameVersionPath = Path.Combine(SpawnableDirectory, $"{spawnable.NexusVersionHash}.bin");
+                byte[] sameVersionData = File.Exists(sameVersionPath) ? File.ReadAllBytes(sameVersionPath) : null;
+                if (sameVersionData != null)
+                    File.Delete(sameVersionPath);
+
+                bool saved = SaveForOffline(spawnable);
+                if (saved)
+                    numSaved++;
+                else if (sameVersionData != null)
+                    File.WriteAllBytes(sameVersionPath, sameVersionData);
+
+                // An item saved before under the same id has its old file removed once the new
+                // version is saved, so only one file per id remains.
                 foreach (KeyValuePair<string, OfflineSpawnableDownload> existing in OfflineSpawnableDownloads)
                 {
-                    if (existing.Value.id == spawnable.CombinedID)
+                    if (saved && existing.Value.id == spawnable.CombinedID &&
+                        Path.GetFileName(existing.Value.filePath) != $"{spawnable.NexusVersionHash}.bin")
                     {
                         try
                         {
@@ -291,9 +305,6 @@ public class OfflineSpawnableDownloadHandler : OfflineDownloadHandlerBase
                         break;
                     }
                 }
-
-                if (SaveForOffline(spawnable))
-                    numSaved++;
 
                 // Gives up a frame after every 10 attempts so that large selections do not freeze
                 // the app.
