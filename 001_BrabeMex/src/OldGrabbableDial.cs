@@ -55,7 +55,7 @@ public class OldGrabbableDial : PhysicsGadgetHingeAngleReader, IPunObservable
         // Normalises the angle against the joint limits, so with limits of -135 to 135 an angle of
         // 0 gives 0.5.
         value = (GetCurrentAngle() - GetJoint().limits.min) / (GetJoint().limits.max - GetJoint().limits.min);
-        value = invertValue ? -value : value;
+        value = invertValue ? 1 - value : value;
         
         // Values inside playRange are treated as zero to absorb small jitter near the rest
         // position.
