@@ -12,10 +12,11 @@ namespace OldQuiz
 
         private void OnCollisionEnter(Collision collision)
         {
-            // Each collision overwrites currentAnswer, with null when the collider has no
-            // QuizAnswer.
-            if (collision.transform.TryGetComponent<QuizAnswer>(out currentAnswer))
+            // The first answer touched is tracked until it leaves; colliders without a
+            // QuizAnswer are ignored.
+            if (currentAnswer == null && collision.transform.TryGetComponent<QuizAnswer>(out QuizAnswer answer))
             {
+                currentAnswer = answer;
                 OnAnswerEnter?.Invoke(currentAnswer);
             }
         }
