@@ -12,10 +12,11 @@ namespace OldQuiz
 
         private void OnTriggerEnter(Collider other)
         {
-            // Each trigger entry overwrites currentAnswer, with null when the collider has no
+            // Each trigger entry overwrites currentAnswer when the collider has a
             // QuizAnswer.
-            if (other.TryGetComponent<QuizAnswer>(out currentAnswer))
+            if (other.TryGetComponent<QuizAnswer>(out QuizAnswer answer))
             {
+                currentAnswer = answer;
                 OnAnswerEnter?.Invoke(currentAnswer);
             }
         }
