@@ -30,8 +30,8 @@ public class TrueFalseUserResponse : QuizUserResponse
     /// </summary>
     /// <returns>False if the response changed, true it the response hasn't changed.</returns>
     public bool hasChanged() {
-        // Throws if lastResponse is null, as it is after Reset.
-        bool changed = (bool)lastResponse;
+        // lastResponse is null on the first call and after Reset, which counts as a change.
+        bool? changed = lastResponse;
         lastResponse = response;
         return (changed == response.Value);
     }
