@@ -67,6 +67,11 @@ public class OpenMarketUI : MonoBehaviour
 
     public void UpdateMarket()
     {
+        if (availableDCs.Count == 0)
+        {
+            return;
+        }
+
         if (!market.open)
         {
             market.open = true;
