@@ -59,7 +59,7 @@ public class OrganGalleryRespawner : MonoBehaviourPun, IInit, TelegramSystem.ILa
 
     public void SpawnObject()
     {
-        // objectSpawned blocks a second spawn until it is reset, which only ResetOrgans does.
+        // objectSpawned blocks a second spawn until it is reset, which ResetOrgans and RespawnObjectAfterDeletion do.
         if (!objectSpawned && PhotonNetwork.IsMasterClient)
         {
             Debug.Log("check");
@@ -93,8 +93,8 @@ public class OrganGalleryRespawner : MonoBehaviourPun, IInit, TelegramSystem.ILa
             int spawnedViewID = currentSpawnedObject.GetComponent<PhotonView>().ViewID;
 
             spawnedObjects.Add(currentSpawnedObject);
-            // Sent to All, so the master's own SetCurrentSpawnedObject adds the object to the list
-            // again. Each confirmation adds another entry.
+            // Sent to All, so the master's own SetCurrentSpawnedObject also runs; it skips objects
+            // already in the list.
             TelegramSystem.PhotonViewExtension.SendTelegram(photonView, "OrganGalleryRespawner_SetCurrentSpawnedObject", Photon.Pun.RpcTarget.All, spawnedViewID);
 
 
@@ -231,6 +231,7 @@ public class OrganGalleryRespawner : MonoBehaviourPun, IInit, TelegramSystem.ILa
         if (PhotonNetwork.IsMasterClient)
         {
             spawnedObjects.RemoveRange(0, spawnedObjects.Count);
+            objectSpawned = false;
             SpawnObject();
         }
     }
@@ -267,7 +268,10 @@ public class OrganGalleryRespawner : MonoBehaviourPun, IInit, TelegramSystem.ILa
         objectSpawned = true;
 
         currentSpawnedObject.transform.parent = this.transform;
-        spawnedObjects.Add(currentSpawnedObject);
+        if (!spawnedObjects.Contains(currentSpawnedObject))
+        {
+            spawnedObjects.Add(currentSpawnedObject);
+        }
     }
 
     public void RPCSpawnObject()
