@@ -50,5 +50,6 @@ public class OutputSmoothValue : MonoBehaviour
         valueBeingSmoothed = true;
         // Sets the field directly, so the start value raises no update event.
         smoothValue = startValue;
+        OnSmoothStart?.Invoke();
     }
 }
