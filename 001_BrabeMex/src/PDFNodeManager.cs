@@ -189,8 +189,11 @@ public class PDFNodeManager : VXRLCallbacksPun, ILazyTelegram
 
         CurrentPdfPage = incomingPage;
         // The document does not exist yet. The page is kept for when the download finishes.
-        if(_isLoading)
+        if(_isLoading || _pdfDocument == null)
+        {
+            _lastPdfPage = incomingPage;
             return;
+        }
         int pdfPageCount = _pdfDocument?.GetPageCount() ?? 0;
         SetPageText(CurrentPdfPage, pdfPageCount);
         if(!PdfPageCache.ContainsKey(CurrentPdfPage))
