@@ -64,7 +64,7 @@ public class PalletCapacityUI : MonoBehaviour
                 currentCapacityText.text = "Current Capacity: " + plant.totalFGPallets.ToString("N0") + " pallets\n(" + (plant.totalFGPallets * 10).ToString("N0") + " sq. ft.)";
                 PurchaseExpansion(plant.expandFGDates[0]);
             }
-            else if (plant.expandRMDates.Count > 0)
+            else if (!fg && plant.expandRMDates.Count > 0)
             {
                 currentCapacityText.text = "Current Capacity: " + plant.totalRMPallets.ToString("N0") + " pallets\n(" + (plant.totalRMPallets * 10).ToString("N0") + " sq. ft.)";
                 PurchaseExpansion(plant.expandRMDates[0]);
