@@ -269,11 +269,11 @@ public class ParticlePhysicsMixer : MonoBehaviourPun, ILazyTelegram
 
         factory.OnParticleCreated += thisCallback;
 
-        if (likeChargeQuarks == 2 && unlikeChargeQuarks == 1)
+        if (likeChargeQuarks == 2 && unlikeChargeQuarks == 1 && particlesInCollider.Count == 3)
         {
             factory.CreateParticleNetworked(ParticleIdentity.Proton, createdParticleSpawnPoint.position, spawnRequestID);
         }
-        else if (likeChargeQuarks == 1 && unlikeChargeQuarks == 2)
+        else if (likeChargeQuarks == 1 && unlikeChargeQuarks == 2 && particlesInCollider.Count == 3)
         {
             factory.CreateParticleNetworked(ParticleIdentity.Neutron, createdParticleSpawnPoint.position, spawnRequestID);
         }
