@@ -136,6 +136,10 @@ public class ParticleTray : MonoBehaviourPun, ILazyTelegram
 
         if (closestParticle != null)
         {
+            if (this.closestParticle != null && this.closestParticle != closestParticle)
+            {
+                this.closestParticle.ReleaseEvent -= ParticleReleasedInsideZone;
+            }
             this.closestParticle = closestParticle;
 
             // Subscribes only when the event has no handlers, so repeated proximity checks do not
