@@ -77,6 +77,18 @@ public class ParticleTray : MonoBehaviourPun, ILazyTelegram
     private void Start()
     {
         pointsActivity = GetComponent<ParticlePointsActivity>();
+
+        // Trays that the master spawns on a reset join the manager's list on every client.
+        ParticleTrayManager manager = FindFirstObjectByType<ParticleTrayManager>();
+        if (manager)
+            manager.AddTray(this);
+    }
+
+    private void OnDestroy()
+    {
+        ParticleTrayManager manager = FindFirstObjectByType<ParticleTrayManager>();
+        if (manager)
+            manager.RemoveTray(this);
     }
 
     /// <summary>

@@ -21,6 +21,17 @@ public class ParticleTrayManager : MonoBehaviourPun, ILazyTelegram
         PhotonNetwork.PrefabPool.RegisterPrefab("Tray", trayPrefab);
     }
 
+    public void AddTray(ParticleTray tray)
+    {
+        if (!activeTrays.Contains(tray))
+            activeTrays.Add(tray);
+    }
+
+    public void RemoveTray(ParticleTray tray)
+    {
+        activeTrays.Remove(tray);
+    }
+
     #region PUN2RPCS
     public void ResetAllTrays()
     {
@@ -38,6 +49,11 @@ public class ParticleTrayManager : MonoBehaviourPun, ILazyTelegram
 
     private void ResetAllTraysNetworked()
     {
+        // Only the master destroys and spawns the trays; the other clients' lists follow through
+        // AddTray and RemoveTray.
+        if (!PhotonNetwork.IsMasterClient)
+            return;
+
         // Copied first because the list is cleared before the new trays are spawned at the old
         // trays' positions.
         ParticleTray[] trays = activeTrays.ToArray();
