@@ -77,34 +77,35 @@ public class PathGenerator : MonoBehaviour
         Queue.Clear();
         Queue.Add(currentStart);
 
-        // costRunner counts dequeued nodes, not levels, so CachedCost holds the dequeue index of
-        // the node that reached it; the backtrack below relies on exactly that numbering.
+        // CachedCost holds the search depth: children of currentStart get 0 and every other child
+        // one more than its parent; the backtrack below relies on exactly that numbering.
         int costRunner = 0;
         // Stops once the end waypoint is dequeued or the queue empties; if it empties, currentEnd
         // is the last node dequeued, not endWaypoint.
         while (currentEnd != endWaypoint && Queue.Count > 0)
         {
             currentEnd = Queue[0];
+            int childCost = currentEnd == currentStart ? 0 : currentEnd.CachedCost + 1;
 
             if (currentEnd.WestOut != null && !currentEnd.WestOut.Visited)
             {
                 Queue.Add(currentEnd.WestOut);
-                currentEnd.WestOut.CachedCost = costRunner;
+                currentEnd.WestOut.CachedCost = childCost;
             }
             if (currentEnd.NorthOut != null && !currentEnd.NorthOut.Visited)
             {
                 Queue.Add(currentEnd.NorthOut);
-                currentEnd.NorthOut.CachedCost = costRunner;
+                currentEnd.NorthOut.CachedCost = childCost;
             }
             if (currentEnd.EastOut != null && !currentEnd.EastOut.Visited)
             {
                 Queue.Add(currentEnd.EastOut);
-                currentEnd.EastOut.CachedCost = costRunner;
+                currentEnd.EastOut.CachedCost = childCost;
             }
             if (currentEnd.SouthOut != null && !currentEnd.SouthOut.Visited)
             {
                 Queue.Add(currentEnd.SouthOut);
-                currentEnd.SouthOut.CachedCost = costRunner;
+                currentEnd.SouthOut.CachedCost = childCost;
             }
 
             // Removing from the front of a List is linear in its length; the queue stays small for
