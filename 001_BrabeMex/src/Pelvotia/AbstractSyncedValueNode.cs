@@ -47,7 +47,7 @@ namespace Pelvotia
 
         protected virtual void SetLocalText(string toSet)
         {
-            inputField.SetTextWithoutNotify(toSet);
+            if (inputField) inputField.SetTextWithoutNotify(toSet);
         }
 
         public void ResetTimer()
