@@ -24,9 +24,10 @@ namespace Pelvotia
                 ((double)toConvert).ToString(CultureInfo.InvariantCulture);
 
             ConversionTable[(typeof(string), typeof(double))] = (toConvert) =>
-                double.TryParse((string)toConvert, out double d) ? d : 0;
+                double.TryParse((string)toConvert, NumberStyles.Float | NumberStyles.AllowThousands,
+                    CultureInfo.InvariantCulture, out double d) ? d : 0;
 
-            ConversionTable[(typeof(bool), typeof(double))] = (toConvert) => (bool)toConvert ? 1 : 0;
+            ConversionTable[(typeof(bool), typeof(double))] = (toConvert) => (bool)toConvert ? 1.0 : 0.0;
 
             ConversionTable[(typeof(double), typeof(bool))] = (toConvert) => (double)toConvert != 0;
 
