@@ -109,7 +109,7 @@ namespace Pelvotia
         private void OnPlayerEnterRPC(Player player)
         {
             // HashSet.Add returns false for duplicates, so a repeated enter fires nothing.
-            if (_currentPlayers.Add(player.ActorNumber)) OnTriggerChange(onTriggerEnter);
+            if (_currentPlayers.Add(player.ActorNumber)) OnTriggerChange(onTriggerEnter, player.ActorNumber);
         }
 
         private void OnPlayerExitRPC(Player player)
@@ -171,9 +171,9 @@ namespace Pelvotia
                     hasHost.SetSocketValue(hostIn);
                     playerCount.SetSocketValue(hostIn ? 1 : 0);
 
-                    // Exit flows only when the tracked player is the one who left; entry flows
-                    // only while they are inside.
-                    if (socket && (hostIn || hostExited)) socket.Flow();
+                    // Enter and exit flow only when the tracked player is the one who entered or
+                    // left.
+                    if (socket && hostExited) socket.Flow();
                     break;
                 }
                 case "owner":
@@ -184,7 +184,7 @@ namespace Pelvotia
                     hasHost.SetSocketValue(false);
                     playerCount.SetSocketValue(ownerIn ? 1 : 0);
 
-                    if (socket && (ownerIn || ownerExited)) socket.Flow();
+                    if (socket && ownerExited) socket.Flow();
                     break;
                 }
             }
