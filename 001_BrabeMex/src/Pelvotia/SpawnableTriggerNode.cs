@@ -432,7 +432,7 @@ namespace Pelvotia
                 if (!_tracked.TryGetValue(key, out var tt)) continue;
                 var b = tt?.Bubble;
                 if (b is null) continue;
-                _filtered.Add(key);
+                if (!_filtered.Add(key)) continue;
                 lastEntered.SetSocketValue(b);
                 onTriggerEnter.Flow();
             }
