@@ -85,6 +85,7 @@ namespace Pelvotia
         {
             base.OnBubbleOwnershipChange(bubble);
             if (bubble != Bubble) return;
+            HandleAccessChange((int)_access);
             // If ownership moves to someone else, the open menu is closed so a non-owner cannot
             // keep editing.
             if (!bubble.HasOwnership())
@@ -177,7 +178,7 @@ namespace Pelvotia
             _access = (AccessMode)access;
             _accessDropdown?.SetValueWithoutNotify(access);
             // The access check reads ownership and master state at the moment of the change; it is
-            // not re-evaluated when those change later.
+            // re-evaluated when ownership changes, but not when master state changes.
             switch (_access)
             {
                 case AccessMode.PUBLIC:
