@@ -186,6 +186,7 @@ namespace Pelvotia
 
         private void OnDestroy()
         {
+            if (Instance != this) return;
             SelectionBubble.OnPreBubbleDestroyed -= OnBubbleDestroyed;
             SelectionBubble.OnLockStateChanged -= OnOwnershipUpdate;
             SelectionBubble.OnPostSpawnableDownloaded -= OnNewBubbleReady;
@@ -206,6 +207,7 @@ namespace Pelvotia
             
             LineRendererPool.Clear();
             WireCache.Clear();
+            SocketsByViewId.Clear();
             _telegramsRegistered = false;
             _nextLayoutInitWireSessionId = 0;
             _layoutInitWireSessions.Clear();
@@ -553,9 +555,9 @@ namespace Pelvotia
 
         public static void RegisterLayoutInitWireSessionAndNotifyOthers(WireIntMap edgeSubset, int[] layoutBubbleViewIds)
         {
-            // Pre-increment keeps session ids starting at 1, because HasLayoutInitWireSession
-            // treats 0 as "no session".
-            int sessionId = ++_nextLayoutInitWireSessionId;
+            // Pre-increment keeps session ids non-zero, because HasLayoutInitWireSession
+            // treats 0 as "no session"; the local actor number keeps ids from different clients apart.
+            int sessionId = ++_nextLayoutInitWireSessionId * PhotonNetwork.MAX_VIEW_IDS + PhotonNetwork.LocalPlayer.ActorNumber;
             // A serialize round trip stores a separate copy, so later changes to the caller's map
             // do not alter the session.
             _layoutInitWireSessions[sessionId] = CloneWireIntMap(edgeSubset);
@@ -815,6 +817,11 @@ namespace Pelvotia
                 foreach (var socketIn in outgoing)
                 {
                     var receiver = (IReceiver)socketIn.GetRegisteredSocket();
+                    if (receiver == null)
+                    {
+                        Instance.Logger.Log("Null consumer in consume", WiringManagerLogType.SOCKET, LogType.Error);
+                        continue;
+                    }
                     // A null product stays null instead of being converted.
                     Consume(receiver, new object[]{data == null ? null : data.Convert(receiver.GetSocketType())});
                     // Particles play at most once per particleTickInterval frames per wire, 20 by
