@@ -244,6 +244,11 @@ public class PenDraw : MonoBehaviour
     private void OnEraserReleased(Hand arg0, Grabbable arg1)
     {
         isEraserActive = false;
+        if (eraseSoundIsPlaying)
+        {
+            eraseSoundIsPlaying = false;
+            eraseSound.Stop();
+        }
         // While released the rigidbody stays kinematic so it does not fall; grabbing makes it
         // dynamic.
         eraserRB.isKinematic = true;
@@ -260,6 +265,11 @@ public class PenDraw : MonoBehaviour
     {
         // Set the pen as inactive
         isWriterActive = false;
+        if (writeSoundIsPlaying)
+        {
+            writeSoundIsPlaying = false;
+            writingSound.Stop();
+        }
         writerRB.isKinematic = true;
     }
 
