@@ -44,7 +44,7 @@ public class PermissionsManager : MonoBehaviourPunCallbacks, ILazyTelegram
 
 
     // check if the given player has the given permissions
-    public static bool HasPermissions(Player player, Permissions permissions) => (globalPermissions[player] & permissions) != 0;
+    public static bool HasPermissions(Player player, Permissions permissions) => (globalPermissions[player] & permissions) == permissions;
 
 
     // check if the local client has the given permissions
