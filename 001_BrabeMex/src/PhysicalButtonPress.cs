@@ -148,9 +148,8 @@ public class PhysicalButtonPress : MonoBehaviour
             // may run outside 0 to 1 when the fingertip passes an end.
             var value = (pos.x - start) / (end - start);
         
-            // The absolute value lets a finger before the start point still produce a positive
-            // value.
-            _selectedSlider.slider.value = Mathf.Abs(value) * _selectedSlider.slider.maxValue;
+            // The fraction is clamped to 0 to 1 and mapped onto the slider's min to max range.
+            _selectedSlider.slider.value = Mathf.Lerp(_selectedSlider.slider.minValue, _selectedSlider.slider.maxValue, value);
         }
         else if (_selectedScrollbar)
         {
