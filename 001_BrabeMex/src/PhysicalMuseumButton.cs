@@ -80,7 +80,7 @@ public class PhysicalMuseumButton : MonoBehaviourPun, ILazyTelegram
 
     private void FixedUpdate()
     {
-        var localStartPoint = transform.localPosition + transformOffset;
+        var localStartPoint = transformOffset;
         var worldStart = transform.TransformPoint(localStartPoint);
 
         var resultCount = Physics.SphereCastNonAlloc
