@@ -119,6 +119,7 @@ public class PhysicsDiceRoller : MonoBehaviourPun
         IsSettled = false;
 
         CurrentResult = 0;
+        _lastReportedValue = 0;
 
         SettledResult = 0;
     }
@@ -270,7 +271,7 @@ public class PhysicsDiceRoller : MonoBehaviourPun
     /// </summary>
     public void ResetState()
     {
-        // Unlike OnEnable, this also clears _lastReportedValue, so the next nonzero face fires
+        // Like OnEnable, this also clears _lastReportedValue, so the next nonzero face fires
         // OnValueChanged. Dropping to 0 here raises no event.
         CurrentResult = 0;
         SettledResult = 0;
