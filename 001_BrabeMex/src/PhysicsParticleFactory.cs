@@ -49,7 +49,7 @@ public class PhysicsParticleFactory : MonoBehaviourPun, ILazyTelegram
     /// </summary>
     public void CreateParticleNetworked(ParticleIdentity particleID, Vector3 position, int spawnRequestID)
     {
-        photonView.SendTelegram("CreateParticle", RpcTarget.All, particleID, position, spawnRequestID);
+        photonView.SendTelegram("CreateParticle", RpcTarget.AllBuffered, particleID, position, spawnRequestID);
     }
 
     private void CreateParticle(ParticleIdentity particleID, Vector3 position, int spawnRequestID)
