@@ -81,7 +81,7 @@ public class PhysicsParticleSnap : MonoBehaviourPun, ILazyTelegram
         LeanTween.move(gameObject, slot.transform.position, lerpDuration)
             .setEase(easeType)
             .setOnComplete(OnSnapComplete);
-        LeanTween.rotate(gameObject, slot.transform.forward, lerpDuration);
+        LeanTween.rotate(gameObject, slot.transform.eulerAngles, lerpDuration);
     }
 
     private void OnSnapComplete()
@@ -120,11 +120,14 @@ public class PhysicsParticleSnap : MonoBehaviourPun, ILazyTelegram
     {
         ActivateSpinMode(false);
 
-        // targetSlot is only set on the client that snapped the particle; this runs on every
-        // client and relies on it being set.
-        targetSlot.UnlockSlot();
+        // This runs on every client; targetSlot is null where this client's snap was refused
+        // (the slot was locked or taken) or the slot was already freed, so there is none to free.
         isParticleInSlot = false;
-        targetSlot.RemoveParticleFromSlot();
+        if (targetSlot != null)
+        {
+            targetSlot.UnlockSlot();
+            targetSlot.RemoveParticleFromSlot();
+        }
 
         targetSlot = null;
     }
