@@ -76,8 +76,7 @@ public class PickupControl : SimpleMachine, IPickupable
     }
 
     /// <summary>
-    /// Starts from an empty Bounds at the origin, so the result always encloses the world origin as
-    /// well as the colliders.
+    /// Starts from the first collider's bounds, so the result encloses only the colliders.
     /// </summary>
     public Bounds Bounds
     {
@@ -86,7 +85,7 @@ public class PickupControl : SimpleMachine, IPickupable
             if (colliders.Count == 0)
                 GetComponentsInChildren<Collider>(true, colliders);
 
-            Bounds bound = new Bounds();
+            Bounds bound = colliders.Count > 0 ? colliders[0].bounds : new Bounds();
             foreach (Collider item in colliders)
             {
                 bound.Encapsulate(item.bounds);
