@@ -124,9 +124,11 @@ public class PlaceSwabInTube : MonoBehaviourPun, ILazyTelegram
 
             currentFluidRecipe = recipe;
 
-            // This path does not check the swab's fluid type or the recipe output, unlike the swab
+            // This path checks the swab's fluid type and the recipe output, like the swab
             // entry path.
-            if (isSwabInTube)
+            if (isSwabInTube &&
+                swabInTube.fluidType == ForensicFluidType.Blood &&
+                (recipe.output == "kastle_meyers_a" || recipe.output == "kastle_meyers_b"))
             {
                 StartKastleMeyersReaction();
             }
