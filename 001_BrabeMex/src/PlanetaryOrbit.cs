@@ -119,6 +119,7 @@ public class PlanetaryOrbit : MonoBehaviourPun, ILazyTelegram
 
     private void OnGrab()
     {
+        StopAllCoroutines();
         isOutOfOrbit = true;
         trailRenderer.enabled = false;
         trailRenderer.Clear();
@@ -140,11 +141,17 @@ public class PlanetaryOrbit : MonoBehaviourPun, ILazyTelegram
 
     private IEnumerator ReturnToOrbit()
     {
-        // Moves at catchUpSpeed units per second; the placeholder keeps moving, so the return ends
-        // only after the planet overtakes it.
+        // Closes in at catchUpSpeed units per second on top of the placeholder's own movement, so
+        // the return ends even while the placeholder keeps moving.
+        Vector3 lastPlaceholderPosition = transformPlaceholder.position;
         while (Vector3.Distance(transform.position, transformPlaceholder.position) > 0.01f)
         {
-            transform.position = Vector3.MoveTowards(transform.position, transformPlaceholder.position, catchUpSpeed * Time.deltaTime);
+            float placeholderStep = Vector3.Distance(transformPlaceholder.position, lastPlaceholderPosition);
+            lastPlaceholderPosition = transformPlaceholder.position;
+            transform.position = Vector3.MoveTowards(transform.position, transformPlaceholder.position, catchUpSpeed * Time.deltaTime + placeholderStep);
+            // Checked here, before the placeholder moves on, so a placeholder that moves over 0.01
+            // a frame still lets the return end.
+            if (Vector3.Distance(transform.position, transformPlaceholder.position) <= 0.01f) break;
             yield return null;
         }
     
@@ -156,9 +163,8 @@ public class PlanetaryOrbit : MonoBehaviourPun, ILazyTelegram
     {
         if (isGrabbable)
         {
-            // The placeholder turns by orbitalPeriod rather than orbitSpeed, so it does not stay
-            // in step with the planet unless the two values match.
-            transformPlaceholder.RotateAround(objectToOrbitAround.position, Vector3.up, orbitalPeriod * Time.deltaTime);
+            // The placeholder turns by orbitSpeed, so it stays in step with the planet.
+            transformPlaceholder.RotateAround(objectToOrbitAround.position, Vector3.up, orbitSpeed * Time.deltaTime);
         }
 
         if (!isOutOfOrbit)
