@@ -69,9 +69,8 @@ public class PlanetarySystem : MonoBehaviour
         {
             foreach(TrailRenderer trailRenderer in trailRenderers)
             {
-                // This divides the current multiplier each time the scale changes, so repeated
-                // changes keep shrinking it down to the 0.01 floor.
-                trailRenderer.widthMultiplier = Mathf.Clamp(trailRenderer.widthMultiplier / 350, 0.01f, 4f);
+                // The multiplier is derived from the current scale, so repeated changes track it.
+                trailRenderer.widthMultiplier = Mathf.Clamp(transform.localScale.x / 350, 0.01f, 4f);
             }
         }
 
