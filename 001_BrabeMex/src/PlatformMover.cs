@@ -27,11 +27,11 @@ public class PlatformMover : MonoBehaviour
             float timePassed = 0;
             while (timePassed < time)
             {
-                // Steps by fixedDeltaTime but yields once per frame, e.g. at 90 fps with a 0.02
-                // step a 1 s leg lasts about 50 frames, about 0.56 s.
+                // Steps by fixedDeltaTime and yields once per physics step, so a leg lasts the
+                // configured time whatever the frame rate.
                 timePassed += Time.fixedDeltaTime;
                 transform.position = Vector3.Lerp(startPos, startPos + toRange, timePassed / time);
-                yield return new WaitForEndOfFrame();
+                yield return new WaitForFixedUpdate();
             }
             transform.position = startPos + toRange;
             timePassed = 0;
@@ -39,7 +39,7 @@ public class PlatformMover : MonoBehaviour
             {
                 timePassed += Time.fixedDeltaTime;
                 transform.position = Vector3.Lerp(startPos + toRange, startPos, timePassed / time);
-                yield return new WaitForEndOfFrame();
+                yield return new WaitForFixedUpdate();
             }
             transform.position = startPos;
         }
