@@ -105,6 +105,16 @@ public class PlayerListingManager : VXRLCallbacksPun
 
         foreach (PlayerListing playerListing in playerListings)
         {
+            // Destroy is deferred, so the open listing is released here and only a live listing
+            // can reattach the panel below.
+            if (playerListing == currentAdditionalOpened)
+            {
+                foreach (RoomAndPlayerCommands.PlayerCommand playerCommand in playerListing.additionalCommands)
+                {
+                    playerCommand.button.onClick.RemoveAllListeners();
+                }
+                currentAdditionalOpened = null;
+            }
             Destroy(playerListing.gameObject);
         }
         playerListings.Clear();
