@@ -30,7 +30,7 @@ public class PlayerMenu : VXRLCallbacks
             staticDisplay.sprite = VXRAccount.Instance.staticAvatarImage;
             staticDisplay.enabled = true;
         }
-        else staticDisplay.enabled = false;
+        else if (staticDisplay) staticDisplay.enabled = false;
 
         changeName.interactable = (VXRAccount.Instance.IsLoggedIn &&
                                    !VXRAccount.Instance.IsLoggedInDemoAccount) ||
@@ -43,11 +43,17 @@ public class PlayerMenu : VXRLCallbacks
             pfp.sprite = blankPfp;
         else if (pfp.sprite == blankPfp)
         {
-            Texture2D pfpTexture = await FetchPFP(VXRAccount.Instance.accountInfo.pfp);
-            if (pfpTexture == null)
-                pfp.sprite = blankPfp;
-            else
-                pfp.sprite = Sprite.Create(pfpTexture, new Rect(0, 0, pfpTexture.width, pfpTexture.height), Vector2.zero);
+            var pfpAccount = VXRAccount.Instance.accountInfo;
+            string pfpUrl = pfpAccount.pfp;
+            Texture2D pfpTexture = await FetchPFP(pfpUrl);
+            if (VXRAccount.Instance.IsLoggedIn && !VXRAccount.Instance.IsLoggedInDemoAccount &&
+                VXRAccount.Instance.accountInfo == pfpAccount && pfpAccount.pfp == pfpUrl)
+            {
+                if (pfpTexture == null)
+                    pfp.sprite = blankPfp;
+                else
+                    pfp.sprite = Sprite.Create(pfpTexture, new Rect(0, 0, pfpTexture.width, pfpTexture.height), Vector2.zero);
+            }
         }
 
         //role
