@@ -81,8 +81,8 @@ public class PlayerTeacherPropertiesManager : MonoBehaviour
     {
         eyeGazeRaycaster.ActivateRaycasting();
         studentManager.StartAutoRaiseLoop();
-        // Elapsed time keeps accumulating across sessions, since nothing here resets it when a new
-        // lecture begins.
+        // Elapsed time starts from zero for each new lecture.
+        lectureElapsedSeconds = 0f;
         lectureStarted = true;
     }
 
