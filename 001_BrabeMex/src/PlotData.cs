@@ -473,12 +473,12 @@ public struct PlotData
         
             var toReturn = new DataPoint
             {
-                Valid = true,
+                Valid = bits[0],
                 hasColor = hasColor,
                 Color = hasColor ? Color.black : Color.clear,
                 Desc = hasDesc ? "" : null
             };
-            // Valid is already true here even when bit 0 is clear, unlike the plot decoder.
+            // Valid follows bit 0; an invalid point is just its flag byte.
             if (!bits[0]) return toReturn;
 
             toReturn.Point.x = ReadFloat(ref stream);
