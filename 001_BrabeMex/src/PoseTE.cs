@@ -24,8 +24,8 @@ public class PoseTE : TaskEvaluator
     public override void EvaluateTask()
     {
         // Remap maps the dot product from the -1..1 range into 0..0.5; a dot of 0 gives 0.25.
-        positionVal = Vector3.Dot(TargetTransform.position, this.transform.position).Remap(-1, 1, 0, .5f);
-        orientationVal = Quaternion.Dot(TargetTransform.rotation, this.transform.rotation);
+        positionVal = Vector3.Dot(TargetTransform.position.normalized, this.transform.position.normalized).Remap(-1, 1, 0, .5f);
+        orientationVal = Mathf.Abs(Quaternion.Dot(TargetTransform.rotation, this.transform.rotation));
 
         poseVal = positionVal + orientationVal;
         
