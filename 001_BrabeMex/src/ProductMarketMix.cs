@@ -47,15 +47,17 @@ public class ProductMarketMix : MonoBehaviour
     {
         // Reads the option text rather than the index, because the option list is rebuilt and its
         // order changes with what the company serves.
-        market.servesChocolate = flavorDropdown.options[flavorDropdown.value].text == "Chocolate Only" || flavorDropdown.options[flavorDropdown.value].text == "Both";
-        market.servesVanilla = flavorDropdown.options[flavorDropdown.value].text == "Vanilla Only" || flavorDropdown.options[flavorDropdown.value].text == "Both";
+        string flavor = flavorDropdown.options.Count > 0 ? flavorDropdown.options[flavorDropdown.value].text : "";
+        market.servesChocolate = flavor == "Chocolate Only" || flavor == "Both";
+        market.servesVanilla = flavor == "Vanilla Only" || flavor == "Both";
         market.dc.UpdateService();
     }
 
     public void ChangeChannel()
     {
-        market.servesRetail = channelDropdown.options[channelDropdown.value].text == "Retail Only" || channelDropdown.options[channelDropdown.value].text == "Both";
-        market.servesScoop = channelDropdown.options[channelDropdown.value].text == "Scoop Shop Only" || channelDropdown.options[channelDropdown.value].text == "Both";
+        string channel = channelDropdown.options.Count > 0 ? channelDropdown.options[channelDropdown.value].text : "";
+        market.servesRetail = channel == "Retail Only" || channel == "Both";
+        market.servesScoop = channel == "Scoop Shop Only" || channel == "Both";
         market.dc.UpdateService();
     }
 
@@ -74,7 +76,7 @@ public class ProductMarketMix : MonoBehaviour
             datas.Add(new Dropdown.OptionData("Chocolate Only"));
             // Keeps a single-flavour choice if it is still offered; anything else, including a
             // previous "Both" that is no longer possible, falls back to index 0.
-            if (flavorDropdown.options[flavorDropdown.value].text == "Chocolate Only")
+            if (flavorDropdown.options.Count > 0 && flavorDropdown.options[flavorDropdown.value].text == "Chocolate Only")
             {
                 prev = datas.Count - 1;
             }
@@ -82,7 +84,7 @@ public class ProductMarketMix : MonoBehaviour
         if(vanilla)
         {
             datas.Add(new Dropdown.OptionData("Vanilla Only"));
-            if (flavorDropdown.options[flavorDropdown.value].text == "Vanilla Only")
+            if (flavorDropdown.options.Count > 0 && flavorDropdown.options[flavorDropdown.value].text == "Vanilla Only")
             {
                 prev = datas.Count - 1;
             }
@@ -110,7 +112,7 @@ public class ProductMarketMix : MonoBehaviour
         if (retail)
         {
             datas.Add(new Dropdown.OptionData("Retail Only"));
-            if (channelDropdown.options[channelDropdown.value].text == "Retail Only")
+            if (channelDropdown.options.Count > 0 && channelDropdown.options[channelDropdown.value].text == "Retail Only")
             {
                 prev = datas.Count - 1;
             }
@@ -118,7 +120,7 @@ public class ProductMarketMix : MonoBehaviour
         if (scoop)
         {
             datas.Add(new Dropdown.OptionData("Scoop Shop Only"));
-            if (channelDropdown.options[channelDropdown.value].text == "Scoop Shop Only")
+            if (channelDropdown.options.Count > 0 && channelDropdown.options[channelDropdown.value].text == "Scoop Shop Only")
             {
                 prev = datas.Count - 1;
             }
