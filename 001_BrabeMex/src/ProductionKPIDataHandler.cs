@@ -54,13 +54,18 @@ public class ProductionKPIDataHandler : AbstractKPIDataHandler<ProductionKPI>
 
     
     /// <summary>
-    /// activeKPI is picked here, and only here, from the inspector type. A later change to type
-    /// does not rebind it. With type NONE, activeKPI stays null, and OnEnable would then
+    /// activeKPI is picked here from the inspector type. A later change through ChangeKPI
+    /// rebinds it. With type NONE, activeKPI stays null, and OnEnable would then
     /// dereference it.
     /// </summary>
     void Awake()
     {
         base.Awake();
+        BindActiveKPI();
+    }
+
+    void BindActiveKPI()
+    {
         switch (type)
         {
             case ProductionType.SKU:
@@ -125,11 +130,16 @@ public class ProductionKPIDataHandler : AbstractKPIDataHandler<ProductionKPI>
         // Slices are added once per type. Without this guard a repeated call would add duplicate
         // slices. previousType is set only for handled types, so NONE keeps returning here.
         if (type == previousType) return;
+        // SKU, COGS and Unit draw the same four slices, so after ChangeKPI among them the slices
+        // already stand and only the title changes; UpdateUI then gives them the new values.
+        bool costSlicesAdded = previousType == ProductionType.SKU || previousType == ProductionType.COGS
+            || previousType == ProductionType.Unit;
         switch (type)
         {
             case ProductionType.SKU:
                 ProductionCostsKPI skuKPI = (ProductionCostsKPI)activeKPI;
                 kpiTitle.text = "Production - Total SKU Production Cost";
+                if (costSlicesAdded) break;
                 pieChartInterface.AddElement("Chocolate Scoop", skuKPI.chocoScoopCost, this.chocolateScoopColor);
                 pieChartInterface.AddElement("Vanilla Scoop", skuKPI.vanillaScoopCost, this.vanillaScoopColor);
                 pieChartInterface.AddElement("Chocolate Retail", skuKPI.chocoRetailCost, this.chocolateRetailColor);
@@ -139,6 +149,7 @@ public class ProductionKPIDataHandler : AbstractKPIDataHandler<ProductionKPI>
             case ProductionType.COGS:
                 ProductionCostsKPI cogsKPI = (ProductionCostsKPI)activeKPI;
                 kpiTitle.text = "Production - Cost of Goods Sold (COGS)";
+                if (costSlicesAdded) break;
                 pieChartInterface.AddElement("Chocolate Scoop", cogsKPI.chocoScoopCost, this.chocolateScoopColor);
                 pieChartInterface.AddElement("Vanilla Scoop", cogsKPI.vanillaScoopCost, this.vanillaScoopColor);
                 pieChartInterface.AddElement("Chocolate Retail", cogsKPI.chocoRetailCost, this.chocolateRetailColor);
@@ -148,13 +159,14 @@ public class ProductionKPIDataHandler : AbstractKPIDataHandler<ProductionKPI>
             case ProductionType.Unit:
                 ProductionCostsKPI unitKPI = (ProductionCostsKPI)activeKPI;
                 kpiTitle.text = "Production - Unit Production Cost";
+                // Unit costs are per-item values, so the chart's denominator is 1 rather than a
+                // scaled total. This matches the divisor of 1 used in UpdateUI.
+                pieChartInterface.piechartMeshController.currentCanvas.denominator = 1;
+                if (costSlicesAdded) break;
                 pieChartInterface.AddElement("Chocolate Scoop", unitKPI.chocoScoopCost, this.chocolateScoopColor);
                 pieChartInterface.AddElement("Vanilla Scoop", unitKPI.vanillaScoopCost, this.vanillaScoopColor);
                 pieChartInterface.AddElement("Chocolate Retail", unitKPI.chocoRetailCost, this.chocolateRetailColor);
                 pieChartInterface.AddElement("Vanilla Retail", unitKPI.vanillaRetailCost, this.vanillaRetailColor);
-                // Unit costs are per-item values, so the chart's denominator is 1 rather than a
-                // scaled total. This matches the divisor of 1 used in UpdateUI.
-                pieChartInterface.piechartMeshController.currentCanvas.denominator = 1;
                 break;
 
             case ProductionType.TUP:
@@ -367,9 +379,17 @@ public class ProductionKPIDataHandler : AbstractKPIDataHandler<ProductionKPI>
     // 0: SKU, 1: COGS, 2: Unit, 3: PU, 4: TUP
     public void ChangeKPI(int kpiIndex)
     {
-        // Index follows the enum order shown in the comment above. Only the type is changed;
-        // activeKPI and the built slices are kept.
+        // Index follows the enum order shown in the comment above. The matching KPI is bound,
+        // keeps the current period, and its title and slices are set up.
+        activeKPI.updateEvent.RemoveListener(UpdateUI);
         this.type = (ProductionType)kpiIndex;
+        BindActiveKPI();
+        activeKPI.timePeriod = timePeriod;
+        if (isActiveAndEnabled)
+        {
+            activeKPI.updateEvent.AddListener(UpdateUI);
+        }
+        UpdateActiveKPI();
         UserUpdate();
     }
 
