@@ -49,9 +49,9 @@ public class ProductionRecord
             // Scoop shop output is divided by 2.5 and retail output by 2 to give a cost per sales
             // unit.
             if (type == ShopType.ScoopShop)
-                perSalesUnit = (productionCost + totalRMCost) / quantity / 2.5f;
+                perSalesUnit = (float)(productionCost + totalRMCost) / quantity / 2.5f;
             else
-                perSalesUnit = (productionCost + totalRMCost) / quantity / 2f;
+                perSalesUnit = (float)(productionCost + totalRMCost) / quantity / 2f;
         }
         else
             perSalesUnit = 0;
