@@ -18,6 +18,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
     private bool isSequenceRunning = false; 
     private int currentSequenceIndex;
     private Sprite currentSequenceSprite = null; 
+    private Coroutine sequenceRoutine;
     private bool isScanning;
     private bool isProgressed;
     private bool isSequenceLocked = true;
@@ -144,7 +145,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
     {
         currentSequenceIndex = index;
         // The host applies the image locally and is also included in RpcTarget.All, so SyncImage
-        // runs twice on the host. Each run starts another ItterateSequence coroutine.
+        // runs twice on the host. Each run replaces the previous ItterateSequence coroutine.
         SyncImage(index);
         
         if (PhotonNetwork.IsMasterClient)
@@ -165,7 +166,11 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
         sequence_image.sprite = currentSequenceSprite;
         sequence_image_copy.sprite = currentSequenceSprite;
 
-        StartCoroutine(ItterateSequence());
+        if (sequenceRoutine != null)
+        {
+            StopCoroutine(sequenceRoutine);
+        }
+        sequenceRoutine = StartCoroutine(ItterateSequence());
     }
 
     private void StartScan()
@@ -209,6 +214,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
     {
         isScanning = false;
         isProgressed = false;
+        currentSequenceSprite = null;
         StopAllCoroutines();
         sequence_image.sprite = blank_screen;
         sequence_image_copy.sprite = blank_screen;
