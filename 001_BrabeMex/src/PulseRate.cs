@@ -73,7 +73,10 @@ public class PulseRate : MonoBehaviour
             if (pulseTimer > pulseSpeed - 0.2f)
             {
                 pulseLight.enabled = false;
-                heartbeat.Play();
+                if (!heartbeat.isPlaying)
+                {
+                    heartbeat.Play();
+                }
             }
 
             if (pulseTimer > pulseSpeed) 
