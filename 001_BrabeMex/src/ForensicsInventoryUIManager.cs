@@ -147,8 +147,8 @@ public class ForensicsInventoryUIManager : MonoBehaviour
 
         photosPage.SetActive(true);
 
-        // Shows the newest photo, but photoIndex is reset to 0, so the next Increase jumps to the
-        // second-oldest photo, not from the newest.
+        // Shows the newest photo and points photoIndex at it, so the next and previous buttons
+        // step from the shown one.
         if (photoManager.photoSprites.Count > 0) {
             displayImage.sprite = photoManager.photoSprites[photoManager.photoSprites.Count - 1];
             // dateTimes is read with the sprite count, so both lists must stay the same length;
@@ -156,7 +156,7 @@ public class ForensicsInventoryUIManager : MonoBehaviour
             polaroidTimeText.text = photoManager.dateTimes[photoManager.photoSprites.Count - 1];
         }
 
-        photoIndex = 0;
+        photoIndex = Mathf.Max(0, photoManager.photoSprites.Count - 1);
 
         PlayPageTurnSound();
     }
