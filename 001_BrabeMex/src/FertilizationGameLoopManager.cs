@@ -175,7 +175,7 @@ public class FertilizationGameLoopManager : MonoBehaviour
         activateUterusLocationHighlight.onEventRaised += EnableUterusLocationHighlights;
         // Re-enabling the oviduct choices waits 7 seconds, which leaves time for the
         // incorrect-answer narration first.
-        redoUterusLocationHighlight.onEventRaised += () => {StartCoroutine(EnableUterusHighlightsAfterDelay());};
+        redoUterusLocationHighlight.onEventRaised += RedoUterusLocationHighlights;
         teleportToOviductsEvent.onEventRaised += CompleteUterus;
         oviductNarrationFinishedEvent.onEventRaised += DisableOviductToOvaryBlockers;
 
@@ -231,6 +231,28 @@ public class FertilizationGameLoopManager : MonoBehaviour
         }
 
         backToBirthingRoomLocationHighlightTrigger.OnTriggerEnterEvent += CompleteEgg;
+    }
+
+    private void OnDestroy()
+    {
+        // The events are assets that outlive the scene, so this object's handlers are removed
+        // with it.
+        onFirstSubtitleFinishedEvent.onEventRaised -= OnFirstSubtitleFinished;
+        activatePillBottleEvent.onEventRaised -= ActivatePillBottle;
+        onQuizOneReadyEvent.onEventRaised -= OpenQuizOne;
+        onQuizTwoReadyEvent.onEventRaised -= OpenQuizTwo;
+        onCervixLocationHighlightActivate.onEventRaised -= OnShowCervixLocationHighlight;
+        onCryptsLocationHighlightActivate.onEventRaised -= OnShowCryptsLocationHighlight;
+        activateUterusLocationHighlight.onEventRaised -= EnableUterusLocationHighlights;
+        redoUterusLocationHighlight.onEventRaised -= RedoUterusLocationHighlights;
+        teleportToOviductsEvent.onEventRaised -= CompleteUterus;
+        oviductNarrationFinishedEvent.onEventRaised -= DisableOviductToOvaryBlockers;
+        onFertilizationPanelReadyEvent.onEventRaised -= ActivateFertilizationPanel;
+    }
+
+    private void RedoUterusLocationHighlights()
+    {
+        StartCoroutine(EnableUterusHighlightsAfterDelay());
     }
 
     private void OnFirstSubtitleFinished()
