@@ -94,6 +94,14 @@ namespace Program.Tests.F1HealthSafety
             EngineLoop.Run(2);
             Assert.True(foam.isPlaying);
 
+            // Aimed at the fire for 60 frames and swept over it in 30 of them: half the spraying
+            // is sweeping.
+            extinguisher.currentTargetFire = fire;
+            var nozzle = Get<Transform>(extinguisher, "nozzleHead");
+            EngineLoop.Run(30);
+            for (int i = 0; i < 30; i++) { nozzle.localPosition += new Vector3(0.01f, 0f, 0f); EngineLoop.Run(1); }
+            Assert.InRange(fire.GetSweepingScore(), 45f, 55f);
+
             // Foam is worth 1.7 a particle: 100 are needed, so the 59th puts it out.
             Hit(fire, 58);
             Assert.Null(putOutWith);
