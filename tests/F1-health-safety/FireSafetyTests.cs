@@ -211,6 +211,12 @@ namespace Program.Tests.F1HealthSafety
             Assert.InRange(scenario.extinguishTime, 0.9f, 1.1f);
             Assert.Equal(HandType.none, Get<Grabbable>(scenario, "doorHandleGrabbable").handType);
             Assert.Equal(stove.GetSweepingScore() + bin.GetSweepingScore(), scenario.ScenarioSweepScore);
+
+            // Run again, each fire still counts once: with one fire out the other still burns.
+            scenario.StartScenario();
+            Hit(stove, 59);
+            Assert.False(scenario.WasFireExtinguished);
+            Assert.Equal(1, completions);
         }
 
         // The local player's rig, which the scenarios move with its teleporter.
