@@ -188,6 +188,13 @@ namespace Program.Tests.F1HealthSafety
             scenario.StartScenario();
             Assert.False(scenario.CallMade || scenario.Evacuated);
             Assert.True(scenario.EvacuatedOnTime);
+
+            // Out of the door a second before the limit: still on time once the limit has passed.
+            EngineLoop.Run(60 * 39);
+            MakeHand().TryGrab(Get<Grabbable>(scenario, "doorHandleGrabbable"));
+            Assert.True(scenario.Evacuated);
+            EngineLoop.Run(60 * 2);
+            Assert.True(scenario.EvacuatedOnTime);
         }
 
         [Fact]
