@@ -160,11 +160,10 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
             ClosePlaybackFooterAndRemoveEntryFromMemory();
         }
         
-        // Slots are taken by a running index, not by looking for a free entry; after a delete the
-        // index drops by one, so the next create takes the slot before it even if that slot is
-        // still showing.
-        voiceMemoEntries[memoCurrentIndex].gameObject.SetActive(true);
-        currentlySelectedMemo = voiceMemoEntries[memoCurrentIndex];
+        // Takes the first free slot, so memos may be removed in any order.
+        VoiceMemoEntry freeEntry = voiceMemoEntries.Find(e => !e.gameObject.activeSelf);
+        freeEntry.gameObject.SetActive(true);
+        currentlySelectedMemo = freeEntry;
         
         memoCurrentIndex++;
         // Count shown as used/max, for example 3 memos gives "3/20".
@@ -247,7 +246,7 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
         
         recordingAudioSource.PlayOneShot(deleteMemoClip);
 
-        if (memoCurrentIndex < maxMemoCount)
+        if (memoCurrentIndex < maxMemoCount && !isRecording)
         {
             createNewMemoButton.interactable = true;
         }
