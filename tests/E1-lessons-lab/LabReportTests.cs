@@ -89,6 +89,13 @@ namespace Program.Tests.E1LessonsLab
             EngineLoop.Run(3);
             Assert.False(File.Exists(cached));
             Assert.Equal(text, File.ReadAllText(Path.Combine(logs, "Saved", Path.GetFileName(cached))));
+
+            // A later entry writes the session to the cache again; the next pass replaces the saved copy.
+            report.AddWithTimeStamp("Weighed the salt");
+            report.SaveCachedLabReports();
+            EngineLoop.Run(3);
+            Assert.False(File.Exists(cached));
+            Assert.Contains("Weighed the salt", File.ReadAllText(Path.Combine(logs, "Saved", Path.GetFileName(cached))));
         }
     
         [Fact]
