@@ -159,8 +159,8 @@ public class FaradayBag : MonoBehaviourPun, ILazyTelegram {
             if (this.isBagOpen) {
                 //Blend to closed position.
                 if (this.bagBlendSpeed > 0) {
-                    // The sign of bagBlendSpeed sets direction; it is flipped rather than reset so
-                    // its magnitude from the inspector is kept.
+                    // The sign of bagBlendSpeed follows the direction; it is flipped rather than reset
+                    // so its magnitude from the inspector is kept.
                     this.bagBlendSpeed *= -1;
                 }
                 this.desiredBagEndBlendProgress = 0;
@@ -218,7 +218,7 @@ public class FaradayBag : MonoBehaviourPun, ILazyTelegram {
         // distance evenly still ends exactly on 33, 0 or 100.
         if (Mathf.Abs(this.desiredBagEndBlendProgress - this.bagBlendProgress) > .2f) {
             this.bagSkinnedMeshRenderer.SetBlendShapeWeight(0, this.bagBlendProgress);
-            this.bagBlendProgress += this.bagBlendSpeed;
+            this.bagBlendProgress = Mathf.MoveTowards(this.bagBlendProgress, this.desiredBagEndBlendProgress, Mathf.Abs(this.bagBlendSpeed));
         }
         else {
             this.bagBlendProgress = this.desiredBagEndBlendProgress;
