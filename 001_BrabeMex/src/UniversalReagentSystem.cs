@@ -228,12 +228,12 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
 
     private void SetBagBlendShapeWeights()
     {
-        // Steps by a fixed amount each frame and snaps within 0.1. If the speed does not divide
-        // the distance evenly, or is zero, the weight can overshoot and never land within 0.1.
+        // Steps toward the target by a fixed amount each frame, without passing it, and snaps
+        // within 0.1. A zero speed never gets there.
         if(Mathf.Abs(desiredBagEndBlendProgress - bagBlendProgress) > 0.1)
         {
             bagSkinnedMeshRenderer.SetBlendShapeWeight(0, bagBlendProgress);
-            bagBlendProgress += bagBlendSpeed;
+            bagBlendProgress = Mathf.MoveTowards(bagBlendProgress, desiredBagEndBlendProgress, Mathf.Abs(bagBlendSpeed));
         }
         else
         {
