@@ -157,8 +157,11 @@ public class Kapak : MonoBehaviourPun, ILazyTelegram
                     }
                     powderCollectAudioSource.Play();
                     PlaceEvidenceNetworked(privateStachedEvidenceRef.PhotonView.ViewID);
-                    // Powder is always treated as desired evidence, without checking its tag.
-                    collectionContainerComponent.containsDesiredEvidence = true;
+                    // Powder counts as desired evidence only when its tag matches.
+                    if (privateStachedEvidenceRef.gameObject.IsTaggedAs(collectionContainerComponent.desiredEvidenceTag))
+                    {
+                        collectionContainerComponent.containsDesiredEvidence = true;
+                    }
                 }
             }
         }
@@ -253,12 +256,12 @@ public class Kapak : MonoBehaviourPun, ILazyTelegram
 
 	private void SetBagBlendShapeWeights()
 	{
-		// Snaps within 0.2, so the step size must stay below 0.4 or the blend can overshoot and
-		// never settle. The value 1 set in ForceBagClosed reaches 100 exactly.
+		// Steps toward the target without passing it and snaps within 0.2. The value 1 set in
+		// ForceBagClosed reaches 100 exactly.
 		if (Mathf.Abs(desiredBagEndBlendProgress - bagBlendProgress) > 0.2f)
 		{
 			bagSkinnedMeshRenderer.SetBlendShapeWeight(0, bagBlendProgress);
-			bagBlendProgress += bagBlendSpeed;
+			bagBlendProgress = Mathf.MoveTowards(bagBlendProgress, desiredBagEndBlendProgress, Mathf.Abs(bagBlendSpeed));
 			return;
 		}
 		bagBlendProgress = desiredBagEndBlendProgress;
