@@ -195,6 +195,21 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
+        public void AFailedTravelerSignInGivesTheKeyboardBackForAnotherTry()
+        {
+            var login = new GameObject("Login").AddComponent<LoginManager>();
+            foreach (string part in new[] { "loginCanvas", "loginErrorMsg", "noSubErrorMsg", "networkErrorMsg", "userInfoCanvas", "keyboardUI", "loadingUI" })
+                Set(login, part, new GameObject(part));
+            login.networkErrorMsg.SetActive(false);
+
+            login.AttemptLogin("ada@example.org", "");
+
+            Assert.True(EngineLoop.RunUntil(() => login.networkErrorMsg.activeSelf, 600));
+            Assert.False(login.loadingUI.activeSelf);
+            Assert.True(login.keyboardUI.activeSelf);
+        }
+
+        [Fact]
         public void TheTravelerSignInWithALicenceShowsTheAccountPageAndGeneratesTheMenu()
         {
             RoutesStart.Grant("ada@example.org", "vxrglobaltraveler.license.annual", "2099-01-01");
