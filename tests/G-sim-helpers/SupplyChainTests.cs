@@ -224,6 +224,8 @@ namespace Program.Tests.GSimHelpers
             company.RunUntil(6, 0);
             var day6 = packaging.records.Single(x => x.date.dateTime == new DateTime(2023, 1, 6));
             Assert.Equal(1600 + order.totalInventoriedQuantity, day6.boh);
+            // What arrived is no longer on order, so the reorder check sees the stock as it is.
+            Assert.Equal(3800 - order.totalInventoriedQuantity, day6.outstandingOrders);
             Assert.Single(packaging.orders);
         }
 
