@@ -9,7 +9,8 @@ namespace Program.Tests.CreatorMedia
     public class Mp3DurationTests : EngineRun
     {
         // MPEG1 Layer III, 128 kbps, 44100 Hz: 417 bytes a frame (no padding), 1152 samples.
-        static byte[] Mp3(int frames, int id3Size)
+        // MPEG2 Layer III, 64 kbps, 22050 Hz (a voice clip): 208 bytes a frame, 576 samples.
+        static byte[] Mp3(int frames, int id3Size, bool mpeg2 = false)
         {
             var bytes = new List<byte>();
             if (id3Size > 0)
@@ -22,8 +23,8 @@ namespace Program.Tests.CreatorMedia
             }
             for (int i = 0; i < frames; i++)
             {
-                var frame = new byte[417];
-                frame[0] = 0xFF; frame[1] = 0xFB; frame[2] = 0x90; frame[3] = 0x64;
+                var frame = new byte[mpeg2 ? 208 : 417];
+                frame[0] = 0xFF; frame[1] = (byte)(mpeg2 ? 0xF3 : 0xFB); frame[2] = (byte)(mpeg2 ? 0x80 : 0x90); frame[3] = 0x64;
                 bytes.AddRange(frame);
             }
             return bytes.ToArray();
@@ -34,6 +35,9 @@ namespace Program.Tests.CreatorMedia
         {
             double seconds = Mp3Duration.GetDurationSecondsAsync(Mp3(100, 200)).GetAwaiter().GetResult();
             Assert.Equal(100 * 1152 / 44100.0, seconds, 6);
+
+            seconds = Mp3Duration.GetDurationSecondsAsync(Mp3(100, 0, mpeg2: true)).GetAwaiter().GetResult();
+            Assert.Equal(100 * 576 / 22050.0, seconds, 6);
         }
 
         [Fact]
