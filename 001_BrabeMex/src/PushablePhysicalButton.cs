@@ -120,7 +120,7 @@ public class PushablePhysicalButton : MonoBehaviour, ILazyTelegram
         {
             // Stores the cast origin in startPoint's local space so the cast keeps following the
             // start point when the button's parent moves.
-            _castOriginInStartPoint = startPoint.InverseTransformPoint(transform.TransformPoint(transform.localPosition + transformOffset));
+            _castOriginInStartPoint = startPoint.InverseTransformPoint(transform.TransformPoint(transformOffset));
         }
 
         // Takeover lets any client claim the view at once, without the owner's approval, so
