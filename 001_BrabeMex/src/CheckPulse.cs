@@ -59,11 +59,14 @@ public class CheckPulse : MonoBehaviour
                 pulseTimer += Time.deltaTime;
                 
                 // In the last 0.2 seconds before a beat, the light goes off and the heartbeat
-                // plays; this repeats every frame in that window.
+                // plays once, not again on every frame of that window.
                 if (pulseTimer > pulseSpeed - 0.2f)
                 {
                     pulseLight.enabled = false;
-                    heartbeat.Play();
+                    if (!heartbeat.isPlaying)
+                    {
+                        heartbeat.Play();
+                    }
                 }
     
                 if (pulseTimer > pulseSpeed)
