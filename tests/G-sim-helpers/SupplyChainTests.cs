@@ -424,6 +424,7 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(50, made.backorderQuantity);
             Assert.Equal(100, made.productionCost); // 12.4 an hour for 8 hours, rounded up
             Assert.Equal(475, made.totalRMCost);    // only the sugar is priced
+            Assert.Equal(575f / 950 / 2, made.perSalesUnit, 4); // (100 + 475) / 950 a unit, two units a case
             Assert.Equal(0, plant.additives.records.Last().boh);
             Assert.Equal(sugar - 950, plant.chocoSugar.records.Last().boh);
             Assert.Equal(stock + 950 / 2, plant.chocoRetailRecords.Last().boh); // two units a retail case
