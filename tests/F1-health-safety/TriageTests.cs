@@ -171,7 +171,8 @@ namespace Program.Tests.F1HealthSafety
             var notes = notesGo.AddComponent<NotificationManager>();
             var board = Child<VerticalLayoutGroup>(notesGo, "Board");
             Set(notes, "group", board);
-            var noteGo = Inactive("Note");
+            var noteGo = new GameObject("Note");
+            noteGo.transform.SetParent(Inactive("Prefabs").transform);
             notes.template = noteGo.AddComponent<Notification>();
             Set(notes.template, "tmp", Child<TextMeshProUGUI>(noteGo, "Text"));
             notesGo.SetActive(true);
@@ -214,9 +215,11 @@ namespace Program.Tests.F1HealthSafety
             Assert.Null(sim.GetAvailableSeat(Location.AMBULANCE, crush));
 
             sim.SendAmbulance();
+            EngineLoop.Run(1);
+            Assert.Contains(board.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.StartsWith("The ambulance is gone!"));
             EngineLoop.Run(60 * 11);
             Assert.Single(ambulance.trips);
-            Assert.Contains(board.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.StartsWith("The ambulance is gone!"));
+            Assert.DoesNotContain(board.GetComponentsInChildren<TextMeshProUGUI>(), t => t.text.StartsWith("The ambulance is gone!"));
             Assert.True(ambulance.Busy);
             ambulance.OnReturned();
             Assert.False(ambulance.Busy);
