@@ -133,7 +133,7 @@ namespace Program.Tests.E2Subjects
             Assert.Equal(0.75f, trial.energyEaten, 4);
             Assert.Equal(3, trial.reps);
             Assert.False(g.animator.enabled);
-            Assert.True(g.reps.gameObject.activeSelf);
+            Assert.False(g.reps.gameObject.activeSelf);
         }
 
         [Fact]
