@@ -35,12 +35,12 @@ namespace Program.Tests.E1LessonsLab
             zone.gameObject.SendMessage("OnTriggerExit", soap);
             Assert.Equal(new[] { "in Vinegar is an acid", "in Soap is an acid", "out Soap is an acid" }, seen);
 
-            // Anything else entering forgets the card, so its exit is not reported.
+            // Anything else entering keeps the card, so its exit is still reported.
             zone.gameObject.SendMessage("OnTriggerEnter", acid);
             zone.gameObject.SendMessage("OnTriggerEnter", pen);
             zone.gameObject.SendMessage("OnTriggerExit", acid);
-            Assert.Equal("in Vinegar is an acid", seen[seen.Count - 1]);
-            Assert.Equal(4, seen.Count);
+            Assert.Equal("out Vinegar is an acid", seen[seen.Count - 1]);
+            Assert.Equal(5, seen.Count);
         }
     }
 }
