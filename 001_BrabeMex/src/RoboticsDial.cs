@@ -100,7 +100,7 @@ public class RoboticsDial : MonoBehaviour
     {
         // With defaults -360..360 a dial at its start angle gives (0+360)/720 = 0.5.
         float value = (CalculateSnappedAngle() - MinimumAngle) / (MaximumAngle - MinimumAngle);
-        value = invertValue ? -value : value;
+        value = invertValue ? 1 - value : value;
         // Values closer to zero than angleTolerance/90 snap to 0; default 5 gives a dead zone
         // under 0.0556.
         if (Mathf.Abs(value) < angleTolerance/90)
