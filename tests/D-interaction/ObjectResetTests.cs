@@ -29,7 +29,7 @@ namespace Program.Tests.DInteraction
             Assert.Equal(new Vector3(0.5f, 0f, 0f), box.transform.localPosition);
             Assert.Equal(Quaternion.identity, box.transform.localRotation);
             Assert.Equal(Vector3.zero, body.linearVelocity);
-            Assert.False(body.isKinematic);
+            Assert.True(body.isKinematic);
             Assert.True(box.activeSelf);
         }
 
