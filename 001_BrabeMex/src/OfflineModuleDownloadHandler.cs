@@ -295,11 +295,8 @@ public class OfflineModuleDownloadHandler : OfflineDownloadHandlerBase
 
     public void ClickedDownloadButton()
     {
-        // If already downloaded this exact listed module version, clean up the older build's files before redownloading.
-        if (!string.IsNullOrEmpty(window.redownloadPath))
-            DeleteOfflineModuleArtifacts(window.redownloadPath);
-
-        SaveForOffline();
+        // If already downloaded this exact listed module version, clean up the older build's files once the new save can go ahead.
+        SaveForOffline(window.redownloadPath);
     }
 
     public void CloseOfflineDownloadsWindow()
@@ -331,7 +328,7 @@ public class OfflineModuleDownloadHandler : OfflineDownloadHandlerBase
     }
 
 
-    private async void SaveForOffline()
+    private async void SaveForOffline(string redownloadPath)
     {
         try
         {
@@ -369,6 +366,9 @@ public class OfflineModuleDownloadHandler : OfflineDownloadHandlerBase
                 Debug.LogError("Cannot save offline: bundle not cached.");
                 return;
             }
+
+            if (!string.IsNullOrEmpty(redownloadPath))
+                DeleteOfflineModuleArtifacts(redownloadPath);
 
             long nowTicks = DateTime.UtcNow.Ticks;
             long expirationTicks = ExtendedExpiration != DateTime.MinValue ? ExtendedExpiration.Ticks : DateTime.UtcNow.AddDays(ExpirationDays).Ticks;
