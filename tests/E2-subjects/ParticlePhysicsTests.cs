@@ -168,6 +168,13 @@ namespace Program.Tests.E2Subjects
             Quark(ParticleIdentity.Up_Quark);
             Assert.Equal(ParticleIdentity.UnstableParticle, Mix().GetParticleID);
 
+            // A proton's quarks with anything else in the bowl make the mix unstable.
+            Quark(ParticleIdentity.Up_Quark);
+            Quark(ParticleIdentity.Down_Quark);
+            Quark(ParticleIdentity.Up_Quark);
+            Quark(ParticleIdentity.Proton);
+            Assert.Equal(ParticleIdentity.UnstableParticle, Mix().GetParticleID);
+
             // A lone quark makes nothing.
             var lone = Quark(ParticleIdentity.Down_Quark);
             Assert.Same(lone, Mix());
