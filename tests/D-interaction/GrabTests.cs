@@ -42,6 +42,12 @@ namespace Program.Tests.DInteraction
             EngineLoop.Run(1);
             Assert.Equal(90f, dial.transform.localEulerAngles.y, 3);
             Assert.Equal(1, changes);
+
+            // An inverted dial reads the same angle from the other end of its range.
+            dial.With("invertValue", true);
+            hand.TryGrab(grab);
+            EngineLoop.Run(1);
+            Assert.Equal(260f / 720f, dial.GetCurrentValue(), 4);
         }
 
         [Fact]
