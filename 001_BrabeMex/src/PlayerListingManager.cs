@@ -109,11 +109,7 @@ public class PlayerListingManager : VXRLCallbacksPun
             // can reattach the panel below.
             if (playerListing == currentAdditionalOpened)
             {
-                foreach (RoomAndPlayerCommands.PlayerCommand playerCommand in playerListing.additionalCommands)
-                {
-                    playerCommand.button.onClick.RemoveAllListeners();
-                }
-                currentAdditionalOpened = null;
+                ReleaseOpenedListing();
             }
             Destroy(playerListing.gameObject);
         }
@@ -506,6 +502,15 @@ public class PlayerListingManager : VXRLCallbacksPun
 
     public void CloseAdditionalCommands()
     {
+        ReleaseOpenedListing();
+        // -1 marks that no panel is open, so the next list rebuild does not reopen one.
+        currentAdditionalOpenedCache = -1;
+        additionalCommandsKickWindow.SetActive(false);
+        additionalCommandsWindow.SetActive(false);
+    }
+
+    private void ReleaseOpenedListing()
+    {
         if (currentAdditionalOpened)
         {
             // Listeners are removed because the same buttons are bound again for the next player.
@@ -516,9 +521,5 @@ public class PlayerListingManager : VXRLCallbacksPun
         }
 
         currentAdditionalOpened = null;
-        // -1 marks that no panel is open, so the next list rebuild does not reopen one.
-        currentAdditionalOpenedCache = -1;
-        additionalCommandsKickWindow.SetActive(false);
-        additionalCommandsWindow.SetActive(false);
     }
 }
