@@ -158,8 +158,7 @@ public class ForensicsGunBox : MonoBehaviourPun, ILazyTelegram
 
     private bool IsStachedEvidenceHeld()
     {
-        Grabbable stachedGrabbable = PrivateStachedEvidenceRef.GetComponent<Grabbable>();
-        return stachedGrabbable != null && stachedGrabbable.IsHeld();
+        return PrivateStachedEvidenceRef.grabbable != null && PrivateStachedEvidenceRef.grabbable.IsHeld();
     }
 
     /// <summary>

@@ -53,8 +53,7 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
 
     private bool IsStachedEvidenceHeld()
     {
-        Grabbable evidenceGrabbable = privateStachedEvidenceRef.GetComponent<Grabbable>();
-        return evidenceGrabbable != null && evidenceGrabbable.IsHeld();
+        return privateStachedEvidenceRef.grabbable != null && privateStachedEvidenceRef.grabbable.IsHeld();
     }
  
     private void Start()
