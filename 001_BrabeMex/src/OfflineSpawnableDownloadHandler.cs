@@ -275,7 +275,8 @@ public class OfflineSpawnableDownloadHandler : OfflineDownloadHandlerBase
 
                 // A file of this same version is set aside and written back if the save fails, so
                 // saving again renews its expiry without losing the copy.
-                string sameVersionPath = Path.Combine(SpawnableDirectory, $"{spawnable.NexusVersionHash}.bin");
+                string sameVersionFile = $"{spawnable.NexusVersionHash}.bin";
+                string sameVersionPath = Path.Combine(SpawnableDirectory, sameVersionFile);
                 byte[] sameVersionData = File.Exists(sameVersionPath) ? File.ReadAllBytes(sameVersionPath) : null;
                 if (sameVersionData != null)
                     File.Delete(sameVersionPath);
@@ -291,7 +292,7 @@ public class OfflineSpawnableDownloadHandler : OfflineDownloadHandlerBase
                 foreach (KeyValuePair<string, OfflineSpawnableDownload> existing in OfflineSpawnableDownloads)
                 {
                     if (saved && existing.Value.id == spawnable.CombinedID &&
-                        Path.GetFileName(existing.Value.filePath) != $"{spawnable.NexusVersionHash}.bin")
+                        Path.GetFileName(existing.Value.filePath) != sameVersionFile)
                     {
                         try
                         {
