@@ -219,7 +219,7 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
         Logger.NexusLog($"Received state change request from client to change from \"{oldStateOnClient}\" to \"{newStateFromClient}\"", StateMachineLogType.TRANSITION, LogType.Log, skipNexus: !logToNexus);
 
         //prevent the same transition from being followed twice
-        if (oldStateOnClient == _previousTransition.previousState && newStateFromClient == _previousTransition.targetState)
+        if (oldStateOnClient == _previousTransition.previousState && newStateFromClient == _previousTransition.targetState && GetCurrentState == newStateFromClient)
         {
             Logger.NexusLog($"Ignoring state change request from \"{oldStateOnClient}\" to \"{newStateFromClient}\"! Transition already followed!", StateMachineLogType.TRANSITION, LogType.Warning, skipNexus: !logToNexus);
             return;
@@ -471,11 +471,6 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
             OnParticleSpawn = onParticleSpawn
         };
 
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            state.OnSceneLoaded?.Invoke(scene, mode);
-        };
-
         _states.Add(stateName, state);
     }
 
@@ -708,6 +703,12 @@ public abstract class PunStateMachine : MonoBehaviourPunCallbacks, ILazyTelegram
                 stateMachineView.SendTelegram("request_state_change", RpcTarget.MasterClient, GetCurrentState, state);
                 _currentTransition = (GetCurrentState, state);
 
+                return;
+            }
+
+            if (stateMachineView)
+            {
+                //Request already sent, waiting for the master client to broadcast the new state
                 return;
             }
 
