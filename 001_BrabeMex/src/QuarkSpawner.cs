@@ -135,9 +135,9 @@ public class QuarkSpawner : MonoBehaviourPun, ILazyTelegram
 
     private void SetSpawnedParticlePropertiesNetworked(ParticleIdentity identity, int pViewID)
     {
-        // Sent to All without buffering, so a player who joins later does not run this setup for
+        // Sent to All with buffering, so a player who joins later also runs this setup for
         // earlier spawns.
-        photonView.SendTelegram("SetSpawnedParticleProperties", RpcTarget.All, identity, pViewID);
+        photonView.SendTelegram("SetSpawnedParticleProperties", RpcTarget.AllBuffered, identity, pViewID);
     }
 
     private void SetSpawnedParticleProperties(ParticleIdentity identity, int pViewID)
