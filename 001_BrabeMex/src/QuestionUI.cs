@@ -185,7 +185,7 @@ public class QuestionUI : MonoBehaviour
                 answerUI.toggle.graphic.color = new Color(0, 220, 0);
                 // Turning on correct answers shows them as the solution; interactable is cleared
                 // after, so they cannot be changed.
-                answerUI.toggle.isOn = true;
+                answerUI.toggle.SetIsOnWithoutNotify(true);
             }
             answerUI.toggle.interactable = false;
         }
