@@ -21,9 +21,9 @@ public class QuizMetric : Metric<bool>
     public override bool Init(GameTask task)
     {
         questionsList = new List<GameTask>();
-        // Returns false once base.Init succeeds, so the setup below runs only when base.Init
-        // returns false.
-        if (base.Init(task))
+        // Returns false when base.Init fails, so the setup below runs only when base.Init
+        // returns true.
+        if (!base.Init(task))
             return false;
         SetQuestionActions(task.Assignment.tasks);
         task.OnPrime += ResetQuiz;
