@@ -88,8 +88,8 @@ public class RMDetentionCosts
         }
         if (perUnit) {
             if (totalUnits > 0) {
-                // Integer division truncates the per-unit cost, for example 9 over 4 gives 2.
-                return totalCost / totalUnits;
+                // Float division keeps the fractional per-unit cost, for example 9 over 4 gives 2.25.
+                return (float)totalCost / totalUnits;
             }
             else {
                 return 0;
