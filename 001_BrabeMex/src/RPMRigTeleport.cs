@@ -305,14 +305,15 @@ public class RPMRigTeleport : MonoBehaviour
 
     protected IEnumerator TeleportRoutineWithRotation(Transform Point)
     {
-        // Runs the same steps as TeleportRoutine(Transform): fade, MovePosition to Point.position,
-        // fade back, then clear the flag.
+        // Runs the same steps as TeleportRoutine(Transform): fade, MovePosition to Point.position
+        // and MoveRotation to Point.rotation, fade back, then clear the flag.
         yield return new WaitForEndOfFrame();
 
         ColorFilter_Controller.FadePanelChange(TeleportFadeColor, TeleportFadeTime, true);
         yield return new WaitForSeconds(TeleportFadeTime);
 
         BodyRB.MovePosition(Point.position);
+        BodyRB.MoveRotation(Point.rotation);
 
         ColorFilter_Controller.FadePanelChange(ColorFilter_Controller.CurrentColor, TeleportFadeTime, false);
         yield return new WaitForSeconds(TeleportFadeTime);
