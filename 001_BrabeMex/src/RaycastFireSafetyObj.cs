@@ -76,6 +76,11 @@ public class RaycastFireSafetyObj : VXRLCallbacks
                     // show new raycastable
                     lastHitRaycastable.ShowHighlight();
                 }
+                else if (raycastable == null && lastHitRaycastable != null)
+                {
+                    lastHitRaycastable.HideHighlight();
+                    lastHitRaycastable = null;
+                }
             }
             // no valid obj is hit
             else
