@@ -52,6 +52,17 @@ public class RecordPlayerMicrophone : MonoBehaviour
         _ignoreChunks = 0;
     }
 
+    private void OnDisable()
+    {
+        if (!listening)
+            return;
+        MicListener.OnNewChunk -= AddChunk;
+        listening = false;
+        currentTime = 0;
+        silenceTime = 0;
+        _ignoreChunks = 0;
+    }
+
     /// <summary>
     /// Returns null for an empty list. The result is always mono at 44,100 Hz, which matches the
     /// chunk clips AddChunk builds.
@@ -158,7 +169,7 @@ public class RecordPlayerMicrophone : MonoBehaviour
     {
         if (listening)
             return;
-        // Blocks a second ListenRoutine while one runs. RecordingFinish clears it.
+        // Blocks a second ListenRoutine while one runs. RecordingFinish or OnDisable clears it.
         listening = true;
         currentTime = 0;
         onBeginRecording?.Invoke();
