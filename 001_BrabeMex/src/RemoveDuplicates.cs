@@ -9,9 +9,9 @@ public class RemoveDuplicates : MonoBehaviourPun
 
     private void OnEnable()
     {
-        // The type is resolved through its name string to find every live component of the
+        // The type is taken from the referenced component to find every live component of the
         // referenced component's type.
-        foreach (Component c in FindObjectsByType(System.Type.GetType(TypeToLookFor.GetType().ToString()), FindObjectsSortMode.None))
+        foreach (Component c in FindObjectsByType(TypeToLookFor.GetType(), FindObjectsSortMode.None))
         {
             // Scanning ends as soon as the referenced component's own object turns up, so only
             // objects found before it are removed.
