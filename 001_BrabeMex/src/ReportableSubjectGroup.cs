@@ -100,6 +100,7 @@ public class ReportableSubjectGroup : MonoBehaviour
     {
         foreach(var entry in reportableEntries)
         {
+            if(!entry) continue;
             //return to the sender
             entry.transform.parent = subjectChildrenParent.transform;
             // Only rows filled by InitializeEntry are shown again.
