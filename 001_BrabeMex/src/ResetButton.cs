@@ -34,8 +34,12 @@ public class ResetButton : MonoBehaviour
             // The ragdoll search replaces the serialized list entirely.
             rigidbodies = GetRigidbodiesInChildren(transform);
         }
-        // The child search skips this transform, so its own rigidbody is added here.
-        rigidbodies.Add(transform.GetComponent<Rigidbody>());
+        // The child search skips this transform, so its own rigidbody, if any, is added here.
+        Rigidbody ownRigidbody = transform.GetComponent<Rigidbody>();
+        if (ownRigidbody != null)
+        {
+            rigidbodies.Add(ownRigidbody);
+        }
         
     }
 
