@@ -78,7 +78,14 @@ public class ResetPrefab : MonoBehaviour
         // Destroy the previous clone if the original object is the prefab itself
         if (originalObject == prefab && clonedObject != null)
         {
-            Destroy(clonedObject);
+            if (isNetworked)
+            {
+                Photon.Pun.PhotonNetwork.Destroy(clonedObject);
+            }
+            else
+            {
+                Destroy(clonedObject);
+            }
         }
 
         if (originalObject != null)
