@@ -784,9 +784,21 @@ public class ResizableWireCube : MonoBehaviour, CreatorSpace.SelectionBubble.IPe
     private void ReconcileMutuallyExclusiveGrabs()
     {
         bool bubbleOwnsInteraction = IsSelectionBubbleActuallyGrabbed();
-        bool localCornerOwnsInteraction = activeCornerInteractionCount > 0
+        bool localCornerOwnsInteraction = (activeCornerInteractionCount > 0 && !cornerLockWaitingForBubbleRelease)
             || activeHandle != null
             || releaseSnapCoroutine != null;
+
+        // A lock inherited from the previous owner ends once this client owns the cube, because
+        // that owner drops its corner workflow on ownership loss.
+        if (HasLocalOwnership() && remoteCornerInteractionLocked)
+        {
+            remoteCornerInteractionLocked = false;
+            RefreshSelectionBubbleExternalGrabState();
+            if (!localCornerOwnsInteraction && !cornerLockWaitingForBubbleRelease)
+            {
+                BroadcastCornerInteractionLock(false, true);
+            }
+        }
         // The remote lock is honoured only on non-owners. The owner decides the lock from its own
         // handles.
         bool remoteCornerOwnsInteraction = !HasLocalOwnership() && remoteCornerInteractionLocked;
@@ -1177,7 +1189,7 @@ public class ResizableWireCube : MonoBehaviour, CreatorSpace.SelectionBubble.IPe
 
         RefreshLocalResizeAudioOwnership(localPlayerOwnsCube);
 
-        // While a handoff release is in progress, keep the corner lock until it clears.
+        // While a handoff release is in progress, keep the corner lock until the next LateUpdate clears it.
         if (localPlayerOwnsCube && !handoffReleaseInProgress)
         {
             ReconcileMutuallyExclusiveGrabs();
