@@ -15,7 +15,7 @@ public class ResizeAndAlignMesh : MonoBehaviour
             r = GetComponentInChildren<SkinnedMeshRenderer>();
         }
 
-        Vector3 meshSize = Vector3.Scale(r.bounds.size, r.transform.localScale);
+        Vector3 meshSize = r.bounds.size;
         Vector3 boxSize = Vector3.Scale(boxCollider.size, boxCollider.transform.localScale);
         // Per-axis scale factor, e.g. a box 2 high around a mesh 0.5 high gives y = 4. A zero mesh
         // extent divides by zero.
