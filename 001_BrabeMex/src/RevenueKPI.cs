@@ -87,9 +87,9 @@ public class RevenueKPI
 
     public int GetTotalRevenue(TimePeriod newPeriod, List<Market> allMarkets)
     {
-        // Recomputes when the period differs or the market list is a different size, since the
-        // cached figures cover only aggregatedMarkets.
-        if (timePeriod != newPeriod || allMarkets.Count != aggregatedMarkets.Count)
+        // Recomputes when the period differs, the market list is a different size or this instance
+        // caches a single type, since the cached figures cover only aggregatedMarkets and this type.
+        if (timePeriod != newPeriod || allMarkets.Count != aggregatedMarkets.Count || revenueType != RevenueType.Total)
         {
             TimePeriod original = timePeriod;
             // UpdateRevenue reads the field, so it is swapped in for the call and restored
