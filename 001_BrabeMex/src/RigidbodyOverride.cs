@@ -27,7 +27,10 @@ public class RigidbodyOverride : MonoBehaviour
     {
         // Setting centerOfMass stops Unity recomputing it from the colliders; the value is in the
         // body's local space.
-        GetRigidbody.centerOfMass = centerOfMass;
+        if (overrideCenterOfMass)
+        {
+            GetRigidbody.centerOfMass = centerOfMass;
+        }
     }
 
     private void Reset()
