@@ -236,6 +236,7 @@ public class RigidbodyRighter : MonoBehaviour
         // Must run before anything below changes the body, since these values are what both normal
         // completion and EmergencyRestore write back.
         SaveRigidbodyState();
+        DisableInterferingBehaviours();
 
         Transform targetTransform = targetRigidbody.transform;
 
@@ -508,6 +509,24 @@ public class RigidbodyRighter : MonoBehaviour
         Physics.SyncTransforms();
     }
 
+    private void DisableInterferingBehaviours()
+    {
+        if (automaticallyDisableForkCollision)
+        {
+            foreach (Behaviour behaviour in targetRigidbody.GetComponents<Behaviour>())
+            {
+                if (behaviour != null && behaviour.GetType().Name == "ForkCollision")
+                    DisableBehaviourTemporarily(behaviour);
+            }
+        }
+
+        if (additionalBehavioursToDisable != null)
+        {
+            foreach (Behaviour behaviour in additionalBehavioursToDisable)
+                DisableBehaviourTemporarily(behaviour);
+        }
+    }
+
     private void DisableBehaviourTemporarily(Behaviour behaviour)
     {
         // Skips itself and already disabled behaviours so restoring cannot re-enable something
@@ -644,6 +663,11 @@ public class RigidbodyRighter : MonoBehaviour
              iteration < depenetrationIterations;
              iteration++)
         {
+            // Transforms lag direct Rigidbody writes, so each pass first sets the pose it reads.
+            targetRigidbody.transform.SetPositionAndRotation(
+                targetRigidbody.position,
+                targetRigidbody.rotation);
+
             bool correctedThisIteration = false;
 
             float greatestPenetrationDistance = 0f;
