@@ -20,14 +20,18 @@ public class RotateByNormal : MonoBehaviour
         set
         {
             if (!enabled) {  this.value = value; return; }
+            float angle;
             if(!invert)
             {
-                Mathf.Lerp(minAngle, maxAngle, value);
+                angle = Mathf.Lerp(minAngle, maxAngle, value);
             }
             else
             {
-                Mathf.Lerp(maxAngle, minAngle, value);
+                angle = Mathf.Lerp(maxAngle, minAngle, value);
             }
+            Vector3 euler = transform.localEulerAngles;
+            euler[(int)axis] = angle;
+            transform.localEulerAngles = euler;
             this.value = value;
         }
     }
