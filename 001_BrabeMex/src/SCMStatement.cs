@@ -80,7 +80,7 @@ public class SCMStatement : MonoBehaviour
 
     public void CreateQuarterlyStatement()
     {
-        if (controller.time.month == 3 && controller.time.year != controller.time.startYear)
+        if (controller.time.month == 4 && controller.time.year != controller.time.startYear)
         {
             // Offset 5 skips the three monthly sheets and one yearly sheet added since the
             // previous quarterly sheet.
