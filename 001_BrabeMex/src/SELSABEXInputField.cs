@@ -112,7 +112,7 @@ public class SELSABEXInputField : MonoBehaviour, ISelectHandler, IDeselectHandle
         UpdateLabel("");
     }
 
-    public void NotifyText() => UpdateLabel(this.textField.text);
+    public void NotifyText() => UpdateLabel(this.text);
     /// <summary>
     /// Central setter: rejected input returns early and leaves both the label and the stored value
     /// unchanged, with no event raised.
@@ -242,7 +242,8 @@ public class SELSABEXInputField : MonoBehaviour, ISelectHandler, IDeselectHandle
         {
             // Opens the system keyboard seeded with the current real value, only when no VR
             // session is active.
-            AndroidKeyboard = TouchScreenKeyboard.Open(text);
+            bool isPassword = this.contentType == InputFieldContentType.Password;
+            AndroidKeyboard = TouchScreenKeyboard.Open(text, TouchScreenKeyboardType.Default, !isPassword, false, isPassword);
 
             if (AndroidKeyboard.active)
 
