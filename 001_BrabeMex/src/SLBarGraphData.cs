@@ -60,9 +60,10 @@ public class SLBarGraphData : MonoBehaviour
                     {
                         // Looks the field up again each time so it matches the current fieldName.
                         dataField.GetField();
-                        // Assumes every group has a bar with this label; a missing bar leaves Find
-                        // returning null.
-                        exampleDataSet[j].ListOfBars.Find(x => x.XValue == objStrings[i]).YValue = dataField.GetFloatField();
+                        // A group without a bar for this label is skipped.
+                        XYBarValues bar = exampleDataSet[j].ListOfBars.Find(x => x.XValue == objStrings[i]);
+                        if (bar != null)
+                            bar.YValue = dataField.GetFloatField();
                     }
                     else
                         Debug.Log("No data field for " + objStrings[i] + " in " + exampleDataSet[j].GroupName);
