@@ -28,7 +28,7 @@ public class SLDataField
             else if (objField is System.DateTime)
                 return ((System.DateTime)objField).ToShortDateString();
             else
-                return objField.ToString();
+                return objField != null ? objField.ToString() : "Null";
         }
         // Returned when the field could not be found.
         return "Null";
