@@ -177,7 +177,7 @@ public class SLTableIndefiniteUI : MonoBehaviour
         var shift = new Vector3(shiftX / transform.localScale.x, shiftY / transform.localScale.y, 0);
         var matrix = transform.localToWorldMatrix;
         var translation = matrix.MultiplyVector(shift);
-        transform.Translate(translation);
+        transform.Translate(translation, Space.World);
     }
 
     public void ChangeDivider(RectTransform rect, float shiftX, float shiftY)
