@@ -340,15 +340,21 @@ public class SLTableUI : MonoBehaviour
             displayedColumns.RemoveAt(index);
             column.gameObject.SetActive(false);
             cell.ChangeSize(-shiftX, 0, true);
-            for (int i = 0; i < displayedRows.Count; i++)
+            var rows = new List<SLRowUI>(displayedRows);
+            rows.AddRange(availableRows.FindAll(x => !displayedRows.Contains(x)));
+            for (int i = 0; i < rows.Count; i++)
             {
+                if (rows[i].values.Count <= index)
+                {
+                    continue;
+                }
                 // Each row's value at the removed column is hidden and dropped, and the values
                 // after it slide left so positions stay startX + shiftX * j.
-                displayedRows[i].values[index].gameObject.SetActive(false);
-                displayedRows[i].values.RemoveAt(index);
-                for (int j = index; j < displayedRows[i].values.Count; j++)
+                rows[i].values[index].gameObject.SetActive(false);
+                rows[i].values.RemoveAt(index);
+                for (int j = index; j < rows[i].values.Count; j++)
                 {
-                    Shift(displayedRows[i].values[j].transform, -shiftX, 0);
+                    Shift(rows[i].values[j].transform, -shiftX, 0);
                 }
             }
             for (int i = index; i < displayedColumns.Count; i++)
