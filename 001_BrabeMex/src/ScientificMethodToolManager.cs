@@ -183,7 +183,7 @@ public class ScientificMethodToolManager : MonoBehaviour
 
         }
 
-        numBacteria2 = RandomNumOfBacterial(hand2);
+        numBacteria2 = Math.Min(RandomNumOfBacterial(hand2), numBacteria1);
         Debug.Log("Num Bacteria 2: " + numBacteria2);
 
         while (numObjectsActivatedAfter < numBacteria2)
