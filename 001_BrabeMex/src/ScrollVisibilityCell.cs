@@ -257,8 +257,8 @@ public class ScrollVisibilityCell : MonoBehaviour
     {
         // Checks only the min and max corners; since both rects are axis-aligned this is enough
         // for containment, and edges that touch count as inside.
-        return viewportRect.Contains(new Vector2(cellRect.xMin, cellRect.yMin)) &&
-               viewportRect.Contains(new Vector2(cellRect.xMax, cellRect.yMax));
+        return cellRect.xMin >= viewportRect.xMin && cellRect.yMin >= viewportRect.yMin &&
+               cellRect.xMax <= viewportRect.xMax && cellRect.yMax <= viewportRect.yMax;
     }
 
     private float CalculateVisibilityPercentage(Rect viewportRect, Rect cellRect)
