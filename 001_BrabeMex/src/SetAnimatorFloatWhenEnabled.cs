@@ -14,11 +14,12 @@ public class SetAnimatorFloatWhenEnabled : MonoBehaviour
     private float currentZ;
 
     /// <summary>
-    /// FloatToLerp is reset on enable. currentZ is not.
+    /// FloatToLerp and currentZ are reset on enable.
     /// </summary>
     void OnEnable()
     {
         FloatToLerp = 0;
+        currentZ = 0;
         totalZ = AnimationSpeed;
     }
 
