@@ -120,10 +120,10 @@ public class SetText : MonoBehaviour
     [ExecuteAlways]
     private void OnEnable()
     {  
-        // Re-reads the components on this object on every enable and replaces inspector
-        // assignments. OnEnable runs before Start.
-        TryGetComponent(out textmeshToSet);
-        TryGetComponent(out textmeshUGUIToSet);
+        // Fills references that are still null from the components on this object.
+        // OnEnable runs before Start.
+        if (textmeshToSet == null) TryGetComponent(out textmeshToSet);
+        if (textmeshUGUIToSet == null) TryGetComponent(out textmeshUGUIToSet);
 
         if (setOnEnable) Set();
     }
