@@ -33,6 +33,9 @@ public class SharedMicAudioReader : IAudioReader<float>
             return;
         }
 
+        micPrevPos = capture.GetPosition();
+        readAbsPos = micPrevPos;
+
         logger?.Log(LogLevel.Info,
             "[SharedMicAudioReader] Using shared mic '{0}' at {1} Hz, {2} channel(s).",
             capture.DeviceName,
