@@ -54,7 +54,7 @@ public class SignDocument : MonoBehaviourPun
             GameObject _otherParent = other.transform.parent.gameObject;
             if (_otherParent.GetPhotonView().IsMine)
             {
-                if (_otherParent.GetComponent<Rigidbody>())
+                if (_otherParent.GetComponent<Rigidbody>() && _otherParent.GetComponent<Rigidbody>().GetComponent<Grabbable>().IsHeld())
                 {
                     _otherParent.GetComponent<Rigidbody>().GetComponent<Grabbable>().GetHeldBy()[0].PlayHapticVibration(0.50f, 0.50f);
                 }
