@@ -187,10 +187,10 @@ public class SimpleAnimalWander : MonoBehaviourPun, ILazyTelegram
             return;
         }
         
-        // Rolled on every client each physics step, not only on the owner, so each client triggers
-        // its own noises. At the default 0.002 and a 0.02 s physics step that averages one roll
+        // Rolled only on the owner each physics step; other clients get the noise through the
+        // networked trigger. At the default 0.002 and a 0.02 s physics step that averages one roll
         // success about every 10 seconds.
-        if (Random.value < makeNoiseChance)
+        if (photonView.IsMine && Random.value < makeNoiseChance)
         {
             StartCoroutine(TriggerMeow());
         }
@@ -466,6 +466,12 @@ public class SimpleAnimalWander : MonoBehaviourPun, ILazyTelegram
     void SetAnimatorTrigger(string triggerName)
     {
         animator.SetTrigger(triggerName);
+        if (triggerName == noiseTriggerName && !photonView.IsMine && meowClips.Length > 0)
+        {
+            noiseAudioSource.clip = meowClips[Random.Range(0, meowClips.Length)];
+            noiseAudioSource.pitch = Random.Range(meowPitchRange.x, meowPitchRange.y);
+            noiseAudioSource.Play();
+        }
     }
     
     /// <summary>
