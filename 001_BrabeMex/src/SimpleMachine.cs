@@ -109,10 +109,17 @@ public class SimpleMachine : Interactable
             interactors.Remove(other);
         }
 
-        // While any other interactor still hovers, exit does nothing more, so the leaving hand
-        // keeps its listeners.
-        if (isHover) return;
+        // While any other interactor still hovers, exit only releases a hand that was hovering
+        // without holding, and the state stays as it is.
         var cInfo = other.Cast<ControllerInfo>();
+        if (isHover) {
+            if (cInfo != null && !activeInteractors.Contains(other)) {
+                cInfo.ControlInfo(controlType).FullTriggerEngagedBegan.RemoveListener(InteractorSelect);
+                OnHoverEnd(cInfo);
+                cInfo.ResetAvatarPose(this);
+            }
+            return;
+        }
         switch (state) {
             case InteractableState.Active:
                 if (deselectOnInteractorExit) {
