@@ -175,7 +175,7 @@ public class SimplePickupable : SimpleMachine, IPickupable
             ForceRelease();
         }
 
-        if (rb)
+        if (Rigidbody)
         {
 
 
@@ -191,6 +191,7 @@ public class SimplePickupable : SimpleMachine, IPickupable
 
 
         OnSelectEvent?.Invoke(info);
+        pickupInteraction.Init();
         pickupInteraction.OnSelect(cInfo);
 
 
@@ -526,11 +527,10 @@ public class InteractionModifier
 
     public void Sub(ControllerInfo cInfo)
     {
-       // Clears every listener on these control events, including ones other objects added, so
-       // only this modifier reacts.
-       cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.RemoveAllListeners();
-       cInfo.ControlInfo(modifierControl).TriggerValueChanged.RemoveAllListeners();
-       cInfo.ControlInfo(modifierControl).FullTriggerEngagedEnded.RemoveAllListeners();
+       // Removes this modifier's own listeners first so they are never added twice.
+       cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.RemoveListener(OnTriggerBegan);
+       cInfo.ControlInfo(modifierControl).TriggerValueChanged.RemoveListener(OnTriggerValueChanged);
+       cInfo.ControlInfo(modifierControl).FullTriggerEngagedEnded.RemoveListener(OnTriggerEnded);
 
         cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.AddListener(OnTriggerBegan);
         cInfo.ControlInfo(modifierControl).TriggerValueChanged.AddListener(OnTriggerValueChanged);
