@@ -77,15 +77,14 @@ public class SimpleShakable : SimpleMachine
 
         var otherObject = collision.rigidbody.gameObject;
 
-        // Compares against the cached fields, which stay null until a haptic has been played
-        // through the properties.
-        if (otherObject == playerLeftHand)
+        // Compares against the GameObjects of the player's hands, fetched through the properties.
+        if (PlayerLeftHand != null && otherObject == PlayerLeftHand.gameObject)
         {
             TryPlayLeftHandHaptic();
             return;
         }
 
-        if (otherObject == playerRightHand)
+        if (PlayerRightHand != null && otherObject == PlayerRightHand.gameObject)
         {
             TryPlayRightHandHaptic();
         }
@@ -126,6 +125,8 @@ public class SimpleShakable : SimpleMachine
     private void OnRelease(Hand hand, Autohand.Grabbable grabbable)
     {
         isGrabbing = false;
+
+        OnDeselectEvent?.Invoke();
     }
 
     private void Update()
