@@ -4,15 +4,15 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
     private static T instance;
     /// <summary>
-    /// Lazily finds an existing T in the scene or creates one; the first check compares references
-    /// only, bypassing Unity's overloaded null test.
+    /// Lazily finds an existing T in the scene or creates one; the first check uses Unity's
+    /// overloaded null test, so a destroyed instance counts as empty.
     /// </summary>
     public static T Instance
     {
         get
         {
             // check if instance is empty
-            if ((object)instance == null)
+            if (instance == null)
             {
                 // First search for it
                 // it is already in scene?
