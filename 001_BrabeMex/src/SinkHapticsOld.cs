@@ -13,6 +13,7 @@ public class SinkHapticsOld : MonoBehaviour
     private int timerInt;
 
     private bool handsInWater;
+    private bool handsWashed;
     public bool hasSoap = false;
 
     public event EventHandler onTriggerHandsWashed;
@@ -38,8 +39,9 @@ public class SinkHapticsOld : MonoBehaviour
         timerText.text = ":" + timerInt; // Display timer
         
         // 3. Wait 20 seconds when hands are washing to trigger the hands washed event
-        if (timerInt >= 20)
+        if (timerInt >= 20 && !handsWashed)
         {
+            handsWashed = true;
             TriggerWashedHands();
         }
     }
