@@ -28,9 +28,10 @@ public class SizeHoverButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
     {
         if (isLerpingSize)
         {
-            if (Mathf.Abs(Vector3.Distance(newSizeVector, desiredEndScale)) < 0.1f)
+            if (Mathf.Abs(Vector3.Distance(newSizeVector, desiredEndScale)) > 0.1f)
             {
-                sizeLerpProgress += sizeLerpSpeed;
+                // Steps from the size at enter or exit toward the target, whichever way it lies.
+                sizeLerpProgress = Mathf.MoveTowards(sizeLerpProgress, desiredEndScale.x, Mathf.Abs(sizeLerpSpeed));
                 // All three axes get the same value, so the scale stays uniform.
                 newSizeVector.x = sizeLerpProgress;
                 newSizeVector.y = sizeLerpProgress;
@@ -48,6 +49,7 @@ public class SizeHoverButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
     public void OnPointerEnter(PointerEventData eventData) 
     {
         isLerpingSize = true;
+        sizeLerpProgress = transform.localScale.x;
         // The sign is flipped rather than stored, so enter always leaves the speed negative and
         // exit positive, with the same magnitude.
         if (sizeLerpSpeed > 0)
@@ -59,6 +61,7 @@ public class SizeHoverButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
     {
 
         isLerpingSize = true;
+        sizeLerpProgress = transform.localScale.x;
         if (sizeLerpSpeed < 0)
             sizeLerpSpeed *= -1.0f;
         desiredEndScale = startSize;
