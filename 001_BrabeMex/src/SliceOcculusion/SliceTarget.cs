@@ -18,8 +18,7 @@ namespace SliceOcculusion {
 
         public UnityEngine.Events.UnityEvent RedChannelComplete;
         /// <summary>
-        /// Filled by SetPixelLists on every enable without being cleared, so a second enable adds
-        /// each red texel again.
+        /// Cleared and refilled by SetPixelLists on every enable, so each red texel appears once.
         /// </summary>
         [SerializeField] List<Vector2Int> RedChannelPixels;
 
@@ -61,6 +60,7 @@ namespace SliceOcculusion {
         /// 262,144 pixels.
         /// </summary>
         void SetPixelLists(Texture2D texture) {
+            RedChannelPixels.Clear();
             Vector2Int Size = new Vector2Int(texture.width, texture.height);
             for (int i = 0; i < Size.x; i++)
             {
