@@ -78,8 +78,11 @@ public class SolteniaPatientDummy : MonoBehaviour {
 	{
 		yield return new WaitUntil(() => PhotonNetwork.IsConnectedAndReady);
 		yield return new WaitUntil(() => PhotonNetwork.MasterClient != null);
-		// Throws if LocalPlayerManager, its avatarController or umaAvatar is still null at this
-		// point; the waits above do not check them.
+		// LocalPlayerManager, its avatarController and umaAvatar may still be null at this
+		// point, so wait for them as well.
+		yield return new WaitUntil(() => LocalPlayerManager.GetInstance != null &&
+			LocalPlayerManager.GetInstance.avatarController != null &&
+			LocalPlayerManager.GetInstance.avatarController.umaAvatar != null);
 		OnCharacterCreated(LocalPlayerManager.GetInstance.avatarController.umaAvatar.umaData);
 		if (showDebugInfo) Debug.Log("Subscribed to character creation event");
 	}
