@@ -126,9 +126,12 @@ public class SpaceThroughputKPI : AbstractKPI
         for (int day = days - 1; day >= 0; day--)
         {
             DateTime dayToFind = startingDay.AddDays(day);
-            // Find returns null when no plant record exists for the day, and the field reads below
-            // then throw.
+            // Find returns null when no plant record exists for the day, and such days are skipped.
             PlantShipmentRecord record = plant.shipments.Find(x => x.date.dateTime.CompareTo(dayToFind) == 0);
+            if (record == null)
+            {
+                continue;
+            }
             int spaceUsed = 0; // in pallets
             spaceUsed += record.chocoScoopSKU.pallets;
             spaceUsed += record.vanillaScoopSKU.pallets;
@@ -175,11 +178,11 @@ public class SpaceThroughputKPI : AbstractKPI
             GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
             GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
             // converting uses to pallet equivalents
-            totalPallets += Mathf.CeilToInt(totalChocoFlavUse / 1500)
-                + Mathf.CeilToInt(totalVanFlavUse / 1500)
-                + Mathf.CeilToInt(adTotalUse / 2000)
-                + Mathf.CeilToInt(scoopPKTotalUse / 380)
-                + Mathf.CeilToInt(retailPKTotalUse / 10000);
+            totalPallets += Mathf.CeilToInt(totalChocoFlavUse / 1500f)
+                + Mathf.CeilToInt(totalVanFlavUse / 1500f)
+                + Mathf.CeilToInt(adTotalUse / 2000f)
+                + Mathf.CeilToInt(scoopPKTotalUse / 380f)
+                + Mathf.CeilToInt(retailPKTotalUse / 10000f);
             daysAggregated++;
         }
         if (daysAggregated > 0)
