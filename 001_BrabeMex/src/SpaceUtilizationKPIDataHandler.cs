@@ -117,7 +117,7 @@ public class SpaceUtilizationKPIDataHandler : AbstractKPIDataHandler<SpaceUtiliz
   /// </summary>
   private void UpdateDCToggles()
   {
-    if (dcToggles.Count >= 0) return;
+    if (dcToggles.Count == 0) return;
 
     foreach (Toggle t in dcToggles)
     {
@@ -136,8 +136,6 @@ public class SpaceUtilizationKPIDataHandler : AbstractKPIDataHandler<SpaceUtiliz
         Debug.LogError("There are more DC's than there are options to choose from.");
       }
     }
-
-    kpi.UpdateStats();
   }
   /// <summary>
   /// Indicates that a DC should be considered in the aggregate space value
