@@ -93,7 +93,7 @@ public class SpawnableUserFileModel : SpawnableUserFile
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
-        var renderer = LoadedModel.GetComponentInChildren<Renderer>();
+        foreach (var renderer in LoadedModel.GetComponentsInChildren<Renderer>())
         foreach (var material in renderer.materials)
         {
             if (!material.HasProperty(Smoothness))
