@@ -79,6 +79,7 @@ public class SpawnableUserFileVideo : SpawnableUserFile
     private bool _areControlsShared = false;
     private bool _spatialAudio = false;
     private bool _isMinimized = false;
+    private bool _muteSetLocally = false;
     /// <summary>
     /// Pending seek target in seconds; a negative value means the video was playing when the seek
     /// began and must resume once the target is reached.
@@ -370,8 +371,11 @@ public class SpawnableUserFileVideo : SpawnableUserFile
             else
                 newPlayingState = false;
         }
-        if (data[i++] is bool data3)
+        if (data[i++] is bool data3 && !_muteSetLocally)
+        {
             audioSource.mute = data3;
+            muteButtonImage.sprite = audioSource.mute ? muteSprite : unmuteSprite;
+        }
         if (data[i++] is bool data4)
             _isMinimized = data4;
         
@@ -516,6 +520,7 @@ public class SpawnableUserFileVideo : SpawnableUserFile
     /// </summary>
     public void OnMuteButtonPressed()
     {
+        _muteSetLocally = true;
         audioSource.mute = !audioSource.mute;
         muteButtonImage.sprite = audioSource.mute ? muteSprite : unmuteSprite;
     }
