@@ -147,9 +147,9 @@ public class Spritzer : MonoBehaviourPun, ILazyTelegram
         if (other.gameObject.IsTaggedAs("SprayableSurface"))
         {
             var surface = other.GetComponent<SprayableSurface>();
-            // An exit is sent only while held and only for the cached surface, so leaving a
+            // An exit is sent only for the cached surface, so leaving a
             // different surface keeps the current target.
-            if (grabComponent.IsHeld() && surface == cachedSprayableSurface)
+            if (surface == cachedSprayableSurface)
             {
                 ExitSprayableSurfaceNetworked();
             }
