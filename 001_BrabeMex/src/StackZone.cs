@@ -107,6 +107,9 @@ public class StackZone : MonoBehaviour
         if (!fail)
             return;
         
+        if (grabDelegates.ContainsKey(otherGrabbable))
+            return;
+        
         // The delegates are stored per Grabbable so OnTriggerExit can remove the same listener
         // instances that were added here.
         triggerList.Add(otherGrabbable);
@@ -254,10 +257,17 @@ public class StackZone : MonoBehaviour
             if(other.TryGetComponent<Rigidbody>(out rb))
                 rb.isKinematic = false;
             
+            other.enabled = true;
+            
+            if (parentOnStack)
+                other.transform.SetParent(null);
+            
             onUnstack?.Invoke(other.gameObject);
         }
         
         stack.Clear();
+        
+        zone.gameObject.SetActive(true);
         
         StackChange();
     }
