@@ -237,8 +237,13 @@ public class StatsDataManager : MonoBehaviour
         // DiscountedRate
         decimal discountedRate = (decimal) Math.Round(selectedInternationalTransportTerms.discountedRate, 2);
         numText = discountedRate.ToString();
+        // If the number has no digits after the decimal
+        if(BitConverter.GetBytes(decimal.GetBits(discountedRate)[3])[2] < 1)
+        {
+            numText += ".00";
+        }
         // If the number of digits after the decimal is two, has a null at pos 2
-        if(BitConverter.GetBytes(decimal.GetBits(rate)[3])[2] < 2)
+        else if(BitConverter.GetBytes(decimal.GetBits(discountedRate)[3])[2] < 2)
         {
             numText += "0";
         }
@@ -257,8 +262,13 @@ public class StatsDataManager : MonoBehaviour
         // PackingCost
         decimal packingCost = (decimal) Math.Round(selectedInternationalTransportTerms.packagingCost, 2);
         numText = packingCost.ToString();
+        // If the number has no digits after the decimal
+        if(BitConverter.GetBytes(decimal.GetBits(packingCost)[3])[2] < 1)
+        {
+            numText += ".00";
+        }
         // If the number of digits after the decimal is two, has a null at pos 2
-        if(BitConverter.GetBytes(decimal.GetBits(rate)[3])[2] < 2)
+        else if(BitConverter.GetBytes(decimal.GetBits(packingCost)[3])[2] < 2)
         {
             numText += "0";
         }
