@@ -66,7 +66,7 @@ public class StopBleedingQuiz : MonoBehaviour
             InCorrectAudioSource.Play();
         }
 
-        if (UnidentifiedPressurePoints.Count == 0)
+        if (completedLesson == false && UnidentifiedPressurePoints.Count == 0)
         {
             completedLesson = true;
             lessonSystem.ChangeLessonStep(6);
