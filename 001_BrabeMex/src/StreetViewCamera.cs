@@ -166,7 +166,7 @@ public class StreetViewCamera : MonoBehaviour
         transform.rotation = Quaternion.Euler(rot);
         Vector3 rotAngles = transform.eulerAngles;
         rotationX = rotAngles.y;
-        rotationY = rotAngles.x;
+        rotationY = -Mathf.DeltaAngle(0f, rotAngles.x);
     }
 
 }
