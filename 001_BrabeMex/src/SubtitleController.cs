@@ -68,10 +68,9 @@ public class SubtitleController : MonoBehaviour
         SetCurrentMusicSource(musicAudioSources[0]); // Default starting music
         musicIndex = 0;
         originalMusicVolumes = new float[musicAudioSources.Length];
-        // Only the first two volumes are stored, so at least two music sources are required. Any
-        // others stay at 0.
-        originalMusicVolumes[0] = musicAudioSources[0].volume;
-        originalMusicVolumes[1] = musicAudioSources[1].volume;
+        // The starting volume of every music source is stored.
+        for (int i = 0; i < musicAudioSources.Length; i++)
+            originalMusicVolumes[i] = musicAudioSources[i].volume;
 
         if (playFirstSubtitleAfterDelay)
             StartCoroutine(PlayFirstSubtitleWhenReady());
@@ -127,10 +126,10 @@ public class SubtitleController : MonoBehaviour
     }
     public void PlayPreviousSubtitle()
     {
-        if (subtitleIndex > 0)
+        if (subtitleIndex > 1)
         {
             subtitleIndex--;
-            PlayCurrentSubtitle();
+            PlaySubtitle(subtitleIndex - 1);
         }
     }
 
