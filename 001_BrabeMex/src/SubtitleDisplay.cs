@@ -45,6 +45,7 @@ public class SubtitleDisplay : MonoBehaviour
     private bool isSequenceActive;
     private float lastAudioTime;
     private bool pendingStart;
+    private bool audioFinished;
 
     [Header("WebGL Compatibility")]
     [Tooltip("Minimum time each subtitle chunk must be displayed before audio sync can skip it. Prevents WebGL timing issues from skipping early chunks.")]
@@ -393,6 +394,7 @@ public class SubtitleDisplay : MonoBehaviour
 
         isPaused = false;
         isSequenceActive = true;
+        audioFinished = false;
 
         // Find the correct chunk to start from based on audio position
         currentChunkIndex = 0;
@@ -478,6 +480,7 @@ public class SubtitleDisplay : MonoBehaviour
         // Only do audio sync checks if we have an audio source
         if (audioSource != null && audioSource.clip != null)
         {
+            float previousAudioTime = audioSource.time;
             while (true)
             {
                 if (isPaused)
@@ -488,6 +491,11 @@ public class SubtitleDisplay : MonoBehaviour
 
                 float realDisplayTime = Time.realtimeSinceStartup - chunkDisplayStartTime;
                 float currentAudioTime = audioSource.time;
+
+                // A clip that reached its end stops and rewinds, so the audio time drops while not playing
+                if (audioSource.isPlaying) audioFinished = false;
+                else if (currentAudioTime < previousAudioTime) audioFinished = true;
+                previousAudioTime = currentAudioTime;
 
                 // CRITICAL FIX: Always ensure minimum display time before any audio sync advancement
                 // This prevents aggressive skipping in WebGL that could cause subtitles to be missed
@@ -510,13 +518,13 @@ public class SubtitleDisplay : MonoBehaviour
 
                 // Also check if we've reached the expected end of this chunk based on audio
                 // (but again, only if minimum display time has passed - already checked above)
-                if (currentAudioTime >= targetEndTime)
+                if (currentAudioTime >= targetEndTime || audioFinished)
                 {
                     break;
                 }
 
-                // A paused or stopped AudioSource never advances, so this loop keeps the chunk up
-                // until the audio plays again or the sequence is paused.
+                // A paused AudioSource, or one not yet started, never advances, so this loop keeps
+                // the chunk up until the audio plays again or the sequence is paused.
                 if (!audioSource.isPlaying)
                 {
                     // Audio is not playing: keep the current chunk and check again next frame
