@@ -51,7 +51,10 @@ public class SyncLineRenderer : MonoBehaviourPun, IPunObservable, ILazyTelegram
 
        public void ManualSetup(float Width)
     {
-        photonView.SendTelegram("SyncSetup", RpcTarget.AllBuffered, Width);
+        if(photonView.IsMine)
+        {
+            photonView.SendTelegram("SyncSetup", RpcTarget.AllBuffered, Width);
+        }
     }
 
     void SetColor_Network(float ColorR, float ColorG, float ColorB, float ColorA, bool StartColor)
