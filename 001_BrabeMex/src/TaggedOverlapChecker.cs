@@ -544,7 +544,12 @@ public class TaggedOverlapChecker : MonoBehaviour
             objToRemove.ActivateRigidbody();
 
         if (objToRemove.body != null)
+        {
+            if (makePlacedKinematic && !disableRigidbodyOnPlace)
+                objToRemove.body.isKinematic = false;
+
             objToRemove.body.collisionDetectionMode = placedObjDetectionMode;
+        }
 
         // Reparenting is skipped while this object is inactive, because Unity rejects changing
         // parents during deactivation.
