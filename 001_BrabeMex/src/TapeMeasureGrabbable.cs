@@ -49,7 +49,7 @@ public class TapeMeasureGrabbable : MonoBehaviour
             hookBody.constraints = RigidbodyConstraints.None;
              
 
-        lineRenderer.SetPosition(1, hookBody.transform.InverseTransformPoint(hookBody.transform.position));
+        lineRenderer.SetPosition(1, lineRenderer.transform.InverseTransformPoint(hookBody.transform.position));
 
         // The length is in world units and is treated as metres by UpdateText.
         length = Vector3.Distance(hookBody.transform.position, baseTransform.transform.position);
@@ -63,26 +63,26 @@ public class TapeMeasureGrabbable : MonoBehaviour
         rightActionRef.Enable();
         
         grabbable.OnGrabEvent += OnGrab;
-        grabbable.OnGrabEvent += OnRelease;
+        grabbable.OnReleaseEvent += OnRelease;
     }
 
     private void OnDisable()
     {
         grabbable.OnGrabEvent -= OnGrab;
-        grabbable.OnGrabEvent -= OnRelease;
+        grabbable.OnReleaseEvent -= OnRelease;
     }
 
     private void OnGrab(Hand _hand, Grabbable _grabbable)
     {
         if (_hand.left)
         {
-            leftActionRef.started += ctx => pulling = true;
-            leftActionRef.canceled += ctx => pulling = false;
+            leftActionRef.started += OnPullStarted;
+            leftActionRef.canceled += OnPullCanceled;
         }
         else
         {
-            rightActionRef.started += ctx => pulling = true;
-            rightActionRef.canceled += ctx => pulling = false;
+            rightActionRef.started += OnPullStarted;
+            rightActionRef.canceled += OnPullCanceled;
         }
     }
     
@@ -90,14 +90,24 @@ public class TapeMeasureGrabbable : MonoBehaviour
     {
         if (_hand.left)
         {
-            leftActionRef.started -= ctx => pulling = true;
-            leftActionRef.canceled -= ctx => pulling = false;
+            leftActionRef.started -= OnPullStarted;
+            leftActionRef.canceled -= OnPullCanceled;
         }
         else
         {
-            rightActionRef.started -= ctx => pulling = true;
-            rightActionRef.canceled -= ctx => pulling = false;
+            rightActionRef.started -= OnPullStarted;
+            rightActionRef.canceled -= OnPullCanceled;
         }
+    }
+
+    private void OnPullStarted(InputAction.CallbackContext ctx)
+    {
+        pulling = true;
+    }
+
+    private void OnPullCanceled(InputAction.CallbackContext ctx)
+    {
+        pulling = false;
     }
 
     public Grabbable grabbable;
