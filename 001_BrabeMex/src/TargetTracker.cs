@@ -30,9 +30,8 @@ public class TargetTracker : MonoBehaviour
     {
         while (_target.gameObject.activeInHierarchy)
         { 
-            // Uses Vector2.Distance, so only x and y count and height differences along z are
-            // ignored; 3.46 becomes 3.5.
-            distance.text = (Mathf.Round(Vector2.Distance(transform.position, _target.transform.position) * 10f) / 10f) + "M";
+            // Uses Vector3.Distance, so x, y and z all count; 3.46 becomes 3.5.
+            distance.text = (Mathf.Round(Vector3.Distance(transform.position, _target.transform.position) * 10f) / 10f) + "M";
 
             tracker.LookAt(_target.position);
 
