@@ -282,6 +282,15 @@ public class TaskUI : MonoBehaviour
     {
         if (initialized)
         {
+            // Removing first keeps a single subscription when Init itself activates the panel.
+            task.OnComplete -= TaskCompleted;
+            task.OnAvailable -= TaskAvailable;
+            task.OnPrime -= TaskPrimed;
+            task.OnStopAudio -= StopAudio;
+            task.OnComplete += TaskCompleted;
+            task.OnAvailable += TaskAvailable;
+            task.OnPrime += TaskPrimed;
+            task.OnStopAudio += StopAudio;
             if (task.Available || task.Completed)
             {
                 SetAvailable = true;
