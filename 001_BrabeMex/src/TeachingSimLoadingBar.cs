@@ -36,6 +36,12 @@ public class TeachingSimLoadingBar : MonoBehaviour
 
         await bar.UpdateBarAsync(summaryTask, 0.62f, 0.9f, new VXRLTranslation("teaching_load_summary_generate"), 0.3f);
 
+        if (summaryTask.IsFaulted || summaryTask.IsCanceled)
+        {
+            bar.UpdateBar(bar.slider.value, true, null, true);
+            return;
+        }
+
         float barTime = 0f;
 
         // Repeats the full-bar update for about one second so the shader's DownloadComplete value,
