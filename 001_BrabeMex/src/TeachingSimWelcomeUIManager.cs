@@ -444,7 +444,7 @@ public class TeachingSimWelcomeUIManager : MonoBehaviour
 
     public void ActivateTestAgentAndRaiseHand()
     {
-        testAIAvatar.GetComponentInChildren<CustomAnimationController>().ApplyCustomAnimationController();
+        testAIAvatar.GetComponentInChildren<CustomAnimationController>(true).ApplyCustomAnimationController();
         testAIAvatar.SetActive(true);
         testAIController.RaiseHand();
     }
