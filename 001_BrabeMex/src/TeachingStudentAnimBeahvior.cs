@@ -74,7 +74,10 @@ public class TeachingStudentAnimBeahvior : AgentBehavior
     IEnumerator InitializationRoutine(Agent agent)
     {
         if (isInitialized)
+        {
+            if (crossRoutine == null) crossRoutine = StartCoroutine(CrossLegsDriver());
             yield break;
+        }
         // While true, Update does not start a second initialization, even though anim is still
         // null.
         inRoutine = true;
@@ -243,7 +246,7 @@ public class TeachingStudentAnimBeahvior : AgentBehavior
 
     public void LowerHand(AIStudentController controller)
     {
-        anim.SetBool(handParam, false);
+        if (anim) anim.SetBool(handParam, false);
     }
 
     public void StartTalking()
@@ -325,9 +328,15 @@ public class TeachingStudentAnimBeahvior : AgentBehavior
     {
         if (anim == null && !inRoutine)
         {
-            // Starts initialization again whenever the Animator is gone, for example after the
-            // avatar is replaced.
-            StartCoroutine(InitializationRoutine(target));
+            // Starts initialization while the Animator is missing, or reacquires it once initialized,
+            // for example after the avatar is replaced.
+            if (isInitialized)
+            {
+                if (target && target.avatarRoot) anim = target.avatarRoot.GetComponentInChildren<Animator>(true);
+                if (anim) anim.applyRootMotion = false;
+            }
+            else
+                StartCoroutine(InitializationRoutine(target));
         }
     }
 
