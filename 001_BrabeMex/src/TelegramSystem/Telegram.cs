@@ -284,7 +284,7 @@ namespace TelegramSystem
 
         /// <summary>
         /// The order matters. The master client passes everything, including baton telegrams, even
-        /// when someone else holds the baton. Names not in either list are open to every sender who
+        /// when someone else holds the baton. Names in none of the lists are open to every sender who
         /// is not null.
         /// </summary>
         private static bool AllowStaticTelegram(string telegramName, Player sender)
@@ -293,8 +293,10 @@ namespace TelegramSystem
                 return false;
             if (sender.IsMasterClient)
                 return true;
-            if (IsHostOnlyStaticTelegram(telegramName))
+            if (IsHostOnlyStaticTelegram(telegramName) || IsHostOnlyTelegram(telegramName))
                 return false;
+            if (IsHostOrCoHostTelegram(telegramName))
+                return PhotonPlayerDataHolder.IsPlayerHostOrCoHost(sender);
             if (IsBatonHolderStaticTelegram(telegramName))
             {
                 Player holder = MediaTablet.WhoHasBaton;
@@ -462,6 +464,13 @@ namespace TelegramSystem
                         VXRLDebugLogger.Logger?.Log($"Ignored host/co-host telegram \"{telegramName}\" from unauthorized sender", VXRLDebugLogger.LogType.TELEGRAMS, LogType.Warning);
                         return;
                     }
+                }
+                else if ((IsHostOnlyStaticTelegram(telegramName) || IsBatonHolderStaticTelegram(telegramName)) &&
+                         !AllowStaticTelegram(telegramName, info.Sender))
+                {
+                    Debug.LogWarning($"Ignored static telegram \"{telegramName}\" from non-authorized actor {info.Sender?.ActorNumber.ToString() ?? "?"}.");
+                    VXRLDebugLogger.Logger?.Log($"Ignored static telegram \"{telegramName}\" from non-authorized sender", VXRLDebugLogger.LogType.TELEGRAMS, LogType.Warning);
+                    return;
                 }
 
                 PhotonView view = PhotonNetwork.GetPhotonView(vId);
