@@ -32,6 +32,9 @@ public class Teleport : MonoBehaviour
     private float prevV;
 
     private bool drive;
+    private float driveH;
+    private float driveV;
+    private int lastDriveFrame = -1;
 
     private void Awake()
     {
@@ -43,8 +46,21 @@ public class Teleport : MonoBehaviour
         controller.JoystickClick.FullTriggerStateChanged.AddListener(JoystickStateChanged);
         controller.HorizontalJoystick.TriggerValueChanged.AddListener(JoystickHorizontalChanged);
         controller.VerticalJoystick.TriggerValueChanged.AddListener(JoystickVerticalChanged);
+        InputSystem.onAfterUpdate += UpdateDrive;
         // Starts hidden; pushing the stick forward or back shows the arc.
         Disable();
+    }
+    private void OnDestroy()
+    {
+        InputSystem.onAfterUpdate -= UpdateDrive;
+    }
+    private void UpdateDrive()
+    {
+        // Runs at most once per frame, so a held stick keeps moving the rig.
+        if (locomotionType != LocomotionType.Driven || !drive || lastDriveFrame == Time.frameCount) return;
+        lastDriveFrame = Time.frameCount;
+        if (controller.Capabilities.Teleport.Available)
+            playerRig.rig.localPosition += (Vector3.right * driveH + Vector3.forward * driveV) * Time.deltaTime * driveSpeed;
     }
     public void OnEnable()
     {
@@ -59,13 +75,8 @@ public class Teleport : MonoBehaviour
     {
         if (locomotionType == LocomotionType.Driven)
         {
-            if (drive)
-            {
-                // Driven movement scales by frame time, so its speed depends on how often the
-                // stick reports a change.
-                if(controller.Capabilities.Teleport.Available)
-                    playerRig.rig.localPosition += Vector3.right * Time.deltaTime * driveSpeed * value;
-            }
+            // Driven movement is applied each frame from the last reported stick value.
+            driveH = value;
         }
         else
         {
@@ -109,11 +120,7 @@ public class Teleport : MonoBehaviour
     {
         if (locomotionType == LocomotionType.Driven)
         {
-            if (drive)
-            {
-                if(controller.Capabilities.Teleport.Available)
-                    playerRig.rig.localPosition += Vector3.forward * Time.deltaTime * driveSpeed * value;
-            }
+            driveV = value;
         }
         else
         {
