@@ -238,9 +238,14 @@ public class TextHighlighter_V2 : MonoBehaviour
 
     public void StartSequence()
     {
-        // The displayed text is re-read here, so any colour tags already applied to textObj become
-        // part of ogText.
-        ogText = textObj.text;
+        // The displayed text is re-read here unless chunk highlighting has already coloured it,
+        // in which case the untagged ogText is kept.
+        if (!useChunkHighlightMode)
+        {
+            ogText = textObj.text;
+        }
+        useChunkHighlightMode = false;
+        chunkInProgress = false;
         clipTime = 0f;
         playSequence = true;
     }
