@@ -346,9 +346,8 @@ public class ThreeD_Pen_Draw : MonoBehaviourPun
         if (Vector3.Distance(penTipPos, lastPoint) >= NewPointDistanceThreshold)
         {
             CurrentContainer.AddPoint(penTipPos);
-            // Hand must have been set through SetHand or EnablePenObject before any point is
-            // added.
-            Hand.PlayHapticVibration(hapticPower, 0.15f);
+            // Haptics play only when Hand has been set through SetHand or EnablePenObject.
+            if (Hand) Hand.PlayHapticVibration(hapticPower, 0.15f);
         }
     }
 
@@ -365,6 +364,7 @@ public class ThreeD_Pen_Draw : MonoBehaviourPun
                 Debug.Log("WE'VE ALREADY GOT ONE THAT'S OURS.");
                 StopAllCoroutines();
                 if(photonView.IsMine) PhotonNetwork.Destroy(allDrawers[i].photonView);
+                if(allDrawers[i] == this) return;
                 if(lobbyOverride) Destroy(this.gameObject);
             }
             
@@ -463,7 +463,7 @@ public class ThreeD_Pen_Draw : MonoBehaviourPun
             isHitting = true;
             onRaycastHit?.Invoke();
             ToggleDraw(true);
-            Hand.PlayHapticVibration(hapticPower);
+            if (Hand) Hand.PlayHapticVibration(hapticPower);
         }
         // ---- EDGE: Stopped hitting ----
         else if (!hasValidHit && isHitting)
