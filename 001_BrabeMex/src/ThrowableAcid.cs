@@ -144,8 +144,8 @@ public class ThrowableAcid : MonoBehaviour
         }
 
         // Use contact point if possible
-        Vector3 point = collision.GetContact(0).point;
-        Vector3 normal = collision.GetContact(0).normal;
+        Vector3 point = collision.contactCount > 0 ? collision.GetContact(0).point : transform.position;
+        Vector3 normal = collision.contactCount > 0 ? collision.GetContact(0).normal : Vector3.up;
         float impactSpeed = collision.relativeVelocity.magnitude;
 
         // 2) FX: audio
