@@ -20,16 +20,20 @@ public class ThumbstickScroll : MonoBehaviour
     float currentThumbstickValue;
     float prePlayerSmoothTurnSpeed;
     float prePlayerSnapTurnAngle;
+    bool isScrolling;
 
     /// <summary>
-    /// The turn settings are sampled after CheckForScroll, so a zeroed value written this frame is
-    /// what gets restored next frame if the player is not rescanned in between.
+    /// The turn settings are sampled after CheckForScroll, only on frames without scrolling, so a
+    /// zeroed value written while scrolling is never what gets restored.
     /// </summary>
     void Update()
     {
         CheckForScroll();
-        prePlayerSmoothTurnSpeed = player.smoothTurnSpeed;
-        prePlayerSnapTurnAngle = player.snapTurnAngle;
+        if (!isScrolling)
+        {
+            prePlayerSmoothTurnSpeed = player.smoothTurnSpeed;
+            prePlayerSnapTurnAngle = player.snapTurnAngle;
+        }
     }
 
     void CheckForScroll()
@@ -41,10 +45,10 @@ public class ThumbstickScroll : MonoBehaviour
                 rightHandControllerLink.Devices()[0].TryGetFeatureValue(XRHandControllerLink.GetCommon2DAxis(Common2DAxis.primaryAxis), out Vector2 axisValue);
 
 
-                // && binds tighter than ||, so the change check only applies to the downward
-                // branch; any push above 0.4 always scrolls.
-                if (axisValue.y > 0.4f || axisValue.y < -0.4f && axisValue.y != currentThumbstickValue)
+                // Any push beyond 0.4 in either direction always scrolls.
+                if (axisValue.y > 0.4f || axisValue.y < -0.4f)
                 {
+                    isScrolling = true;
                     player.snapTurnAngle = 0;
                     player.smoothTurnSpeed = 0;
                     // Scroll speed scales with deltaTime: a full push of 1.0 at 90 fps moves the
@@ -53,7 +57,8 @@ public class ThumbstickScroll : MonoBehaviour
                 }
                 else
                 {
-                    // Restores the turn values saved from the previous frame.
+                    // Restores the turn values saved from the last frame without scrolling.
+                    isScrolling = false;
                     player.snapTurnAngle = prePlayerSnapTurnAngle;
                     player.smoothTurnSpeed = prePlayerSmoothTurnSpeed;
                 }
