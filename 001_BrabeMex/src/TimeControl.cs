@@ -296,7 +296,24 @@ public class TimeControl : MonoBehaviour
 
     public DateTime GetYesterday()
     {
-        return GetDate().AddDays(-1);
+        return GameDaysBefore(1);
+    }
+
+    // Steps back the given number of days on the game calendar, which has no leap years.
+    private DateTime GameDaysBefore(int n)
+    {
+        int d = day, m = month, y = year;
+        for (int i = 0; i < n; i++)
+        {
+            if (d > 1) d--;
+            else
+            {
+                m = m > 1 ? m - 1 : 12;
+                if (m == 12) y--;
+                d = daysInMonth[m];
+            }
+        }
+        return new DateTime(y, m, d);
     }
 
     private void FormatDate()
@@ -349,7 +366,7 @@ public class TimeControl : MonoBehaviour
             numDays = 7;
             // With wkday 1 for Sunday this steps back wkday + 6 days, landing on the Sunday of the
             // previous week.
-            startingDay = GetDate().AddDays(-(wkday + 6));
+            startingDay = GameDaysBefore(wkday + 6);
         }
         else if (period == TimePeriod.Month)
         {
@@ -357,14 +374,14 @@ public class TimeControl : MonoBehaviour
             numDays = GetDaysInLastMonth();
             // Steps back past this month's elapsed days and all of last month, to last month's
             // first day.
-            startingDay = GetDate().AddDays(-(day + numDays - 1));
+            startingDay = GameDaysBefore(day + numDays - 1);
 
         }else if (period == TimePeriod.Quarter)
         {
             numDays = GetDaysInLastQuarter();
             // Steps back to the first day of the previous quarter. The Year case counts 365 days,
             // matching the calendar without leap years.
-            startingDay = GetDate().AddDays(-(GetCurrentDaysInQuarter() + numDays - 1));
+            startingDay = GameDaysBefore(GetCurrentDaysInQuarter() + numDays - 1);
         }else if (period == TimePeriod.Year)
         {
             numDays = 365;
