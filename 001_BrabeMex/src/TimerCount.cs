@@ -76,9 +76,8 @@ public class TimerCount : MonoBehaviour
             yield return waitTime;
             CurrentValue--;
 
-            // Integer division before rounding: with endValue 0 and a count reaching 0 this
-            // divides by zero; otherwise values come out as whole numbers, e.g. 5 / 10 gives 0.
-            float percentage = Mathf.Round(endValue / currentValue);
+            // Fraction of the count completed, from 0 at startValue to 1 at endValue.
+            float percentage = (float)(startValue - currentValue) / (startValue - endValue);
             OnPercentCompleteChanged?.Invoke(percentage);
             Debug.Log(percentage);
         }
@@ -100,9 +99,8 @@ public class TimerCount : MonoBehaviour
             yield return waitTime;
             CurrentValue++;
 
-            // Integer division, so the value stays 0 until currentValue reaches endValue, then
-            // becomes 1.
-            float percentage = Mathf.Round(currentValue / endValue);
+            // Fraction of the count completed, from 0 at startValue to 1 at endValue.
+            float percentage = (float)(currentValue - startValue) / (endValue - startValue);
 
             OnPercentCompleteChanged?.Invoke(percentage);
 
