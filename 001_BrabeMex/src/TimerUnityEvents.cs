@@ -65,7 +65,7 @@ public class TimerUnityEvents : MonoBehaviour
         }
 
         // Deal with changes in timer period
-        if (lastSecond <= timer.TimeRemaining) OnSecondPass?.Invoke();
+        if (_timeRemainingCeil < lastSecond) OnSecondPass?.Invoke();
         lastSecond = _timeRemainingCeil;
     }
 }
