@@ -34,7 +34,7 @@ public class ToggleGameobject : MonoBehaviour, ILazyTelegram
     {
         if (isNetworked)
         {
-            Telegram.Register("ToggleGameObject_ToggleObjects", photonView, ToggleObjects);
+            Telegram.Register("ToggleGameObject_ToggleObjects", photonView, ApplyNetworkToggle);
         }
 
     }
@@ -48,7 +48,23 @@ public class ToggleGameobject : MonoBehaviour, ILazyTelegram
     public void ToggleObjectsOnNetwork()
     {
         // With AllBuffered, players who join later also receive every toggle sent so far.
+        // The cooldown is applied before sending, so every received toggle is applied.
+        if (!canToggle)
+        {
+            return;
+        }
         photonView.SendTelegram("ToggleGameObject_ToggleObjects", RpcTarget.AllBuffered);
+    }
+
+    private void ApplyNetworkToggle()
+    {
+        foreach (var item in objectsToToggle)
+        {
+            item.SetActive(!item.activeSelf);
+        }
+        onToggle?.Invoke();
+
+        StartCoroutine(ToggleCooldown());
     }
 
     public void ToggleObjects()
