@@ -18,7 +18,7 @@ public class ToggleStrikethrough : MonoBehaviour
         if (currentText.Contains("<s>") && currentText.Contains("</s>"))
         {
             //if we have, just get rid of it. We are done.
-            newText = currentText.Replace("<s>", "").Replace("</s>", "");
+            newText = currentText.Replace("<color=green><s>", "").Replace("</s></color>", "").Replace("<s>", "").Replace("</s>", "");
         }
         else
         {
