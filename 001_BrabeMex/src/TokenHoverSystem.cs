@@ -122,8 +122,16 @@ public class TokenHoverSystem : MonoBehaviour
     /// </summary>
     private void SetNextTokenInteractable()
     {
+        // Only completing the current token advances the sequence.
+        bool completedCurrentToken = currentlySelectedToken == tokens[currentTokenIndex];
+
         // Turn off the highlight particle and the currently selected token
         DeselectCurrentToken();
+
+        if (!completedCurrentToken)
+        {
+            return;
+        }
         
         // Turns off the active arrow of the previously selected token.
         tokens[currentTokenIndex].arrowObject.SetActive(false);
