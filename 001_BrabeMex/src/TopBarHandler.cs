@@ -65,9 +65,8 @@ public class TopBarHandler : MonoBehaviour
                 if (buttonData.syncs != null)
                     foreach (var sync in buttonData.syncs)
                     {
-                        // Every sync on a colour button gets true and every sync on a sprite
-                        // button gets false, whichever button was chosen.
-                        sync.ForceSelect(true);
+                        // Each sync is selected only when its own button is the chosen one.
+                        sync.ForceSelect(buttonData.button == selected);
                     }
             }
             else
@@ -78,7 +77,7 @@ public class TopBarHandler : MonoBehaviour
                 if (buttonData.syncs != null)
                     foreach (var sync in buttonData.syncs)
                     {
-                        sync.ForceSelect(false);
+                        sync.ForceSelect(buttonData.button == selected);
                     }
             }
         }
