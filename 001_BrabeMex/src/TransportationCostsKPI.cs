@@ -102,12 +102,12 @@ public class DCToMarketFreightCosts
     }
 
     /// <summary>
-    /// Always returns absolute cost; a cached total is reused only when the period matches, even if
-    /// that total was computed per unit.
+    /// Always returns absolute cost; a cached total is reused only when the period matches and
+    /// that total was not computed per unit.
     /// </summary>
     public int GetTotalCost(TimePeriod newPeriod)
     {
-        if (newPeriod != timePeriod)
+        if (newPeriod != timePeriod || perUnit)
         {
             DateTime startingDay = time.GetYesterday();
             int days = time.GetDaysForAggregation(newPeriod, ref startingDay);
@@ -231,7 +231,7 @@ public class PlantToDCFreightCosts
 
     public int GetTotalCost(TimePeriod newPeriod)
     {
-        if (newPeriod != timePeriod)
+        if (newPeriod != timePeriod || perPallet)
         {
             DateTime startingDay = time.GetYesterday();
             int days = time.GetDaysForAggregation(newPeriod, ref startingDay);
@@ -332,12 +332,16 @@ public class SupplierToPlantFreightCosts
         if (controller.RM2LM1.selected)
         {
             rm2Supplier = controller.RM2LM1;
-            // If the RM2 choice flips, the legs of the branch not taken keep their old values and
-            // still enter the total.
+            // If the RM2 choice flips, the legs of the branch not taken are cleared so they do not
+            // enter the total.
+            rm2SupplierToPlant = 0;
             GetFreightCosts(startingDay, days, plant.additives, null, true, false, ref rm2SupplierToPort, ref rm2PortToPort, ref rm2PortToPlant, perUnit);
         } else
         {
             rm2Supplier = controller.RM2LM3;
+            rm2SupplierToPort = 0;
+            rm2PortToPort = 0;
+            rm2PortToPlant = 0;
             // Passing one field for all three ref slots makes them aliases; the domestic sum lands
             // there and resets happen on the same variable.
             GetFreightCosts(startingDay, days, plant.additives, null, false, false, ref rm2SupplierToPlant, ref rm2SupplierToPlant, ref rm2SupplierToPlant, perUnit);
@@ -364,7 +368,7 @@ public class SupplierToPlantFreightCosts
 
     public int GetTotalCost(TimePeriod newPeriod)
     {
-        if (newPeriod != timePeriod)
+        if (newPeriod != timePeriod || perUnit)
         {
             // Local copies keep a query for another period from overwriting the displayed fields.
             double rm1SupplierToPort = 0;
