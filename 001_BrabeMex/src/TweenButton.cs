@@ -83,7 +83,7 @@ public class TweenButton : MonoBehaviour
 
     IEnumerator MoveButton(Vector3 startPos)
     {
-        LeanTween.move(gameObject, moveVector * (1 / moveIntensity), tweenDuration);
+        LeanTween.move(gameObject, startPos + moveVector * (1 / moveIntensity), tweenDuration);
         yield return (tweenDelay);
         LeanTween.move(gameObject, startPos, tweenDuration);
 
@@ -105,7 +105,7 @@ public class TweenButton : MonoBehaviour
 
     IEnumerator MoveButtonLocally(Vector3 startPos)
     {
-        LeanTween.moveLocal(gameObject, moveVector * (1 / moveIntensity), tweenDuration);
+        LeanTween.moveLocal(gameObject, startPos + moveVector * (1 / moveIntensity), tweenDuration);
         yield return (tweenDelay);
         LeanTween.moveLocal(gameObject, startPos, tweenDuration);
 
