@@ -49,7 +49,10 @@ public class UIDragButton : UIModifyButton, IPointerDownHandler, IPointerUpHandl
             // Follows a point fixed to the hand; yOffset is scaled by canvas size so the grab
             // point stays in place at any scale.
             parentCanvasTransform.position = new Vector3(dragTrackObject.transform.position.x, dragTrackObject.transform.position.y - (yOffset * (parentCanvasTransform.localScale.y * scaleModifier)), dragTrackObject.transform.position.z);
-            scaleBackgroundTransform.position = parentCanvasTransform.position;
+            if (usesScaleToo)
+            {
+                scaleBackgroundTransform.position = parentCanvasTransform.position;
+            }
             CheckRotateCanvas();
         }
     }
@@ -107,7 +110,10 @@ public class UIDragButton : UIModifyButton, IPointerDownHandler, IPointerUpHandl
         if(isJoystickMoved.x != currentRightStickValue)
         {
             parentCanvasTransform.Rotate(0, (-isJoystickMoved.x) * rotateSpeed, 0);
-            scaleBackgroundTransform.rotation = parentCanvasTransform.rotation;
+            if (usesScaleToo)
+            {
+                scaleBackgroundTransform.rotation = parentCanvasTransform.rotation;
+            }
         }
 
         currentRightStickValue = isJoystickMoved.x;
