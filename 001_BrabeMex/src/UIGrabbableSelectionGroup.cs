@@ -82,7 +82,8 @@ public class UIGrabbableSelectionGroup : MonoBehaviour
         foreach (var item in itemSelections)
         {
             // Free root grabbable so it can be parented into your hierarchy without inheriting UI transforms
-            item.grabbable.transform.SetParent(null);
+            if (item.grabbable != null)
+                item.grabbable.transform.SetParent(null);
             item.selectionGroup = this;
             item.image.color = deselectedColor;
             if (item.grabbable != null)
@@ -343,7 +344,8 @@ public class UIGrabbableSelectionGroup : MonoBehaviour
         }
 
         // Move selected grabbable off-screen so it cannot sit behind UI
-        selectedItem.grabbable.transform.position = inactiveGrabbablePoint.position;
+        if (selectedItem.grabbable != null)
+            selectedItem.grabbable.transform.position = inactiveGrabbablePoint.position;
 
         // Sleep physics body so it doesn't jitter while off-screen
         if (selectedItem.grabbable != null &&
@@ -364,7 +366,9 @@ public class UIGrabbableSelectionGroup : MonoBehaviour
         AutoHandPlayer.Instance.handRight.BreakGrabConnection();
 
         // Deactivated last, after being parked and frozen.
-        selectedItem.grabbable.gameObject.SetActive(false);
+        if (selectedItem.grabbable != null)
+            selectedItem.grabbable.gameObject.SetActive(false);
+        selectedItem = null;
     }
 
     // Hold hand rotation for a few frames so fingers can grip rotated objects
