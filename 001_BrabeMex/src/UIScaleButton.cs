@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -77,16 +78,27 @@ public class UIScaleButton : UIModifyButton, IBeginDragHandler, IDragHandler, IP
         }
     }
     
+    private Coroutine lerpRoutine;
+
     private void LerpCanvasScale(Vector3 newScale)
+    {
+        if (lerpRoutine != null)
+            StopCoroutine(lerpRoutine);
+        lerpRoutine = StartCoroutine(LerpCanvasScaleRoutine(newScale));
+    }
+
+    private IEnumerator LerpCanvasScaleRoutine(Vector3 newScale)
     {
         //This line below uses lerp because it creates a smooth change instead of a snap
         //The duration will slowly multiply first, then the canvasTransform will keep its proper pivot
-        for (float f = 0f; f < lerpDuration; f += Time.deltaTime)
+        for (float f = Time.unscaledDeltaTime; f < lerpDuration; f += Time.unscaledDeltaTime)
         {
             parentCanvasTransform.localScale = Vector3.Lerp(parentCanvasTransform.localScale, newScale, f / lerpDuration);
+            yield return null;
         }
         //A caveat after the lerp: we need to set the scale to where the user wants to go as the lerp method is not exact, and we want to 
         //preserve that their hand's movement has been matched to the correct new scale
         parentCanvasTransform.localScale = newScale;
+        lerpRoutine = null;
     }
 }
