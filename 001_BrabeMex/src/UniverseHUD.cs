@@ -101,7 +101,7 @@ public class UniverseHUD : MonoBehaviour
 		CosmicFate fate = darkMatterActivity.GetCosmicFate();
 		bool isStable = fate == CosmicFate.Stable;
 
-		if (fate != lastFate)
+		if (fate != lastFate || latestCosmicFateKey == "")
 		{
 			switch (fate)
 			{
