@@ -19,6 +19,8 @@ public class UserFileCollectionManager : VXRLCallbacks
 
     public bool isReady { get; private set; }
 
+    private int populateRunId;
+
     public override void OnUserFilesFetched()
     {
         StartPopulatingUrlList();
@@ -31,6 +33,7 @@ public class UserFileCollectionManager : VXRLCallbacks
     private async void StartPopulatingUrlList()
     {
         isReady = false;
+        int runId = ++populateRunId;
         // A fresh list rather than Clear(), so a caller still holding the previous list keeps a
         // stable snapshot while this one fills.
         spawnableUserFiles = new List<SpawnableUserFileInfo>();
@@ -47,6 +50,10 @@ public class UserFileCollectionManager : VXRLCallbacks
             // Files are resolved one at a time; files whose URL comes back null or empty are
             // skipped silently.
             string fileURL = await currentFile.GetURL();
+            if (runId != populateRunId)
+            {
+                return;
+            }
             if (!string.IsNullOrEmpty(fileURL))
             {
                 if (currentFile.mime_type.Contains("image"))
@@ -97,6 +104,10 @@ public class UserFileCollectionManager : VXRLCallbacks
         // Waiting one frame before setting isReady keeps readers polling in the same frame from
         // seeing the list as finished early.
         await Awaitable.NextFrameAsync();
+        if (runId != populateRunId)
+        {
+            return;
+        }
         isReady = true;
     }
 
