@@ -224,8 +224,6 @@ public class UserObjectSpawner_Creator : MonoBehaviourPunCallbacks, IPunObservab
             {
                 this.spawnedCount--;
             }
-            else
-                yield break;
             
             pView.SendTelegram("SyncSpawnLimit", RpcTarget.Others, spawnedCount);
         }
@@ -266,7 +264,6 @@ public class UserObjectSpawner_Creator : MonoBehaviourPunCallbacks, IPunObservab
         }
 
         this.spawnedCount = updatedSpawnedCount;
-        onSpawn?.Invoke();
     }
 
 
