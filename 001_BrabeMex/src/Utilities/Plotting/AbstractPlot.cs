@@ -66,6 +66,7 @@ namespace Utilities.Plotting
         private GameObject planeB;
 
         private float nextTime = 0f;
+        private bool _applyingRemoteRemoval;
 
         private int _maxMarks = 0;
         protected float maxLim;
@@ -95,7 +96,7 @@ namespace Utilities.Plotting
             else
             {
                 photonView.SendTelegram("NotifyMasterPlot", RpcTarget.MasterClient);
-                nextTime = Random.Range(2f, 5f);
+                nextTime = Time.time + Random.Range(2f, 5f);
             }
         }
 
@@ -113,7 +114,7 @@ namespace Utilities.Plotting
                         photonView.SendTelegram("NotifyMasterPlot", RpcTarget.MasterClient);
                     }
                 }
-                nextTime += Random.Range(2f, 5f);
+                nextTime = Time.time + Random.Range(2f, 5f);
             }
         }
 
@@ -374,7 +375,15 @@ namespace Utilities.Plotting
 
         public void RemovePoint(int indexToRemove)
         {
-            RemovePoint(Data.Points[indexToRemove]);
+            _applyingRemoteRemoval = true;
+            try
+            {
+                RemovePoint(Data.Points[indexToRemove]);
+            }
+            finally
+            {
+                _applyingRemoteRemoval = false;
+            }
         }
 
         public virtual void RemovePoint(PlotData.DataPoint point)
@@ -404,9 +413,9 @@ namespace Utilities.Plotting
             viewIds.Remove(viewId);
 
             Destroy(pointHandle);
-            // Only the master forwards removals by index; the receiving clients call
+            // Removals made on this client are forwarded by index; the receiving clients call
             // RemovePoint(int), which runs this same method again but does not re-send.
-            if (PhotonNetwork.IsMasterClient)
+            if (!_applyingRemoteRemoval)
             {
                 photonView.SendTelegram("RemovePoint", RpcTarget.Others, idx);
             }
@@ -456,10 +465,9 @@ namespace Utilities.Plotting
                     return;
                 }
 
-                // The loop runs to maxLim, the largest of the three limits, not to this axis's
-                // markCount, so every axis gets the same number of ticks. Tick i sits at i * scale
-                // * marks.
-                for (int i = 1; i <= maxLim; i++)
+                // The loop runs to this axis's markCount, so ticks stop at this axis's own
+                // limit. Tick i sits at i * scale * marks.
+                for (int i = 1; i <= markCount; i++)
                 {    
                     GameObject mark = Instantiate(markPrefab, transform);
                     SpawnedObjects.Add(mark);
