@@ -18,6 +18,8 @@ namespace Utilities.Plotting
         [SerializeField] private TMPro.TextMeshPro tmpPoints;
         public float lineWidthBeforeScale = 0.125f;
         private float _lineWidthAfterScale;
+        private Material _gradientMaterial;
+        private Texture _gradientTexture;
         List<PlotData.DataPoint> dataPoints = new List<PlotData.DataPoint>();
 
         /// <summary>
@@ -112,11 +114,15 @@ namespace Utilities.Plotting
 
             // updates visual representation of gradient & outputs it into a texture
             // texture gets applied to line renderer visual
+            if (_gradientMaterial != null) Destroy(_gradientMaterial);
+            if (_gradientTexture != null) Destroy(_gradientTexture);
             var tex = gradient.GetTexture(256);
+            _gradientTexture = tex;
             // A new material is made on every rebuild.
             var mat = new Material(Shader.Find("Universal Render Pipeline/Simple Lit"));
             mat.mainTexture = tex;
             line.material = mat;
+            _gradientMaterial = mat;
 
             buildLabels = false;
         }
