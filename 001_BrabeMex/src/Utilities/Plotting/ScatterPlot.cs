@@ -93,12 +93,14 @@ namespace Utilities.Plotting
             {
                 startLifetime = float.PositiveInfinity,
                 startColor = color,
-                position = position,
+                position = Vector3.Scale(position, new Vector3(Data.XScale, Data.YScale, Data.ZScale)),
                 startSize = pointSize
             };
             // This relies on base.AddPoint having appended the new point as the last element of
             // Data.Points.
             particleDict.Add(Data.Points[Data.Points.Length - 1], particle);
+            var mainModule = particles.main;
+            mainModule.maxParticles = Mathf.Max(mainModule.maxParticles, particleDict.Count);
             particles.SetParticles(particleDict.Values.ToArray());
         }
 
