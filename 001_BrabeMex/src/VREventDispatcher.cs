@@ -168,6 +168,11 @@ public class VREventDispatcher : MonoBehaviour
             RaycastResult hit;
             int           index;
             uiHovering = controller.GetComponent<XRRayInteractor>().TryGetCurrentUIRaycastResult(out hit, out index);
+            if (!uiHovering || hit.gameObject == null)
+            {
+                cursorTransform.gameObject.SetActive(false);
+                return;
+            }
             cursorTransform.position = hit.worldPosition;
             cursorTransform.LookAt(controller.transform.position);
             // The cursor grows with distance from the player: 0.6 per metre, never below 1, so at
