@@ -452,12 +452,11 @@ public class VRGarbageCollectionDirector : MonoBehaviour
         float frameSeconds = Time.unscaledDeltaTime;
         int budgetMicroseconds = GetAdaptiveGameplaySliceMicroseconds();
 
-        float usedBudgetSeconds = budgetMicroseconds / 1000000f;
-
-        // The frame must leave room for the slice and the margin. Example at 90 Hz: 11.11 ms -
-        // 0.056 ms - 0.75 ms ≈ 10.31 ms, so only frames under that count as healthy.
+        // The compositor paces frame time to the refresh period, so a frame within the margin of
+        // it kept up with the display. Example at 90 Hz: frames under 11.11 ms + 0.75 ms ≈ 11.86 ms
+        // count as healthy; a dropped frame does not.
         bool frameHasHeadroom =
-            frameSeconds < targetFrameSeconds - usedBudgetSeconds - frameSafetyMarginSeconds;
+            frameSeconds < targetFrameSeconds + frameSafetyMarginSeconds;
 
         if (frameHasHeadroom)
         {
