@@ -47,9 +47,11 @@ namespace VXRL.Audio
             cameraRight.y = Mathf.Abs(cameraRight.y);
 
             toSource.y = 0f; // Flatten Y to project onto horizontal plane
+            Vector3 cameraForward = _cameraTransform.forward;
+            cameraForward.y = 0f;
 
             // Get signed angle between camera forward and toSource around the camera's up
-            float angle = Vector3.SignedAngle(_cameraTransform.forward, toSource, _cameraTransform.up);
+            float angle = Vector3.SignedAngle(cameraForward, toSource, _cameraTransform.up);
 
             // Convert angle from [-180, 180] to [-0.5, 0.5]
             float initialPan = angle / 360.0f;
