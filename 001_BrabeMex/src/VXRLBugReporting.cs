@@ -522,7 +522,16 @@ public class VXRLBugReporting : MonoBehaviour
         if (keyboard)
             keyboard.DisconnectInputField();
 
-        bool ok = await SubmitReportTask();
+        bool ok;
+        try
+        {
+            ok = await SubmitReportTask();
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogError($"Error submitting bug report: {e}");
+            ok = false;
+        }
 
         _submitting = false;
         SetSubmittedState(submitting: false, success: ok, error: !ok);
