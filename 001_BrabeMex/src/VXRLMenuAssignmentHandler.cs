@@ -173,7 +173,10 @@ public class VXRLMenuAssignmentHandler : VXRLCallbacks
             // Items are cleared in batches of 10 per frame before the new ones are spawned.
             if (assignmentItemPageList.Count > 0)
             {
-                foreach (var item in assignmentItemPageList)
+                var itemsToClear = new List<AssignmentItemPageItem>(assignmentItemPageList);
+                assignmentItemPageList.Clear();
+
+                foreach (var item in itemsToClear)
                 {
                     Destroy(item.gameObject);
                     batchCount++;
@@ -183,8 +186,6 @@ public class VXRLMenuAssignmentHandler : VXRLCallbacks
                         await Awaitable.NextFrameAsync();
                     }
                 }
-
-                assignmentItemPageList.Clear();
             }
 
             // Without a parent the old items are still cleared but nothing new is spawned.
