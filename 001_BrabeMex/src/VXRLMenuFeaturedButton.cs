@@ -238,8 +238,9 @@ public class VXRLMenuFeaturedButton : MonoBehaviour
                     featuredButton.onClick.AddListener(sidebarButtons.Store.Invoke);
                     featuredButton.onClick.AddListener(entry.Button.onClick.Invoke);
 
-                    // Uses the third image URL, so the product needs at least three.
-                    _ = SetProductImage(entry.Product.ImageURLs[2]);
+                    // Uses the third image URL when the product has one; otherwise the placeholder stays.
+                    if (entry.Product.ImageURLs.Count() > 2)
+                        _ = SetProductImage(entry.Product.ImageURLs[2]);
                     break;
                 }
             case "sidebar":
