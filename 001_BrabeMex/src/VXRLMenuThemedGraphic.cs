@@ -17,9 +17,10 @@ public class VXRLMenuThemedGraphic : MonoBehaviour
     }
 
     /// <summary>
-    /// Not marked Serializable, so Unity does not serialize arrays of this struct from the
+    /// Marked Serializable, so Unity serializes arrays of this struct from the
     /// inspector.
     /// </summary>
+    [System.Serializable]
     public struct ThemedImage
     {
         public string themeName;
@@ -27,6 +28,7 @@ public class VXRLMenuThemedGraphic : MonoBehaviour
         public Color color;
     }
 
+    [System.Serializable]
     public struct ThemedText
     {
         public string themeName;
