@@ -117,7 +117,7 @@ public class VXRLPlayerSprint : MonoBehaviour
     if(PlayerAH.body.linearVelocity.magnitude < baseSpeed){
       return;
     }
-    if(!PlayerAH.IsGrounded() && boostSoundRequiresGrounded){
+    if(useBoostSound && !PlayerAH.IsGrounded() && boostSoundRequiresGrounded){
       boostSound.volume = 0;
       boostSound.Pause();
     }
@@ -171,7 +171,7 @@ public class VXRLPlayerSprint : MonoBehaviour
   {
     if (swingTimer > 0 || manualSprint)
     {
-      if (!isRunning)
+      if (!isRunning && NewZeroGravHandler.IsDefaultProfile && !PlayerAH.IsClimbing())
         StartSprint();
       if (isWalking)
         isWalking=false;
@@ -188,9 +188,9 @@ public class VXRLPlayerSprint : MonoBehaviour
     }
     // These end the sprint whenever the gravity profile is not the default or the player climbs,
     // even with manualSprint set.
-    if (!NewZeroGravHandler.IsDefaultProfile)
+    if (isRunning && !NewZeroGravHandler.IsDefaultProfile)
       StopSprint();
-    if (PlayerAH.IsClimbing())
+    if (isRunning && PlayerAH.IsClimbing())
       StopSprint();
   }
   
@@ -222,6 +222,8 @@ public class VXRLPlayerSprint : MonoBehaviour
     isRunning = false;
 
     // Starts from the current max speed, so an interrupted change resumes from where it is.
+    if(speedCoroutine!=null)
+      StopCoroutine(speedCoroutine);
     speedCoroutine = LerpSpeed(PlayerAH.maxMoveSpeed, originalWalkSpeed, dropToNormalTime);
     StartCoroutine(speedCoroutine);
     if(soundCoroutine!=null)
@@ -238,8 +240,10 @@ public class VXRLPlayerSprint : MonoBehaviour
   {
     isRunning = false;
     PlayerAH.maxMoveSpeed = originalWalkSpeed;
-    boostSound.volume = 0;
-    boostSound.Pause();
+    if(useBoostSound){
+      boostSound.volume = 0;
+      boostSound.Pause();
+    }
     PlayerAH.moveAcceleration = originalAcceleration;
     lastSwungHand = Hand.None;
    
@@ -261,6 +265,8 @@ public class VXRLPlayerSprint : MonoBehaviour
     }
 
     IEnumerator LerpSoundEffect(bool fadeIn, float duration) {
+      if (!useBoostSound)
+        yield break;
       float elapsed = 0f;
       if (fadeIn) {
         // Resumes a paused clip where it stopped; otherwise plays from the start.
