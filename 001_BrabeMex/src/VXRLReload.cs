@@ -132,7 +132,18 @@ public class VXRLReload : VXRLCallbacks
         // The flag must be cleared before the new run starts, or its first CancelReloadRequested
         // check would abort it straight away.
         ShouldCancelAsap = false;
-        this.mainReloadTask = this.InternalReload();
+        Task reloadTask = this.InternalReload();
+        this.mainReloadTask = reloadTask;
+
+        try
+        {
+            await reloadTask;
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            if (this.mainReloadTask == reloadTask) { ReloadError(); }
+        }
     }
 
     private async Task InternalReload()
