@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -26,6 +27,8 @@ public class VXRLShopifyProductPageItem : MonoBehaviour
     public Button Button;
     private VXRLShopifyProduct product;
     public VXRLShopifyProduct Product => product;
+    private int loadVersion;
+    private readonly List<Sprite> createdSprites = new List<Sprite>();
 
     public void PreventUse(bool value)
     {
@@ -76,18 +79,27 @@ public class VXRLShopifyProductPageItem : MonoBehaviour
 
     private void SetImage()
     {
-        // Clearing the card blanks every image slot, so an old product's pictures do not stay
-        // visible.
-        if (Product == null)
+        loadVersion++;
+        foreach (var sprite in createdSprites)
         {
-            foreach (var image in images)
+            if (sprite)
             {
-                if (image.image == null)
-                    continue;
-                image.image.sprite = null;
+                Destroy(sprite.texture);
+                Destroy(sprite);
             }
-            return;
         }
+        createdSprites.Clear();
+
+        // Every image slot is blanked first, so an old product's pictures do not stay
+        // visible.
+        foreach (var image in images)
+        {
+            if (image.image == null)
+                continue;
+            image.image.sprite = null;
+        }
+        if (Product == null)
+            return;
 
         for (int i = 0; i < Product.ImageURLs.Count; i++)
         {
@@ -101,8 +113,8 @@ public class VXRLShopifyProductPageItem : MonoBehaviour
                         continue;
                     if (image.image == null)
                         continue;
-                    // The download is not awaited. If the card is refilled quickly, an older
-                    // download that finishes later can overwrite the newer image.
+                    // The download is not awaited. A download that finishes after the card
+                    // has been refilled or cleared is discarded.
                     LoadImage(Product.ImageURLs[i], image.image);
                 }
             }
@@ -115,6 +127,7 @@ public class VXRLShopifyProductPageItem : MonoBehaviour
     /// </summary>
     private async Task LoadImage(string url, Image imageComponent)
     {
+        int version = loadVersion;
         UnityWebRequest www = UnityWebRequestTexture.GetTexture(url);
         var asyncOp = www.SendWebRequest();
         while (!asyncOp.isDone)
@@ -127,7 +140,14 @@ public class VXRLShopifyProductPageItem : MonoBehaviour
         else
         {
             Texture2D texture = ((DownloadHandlerTexture)www.downloadHandler).texture;
-            imageComponent.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            if (version != loadVersion)
+            {
+                Destroy(texture);
+                return;
+            }
+            var sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            createdSprites.Add(sprite);
+            imageComponent.sprite = sprite;
         }
     }
 
