@@ -80,6 +80,9 @@ public class VXRLSimplePDFViewer : MonoBehaviour
     /// </summary>
     void Update()
     {
+        if (_spawnedPrefab == null)
+            return;
+
         SimplePDFViewerContainer closest = GetClosestContainer();
         if (closest != activeContainer)
         {
