@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -245,7 +246,7 @@ public class VXRLSpawnableInfo
 
             // DateTime.Parse throws on an unparsable header; that exception propagates to Download
             // after the request is disposed.
-            DateTime remoteLastModified = DateTime.Parse(lastModified);
+            DateTime remoteLastModified = DateTime.Parse(lastModified, CultureInfo.InvariantCulture);
 
             // Use lastModified date in version string
             versionHash.Append(CombinedID + lastModified);
