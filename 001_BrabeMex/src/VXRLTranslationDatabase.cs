@@ -437,7 +437,8 @@ public class VXRLTranslationDatabase : ScriptableObject
             LanguageString row = existing[i];
             // Rows with empty text must be dropped. Rows with an unresolved or null language must
             // be rebuilt. Either case forces the rebuild path.
-            if (row == null || string.IsNullOrEmpty(row.language) || string.IsNullOrEmpty(row.text))
+            if (row == null || string.IsNullOrEmpty(row.language) || string.IsNullOrEmpty(row.text)
+                || !string.Equals(ResolveLanguageId(row.language), row.language, StringComparison.Ordinal))
             {
                 return false;
             }
@@ -465,7 +466,8 @@ public class VXRLTranslationDatabase : ScriptableObject
             for (int j = i; j < existing.Length; j++)
             {
                 LanguageString extraRow = existing[j];
-                if (extraRow == null || string.IsNullOrEmpty(extraRow.language) || string.IsNullOrEmpty(extraRow.text))
+                if (extraRow == null || string.IsNullOrEmpty(extraRow.language) || string.IsNullOrEmpty(extraRow.text)
+                    || !string.Equals(ResolveLanguageId(extraRow.language), extraRow.language, StringComparison.Ordinal))
                 {
                     return false;
                 }
