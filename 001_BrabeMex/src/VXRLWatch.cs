@@ -116,8 +116,8 @@ public class VXRLWatch : VXRLCallbacksPun
         // Watch visibility changes the watch state; gate other logic on it.
         if (UpdateWatchVisibilityCached(lpm))
         {
-            // The raycast runs only while the watch is visible, so _lastRayEnabled can lag behind
-            // raycaster.enabled after visibility toggles it directly.
+            // The raycast runs only while the watch is visible; raising the watch restores the
+            // raycaster to the last pose result, which the colliders already mirror.
             HandleWatchRaycastCached(primaryHand);
         }
 
@@ -275,7 +275,7 @@ public class VXRLWatch : VXRLCallbacksPun
         if (!currentlyActive && !isPrimaryHandHoldingSomething && watchForwardY >= activateThreshold)
         {
             watchObject.SetActive(true);
-            raycaster.enabled = true;
+            raycaster.enabled = poseOverride || _lastRayEnabled;
             return true;
         }
 
