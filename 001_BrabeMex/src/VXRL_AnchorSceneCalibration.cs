@@ -87,8 +87,11 @@ public class VXRL_AnchorSceneCalibration : MonoBehaviour {
         // 3. Create new ARAnchor at the target transform
         var anchorPose = new Pose(tempTransform.position, tempTransform.rotation);
         // The contents stay detached until this returns, so they hold their world pose while the
-        // new anchor is being created; if creation fails this is null and the next line throws.
+        // new anchor is being created; if creation fails this is null and the move stops here.
         anchorToMove = await CreateAnchorAndWaitForIdAsync(anchorPose);
+        if (anchorToMove == null) {
+            return;
+        }
         Debug.LogWarning("STEP 6");
 
         // 4. Reattach contents to new anchor and reset local transform
@@ -129,6 +132,7 @@ public class VXRL_AnchorSceneCalibration : MonoBehaviour {
         }
 
         var savedGuid = new SerializableGuid(guid);
+        anchorManager = setterUpper.anchorManager;
         var loadResult = await anchorManager.TryLoadAnchorAsync(savedGuid);
 
         if (loadResult.status.IsError()) {
@@ -136,7 +140,15 @@ public class VXRL_AnchorSceneCalibration : MonoBehaviour {
             return;
         }
 
+        if (anchorToMove != null && anchorToMove != loadResult.value) {
+            anchorContents.parent = null;
+            anchorManager.TryRemoveAnchor(anchorToMove);
+            Destroy(anchorToMove.gameObject);
+        }
         anchorToMove = loadResult.value;
+        anchorContents.parent = anchorToMove.transform;
+        anchorContents.localPosition = Vector3.zero;
+        anchorContents.localRotation = Quaternion.identity;
         Debug.Log($"Anchor loaded from persistent storage: {guid}");
     }
 
