@@ -94,12 +94,12 @@ public class VXRL_Desktop_HandMover : MonoBehaviour
     /// The limits are local to HandRestrictor; the Left, Down and Back limits are meant to be
     /// negative so each Clamp gets min below max.
     /// </summary>
-    [SerializeField] [Range(-1f,0f)] private float MaxXDistanceLeft = 0.1f;
+    [SerializeField] [Range(-1f,0f)] private float MaxXDistanceLeft = -0.1f;
     [SerializeField] [Range(0f,1f)] private float MaxXDistanceRight = 0.1f;
     [SerializeField] [Range(0f,1f)] private float MaxYDistanceUp = 0.1f;
-    [SerializeField] [Range(-1f,0f)] private float MaxYDistanceDown = 0.1f;
+    [SerializeField] [Range(-1f,0f)] private float MaxYDistanceDown = -0.1f;
     [SerializeField] [Range(0f,1f)] private float MaxZDistanceForward = 0.1f;
-    [SerializeField] [Range(-1f,0f)] private float MaxZDistanceBack = 0.1f;
+    [SerializeField] [Range(-1f,0f)] private float MaxZDistanceBack = -0.1f;
     [SerializeField][Range(0f,0.5f)] private float OffCenterThreshold = 0.1f;
 
     private void OnEnable()
@@ -368,7 +368,7 @@ public class VXRL_Desktop_HandMover : MonoBehaviour
             
             // Button speed is used when the wheel is idle and replaced further down by scroll
             // speed when it turns.
-            if (Mouse.current.scroll.value == Vector2.zero)
+            if (Mouse.current == null || Mouse.current.scroll.value == Vector2.zero)
             {
                 UpDownSpeed = ScrollVector * UpDownSpeed_Button * UpDownSpeed_Button_Mult;
             }
