@@ -162,6 +162,8 @@ public class VXRL_Logitech_Events : MonoBehaviour
             // The seated offset is read after this wait, so the pen is parented to it only once
             // the player setup has settled.
             yield return new WaitForSeconds(1);
+            if (!device.isValid)
+                yield break;
             Debug.Log("Passed Connection");
             DeviceConnectedEvent.Invoke();
 
@@ -191,10 +193,14 @@ public class VXRL_Logitech_Events : MonoBehaviour
             }
             if(VXRLJoinState.Instance.GetCurrentState == "InLobby")
             {
+                if(PenInstance != null) {
+                    Debug.Log("ONE ALREADY EXISTS. DON'T.");
+                    yield break;
+                }
                 Debug.Log("LOAD MX LOCAL");
-                // In the lobby CreatedPen holds the prefab asset, and PenInstance holds the clone.
-                CreatedPen = Resources.Load("New3DPen_LOGITECH Variant") as GameObject;
-                PenInstance = Instantiate(CreatedPen, Vector3.zero, Quaternion.identity);
+                // In the lobby the prefab asset is loaded locally, and PenInstance holds the clone.
+                var penPrefab = Resources.Load("New3DPen_LOGITECH Variant") as GameObject;
+                PenInstance = Instantiate(penPrefab, Vector3.zero, Quaternion.identity);
                 PenInstance.transform.SetParent(PlayerOffset);
                 PenInstance.transform.localPosition = Vector3.zero;
                 PenInstance.transform.localRotation = Quaternion.identity;
@@ -300,8 +306,8 @@ public class VXRL_Logitech_Events : MonoBehaviour
         if(VXRLJoinState.Instance.GetCurrentState == "InLobby")
         {
             Debug.Log("LOAD MX LOCAL");
-            CreatedPen = Resources.Load("New3DPen_LOGITECH Variant") as GameObject;
-            PenInstance = Instantiate(CreatedPen, Vector3.zero, Quaternion.identity);
+            var penPrefab = Resources.Load("New3DPen_LOGITECH Variant") as GameObject;
+            PenInstance = Instantiate(penPrefab, Vector3.zero, Quaternion.identity);
             PenInstance.transform.SetParent(PlayerOffset);
             PenInstance.transform.localPosition = Vector3.zero;
             PenInstance.transform.localRotation = Quaternion.identity;
