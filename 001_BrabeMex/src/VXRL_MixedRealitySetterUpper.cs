@@ -321,7 +321,7 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
 
         LocalPlayerManager.GetInstance.DisablePlayerSnapTurn();
         LocalPlayerManager.GetInstance.DisableOtherKeyControls();
-        LocalPlayerManager.GetInstance.HideNameTags = RenderNametags;
+        LocalPlayerManager.GetInstance.HideNameTags = !RenderNametags;
 
         // The player's body collider is disabled by default so that real-room movement is not
         // blocked by virtual geometry.
