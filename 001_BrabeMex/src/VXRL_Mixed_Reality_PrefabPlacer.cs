@@ -82,6 +82,8 @@ public class VXRL_Mixed_Reality_PrefabPlacer : MonoBehaviour
 
     private List<TrackableId> validTrackableIDs = new List<TrackableId>();
 
+    private List<GameObject> spawnedInterfaces = new List<GameObject>();
+
     public void PopulateList()
     {
         StartCoroutine(DelayedListPopulate());
@@ -89,11 +91,20 @@ public class VXRL_Mixed_Reality_PrefabPlacer : MonoBehaviour
 
     IEnumerator DelayedListPopulate()
     {
-        // Trackables are read 0.25 s after the call. Each call clears the id list but keeps
-        // interfaces from earlier calls, so planes get another interface each time.
+        // Trackables are read 0.25 s after the call. Each call clears the id list and removes
+        // interfaces from earlier calls, so each plane holds one interface.
         yield return new WaitForSeconds(0.25f);
 
         validTrackableIDs.Clear();
+        foreach (GameObject oldInterface in spawnedInterfaces)
+        {
+            if (oldInterface != null)
+            {
+                oldInterface.transform.SetParent(null);
+                Destroy(oldInterface);
+            }
+        }
+        spawnedInterfaces.Clear();
 
         foreach (ARPlane item in arPlaneManager.trackables)
         {
@@ -113,6 +124,7 @@ public class VXRL_Mixed_Reality_PrefabPlacer : MonoBehaviour
     {
         Debug.Log("MR_: PLACE INTERFACE AT " + UIParent.trackableId.ToString());
         var selectionInt = Instantiate(selectionInterface, UIParent.transform);
+        spawnedInterfaces.Add(selectionInt);
         
         selectionInt.transform.localPosition = Vector3.zero;
         // The edge point is found in world space and converted to plane-local, and uiOffset is
