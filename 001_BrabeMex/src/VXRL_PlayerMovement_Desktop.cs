@@ -650,9 +650,9 @@ public class VXRL_PlayerMovement_Desktop : MonoBehaviour, IDragHandler, IPointer
         if (playerController)
         {
 
-            // Move takes the 2D input straight as a Vector3, so the stick's y becomes world up and
-            // not forward.
-            playerController.Move(WalkVector * (speedValue * WalkSpeed_Mult * Time.deltaTime));
+            // The 2D input is mapped onto the player's facing: x to right, y to forward.
+            Vector3 moveDir = playerController.transform.right * WalkVector.x + playerController.transform.forward * WalkVector.y;
+            playerController.Move(moveDir * (speedValue * WalkSpeed_Mult * Time.deltaTime));
         }
 
         if (AHplayerController)
@@ -731,7 +731,10 @@ public class VXRL_PlayerMovement_Desktop : MonoBehaviour, IDragHandler, IPointer
         if (playerController)
         {
 
-            playerController.Move(speedValue * Time.deltaTime * WalkSpeed_Mult * StickDirection);
+            Vector3 flatForward = Vector3.ProjectOnPlane(cameraTransform.forward, Vector3.up).normalized;
+            Vector3 flatRight = Vector3.ProjectOnPlane(cameraTransform.right, Vector3.up).normalized;
+            Vector3 moveDir = flatRight * StickDirection.x + flatForward * StickDirection.y;
+            playerController.Move(speedValue * Time.deltaTime * WalkSpeed_Mult * moveDir);
         }
 
         if (AHplayerController)
