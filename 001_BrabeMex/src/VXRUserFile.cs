@@ -52,7 +52,7 @@ public class VXRUserFile
 
         // Attempt to get Nexus URL
         string nexusUrl = $"{NorveVikLinks.NexusApiUrl}/files/{id}";
-        UnityWebRequest nexusRequest = UnityWebRequest.Get(nexusUrl);
+        using UnityWebRequest nexusRequest = UnityWebRequest.Get(nexusUrl);
         nexusRequest.SetRequestHeader("Authorization", "Bearer " + VXRAccount.Instance.apiKey.token);
         // Redirects are not followed so the 307 and its Location header can be read here rather
         // than fetching the file itself.
@@ -144,7 +144,7 @@ public class VXRUserFile
             return new byte[0];
         }
         
-        UnityWebRequest azureRequest = UnityWebRequest.Get(azureUrl);
+        using UnityWebRequest azureRequest = UnityWebRequest.Get(azureUrl);
         azureRequest.SetRequestHeader("Content-Type", mime_type);
         
         var azureAsyncOperation = azureRequest.SendWebRequest();
