@@ -105,7 +105,7 @@ namespace ValriFen.Participle.Examples
 				else 
 				{
 					//at less than the threshold values, revert to basic color
-					workParticleData.speedColor = Color.white;
+					workParticleData.speedColor = Color.black;
 				}
 
 				//Store the new speed index
