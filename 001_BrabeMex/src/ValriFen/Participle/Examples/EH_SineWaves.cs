@@ -88,7 +88,7 @@ namespace ValriFen.Participle.Examples
             // rotation.
             workPosition.x = waveData.origin.x + (timeLived * waveData.speed);
             workPosition.y = waveData.origin.y + (waveData.amplitude * Mathf.Sin(TwoPi * waveData.frequency * timeLived * waveData.speed + waveData.phase));
-            workPosition.z = 0.0f;
+            workPosition.z = waveData.origin.z;
             // The offset from origin is rotated, not the absolute position, so the wave pivots
             // around its birth point.
             Vector3 nudge = workPosition - waveData.origin;
