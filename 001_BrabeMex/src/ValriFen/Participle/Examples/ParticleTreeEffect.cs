@@ -88,9 +88,9 @@ namespace ValriFen.Participle.Examples
 
             if (space == ParticleSystemSimulationSpace.Local)
             {
-                // For local simulation space the spawn point is passed through TransformPoint
-                // first.
-                SpawnEffect(trunkPrefab, transform.TransformPoint(transform.position), trunkOrientation, partData, trunkGrowthTime, trunkSplitTime, trunkNoise);
+                // For local simulation space the spawn point is the object's world position,
+                // which is already in world space.
+                SpawnEffect(trunkPrefab, transform.position, trunkOrientation, partData, trunkGrowthTime, trunkSplitTime, trunkNoise);
             }
             else
             {
