@@ -218,7 +218,7 @@ namespace ValriFen.Participle
 		private int numParticles;
 		private uint particleID;
 		/// <summary>
-		/// IDs start at 1 because 0 in Custom1.x means untagged. The counter is never reset, not
+		/// IDs start at 1, and Custom1.x below 1 means untagged. The counter is never reset, not
 		/// even by ClearAllCustomData, so IDs stay unique for the dispatcher's life.
 		/// </summary>
 		private uint nextParticleID = 1;
@@ -1431,7 +1431,8 @@ namespace ValriFen.Participle
 				// Process alive particles
 				for (int i = 0; i < numParticles; i++) {
 					workParticle = particles[i];
-					// Custom1.x holds this dispatcher's particle ID. IDs start at 1, so a value
+					// Custom1.x and Custom1.y hold this dispatcher's particle ID as two 16-bit
+					// halves, each exact in a float. x stores the upper half plus 1, so a value
 					// below 1 means the particle has not been tagged yet. That happens when it was
 					// emitted since the last dispatch, or when its data was zeroed by
 					// ClearAllCustomData.
@@ -1439,7 +1440,7 @@ namespace ValriFen.Participle
 						// This particle first time through here
 						// Always update the id - due to lack of visibility into Unity's particle creation, we don't know if
 						// the particle id has been modified (i.e. invalidate an existing id if it was handled).
-						customParticleData[i] = new Vector4( nextParticleID, 0f, 0f, 0f );
+						customParticleData[i] = new Vector4( (nextParticleID >> 16) + 1, nextParticleID & 0xFFFF, 0f, 0f );
 						// ProcessNewParticle registers the particle under the current
 						// nextParticleID, so the counter may only be advanced after this call.
 						// Advancing it first would give the dictionary key and the stored Custom1
@@ -1516,8 +1517,8 @@ namespace ValriFen.Participle
 
 		private void ProcessExistingParticle( int pSysIndex )
 		{
-			// The ID comes back as the float stored in Custom1.x and is cast to uint.
-			particleID = (uint)customParticleData[pSysIndex].x;
+			// The ID is rebuilt from the two 16-bit halves stored in Custom1.x and Custom1.y.
+			particleID = (((uint)customParticleData[pSysIndex].x - 1) << 16) | (uint)customParticleData[pSysIndex].y;
 			workInfoItem = particleInfo[particleID];
 			workInfoItem.keep = true;
 			workInfoItem.particle = workParticle;
