@@ -323,8 +323,8 @@ public class VideoManagerVTT : MonoBehaviour
             {
                 //already confirmed it contains "-->"
                 string[] times = lines[i].Split(new string[] { "-->" }, StringSplitOptions.RemoveEmptyEntries);
-                // Both sides must hold four numeric fields, so "00:01:02.500" parses but a cue
-                // time without hours throws.
+                // Each side may include or omit the hours, so "00:01:02.500" and "01:02.500" both
+                // parse.
                 double startTime = ConvertTimeFormat(times[0].Trim());
                 double endTime = ConvertTimeFormat(times[1].Trim());
 
@@ -350,16 +350,18 @@ public class VideoManagerVTT : MonoBehaviour
     }
 
     /// <summary>
-    /// Converts "hh:mm:ss.mmm" or "hh:mm:ss,mmm" to seconds, e.g. "01:02:03.500" gives 3600 + 120 +
-    /// 3 + 0.5 = 3723.5.
+    /// Converts "hh:mm:ss.mmm" or "hh:mm:ss,mmm" (hours optional) to seconds, e.g. "01:02:03.500"
+    /// gives 3600 + 120 + 3 + 0.5 = 3723.5. Cue settings after the time are ignored.
     /// </summary>
     public static double ConvertTimeFormat(string timeString)
     {
-        string[] parts = timeString.Split(new char[] { ':', '.', ',' }); // Split on colon, period, or comma
-        int hours = int.Parse(parts[0]);
-        int minutes = int.Parse(parts[1]);
-        int seconds = int.Parse(parts[2]);
-        int milliseconds = int.Parse(parts[3]);
+        string timeToken = timeString.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)[0];
+        string[] parts = timeToken.Split(new char[] { ':', '.', ',' }); // Split on colon, period, or comma
+        int offset = parts.Length >= 4 ? 0 : -1;
+        int hours = offset == 0 ? int.Parse(parts[0]) : 0;
+        int minutes = int.Parse(parts[1 + offset]);
+        int seconds = int.Parse(parts[2 + offset]);
+        int milliseconds = int.Parse(parts[3 + offset]);
 
         double totalSeconds = (hours * 3600) + (minutes * 60) + seconds + (milliseconds / 1000.0);
         return totalSeconds;
