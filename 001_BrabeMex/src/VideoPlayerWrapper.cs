@@ -243,6 +243,7 @@ public class VideoPlayerWrapper : MonoBehaviour
     public void SetLooping(bool isLooping)
     {
         videoPlayer.isLooping = isLooping;
+        _looping = isLooping;
     }
 
     private float GetSeekFraction()
