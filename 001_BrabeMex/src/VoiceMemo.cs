@@ -23,6 +23,7 @@ public class VoiceMemo : MonoBehaviour
     private string microphoneName; // Microphone used for recording
     private string filePath; // Path where the recorded WAV file will be saved
     private int index;
+    private Coroutine unloadRoutine; // Pending unload for the clip that is currently playing
 
     /// <summary>
     /// Runs in Awake so the cap is already set before Start or any recording can begin.
@@ -123,7 +124,11 @@ public class VoiceMemo : MonoBehaviour
                 audioSource.Play();
                 
                 // Unload the audio clip to save memory after playback
-                StartCoroutine(UnloadAudioAfterPlay(clip.length));
+                if (unloadRoutine != null)
+                {
+                    StopCoroutine(unloadRoutine);
+                }
+                unloadRoutine = StartCoroutine(UnloadAudioAfterPlay(clip.length));
             }
         }
     }
