@@ -78,7 +78,7 @@ public class VoiceRecordingManagerNoThreshold : VoiceRecordingManagerBase
         float currentTime = Time.time;
 
         // Get current volume from the handler
-        if (!isRecording && !LabsAIMicrophoneManager.Instance.IsMuted)
+        if (!isRecording && !LabsAIMicrophoneManager.Instance.IsMuted && user.ConversationParticipant.CurrentConversation != null)
         {
             // First handle timing for volume checking
             lastVolumeCheckTime = currentTime;
