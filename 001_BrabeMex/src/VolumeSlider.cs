@@ -14,7 +14,7 @@ public class VolumeSlider : MonoBehaviour {
 
     protected virtual void Start() {
         gzm = GetComponent<Slider>();
-        gzm.Set(startingVolume, false);
+        gzm.SetValueWithoutNotify(startingVolume);
         // A slider value from 0 to 1 is shown as a percentage: 0.756 shows as 76.
         currentVolumeText.text = Mathf.Round(gzm.value * 100).ToString();
     }
