@@ -104,6 +104,7 @@ public class WaterSpill : MonoBehaviour
     public void ResetSpill()
     {
         spillSize = 1f;
+        transform.localScale = new Vector3(spillSize, 1, spillSize);
         collider.enabled = true;
         visual.SetActive(true);
     }
@@ -128,6 +129,10 @@ public class WaterSpill : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
+        // Only colliders whose rigidbody carries a Mop stop cleaning.
+        if (!other.attachedRigidbody.TryGetComponent(out Mop _))
+            return;
+
         if (mop?.gameObject == other.attachedRigidbody.gameObject)
         {
             mop = null;
@@ -152,6 +157,7 @@ public class WaterSpill : MonoBehaviour
             if (spillSize <= cleanThreshold)
             {
                 CleanedUp();
+                isBeingMopped = false;
                 break;
             }
 
