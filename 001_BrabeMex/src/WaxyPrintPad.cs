@@ -181,6 +181,7 @@ public class WaxyPrintPad : MonoBehaviour
 
     public void QueueOpenLid()
     {
+        isQueueingClose = false;
         if (!isOpen && !isOpening)
         {
             isQueueingOpen = true;
