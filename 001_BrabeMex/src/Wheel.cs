@@ -235,7 +235,7 @@ public class Wheel : SimpleMachine
     {
         totalAngle = value.NormalizeBetween(-MaxAngle, MaxAngle);
         transform.localEulerAngles = totalAngle * hinge.axis;
-        absolute = value.Sheer() * MaxAngle;
+        absolute = value.Sheer();
         t = 0f;
         OnOperateWheel?.Invoke(value);
         
