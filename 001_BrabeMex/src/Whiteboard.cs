@@ -40,7 +40,12 @@ public class whiteboard : MonoBehaviour
         Texture2D newTexture = new Texture2D((int)textureSize.x, (int)textureSize.y);
         newTexture.LoadImage(IncomingBytes);
         Renderer renderer = GetComponent<Renderer>();
+        Texture oldTexture = renderer.material.mainTexture;
         renderer.material.mainTexture = newTexture;
+        if (oldTexture != null && oldTexture != texture)
+        {
+            Destroy(oldTexture);
+        }
 
     }
 }
