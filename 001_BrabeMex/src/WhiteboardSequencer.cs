@@ -28,8 +28,9 @@ public class WhiteboardSequencer : MonoBehaviour
     public void ResetSequence()
     {
         // Hides only the current frame, so any other frame left active stays on. activeFrame is
-        // not reset here.
+        // set back to the first frame here.
         frames[Mathf.Min(frames.Length - 1, activeFrame)].SetActive(false);
+        activeFrame = 0;
         frames[0].SetActive(true);
         forward.SetActive(true);
         back.SetActive(false);
