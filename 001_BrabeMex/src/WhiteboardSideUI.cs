@@ -103,7 +103,8 @@ public class WhiteboardSideUI : Photon.Pun.MonoBehaviourPun, ILazyTelegram {
         // A locked module invokes the not-purchased event instead of departing.
         if (InRoomPiloting.CheckUnlockedStatus(moduleName)) {
             Debug.LogError("IS UNLOCKED!");
-            StartCoroutine(LoadIntoModuleCoroutine());
+            isRunningCoroutineAction = true;
+            cachedCoroutine = StartCoroutine(LoadIntoModuleCoroutine());
         } else {
             Debug.LogError("IS NOT UNLOCKED!");
             moduleIsNotPurchasedEvent?.Invoke();
@@ -121,6 +122,7 @@ public class WhiteboardSideUI : Photon.Pun.MonoBehaviourPun, ILazyTelegram {
 
         yield return new WaitForSeconds(3f);
         inRoomPilotingRef.PilotToModule(moduleName);
+        isRunningCoroutineAction = false;
     }
 
 
