@@ -20,7 +20,7 @@ public class WhiteboardSyncLink : MonoBehaviour
         if (!(bool)Board.texture)
             return;
 
-        if (!TextureSyncer.textureToSync == (bool)Board.texture)
+        if (TextureSyncer.textureToSync != Board.texture)
             TextureSyncer.textureToSync = Board.texture;
     }
 }
