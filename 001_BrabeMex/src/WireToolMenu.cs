@@ -75,8 +75,8 @@ public class WireToolMenu : VXRLToolMenu
 
         EnsureTogglesInitialized();
 
-        _tool = spawnedTool.GetComponent<WiringTool>()
-                ?? spawnedTool.GetComponentInChildren<WiringTool>();
+        _tool = spawnedTool.GetComponent<WiringTool>();
+        if (!_tool) _tool = spawnedTool.GetComponentInChildren<WiringTool>();
         if (!_tool) return;
 
         // Pushes the current toggle states onto the new tool, so choices made earlier carry over.
