@@ -73,7 +73,7 @@ public class WorldUpObjectFollower : MonoBehaviour
         initialWorldRotation = transform.rotation;
         if (target == null) return;
 
-        Vector3 offset = transform.position - target.position;
+        Vector3 offset = transform.position - target.position - additionalWorldOffset;
         initialHorizontalOffset = Vector3.ProjectOnPlane(offset, Vector3.up);
         Quaternion heading = GetTargetWorldHeading();
         // Stores the rotation relative to the target's flat heading, so the follower keeps its yaw
