@@ -18,7 +18,7 @@ namespace valvivel.web.ai
         {
             // Default headers are used only when no custom headers are given; passed headers are
             // used as they are, plus the experience header below.
-            Dictionary<string, string> headers = custom_headers ?? new() { { "OpenAI-Beta", "assistants=v2" }, { "Referer", "https://portal.example" } };
+            Dictionary<string, string> headers = custom_headers != null ? new Dictionary<string, string>(custom_headers) : new() { { "OpenAI-Beta", "assistants=v2" }, { "Referer", "https://portal.example" } };
             // Add throws if custom_headers already contains this key.
             if (experience_id != null) headers.Add("X-VXRW-Experience", experience_id);
 
