@@ -301,6 +301,8 @@ public class VXRLMovementTeleporter : MonoBehaviour
         hitting = false;
         aiming = false;
         activeTeleportSource = null;
+        highlightedTeleportal = null;
+        highlightedTeleTarget = null;
 
         // Inform highlighted teleportal to disable, if any
         if (highlightedTeleportalLastFrame && lastHighlightedTeleportal != null)
