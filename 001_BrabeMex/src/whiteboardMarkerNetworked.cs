@@ -52,6 +52,10 @@ public class whiteboardMarkerNetworked : MonoBehaviourPun, ILazyTelegram, IPunOb
     private void GrabMarker(Autohand.Hand hand, Autohand.Grabbable grabbable)
     {
         Debug.LogError("Grab start");
+        if (!photonView.IsMine)
+        {
+            this.whiteboard = null;
+        }
         SetIsHeldNetworked(true);
     }
     private void ReleaseMarker(Autohand.Hand hand, Autohand.Grabbable grabbable)
@@ -84,7 +88,7 @@ public class whiteboardMarkerNetworked : MonoBehaviourPun, ILazyTelegram, IPunOb
     // Update is called once per frame
     void Update()
     {
-        if (isHeld)
+        if (isHeld && photonView.IsMine)
         {
             Draw();
         }
@@ -241,10 +245,7 @@ public class whiteboardMarkerNetworked : MonoBehaviourPun, ILazyTelegram, IPunOb
     {
         if (!photonView.IsMine)
         {
-            if (!this.whiteboard)
-            {
-                this.whiteboard = PhotonView.Find(BoardID).GetComponent<whiteboard>();
-            }
+            this.whiteboard = PhotonView.Find(BoardID).GetComponent<whiteboard>();
             if (!this.whiteboard)
             {
                 Debug.LogError("NO BOARD FOUND");
