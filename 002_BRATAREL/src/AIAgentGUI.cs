@@ -67,7 +67,7 @@ public class AIAgentGUI : MonoBehaviour
 
     void GrayOutIfNonSpeaker(AIConversationParticipant activeSpeaker)
     {
-        bool isThisAgent = gameObject == activeSpeaker;
+        bool isThisAgent = activeSpeaker != null && activeSpeaker == GetComponentInParent<AIConversationParticipant>();
 
         // Only the icon changes here; the stored state stays, so the next agent event sets the
         // icon again.
