@@ -523,6 +523,10 @@ namespace BRATAREL
                 AddToActiveConversationContext(conversationParticipantContext(responder.GetConversationParticipant));
                 AddToActiveConversationContext(GetEnhancedConversationContext(responder));
                 TimeToUpdateConversationContext?.Invoke(responder.GetConversationParticipant);
+                if (OnLastContinuation)
+                {
+                    AddToActiveConversationContext(LAST_CONTINUATION_INSTRUCTION);
+                }
 
                 Debug.Log($"(Agent {responder.Name} context: {activeConversationContext})\n");
 
@@ -662,6 +666,7 @@ namespace BRATAREL
                 // Playback starts without being awaited. Completion is awaited later through
                 // WaitForResponseEndCoroutine, so the pre-generated text can be awaited in the
                 // meantime.
+                CurrentState = ConversationState.AgentSpeaking;
                 var playResponseTask = responder.PlayResponse(responseAudio, true);
 
                 UnityEngine.Debug.Log("(Response Started)\n");
@@ -976,6 +981,10 @@ namespace BRATAREL
                     AddToActiveConversationContext(conversationParticipantContext(selectedAgent.GetConversationParticipant));
                     AddToActiveConversationContext(GetEnhancedConversationContext(selectedAgent));
                     TimeToUpdateConversationContext?.Invoke(selectedAgent.GetConversationParticipant);
+                    if (OnLastContinuation)
+                    {
+                        AddToActiveConversationContext(LAST_CONTINUATION_INSTRUCTION);
+                    }
 
                     UnityEngine.Debug.Log($"(Agent {selectedAgent.Name} context: {activeConversationContext})\n");
 
@@ -1654,8 +1663,7 @@ namespace BRATAREL
             }
             finally
             {
-                // Always reset state and release guard, even if exceptions occur
-                ResetCancellation();
+                // Always release guard, even if exceptions occur
                 isComputingNextResponder = false;
                 UnityEngine.Debug.Log($"GetNextResponder completed and guard released");
             }
@@ -2151,9 +2159,9 @@ namespace BRATAREL
 
         private void RemoveLastMessageFromAgentsIfNotSpeaking()
         {
-            // Messages are rolled back only before speech begins. Once speech begins the reply
-            // counts as said and stays in history.
-            if (CurrentState != ConversationState.AgentSpeaking)
+            // Messages are rolled back only while a turn is busy and before speech begins. Once
+            // speech begins the reply counts as said and stays in history.
+            if (busy && CurrentState != ConversationState.AgentSpeaking)
             {
                 UnityEngine.Debug.Log($"(Removing last message from agents due to cancellation before speaking started)");
                 // Remove from ConversationManager's messages list FIRST
