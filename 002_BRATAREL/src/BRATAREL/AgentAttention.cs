@@ -71,6 +71,14 @@ namespace BRATAREL
         {
             // In a solo conversation agentGroupAttention stays null, and AgentAttentionLogic
             // returns null rather than reading it.
+            if (agentGroupAttention != null && agentGroupAttention.priorityManager != null)
+            {
+                agentGroupAttention.priorityManager.OnPriorityTargetChanged.RemoveListener(GroupTargetChanged);
+                if (participantAddedHandler != null)
+                    agentGroupAttention.priorityManager.OnParticipantAdded.RemoveListener(participantAddedHandler);
+                if (participantRemovedHandler != null)
+                    agentGroupAttention.priorityManager.OnParticipantRemoved.RemoveListener(participantRemovedHandler);
+            }
             agentManager = agent.CurrentConversation;
 
             if (agent.InSoloConversation)
@@ -113,12 +121,17 @@ namespace BRATAREL
                 priorityManager.participants = new List<AIConversationParticipant>(agentGroupAttention.priorityManager.participants);
             }
 
-            // A new logic object and new listeners are attached on every join, and earlier ones
-            // are not removed here, so repeated joins stack listeners.
+            // A new logic object and new thinking listeners are attached on every join; the earlier
+            // listeners are removed first, so repeated joins do not stack them.
             priorityManager.priorityLogic = new AgentAttentionLogic(this);
+            priorityManager.OnPriorityTargetChanged.RemoveListener(TargetChanged);
             priorityManager.OnPriorityTargetChanged.AddListener(TargetChanged);
 
             // Create and store delegate references for thinking events
+            if (startThinkingHandler != null)
+                agent.OnStartThinking.RemoveListener(startThinkingHandler);
+            if (stopThinkingHandler != null)
+                agent.OnStopThinking.RemoveListener(stopThinkingHandler);
             startThinkingHandler = () => priorityManager.CalculatePriority();
             stopThinkingHandler = () => priorityManager.CalculatePriority();
 
