@@ -41,7 +41,7 @@ namespace BRATAREL
                 {
                     // Self-speaking case: don't select self
                     List<AIConversationParticipant> candidates = agentAttention.priorityManager.participants
-                        .Where(p => p != agentAttention.target && p != lastTarget).ToList();
+                        .Where(p => p != target.GetConversationParticipant && p != lastTarget).ToList();
 
                     // Fallback: if filtering leaves no one (e.g., only 1 other participant),
                     // allow the last target to be chosen again to avoid Random.Range(0, 0)
@@ -50,7 +50,7 @@ namespace BRATAREL
                         // With one other participant, excluding lastTarget leaves nothing, so only
                         // self is excluded.
                         candidates = agentAttention.priorityManager.participants
-                            .Where(p => p != agentAttention.target).ToList();
+                            .Where(p => p != target.GetConversationParticipant).ToList();
                     }
 
                     if (candidates.Count > 0)
@@ -119,13 +119,13 @@ namespace BRATAREL
                     {
                         // select a new target, avoiding the last target
                         List<AIConversationParticipant> candidates = agentAttention.priorityManager.participants
-                            .Where(p => p != agentAttention.target && p != lastTarget).ToList();
+                            .Where(p => p != target.GetConversationParticipant && p != lastTarget).ToList();
 
                         // Fallback if nobody else to choose (e.g., only 1 other participant)
                         if (candidates.Count == 0)
                         {
                             candidates = agentAttention.priorityManager.participants
-                                .Where(p => p != agentAttention.target).ToList();
+                                .Where(p => p != target.GetConversationParticipant).ToList();
                         }
                         // Optionally include null as a choice
                         if (agentAttention.allowNullTarget)
