@@ -123,7 +123,7 @@ namespace BRATAREL
         public static byte[] ConvertAudioClipToMp3(AudioClip clip)
         {
             // Convert AudioClip data to float array
-            float[] floatData = new float[clip.samples];
+            float[] floatData = new float[clip.samples * clip.channels];
             clip.GetData(floatData, 0);
             
             // Convert float array to 16-bit PCM
