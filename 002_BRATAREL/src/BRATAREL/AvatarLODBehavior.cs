@@ -122,7 +122,7 @@ namespace BRATAREL
             }
 
             // Keep a single LOD containing only LOD0 renderers
-            var newLod0 = new LOD(Mathf.Clamp01(lods[0].screenRelativeTransitionHeight), keepSet.ToArray());
+            var newLod0 = new LOD(Mathf.Clamp01(lods[lods.Length - 1].screenRelativeTransitionHeight), keepSet.ToArray());
             lodGroup.SetLODs(new[] { newLod0 });
         }
 
