@@ -136,7 +136,7 @@ namespace BRATAREL
                     RefreshMaterials(instance);
 
                     // Reinitialize animator
-                    var animator = agent.avatarRoot.GetComponentInChildren<Animator>(true);
+                    var animator = instance.GetComponentInChildren<Animator>(true);
                     agent.SetAnimator(animator);
 
                     // Update state and trigger events
