@@ -321,9 +321,13 @@ namespace BRATAREL
                 entry.EnsureArraysInitialized();
                 for (int i = 0; i < entry.blendShapeNames.Length; i++)
                 {
-                    // Empty name slots are skipped and keep their previous index. A name that is
-                    // not on the mesh gets -1, and the animator skips that index.
-                    if (!string.IsNullOrEmpty(entry.blendShapeNames[i]))
+                    // Empty name slots get -1. A name that is not on the mesh also gets -1, and
+                    // the animator skips that index.
+                    if (string.IsNullOrEmpty(entry.blendShapeNames[i]))
+                    {
+                        entry.blendShapeIndices[i] = -1;
+                    }
+                    else
                     {
                         entry.blendShapeIndices[i] = targetRenderer.sharedMesh.GetBlendShapeIndex(entry.blendShapeNames[i]);
                         if (entry.blendShapeIndices[i] == -1 && showDebugInfo)
@@ -620,6 +624,7 @@ namespace BRATAREL
         {
             targetTransform = newTargetTransform;
             searchOnTargetTransform = true;
+            autoFindRenderer = true;
             // The renderer is cleared here because the search only runs when targetRenderer is
             // null.
             targetRenderer = null; // Clear existing renderer to force re-search
