@@ -67,7 +67,7 @@ namespace BRATAREL
 
         /// <summary>
         /// The tool name comes from collectionName, so tools on the same agent need distinct
-        /// collection names. The instructions still refer to 'collect_data' by that literal name.
+        /// collection names. The instructions refer to the tool by that name.
         /// With a template the tool is always named collect_data.
         /// </summary>
         protected override string name => UsesTemplate ? "collect_data" : collectionName;
@@ -76,11 +76,6 @@ namespace BRATAREL
         /// A template counts once it has at least one field; an empty one leaves the fixed field list in use.
         /// </summary>
         private bool UsesTemplate => targetDataObject?.JObject != null && targetDataObject.JObject.Count > 0;
-
-        /// <summary>
-        /// The definition this tool gives the agent, handed to onTaskCompleted when a fixed-list collection completes.
-        /// </summary>
-        private JObject toolDefinition => GetToolDefinition();
 
         private void Awake()
         {
@@ -117,7 +112,7 @@ namespace BRATAREL
             string dataCollectionInstructions = $@"
 
 {config.taskDescription}
-You have access to a 'collect_data' tool that you MUST use to complete your tasks. 
+You have access to a '{name}' tool that you MUST use to complete your tasks. 
 
 TOOL USAGE WORKFLOW:
 1. Use action='start' to begin data collection
@@ -413,7 +408,7 @@ IMPORTANT: " + config.conversationalGuidance + @" NEVER show the user the raw to
                 // Return a clear message that forces the agent to complete the tool
                 return Task.FromResult($"All required information has been collected. You MUST now use the 'complete' action to finish the {config.collectionDescription}. Do not provide any other response until you have called the complete action. " +
 
-                    $"You MUST NOT respond with anything else. You MUST call the complete action to finish the task. The next step is: call the complete action. Remember to continue using the collect_data tool until all information is collected, then use action 'complete' to finish. Reply: {{\"action\": \"complete\"}}" +
+                    $"You MUST NOT respond with anything else. You MUST call the complete action to finish the task. The next step is: call the complete action. Remember to continue using the {name} tool until all information is collected, then use action 'complete' to finish. Reply: {{\"action\": \"complete\"}}" +
                     
                     $"You MUST NOT respond with anything else. You MUST call the complete action to finish the task.");
             }
@@ -445,10 +440,10 @@ IMPORTANT: " + config.conversationalGuidance + @" NEVER show the user the raw to
                 summary += $"- {kvp.Key}: {kvp.Value}\n";
             }
             
-            string output = $"{config.completionMessage} All required fields have been collected. Stop using collect_data, then follow the rest of your instructions and use any additional tools needed to complete your task. Continue the conversation and ask the user any follow-up questions you need to complete the task.";
+            string output = $"{config.completionMessage} All required fields have been collected. Stop using {name}, then follow the rest of your instructions and use any additional tools needed to complete your task. Continue the conversation and ask the user any follow-up questions you need to complete the task.";
 
             // Trigger completion event
-            onTaskCompleted?.Invoke(this.toolDefinition);
+            onTaskCompleted?.Invoke(JObject.FromObject(collectedData));
             
             return Task.FromResult(output);
         }
@@ -858,8 +853,8 @@ IMPORTANT: " + config.conversationalGuidance + @" NEVER show the user the raw to
                 if (nextField != null)
                 {
                     return $"" +
-                        $"CRITICAL: Data collection continues - you MUST NOT respond with regular text until you have called the collect_data tool. " +
-                        $"You MUST call collect_data now with action 'collect_field' for field '{nextField.name}' ({nextField.description}). " +
+                        $"CRITICAL: Data collection continues - you MUST NOT respond with regular text until you have called the {name} tool. " +
+                        $"You MUST call {name} now with action 'collect_field' for field '{nextField.name}' ({nextField.description}). " +
                         $"Ask the user for this information and use collect_field to record their response. " +
                         $"Continue using this tool until all required fields are collected. " +
                         $"Do not provide regular responses - only use the tool until collection is complete.";
