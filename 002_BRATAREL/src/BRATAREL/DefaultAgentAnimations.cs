@@ -28,9 +28,10 @@ namespace BRATAREL {
             // guards the next dereference.
             yield return new WaitUntil(() => agent != null);
             yield return new WaitUntil(() => agent.avatarRoot != null);
-            // Waiting for a child avoids caching a null Animator before the avatar model is
-            // attached; inactive children count too.
-            yield return new WaitUntil(() => agent.avatarRoot.childCount > 0);
+            // Waiting for an Animator under the avatar avoids caching a null one before the avatar
+            // model is attached; inactive children count too.
+            yield return new WaitUntil(() => agent.avatarRoot.childCount > 0
+                && agent.avatarRoot.GetComponentInChildren<Animator>(true) != null);
             anim = agent.avatarRoot.GetComponentInChildren<Animator>(true);
 
             // Create handler functions
