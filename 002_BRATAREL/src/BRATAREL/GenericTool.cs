@@ -607,6 +607,8 @@ namespace BRATAREL
             // Check for 'yes' variations
             foreach (var w in yesWords)
             {
+                if ((" " + norm + " ").Contains(" not " + w + " "))
+                    return "unclear";
                 if ((" " + norm + " ").Contains(" " + w + " "))
                     return "yes";
             }
