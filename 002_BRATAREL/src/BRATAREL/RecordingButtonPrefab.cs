@@ -27,8 +27,8 @@ namespace BRATAREL
                 textObj.transform.SetParent(transform);
                 textObj.AddComponent<Text>();
                 textObj.GetComponent<Text>().alignment = TextAnchor.MiddleCenter;
-                // Uses Unity's built-in Arial so the new text has a font.
-                textObj.GetComponent<Text>().font = Resources.GetBuiltinResource<Font>("Arial.ttf");
+                // Uses Unity's built-in legacy runtime font so the new text has a font.
+                textObj.GetComponent<Text>().font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
             }
         }
     }
