@@ -66,25 +66,28 @@ namespace BRATAREL
         }
 
         /// <summary>
-        /// Branch follow-ups are checked before the main list, but only index 0 of the first
-        /// non-empty branch is ever returned, whichever branch was matched.
+        /// Branch follow-ups are checked before the main list; the branch holding the current item
+        /// continues, and a finished branch resumes after its parent.
         /// </summary>
         public DialogItem GetNextDialogItem()
         {
             // Check for conditional branches first
-            if (dialogStack.Count > 0)
+            var item = currentDialogItem;
+            foreach (var parentItem in dialogStack)
             {
-                var parentItem = dialogStack.Peek();
-                if (parentItem.conditionalBranches != null)
+                if (parentItem.conditionalBranches == null)
+                    continue;
+                foreach (var branch in parentItem.conditionalBranches)
                 {
-                    foreach (var branch in parentItem.conditionalBranches)
-                    {
-                        // Return the first item in any branch with follow-up items
-                        if (branch.followUp != null && branch.followUp.Count > 0)
-                        {
-                            return branch.followUp[0];
-                        }
-                    }
+                    // Continue within the branch that holds the current item
+                    int branchIndex = branch.followUp != null ? branch.followUp.IndexOf(item) : -1;
+                    if (branchIndex < 0)
+                        continue;
+                    if (branchIndex < branch.followUp.Count - 1)
+                        return branch.followUp[branchIndex + 1];
+                    // Branch finished: carry on after its parent
+                    item = parentItem;
+                    break;
                 }
             }
 
@@ -94,7 +97,7 @@ namespace BRATAREL
 
             // IndexOf gives -1 for an item inside a branch, so once the cursor is on a follow-up
             // this returns null unless the stack path above still applies.
-            int currentIndex = dialogItems.IndexOf(currentDialogItem);
+            int currentIndex = dialogItems.IndexOf(item);
             if (currentIndex >= 0 && currentIndex < dialogItems.Count - 1)
             {
                 return dialogItems[currentIndex + 1];
@@ -335,7 +338,7 @@ namespace BRATAREL
         private string testString = "Hello!";
 
         /// <summary>
-        /// Reads currentDialogItem.audioClip directly, so this requires a current item to be set.
+        /// Plays the current item's audio clip when a current item is set.
         /// </summary>
         public void ForceToolUsage(string forcePrompt = null)
         {
@@ -345,7 +348,10 @@ namespace BRATAREL
                 return;
             }
 
-            agent.PlayResponse(currentDialogItem.audioClip, true);
+            if (currentDialogItem != null)
+            {
+                agent.PlayResponse(currentDialogItem.audioClip, true);
+            }
             StartCoroutine(agent.WaitForResponseEndCoroutine(new TaskCompletionSource<bool>()));
 
 
