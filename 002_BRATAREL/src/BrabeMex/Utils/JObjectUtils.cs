@@ -375,9 +375,9 @@ namespace BrabeMex.Utils {
             // string form.
             switch (token.Type) {
                 case JTokenType.Object:
-                    return token.ToObject<Dictionary<string, object>>();
+                    return JObjectUtils.ToDictionary((JObject)token);
                 case JTokenType.Array:
-                    return token.ToObject<List<object>>();
+                    return token.Children().Select(t => ConvertJTokenToObject(t)).ToList();
                 case JTokenType.Integer:
                     return token.Value<long>();
                 case JTokenType.Float:
