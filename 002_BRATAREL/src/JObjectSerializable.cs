@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 /// Stores the JSON as text so it can be edited in the Unity inspector
 /// </summary>
 [Serializable]
-public class JObjectSerializable
+public class JObjectSerializable : ISerializationCallbackReceiver
 {
     /// <summary>
     /// Only this text is serialized by Unity; the parsed object is rebuilt from it on demand.
@@ -24,7 +24,7 @@ public class JObjectSerializable
         get
         {
             // Parsing is lazy and cached: after the first read, later reads return the same
-            // instance until JsonString is set.
+            // instance until JsonString is set or Unity deserializes new text.
             if (_jObject == null)
             {
                 Debug.Log("JObjectSerializable: _jObject is null");
@@ -114,5 +114,20 @@ public class JObjectSerializable
     {
         // Each conversion makes a new wrapper that holds the same JObject instance.
         return new JObjectSerializable(jObject);
+    }
+    
+    public void OnBeforeSerialize()
+    {
+        // Write the cached object back so in-place changes reach the stored text.
+        if (_jObject != null)
+        {
+            jsonString = _jObject.ToString(Newtonsoft.Json.Formatting.Indented);
+        }
+    }
+    
+    public void OnAfterDeserialize()
+    {
+        // New text was loaded; the next JObject read parses it.
+        _jObject = null;
     }
 }
