@@ -52,7 +52,16 @@ public class MicrophoneChunkRecorder : MonoBehaviour
 
         onFinishRecording?.Invoke(finalClip);
 
-        // Counters reset only here, so a new session starts clean after each finish.
+        // Counters reset here and in OnDisable, so a new session starts clean.
+        currentTime=0;
+        silenceTime=0;
+        _ignoreChunks = 0;
+    }
+
+    void OnDisable(){
+        if(!listening) return;
+        SpeechListener.OnNewChunk -= AddChunk;
+        listening = false;
         currentTime=0;
         silenceTime=0;
         _ignoreChunks = 0;
