@@ -98,6 +98,11 @@ public class PushablePhysicalButton : MonoBehaviour, ILazyTelegram
         unPressedEvent?.Invoke();
     }
 
+    private void Awake()
+    {
+        cachedStartingCooldownTime = cooldownTime;
+    }
+
     private void OnEnable()
     {
         transform.position = startPoint.position;
@@ -113,7 +118,6 @@ public class PushablePhysicalButton : MonoBehaviour, ILazyTelegram
             GetComponent<HandPoseArea>().enabled = false;
         }
 
-        cachedStartingCooldownTime = cooldownTime;
         cooldownTime = 0f;
 
         if (startPoint)
