@@ -79,6 +79,15 @@ public class RoboticsDial : MonoBehaviour
         }
     }
 
+    void OnEnable()
+    {
+        if (_grab)
+        {
+            _grab.grabComponent.onGrab.AddListener(Grabbed);
+            _grab.grabComponent.onRelease.AddListener(Released);
+        }
+    }
+
     void OnDisable()
     {
         if (_grab)
