@@ -38,9 +38,8 @@ public class TimeMetric : Metric<float>
 
     public override bool Init(GameTask task)
     {
-        // Goes on only when base.Init returns false, and returns false itself once it has
-        // subscribed.
-        if (base.Init(task))
+        // Goes on only when base.Init succeeds, and returns true once it has subscribed.
+        if (!base.Init(task))
         {
             return false;
         }
