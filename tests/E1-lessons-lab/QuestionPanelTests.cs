@@ -98,6 +98,7 @@ namespace Program.Tests.E1LessonsLab
 
             p.Question.ConfirmSelectedAnswers();
             Assert.True(settings.IsConfirmed);
+            Assert.Equal(new[] { "Lemon juice" }, settings.UserAnswers.Select(a => a.text));
             Assert.True(p.Answer(0).isOn && p.Answer(1).isOn);
             Assert.False(p.Answer(2).isOn);
             Assert.Equal(0f, p.Answer(0).graphic.color.g);
