@@ -52,5 +52,26 @@ namespace Program.Tests.F1HealthSafety
             Assert.Null(sbar.situation.clip);
             Assert.False(sbar.background.button.playbackButton.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void AMicrophoneTurnedOffMidRecordingCanRecordAgain()
+        {
+            var micGo = Inactive("Player Microphone");
+            var mic = micGo.AddComponent<RecordPlayerMicrophone>();
+            Set(mic, "micStatusText", Child<TextMeshProUGUI>(micGo, "Status"));
+            Set(mic, "silenceTimeSlider", Child<Slider>(micGo, "Silence"));
+            Set(mic, "totalTimeLeftSlider", Child<Slider>(micGo, "Time Left"));
+            micGo.SetActive(true);
+            int begun = 0;
+            mic.onBeginRecording = new UnityEngine.Events.UnityEvent();
+            mic.onBeginRecording.AddListener(() => begun++);
+
+            mic.BeginListen();
+            EngineLoop.Run(10);
+            micGo.SetActive(false);
+            micGo.SetActive(true);
+            mic.BeginListen();
+            Assert.Equal(2, begun);
+        }
     }
 }
