@@ -95,6 +95,29 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(Color.red, profit.color);
         }
 
+        // The space dashboard's centre toggles can be used only for the open centres (Mingo).
+        [Fact]
+        public void TheSpaceDashboardLetsOnlyTheOpenCentresBePicked()
+        {
+            var company = new SimCompany();
+            var kpi = company.Make<SpaceUtilizationKPI>("Space");
+            kpi.time = company.time;
+            kpi.aggregatedDCs.AddRange(company.dcs);
+            var dashboard = company.Make<SpaceUtilizationKPIDataHandler>("Space panel");
+            dashboard.UtilizationAmount = new UnityEngine.Events.UnityEvent<float>();
+            dashboard.dcToggles = new List<UnityEngine.UI.Toggle>();
+            foreach (string name in SimCompany.Names)
+            {
+                var toggle = Panel(dashboard, name).gameObject.AddComponent<UnityEngine.UI.Toggle>();
+                dashboard.dcToggles.Add(toggle);
+            }
+            company.time.dayBeginEvent.AddListener(kpi.UpdateStats);
+            company.Load();
+
+            company.RunUntil(2, 0);
+            Assert.Equal(new[] { true, false, false, false, false }, dashboard.dcToggles.ConvertAll(t => t.interactable));
+        }
+
         private static TextMeshProUGUI Panel(Component sheet, string name)
         {
             var go = new GameObject(name);
