@@ -122,10 +122,9 @@ public class ModelContainer : MonoBehaviour, ILazyTelegram, IMediaContainer
         }
         Debug.Log("Materials loaded. Model fully loaded.");
 
-        // Assumes OnLoad has already set LoadedModel and it has a renderer; only the first
-        // renderer's materials are changed.
-        var loadedMaterials = LoadedModel.GetComponentInChildren<Renderer>().materials;
-        foreach (Material mat in loadedMaterials)
+        // Assumes OnLoad has already set LoadedModel; every renderer's materials are changed.
+        foreach (var renderer in LoadedModel.GetComponentsInChildren<Renderer>())
+        foreach (Material mat in renderer.materials)
         {
             if (mat != null)
             {
