@@ -39,6 +39,22 @@ namespace Program.Tests.CreatorMedia
         }
 
         [Fact]
+        public void TheTextClearsWhenTheClipEndsBeforeItsEstimatedTime()
+        {
+            var display = new GameObject("Subtitles").AddComponent<SubtitleDisplay>();
+            display.textObj = new GameObject("Text").AddComponent<RTLTextMeshPro>();
+            display.audioSource = display.gameObject.AddComponent<AudioSource>();
+            display.audioSource.clip = AudioClip.Create("Voice", 3000, 1, 1000, false);
+
+            display.PrepareForHighlighting("Wash your hands first. Then dry them well.", 4f, 0f);
+            display.audioSource.Play();
+            display.StartSequence();
+            EngineLoop.Run(60 * 5);
+
+            Assert.Equal("", display.textObj.text);
+        }
+
+        [Fact]
         public void NoClipTimeGivesAReadingTimeOfTheWords()
         {
             var display = new GameObject("Subtitles").AddComponent<SubtitleDisplay>();
