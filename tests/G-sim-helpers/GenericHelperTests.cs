@@ -141,6 +141,25 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(3 + (1 - Mathf.Exp(-10f / 60)) * 10, go.transform.position.z, 3);
         }
 
+        [Fact]
+        public void TimerCountCountsDownToZeroReportingProgressAndFinishes()
+        {
+            var timer = new GameObject("Timer").AddComponent<TimerCount>();
+            Set(timer, "startValue", 3);
+            Set(timer, "endValue", 0);
+            var progress = new List<float>();
+            bool finished = false;
+            timer.OnPercentCompleteChanged = new UnityEngine.Events.UnityEvent<float>();
+            timer.OnPercentCompleteChanged.AddListener(progress.Add);
+            timer.OnTimerFinish = new UnityEngine.Events.UnityEvent();
+            timer.OnTimerFinish.AddListener(() => finished = true);
+
+            timer.StartTimer();
+            EngineLoop.Run(4 * 60); // one count a second
+            Assert.Equal(new[] { 1f / 3, 2f / 3, 1f }, progress);
+            Assert.True(finished);
+        }
+
         private class ScoreKeeper : MonoBehaviour { }
         private class HintKeeper : MonoBehaviour { }
 
