@@ -109,6 +109,11 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal("Plant growth -- 1", plot.GetPlotName());
             Assert.Equal("Height", ((TMP_Text)plot.Get("yUnits")).text);
             Assert.True(cube == null);
+
+            // Each axis is ticked to its own limit, so one step up adds one tick to each.
+            plot.ModifyPlotLimitLocal(true);
+            Assert.Equal(5, ((System.Collections.Generic.Dictionary<int, GameObject>)plot.Get("xMarks")).Count);
+            Assert.Equal(7, ((System.Collections.Generic.Dictionary<int, GameObject>)plot.Get("yMarks")).Count);
         }
 
         [Fact]
