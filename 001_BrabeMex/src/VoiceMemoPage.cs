@@ -329,7 +329,7 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
             startRecordingButton.onClick.RemoveAllListeners();
             startRecordingButton.onClick.AddListener(StartRecording);
             
-            createNewMemoButton.interactable = true;
+            createNewMemoButton.interactable = memoCurrentIndex < maxMemoCount;
             
             recordingAudioSource.PlayOneShot(stopRecordingClip);
         }
