@@ -67,6 +67,16 @@ namespace Program.Tests.B_ai
 
             // The clip is let go once it has played.
             Assert.True(EngineLoop.RunUntil(() => memo.audioSource.clip == null, 120));
+
+            // Playing again before the first playback has ended keeps the new clip until it has played.
+            OnLoop(memo.playButton.onClick.Invoke);
+            Assert.True(EngineLoop.RunUntil(() => memo.audioSource.clip != null, 600));
+            AudioClip first = memo.audioSource.clip;
+            EngineLoop.Run(20);
+            OnLoop(memo.playButton.onClick.Invoke);
+            Assert.True(EngineLoop.RunUntil(() => memo.audioSource.clip != first, 600));
+            EngineLoop.Run(15);
+            Assert.NotNull(memo.audioSource.clip);
         }
     }
 }
