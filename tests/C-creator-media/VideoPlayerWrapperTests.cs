@@ -52,6 +52,13 @@ namespace Program.Tests.CreatorMedia
             Assert.Contains("play", log);
             Assert.Equal(0f, wrapper.SeekTime);
             Assert.True(player.isPlaying);
+
+            // Looping switched on while playing: the end restarts the clip instead of completing it.
+            log.Clear();
+            wrapper.SetLooping(true);
+            EngineLoop.Run(90);
+            Assert.Equal(new[] { "restart" }, log);
+            Assert.True(player.isPlaying);
         }
 
         [Fact]
