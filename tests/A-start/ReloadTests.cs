@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using BrabeMex.Startup;
+using ProgramServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -60,6 +63,49 @@ namespace Program.Tests.AStart
             Assert.True(EngineLoop.RunUntil(() => VXRLDownloadState.CurrentState == "DownloadsComplete" || VXRLDownloadState.CurrentState == "DownloadsFailed"));
             Assert.Equal("DownloadsComplete", VXRLDownloadState.CurrentState);
             Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InPhotonRoom" && SceneManager.GetActiveScene().name == "Tour"));
+        }
+    }
+
+    // A reload that fails part-way (the server's module list arrives cut short) leaves the next reload free to run.
+    public class ReloadFailureTests : StartRun
+    {
+        public ReloadFailureTests() : base(Copy()) { }
+
+        static string Copy()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N") + "-server"), source = StandInServer.DefaultDataDir();
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(source, f)))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, file)));
+                File.Copy(Path.Combine(source, file), Path.Combine(data, file));
+            }
+            return data;
+        }
+
+        [Fact]
+        public void AReloadThatFailsLeavesTheNextReloadFreeToRun()
+        {
+            StartToLobby();
+            HoldMenuPages();
+            bool complete = false;
+            var listener = new GameObject("Listener").AddComponent<ReloadListener>();
+            listener.Complete = () => complete = true;
+            VXRLCallbackDispatch.RegisterListener(listener);
+            string modules = Path.Combine(Server.DataDir, "brabemex", "BrabeMexModuleData.json"), whole = File.ReadAllText(modules);
+            File.WriteAllText(modules, whole.Substring(0, whole.Length / 2));
+            VXRLReload reload = Plain<VXRLReload>();
+            // The failed reload shows its error: the bar turns red.
+            Assert.True(EngineLoop.RunUntil(() => ((Image)Get(reload, "loadBarBG")).color == Color.red, 3000));
+
+            File.WriteAllText(modules, whole);
+            EngineLoop.Post(reload.Reload);
+            Assert.True(EngineLoop.RunUntil(() => complete, 3000));
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            try { Directory.Delete(Server.DataDir, true); } catch (IOException) { }
         }
     }
 }
