@@ -50,6 +50,10 @@ namespace Program.Tests.CreatorMedia
         {
             Directory.CreateDirectory(Path.Combine(DataRoot, "media/2D-Videos-New"));
             File.WriteAllBytes(Path.Combine(DataRoot, "media/2D-Videos-New/reef.mp4"), Mp4(12));
+            // Its English subtitles give their cue times without hours, and one cue carries settings.
+            Directory.CreateDirectory(Path.Combine(DataRoot, "media/360-Video-Subtitles"));
+            File.WriteAllText(Path.Combine(DataRoot, "media/360-Video-Subtitles/reef.en.vtt"),
+                "WEBVTT\n\n00:01.000 --> 00:04.500 align:start\n- Coral grows slowly.\n\n00:05.000 --> 00:08.000\n- Fish shelter here.\n");
 
             var root = new GameObject("Global Traveler");
             root.SetActive(false);
@@ -63,6 +67,8 @@ namespace Program.Tests.CreatorMedia
             controls.timeText = CreatorRoom.Part<TextMeshProUGUI>(root, "Time");
             controls.videoSlider = CreatorRoom.Part<Image>(root, "Progress");
             controls.subtitleObject = new GameObject("Subtitles").transform;
+            controls.ccToggle = CreatorRoom.Part<Toggle>(root, "Captions");
+            controls.noSubMsg = new GameObject("No subtitles");
             controls.onVideoEndEvent = new UnityEngine.Events.UnityEvent();
             bool ended = false;
             controls.onVideoEndEvent.AddListener(() => ended = true);
@@ -85,6 +91,7 @@ namespace Program.Tests.CreatorMedia
             {
                 EngineLoop.Post(() => videos.PlayVideo("reef", true, (int)VideoDatabaseManagerVTT.GTTBrowser.TwoDVideo, false));
                 Assert.True(EngineLoop.RunUntil(() => controls.timeText.text.EndsWith(" / 0:12"), 600));
+                Assert.Equal(1, controls.GetSubtitleIndex(6.0));
 
                 Assert.True(EngineLoop.RunUntil(() => ended, 1200));
                 EngineLoop.Run(60);
