@@ -44,6 +44,7 @@ namespace Program.Tests.P002
             tool.onTaskCompleted = new DataCollectionCompletedEvent();
             tool.onTaskCompleted.AddListener(j => completed = j);
 
+            Assert.Contains("'form' tool", tool.GenerateAgentInstructions());
             Assert.Contains("collect field: email", Call(tool, agent, Args("action", "start", "field_name", "", "field_value", "")));
             Assert.Contains("collect field: city", Call(tool, agent, Args("action", "collect_field", "field_name", "email", "field_value", "a@b.c")));
             Assert.Equal("Cannot complete data collection. Missing required fields: city", Call(tool, agent, Args("action", "complete", "field_name", "", "field_value", "")));
@@ -51,7 +52,7 @@ namespace Program.Tests.P002
             Call(tool, agent, Args("action", "complete", "field_name", "", "field_value", ""));
 
             Assert.Equal(1, started);
-            Assert.Equal("form", (string)completed["name"]);
+            Assert.Equal("Oslo", (string)completed["city"]);
             Assert.Equal(new Dictionary<string, string> { ["email"] = "a@b.c", ["city"] = "Oslo" }, tool.GetCollectedData());
         }
 
