@@ -67,6 +67,23 @@ namespace Program.Tests.P002
         }
 
         [Fact]
+        public void AnInterruptKeepsAReplyThatIsAlreadyBeingSpokenAndAnIdleInterruptRemovesNothing()
+        {
+            MakeUser();
+            Agent agent = MakeAgent("Ana");
+            AIConversationManager conversation = MakeConversation("Conversation", Vector3.zero, agent);
+            Assert.True(Until(() => conversation.IsInitialized && agent.IsInitialized));
+
+            OnLoop(() => conversation.GetInterface.SendText("Hello Ana"));
+            Assert.True(Until(() => agent.IsSpeaking));
+            OnLoop(() => conversation.GetInterface.Interrupt());
+            Assert.True(Until(() => !conversation.IsBusy));
+            OnLoop(() => conversation.GetInterface.Interrupt());
+
+            Assert.Equal(new[] { "[User] Hello Ana", "[Ana] Hello Ana" }, conversation.Messages.Select(m => m.GetFormattedMessage()));
+        }
+
+        [Fact]
         public void TheModelPicksWhichAgentAnswersAndAnAgentIsNeverPickedToAnswerItself()
         {
             MakeUser();
