@@ -347,6 +347,10 @@ IMPORTANT: {config.conversationalGuidance} NEVER show the user the raw tool outp
                     }
                 }
                 
+                if (normalizedWithSpaces.Contains($" not {positive} "))
+                {
+                    return YesNoResult.Unclear;
+                }
                 // Check if positive is found as a whole word (with spaces around it)
                 if (normalizedWithSpaces.Contains($" {positive} "))
                 {
