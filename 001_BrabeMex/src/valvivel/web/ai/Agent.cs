@@ -192,7 +192,9 @@ namespace valvivel.web.ai {
                 ["max_completion_tokens"] = max_tokens_completion,
                 ["max_prompt_tokens"] = max_tokens_prompt,
                 ["assistant_id"] = assistant_id,
-                ["tool_choice"] = "auto"
+                ["tool_choice"] = tool_choice is ToolChoice tc
+                    ? (JToken)new JObject { ["type"] = tc.Type, ["function"] = JObject.FromObject(tc.Function) }
+                    : JToken.FromObject(tool_choice ?? "auto")
             };
 
             byte[] postData = System.Text.Encoding.UTF8.GetBytes(post_data.ToString());
@@ -380,11 +382,11 @@ namespace valvivel.web.ai {
 
 
             // While the manager is paused, waits for it to unpause. It then waits until the
-            // current agent's audio is actually playing again, so the speaking check below doesn't
-            // pass too early.
+            // current agent's audio is actually playing again, if that agent is still speaking, so
+            // the speaking check below doesn't pass too early.
             if (agent_manager.paused){
                 yield return new WaitUntil(()=> !agent_manager.paused);
-                yield return new WaitUntil(()=> agent_manager.current_agent.audio_source.isPlaying);
+                yield return new WaitUntil(()=> agent_manager.current_agent == null || !agent_manager.current_agent.speaking || agent_manager.current_agent.audio_source.isPlaying);
             }
             // Checks a second time, because the current agent may have changed or resumed during
             // the pause.
@@ -414,7 +416,7 @@ namespace valvivel.web.ai {
             string status;
 
             // Polls the run every 0.5 seconds. The loop ends when the status is "completed", or
-            // without a reply when the run failed, was cancelled or expired.
+            // without a reply when the run failed, was cancelled, expired or ended incomplete.
             while (!completed) {
                 var run = FetchRun(current_thread_id, current_run_id);
                 yield return new WaitUntil(() => run.IsCompleted);
@@ -430,7 +432,7 @@ namespace valvivel.web.ai {
                 if (status == "completed") {
                 completed = true;
                 }
-                else if (status == "failed" || status == "cancelled" || status == "expired") {
+                else if (status == "failed" || status == "cancelled" || status == "expired" || status == "incomplete") {
                     OnStopThinking?.Invoke();
                     yield return null;
                     yield break;
