@@ -379,15 +379,15 @@ namespace DorsaVel
                     {
                         completed = true;
                     }
-                    else if (run_retrieval_response.Status == "failed" || run_retrieval_response.Status == "cancelled" || run_retrieval_response.Status == "expired")
+                    else if (run_retrieval_response.Status == "failed" || run_retrieval_response.Status == "cancelled" || run_retrieval_response.Status == "expired" || run_retrieval_response.Status == "incomplete")
                     {
                         OnStopThinking?.Invoke();
                         yield return null;
                         yield break;
                     }
 
-                    // Polls about once a second with no limit. A run that fails, expires or is
-                    // cancelled ends the coroutine without a reply.
+                    // Polls about once a second with no limit. A run that fails, expires, is
+                    // cancelled or ends incomplete ends the coroutine without a reply.
                     yield return new WaitForSeconds(1f);
                 }
 
