@@ -157,6 +157,20 @@ namespace Program.Tests.P002
         }
 
         [Fact]
+        public void AScriptedBranchIsSpokenInOrderAndTheMainScriptResumesAfterIt()
+        {
+            var tool = MakeTool<SequentialDialogTool>();
+            var question = new DialogItem { text = "Are you hurt?", isConditionalQuestion = true };
+            question.conditionalBranches.Add(new DialogBranch { condition = "yes", followUp = new List<DialogItem> { new DialogItem { text = "Where?" }, new DialogItem { text = "How bad?" } } });
+            question.conditionalBranches.Add(new DialogBranch { condition = "no", followUp = new List<DialogItem> { new DialogItem { text = "Good." } } });
+            tool.SetDialogItems(new List<DialogItem> { question, new DialogItem { text = "Let's begin." } });
+            var next = new JObject { ["go_off_script"] = false };
+
+            tool.RecordConditionalResponse("yes");
+            Assert.Equal(new[] { "Where?", "How bad?", "Let's begin." }, new[] { Call(tool, agent, next), Call(tool, agent, next), Call(tool, agent, next) });
+        }
+
+        [Fact]
         public void StatementsCountAsIntegratedOnlyWhenTheyMatchAndAllOfThemCompleteTheTool()
         {
             var tool = MakeTool<StatementIntegrationTool>(t => Set(t, "targetStatements", new List<string> { "Wash your hands.", "Wear gloves." }));
