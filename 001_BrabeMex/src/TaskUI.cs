@@ -56,12 +56,25 @@ public class TaskUI : MonoBehaviour
         if (initialized)
         {
             Debug.Log($"UNSUBSCRIBING TO TASK EVENTS: From {gameObject.name} : TaskUI OnDisable");
-            task.OnComplete -= TaskCompleted;
-            task.OnAvailable -= TaskAvailable;
-            task.OnPrime -= TaskPrimed;
-            task.OnStopAudio -= StopAudio;
+            UnsubscribeFromTask();
         }
 
+    }
+
+    private void SubscribeToTask()
+    {
+        task.OnComplete += TaskCompleted;
+        task.OnAvailable += TaskAvailable;
+        task.OnPrime += TaskPrimed;
+        task.OnStopAudio += StopAudio;
+    }
+
+    private void UnsubscribeFromTask()
+    {
+        task.OnComplete -= TaskCompleted;
+        task.OnAvailable -= TaskAvailable;
+        task.OnPrime -= TaskPrimed;
+        task.OnStopAudio -= StopAudio;
     }
 
     public bool Init(GameTask task)
@@ -73,10 +86,7 @@ public class TaskUI : MonoBehaviour
         checklist = task.GetTaskComponent<Checklist>();
 
         Debug.Log($"SUBBING TO TASK EVENTS: From {gameObject.name} : TaskUI Init");
-        task.OnComplete += TaskCompleted;
-        task.OnAvailable += TaskAvailable;
-        task.OnPrime += TaskPrimed;
-        task.OnStopAudio += StopAudio;
+        SubscribeToTask();
        
         animator = GetComponent<Animator>();
         animParamHashAvailable = Animator.StringToHash(ANIM_PARAM_NAME_AVAILABlE);
@@ -283,14 +293,8 @@ public class TaskUI : MonoBehaviour
         if (initialized)
         {
             // Removing first keeps a single subscription when Init itself activates the panel.
-            task.OnComplete -= TaskCompleted;
-            task.OnAvailable -= TaskAvailable;
-            task.OnPrime -= TaskPrimed;
-            task.OnStopAudio -= StopAudio;
-            task.OnComplete += TaskCompleted;
-            task.OnAvailable += TaskAvailable;
-            task.OnPrime += TaskPrimed;
-            task.OnStopAudio += StopAudio;
+            UnsubscribeFromTask();
+            SubscribeToTask();
             if (task.Available || task.Completed)
             {
                 SetAvailable = true;
