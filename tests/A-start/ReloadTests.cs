@@ -18,15 +18,12 @@ namespace Program.Tests.AStart
         {
             StartToLobby();
             HoldMenuPages();
-            bool complete = false;
-            var listener = new GameObject("Listener").AddComponent<ReloadListener>();
-            listener.Complete = () => complete = true;
-            VXRLCallbackDispatch.RegisterListener(listener);
+            Func<bool> complete = ReloadCompletion();
 
             VXRLReload reload = Plain<VXRLReload>();
             var screen = (Image)Get(reload, "loadingScreen");
             Assert.True(EngineLoop.RunUntil(() => screen.gameObject.activeSelf, 600));
-            Assert.True(EngineLoop.RunUntil(() => complete, 3000));
+            Assert.True(EngineLoop.RunUntil(complete, 3000));
 
             Assert.False(screen.gameObject.activeSelf);
             Assert.Equal(1f, ((Slider)Get(reload, "loadBar")).value);
@@ -44,12 +41,9 @@ namespace Program.Tests.AStart
             Assert.True(EngineLoop.RunUntil(() => VXRLJoinState.CurrentState == "InLobby" && SceneManager.GetActiveScene().name == "Lobby"));
 
             HoldMenuPages();
-            bool complete = false;
-            var listener = new GameObject("Listener").AddComponent<ReloadListener>();
-            listener.Complete = () => complete = true;
-            VXRLCallbackDispatch.RegisterListener(listener);
+            Func<bool> complete = ReloadCompletion();
             Plain<VXRLReload>();
-            Assert.True(EngineLoop.RunUntil(() => complete, 3000));
+            Assert.True(EngineLoop.RunUntil(complete, 3000));
             Assert.NotSame(before, OfficialModuleListHolder.Modules["TOUR"]);
 
             EnterTour();
@@ -87,10 +81,7 @@ namespace Program.Tests.AStart
         {
             StartToLobby();
             HoldMenuPages();
-            bool complete = false;
-            var listener = new GameObject("Listener").AddComponent<ReloadListener>();
-            listener.Complete = () => complete = true;
-            VXRLCallbackDispatch.RegisterListener(listener);
+            Func<bool> complete = ReloadCompletion();
             string modules = Path.Combine(Server.DataDir, "brabemex", "BrabeMexModuleData.json"), whole = File.ReadAllText(modules);
             File.WriteAllText(modules, whole.Substring(0, whole.Length / 2));
             VXRLReload reload = Plain<VXRLReload>();
@@ -99,7 +90,7 @@ namespace Program.Tests.AStart
 
             File.WriteAllText(modules, whole);
             EngineLoop.Post(reload.Reload);
-            Assert.True(EngineLoop.RunUntil(() => complete, 3000));
+            Assert.True(EngineLoop.RunUntil(complete, 3000));
         }
 
         public override void Dispose()

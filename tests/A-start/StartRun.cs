@@ -120,6 +120,16 @@ namespace Program.Tests.AStart
             return component;
         }
 
+        // Registers a listener for the menu's reload; the check it returns turns true once a reload completes.
+        protected static Func<bool> ReloadCompletion()
+        {
+            bool complete = false;
+            var listener = new GameObject("Listener").AddComponent<ReloadListener>();
+            listener.Complete = () => complete = true;
+            VXRLCallbackDispatch.RegisterListener(listener);
+            return () => complete;
+        }
+
         protected class ReloadListener : VXRLCallbacks
         {
             public Action Complete;

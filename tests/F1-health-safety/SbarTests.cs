@@ -14,12 +14,7 @@ namespace Program.Tests.F1HealthSafety
         [Fact]
         public void ARecordingEndsOnSilenceAndThePartTurnsToPlayback()
         {
-            var micGo = Inactive("Player Microphone");
-            var mic = micGo.AddComponent<RecordPlayerMicrophone>();
-            Set(mic, "micStatusText", Child<TextMeshProUGUI>(micGo, "Status"));
-            Set(mic, "silenceTimeSlider", Child<Slider>(micGo, "Silence"));
-            Set(mic, "totalTimeLeftSlider", Child<Slider>(micGo, "Time Left"));
-            micGo.SetActive(true);
+            var mic = Microphone();
 
             var go = Inactive("SBAR");
             var sbar = go.AddComponent<SBAR>();
@@ -56,22 +51,29 @@ namespace Program.Tests.F1HealthSafety
         [Fact]
         public void AMicrophoneTurnedOffMidRecordingCanRecordAgain()
         {
-            var micGo = Inactive("Player Microphone");
-            var mic = micGo.AddComponent<RecordPlayerMicrophone>();
-            Set(mic, "micStatusText", Child<TextMeshProUGUI>(micGo, "Status"));
-            Set(mic, "silenceTimeSlider", Child<Slider>(micGo, "Silence"));
-            Set(mic, "totalTimeLeftSlider", Child<Slider>(micGo, "Time Left"));
-            micGo.SetActive(true);
+            var mic = Microphone();
             int begun = 0;
             mic.onBeginRecording = new UnityEngine.Events.UnityEvent();
             mic.onBeginRecording.AddListener(() => begun++);
 
             mic.BeginListen();
             EngineLoop.Run(10);
-            micGo.SetActive(false);
-            micGo.SetActive(true);
+            mic.gameObject.SetActive(false);
+            mic.gameObject.SetActive(true);
             mic.BeginListen();
             Assert.Equal(2, begun);
+        }
+
+        // The player's microphone with its status text and sliders, made active.
+        RecordPlayerMicrophone Microphone()
+        {
+            var micGo = Inactive("Player Microphone");
+            var mic = micGo.AddComponent<RecordPlayerMicrophone>();
+            Set(mic, "micStatusText", Child<TextMeshProUGUI>(micGo, "Status"));
+            Set(mic, "silenceTimeSlider", Child<Slider>(micGo, "Silence"));
+            Set(mic, "totalTimeLeftSlider", Child<Slider>(micGo, "Time Left"));
+            micGo.SetActive(true);
+            return mic;
         }
     }
 }
