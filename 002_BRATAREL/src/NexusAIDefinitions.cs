@@ -242,5 +242,6 @@ public static class NexusAIDefinitions
     {
         var www = new UnityWebRequest();
         www.SetRequestHeader("Cookie", cookie);
+        www.Dispose();
     }
 }
