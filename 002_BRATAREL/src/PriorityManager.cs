@@ -71,10 +71,10 @@ public class PriorityManager<T> where T : class
 
     public T CalculatePriority()
     {
-        // An empty list clears the leader without raising the changed event.
+        // An empty list clears the leader and raises the changed event.
         if (participants.Count == 0)
         {
-            priorityLeader = null;
+            SetPriorityLeader(null);
             return null;
         }
         
