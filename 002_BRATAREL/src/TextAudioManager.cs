@@ -418,12 +418,15 @@ public class TextAudioManager : MonoBehaviour
 
             // Parse the new JSON
             JObject newJsonData = JObject.Parse(jsonContent);
+            // The cached copy keeps the old text of a key whose audio failed, so the next check
+            // finds it changed again.
+            JObject cachedJsonData = (JObject)newJsonData.DeepClone();
             
             // Compare with current JSON
-            await CompareAndUpdateTexts(newJsonData);
+            await CompareAndUpdateTexts(newJsonData, cachedJsonData);
 
             // Cache the new data
-            await CacheJson(newJsonData);
+            await CacheJson(cachedJsonData);
             
             // Update current data
             currentJsonData = newJsonData;
@@ -456,7 +459,7 @@ public class TextAudioManager : MonoBehaviour
         }
     }
 
-    private async Task CompareAndUpdateTexts(JObject newJson)
+    private async Task CompareAndUpdateTexts(JObject newJson, JObject cachedJson)
     {
         List<(string key, string newText, Agent agent)> updatedTexts = new List<(string, string, Agent)>();
         // The set gives the reported count. The list keeps the order used for generation.
@@ -533,8 +536,13 @@ public class TextAudioManager : MonoBehaviour
             // audio failed.
             foreach (var (key, text, agent) in updatedTexts)
             {
+                audioCache.TryGetValue(key, out AudioClip previousClip);
                 // Await each audio generation task
                 await GenerateAndCacheAudioClip(key, text, agent);
+                if (!audioCache.TryGetValue(key, out AudioClip newClip) || ReferenceEquals(newClip, previousClip))
+                {
+                    RestoreOldText(cachedJson, key);
+                }
             }
 
             // Invoke event with the number of updates
@@ -546,6 +554,25 @@ public class TextAudioManager : MonoBehaviour
         }
     }
     
+    private void RestoreOldText(JObject cachedJson, string fullKey)
+    {
+        int split = fullKey.IndexOf('_');
+        string agentKey = fullKey.Substring(0, split);
+        string subKey = fullKey.Substring(split + 1);
+        if (cachedJson[agentKey] is JObject texts)
+        {
+            JToken oldText = (currentJsonData?[agentKey] as JObject)?[subKey];
+            if (oldText != null)
+            {
+                texts[subKey] = oldText.DeepClone();
+            }
+            else
+            {
+                texts.Remove(subKey);
+            }
+        }
+    }
+
     private async Task GenerateAllAudioClips(JObject jsonData)
     {
         // Iterate through each agent
