@@ -326,6 +326,12 @@ namespace GarbeNix.Reporting
 					return false;
 				}
 
+				if (data == null)
+				{
+					Log.Warning("Failed to read response from report statement request. The response was empty.");
+					return false;
+				}
+
 				_messages.Clear();
 				foreach (var statement in data)
 				{
