@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BRATAREL;
+using ProgramServer;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +75,32 @@ namespace Program.Tests.P002
             Assert.True(Until(() => played.IsCompleted));
             Assert.True(played.Result);
             Assert.False(second.PlayAudioForKey("Kaz_missing").Result);
+        }
+
+        [Fact]
+        public void ALineWhoseVoiceFailedIsVoicedOnTheNextCheck()
+        {
+            Directory.CreateDirectory(Path.Combine(DataRoot, "content"));
+            File.WriteAllText(Path.Combine(DataRoot, "content", "texts.json"), "{\"Kaz\":{\"greeting\":\"Hello there.\"}}");
+            var speechDown = new Route("POST", "(/.*)?/audio/speech", (request, match) => Response.Text("down", 500));
+            Routes.Table.Insert(0, speechDown);
+            Agent agent = MakeAgent("Kaz");
+            var first = MakeTextAudio(agent, true);
+            bool cached = false;
+            Application.logMessageReceived += (message, stack, type) => cached |= message.StartsWith("Cached new JSON data");
+            Assert.True(Until(() => cached));
+            Routes.Table.Remove(speechDown);
+
+            Object.Destroy(first.gameObject);
+            EngineLoop.Run(2);
+            var second = MakeTextAudio(agent, false);
+            int updates = 0;
+            second.OnUpdatesFound += n => updates = n;
+            Task check = null;
+            OnLoop(() => check = second.CheckForUpdates());
+            Assert.True(Until(() => check.IsCompleted));
+            Assert.Equal(1, updates);
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "AudioCache", "Kaz_greeting.wav")));
         }
     }
 }
