@@ -6,6 +6,7 @@ using GarbeNix;
 using GarbeNix.Reporting;
 using GarbeNix.Reporting.Statements;
 using Newtonsoft.Json.Linq;
+using ProgramServer;
 using UnityEngine;
 using Xunit;
 
@@ -84,6 +85,19 @@ namespace Program.Tests.P004
             Assert.Equal(7f, result.Score.Raw);
             Assert.Equal(10f, result.Score.Max);
             Assert.Null(result.Score.Scaled);
+        }
+
+        [Fact]
+        public void AReportAnsweredWithAnEmptyTimeoutFailsWithoutThrowing()
+        {
+            StartSession();
+            var timeout = new Route("POST", "/v3/session/xapi/1.0.0/statements", (request, match) => Response.Text("", 408));
+            Routes.Table.Insert(0, timeout);
+            Task<bool> sent = null;
+            OnLoop(() => sent = PorticoReporting.SendCompletionAsync(true, true));
+            Assert.True(EngineLoop.RunUntil(() => sent.IsCompleted));
+            Routes.Table.Remove(timeout);
+            Assert.False(sent.Result);
         }
 
         [Fact]
