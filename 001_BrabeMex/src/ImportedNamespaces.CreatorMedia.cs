@@ -1,4 +1,4 @@
-// Namespaces that C-creator-media's files import (AudioNodeManager, PDFNodeManager, SpawnableMenu, Tool3DPenMenu) and no
+// Namespaces that the creator and media files import (AudioNodeManager, PDFNodeManager, SpawnableMenu, Tool3DPenMenu) and no
 // file declares; none of their types is used by them; the namespaces are declared here so that those imports resolve.
 namespace BrabeMex.Core { }
 namespace BrabeMex.Features { }

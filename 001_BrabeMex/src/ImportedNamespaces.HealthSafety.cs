@@ -1,4 +1,4 @@
-// Namespaces that group F1-health-safety's files (forensics, medical, vet tech, home visit, fire safety) import and
+// Namespaces that the health and safety files (forensics, medical, vet tech, home visit, fire safety) import and
 // that no file of the parts or stand-ins declares; nothing of theirs is used by those files, so each is declared here,
 // empty, for the imports to resolve.
 namespace BrabeMex.CaseSystem { }

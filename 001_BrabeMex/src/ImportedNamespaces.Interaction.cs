@@ -1,4 +1,4 @@
-// Namespaces that group D-interaction's files (grabbing, hands, locomotion, avatars) import and that no file of the
+// Namespaces that the interaction files (grabbing, hands, locomotion, avatars) import and that no file of the
 // parts or stand-ins declares; nothing of theirs is used by those files, so each is declared here, empty, for the
 // imports to resolve.
 namespace AvatarComms { }
