@@ -149,7 +149,7 @@ public class LessonAnchorManager : MonoBehaviour
         {
             // The canvas is 90% of imageRect on each axis while the background gets the full size,
             // e.g. 1000x600 gives a 900x540 canvas.
-            c.GetComponent<RectTransform>().sizeDelta = new Vector2((float)imageRect.x * 0.9f, (float)imageRect.y * 0.9f);
+            c.GetComponent<RectTransform>().sizeDelta = new Vector2(imageRect.x * 0.9f, imageRect.y * 0.9f);
             Debug.Log($"[EnvironmentAnchorManager] SetImageEvent: Canvas sizeDelta set to {c.GetComponent<RectTransform>().sizeDelta}");
         }
 
