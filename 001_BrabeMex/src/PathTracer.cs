@@ -143,16 +143,16 @@ public class PathTracer : MonoBehaviour
         int index = CalcNearestIndex(startPoint); // This will calculate which waypoints we are on, start and end.
 
         Waypoint testWaypoint = waypoints[index];
-        Waypoint.Direction interesection = testWaypoint.GetShortestIntersection(startPoint);
-        float t = testWaypoint.GetT0(interesection, startPoint);
-        Vector3 interesectionPoint = MathExtensions.CalcIntersection(testWaypoint.Position, testWaypoint.GetDirectionOut(interesection).Position - testWaypoint.Position, t);
+        Waypoint.Direction intersection = testWaypoint.GetShortestIntersection(startPoint);
+        float t = testWaypoint.GetT0(intersection, startPoint);
+        Vector3 intersectionPoint = MathExtensions.CalcIntersection(testWaypoint.Position, testWaypoint.GetDirectionOut(intersection).Position - testWaypoint.Position, t);
 
         // Number of points still ahead of the player; e.g. 7 points with the player nearest
         // waypoint 2 leaves 5 for the line.
         int startCount = points.Count - index;
 
         this.startPoint.position = startPoint;
-        startIntersection.position = interesectionPoint;
+        startIntersection.position = intersectionPoint;
 
         // Makes sure the path is correct by adding or removing points.
         if (startCount > path.Count)
@@ -179,7 +179,7 @@ public class PathTracer : MonoBehaviour
         drawnLine.points = path;
 
         // Counts as on track within 1 world unit of the nearest route segment.
-        bool isOnTrack = (startPoint - interesectionPoint).magnitude < 1f;
+        bool isOnTrack = (startPoint - intersectionPoint).magnitude < 1f;
 
         // Only the switch between states fires, so pause and resume each run once per crossing
         // rather than every frame.

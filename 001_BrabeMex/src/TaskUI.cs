@@ -28,7 +28,7 @@ public class TaskUI : MonoBehaviour
     private GameTask task;
     private Animator animator;
     private const string ANIM_PARAM_NAME_DESCRIPTION = "Description";
-    private const string ANIM_PARAM_NAME_AVAILABlE = "Available";
+    private const string ANIM_PARAM_NAME_AVAILABLE = "Available";
     private int animParamHashAvailable;
     private int animParamHashDescription;
 
@@ -36,7 +36,7 @@ public class TaskUI : MonoBehaviour
     private Checklist checklist;
 
     private Coroutine delayAudio;
-    private bool userAnswsered = false;
+    private bool userAnswered = false;
 
     public bool SetAvailable
     {
@@ -89,7 +89,7 @@ public class TaskUI : MonoBehaviour
         SubscribeToTask();
        
         animator = GetComponent<Animator>();
-        animParamHashAvailable = Animator.StringToHash(ANIM_PARAM_NAME_AVAILABlE);
+        animParamHashAvailable = Animator.StringToHash(ANIM_PARAM_NAME_AVAILABLE);
         animParamHashDescription = Animator.StringToHash(ANIM_PARAM_NAME_DESCRIPTION);
 
         if (task.data != null)
@@ -245,7 +245,7 @@ public class TaskUI : MonoBehaviour
         Debug.Log("Submit Correct");
         // Once Fail has been answered wrongly, a later correct answer still completes the task but
         // leaves userPassed false.
-        if(checklist!= null && !userAnswsered)
+        if(checklist!= null && !userAnswered)
         {
             checklist.userPassed = true;
         }
@@ -257,7 +257,7 @@ public class TaskUI : MonoBehaviour
         if (checklist != null)
         {
             checklist.userPassed = false;
-            userAnswsered = true; //makesure the correct only gets executed once
+            userAnswered = true; //makesure the correct only gets executed once
         }
         task.RejectTask();
     }

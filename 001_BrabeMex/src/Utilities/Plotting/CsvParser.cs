@@ -352,8 +352,8 @@ namespace Utilities.Plotting
                         {
                             // An unparsable error bar becomes 0 because TryParse gives its
                             // default.
-                            float.TryParse(point[6], out float postitiveErrorBar);
-                            Plots[i].Points[j].PositiveErrorBar = postitiveErrorBar;
+                            float.TryParse(point[6], out float positiveErrorBar);
+                            Plots[i].Points[j].PositiveErrorBar = positiveErrorBar;
                         }
                         if (point.Count >= 8)
                         {
