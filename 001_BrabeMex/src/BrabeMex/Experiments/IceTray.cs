@@ -84,12 +84,12 @@ namespace BrabeMex.Experiments
             overlay.material.color = color.Evaluate(_t);
             _iceCubeSystemRenderer.material.color = color.Evaluate(_t);
             
-            foreach (IceTrayCube tcub in cubes)
+            foreach (IceTrayCube cube in cubes)
             {
-                if (tcub.gameObject.activeSelf)
+                if (cube.gameObject.activeSelf)
                 {
-                    tcub.SetBubbleEmission(bubbleVal);
-                    tcub.SetSteamEmission(steamVal);
+                    cube.SetBubbleEmission(bubbleVal);
+                    cube.SetSteamEmission(steamVal);
                 }
             }
 

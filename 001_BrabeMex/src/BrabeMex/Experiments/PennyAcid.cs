@@ -78,8 +78,8 @@ namespace BrabeMex.Experiments
                     _takeApart.spawnPos.position,
                     _takeApart.spawnPos.rotation
                 );
-            if (go.TryGetComponent<RespawnableExpObj>(out var phb))
-                phb.WasCreated = true;
+            if (go.TryGetComponent<RespawnableExpObj>(out var respawnable))
+                respawnable.WasCreated = true;
             // Passes the mass under "penny_mass", the key Penny.AcceptData looks for.
             if (go.TryGetComponent<ICraftingDataReceiver>(out var cdr))
                 cdr.AcceptData(gameObject, new Dictionary<string, object>() { { "penny_mass", _mass } });

@@ -83,10 +83,10 @@ namespace BrabeMex.Experiments
 
             // A swirl only takes salt away once the fluid has dropped to 15 ml or below and
             // _swirled is cleared.
-            var swls = _swirled ? _swirls - 1 : _swirls;
+            var countedSwirls = _swirled ? _swirls - 1 : _swirls;
             // Sand from 1.53 dry to 2.04 wet, plus 0.72 of salt for each swirl left out of 3,
             // times the shakes. With one dry shake and no swirls: 1.53 + 2.16 = 3.69.
-            return (_amountWet.Remap(0f, MaxWet, SandDry, SandWet) + 0.72f * (3 - swls)) * numShakes;
+            return (_amountWet.Remap(0f, MaxWet, SandDry, SandWet) + 0.72f * (3 - countedSwirls)) * numShakes;
         }
 
         public void Swirl()
@@ -170,11 +170,11 @@ namespace BrabeMex.Experiments
             Telegram.Register($"sync_sand{numShakes}_properties", photonView, new System.Action<int, float, bool>(SyncSandProperties));
         }
 
-        private void SyncSandProperties(int swirls, float amtW, bool swld)
+        private void SyncSandProperties(int swirls, float amtW, bool swirled)
         {
             _swirls     =   swirls;
             _amountWet  =   amtW;
-            _swirled    =   swld;
+            _swirled    =   swirled;
             childMass = CalculateMass();
             
             UpdateMass();
