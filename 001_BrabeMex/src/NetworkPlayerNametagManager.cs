@@ -163,7 +163,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
             PhotonNetwork.CurrentRoom.PlayerCount == 1) // Also always update to support local context UI
             isTalkingInternal = PunVoiceClient.Instance != null &&
                                 PunVoiceClient.Instance.PrimaryRecorder != null && 
-                                PunVoiceClient.Instance.PrimaryRecorder.TransmitEnabled && PunVoiceClient.Instance.PrimaryRecorder.LevelMeter.CurrentAvgAmp > 0.001f; // Which GameObject is talking visually
+                                PunVoiceClient.Instance.PrimaryRecorder.TransmitEnabled && PunVoiceClient.Instance.PrimaryRecorder.LevelMeter.CurrentAvgAmp > talkingAmplitudeThreshold; // Which GameObject is talking visually
         
         // The player's own tag is always hidden; the HideNameTags setting hides the others too.
         bool showTags = !photonView.IsMine && !LocalPlayerManager.GetInstance.HideNameTags;
@@ -195,7 +195,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
             talkingImg.SetActive(false);
     }
     
-    private const float postHeadsetUpdateThreshold = 0.001f;
+    private const float talkingAmplitudeThreshold = 0.001f;
 
     public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
     {
@@ -204,7 +204,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
             // When writing, it's to my own player which is a local object, so recording data from the local audio source
             isTalkingInternal = PunVoiceClient.Instance != null &&
                                 PunVoiceClient.Instance.PrimaryRecorder != null && 
-                                PunVoiceClient.Instance.PrimaryRecorder.TransmitEnabled && PunVoiceClient.Instance.PrimaryRecorder.LevelMeter.CurrentAvgAmp > postHeadsetUpdateThreshold; // Which GameObject is talking visually
+                                PunVoiceClient.Instance.PrimaryRecorder.TransmitEnabled && PunVoiceClient.Instance.PrimaryRecorder.LevelMeter.CurrentAvgAmp > talkingAmplitudeThreshold; // Which GameObject is talking visually
             
             // Wrapping by float.MaxValue keeps the cast to float finite; the receiver reads this
             // value only to keep the stream order and does not use it.
