@@ -59,7 +59,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
             hostImg.SetActive(photonView.Controller.IsMasterClient && !photonView.IsMine);
         // If not MasterClient (if not host) and the room explicitly disallows unmuting, then mute the player
         if (!PhotonNetwork.IsMasterClient &&
-            (bool)(PhotonNetwork.CurrentRoom.CustomProperties["CanUnmute"] as bool? ?? true) == false)
+            (PhotonNetwork.CurrentRoom.CustomProperties["CanUnmute"] as bool? ?? true) == false)
             PhotonPlayerDataHolder.SetPlayerData(PhotonNetwork.LocalPlayer, "IsMuted",
                 true); // Clients in room must be muted
         
@@ -106,7 +106,7 @@ public class NetworkPlayerNametagManager : MonoBehaviourPunCallbacks , IPunObser
         // If the player is not allowed to unmute, don't allow user to unmute
         // Host can always unmute
         if (!PhotonNetwork.IsMasterClient && !isRecording &&
-            (bool)(PhotonNetwork.LocalPlayer.CustomProperties["CanUnmute"] as bool? ?? true) == false)
+            (PhotonNetwork.LocalPlayer.CustomProperties["CanUnmute"] as bool? ?? true) == false)
         {
             return; // This player is not allowed to unmute themselves due to the host having chosen to keep them muted for the session
         }
