@@ -111,21 +111,21 @@ public class CubeBreakNetworked : MonoBehaviourPun, ILazyTelegram
         // 0.03 threshold that makes them one-handed.
         tempCube.transform.localScale = transform.localScale / 2f;
         tempCube.layer = LayerMask.NameToLayer(Autohand.Hand.grabbableLayerNameDefault);
-        Rigidbody component2 = tempCube.GetComponent<Rigidbody>();
-        component2.ResetCenterOfMass();
-        component2.ResetInertiaTensor();
+        Rigidbody pieceRigidbody = tempCube.GetComponent<Rigidbody>();
+        pieceRigidbody.ResetCenterOfMass();
+        pieceRigidbody.ResetInertiaTensor();
         // Pieces inherit the parent's velocity, then get an outward impulse along their octant
         // direction scaled by force.
-        component2.linearVelocity = GetComponent<Rigidbody>().linearVelocity;
-        component2.AddForce(transform.rotation * (offsets[i] * force), ForceMode.Impulse);
-        component2.AddTorque(
+        pieceRigidbody.linearVelocity = GetComponent<Rigidbody>().linearVelocity;
+        pieceRigidbody.AddForce(transform.rotation * (offsets[i] * force), ForceMode.Impulse);
+        pieceRigidbody.AddTorque(
             transform.rotation
                 * (offsets[i] * force + Vector3.one * (UnityEngine.Random.value / 200f)),
             ForceMode.Impulse
         );
         // Mass and joint break force halve at each break, so smaller pieces come loose from hands
         // more easily.
-        component2.mass /= 2f;
+        pieceRigidbody.mass /= 2f;
         tempCube.GetComponent<Autohand.Grabbable>().jointBreakForce /= 2f;
         if (tempCube.transform.localScale.x < 0.03f)
         {

@@ -43,7 +43,7 @@ public static class PhotonPlayerDataHolder
         }
 
         // we can handle when the object dosen't match our type
-        return o is T property1 ? property1 : defaultValue;
+        return o is T typedValue ? typedValue : defaultValue;
     }
 
     public static Hashtable GetFullPlayerData()

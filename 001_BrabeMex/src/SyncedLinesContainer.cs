@@ -115,9 +115,9 @@ public class SyncedLinesContainer : MonoBehaviourPunCallbacks, IPunObservable, I
 
         foreach (var line in FinishedLines)
         {
-            var transform1 = line.transform;
-            transform1.localRotation = Quaternion.identity;
-            transform1.localPosition = -CalculateCenterPoint();
+            var lineTransform = line.transform;
+            lineTransform.localRotation = Quaternion.identity;
+            lineTransform.localPosition = -CalculateCenterPoint();
         }
     }
 
@@ -381,10 +381,10 @@ public class SyncedLinesContainer : MonoBehaviourPunCallbacks, IPunObservable, I
             return;
         foreach (var line in FinishedLines)
         {
-            var transform1 = line.transform;
-            transform1.parent = newParent.transform;
-            transform1.localRotation = Quaternion.identity;
-            transform1.localPosition = -CalculateCenterPoint();
+            var lineTransform = line.transform;
+            lineTransform.parent = newParent.transform;
+            lineTransform.localRotation = Quaternion.identity;
+            lineTransform.localPosition = -CalculateCenterPoint();
         }
 
         Destroy(gameObject);
