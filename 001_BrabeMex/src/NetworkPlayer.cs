@@ -877,8 +877,7 @@ public class NetworkPlayer : MonoBehaviourPunCallbacks, IPunObservable, IPunInst
     void ApplyCustomizations(string playerCustomization)
     {   //decode base64 to string and then to json
         byte[] bytes = Convert.FromBase64String(playerCustomization);
-        string decodedtring = Encoding.UTF8.GetString(bytes);
-        customizationJSON = decodedtring;
+        customizationJSON = Encoding.UTF8.GetString(bytes);
 
         var prefabToSpawn = AvatarConstants.GetPrefabNameFromJson(customizationJSON);
         networkAvatarController.avatarCustomizeController.race = AvatarConstants.GetRaceByPrefabName(prefabToSpawn);
