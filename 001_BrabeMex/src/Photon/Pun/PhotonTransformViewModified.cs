@@ -65,15 +65,15 @@ namespace Photon.Pun
         public bool m_UseLocal;
 
         bool m_firstTake;
-        bool pog;
+        bool usesParentOnGrab;
 
         public void Awake()
         {
-            // pog is only used to log a warning when local serialization is combined with
+            // usesParentOnGrab is only used to log a warning when local serialization is combined with
             // parentOnGrab.
             if (m_UseLocal && TryGetComponent(out Autohand.Grabbable gc) && gc.parentOnGrab)
             {
-                pog = true;
+                usesParentOnGrab = true;
             }
         }
 
@@ -165,7 +165,7 @@ namespace Photon.Pun
                 if (m_SynchronizePosition)
                 {
                     stream.SendNext(current.position);
-                    if (m_UseLocal && pog)
+                    if (m_UseLocal && usesParentOnGrab)
                     {
                         Debug.LogError("It is recommended to NOT use ParentOnGrab for LOCAL Transform serialization. You should disable ParentOnGrab OR disable Local PTransformView for object: " + gameObject.name);
                     }
