@@ -136,9 +136,9 @@ public class HandlingCostsKPI : AbstractKPI
         List<ProductionRecord> temp = prodRecords.FindAll(x => x.date.dateTime.CompareTo(dayToFind) == 0);
         for (int i = 0; i < temp.Count; i++)
         {
-            flavUse += Mathf.CeilToInt((float) temp[i].flavCost / (float) flavData.rmPrice);
-            adUse += Mathf.CeilToInt((float) temp[i].adCost / (float) plant.additives.rmPrice);
-            pkUse += Mathf.CeilToInt((float) temp[i].pkCost / (float) packagingData.rmPrice);
+            flavUse += Mathf.CeilToInt((float) temp[i].flavCost / flavData.rmPrice);
+            adUse += Mathf.CeilToInt((float) temp[i].adCost / plant.additives.rmPrice);
+            pkUse += Mathf.CeilToInt((float) temp[i].pkCost / packagingData.rmPrice);
         }   
     }
     #endregion

@@ -54,10 +54,10 @@ public class InventoryCustomerServiceDataHandler : AbstractKPIDataHandler<Invent
     {
         // Service values are percentages from 0 to 100 and the radial takes 0 to 1, so 85 becomes
         // 0.85.
-        vanillaScoopRadial.SetValue((float)kpi.customerService.vanillaScoopService / 100);
-        chocoScoopRadial.SetValue((float)kpi.customerService.chocoScoopService / 100);
-        vanillaRetailRadial.SetValue((float)kpi.customerService.vanillaRetailService / 100);
-        chocoRetailRadial.SetValue((float)kpi.customerService.chocoRetailService / 100);
+        vanillaScoopRadial.SetValue(kpi.customerService.vanillaScoopService / 100);
+        chocoScoopRadial.SetValue(kpi.customerService.chocoScoopService / 100);
+        vanillaRetailRadial.SetValue(kpi.customerService.vanillaRetailService / 100);
+        chocoRetailRadial.SetValue(kpi.customerService.chocoRetailService / 100);
     }
     #endregion
 

@@ -35,11 +35,11 @@ public class ProcurementKPIDataHandler : AbstractKPIDataHandler<ProcurementKPI>
         // Only colors[0] to colors[4] are used here, so the pipeline slices reuse the first five
         // procurement colours.
         pieChartPipeline.AddElements(
-            ("Chocolate Sugar", (float)kpi.rmPipelineCosts.chocoSugarCost, colors[0]),
-            ("Vanilla Sugar", (float)kpi.rmPipelineCosts.vanillaSugarCost, colors[1]),
-            ("Additives", (float)kpi.rmPipelineCosts.additivesCost, colors[2]),
-            ("Retail", (float)kpi.rmPipelineCosts.retailPackagingCost, colors[3]),
-            ("Scoop Packaging", (float)kpi.rmPipelineCosts.scoopPackagingCost, colors[4])
+            ("Chocolate Sugar", kpi.rmPipelineCosts.chocoSugarCost, colors[0]),
+            ("Vanilla Sugar", kpi.rmPipelineCosts.vanillaSugarCost, colors[1]),
+            ("Additives", kpi.rmPipelineCosts.additivesCost, colors[2]),
+            ("Retail", kpi.rmPipelineCosts.retailPackagingCost, colors[3]),
+            ("Scoop Packaging", kpi.rmPipelineCosts.scoopPackagingCost, colors[4])
             );
 
         barGraphLeadTimes.AddElements(
@@ -102,11 +102,11 @@ public class ProcurementKPIDataHandler : AbstractKPIDataHandler<ProcurementKPI>
     private void UpdatePipelineCosts()
     {
         pieChartPipeline.ChangeElements(
-            ("Chocolate Sugar", (float)kpi.rmPipelineCosts.chocoSugarCost),
-            ("Vanilla Sugar", (float)kpi.rmPipelineCosts.vanillaSugarCost),
-            ("Additives", (float)kpi.rmPipelineCosts.additivesCost),
-            ("Retail Packaging", (float)kpi.rmPipelineCosts.retailPackagingCost),
-            ("Scoop Packaging", (float)kpi.rmPipelineCosts.scoopPackagingCost)
+            ("Chocolate Sugar", kpi.rmPipelineCosts.chocoSugarCost),
+            ("Vanilla Sugar", kpi.rmPipelineCosts.vanillaSugarCost),
+            ("Additives", kpi.rmPipelineCosts.additivesCost),
+            ("Retail Packaging", kpi.rmPipelineCosts.retailPackagingCost),
+            ("Scoop Packaging", kpi.rmPipelineCosts.scoopPackagingCost)
             );
         pieChartPipeline.UpdateChart();
         pipelineTotal.text = $"Total Cost: ${kpi.rmPipelineCosts.totalCost / 1000d:0.00}k";
