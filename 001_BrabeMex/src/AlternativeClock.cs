@@ -27,11 +27,11 @@ public class AlternativeClock : MonoBehaviour
     void Update()
     {
         // do time related things
-        var nowStuff = GetApproxNow().TimeOfDay;
+        var timeOfDay = GetApproxNow().TimeOfDay;
 
-        var hours = nowStuff.Hours;
-        var seconds = (float)nowStuff.Seconds;
-        var minutes = (float)nowStuff.Minutes;
+        var hours = timeOfDay.Hours;
+        var seconds = (float)timeOfDay.Seconds;
+        var minutes = (float)timeOfDay.Minutes;
         // Values 13 to 23 are folded to 1 to 11, and 0 and 12 both map to the top. For example,
         // 15:30 gives 3.5.
         var hourFloat = (hours > 12 ? hours - 12 : hours) + (minutes / 60f);

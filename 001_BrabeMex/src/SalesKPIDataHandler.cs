@@ -136,8 +136,8 @@ public class SalesKPIDataHandler : AbstractKPIDataHandler<SalesKPI>
         // is that many days later.
         DateTime min = kpi.time.GetYesterday();
 
-        int daysShead = kpi.time.GetDaysForAggregation(tp, ref min);
-        DateTime max = min.AddDays(daysShead);
+        int daysAhead = kpi.time.GetDaysForAggregation(tp, ref min);
+        DateTime max = min.AddDays(daysAhead);
 
         tmpTimeRange.text = min.ToString("MMMM dd, yyyy") + " - " + max.ToString("MMMM dd, yyyy");
     }
