@@ -108,24 +108,24 @@ public class FastPlot : MonoBehaviour
 		lineTex = new RenderTexture(width, verticalResolution, depthValue, RenderTextureFormat.ARGB32);
 		Texture2D texture2D = new Texture2D(width, verticalResolution, TextureFormat.ARGB32, 1, linear: false);
 		texture2D.SetPixels(Enumerable.Repeat(fillColor, texture2D.width * texture2D.height).ToArray());
-		Texture2D texture2D2 = new Texture2D(1, verticalResolution, TextureFormat.ARGB32, 1, linear: false);
+		Texture2D fillTexture = new Texture2D(1, verticalResolution, TextureFormat.ARGB32, 1, linear: false);
 		if (_fill == null)
 		{
 			_fill = new RenderTexture(1, verticalResolution, depthValue, RenderTextureFormat.ARGB32);
 		}
-		texture2D2.SetPixels(Enumerable.Repeat(fillColor, texture2D2.width * texture2D2.height).ToArray());
-		Texture2D texture2D3 = new Texture2D(1, verticalResolution, TextureFormat.ARGB32, 1, linear: false);
+		fillTexture.SetPixels(Enumerable.Repeat(fillColor, fillTexture.width * fillTexture.height).ToArray());
+		Texture2D colorTexture = new Texture2D(1, verticalResolution, TextureFormat.ARGB32, 1, linear: false);
 		if (_color == null)
 		{
 			_color = new RenderTexture(_fill);
 		}
-		texture2D3.SetPixels(Enumerable.Repeat(lineColor, texture2D3.width * texture2D3.height).ToArray());
+		colorTexture.SetPixels(Enumerable.Repeat(lineColor, colorTexture.width * colorTexture.height).ToArray());
 		texture2D.Apply();
-		texture2D2.Apply();
-		texture2D3.Apply();
+		fillTexture.Apply();
+		colorTexture.Apply();
 		Graphics.CopyTexture(texture2D, lineTex);
-		Graphics.CopyTexture(texture2D2, _fill);
-		Graphics.CopyTexture(texture2D3, _color);
+		Graphics.CopyTexture(fillTexture, _fill);
+		Graphics.CopyTexture(colorTexture, _color);
 		lineTex.Create();
 		_fill.Create();
 		_color.Create();
