@@ -126,7 +126,7 @@ public class MuseumSpawner : MonoBehaviourPun, ILazyTelegram
             spawnedObjectGrabbables.Clear ();
             if (PhotonNetwork.IsMasterClient)
             {
-                StartCoroutine (DestoryObjsCoroutine ());
+                StartCoroutine (DestroyObjsCoroutine ());
             }
             else
             {
@@ -135,7 +135,7 @@ public class MuseumSpawner : MonoBehaviourPun, ILazyTelegram
         }
     }
 
-    IEnumerator DestoryObjsCoroutine ()
+    IEnumerator DestroyObjsCoroutine ()
     {
         // Waits one frame so the hand release takes effect before the objects are destroyed.
         yield return new WaitForEndOfFrame ();
