@@ -20,7 +20,7 @@ public class ChessCameraHandler : MonoBehaviour
     {
         // 853 by 480 is close to 16:9, with a 16-bit depth buffer. Both textures use the same
         // size.
-        renderTextureWhite = new RenderTexture((int)853, (int)480f, 16); // Création d'une RenderTexture pour l'écran blanc
+        renderTextureWhite = new RenderTexture(853, (int)480f, 16); // Création d'une RenderTexture pour l'écran blanc
         renderTextureBlack = new RenderTexture(853, 480, 16); // Création d'une RenderTexture pour l'écran noir
        
 

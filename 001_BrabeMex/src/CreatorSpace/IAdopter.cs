@@ -45,7 +45,7 @@ namespace CreatorSpace
             // keeping the adoptee.
             var adoptToken = new AdoptionMagicToken
             {
-                ParentId = ((MonoBehaviourPun)peer.GetBubble()).photonView.ViewID
+                ParentId = peer.GetBubble().photonView.ViewID
             };
             var adoptee = PhotonNetwork.Instantiate(prefabName, position, rotation, 0, new object[]
             {

@@ -21,7 +21,7 @@ namespace Pelvotia
             {
                 // A wired customMessage overrides toLog; with no wire the serialized default is
                 // logged.
-                var message = ((ISocket)customMessage).GetWireCount() > 0 ? (string)customMessage.GetSocketValue() : toLog;
+                var message = ((ISocket)customMessage).GetWireCount() > 0 ? customMessage.GetSocketValue() : toLog;
                 WiringManager.OnNodeMessage?.Invoke(message);
                 Debug.Log($"Log Node: {message}");
             }

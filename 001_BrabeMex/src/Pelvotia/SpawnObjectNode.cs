@@ -86,7 +86,7 @@ namespace Pelvotia
                     // Radius scales by the largest axis of the lossy scale, so a non-uniform scale
                     // gives the outer sphere. Example: radius 1 at scale (2, 1, 3) gives 3.
                     var worldRadius = range.radius * Mathf.Max(range.transform.lossyScale.x, Mathf.Max(range.transform.lossyScale.y, range.transform.lossyScale.z));
-                    return (Vector3)center + (Vector3)Random.insideUnitSphere * worldRadius;
+                    return center + Random.insideUnitSphere * worldRadius;
 
                 default: // "here"
                     return Bubble.transform.position;
