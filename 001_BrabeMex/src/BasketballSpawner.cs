@@ -99,7 +99,7 @@ public class BasketballSpawner : MonoBehaviourPun, ILazyTelegram
             // Falls back to this transform; it is replaced below whenever a known tag matches.
             setSpawnParent = transform;
             string prefabName = "";
-            bool gogogo = false;
+            bool shouldSpawn = false;
             if (!blacklistObjects.Contains(entered))
             {
                 blacklistObjects.Add(entered);
@@ -108,59 +108,59 @@ public class BasketballSpawner : MonoBehaviourPun, ILazyTelegram
                 {
                     prefabName = "Basketball";
                     setSpawnParent = basketBallSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Mercury"))
                 {
                     prefabName = "Mercury";
                     setSpawnParent = mercurySpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Venus"))
                 {
                     prefabName = "Venus";
                     setSpawnParent = venusSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Earth"))
                 {
                     prefabName = "Earth";
                     setSpawnParent = earthSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Mars"))
                 {
                     prefabName = "Mars";
                     setSpawnParent = marsSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Jupiter"))
                 {
                     prefabName = "Jupiter";
                     setSpawnParent = jupiterSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Saturn"))
                 {
                     prefabName = "Saturn";
                     setSpawnParent = saturnSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Uranus"))
                 {
                     prefabName = "Uranus";
                     setSpawnParent = uranusSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
                 else if (entered.IsTaggedAs("Neptune"))
                 {
                     prefabName = "Neptune";
                     setSpawnParent = neptuneSpawnParent;
-                    gogogo = true;
+                    shouldSpawn = true;
                 }
 
                 // Untagged balls still go into the blacklist but spawn nothing.
-                if (gogogo && PhotonNetwork.IsMasterClient)
+                if (shouldSpawn && PhotonNetwork.IsMasterClient)
                 {
                     StartCoroutine(SpawnCoroutine(prefabName, setSpawnParent));
                 }

@@ -131,10 +131,10 @@ public class SpawnableColorPicker : AbstractNode
         // 100; range follows scale within 0.1 to 100.
         float scale = transform.localScale.x * ScaleEffectMultiplier;
         
-        foreach (var cpop in lights)
+        foreach (var light in lights)
         {
-            cpop.intensity = Mathf.Clamp(Mathf.Pow(scale, 2) * 0.4f, 0, 100);
-            cpop.range = Mathf.Clamp(scale, 0.1f, 100);
+            light.intensity = Mathf.Clamp(Mathf.Pow(scale, 2) * 0.4f, 0, 100);
+            light.range = Mathf.Clamp(scale, 0.1f, 100);
         }
     }
     

@@ -107,13 +107,13 @@ public class SpawnableUserFileVideo : SpawnableUserFile
     private void Awake()
     {
         var label = new VXRLTranslation("spawnables_video_mode");
-        var string1 = "{0}: {1}";
+        var labelFormat = "{0}: {1}";
 
-        modeFlat = VXRLTranslation.AsFormatting(string1, label, new VXRLTranslation("spawnables_video_mode_flat"));
-        modeEquiangular = VXRLTranslation.AsFormatting(string1, label, new VXRLTranslation("spawnables_video_mode_equiangular"));
-        modeSphereA = VXRLTranslation.AsFormatting(string1, label, new VXRLTranslation("spawnables_video_mode_sphere_a"));
-        modeSphereB = VXRLTranslation.AsFormatting(string1, label, new VXRLTranslation("spawnables_video_mode_sphere_b"));
-        modeCubemap360 = VXRLTranslation.AsFormatting(string1, label, new VXRLTranslation("spawnables_video_mode_cubemap_360"));
+        modeFlat = VXRLTranslation.AsFormatting(labelFormat, label, new VXRLTranslation("spawnables_video_mode_flat"));
+        modeEquiangular = VXRLTranslation.AsFormatting(labelFormat, label, new VXRLTranslation("spawnables_video_mode_equiangular"));
+        modeSphereA = VXRLTranslation.AsFormatting(labelFormat, label, new VXRLTranslation("spawnables_video_mode_sphere_a"));
+        modeSphereB = VXRLTranslation.AsFormatting(labelFormat, label, new VXRLTranslation("spawnables_video_mode_sphere_b"));
+        modeCubemap360 = VXRLTranslation.AsFormatting(labelFormat, label, new VXRLTranslation("spawnables_video_mode_cubemap_360"));
     }
 
     protected override void Start()
@@ -363,21 +363,21 @@ public class SpawnableUserFileVideo : SpawnableUserFile
             }
         }
         // Play state is ignored until prepared, since Play before then would start playback early.
-        if (data[i++] is bool data2 && videoPlayer.isPrepared)
+        if (data[i++] is bool isPlaying && videoPlayer.isPrepared)
         {
             hasNewPlayingState = true;
-            if (data2)
+            if (isPlaying)
                 newPlayingState = true;
             else
                 newPlayingState = false;
         }
-        if (data[i++] is bool data3 && !_muteSetLocally)
+        if (data[i++] is bool isMuted && !_muteSetLocally)
         {
-            audioSource.mute = data3;
+            audioSource.mute = isMuted;
             muteButtonImage.sprite = audioSource.mute ? muteSprite : unmuteSprite;
         }
-        if (data[i++] is bool data4)
-            _isMinimized = data4;
+        if (data[i++] is bool isMinimized)
+            _isMinimized = isMinimized;
         
         // Mode is applied before the seek and play state, so the buffering indicator and screen
         // match the new mode.

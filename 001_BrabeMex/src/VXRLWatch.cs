@@ -567,13 +567,13 @@ public class VXRLWatch : VXRLCallbacksPun
                 var (a, b, c) = CalculateQuadraticCoefficients(1, 270, 3, 200, 6, 165);
                 var (d, e, f) = CalculateQuadraticCoefficients(1, 270, 3, 340, 6, 375);
 
-                float apos = a * buttons.Count * buttons.Count + b * buttons.Count + c;
+                float startAngle = a * buttons.Count * buttons.Count + b * buttons.Count + c;
                 // Counts of 2 or more only, so the division by count - 1 is never zero.
-                float asum = (d * buttons.Count * buttons.Count + e * buttons.Count + f - apos) / (buttons.Count - 1);
+                float angleStep = (d * buttons.Count * buttons.Count + e * buttons.Count + f - startAngle) / (buttons.Count - 1);
 
                 for (int i = 0; i < buttons.Count; i++)
                 {
-                    float pa = apos + asum * i;
+                    float pa = startAngle + angleStep * i;
                     // Angles are in degrees from +x and counter-clockwise, so 270 is directly
                     // below the centre.
                     float x = Mathf.Cos(pa * Mathf.Deg2Rad) * radius;

@@ -342,15 +342,15 @@ namespace Pelvotia
 			
 			laser.CopyFromTemplate(template);
 
-			var _mmm1 = muzzle.main;
-			var _mmg1 = _mmm1.startColor;
+			var muzzleMain = muzzle.main;
+			var particleColor = muzzleMain.startColor;
 			// Particle colours follow the template's start colour so muzzle, flare and laser
 			// match.
-			_mmg1.color = template.startColor;
-			_mmm1.startColor = _mmg1;
+			particleColor.color = template.startColor;
+			muzzleMain.startColor = particleColor;
 
-			var _mmm2 = flare.main;
-			_mmm2.startColor = _mmg1;
+			var flareMain = flare.main;
+			flareMain.startColor = particleColor;
 		}
 
 		private void SetWailaText((string key, string fallbackText) keyAndFallbackText)
