@@ -8,8 +8,8 @@ public class VideoVolumeSlider : VolumeSlider {
     public VideoPlayer videoPlayer;
 
     public override void HandleSetVolume(){
-        // gzm is assigned in the base Start, so this must not run before Start.
-        SetVolume(gzm.value);
+        // volumeSlider is assigned in the base Start, so this must not run before Start.
+        SetVolume(volumeSlider.value);
     }
 
     protected override void SetVolume(float sliderValue){

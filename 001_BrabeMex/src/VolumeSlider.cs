@@ -10,13 +10,13 @@ public class VolumeSlider : MonoBehaviour {
     /// <summary>
     /// Holds the Slider on this object, found in Start.
     /// </summary>
-    protected Slider gzm;
+    protected Slider volumeSlider;
 
     protected virtual void Start() {
-        gzm = GetComponent<Slider>();
-        gzm.SetValueWithoutNotify(startingVolume);
+        volumeSlider = GetComponent<Slider>();
+        volumeSlider.SetValueWithoutNotify(startingVolume);
         // A slider value from 0 to 1 is shown as a percentage: 0.756 shows as 76.
-        currentVolumeText.text = Mathf.Round(gzm.value * 100).ToString();
+        currentVolumeText.text = Mathf.Round(volumeSlider.value * 100).ToString();
     }
 
     public virtual void HandleSetVolume() {
