@@ -179,8 +179,7 @@ public class CYSAVOLocalizationPlayer : MonoBehaviour
         var minutes = Mathf.FloorToInt((float)timeInSeconds / 60);
         // Example: 125.7 s shows as "02:05".
         var seconds = Mathf.FloorToInt((float)timeInSeconds % 60);
-        var returnVal = $"{minutes:00}:{seconds:00}";
-        return returnVal;
+        return $"{minutes:00}:{seconds:00}";
     }
 
     public void UpdateLocation(Transform newLocation)
