@@ -319,11 +319,11 @@ namespace MediaScreens
 
             timeSlider.SetValueWithoutNotify((float) value);
 
-            var time1 = TimeSpan.FromSeconds(Mathf.FloorToInt((float) (timeSlider.value * MediaTabletPlayer.GetMediaLength)));
-            var time2 = TimeSpan.FromSeconds(Mathf.FloorToInt((float) MediaTabletPlayer.GetMediaLength));
+            var elapsed = TimeSpan.FromSeconds(Mathf.FloorToInt((float) (timeSlider.value * MediaTabletPlayer.GetMediaLength)));
+            var length = TimeSpan.FromSeconds(Mathf.FloorToInt((float) MediaTabletPlayer.GetMediaLength));
 
-            currentTime.text = string.Format("{0:hh\\:mm\\:ss}", time1);
-            totalTime.text = string.Format("{0:hh\\:mm\\:ss}", time2);
+            currentTime.text = string.Format("{0:hh\\:mm\\:ss}", elapsed);
+            totalTime.text = string.Format("{0:hh\\:mm\\:ss}", length);
         }
 
         public override void OnEnable()
