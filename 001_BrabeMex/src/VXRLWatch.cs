@@ -262,9 +262,8 @@ public class VXRLWatch : VXRLCallbacksPun
             return true;
         }
 
-        // This reads SecondaryHand even though the variable name says primary. Holding anything in
-        // that hand keeps the watch off.
-        bool isPrimaryHandHoldingSomething = lpm.SecondaryHand?.Hand != null && lpm.SecondaryHand.Hand.IsHolding();
+        // Holding anything in the secondary hand keeps the watch off.
+        bool isSecondaryHandHoldingSomething = lpm.SecondaryHand?.Hand != null && lpm.SecondaryHand.Hand.IsHolding();
         // This is the cosine between the watch's forward axis and world up. 1 means facing
         // straight up, so 0.85 is roughly 32 degrees from vertical.
         float watchForwardY = Vector3.Dot(watchParent.forward, Vector3.up);
@@ -272,7 +271,7 @@ public class VXRLWatch : VXRLCallbacksPun
         bool currentlyActive = watchObject.activeSelf;
 
         // Turn on when user raises wrist and is not holding anything
-        if (!currentlyActive && !isPrimaryHandHoldingSomething && watchForwardY >= activateThreshold)
+        if (!currentlyActive && !isSecondaryHandHoldingSomething && watchForwardY >= activateThreshold)
         {
             watchObject.SetActive(true);
             raycaster.enabled = poseOverride || _lastRayEnabled;
@@ -280,7 +279,7 @@ public class VXRLWatch : VXRLCallbacksPun
         }
 
         // Turn off when lowered or holding
-        if (currentlyActive && (isPrimaryHandHoldingSomething || watchForwardY < deactivateThreshold))
+        if (currentlyActive && (isSecondaryHandHoldingSomething || watchForwardY < deactivateThreshold))
         {
             watchObject.SetActive(false);
             raycaster.enabled = false;

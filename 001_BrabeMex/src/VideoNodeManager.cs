@@ -177,11 +177,11 @@ public class VideoNodeManager : VXRLCallbacksPun, IPunObservable, ILazyTelegram
 
     private void ApplySubtitleDrawer(float expansion)
     {
-        // The name "aspect" holds the video height: mask width divided by the ratio. A 1600-wide
+        // The video height is the mask width divided by the ratio. A 1600-wide
         // mask at 16:9 gives 900, so the root is 1495 tall when closed and 1810 when fully open.
-        float aspect = videoMaskRect.rect.width
+        float videoHeight = videoMaskRect.rect.width
             / videoMaskRect.GetComponent<AspectRatioFitter>().aspectRatio;
-        float rootHeight = aspect + 595f + 315f * expansion;
+        float rootHeight = videoHeight + 595f + 315f * expansion;
 
         RectTransform rootRect = (RectTransform) videoMaskRect.parent;
         if(!Mathf.Approximately(rootRect.rect.height, rootHeight))
@@ -190,7 +190,7 @@ public class VideoNodeManager : VXRLCallbacksPun, IPunObservable, ILazyTelegram
         }
 
         RectTransform drawerRect = (RectTransform) subtitleManager.transform;
-        drawerRect.anchoredPosition = new Vector2(0f, -aspect - 135f);
+        drawerRect.anchoredPosition = new Vector2(0f, -videoHeight - 135f);
         drawerRect.SetSizeWithCurrentAnchors(
             RectTransform.Axis.Vertical, 260f * expansion);
 
