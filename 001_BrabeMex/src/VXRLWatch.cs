@@ -262,9 +262,8 @@ public class VXRLWatch : VXRLCallbacksPun
             return true;
         }
 
-        // This reads SecondaryHand even though the variable name says primary. Holding anything in
-        // that hand keeps the watch off.
-        bool isPrimaryHandHoldingSomething = lpm.SecondaryHand?.Hand != null && lpm.SecondaryHand.Hand.IsHolding();
+        // Holding anything in the secondary hand keeps the watch off.
+        bool isSecondaryHandHoldingSomething = lpm.SecondaryHand?.Hand != null && lpm.SecondaryHand.Hand.IsHolding();
         // This is the cosine between the watch's forward axis and world up. 1 means facing
         // straight up, so 0.85 is roughly 32 degrees from vertical.
         float watchForwardY = Vector3.Dot(watchParent.forward, Vector3.up);
@@ -272,7 +271,7 @@ public class VXRLWatch : VXRLCallbacksPun
         bool currentlyActive = watchObject.activeSelf;
 
         // Turn on when user raises wrist and is not holding anything
-        if (!currentlyActive && !isPrimaryHandHoldingSomething && watchForwardY >= activateThreshold)
+        if (!currentlyActive && !isSecondaryHandHoldingSomething && watchForwardY >= activateThreshold)
         {
             watchObject.SetActive(true);
             raycaster.enabled = poseOverride || _lastRayEnabled;
@@ -280,7 +279,7 @@ public class VXRLWatch : VXRLCallbacksPun
         }
 
         // Turn off when lowered or holding
-        if (currentlyActive && (isPrimaryHandHoldingSomething || watchForwardY < deactivateThreshold))
+        if (currentlyActive && (isSecondaryHandHoldingSomething || watchForwardY < deactivateThreshold))
         {
             watchObject.SetActive(false);
             raycaster.enabled = false;
@@ -567,13 +566,13 @@ public class VXRLWatch : VXRLCallbacksPun
                 var (a, b, c) = CalculateQuadraticCoefficients(1, 270, 3, 200, 6, 165);
                 var (d, e, f) = CalculateQuadraticCoefficients(1, 270, 3, 340, 6, 375);
 
-                float apos = a * buttons.Count * buttons.Count + b * buttons.Count + c;
+                float startAngle = a * buttons.Count * buttons.Count + b * buttons.Count + c;
                 // Counts of 2 or more only, so the division by count - 1 is never zero.
-                float asum = (d * buttons.Count * buttons.Count + e * buttons.Count + f - apos) / (buttons.Count - 1);
+                float angleStep = (d * buttons.Count * buttons.Count + e * buttons.Count + f - startAngle) / (buttons.Count - 1);
 
                 for (int i = 0; i < buttons.Count; i++)
                 {
-                    float pa = apos + asum * i;
+                    float pa = startAngle + angleStep * i;
                     // Angles are in degrees from +x and counter-clockwise, so 270 is directly
                     // below the centre.
                     float x = Mathf.Cos(pa * Mathf.Deg2Rad) * radius;
