@@ -6,7 +6,7 @@ using UnityEngine;
 [RequireComponent(typeof(DalmebexPlacePoint))]
 public class FakeParentDalmebexPlacePoint : MonoBehaviour
 {
-    private DalmebexPlacePoint jpp;
+    private DalmebexPlacePoint placePoint;
     /// <summary>
     /// Starts out following, so an object placed before any event is still held in place.
     /// </summary>
@@ -15,9 +15,9 @@ public class FakeParentDalmebexPlacePoint : MonoBehaviour
 
     private void Awake()
     {
-        jpp = GetComponent<DalmebexPlacePoint>();
-        jpp.onPlace.AddListener(() => { doFollow = true; });
-        jpp.onRemove.AddListener(() => { doFollow = false; });
+        placePoint = GetComponent<DalmebexPlacePoint>();
+        placePoint.onPlace.AddListener(() => { doFollow = true; });
+        placePoint.onRemove.AddListener(() => { doFollow = false; });
     }
 
     private void Update()
@@ -25,7 +25,7 @@ public class FakeParentDalmebexPlacePoint : MonoBehaviour
         if (!doFollow) return;
         
         // Assigns the target and checks it in one step. Nothing moves while the point is empty.
-        if ((target = jpp.GetPlacedObject) == null) return;
+        if ((target = placePoint.GetPlacedObject) == null) return;
 
         target.transform.position = this.transform.position;
         target.transform.rotation = this.transform.rotation;
