@@ -27,18 +27,18 @@ public class VXRL_MixedReality_PlanesManager : MonoBehaviour
 
     private void PlaneManager_planesChanged(ARPlanesChangedEventArgs obj)
     {
-        foreach (ARPlane theFeather in obj.added)
+        foreach (ARPlane plane in obj.added)
         {
-            if (theFeather.classification == FloorClassification)
+            if (plane.classification == FloorClassification)
             {
-                theFeather.gameObject.SetActive(false);
+                plane.gameObject.SetActive(false);
             }
 
             foreach (PlaneClassification planeClass in VolumeClassifications)
             {
-                if (theFeather.classification == planeClass)
+                if (plane.classification == planeClass)
                 {
-                    theFeather.TryGetComponent(out VXRL_Mixed_Reality_Volume_Visual volume);
+                    plane.TryGetComponent(out VXRL_Mixed_Reality_Volume_Visual volume);
                 }
             }
         }
