@@ -224,10 +224,10 @@ public class VXRL_Desktop_HandMover : MonoBehaviour
     /// </summary>
     void HandMatForcer()
     {
-        Collider[] S_Costs = new Collider[128];
+        Collider[] overlaps = new Collider[128];
         // The sphere is centred half a reach in front of the palm, with radius one full reach, and
         // skips the layers the hand ignores for grabbing.
-        var c = Physics.OverlapSphereNonAlloc(hand.palmTransform.position + (hand.palmTransform.forward * (hand.reachDistance/2)), hand.reachDistance, S_Costs, LayersToHighlight & ~ hand.ignoreGrabCheckLayers, QueryTriggerInteraction.Collide);
+        var c = Physics.OverlapSphereNonAlloc(hand.palmTransform.position + (hand.palmTransform.forward * (hand.reachDistance/2)), hand.reachDistance, overlaps, LayersToHighlight & ~ hand.ignoreGrabCheckLayers, QueryTriggerInteraction.Collide);
         if (c < 1)
         {
             if (HandMesh.material != AltHandMaterial)
@@ -235,11 +235,11 @@ public class VXRL_Desktop_HandMover : MonoBehaviour
             return;
         } 
         
-        foreach (var S_Cost in S_Costs)
+        foreach (var overlap in overlaps)
         {
             // The buffer is filled from the start, so the first null entry ends the scan.
-            if (S_Cost == null) return;
-            if (S_Cost.TryGetComponent(out Grabbable s_cheese))
+            if (overlap == null) return;
+            if (overlap.TryGetComponent(out Grabbable grabbable))
             {
                 if (HandMesh.material != HoverHandMaterial)
                 {
