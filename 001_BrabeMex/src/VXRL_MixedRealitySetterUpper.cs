@@ -327,11 +327,11 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
         // blocked by virtual geometry.
         LocalPlayerManager.GetInstance.aHPlayer.bodyCollider.enabled = !disablePlayerCollider;
 
-        var GetJC = FindFirstObjectByType<JumpController>();
-        if(GetJC)
+        var jumpController = FindFirstObjectByType<JumpController>();
+        if(jumpController)
         {
             // Jumping is turned off by setting power to 0 on the first JumpController found.
-            GetJC.JumpPower = 0;
+            jumpController.JumpPower = 0;
         }
 
         if (autoSwitchToStanding)
@@ -384,12 +384,12 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
     #region Visualizers
     public void SetAvatars(bool Toggle)
     {
-        var ty = LocalPlayerManager.NetworkPlayerRef;
-        if (!ty || !ty.networkPlayerSpawner)
+        var localNetworkPlayer = LocalPlayerManager.NetworkPlayerRef;
+        if (!localNetworkPlayer || !localNetworkPlayer.networkPlayerSpawner)
         {
             return;
         }
-        var PlayerList = ty.networkPlayerSpawner.NetworkPlayerList;
+        var PlayerList = localNetworkPlayer.networkPlayerSpawner.NetworkPlayerList;
         if (PlayerList == null)
         {
             return;
@@ -398,13 +398,13 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
         // closeCull 0 shows avatars, 1000 hides them by pushing the close cull distance beyond any
         // room-scale range; SetAvatar uses the same pair of values and the two must stay in step.
         var Dist = Toggle ? 0 : 1000;
-        foreach (var tyvar in PlayerList.Values)
+        foreach (var networkPlayer in PlayerList.Values)
         {
-            if (!tyvar)
+            if (!networkPlayer)
             {
                 continue;
             }
-            tyvar.networkPlayerLOD.bodyCull.closeCull = Dist;
+            networkPlayer.networkPlayerLOD.bodyCull.closeCull = Dist;
         }
     }
 
@@ -563,15 +563,15 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
 
     void UpdateNetworkPlayerAvatars()
     {
-        var ty = LocalPlayerManager.NetworkPlayerRef;
+        var localNetworkPlayer = LocalPlayerManager.NetworkPlayerRef;
 
-        if (!ty || !ty.networkPlayerSpawner)
+        if (!localNetworkPlayer || !localNetworkPlayer.networkPlayerSpawner)
         {
             PlayerCount = 0;
             return;
         }
 
-        var PlayerList = ty.networkPlayerSpawner.NetworkPlayerList;
+        var PlayerList = localNetworkPlayer.networkPlayerSpawner.NetworkPlayerList;
 
 
         if (PlayerList == null)
@@ -592,12 +592,12 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
 
         NetworkPlayer Toggler = null;
 
-        foreach (var tyvar in PlayerList.Values)
+        foreach (var networkPlayer in PlayerList.Values)
         {
             // Walking the values keeps only the final entry, so this relies on the spawner's list
             // enumerating newest-joined last; with another enumeration order a different player
             // gets the visibility setting.
-            Toggler = tyvar; //we only want to nab the last player that joined
+            Toggler = networkPlayer; //we only want to nab the last player that joined
         }
         SetAvatar(Toggler);
     }
