@@ -24,13 +24,13 @@ public class PhysicsGadgetSlider_Extended : PhysicsGadgetSlider
     void Update ()
     {
         bool positive = true;
-        Vector3 mon = Vector3.Scale(transform.localPosition,limitAxis);
+        Vector3 currentAxisPos = Vector3.Scale(transform.localPosition,limitAxis);
         // Distance from rest over the joint limit, e.g. moving 0.05 with a limit of 0.1 gives 0.5.
-        currentValue = Vector3.Distance(axisPos, mon) / joint.linearLimit.limit;
+        currentValue = Vector3.Distance(axisPos, currentAxisPos) / joint.linearLimit.limit;
        
         // Moving toward a higher local coordinate on any unlocked axis counts as negative before
         // inversion.
-        if (axisPos.x < mon.x || axisPos.y < mon.y || axisPos.z < mon.z)
+        if (axisPos.x < currentAxisPos.x || axisPos.y < currentAxisPos.y || axisPos.z < currentAxisPos.z)
             positive = false;
 
         if (invertValue)
