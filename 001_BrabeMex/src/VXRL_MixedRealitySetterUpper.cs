@@ -483,16 +483,16 @@ public class VXRL_MixedRealitySetterUpper : MonoBehaviourPun
             secondaryMesh.transform.position = meshfilters.transform.position;
             secondaryMesh.transform.rotation = meshfilters.transform.rotation;
 
-            var filterbits = secondaryMesh.GetComponent<MeshCollider>();
-            var MeshBits = secondaryMesh.GetComponentInChildren<MeshFilter>();
+            var meshCollider = secondaryMesh.GetComponent<MeshCollider>();
+            var meshFilter = secondaryMesh.GetComponentInChildren<MeshFilter>();
 
-            if (filterbits)
+            if (meshCollider)
             {
-                filterbits.sharedMesh = mainColMesh;
+                meshCollider.sharedMesh = mainColMesh;
             }
-            if (MeshBits)
+            if (meshFilter)
             {
-                MeshBits.mesh = originMesh;
+                meshFilter.mesh = originMesh;
             }
 
             Debug.LogError("MESH: COL SET");
