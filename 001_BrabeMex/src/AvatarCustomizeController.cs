@@ -386,8 +386,7 @@ public class AvatarCustomizeController : VXRLCallbacksPun
         while (!netPlayer) {
             LocalAvatarController client = GetComponent<LocalAvatarController>();
             NetworkAvatarController linkedAvatar = client ? client.linkedNetworkPlayer : null;
-            NetworkPlayer np = linkedAvatar ? linkedAvatar.networkPlayer : null;
-            netPlayer = np;
+            netPlayer = linkedAvatar ? linkedAvatar.networkPlayer : null;
             yield return null;
         }
 

@@ -165,8 +165,7 @@ public class ControllerAvatar
 
     public void Flex(float value)
     {
-        float flex = value;
-        m_animator.SetFloat(m_animParamIndexFlex, flex);
+        m_animator.SetFloat(m_animParamIndexFlex, value);
     }
 
     public void Point(InteractorInfo info) {
