@@ -218,7 +218,6 @@ public class ForensicsSteamIron : MonoBehaviour
         // The pitch is set on the source that then plays the clip, so every burst gets a slightly
         // varied pitch.
         steamSoundAudioSource.pitch = Random.Range(0.9f,1.1f);
-        AudioClip audioClip = steamSounds[randomClip];
-        return audioClip;
+        return steamSounds[randomClip];
     }
 }
