@@ -190,7 +190,7 @@ public class ForensicsSteamIron : MonoBehaviour
                 steamProgressPercentage += Time.deltaTime * ironRate;
                 steamBackgroundCurrentScale.x = steamProgressPercentage;
                 steamProgressBackgroundTransform.localScale = steamBackgroundCurrentScale;
-                SetWipeProgressText(steamProgressPercentage * 100);
+                SetSteamProgressText(steamProgressPercentage * 100);
                 
             }
             else
@@ -207,7 +207,7 @@ public class ForensicsSteamIron : MonoBehaviour
         }
     }
 
-    private void SetWipeProgressText(float percentage)
+    private void SetSteamProgressText(float percentage)
     {
         steamProgressText.text = string.Format("Steam Progress {0}%", (int)percentage);
     }
