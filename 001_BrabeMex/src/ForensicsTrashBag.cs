@@ -81,21 +81,21 @@ public class ForensicsTrashBag : MonoBehaviourPun, ILazyTelegram
 		// Only BriefcaseObject items are discarded; any other rigidbody passes through.
 		if ((bool)other.attachedRigidbody && (bool)other.attachedRigidbody.GetComponent<BriefcaseObject>())
 		{
-			BriefcaseObject component = other.attachedRigidbody.GetComponent<BriefcaseObject>();
-			Grabbable component2 = component.GetComponent<Grabbable>();
-			if (component2.IsHeld())
+			BriefcaseObject briefcaseObject = other.attachedRigidbody.GetComponent<BriefcaseObject>();
+			Grabbable grabbable = briefcaseObject.GetComponent<Grabbable>();
+			if (grabbable.IsHeld())
 			{
 				// Released even if the item is then rejected below.
-				component2.ForceHandsRelease();
+				grabbable.ForceHandsRelease();
 			}
 			// Containers that already hold evidence are never discarded.
-			if ((bool)component.GetComponent<ForensicsCollectionContainer>() && component.GetComponent<ForensicsCollectionContainer>().hasEvidence)
+			if ((bool)briefcaseObject.GetComponent<ForensicsCollectionContainer>() && briefcaseObject.GetComponent<ForensicsCollectionContainer>().hasEvidence)
 			{
 				return;
 			}
 			// Spawnable items are discarded only after they have actually been spawned;
 			// non-spawnable ones always are.
-			if ((component.isSpawnable && component.hasBeenSpawned) || !component.isSpawnable)
+			if ((briefcaseObject.isSpawnable && briefcaseObject.hasBeenSpawned) || !briefcaseObject.isSpawnable)
 			{
 				int viewID = other.attachedRigidbody.gameObject.GetPhotonView().ViewID;
 				DiscardObjectNetworked(viewID);
