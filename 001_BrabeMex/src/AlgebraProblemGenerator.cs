@@ -507,16 +507,16 @@ public class AlgebraProblemGenerator : MonoBehaviour
         }
 
         // Final: enforce global uniqueness across ALL equations in the context
-        var sols2 = EnumerateContextSolutions(ctx, profile, maxStoredSolutions);
+        var solutions = EnumerateContextSolutions(ctx, profile, maxStoredSolutions);
 
         // Debug snapshot (useful in Inspector)
-        lastValidSolutions = sols2;
+        lastValidSolutions = solutions;
 
         // The search box always contains the target, so anything other than exactly one hit means
         // the set of equations admits other in-range answers too, and this attempt is rejected.
-        if (sols2.Count != 1) return false;
+        if (solutions.Count != 1) return false;
 
-        ctx.UniqueSolution = sols2[0];
+        ctx.UniqueSolution = solutions[0];
         return true;
     }
 
