@@ -30,7 +30,7 @@ public class BelveTraTravel : MonoBehaviour
     /// Activates the destination first and waits a second so it is loaded and visible before the
     /// player arrives; the old location stays active until a second after the teleport.
     /// </summary>
-    private IEnumerator TravelCoroutine(GameObject currentLocation, GameObject destinationObject, Transform destionationSpawn, Material skybox) {
+    private IEnumerator TravelCoroutine(GameObject currentLocation, GameObject destinationObject, Transform destinationSpawn, Material skybox) {
         destinationObject.SetActive(true);
         yield return new WaitForSeconds(1);
 
@@ -38,7 +38,7 @@ public class BelveTraTravel : MonoBehaviour
 
         // Teleport goes to the spawn's world position and rotation, so spawn transforms must sit
         // inside the destination hierarchy.
-        LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(destionationSpawn.position, true, destionationSpawn.rotation);
+        LocalPlayerManager.GetInstance.Teleporter.InternalTeleport(destinationSpawn.position, true, destinationSpawn.rotation);
         travelSound.Play();
         yield return new WaitForSeconds(1);
 

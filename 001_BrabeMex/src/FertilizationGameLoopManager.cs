@@ -861,14 +861,14 @@ public class FertilizationGameLoopManager : MonoBehaviour
     }
 
     // Teleport delays for milestones 
-    private System.Collections.IEnumerator TeleportPlayerCoroutine(int waitTimeInSeconds, Transform endTransfrom)
+    private System.Collections.IEnumerator TeleportPlayerCoroutine(int waitTimeInSeconds, Transform endTransform)
     {
         yield return new WaitForSeconds(waitTimeInSeconds);
-        LocalPlayerManager.GetInstance.ManualTeleportPlayer(endTransfrom.position, endTransfrom.rotation);
+        LocalPlayerManager.GetInstance.ManualTeleportPlayer(endTransform.position, endTransform.rotation);
 
         yield return new WaitForSeconds(waitTimeInSeconds);
 
-        if(endTransfrom == cryptsTeleportPoint)
+        if(endTransform == cryptsTeleportPoint)
         {
             StartCoroutine(CloseCervixAnimationCoroutine());
         }
@@ -876,35 +876,35 @@ public class FertilizationGameLoopManager : MonoBehaviour
         subtitleController.PlayNextSubtitle();
     }
 
-    private void TeleportToUterus(Transform endTransfrom)
+    private void TeleportToUterus(Transform endTransform)
     {
         cryptsObjectParent.SetActive(false);
         uterusObjectParent.SetActive(true);
-        locationManager.currentRespawnPos = endTransfrom;
+        locationManager.currentRespawnPos = endTransform;
         subtitleController.PlayNextSubtitle();
     }
 
-    private System.Collections.IEnumerator TeleportToOviducts(Transform endTransfrom)
+    private System.Collections.IEnumerator TeleportToOviducts(Transform endTransform)
     {
         // Stage two is enabled before the 2-second wait so it is in place when the player arrives.
         // Stage one is hidden only at the end.
         reproductiveParentStageTwo.SetActive(true);
-        locationManager.currentRespawnPos = endTransfrom;
+        locationManager.currentRespawnPos = endTransform;
 
         yield return new WaitForSeconds(2);
         oviductsObjectParent.SetActive(true);
         // Fog density drops to the lighter section-two value as the player enters the oviducts.
         RenderSettings.fogDensity = section2FogDensity;
-        LocalPlayerManager.GetInstance.ManualTeleportPlayer(endTransfrom.position, endTransfrom.rotation);
+        LocalPlayerManager.GetInstance.ManualTeleportPlayer(endTransform.position, endTransform.rotation);
 
         
         // Only the cilia of the oviduct that was not chosen are hidden. A target matching neither
         // point leaves both visible.
-        if(endTransfrom == leftOviductsTeleportPoint)
+        if(endTransform == leftOviductsTeleportPoint)
         {
             rightCiliaStageTwo.SetActive(false);
         }
-        else if(endTransfrom == rightOviductsTeleportPoint)
+        else if(endTransform == rightOviductsTeleportPoint)
         {
             leftCiliaStageTwo.SetActive(false);
         }

@@ -170,10 +170,10 @@ public class FertilizationLocationManager : MonoBehaviour
         }
     }
 
-    private IEnumerator TeleportPlayerCoroutine(Transform endTransfrom)
+    private IEnumerator TeleportPlayerCoroutine(Transform endTransform)
     {
         // Teleport player using local player manager
-        LocalPlayerManager.GetInstance.ManualTeleportPlayer(endTransfrom.position, endTransfrom.rotation);
+        LocalPlayerManager.GetInstance.ManualTeleportPlayer(endTransform.position, endTransform.rotation);
         yield return null;
     }
 

@@ -20,11 +20,11 @@ public class ForensicsPaperEvidenceCollector : MonoBehaviour
         {
             // Any collider tagged PowderSample must carry ForensicDrugEvidence, as it is used
             // without a check.
-            ForensicDrugEvidence powdrEvidence = other.GetComponent<ForensicDrugEvidence>();
-            powderOnPaper.drugType = powdrEvidence.drugType;
+            ForensicDrugEvidence powderEvidence = other.GetComponent<ForensicDrugEvidence>();
+            powderOnPaper.drugType = powderEvidence.drugType;
             
             meshFilter.mesh = curvedPaperMesh;
-            powderOnStripMeshRenderer.material = powdrEvidence.powderMaterial;
+            powderOnStripMeshRenderer.material = powderEvidence.powderMaterial;
             powderOnPaper.gameObject.SetActive(true);
 
             if(powderCollectionSound != null)

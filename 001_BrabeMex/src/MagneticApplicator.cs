@@ -22,7 +22,7 @@ public class MagneticApplicator : MonoBehaviour, ILazyTelegram
     
     public bool usesCustomPowderColor { get; set; }
     
-    private MeshRenderer magenetizedPowderMeshRenderer;
+    private MeshRenderer magnetizedPowderMeshRenderer;
     
     private bool isPowderOnApplicator = false;
 
@@ -35,7 +35,7 @@ public class MagneticApplicator : MonoBehaviour, ILazyTelegram
         trigger.OnTriggerEnterEvent += ParseTriggerEnterObj;
         trigger.OnTriggerExitEvent += ParseTriggerExitObj;
 
-        magenetizedPowderMeshRenderer = magnetizedPowderObject.GetComponent<MeshRenderer>();
+        magnetizedPowderMeshRenderer = magnetizedPowderObject.GetComponent<MeshRenderer>();
 
         photonView = GetComponent<PhotonView>();
         grabComponent = GetComponent<Grabbable>();
@@ -82,7 +82,7 @@ public class MagneticApplicator : MonoBehaviour, ILazyTelegram
 
             if (usesCustomPowderColor)
             {
-                fingerprintSurface.EnablePowderLerp(magenetizedPowderMeshRenderer.material.color);
+                fingerprintSurface.EnablePowderLerp(magnetizedPowderMeshRenderer.material.color);
             }
             else
             {
@@ -153,9 +153,9 @@ public class MagneticApplicator : MonoBehaviour, ILazyTelegram
     {
         // A new material is made on each colour change. usesCustomPowderColor is never set back to
         // false here.
-        Material newMaterial = new Material(magenetizedPowderMeshRenderer.material);
+        Material newMaterial = new Material(magnetizedPowderMeshRenderer.material);
         newMaterial.color = newColor;
-        magenetizedPowderMeshRenderer.material = newMaterial;
+        magnetizedPowderMeshRenderer.material = newMaterial;
 
         ParticleSystem.MainModule mainModule = powderParticles.main;
 

@@ -107,8 +107,8 @@ public class PhysicsParticleFactory : MonoBehaviourPun, ILazyTelegram
 
     private void SetParticleProperties(ParticleIdentity particleID, int viewID, Vector3 position, int spawnRequestID)
     {
-        GameObject particleIntance = PhotonView.Find(viewID).gameObject;
-        SetParticleProperties(particleID, particleIntance, position, spawnRequestID);
+        GameObject particleInstance = PhotonView.Find(viewID).gameObject;
+        SetParticleProperties(particleID, particleInstance, position, spawnRequestID);
     }
 
     private void SetParticleProperties(ParticleIdentity particleID, GameObject particleInstance, Vector3 position, int spawnRequestID)

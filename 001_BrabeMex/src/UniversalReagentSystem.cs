@@ -55,7 +55,7 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
     [SerializeField] private float colorLerpRate;
     private bool isLerpingColor;
     private float lerpAlpha = 0;
-    private Vector3 rbForceVetor;
+    private Vector3 rbForceVector;
     private float rbCurrentForce = 0;
     private float powderSizeProgress = 1f;
     private Vector3 powderSizeVector = new Vector3(1,1,1);
@@ -153,8 +153,8 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
         {
             // Momentum divided by the fixed step, so a 0.5 kg bag moving at 2 m/s with a 0.02 s
             // step reads 50.
-            rbForceVetor = rigidBody.linearVelocity * rigidBody.mass / Time.fixedDeltaTime;
-            rbCurrentForce = rbForceVetor.magnitude;
+            rbForceVector = rigidBody.linearVelocity * rigidBody.mass / Time.fixedDeltaTime;
+            rbCurrentForce = rbForceVector.magnitude;
 
             if (rbCurrentForce > requiredShakeForce)
             {
