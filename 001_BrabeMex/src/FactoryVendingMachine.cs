@@ -49,7 +49,7 @@ public class FactoryVendingMachine : MonoBehaviour
     [SerializeField] Transform dollarEndPoint;
     [SerializeField] GameObject dollarPlaceholder;
 
-    FactoryVendingSlot activlySelectedSlot;
+    FactoryVendingSlot activelySelectedSlot;
     int activeSelectedCost;
 
     Coroutine blinkRoutine;
@@ -297,7 +297,7 @@ public class FactoryVendingMachine : MonoBehaviour
 
         insufficientText.gameObject.SetActive(false);
 
-        activlySelectedSlot = selectedSlot;
+        activelySelectedSlot = selectedSlot;
         activeSelectedCost = selectedSlot.cost;
 
         VXRLTranslationHandler.Translate(descriptionSelectionText, selectedSlot.translationKey);
@@ -376,7 +376,7 @@ public class FactoryVendingMachine : MonoBehaviour
         numberSlotValue = "";
         letterSlotValue = "";
 
-        activlySelectedSlot = null;
+        activelySelectedSlot = null;
         activeSelectedCost = 0;
 
         UpdateDisplay();
@@ -430,7 +430,7 @@ public class FactoryVendingMachine : MonoBehaviour
         // After a purchase the display returns to showing the remaining balance.
         DisplayMoneyAvailable(0);
         MarkInteraction();
-        activlySelectedSlot = null;
+        activelySelectedSlot = null;
         activeSelectedCost = 0;
     }
 }

@@ -334,7 +334,7 @@ public class FertilizationGameLoopManager : MonoBehaviour
         contractUIParent.gameObject.SetActive(true);
     }
 
-    private void EnableUterusOviductstUI()
+    private void EnableUterusOviductsUI()
     {
         uterusUICanvas.gameObject.SetActive(true);
         contractUIParent.gameObject.SetActive(false);
@@ -465,7 +465,7 @@ public class FertilizationGameLoopManager : MonoBehaviour
         {
             go.SetActive(true);
         }
-        EnableUterusOviductstUI();
+        EnableUterusOviductsUI();
 
         // The chemoattractant side is rolled only once. After a wrong oviduct choice, the retry
         // keeps the same correct side instead of picking a new one.

@@ -66,7 +66,7 @@ public class FertilizationObjectHighlightManager : MonoBehaviour
         // Handlers are added in Start and removed in OnDestroy; the events must exist before this object
         // starts.
         beginOviductsArrowEvent.onEventRaised += PlayOviductsBob;
-        endOviductsArrowEvent.onEventRaised += EndOvidutsBob;
+        endOviductsArrowEvent.onEventRaised += EndOviductsBob;
 
         cervixHighlightEvent.onEventRaised += PlayCervixHighlightAnimation;
     }
@@ -74,7 +74,7 @@ public class FertilizationObjectHighlightManager : MonoBehaviour
     void OnDestroy()
     {
         beginOviductsArrowEvent.onEventRaised -= PlayOviductsBob;
-        endOviductsArrowEvent.onEventRaised -= EndOvidutsBob;
+        endOviductsArrowEvent.onEventRaised -= EndOviductsBob;
 
         cervixHighlightEvent.onEventRaised -= PlayCervixHighlightAnimation;
     }
@@ -109,7 +109,7 @@ public class FertilizationObjectHighlightManager : MonoBehaviour
         }
     }
 
-    private void EndOvidutsBob()
+    private void EndOviductsBob()
     {
         // Listeners are told the uterus section begins before the arrows are hidden.
         OnBeginUterusContractSection?.Invoke();

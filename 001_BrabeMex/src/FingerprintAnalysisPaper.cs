@@ -235,36 +235,36 @@ public class FingerprintAnalysisPaper : MonoBehaviour {
 
     protected void OnClothespinEnter(Collider other) {
         if (!hasClothesPins && other.gameObject.IsTaggedAs("Clothespin")) {
-            GameObject clothepinGO = other.gameObject;
+            GameObject clothespinGO = other.gameObject;
 
             // Releases the hands and strips the grab, network sync and physics components, so the
             // pin stays parented to the paper and cannot be picked up again.
-            clothepinGO.GetComponent<Autohand.Grabbable>().ForceHandsRelease();
-            Destroy(clothepinGO.GetComponent<GrabbableNetworkController>());
-            Destroy(clothepinGO.GetComponent<Autohand.Grabbable>());
-            Destroy(clothepinGO.GetComponent<Rigidbody>());
+            clothespinGO.GetComponent<Autohand.Grabbable>().ForceHandsRelease();
+            Destroy(clothespinGO.GetComponent<GrabbableNetworkController>());
+            Destroy(clothespinGO.GetComponent<Autohand.Grabbable>());
+            Destroy(clothespinGO.GetComponent<Rigidbody>());
 
             PlayClipSound();
 
             // The first pin takes spot one. The second takes spot two and sets hasClothesPins,
             // which stops any further pins from attaching.
             if (!firstSpotIsTaken) {
-                clothepinGO.transform.parent = firstClothespinPosition;
+                clothespinGO.transform.parent = firstClothespinPosition;
                 firstSpotIsTaken = true;
-                clothespinOne = clothepinGO;
+                clothespinOne = clothespinGO;
             }
             else {
-                clothepinGO.transform.parent = secondClothespinPosition;
+                clothespinGO.transform.parent = secondClothespinPosition;
                 hasClothesPins = true;
-                clothespinTwo = clothepinGO;
+                clothespinTwo = clothespinGO;
 
                 if (hasAllFingerprintsPlaced) {
                     tagsComponent.AddTag("PaperWithClothespins");
                 }
             }
 
-            clothepinGO.transform.localPosition = Vector3.zero;
-            clothepinGO.transform.localRotation = Quaternion.Euler(new Vector3(0, -90, 0));
+            clothespinGO.transform.localPosition = Vector3.zero;
+            clothespinGO.transform.localRotation = Quaternion.Euler(new Vector3(0, -90, 0));
         }
     }
 

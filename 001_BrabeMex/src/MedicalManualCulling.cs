@@ -12,10 +12,10 @@ public class MedicalManualCulling : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        OcculudeObjects();
+        OccludeObjects();
     }
 
-    void OcculudeObjects()
+    void OccludeObjects()
     {
         if (!entered)
         {

@@ -214,7 +214,7 @@ public class ParticlePhysicsMixer : MonoBehaviourPun, ILazyTelegram
         // Only the master spawns, so exactly one result appears per mix; a single particle
         // produces nothing.
         if (particlesInCollider.Count > 1 && PhotonNetwork.IsMasterClient)
-            CheckRecipieAndSpawnedCreatedParticle();
+            CheckRecipeAndSpawnedCreatedParticle();
         
         particlesInCollider.Clear();
 
@@ -225,7 +225,7 @@ public class ParticlePhysicsMixer : MonoBehaviourPun, ILazyTelegram
         enqueuedParticlesInCollider.Clear();
     }
 
-    private void CheckRecipieAndSpawnedCreatedParticle()
+    private void CheckRecipeAndSpawnedCreatedParticle()
     {
         int likeChargeQuarks = 0;
         int unlikeChargeQuarks = 0;

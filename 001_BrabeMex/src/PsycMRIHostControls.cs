@@ -145,7 +145,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
     {
         currentSequenceIndex = index;
         // The host applies the image locally and is also included in RpcTarget.All, so SyncImage
-        // runs twice on the host. Each run replaces the previous ItterateSequence coroutine.
+        // runs twice on the host. Each run replaces the previous IterateSequence coroutine.
         SyncImage(index);
         
         if (PhotonNetwork.IsMasterClient)
@@ -170,7 +170,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
         {
             StopCoroutine(sequenceRoutine);
         }
-        sequenceRoutine = StartCoroutine(ItterateSequence());
+        sequenceRoutine = StartCoroutine(IterateSequence());
     }
 
     private void StartScan()
@@ -293,7 +293,7 @@ public class PsycMRIHostControls : VXRLCallbacksPun, ILazyTelegram
         }
     }
 
-    IEnumerator ItterateSequence()
+    IEnumerator IterateSequence()
     {
         int i = 0;
         while(true)

@@ -34,7 +34,7 @@ public class VitalSignMachine : MonoBehaviourPunCallbacks, IPunObservable
 
         vitalMachineGraphPlotObject.SetActive(false);
         // With a patient, temperature is read later from the data as text; without one, it is
-        // generated here and again by CalculateBodyTempertureInCelcius.
+        // generated here and again by CalculateBodyTemperatureInCelsius.
         if (patientHealth != null)
         {
             _oxygenSaturation = patientHealth.data.OxygenSaturation;
@@ -68,7 +68,7 @@ public class VitalSignMachine : MonoBehaviourPunCallbacks, IPunObservable
             else
             {
                 CalculateBloodPressure();
-                CalculateBodyTempertureInCelcius();
+                CalculateBodyTemperatureInCelsius();
             }
 
             // Only the master client random-walks the values, and the others receive them in
@@ -112,7 +112,7 @@ public class VitalSignMachine : MonoBehaviourPunCallbacks, IPunObservable
 
 
 
-    private void CalculateBodyTempertureInCelcius()
+    private void CalculateBodyTemperatureInCelsius()
     {
 
         // Runs while the counter is 0 or 1, so the temperature is rolled twice and then stays
