@@ -89,11 +89,11 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
     [SerializeField]
     UnityEvent eventToFireAfterGloveApply;
 
-    ApplyRecipeOnActivate applyUMARecipie;
+    ApplyRecipeOnActivate applyUMARecipe;
 
     private void Start()
     {
-        applyUMARecipie = GetComponent<ApplyRecipeOnActivate>();
+        applyUMARecipe = GetComponent<ApplyRecipeOnActivate>();
         grabbable = GetComponent<Grabbable>();
         grabbable.onGrab.AddListener(ApplyGloveToHand);
         gloveMaterialCopy = new Material(gloveMaterial);
@@ -118,9 +118,9 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
             hasAppliedLeftHand = true;
             hasAppliedRightHand = true;
             OnLeftGloveApply?.Invoke();
-            applyUMARecipie.SetGloveRecipe("Left");
+            applyUMARecipe.SetGloveRecipe("Left");
             OnRightGloveApply?.Invoke();
-            applyUMARecipie.SetGloveRecipe("Right");
+            applyUMARecipe.SetGloveRecipe("Right");
         }
         // A hand that already wears its glove puts the glove on the other hand instead, so one
         // hand can glove both.
@@ -128,25 +128,25 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
         {
             hasAppliedLeftHand = true;
             OnLeftGloveApply?.Invoke();
-            applyUMARecipie.SetGloveRecipe("Left");
+            applyUMARecipe.SetGloveRecipe("Left");
         }else if (hand == PlayerRightHand && !hasAppliedRightHand)
         {
             hasAppliedRightHand = true;
             OnRightGloveApply?.Invoke();
-            applyUMARecipie.SetGloveRecipe("Right");
+            applyUMARecipe.SetGloveRecipe("Right");
         }else if (hand == PlayerLeftHand && hasAppliedLeftHand && !hasAppliedRightHand)
         {
 
             hasAppliedRightHand = true;
             OnRightGloveApply?.Invoke();
-            applyUMARecipie.SetGloveRecipe("Right");
+            applyUMARecipe.SetGloveRecipe("Right");
         }
         else if (hand == PlayerRightHand && hasAppliedRightHand && !hasAppliedLeftHand)
         {
 
             hasAppliedLeftHand = true;
             OnLeftGloveApply?.Invoke();
-            applyUMARecipie.SetGloveRecipe("Left");
+            applyUMARecipe.SetGloveRecipe("Left");
         }
         else
         {
@@ -293,8 +293,8 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
 
         // Tints both the glove in its case and the colour the UMA recipe applies to the avatar.
         staticGloveInCaseMaterial.color = newColor;
-        applyUMARecipie.color = newColor;
-        applyUMARecipie.SetSharedColor();
+        applyUMARecipe.color = newColor;
+        applyUMARecipe.SetSharedColor();
     }
 
 }
