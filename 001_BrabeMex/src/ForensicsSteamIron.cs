@@ -190,7 +190,7 @@ public class ForensicsSteamIron : MonoBehaviour
                 steamProgressPercentage += Time.deltaTime * ironRate;
                 steamBackgroundCurrentScale.x = steamProgressPercentage;
                 steamProgressBackgroundTransform.localScale = steamBackgroundCurrentScale;
-                SetWipeProgressText(steamProgressPercentage * 100);
+                SetSteamProgressText(steamProgressPercentage * 100);
                 
             }
             else
@@ -207,7 +207,7 @@ public class ForensicsSteamIron : MonoBehaviour
         }
     }
 
-    private void SetWipeProgressText(float percentage)
+    private void SetSteamProgressText(float percentage)
     {
         steamProgressText.text = string.Format("Steam Progress {0}%", (int)percentage);
     }
@@ -218,7 +218,6 @@ public class ForensicsSteamIron : MonoBehaviour
         // The pitch is set on the source that then plays the clip, so every burst gets a slightly
         // varied pitch.
         steamSoundAudioSource.pitch = Random.Range(0.9f,1.1f);
-        AudioClip audioClip = steamSounds[randomClip];
-        return audioClip;
+        return steamSounds[randomClip];
     }
 }
