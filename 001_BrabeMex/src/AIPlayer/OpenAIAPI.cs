@@ -233,7 +233,7 @@ namespace AIPlayer
                 writer.Write(16000); // SampleRate
                 writer.Write(byteRate);
                 writer.Write(blockAlign);
-                writer.Write((short)bitsPerSample);
+                writer.Write(bitsPerSample);
 
                 // Write data sub-chunk
                 writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));

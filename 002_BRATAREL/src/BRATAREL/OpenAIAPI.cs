@@ -513,7 +513,7 @@ namespace BRATAREL
                 writer.Write(targetSampleRate);
                 writer.Write(byteRate);
                 writer.Write(blockAlign);
-                writer.Write((short)bitsPerSample);
+                writer.Write(bitsPerSample);
 
                 // data sub-chunk
                 writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
