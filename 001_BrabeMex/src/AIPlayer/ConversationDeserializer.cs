@@ -542,8 +542,7 @@ namespace AIPlayer
         public string GetTemplate()
         {
             // Returns null when there is no data yet or no template.
-            string template = conversationData?["template"]?.ToString();
-            return template;
+            return conversationData?["template"]?.ToString();
         }
 
         public JArray GetInterviewQuestions()

@@ -502,8 +502,7 @@ namespace DorsaVel
                 ResponseFormat = "mp3",
             };
 
-            var result = await openai.CreateSpeech(request);
-            return result;
+            return await openai.CreateSpeech(request);
         }
 
         public void Speak(AudioClip audio_clip, bool networked = false)

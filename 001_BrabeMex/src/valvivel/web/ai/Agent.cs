@@ -295,11 +295,9 @@ namespace valvivel.web.ai {
             // Only the exact value "elevenlabs" selects that service. Any other value, or null,
             // uses the hosted speech route.
             if (speech_source != null && speech_source == "elevenlabs") {
-                AudioClip clip = await eleven_labs.CreateSpeech(agent_voice, text);
-                return clip;
+                return await eleven_labs.CreateSpeech(agent_voice, text);
             } else {
-                AudioClip clip = await CreateSpeech(text);
-                return clip;
+                return await CreateSpeech(text);
             }
 
         }

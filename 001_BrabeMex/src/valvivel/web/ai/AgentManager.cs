@@ -223,8 +223,7 @@ namespace valvivel.web.ai
             {
                 // Selection N maps to agents[N - 1], matching the "N:name" numbering built into
                 // options; a number above agents.Count throws.
-                Agent agent = agents[selection - 1];
-                return agent;
+                return agents[selection - 1];
             }
 
             return null;
