@@ -55,7 +55,7 @@ namespace BRATAREL
         
         protected int microphoneWrapCount = 0;
         protected float[] recordingBuffer;
-        protected int bufferSeconds = 30;
+        protected int bufferSeconds = DEFAULT_BUFFER_SECONDS;
         protected List<float> monitoringWrapInclusiveCache = new List<float>();
 
         /// <summary>

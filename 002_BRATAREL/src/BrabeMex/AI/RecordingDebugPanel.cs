@@ -30,9 +30,9 @@ namespace BrabeMex.AI {
         private float lastVolumeCheckTime;
         
         // Volume history for graph
-        private float[] volumeHistory = new float[100];
-        private float[] startThresholdHistory = new float[100];
-        private float[] endThresholdHistory = new float[100];
+        private float[] volumeHistory = new float[VOLUME_HISTORY_SIZE];
+        private float[] startThresholdHistory = new float[VOLUME_HISTORY_SIZE];
+        private float[] endThresholdHistory = new float[VOLUME_HISTORY_SIZE];
         /// <summary>
         /// Must match the length of the three history arrays above, since it drives the ring index
         /// and the clear loop.
