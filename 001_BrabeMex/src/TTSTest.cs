@@ -30,7 +30,7 @@ public class TTSTest : MonoBehaviour
     private async Task StreamAndPlayAudio(string text, Action<string, AudioClip> onChunkAboutToPlay = null)
     {
         List<string> chunks = StreamingPlaybackManager.ChunkText(text);
-        string friendly_contexts = ftm(AIConversationManager.TTSContext.Start) ?? "";
+        string friendly_contexts = GetContextInstructions(AIConversationManager.TTSContext.Start) ?? "";
 
         // The first request is started before the loop so the loop body only ever awaits a task
         // that is already running.
@@ -52,7 +52,7 @@ public class TTSTest : MonoBehaviour
                     // The chunk at index Count-1 gets the End context and every other later chunk
                     // gets Middle; with two chunks, chunk 1 is both the second and the last, so it
                     // gets End.
-                    friendly_contexts = ftm(i+1 == chunks.Count - 1 ? AIConversationManager.TTSContext.End : AIConversationManager.TTSContext.Middle) ?? "";
+                    friendly_contexts = GetContextInstructions(i+1 == chunks.Count - 1 ? AIConversationManager.TTSContext.End : AIConversationManager.TTSContext.Middle) ?? "";
 
                     nextAudioTask = OpenAIAPI.TextToSpeech(chunk, "alloy", friendly_contexts, "gpt-4o-mini-tts");
                 }
@@ -142,7 +142,7 @@ public class TTSTest : MonoBehaviour
     /// Maps a chunk's position in the response to a tone instruction for the speech request;
     /// unknown values give an empty string.
     /// </summary>
-    internal static string ftm(AIConversationManager.TTSContext context)
+    internal static string GetContextInstructions(AIConversationManager.TTSContext context)
     {
         switch (context)
         {
