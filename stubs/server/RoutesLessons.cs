@@ -322,7 +322,7 @@ namespace ProgramServer
             lock (States)
             {
                 if (!Of(req).Threads.TryGetValue(thread, out List<JsonObject> messages)) return Message("No thread " + thread, 404);
-                JsonArray data = new JsonArray(Enumerable.Reverse(messages).Select(m => (JsonNode)m.DeepClone()).ToArray());
+                JsonArray data = new JsonArray(Enumerable.Reverse(messages).Select(m => m.DeepClone()).ToArray());
                 return Response.Json(new JsonObject { ["object"] = "list", ["data"] = data }.ToJsonString());
             }
         }

@@ -73,7 +73,7 @@ namespace Program.Tests.DInteraction
             var clear = Key("clear");
             EngineLoop.Run(1);
             EventSystem.current.SetSelectedGameObject(field.gameObject);
-            void Touch(InputKeyPress key) => key.gameObject.SendMessage("OnTriggerEnter", (Collider)selector);
+            void Touch(InputKeyPress key) => key.gameObject.SendMessage("OnTriggerEnter", selector);
 
             Touch(letter);
             Touch(dotCom);

@@ -58,13 +58,13 @@ namespace Program.Tests.DInteraction
             var hand = new GameObject("Held cup").AddComponent<BoxCollider>();
             EngineLoop.Run(2);
 
-            portal.gameObject.SendMessage("OnTriggerEnter", (Collider)hand);
+            portal.gameObject.SendMessage("OnTriggerEnter", hand);
             EngineLoop.Run(1);
             Assert.False(teleporter.CurrentlyTeleporting);
 
             body.gameObject.layer = 26;
             // On the frame loop, as the engine calls it, so that the teleport's awaits come back there.
-            EngineLoop.Post(() => portal.gameObject.SendMessage("OnTriggerEnter", (Collider)body));
+            EngineLoop.Post(() => portal.gameObject.SendMessage("OnTriggerEnter", body));
             EngineLoop.Run(15);
             Assert.True(teleporter.CurrentlyTeleporting);
             Assert.True(fadePanel.gameObject.activeSelf);

@@ -72,11 +72,11 @@ namespace Program.Tests.F1HealthSafety
             clothGo.SendMessage("OnTriggerEnter", Touch("Bubbles"));
             Assert.True(cloth.hasSoap);
 
-            points[0].SendMessage("OnTriggerEnter", (Collider)clothCollider);
-            points[1].SendMessage("OnTriggerEnter", (Collider)clothCollider);
+            points[0].SendMessage("OnTriggerEnter", clothCollider);
+            points[1].SendMessage("OnTriggerEnter", clothCollider);
             EngineLoop.Run(2);
             Assert.Equal(0, soaped);
-            points[2].SendMessage("OnTriggerEnter", (Collider)clothCollider);
+            points[2].SendMessage("OnTriggerEnter", clothCollider);
             EngineLoop.Run(3);
             Assert.Equal(1, soaped);
             Assert.Equal(clean, soaps[2].meshRenderer.sharedMaterial);
@@ -84,11 +84,11 @@ namespace Program.Tests.F1HealthSafety
             // A dip in the water rinses the soap out of the cloth.
             clothGo.SendMessage("OnTriggerEnter", Touch("Water Trigger"));
             Assert.False(cloth.hasSoap);
-            points[0].SendMessage("OnTriggerEnter", (Collider)clothCollider);
-            points[1].SendMessage("OnTriggerEnter", (Collider)clothCollider);
+            points[0].SendMessage("OnTriggerEnter", clothCollider);
+            points[1].SendMessage("OnTriggerEnter", clothCollider);
             EngineLoop.Run(2);
             Assert.Equal(0, rinsed);
-            points[2].SendMessage("OnTriggerEnter", (Collider)clothCollider);
+            points[2].SendMessage("OnTriggerEnter", clothCollider);
             EngineLoop.Run(1);
             Assert.Equal(1, rinsed);
             Assert.Equal(washed, soaps[2].meshRenderer.sharedMaterial);
@@ -154,15 +154,15 @@ namespace Program.Tests.F1HealthSafety
             // Hands are washed with soap for 20 seconds, then dried.
             var hands = new GameObject("Hand") { tag = "Hand" }.AddComponent<SphereCollider>();
             sink.SetHasSoap();
-            sink.SendMessage("OnTriggerStay", (Collider)hands);
+            sink.SendMessage("OnTriggerStay", hands);
             EngineLoop.Run(20 * 60 + 2);
-            towels.SendMessage("OnTriggerEnter", (Collider)hands);
-            towels.SendMessage("OnTriggerEnter", (Collider)hands);
+            towels.SendMessage("OnTriggerEnter", hands);
+            towels.SendMessage("OnTriggerEnter", hands);
             basin.SendMessage("OnTriggerEnter", Touch("Running Water"));
             Assert.True(Get<GameObject>(lesson, "basin").activeSelf);
             Assert.True(eyes.gameObject.activeSelf);
             EngineLoop.Run(1);
-            eyes.SendMessage("OnTriggerEnter", (Collider)cloth);
+            eyes.SendMessage("OnTriggerEnter", cloth);
             Assert.False(eyes.gameObject.activeSelf);
 
             void Dip(bool soap)
@@ -176,14 +176,14 @@ namespace Program.Tests.F1HealthSafety
                 Assert.True(points[i].gameObject.activeSelf);
                 EngineLoop.Run(1);
                 Dip(true);
-                points[i].SendMessage("OnTriggerEnter", (Collider)cloth);
+                points[i].SendMessage("OnTriggerEnter", cloth);
                 EngineLoop.Run(3);
                 // Soaped: the lesson waits for this part to be rinsed.
                 Assert.StartsWith("Student successfully applied soap", log[log.Count - 1]);
                 Dip(false);
-                points[i].SendMessage("OnTriggerEnter", (Collider)cloth);
+                points[i].SendMessage("OnTriggerEnter", cloth);
                 EngineLoop.Run(3);
-                if (disposeAfter[i]) hamper.SendMessage("OnTriggerEnter", (Collider)cloth);
+                if (disposeAfter[i]) hamper.SendMessage("OnTriggerEnter", cloth);
                 if (i == parts.Length - 2) Assert.Equal(new Vector3(0, 1, 0), Get<GameObject>(lesson, "patient").transform.position);
             }
             Assert.Equal(1, completed);

@@ -81,7 +81,7 @@ namespace Program.Tests.F1HealthSafety
             bag.containsDesiredEvidence = true;
             MakeHand().TryGrab(grab);
 
-            box.GetComponentInChildren<TriggerDelegateObject>().SendMessage("OnTriggerEnter", (Collider)bagCollider);
+            box.GetComponentInChildren<TriggerDelegateObject>().SendMessage("OnTriggerEnter", bagCollider);
             EngineLoop.Run(1);
             Assert.False(grab.IsHeld());
             Assert.Equal(25, LabReport.Instance.SessionPointsTotal);

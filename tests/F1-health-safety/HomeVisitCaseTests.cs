@@ -40,9 +40,9 @@ namespace Program.Tests.F1HealthSafety
 
             var player = new GameObject("Player Body") { tag = "Player" }.AddComponent<CapsuleCollider>();
             var ball = new GameObject("Ball").AddComponent<SphereCollider>();
-            adultArea.SendMessage("OnTriggerEnter", (Collider)ball);
-            adultArea.SendMessage("OnTriggerEnter", (Collider)player);
-            adultArea.SendMessage("OnTriggerEnter", (Collider)player);
+            adultArea.SendMessage("OnTriggerEnter", ball);
+            adultArea.SendMessage("OnTriggerEnter", player);
+            adultArea.SendMessage("OnTriggerEnter", player);
 
             // The tablet subscribes later and is handed what was published before.
             var heard = new List<object>();
@@ -53,7 +53,7 @@ namespace Program.Tests.F1HealthSafety
             PhotonNetwork.NickName = "Avery";
             var page = MakeCaseInfoPage();
             bus.Subscribe<HVCaseSwitchEvent>(page.HandlePageEvent);
-            childArea.SendMessage("OnTriggerEnter", (Collider)player);
+            childArea.SendMessage("OnTriggerEnter", player);
 
             Assert.Equal(new object[] { toAdult, adultNote, toChild, childNote }, heard);
             Assert.False(Get<GameObject>(page, "noSelectedCaseDisclaimer").activeSelf);

@@ -49,7 +49,7 @@ namespace Program.Tests.F1HealthSafety
             {
                 var hand = MakeHand();
                 hand.TryGrab(bottle.GetComponent<Grabbable>());
-                Get<TriggerDelegateObject>(bottle, "trigger").SendMessage("OnTriggerEnter", (Collider)card);
+                Get<TriggerDelegateObject>(bottle, "trigger").SendMessage("OnTriggerEnter", card);
                 EngineLoop.Run(1);
                 hand.Squeeze();
                 EngineLoop.Run(2);

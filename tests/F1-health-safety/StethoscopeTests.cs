@@ -30,7 +30,7 @@ namespace Program.Tests.F1HealthSafety
             var hand = MakeHand();
             hand.TryGrab(grab);
             stethoscope.transform.position = new Vector3(1, 1.4f, 0.1f);
-            hook.SendMessage("OnTriggerEnter", (Collider)tube);
+            hook.SendMessage("OnTriggerEnter", tube);
             Assert.False(place.GetIsPlaced);
             hand.Release();
 

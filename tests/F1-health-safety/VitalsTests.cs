@@ -57,21 +57,21 @@ namespace Program.Tests.F1HealthSafety
                 for (int i = 0; i < frames; i++)
                 {
                     bool wasOn = light.enabled;
-                    wristGo.SendMessage("OnTriggerStay", (Collider)handCollider);
+                    wristGo.SendMessage("OnTriggerStay", handCollider);
                     if (!wasOn && light.enabled) beats++;
                     EngineLoop.Tick();
                 }
             }
 
-            wristGo.SendMessage("OnTriggerEnter", (Collider)handCollider);
+            wristGo.SendMessage("OnTriggerEnter", handCollider);
             Assert.True(pulse.canvas.activeSelf);
             Hold(60 * 5);
-            wristGo.SendMessage("OnTriggerExit", (Collider)handCollider);
+            wristGo.SendMessage("OnTriggerExit", handCollider);
             Assert.False(pulse.canvas.activeSelf);
             Assert.Equal(10f, pulse.timerCountDown);
             Assert.DoesNotContain("Pulse Rate: 72", logs);
 
-            wristGo.SendMessage("OnTriggerEnter", (Collider)handCollider);
+            wristGo.SendMessage("OnTriggerEnter", handCollider);
             beats = 0;
             Hold(60 * 10 - 5);
             Assert.DoesNotContain("Pulse Rate: 72", logs);

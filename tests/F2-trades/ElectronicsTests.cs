@@ -16,7 +16,7 @@ namespace Program.Tests.F2Trades
             var greenLed = Scene.Make<MeshRenderer>("Green LED");
             var redLed = Scene.Make<MeshRenderer>("Red LED");
             var sensor = Scene.Make<UltrasonicSensor>("Ultrasonic sensor")
-                .Set("displayText", lcd).Set("greenLED", (Renderer)greenLed).Set("redLED", (Renderer)redLed)
+                .Set("displayText", lcd).Set("greenLED", greenLed).Set("redLED", redLed)
                 .Set("green", green).Set("red", red).Set("clear", clear);
             var hand = Scene.Make<BoxCollider>("Hand");
             hand.transform.position = new Vector3(0, 0, 0.12345f);

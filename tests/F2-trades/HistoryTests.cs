@@ -124,13 +124,13 @@ namespace Program.Tests.F2Trades
 
             float[] life = { 0f, 45f, 280f, 315f };
             for (int i = 0; i < 3; i++) wheels[i].transform.localEulerAngles = new Vector3(life[i], 0, 0);
-            locker.SendMessage("OnTriggerEnter", (Collider)hand);
+            locker.SendMessage("OnTriggerEnter", hand);
             Assert.True(smallLock.activeSelf);
 
             wheels[3].transform.localEulerAngles = new Vector3(life[3], 0, 0);
-            locker.SendMessage("OnTriggerEnter", (Collider)elbow);
+            locker.SendMessage("OnTriggerEnter", elbow);
             Assert.True(smallLock.activeSelf);
-            locker.SendMessage("OnTriggerEnter", (Collider)hand);
+            locker.SendMessage("OnTriggerEnter", hand);
             Assert.False(smallLock.activeSelf);
             Assert.True(audio.isPlaying);
         }

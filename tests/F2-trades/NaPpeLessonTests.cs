@@ -23,11 +23,11 @@ namespace Program.Tests.F2Trades
             EngineLoop.Run(1);
 
             sink.SetHasSoap();
-            sink.SendMessage("OnTriggerStay", (Collider)hand);
+            sink.SendMessage("OnTriggerStay", hand);
             EngineLoop.Run(60 * 21);
             Assert.Equal("Dry your hands with a paper towel.", text.text);
-            sink.SendMessage("OnTriggerExit", (Collider)hand);
-            towels.SendMessage("OnTriggerEnter", (Collider)hand);
+            sink.SendMessage("OnTriggerExit", hand);
+            towels.SendMessage("OnTriggerEnter", hand);
 
             lesson.ShirtTrigger();
             lesson.PantsTrigger();
@@ -36,7 +36,7 @@ namespace Program.Tests.F2Trades
             lesson.MaskTrigger();
             lesson.GogglesTrigger();
             foreach (var item in new[] { "Goggles", "Mask", "Bottoms", "T-shirt_and_cap", "Shoes", "Glove_LeftHand" })
-                hamper.SendMessage("OnTriggerEnter", (Collider)Scene.Make<BoxCollider>(item));
+                hamper.SendMessage("OnTriggerEnter", Scene.Make<BoxCollider>(item));
             Assert.Equal("Congratulations! You've completed the lesson.", text.text);
         }
     }

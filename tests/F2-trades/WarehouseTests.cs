@@ -40,17 +40,17 @@ namespace Program.Tests.F2Trades
             var hand = Scene.Make<Hand>("Hand");
             hand.TryGrab(box.GetComponent<Grabbable>());
             box.transform.rotation = Quaternion.Euler(0, 40, 10);
-            box.SendMessage("OnTriggerEnter", (Collider)pallet);
+            box.SendMessage("OnTriggerEnter", pallet);
             Assert.False(box.GetComponent<Grabbable>().IsHeld());
             Assert.Equal(spot.transform.position, box.transform.position);
             Assert.Equal(Quaternion.identity, box.transform.rotation);
             Assert.True(cobot.GetComponent<Animator>().GetBool("Start"));
 
-            box.SendMessage("OnTriggerEnter", (Collider)gripper);
+            box.SendMessage("OnTriggerEnter", gripper);
             Assert.Same(gripper.transform, box.transform.parent);
             Assert.False(box.GetComponent<Rigidbody>().useGravity);
 
-            box.SendMessage("OnTriggerEnter", (Collider)shelf);
+            box.SendMessage("OnTriggerEnter", shelf);
             Assert.Null(box.transform.parent);
             Assert.Equal(shelfSpot.transform.position, box.transform.position);
             Assert.True(box.GetComponent<Rigidbody>().isKinematic);
