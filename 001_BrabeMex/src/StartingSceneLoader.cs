@@ -668,22 +668,22 @@ public class StartingSceneLoader : VXRLCallbacks
     {
         var tcs = new TaskCompletionSource<bool>();
 
-        void action1()
+        void OnContinue()
         {
-            confirm.continueButton.onClick.RemoveListener(action1);
-            confirm.logOutButton.onClick.RemoveListener(action2);
+            confirm.continueButton.onClick.RemoveListener(OnContinue);
+            confirm.logOutButton.onClick.RemoveListener(OnLogOut);
             tcs.TrySetResult(true);
         }
 
-        void action2()
+        void OnLogOut()
         {
-            confirm.continueButton.onClick.RemoveListener(action1);
-            confirm.logOutButton.onClick.RemoveListener(action2);
+            confirm.continueButton.onClick.RemoveListener(OnContinue);
+            confirm.logOutButton.onClick.RemoveListener(OnLogOut);
             tcs.TrySetResult(false);
         }
 
-        confirm.continueButton.onClick.AddListener(action1);
-        confirm.logOutButton.onClick.AddListener(action2);
+        confirm.continueButton.onClick.AddListener(OnContinue);
+        confirm.logOutButton.onClick.AddListener(OnLogOut);
 
         return await tcs.Task;
     }
@@ -746,24 +746,24 @@ public class StartingSceneLoader : VXRLCallbacks
     {
         var tcs = new TaskCompletionSource<bool>();
         switchToOffline.mainScreen.SetActive(true);
-        void action1()
+        void OnContinueOffline()
         {
             switchToOffline.mainScreen.SetActive(false);
-            switchToOffline.continueButton.onClick.RemoveListener(action1);
-            switchToOffline.retryButton.onClick.RemoveListener(action2);
+            switchToOffline.continueButton.onClick.RemoveListener(OnContinueOffline);
+            switchToOffline.retryButton.onClick.RemoveListener(OnRetry);
             tcs.TrySetResult(true);
         }
 
-        void action2()
+        void OnRetry()
         {
             switchToOffline.mainScreen.SetActive(false);
-            switchToOffline.continueButton.onClick.RemoveListener(action1);
-            switchToOffline.retryButton.onClick.RemoveListener(action2);
+            switchToOffline.continueButton.onClick.RemoveListener(OnContinueOffline);
+            switchToOffline.retryButton.onClick.RemoveListener(OnRetry);
             tcs.TrySetResult(false);
         }
 
-        switchToOffline.continueButton.onClick.AddListener(action1);
-        switchToOffline.retryButton.onClick.AddListener(action2);
+        switchToOffline.continueButton.onClick.AddListener(OnContinueOffline);
+        switchToOffline.retryButton.onClick.AddListener(OnRetry);
         return await tcs.Task;
     }
 
