@@ -188,13 +188,9 @@ namespace AIPlayer
             {
                 samplesToProcess = audioData;
             }
-            else if (sourceSampleRate < 16000)
-            {
-                // Upsample low quality audio so it matches the 16kHz rate declared in the header
-                samplesToProcess = ResampleLinear(audioData, sourceSampleRate, 16000);
-            }
             else
             {
+                // Any other rate, lower or higher, is resampled to the 16kHz declared in the header
                 samplesToProcess = ResampleLinear(audioData, sourceSampleRate, 16000);
             }
 
