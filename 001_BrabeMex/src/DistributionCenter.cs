@@ -169,10 +169,10 @@ public class DistributionCenter : MonoBehaviour
         // combining both flavours of that market's orders dated today.
         for(int i = 0; i < assignedMarkets.Count; i++)
         {
-            StoreOrder chocoOrder = chocoOrders.Find(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0);
-            StoreOrder vanillaOrder = vanillaOrders.Find(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0);
+            List<StoreOrder> chocoOrdersToday = chocoOrders.FindAll(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0);
+            List<StoreOrder> vanillaOrdersToday = vanillaOrders.FindAll(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0);
 
-            if (chocoOrder != null || vanillaOrder != null)
+            if (chocoOrdersToday.Count > 0 || vanillaOrdersToday.Count > 0)
             {
                 // A market with no precomputed route from this DC gets no shipment, even if it has
                 // orders.
@@ -180,17 +180,8 @@ public class DistributionCenter : MonoBehaviour
 
                 if(route != null)
                 {
-                    int chocoAmountToShip = 0;
-                    int vanillaAmountToShip = 0;
-
-                    if (chocoOrder != null)
-                    {
-                        chocoAmountToShip = chocoOrders.FindAll(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0).Sum(x => x.amountToShip);
-                    }
-                    if (vanillaOrder != null)
-                    {
-                        vanillaAmountToShip = vanillaOrders.FindAll(x => x.store.market == assignedMarkets[i] && x.date.dateTime.CompareTo(controller.time.GetDate()) == 0).Sum(x => x.amountToShip);
-                    }
+                    int chocoAmountToShip = chocoOrdersToday.Sum(x => x.amountToShip);
+                    int vanillaAmountToShip = vanillaOrdersToday.Sum(x => x.amountToShip);
 
                     int amountToShip = chocoAmountToShip + vanillaAmountToShip;
 
