@@ -295,7 +295,6 @@ namespace AIPlayer
         }
 
         private float totalDuration = 100f;  // Default timeline duration
-        private float currentTime;
         public System.Action<float> OnTimelinePositionChanged;
     }
 }
