@@ -134,7 +134,8 @@ public class AutohandDial : MonoBehaviour
     }
 
     /// <summary>
-    /// localEulerAngles reports angles from 0 to 360, so the limits are compared in that range.
+    /// localEulerAngles reports angles from 0 to 360. The limits may lie outside that range, so
+    /// Update shifts the angle by 360 when that brings it within them.
     /// </summary>
     private float GetAxisValue()
     {
