@@ -215,7 +215,8 @@ namespace DorsaVel
                     yield return res;
                 }
                 
-                // If the response coroutine never yields, res stays null and the busy lock is released.
+                // res is null if the response coroutine never yields or ends on a null (as
+                // NPC.GetResponse does when its run fails); the busy lock is then released.
                 if (res == null)
                 {
                     busy = false;
