@@ -158,19 +158,11 @@ public class FaradayBag : MonoBehaviourPun, ILazyTelegram {
         if (!this.isEvidencePlaced && !this.isBlendingBag) {
             if (this.isBagOpen) {
                 //Blend to closed position.
-                if (this.bagBlendSpeed > 0) {
-                    // The sign of bagBlendSpeed follows the direction; it is flipped rather than reset
-                    // so its magnitude from the inspector is kept.
-                    this.bagBlendSpeed *= -1;
-                }
                 this.desiredBagEndBlendProgress = 0;
                 this.bagCloseAudioSource.Play();
             }
             else {
                 // Blend to open position.
-                if (this.bagBlendSpeed < 0) {
-                    this.bagBlendSpeed *= -1;
-                }
                 this.desiredBagEndBlendProgress = 33;
                 this.bagOpenAudioSource.Play();
             }

@@ -201,19 +201,11 @@ public class Kapak : MonoBehaviourPun, ILazyTelegram
 		}
 		if (isBagOpen)
 		{
-			if (bagBlendSpeed > 0f)
-			{
-				bagBlendSpeed *= -1f;
-			}
 			desiredBagEndBlendProgress = 0f;
 			bagCloseAudioSource.Play();
 		}
 		else
 		{
-			if (bagBlendSpeed < 0f)
-			{
-				bagBlendSpeed *= -1f;
-			}
 			// Half weight is the open pose; the remaining 50 up to 100 is reserved for sealing.
 			desiredBagEndBlendProgress = 50f;
 			bagOpenAudioSource.Play();

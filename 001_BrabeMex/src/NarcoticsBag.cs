@@ -223,21 +223,11 @@ public class NarcoticsBag : MonoBehaviourPun, ILazyTelegram
             //if open
             if (isBagOpen)
             {
-                // The sign of bagBlendSpeed follows the direction: negative toward 0 (closed
-                // flat), positive toward 50 (open); the step moves toward the target either way.
-                if (bagBlendSpeed > 0)
-                {
-                    bagBlendSpeed *= -1;
-                }
                 desiredBagEndBlendProgress = 0;
                 bagCloseAudioSource.Play();
             }
             else
             {
-                if (bagBlendSpeed < 0)
-                {
-                    bagBlendSpeed *= -1;
-                }
                 desiredBagEndBlendProgress = 50;
                 bagOpenAudioSource.Play();
             }
