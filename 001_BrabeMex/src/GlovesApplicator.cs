@@ -192,10 +192,11 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
     }
     private void SetNetworkPlayerGloveMaterial(Player player, bool isChangingRightHand, string color)
     {
+        NetworkPlayer cachedPlayer;
         if (LocalPlayerManager.NetworkPlayerRef != null)
         {
             Debug.LogError(LocalPlayerManager.NetworkPlayerRef.networkPlayerSpawner.NetworkPlayerList[player].name);
-            NetworkPlayer cachedPlayer = LocalPlayerManager.NetworkPlayerRef.networkPlayerSpawner.NetworkPlayerList[player];
+            cachedPlayer = LocalPlayerManager.NetworkPlayerRef.networkPlayerSpawner.NetworkPlayerList[player];
 
         }
         else
@@ -224,7 +225,7 @@ public partial class GlovesApplicator : MonoBehaviourPun, ILazyTelegram
         {
             newColor = yellowGloveColor;
         }
-        StartCoroutine(WaitUntilUMAObjectIsSet(LocalPlayerManager.NetworkPlayerRef.networkPlayerSpawner.NetworkPlayerList[player], newColor));
+        StartCoroutine(WaitUntilUMAObjectIsSet(cachedPlayer, newColor));
     }
     private IEnumerator WaitUntilUMAObjectIsSet(NetworkPlayer cachedPlayer, Color newColor)
     {
