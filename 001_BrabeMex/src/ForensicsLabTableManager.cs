@@ -40,19 +40,12 @@ public class ForensicsLabTableManager : MonoBehaviourPun, ILazyTelegram
             
             var evidence = respectiveEvidenceBox.evidenceInBox[i].gameObject;
             // Moves past every full table in turn, and stops once no table has room left.
-            if (spawnTableIndex < spawnTables.Length && !spawnTables[spawnTableIndex].isFullOfEvidence)
+            while (spawnTableIndex < spawnTables.Length && spawnTables[spawnTableIndex].isFullOfEvidence)
             {
-                spawnTables[spawnTableIndex].SetEvidence(evidence);
+                spawnTableIndex++;
             }
-            else
-            {
-                while (spawnTableIndex < spawnTables.Length && spawnTables[spawnTableIndex].isFullOfEvidence)
-                {
-                    spawnTableIndex++;
-                }
-                if (spawnTableIndex >= spawnTables.Length) break;
-                spawnTables[spawnTableIndex].SetEvidence(evidence);
-            }
+            if (spawnTableIndex >= spawnTables.Length) break;
+            spawnTables[spawnTableIndex].SetEvidence(evidence);
         }
     }
 
