@@ -183,14 +183,8 @@ public class ForensicsGunBox : MonoBehaviourPun, ILazyTelegram
             lid.SetActive(true);
         }
 
-        if (PrivateStachedEvidenceRef.gameObject.IsTaggedAs(collectionContainerComponent.desiredEvidenceTag))
-        {
-            collectionContainerComponent.containsDesiredEvidence = true;
-        }
-        else
-        {
-            collectionContainerComponent.containsDesiredEvidence = false;
-        }
+        collectionContainerComponent.containsDesiredEvidence =
+            PrivateStachedEvidenceRef.gameObject.IsTaggedAs(collectionContainerComponent.desiredEvidenceTag);
 
         boxCloseAudioSource.Play();
 

@@ -23,26 +23,10 @@ public class MapTracker : MonoBehaviour
     public void CheckPlacePoints()
     {
         // Flags are cleared and re-evaluated on every check, so only stickers currently in place count.
-        placepointOne = false;
-        placepointTwo = false;
-        placepointThree = false;
-        placepointFour = false;
-        if (stickerPlacePoint[0].placedObject != null && stickerPlacePoint[0].placedObject.name == "Sputnik Sticker")
-        {
-            placepointOne = true;
-        }
-        if (stickerPlacePoint[1].placedObject != null && stickerPlacePoint[1].placedObject.name == "Nuclear Weapon Sticker")
-        {
-            placepointTwo = true;
-        }
-        if (stickerPlacePoint[2].placedObject != null && stickerPlacePoint[2].placedObject.name == "Apollo 11 Sticker")
-        {
-            placepointThree = true;
-        }
-        if (stickerPlacePoint[3].placedObject != null && stickerPlacePoint[3].placedObject.name == "Nixon Sticker")
-        {
-            placepointFour = true;
-        }
+        placepointOne = stickerPlacePoint[0].placedObject != null && stickerPlacePoint[0].placedObject.name == "Sputnik Sticker";
+        placepointTwo = stickerPlacePoint[1].placedObject != null && stickerPlacePoint[1].placedObject.name == "Nuclear Weapon Sticker";
+        placepointThree = stickerPlacePoint[2].placedObject != null && stickerPlacePoint[2].placedObject.name == "Apollo 11 Sticker";
+        placepointFour = stickerPlacePoint[3].placedObject != null && stickerPlacePoint[3].placedObject.name == "Nixon Sticker";
         // No latch: the reward repeats on every call while all four flags are set.
         if (placepointOne && placepointTwo && placepointThree && placepointFour)
         {
