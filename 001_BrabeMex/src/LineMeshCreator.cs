@@ -66,13 +66,12 @@ public class LineMeshCreator : MonoBehaviour
                 int index = i * 6;
                 if (i < verticesCount && j == 0)
                 {
-                    int offsetIndex = j * 2;
-                    triangles[index] = i * 2 + offsetIndex;
-                    triangles[index + 1] = i * 2 + 1 + offsetIndex;
-                    triangles[index + 2] = (i + 1) * 2 + offsetIndex;
-                    triangles[index + 3] = (i + 1) * 2 + offsetIndex;
-                    triangles[index + 4] = i * 2 + 1 + offsetIndex;
-                    triangles[index + 5] = (i + 1) * 2 + 1 + offsetIndex;
+                    triangles[index] = i * 2;
+                    triangles[index + 1] = i * 2 + 1;
+                    triangles[index + 2] = (i + 1) * 2;
+                    triangles[index + 3] = (i + 1) * 2;
+                    triangles[index + 4] = i * 2 + 1;
+                    triangles[index + 5] = (i + 1) * 2 + 1;
                 }
 
                 // Calculate color based on the segment and component
