@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class MaintainRelativeScalePosition : MonoBehaviour, ILazyTelegram
 {
-    private Vector3 initialPosition, lastParentScale;
+    private Vector3 lastParentScale;
     private bool initialized;
 
     private void Awake()
@@ -24,7 +24,6 @@ public class MaintainRelativeScalePosition : MonoBehaviour, ILazyTelegram
 
     public void Initialize(Vector3 initialPosition_, Vector3 initialScale)
     {
-        initialPosition = initialPosition_;
         lastParentScale = initialScale;
         initialized = true;
     }
