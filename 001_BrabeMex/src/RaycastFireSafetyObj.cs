@@ -54,43 +54,31 @@ public class RaycastFireSafetyObj : VXRLCallbacks
                 objectsToHit,
                 QueryTriggerInteraction.Collide);
 
-            if (hitValidObject)
-            {
-                Collider raycastCollider = raycastHit.collider;
-                // Looked up in the parents so child colliders of a raycastable also count.
-                FSRaycastable raycastable = raycastCollider.GetComponentInParent<FSRaycastable>();
+            // A hit without an FSRaycastable counts the same as no hit.
+            // Looked up in the parents so child colliders of a raycastable also count.
+            FSRaycastable raycastable = hitValidObject ? raycastHit.collider.GetComponentInParent<FSRaycastable>() : null;
 
-                // The highlight only changes when a different raycastable is hit, so it is not
-                // re-shown every physics step.
-                if (raycastable != null && raycastable != lastHitRaycastable)
-                    // we did hit a new raycastable so we want to show a highlight
-                {
-                    // hide last hit raycastable
-                    if (lastHitRaycastable != null)
-                    {
-                        lastHitRaycastable.HideHighlight();
-                    }
-
-                    // refresh lastHitRaycastable
-                    lastHitRaycastable = raycastable;
-                    // show new raycastable
-                    lastHitRaycastable.ShowHighlight();
-                }
-                else if (raycastable == null && lastHitRaycastable != null)
-                {
-                    lastHitRaycastable.HideHighlight();
-                    lastHitRaycastable = null;
-                }
-            }
-            // no valid obj is hit
-            else
+            // The highlight only changes when a different raycastable is hit, so it is not
+            // re-shown every physics step.
+            if (raycastable != null && raycastable != lastHitRaycastable)
+                // we did hit a new raycastable so we want to show a highlight
             {
-                // hide last hit obj aswell
+                // hide last hit raycastable
                 if (lastHitRaycastable != null)
                 {
                     lastHitRaycastable.HideHighlight();
-                    lastHitRaycastable = null;
                 }
+
+                // refresh lastHitRaycastable
+                lastHitRaycastable = raycastable;
+                // show new raycastable
+                lastHitRaycastable.ShowHighlight();
+            }
+            // no raycastable is hit: hide last hit obj aswell
+            else if (raycastable == null && lastHitRaycastable != null)
+            {
+                lastHitRaycastable.HideHighlight();
+                lastHitRaycastable = null;
             }
 
             // check if trigger is pressed
