@@ -50,10 +50,6 @@ public class SizeHoverButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
     {
         isLerpingSize = true;
         sizeLerpProgress = transform.localScale.x;
-        // The sign is flipped rather than stored, so enter always leaves the speed negative and
-        // exit positive, with the same magnitude.
-        if (sizeLerpSpeed > 0)
-            sizeLerpSpeed *= -1.0f;
         desiredEndScale = cachedEndScale;
     }
 
@@ -62,8 +58,6 @@ public class SizeHoverButton : MonoBehaviour, IPointerEnterHandler, IPointerExit
 
         isLerpingSize = true;
         sizeLerpProgress = transform.localScale.x;
-        if (sizeLerpSpeed < 0)
-            sizeLerpSpeed *= -1.0f;
         desiredEndScale = startSize;
     }
 }
