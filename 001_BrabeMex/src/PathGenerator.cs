@@ -79,7 +79,6 @@ public class PathGenerator : MonoBehaviour
 
         // CachedCost holds the search depth: children of currentStart get 0 and every other child
         // one more than its parent; the backtrack below relies on exactly that numbering.
-        int costRunner = 0;
         // Stops once the end waypoint is dequeued or the queue empties; if it empties, currentEnd
         // is the last node dequeued, not endWaypoint.
         while (currentEnd != endWaypoint && Queue.Count > 0)
@@ -111,7 +110,6 @@ public class PathGenerator : MonoBehaviour
             // Removing from the front of a List is linear in its length; the queue stays small for
             // a waypoint network of this size.
             Queue.RemoveAt(0);
-            costRunner++;
         }
 
         cachedPath.Insert(0, currentEnd);
