@@ -148,7 +148,7 @@ namespace Pelvotia
         /// socket is null for recompute-only calls such as mode or owner changes; then only values
         /// update.
         /// </summary>
-        private void OnTriggerChange(FlowOutputSocket socket = null, int justLeftPlayer = -1)
+        private void OnTriggerChange(FlowOutputSocket socket = null, int changedPlayer = -1)
         {
             switch (ModeKey)
             {
@@ -166,25 +166,25 @@ namespace Pelvotia
                     // In host mode others are ignored; count is 0 or 1 depending on whether the
                     // master client is inside.
                     var hostIn = _currentPlayers.Contains(Peer.GetMasterClientId());
-                    var hostExited = justLeftPlayer == Peer.GetMasterClientId();
+                    var hostChanged = changedPlayer == Peer.GetMasterClientId();
                     hasOwner.SetSocketValue(false);
                     hasHost.SetSocketValue(hostIn);
                     playerCount.SetSocketValue(hostIn ? 1 : 0);
 
                     // Enter and exit flow only when the tracked player is the one who entered or
                     // left.
-                    if (socket && hostExited) socket.Flow();
+                    if (socket && hostChanged) socket.Flow();
                     break;
                 }
                 case "owner":
                 {
                     var ownerIn = _currentPlayers.Contains(Peer.GetOwnerId());
-                    var ownerExited = justLeftPlayer == Peer.GetOwnerId();
+                    var ownerChanged = changedPlayer == Peer.GetOwnerId();
                     hasOwner.SetSocketValue(ownerIn);
                     hasHost.SetSocketValue(false);
                     playerCount.SetSocketValue(ownerIn ? 1 : 0);
 
-                    if (socket && ownerExited) socket.Flow();
+                    if (socket && ownerChanged) socket.Flow();
                     break;
                 }
             }
