@@ -528,9 +528,7 @@ public class InteractionModifier
     public void Sub(ControllerInfo cInfo)
     {
        // Removes this modifier's own listeners first so they are never added twice.
-       cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.RemoveListener(OnTriggerBegan);
-       cInfo.ControlInfo(modifierControl).TriggerValueChanged.RemoveListener(OnTriggerValueChanged);
-       cInfo.ControlInfo(modifierControl).FullTriggerEngagedEnded.RemoveListener(OnTriggerEnded);
+        RemoveControlListeners(cInfo);
 
         cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.AddListener(OnTriggerBegan);
         cInfo.ControlInfo(modifierControl).TriggerValueChanged.AddListener(OnTriggerValueChanged);
@@ -539,9 +537,7 @@ public class InteractionModifier
 
     public void Unsub(ControllerInfo cInfo)
     {
-        cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.RemoveListener(OnTriggerBegan);
-        cInfo.ControlInfo(modifierControl).TriggerValueChanged.RemoveListener(OnTriggerValueChanged);
-        cInfo.ControlInfo(modifierControl).FullTriggerEngagedEnded.RemoveListener(OnTriggerEnded);
+        RemoveControlListeners(cInfo);
 
         // Fires the end event when a grab ends mid-press, so listeners never stay in the pressed
         // state.
@@ -550,6 +546,13 @@ public class InteractionModifier
             OnModifyControlEnded?.Invoke();
             began = false;
         }
+    }
+
+    private void RemoveControlListeners(ControllerInfo cInfo)
+    {
+        cInfo.ControlInfo(modifierControl).FullTriggerEngagedBegan.RemoveListener(OnTriggerBegan);
+        cInfo.ControlInfo(modifierControl).TriggerValueChanged.RemoveListener(OnTriggerValueChanged);
+        cInfo.ControlInfo(modifierControl).FullTriggerEngagedEnded.RemoveListener(OnTriggerEnded);
     }
 
     void OnTriggerBegan(InteractorInfo info)
