@@ -284,14 +284,20 @@ public class SimpleAnimalWander : MonoBehaviourPun, ILazyTelegram
         isMakingNoise = true;
         SetAnimatorTriggerNetworked(noiseTriggerName);
         // With no clips assigned, the animator trigger still fires but no sound plays.
+        PlayRandomMeow();
+        yield return new WaitForSeconds(1f);
+        isMakingNoise = false;
+    }
+
+    // With no clips assigned nothing plays.
+    private void PlayRandomMeow()
+    {
         if (meowClips.Length > 0)
         {
             noiseAudioSource.clip = meowClips[Random.Range(0, meowClips.Length)];
             noiseAudioSource.pitch = Random.Range(meowPitchRange.x, meowPitchRange.y);
             noiseAudioSource.Play();
         }
-        yield return new WaitForSeconds(1f);
-        isMakingNoise = false;
     }
 
     private void PickNewAction()
@@ -466,12 +472,7 @@ public class SimpleAnimalWander : MonoBehaviourPun, ILazyTelegram
     void SetAnimatorTrigger(string triggerName)
     {
         animator.SetTrigger(triggerName);
-        if (triggerName == noiseTriggerName && !photonView.IsMine && meowClips.Length > 0)
-        {
-            noiseAudioSource.clip = meowClips[Random.Range(0, meowClips.Length)];
-            noiseAudioSource.pitch = Random.Range(meowPitchRange.x, meowPitchRange.y);
-            noiseAudioSource.Play();
-        }
+        if (triggerName == noiseTriggerName && !photonView.IsMine) PlayRandomMeow();
     }
     
     /// <summary>
