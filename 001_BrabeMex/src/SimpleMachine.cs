@@ -114,9 +114,7 @@ public class SimpleMachine : Interactable
         var cInfo = other.Cast<ControllerInfo>();
         if (isHover) {
             if (cInfo != null && !activeInteractors.Contains(other)) {
-                cInfo.ControlInfo(controlType).FullTriggerEngagedBegan.RemoveListener(InteractorSelect);
-                OnHoverEnd(cInfo);
-                cInfo.ResetAvatarPose(this);
+                ReleaseHover(cInfo);
             }
             return;
         }
@@ -130,13 +128,18 @@ public class SimpleMachine : Interactable
             case InteractableState.Hover:
                 State = InteractableState.Standby;
                 if (cInfo != null) {
-                    cInfo.ControlInfo(controlType).FullTriggerEngagedBegan.RemoveListener(InteractorSelect);
-                    OnHoverEnd(cInfo);
-                    cInfo.ResetAvatarPose(this);
+                    ReleaseHover(cInfo);
                 }
 
                 break;
         }
+    }
+
+    // A controller that stops hovering here loses its select listener, ends its hover and gets its pose back.
+    private void ReleaseHover(ControllerInfo cInfo) {
+        cInfo.ControlInfo(controlType).FullTriggerEngagedBegan.RemoveListener(InteractorSelect);
+        OnHoverEnd(cInfo);
+        cInfo.ResetAvatarPose(this);
     }
 
     internal bool isHover => interactors.Count > 0;
