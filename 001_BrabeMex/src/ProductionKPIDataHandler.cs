@@ -112,8 +112,8 @@ public class ProductionKPIDataHandler : AbstractKPIDataHandler<ProductionKPI>
 
     void OnEnable()
     {
-        // Subscribes to whichever KPI Awake selected. It is unsubscribed in OnDisable so that
-        // hidden panels receive no redraws.
+        // Subscribes to whichever KPI is bound (by Awake, or later by ChangeKPI). It is
+        // unsubscribed in OnDisable so that hidden panels receive no redraws.
         activeKPI.updateEvent.AddListener(UpdateUI);
     }
 
