@@ -116,13 +116,6 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
             // Set State
             isEvidencePlaced = true;
 
-            // Forces the speed negative so the blend runs toward the closed weight of 0.
-            if (bagBlendSpeed > 0)
-            {
-                // Negating instead of setting keeps the inspector magnitude for later opens.
-                bagBlendSpeed *= -1;
-            }
-
             desiredBagEndBlendProgress = 0f;
             bagCloseAudioSource.Play();
             powderPourAudio.Play();
@@ -198,26 +191,16 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
     public void PlayBagBlend()
     {
         // Once evidence is in, the bag stays shut, and a grab while a blend runs is ignored, so
-        // the speed sign cannot flip mid-blend.
+        // the target cannot change mid-blend.
         if (!isEvidencePlaced && !isBlendingBag)
         {
             if (isBagOpen)
             {
-                if (bagBlendSpeed > 0)
-                {
-                    bagBlendSpeed *= -1;
-                }
-
                 desiredBagEndBlendProgress = 0f;
                 bagCloseAudioSource.Play();
             }
             else
             {
-                if (bagBlendSpeed < 0)
-                {
-                    bagBlendSpeed *= -1;
-                }
-
                 desiredBagEndBlendProgress = 100f;
                 bagOpenAudioSource.Play();
             }
@@ -262,11 +245,6 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
 
             grabbable.gameObject.transform.position = pillPlaceTransform.position;
             grabbable.gameObject.transform.rotation = pillPlaceTransform.rotation;
-
-            if (bagBlendSpeed > 0)
-            {
-                bagBlendSpeed *= -1;
-            }
 
             desiredBagEndBlendProgress = 0f;
             // The open sound plays here although the bag is closing.
