@@ -91,7 +91,7 @@ public class VRGarbageCollectionDirector : MonoBehaviour
     [Tooltip("Minimum frames between gameplay slices. Higher values reduce rhythmic GC-induced stutter.")]
     [SerializeField] private int minFramesBetweenGameplaySlices = 5;
 
-    [Tooltip("Extra frame-time headroom required before a gameplay slice is allowed. 0.00075 = 0.75 ms. Higher values are safer for VR.")]
+    [Tooltip("Frame-time tolerance above the refresh period within which a frame still counts as healthy for gameplay slices. 0.00075 = 0.75 ms. Lower values are stricter.")]
     [SerializeField] private float frameSafetyMarginSeconds = 0.00075f;
 
     [Header("Safe Window Slices")]
@@ -450,7 +450,6 @@ public class VRGarbageCollectionDirector : MonoBehaviour
     private void TryRunAdaptiveGameplaySlice()
     {
         float frameSeconds = Time.unscaledDeltaTime;
-        int budgetMicroseconds = GetAdaptiveGameplaySliceMicroseconds();
 
         // The compositor paces frame time to the refresh period, so a frame within the margin of
         // it kept up with the display. Example at 90 Hz: frames under 11.11 ms + 0.75 ms ≈ 11.86 ms
@@ -493,7 +492,7 @@ public class VRGarbageCollectionDirector : MonoBehaviour
         lastGameplaySliceFrame = Time.frameCount;
         healthyFrameCount = 0;
 
-        RunIncrementalSliceInternal(budgetMicroseconds, "adaptive gameplay", false);
+        RunIncrementalSliceInternal(GetAdaptiveGameplaySliceMicroseconds(), "adaptive gameplay", false);
     }
 
     private int GetAdaptiveGameplaySliceMicroseconds()
