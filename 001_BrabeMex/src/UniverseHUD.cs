@@ -44,15 +44,9 @@ public class UniverseHUD : MonoBehaviour
 	private const int MAX_DOTS = 8;
 	private const float DOTS_PER_SECOND = 2f;
 
-	private CosmicFate lastFate;
 	private float pulseTimer;
 
 	private string latestCosmicFateKey = "";
-
-	void Start()
-	{
-		lastFate = CosmicFate.Stable;
-	}
 
 	void Update()
 	{
@@ -101,16 +95,12 @@ public class UniverseHUD : MonoBehaviour
 		CosmicFate fate = darkMatterActivity.GetCosmicFate();
 		bool isStable = fate == CosmicFate.Stable;
 
-		if (fate != lastFate || latestCosmicFateKey == "")
+		switch (fate)
 		{
-			switch (fate)
-			{
-				case CosmicFate.Stable: latestCosmicFateKey = "particle_physics_dark_energy_stable"; break;
-				case CosmicFate.BigCrunch: latestCosmicFateKey = "particle_physics_dark_energy_big_crunch"; break;
-				case CosmicFate.HeatDeath: latestCosmicFateKey = "particle_physics_dark_energy_heat_death"; break;
-				case CosmicFate.BigRip: latestCosmicFateKey = "particle_physics_dark_energy_big_rip"; break;
-			}
-			lastFate = fate;
+			case CosmicFate.Stable: latestCosmicFateKey = "particle_physics_dark_energy_stable"; break;
+			case CosmicFate.BigCrunch: latestCosmicFateKey = "particle_physics_dark_energy_big_crunch"; break;
+			case CosmicFate.HeatDeath: latestCosmicFateKey = "particle_physics_dark_energy_heat_death"; break;
+			case CosmicFate.BigRip: latestCosmicFateKey = "particle_physics_dark_energy_big_rip"; break;
 		}
 
 		if (isStable)
