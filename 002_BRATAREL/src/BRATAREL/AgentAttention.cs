@@ -71,14 +71,7 @@ namespace BRATAREL
         {
             // In a solo conversation agentGroupAttention stays null, and AgentAttentionLogic
             // returns null rather than reading it.
-            if (agentGroupAttention != null && agentGroupAttention.priorityManager != null)
-            {
-                agentGroupAttention.priorityManager.OnPriorityTargetChanged.RemoveListener(GroupTargetChanged);
-                if (participantAddedHandler != null)
-                    agentGroupAttention.priorityManager.OnParticipantAdded.RemoveListener(participantAddedHandler);
-                if (participantRemovedHandler != null)
-                    agentGroupAttention.priorityManager.OnParticipantRemoved.RemoveListener(participantRemovedHandler);
-            }
+            RemoveGroupAttentionListeners();
             agentManager = agent.CurrentConversation;
 
             if (agent.InSoloConversation)
@@ -128,10 +121,7 @@ namespace BRATAREL
             priorityManager.OnPriorityTargetChanged.AddListener(TargetChanged);
 
             // Create and store delegate references for thinking events
-            if (startThinkingHandler != null)
-                agent.OnStartThinking.RemoveListener(startThinkingHandler);
-            if (stopThinkingHandler != null)
-                agent.OnStopThinking.RemoveListener(stopThinkingHandler);
+            RemoveThinkingListeners(agent);
             startThinkingHandler = () => priorityManager.CalculatePriority();
             stopThinkingHandler = () => priorityManager.CalculatePriority();
 
@@ -272,20 +262,45 @@ namespace BRATAREL
                     joinedConversationHandler = null;
                 }
 
-                if (startThinkingHandler != null)
-                {
-                    target.OnStartThinking.RemoveListener(startThinkingHandler);
-                    startThinkingHandler = null;
-                }
-
-                if (stopThinkingHandler != null)
-                {
-                    target.OnStopThinking.RemoveListener(stopThinkingHandler);
-                    stopThinkingHandler = null;
-                }
+                RemoveThinkingListeners(target);
             }
 
             // Clean up group attention events if they exist
+            RemoveGroupAttentionListeners();
+
+            // Clean up priority manager events
+            if (priorityManager != null)
+            {
+                priorityManager.OnPriorityTargetChanged.RemoveListener(TargetChanged);
+            }
+
+            Debug.Log("AgentAttention destroyed and cleaned up - Event handlers removed");
+        }
+
+        /// <summary>
+        /// Removes the stored thinking handlers from the agent they were added to and clears them.
+        /// </summary>
+        private void RemoveThinkingListeners(Agent agent)
+        {
+            if (startThinkingHandler != null)
+            {
+                agent.OnStartThinking.RemoveListener(startThinkingHandler);
+                startThinkingHandler = null;
+            }
+
+            if (stopThinkingHandler != null)
+            {
+                agent.OnStopThinking.RemoveListener(stopThinkingHandler);
+                stopThinkingHandler = null;
+            }
+        }
+
+        /// <summary>
+        /// Removes this agent's listeners from the group attention, if group mode set one, and
+        /// clears the stored participant handlers.
+        /// </summary>
+        private void RemoveGroupAttentionListeners()
+        {
             if (agentGroupAttention != null && agentGroupAttention.priorityManager != null)
             {
                 agentGroupAttention.priorityManager.OnPriorityTargetChanged.RemoveListener(GroupTargetChanged);
@@ -302,14 +317,6 @@ namespace BRATAREL
                     participantRemovedHandler = null;
                 }
             }
-
-            // Clean up priority manager events
-            if (priorityManager != null)
-            {
-                priorityManager.OnPriorityTargetChanged.RemoveListener(TargetChanged);
-            }
-
-            Debug.Log("AgentAttention destroyed and cleaned up - Event handlers removed");
         }
 
         [System.Serializable]
