@@ -72,13 +72,7 @@ public class ToggleGameobject : MonoBehaviour, ILazyTelegram
         // Toggles that arrive during the cooldown are dropped, not queued.
         if (canToggle)
         {
-            foreach (var item in objectsToToggle)
-            {
-                item.SetActive(!item.activeSelf);
-            }
-            onToggle?.Invoke();
-
-            StartCoroutine(ToggleCooldown());
+            ApplyNetworkToggle();
         }
     }
 
