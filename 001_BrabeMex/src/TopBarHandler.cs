@@ -61,25 +61,19 @@ public class TopBarHandler : MonoBehaviour
             {
                 if (buttonData.button.image != null)
                     buttonData.button.image.color = buttonData.button == selected ? buttonData.selectedColor : buttonData.normalColor;
-
-                if (buttonData.syncs != null)
-                    foreach (var sync in buttonData.syncs)
-                    {
-                        // Each sync is selected only when its own button is the chosen one.
-                        sync.ForceSelect(buttonData.button == selected);
-                    }
             }
             else
             {
                 if (buttonData.button.image != null)
                     buttonData.button.image.sprite = buttonData.button == selected ? buttonData.selected : buttonData.normal;
-
-                if (buttonData.syncs != null)
-                    foreach (var sync in buttonData.syncs)
-                    {
-                        sync.ForceSelect(buttonData.button == selected);
-                    }
             }
+
+            if (buttonData.syncs != null)
+                foreach (var sync in buttonData.syncs)
+                {
+                    // Each sync is selected only when its own button is the chosen one.
+                    sync.ForceSelect(buttonData.button == selected);
+                }
         }
     }
 

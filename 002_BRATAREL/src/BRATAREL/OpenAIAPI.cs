@@ -452,14 +452,9 @@ namespace BRATAREL
             {
                 processedSamples = audioData;
             }
-            else if (sourceSampleRate < 16000)
-            {
-                // Upsample so the audio matches the 16 kHz rate declared in the header
-                processedSamples = ResampleLinear(audioData, sourceSampleRate, 16000);
-            }
             else
             {
-                // Resample using linear interpolation
+                // Resample using linear interpolation, up or down to the 16 kHz the header declares
                 processedSamples = ResampleLinear(audioData, sourceSampleRate, 16000);
             }
 
