@@ -34,8 +34,7 @@ namespace BrabeMex.AI {
         private float[] startThresholdHistory = new float[VOLUME_HISTORY_SIZE];
         private float[] endThresholdHistory = new float[VOLUME_HISTORY_SIZE];
         /// <summary>
-        /// Must match the length of the three history arrays above, since it drives the ring index
-        /// and the clear loop.
+        /// Sizes the three history arrays above, and drives the ring index and the clear loop.
         /// </summary>
         private const int VOLUME_HISTORY_SIZE = 100;
         private int volumeHistoryIndex = 0;
