@@ -24,14 +24,8 @@ namespace Program.Tests.AStart
 
         static string Catalogue()
         {
-            string data = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N") + "-server"), source = StandInServer.DefaultDataDir();
             // The accounts have no assignments: the plain menu has no assignment pages to fill.
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(source, f)).Where(f => !f.Contains("assignments")))
-            {
-                string copy = Path.Combine(data, file);
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(Path.Combine(source, file), copy);
-            }
+            string data = CopyOfServerData(f => !f.Contains("assignments"));
             string modules = Path.Combine(data, "brabemex", "BrabeMexModuleData.json");
             JArray catalogue = JArray.Parse(File.ReadAllText(modules));
             catalogue.Add(Module("ACADIAFREE", new JObject { ["unlockOrganization"] = "ACADIA" }));

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
 using BrabeMex.Startup;
-using ProgramServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -63,18 +61,7 @@ namespace Program.Tests.AStart
     // A reload that fails part-way (the server's module list arrives cut short) leaves the next reload free to run.
     public class ReloadFailureTests : StartRun
     {
-        public ReloadFailureTests() : base(Copy()) { }
-
-        static string Copy()
-        {
-            string data = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N") + "-server"), source = StandInServer.DefaultDataDir();
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(source, f)))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, file)));
-                File.Copy(Path.Combine(source, file), Path.Combine(data, file));
-            }
-            return data;
-        }
+        public ReloadFailureTests() : base(CopyOfServerData()) { }
 
         [Fact]
         public void AReloadThatFailsLeavesTheNextReloadFreeToRun()

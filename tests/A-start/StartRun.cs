@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using BrabeMex.Startup;
@@ -24,6 +25,20 @@ namespace Program.Tests.AStart
             Server = StandInServer.Start(0, dataDir);
             UnityWebRequest.ServerOverride = Server.BaseUrl;
             SceneManager.sceneLoaded += AddSceneMenu;
+        }
+
+        // A copy of the stand-in server's data folder (the files keep picks; all of them without it), for a test that
+        // changes what the server holds; the test deletes it when done.
+        protected static string CopyOfServerData(Func<string, bool> keep = null)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N") + "-server"), source = StandInServer.DefaultDataDir();
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(source, f)).Where(f => keep == null || keep(f)))
+            {
+                string copy = Path.Combine(data, file);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(Path.Combine(source, file), copy);
+            }
+            return data;
         }
 
         // There are no scene files: the lobby holds the menu and a module's scene a mini menu, as their scenes would.
