@@ -171,10 +171,8 @@ namespace Program.Tests.F1HealthSafety
             var notes = notesGo.AddComponent<NotificationManager>();
             var board = Child<VerticalLayoutGroup>(notesGo, "Board");
             Set(notes, "group", board);
-            var noteGo = new GameObject("Note");
-            noteGo.transform.SetParent(Inactive("Prefabs").transform);
-            notes.template = noteGo.AddComponent<Notification>();
-            Set(notes.template, "tmp", Child<TextMeshProUGUI>(noteGo, "Text"));
+            notes.template = Child<Notification>(Inactive("Prefabs"), "Note");
+            Set(notes.template, "tmp", Child<TextMeshProUGUI>(notes.template.gameObject, "Text"));
             notesGo.SetActive(true);
             var left = Seat("Ambulance Left", 944);
             sim.ambulanceSeats = new List<VictimPlace> { left, Seat("Ambulance Right", 945) };
