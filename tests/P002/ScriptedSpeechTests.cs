@@ -84,12 +84,17 @@ namespace Program.Tests.P002
             File.WriteAllText(Path.Combine(DataRoot, "content", "texts.json"), "{\"Kaz\":{\"greeting\":\"Hello there.\"}}");
             var speechDown = new Route("POST", "(/.*)?/audio/speech", (request, match) => Response.Text("down", 500));
             Routes.Table.Insert(0, speechDown);
-            Agent agent = MakeAgent("Kaz");
-            var first = MakeTextAudio(agent, true);
-            bool cached = false;
-            Application.logMessageReceived += (message, stack, type) => cached |= message.StartsWith("Cached new JSON data");
-            Assert.True(Until(() => cached));
-            Routes.Table.Remove(speechDown);
+            Agent agent;
+            TextAudioManager first;
+            try
+            {
+                agent = MakeAgent("Kaz");
+                first = MakeTextAudio(agent, true);
+                bool cached = false;
+                Application.logMessageReceived += (message, stack, type) => cached |= message.StartsWith("Cached new JSON data");
+                Assert.True(Until(() => cached));
+            }
+            finally { Routes.Table.Remove(speechDown); }
 
             Object.Destroy(first.gameObject);
             EngineLoop.Run(2);

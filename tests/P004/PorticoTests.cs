@@ -94,9 +94,12 @@ namespace Program.Tests.P004
             var timeout = new Route("POST", "/v3/session/xapi/1.0.0/statements", (request, match) => Response.Text("", 408));
             Routes.Table.Insert(0, timeout);
             Task<bool> sent = null;
-            OnLoop(() => sent = PorticoReporting.SendCompletionAsync(true, true));
-            Assert.True(EngineLoop.RunUntil(() => sent.IsCompleted));
-            Routes.Table.Remove(timeout);
+            try
+            {
+                OnLoop(() => sent = PorticoReporting.SendCompletionAsync(true, true));
+                Assert.True(EngineLoop.RunUntil(() => sent.IsCompleted));
+            }
+            finally { Routes.Table.Remove(timeout); }
             Assert.False(sent.Result);
         }
 
