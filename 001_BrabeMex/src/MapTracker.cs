@@ -22,7 +22,7 @@ public class MapTracker : MonoBehaviour
     //check each placepoint and if all the right stickers occupy the right spots, complete the experience
     public void CheckPlacePoints()
     {
-        // Flags are cleared and re-evaluated on every check, so only stickers currently in place count.
+        // Flags are re-evaluated on every check, so only stickers currently in place count.
         placepointOne = stickerPlacePoint[0].placedObject != null && stickerPlacePoint[0].placedObject.name == "Sputnik Sticker";
         placepointTwo = stickerPlacePoint[1].placedObject != null && stickerPlacePoint[1].placedObject.name == "Nuclear Weapon Sticker";
         placepointThree = stickerPlacePoint[2].placedObject != null && stickerPlacePoint[2].placedObject.name == "Apollo 11 Sticker";
