@@ -147,5 +147,19 @@ namespace Program.Tests.B_ai
             Assert.Equal("resp_9", InterviewAIClient.Instance.LastSafeResponseId);
             Assert.True(Until(() => InputOn));
         }
+
+        [Fact]
+        public void ContinuingAfterTheInterviewStartedKeepsOnlyTheSavedTranscript()
+        {
+            DataFile("ai-experiences/experienceSession_I1.json", "{ \"lastInterviewQuestionAnswered\": 0, \"messages\": ["
+                + " { \"idx\": 0, \"role\": \"assistant\", \"content\": \"Tell me about a team you led.\" },"
+                + " { \"idx\": 1, \"role\": \"user\", \"content\": \"The robotics club.\" } ] }");
+            Scene();
+            OnLoop(Get<Button>(conversation, "startInPersonButton").onClick.Invoke);
+            Assert.True(Until(() => InputOn && transcript.GetFullTranscript().Contains("Tell me about a team you led.")));
+
+            OnLoop(conversation.continueSessionButton.onClick.Invoke);
+            Assert.Equal("[Agent]: Tell me about a team you led.\n[User]: The robotics club.\n", transcript.GetFullTranscript().Replace("\r", ""));
+        }
     }
 }

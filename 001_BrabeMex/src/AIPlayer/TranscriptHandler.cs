@@ -56,12 +56,13 @@ namespace AIPlayer
         }
 
         /// <summary>
-        /// The display is cleared, but the internal transcript is not, so loaded lines are added
-        /// after any existing text. lastMessage and the metrics are not updated here.
+        /// The display and the internal transcript are both cleared, so the loaded lines replace
+        /// any existing text. lastMessage and the metrics are not updated here.
         /// </summary>
         public void LoadTranscript(string transcript, bool isBubbleTranscript = false)
         {
             ClearTranscriptDisplay();
+            internalTranscript.Clear();
 
             string[] lines = transcript.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             bool lastIsUser = false;
