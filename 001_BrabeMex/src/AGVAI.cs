@@ -116,8 +116,8 @@ public class AGVAI : MonoBehaviour
         if(Vector3.Distance(this.gameObject.transform.position, myPaletBox.transform.position) <= 3)
         {
             GameObject newObj = palletObjPool.GetPooledObject();
-            // When the pool has nothing to hand out, the state still advances to ProvidePalet with
-            // newPalet left null.
+            // When the pool has nothing to hand out, the AGV stays in GetNewPalet and asks again
+            // next frame.
             if(newObj != null)
             {
                 newPalet = newObj.GetComponent<IndustrialPalet>();
@@ -127,9 +127,9 @@ public class AGVAI : MonoBehaviour
                 newPalet.gameObject.SetActive(true);
                 if(newPalet.GetComponent<BoxCollider>())
                     newPalet.GetComponent<BoxCollider>().enabled = true;
-            }
                 
-            currentState = AGVState.ProvidePalet;
+                currentState = AGVState.ProvidePalet;
+            }
         }
     }
 

@@ -97,5 +97,45 @@ namespace Program.Tests.F2Trades
             Assert.True(hum.isPlaying);
             Assert.Equal(home.position, agent.destination);
         }
+
+        [Fact]
+        public void CartWaitsAtThePalletBoxWhileThePoolIsEmptyThenBringsTheFreedPalletToThePaletizer()
+        {
+            var cart = Scene.Object("AGV");
+            cart.AddComponent<NavMeshAgent>();
+            var brain = Scene.Object("AGV brain", false);
+            brain.transform.SetParent(cart.transform);
+            brain.AddComponent<AudioSource>();
+            var agv = brain.AddComponent<AGVAI>();
+            var paletizer = Scene.Object("Paletizer", false);
+            paletizer.AddComponent<Animator>();
+            var station = paletizer.AddComponent<IndustrialRobotPaletizer>();
+            station.myPaletPos = station.myDropOffPoint = paletizer.transform;
+            paletizer.transform.position = new Vector3(10f, 0, 0);
+            var box = Scene.Object("Pallet box");
+            box.transform.position = new Vector3(0, 0, 10f);
+            var prefab = Scene.Object("Pallet", false);
+            prefab.AddComponent<IndustrialPalet>();
+            var pool = Scene.Make<RoboticsObjPool>("Pallet pool");
+            pool.objectToPool = prefab;
+            pool.amountToPool = 1;
+            agv.Set("myPaletBox", box).Set("palletObjPool", pool).Set("playerDetection", Scene.Make<AGVPlayerDetection>("Detection"));
+            agv.paletPos = brain.transform;
+            agv.idlePos = cart.transform;
+            agv.myPaletizers = new[] { station };
+            agv.currentState = AGVAI.AGVState.Idle;
+            paletizer.SetActive(true);
+            EngineLoop.Run(1);
+            var pallet = pool.pooledObjects[0];
+            pallet.SetActive(true);                     // the only pallet is still in use elsewhere
+            brain.SetActive(true);
+
+            EngineLoop.Run(300);
+            Assert.Equal(AGVAI.AGVState.GetNewPalet, agv.currentState);
+            pallet.SetActive(false);                    // dropped off, back in the pool
+            EngineLoop.Run(300);
+            Assert.Same(pallet.GetComponent<IndustrialPalet>(), station.myPalet);
+            Assert.Equal(AGVAI.AGVState.Idle, agv.currentState);
+        }
     }
 }
