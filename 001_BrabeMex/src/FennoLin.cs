@@ -35,12 +35,12 @@ public class FennoLin : MonoBehaviour
     void OpenMansionDoor()
     {
         anim.SetBool("open", true);
-        // The null check guards only the clip assignment; Play below still runs when aud is null.
+        // Without an audio source the door opens silently.
         if (aud != null)
         {
             aud.clip = audClips[0];
+            aud.Play();
         }
-        aud.Play();
     }
 
     /// <summary>
@@ -53,8 +53,8 @@ public class FennoLin : MonoBehaviour
         if (aud != null)
         {
             aud.clip = audClips[0];
+            aud.Play();
         }
-        aud.Play();
 
         // hintUpdated keeps repeated openings from advancing the hint more than once.
         if(!hintUpdated)

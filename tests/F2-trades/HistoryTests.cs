@@ -134,5 +134,21 @@ namespace Program.Tests.F2Trades
             Assert.False(smallLock.activeSelf);
             Assert.True(audio.isPlaying);
         }
+
+        [Fact]
+        public void MansionDoorWithNoAudioSourceStillOpensAndMovesTheHintOnOnce()
+        {
+            var text = Scene.Make<TextMeshPro>("Hint text");
+            var hints = Scene.Make<VXR.HintManager>("Hints")
+                .Set("hints", new[] { "Find the key", "Enter the mansion" }).Set("hintTextBox", text);
+            var door = Scene.Make<FennoLin>("Mansion door")
+                .Set("hintManager", hints).Set("doorRight", Scene.Object("Right door"));
+            EngineLoop.Run(1);
+
+            door.CheckKeyHole();
+            door.CheckKeyHole();
+            Assert.Equal("Enter the mansion", text.text);
+            Assert.Equal(1, hints.Get<int>("currentHint"));
+        }
     }
 }
