@@ -104,6 +104,8 @@ public class ForkliftChronicler : MonoBehaviour
         // Kept only for the log line in Reset and not restored.
         totalAngle = this.motherboard.steeringWheel.TotalAngle;
 
+        this.wheels = this.motherboard.Wheels;
+
         RecordSaveData?.Invoke();
     }
 

@@ -137,5 +137,34 @@ namespace Program.Tests.F2Trades
             Assert.Same(pallet.GetComponent<IndustrialPalet>(), station.myPalet);
             Assert.Equal(AGVAI.AGVState.Idle, agv.currentState);
         }
+
+        [Fact]
+        public void ForkliftResetPutsTheWheelsBackInThePoseRecorded()
+        {
+            var truck = Scene.Object("Forklift", false);
+            truck.AddComponent<Animator>();
+            truck.AddComponent<Rigidbody>();
+            var wheels = new Transform[4];
+            for (int i = 0; i < wheels.Length; i++)
+            {
+                wheels[i] = Scene.Make<WheelCollider>("Wheel " + i, truck.transform).transform;
+                wheels[i].localPosition = new Vector3(i % 2 == 0 ? -1f : 1f, 0.3f, i < 2 ? 1f : -1f);
+                wheels[i].localRotation = Quaternion.Euler(0, 10f * i, 0);
+            }
+            var board = truck.AddComponent<ForkliftMotherboard>();
+            board.Vertical = new AnimatorDrivenFloat();
+            board.Horizontal = new AnimatorDrivenFloat();
+            board.Tilt = new AnimatorDrivenFloat();
+            truck.SetActive(true);
+            var chronicler = Scene.Make<ForkliftChronicler>("Chronicler").Set("motherboard", board);
+            EngineLoop.Run(1);
+
+            chronicler.Record();
+            wheels[1].localPosition = new Vector3(4f, 2f, 0);
+            wheels[1].localRotation = Quaternion.Euler(90f, 0, 0);
+            chronicler.Reset();
+            Assert.Equal(new Vector3(1f, 0.3f, 1f), wheels[1].localPosition);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 10f, 0), wheels[1].localRotation) < 0.01f);
+        }
     }
 }
