@@ -59,5 +59,18 @@ namespace Program.Tests.F2Trades
             scoring.Mount();              // the wrong dismount stays counted
             Assert.Equal("3", score.text);
         }
+
+        [Fact]
+        public void WalkAroundWithEveryCheckAnsweredHasNoPointsLeft()
+        {
+            var tires = Check("tires", "");
+            var oil = Check("oil", "oil_question");
+            var walkAround = Scene.Make<PreOpItem>("Walk-around").Set("checkboxes", new List<PreOpItemCheck> { tires, oil });
+
+            tires.OnClick();
+            Assert.Equal(1, walkAround.getPoints());
+            oil.UserSubmitAnswer(0);      // answered through the popup
+            Assert.Equal(0, walkAround.getPoints());
+        }
     }
 }

@@ -28,14 +28,14 @@ namespace ElleNix.PelraTec
         }
 
         /// <summary>
-        /// Counts checks not yet ticked; a finished item gives 0.
+        /// Counts checks not yet answered; a finished item gives 0.
         /// </summary>
         public int getPoints()
         {
             int _pointCount = 0;
             foreach (PreOpItemCheck check in checkboxes)
             {
-                if (!check.IsChecked) _pointCount++;
+                if (!check.UserAnswered) _pointCount++;
             }
             return _pointCount;
         }
