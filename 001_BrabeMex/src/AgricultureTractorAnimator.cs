@@ -30,12 +30,12 @@ public class AgricultureTractorAnimator : MonoBehaviour
 
     public void OnHitDitch()
     {
-        BridgeTip();
+        DitchTip();
     }
     
     public void OnFallOffBridge()
     {
-        DitchTip();
+        BridgeTip();
     }
     
     public void ExtraPersonFallOff()

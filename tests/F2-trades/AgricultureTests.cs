@@ -62,6 +62,22 @@ namespace Program.Tests.F2Trades
             Assert.True(portals[3].portalBehavior.activeSelf);
             Assert.False(portals[3].availableInFull.activeSelf);
         }
+
+        [Fact]
+        public void TractorAccidentsShowTheTipOfTheAccidentThatHappened()
+        {
+            var ditchTip = Scene.Object("Ditch tip", false);
+            var bridgeTip = Scene.Object("Bridge tip", false);
+            var tractor = Scene.Make<AgricultureTractorAnimator>("Tractor").Set("tipDitch", ditchTip).Set("tipBridge", bridgeTip);
+
+            tractor.OnHitDitch();
+            Assert.True(ditchTip.activeSelf);
+            Assert.False(bridgeTip.activeSelf);
+            ditchTip.SetActive(false);
+            tractor.OnFallOffBridge();
+            Assert.True(bridgeTip.activeSelf);
+            Assert.False(ditchTip.activeSelf);
+        }
         // The accidents table: a figure of the person is put down at one of the stations around
         // the tractor; each station's place point starts the accident by the station's name.
         class AccidentTable
