@@ -294,5 +294,40 @@ namespace Program.Tests.E1LessonsLab
             Assert.StartsWith("100\n90\n", scale.text);
             Assert.Equal(72.486f, mercury.localScale.y, 2);
         }
+
+        [Fact]
+        public void AMixtureSwirledBeforeAPlayerJoinedDriesOnTheHeaterForThatPlayerToo()
+        {
+            Scene.Room();
+            new GameObject("Account").AddComponent<VXRAccount>();
+            new GameObject("Lab report").AddComponent<LabReport>();
+            var heater = Machine("Heater", 110f, 130f);
+            var (dish, collider) = Sample(20f);
+            var view = dish.GetComponent<PhotonView>();
+            SaltSandDissolve Mixture(string name, Transform parent)
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                go.transform.SetParent(parent);
+                go.AddComponent<MeshRenderer>();
+                var mixture = go.AddComponent<SaltSandDissolve>().Set("numShakes", 1).Set("photonView", view);
+                go.SetActive(true);
+                return mixture;
+            }
+            // The master's copy was soaked and swirled; the joiner's copy sits in the dish and asks for its state.
+            var master = Mixture("Master's mixture", null).Set("_amountWet", 10f);
+            master.Swirl();
+            var joined = Mixture("Joiner's mixture", dish.transform);
+            int dried = 0;
+            joined.onDry = new UnityEngine.Events.UnityEvent();
+            joined.onDry.AddListener(() => dried++);
+            EngineLoop.Run(1);
+            typeof(SaltSandDissolve).GetMethod("ProcessSyncRequest", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(master, new object[] { PhotonNetwork.LocalPlayer });
+
+            heater.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.Run(700);
+            Assert.Equal(1, dried);
+        }
 }
 }

@@ -167,14 +167,15 @@ namespace BrabeMex.Experiments
         public void LazyRegister()
         {
             Telegram.Register($"request_sync_sand{numShakes}_properties", photonView, ProcessSyncRequest);
-            Telegram.Register($"sync_sand{numShakes}_properties", photonView, new System.Action<int, float, bool>(SyncSandProperties));
+            Telegram.Register($"sync_sand{numShakes}_properties", photonView, new System.Action<int, float, bool, bool>(SyncSandProperties));
         }
 
-        private void SyncSandProperties(int swirls, float amtW, bool swirled)
+        private void SyncSandProperties(int swirls, float amtW, bool swirled, bool needsDry)
         {
             _swirls     =   swirls;
             _amountWet  =   amtW;
             _swirled    =   swirled;
+            _needsDry   =   needsDry;
             childMass = CalculateMass();
             
             UpdateMass();
@@ -202,7 +203,7 @@ namespace BrabeMex.Experiments
                 return;
             }
             if (_swirls > 0 || _swirled || _amountWet > 0f)
-                photonView.SendTelegram($"sync_sand{numShakes}_properties", player, _swirls, _amountWet, _swirled);
+                photonView.SendTelegram($"sync_sand{numShakes}_properties", player, _swirls, _amountWet, _swirled, _needsDry);
         }
     }
 }
