@@ -281,6 +281,8 @@ namespace Program.Tests.F1HealthSafety
             // With no tag the EMT only says so: the victim stays where it is.
             emt.CallForTransport(sprain, Location.AMBULANCE);
             Assert.True(EngineLoop.RunUntil(() => emt.GetState == EMT.State.RETURN_TO_WAITING, 60 * 30));
+            // Still busy on the walk back, so no other request can cut it short.
+            Assert.Null(sim.GetAvailableEMT());
             Assert.Null(sprain.CurrentPlace);
             Assert.Equal(Location.NONE, sprain.currentLocation);
             Assert.False(sim.ambulanceSeats[1].Occupied);

@@ -284,7 +284,6 @@ namespace BrabeMex.MassCasualty
                 yield return new WaitForSeconds(3f);
             }
             dialogGroup.LeanAlpha(0, 1f);
-            SetBusy(false);
         }
 
         public void SetRenderingState(bool doRender)
