@@ -89,13 +89,13 @@ public class EnergyBar : MonoBehaviour, ILazyTelegram
         isIncreasingEnergy = true;
 
         timeElapsed = 0;
-        targetEnergy += energyTotal;
+        targetEnergy = Mathf.Min(targetEnergy + energyTotal, ENERGYMAXVALUE);
         currentEnergy = graphForeground.localScale.y;
         // Durations add up, so eating again during a fill stretches it: 0.5 energy adds 10
         // seconds.
         lerpDuration += energyTotal * 20;
 
-        // Above 1 the bar still aims for targetEnergy, but the running total is not increased.
+        // The bar aims no higher than 1, and above 1 the running total is not increased.
         if (this.energyTotal + energyTotal >= ENERGYMAXVALUE)
         {
             return;

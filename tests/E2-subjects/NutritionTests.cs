@@ -180,6 +180,22 @@ namespace Program.Tests.E2Subjects
             Assert.False(checks[0].activeSelf);
         }
 
+        [Fact]
+        public void TwoMealsWorthMoreThanAFullBarFillItToTheTopAndThenItDrains()
+        {
+            var bar = Make<EnergyBar>("Energy bar");
+            bar.transform.localScale = new Vector3(1, 0, 1);
+            var food = Make<FoodSource>("Pasta");
+            food.shortTermEnergyValue = 0.6f;
+            EngineLoop.Run(1);
+
+            bar.OnIngestion(food);
+            EngineLoop.Run(60);
+            bar.OnIngestion(food);
+            Assert.True(EngineLoop.RunUntil(() => bar.transform.localScale.y >= 1f, 60 * 60));
+            Assert.True(EngineLoop.RunUntil(() => bar.transform.localScale.y <= 0f, 60 * 60));
+        }
+
         // A player joining mid-game gets the host's snack bar: the food bank's slots and the food
         // in the centre, looked up by food type (an empty slot stays as it is).
         [Fact]
