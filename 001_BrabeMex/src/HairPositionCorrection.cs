@@ -200,8 +200,8 @@ public class HairPositionCorrection : MonoBehaviour
         }
 
         string json = File.ReadAllText(path);
-        // This reads a top-level array, while SaveOffsetsToJson writes a wrapper object.
-        CharacterOffset[] characterOffsets = JsonUtility.FromJson<CharacterOffset[]>(json);
+        // Reads the wrapper object that SaveOffsetsToJson writes.
+        CharacterOffset[] characterOffsets = JsonHelper.FromJson<CharacterOffset>(json);
 
         // Cleared before loading, so pairs missing from the file no longer have offsets.
         offsets.Clear();

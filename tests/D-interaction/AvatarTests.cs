@@ -30,5 +30,28 @@ namespace Program.Tests.DInteraction
             Assert.True(constraint.constraintActive);
             Assert.True(constraint.locked);
         }
+
+        // Job: the hair's pose per hairstyle and race (HairPositionCorrection): a table saved to a file loads back.
+        [Fact]
+        public void HairOffsetsSavedToAFileLoadBack()
+        {
+            var hair = new GameObject("Hair").transform;
+            hair.localPosition = new Vector3(-0.04f, 0.01f, 0f);
+            hair.localScale = new Vector3(1.2f, 1f, 1f);
+            string file = System.IO.Path.Combine(Application.persistentDataPath, "hair.json");
+            var saver = new GameObject("Saver").AddComponent<HairPositionCorrection>()
+                .With("hair", hair).With("newHairstyle", "BunHair").With("newRaceName", "AspenHalfBodyFemale").With("fileName", file);
+            saver.AddToJSON();
+
+            var loader = new GameObject("Loader").AddComponent<HairPositionCorrection>().With("fileName", file);
+            loader.LoadFromJSON();
+            hair.localPosition = Vector3.zero;
+            hair.localScale = Vector3.one;
+            loader.StartCoroutine(loader.SetTransform("BunHair", "AspenHalfBodyFemale", hair));
+            EngineLoop.Run(1);
+
+            Assert.Equal(new Vector3(-0.04f, 0.01f, 0f), hair.localPosition);
+            Assert.Equal(new Vector3(1.2f, 1f, 1f), hair.localScale);
+        }
     }
 }
