@@ -176,16 +176,12 @@ public class AvatarCustSection : MonoBehaviour
             {
                 foreach (AvatarCustButton avatarCustButton in buttons)
                 {
-                    // The worn item sets the compatibility that dependent sections filter by.
-                    // Buttons checked before the match can still hide the colour and logo
-                    // sections.
+                    // The worn item sets the compatibility that dependent sections filter by,
+                    // and hides the colour and logo sections it does not support.
                     if (avatarCustButton.value == recipe.name)
                     {
                         currentCompatible = avatarCustButton.newCompatibility;
-                        break;
-                    }
-                    else
-                    {
+
                         if (!avatarCustButton.isColorable && colorSection)
                         {
                             colorSection.gameObject.SetActive(false);
@@ -197,6 +193,7 @@ public class AvatarCustSection : MonoBehaviour
                             logoSection.gameObject.SetActive(false);
                             logoSection.SelectSection(false);
                         }
+                        break;
                     }
                 }
             }

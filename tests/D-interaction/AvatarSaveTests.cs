@@ -77,5 +77,52 @@ namespace Program.Tests.DInteraction
             Assert.Contains(RedHair, preview.GetCurrentRecipe());
             Assert.True(account.HasCustomizedBefore);
         }
+
+        // The wardrobe menu opens on the worn item: its colour and logo sections stay when the worn item takes them,
+        // whatever the items listed before it take.
+        [Fact]
+        public void TheWornItemDecidesWhetherTheColourAndLogoSectionsShow()
+        {
+            var menu = new GameObject("Menu").AddComponent<VXRLMenu>();
+            var manager = new GameObject("Menu contents");
+            manager.SetActive(false);
+            var references = new GameObject("References").AddComponent<VXRLMenuExternalReferences>();
+            references.avatarCustomizeController = customizer;
+            var template = new GameObject("Button template").AddComponent<AvatarCustButton>();
+            template.displayImage = template.gameObject.AddComponent<UnityEngine.UI.Image>();
+            var contents = manager.AddComponent<CustomizationsMenuManager>();
+            contents.buttonTemplate = template;
+            menu.With("m_profile", new VXRLMenu.ProfileHolder { AvatarMenuContentManager = contents })
+                .With("m_other", new VXRLMenu.OtherHolder { ExternalReferences = references });
+
+            var tab = new GameObject("Tab").AddComponent<PlayerCustTab>();
+            tab.selectedArrow = new GameObject("Arrow");
+            AvatarCustSection Section(string name, params AvatarCustSection.AvatarCustButtonCreator[] buttons)
+            {
+                var go = new GameObject(name, typeof(RectTransform));
+                go.transform.SetParent(tab.transform, false);
+                var section = go.AddComponent<AvatarCustSection>().With("selected", new GameObject("Arrow"))
+                    .With("content", new GameObject("Content").AddComponent<RectTransform>())
+                    .With("grid", new GameObject("Grid").transform).With("buttonsToCreate", buttons);
+                section.menuContentManager = contents;
+                return section;
+            }
+            var colours = Section("Shirt colour");
+            var logos = Section("Shirt logo");
+            var shirts = Section("Shirt",
+                new AvatarCustSection.AvatarCustButtonCreator { value = "PlainTee", isColorable = false, isLogoable = false },
+                new AvatarCustSection.AvatarCustButtonCreator { value = "TeamPolo", isColorable = true, isLogoable = true });
+            shirts.customization = AvatarConstants.Customization.WardrobeItem;
+            shirts.wardrobeSlot = AvatarConstants.Slot.Chest;
+            shirts.colorSection = colours;
+            shirts.logoSection = logos;
+            tab.With("sections", new[] { shirts, colours, logos });
+            foreach (var section in tab.GetSections) section.Init(tab);
+            customizer.umaAvatar.SetSlot("Chest", "TeamPolo");
+            EngineLoop.Run(2);
+
+            Assert.True(colours.gameObject.activeSelf);
+            Assert.True(logos.gameObject.activeSelf);
+        }
     }
 }
