@@ -25,7 +25,7 @@ public class FakePlacePointHighlight : MonoBehaviour
 
         wrapper.onTriggerExit.AddListener(OnStopHighlight);
 
-     
+        triggerHandler.tags.Add(objectTag, wrapper);
     }
 
     void OnHighlight(Collider col){

@@ -103,5 +103,27 @@ namespace Program.Tests.DInteraction
             Assert.True(single.Remove(cup));
             Assert.False(single.Remove(cup));
         }
+
+        // A stand-in place point (FakePlacePointHighlight) watches for objects of its tag entering its volume.
+        [Fact]
+        public void AFakePlacePointSeesAnObjectOfItsTagEnter()
+        {
+            var point = new GameObject("Fake place point");
+            point.SetActive(false);
+            var trigger = point.AddComponent<TriggerHandler>();
+            point.AddComponent<FakePlacePointHighlight>().With("objectTag", "Battery");
+            point.SetActive(true);
+            var battery = new GameObject("Battery");
+            battery.SetActive(false);
+            battery.AddComponent<BrabeMex.Misc.Tags.Tags>().With("tags", new[] { "Battery" });
+            battery.AddComponent<BoxCollider>();
+            var body = battery.AddComponent<Rigidbody>();
+            battery.SetActive(true);
+            var entered = new List<Rigidbody>();
+            trigger.onBodyEnterTrigger.AddListener(entered.Add);
+
+            point.SendMessage("OnTriggerEnter", battery.GetComponent<Collider>());
+            Assert.Equal(new[] { body }, entered);
+        }
     }
 }
