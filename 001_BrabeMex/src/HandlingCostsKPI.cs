@@ -101,14 +101,14 @@ public class HandlingCostsKPI : AbstractKPI
             int chocoSBThroughput = 0;
             int pkThroughput = 0;
             System.DateTime dayToFind = startPoint.AddDays(j);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging,
+            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.scoopPackaging,
                                ref chocoFlavThroughput, ref adThroughput, ref pkThroughput);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging,
+            GetDailyThroughput(plant.vanillaScoopProdRecords, dayToFind, plant.vanillaSugar, plant.scoopPackaging,
+                               ref vanillaFlavThroughput, ref adThroughput, ref pkThroughput);
+            GetDailyThroughput(plant.chocoRetailProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging,
                                ref chocoFlavThroughput, ref adThroughput, ref pkThroughput);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging,
-                               ref chocoFlavThroughput, ref adThroughput, ref pkThroughput);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging,
-                               ref chocoFlavThroughput, ref adThroughput, ref pkThroughput);
+            GetDailyThroughput(plant.vanillaRetailProdRecords, dayToFind, plant.vanillaSugar, plant.retailPackaging,
+                               ref vanillaFlavThroughput, ref adThroughput, ref pkThroughput);
             // Each material's daily use is turned into pallets with its own pallet size, rounded
             // up per day, so 1501 units gives 2 pallets.
             totalThroughput += Mathf.CeilToInt((float) chocoFlavThroughput / 1500) +

@@ -454,5 +454,23 @@ namespace Program.Tests.GSimHelpers
             // Customer service: 38000 of the 40000 cases ordered went out.
             Assert.Equal(95, sales.inventoryCosts.customerService.chocoRetailService, 3);
         }
+
+        [Fact]
+        public void ThePlantsRawMaterialHandlingCountsEachProductLineOnce()
+        {
+            var company = new SimCompany();
+            SalesKPI sales = company.AddKpis();
+            company.Load();
+            company.RunUntil(2, 0);
+            ManufacturingPlant plant = company.plant;
+            plant.chocoSugar.rmPrice = plant.vanillaSugar.rmPrice = plant.additives.rmPrice = plant.retailPackaging.rmPrice = 1;
+            plant.scoopPackaging.rmPrice = 2;
+            Shift shift = new Shift { shiftNum = 1, hours = 8 };
+            plant.chocoScoopProdRecords.Add(new ProductionRecord(Jan1, 1, shift, ShopType.ScoopShop, 0, 0, 0, 0, 0, 150000, 0, 20000));
+            plant.vanillaRetailProdRecords.Add(new ProductionRecord(Jan1, 1, shift, ShopType.Retailer, 0, 0, 0, 0, 0, 150000, 0, 0));
+
+            // 100 pallets of each sugar and one of cones (10000 at 2): 201 pallets at about 0.0498.
+            Assert.Equal(11, sales.handlingCosts.UpdateRMHandlingCost(TimePeriod.Day));
+        }
     }
 }
