@@ -33,12 +33,12 @@ public class HoverUIEvent : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
     // Mouse & controller triggers - Click is for "Touch interface"
     public void OnPointerEnter(PointerEventData eventData)
     {
+        isPointerInside = true;
         // The isHovering guard stops repeated enter events while a hover is active, including
         // re-entry before a delayed exit runs.
         if (!isHovering)
         {
             isHovering = true;
-            isPointerInside = true;
             OnHoverEnter?.Invoke(this); // Call immediately on entry
         }
     }

@@ -160,6 +160,25 @@ namespace Program.Tests.GSimHelpers
             Assert.True(finished);
         }
 
+        [Fact]
+        public void HoverLeftAndEnteredAgainBeforeTheDelayedCheckStaysHovered()
+        {
+            var hover = new GameObject("Answer").AddComponent<HoverUIEvent>();
+            var log = new List<string>();
+            hover.OnHoverEnter += e => log.Add("enter");
+            hover.OnHoverExit += e => log.Add("exit");
+
+            hover.OnPointerEnter(null);
+            hover.OnPointerExit(null);
+            hover.OnPointerEnter(null);
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "enter" }, log);
+
+            hover.OnPointerExit(null);
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "enter", "exit" }, log);
+        }
+
         private class ScoreKeeper : MonoBehaviour { }
         private class HintKeeper : MonoBehaviour { }
 
