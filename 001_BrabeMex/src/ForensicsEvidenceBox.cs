@@ -265,7 +265,7 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 		placedEvidence.Add(flaggableEvidenceInRoom[index]);
 		flaggableEvidenceInRoom.Remove(flaggableEvidenceInRoom[index]);
 
-		// These offsets are stored in fields that InitPlaceholder reads later. They must be set
+		// These offsets are stored in fields that InitPlaceholderNetworked sends. They must be set
 		// before the networked instantiate below.
 		this.positionOffsetOfSpawnedPlaceholder = Vector3.zero;
 		this.rotationOffsetOfSpawnedPlaceholder = evidenceFlagPlaceholderRotationOffset;
@@ -333,8 +333,8 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 			setRingColor = incorrectRingColor;
 		}
 
-		// Colour and offsets are held in instance fields, not passed in the RPC. Remote clients
-		// use whatever their own fields hold when InitPlaceholder runs.
+		// Colour and offsets are held in instance fields and passed in the RPC, so remote clients
+		// apply this container's values, not whatever their own fields hold when InitPlaceholder runs.
 		if (!placeholderPrefabName.Equals("") && PhotonNetwork.IsMasterClient) {
 			int photonViewID = PhotonNetwork.Instantiate(placeholderPrefabName, evidenceContainerSpawnPoints[evidenceContainerSpawnIndex].position, Quaternion.identity).GetPhotonView().ViewID;
 			InitPlaceholderNetworked(photonViewID);
@@ -519,11 +519,11 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 	private void InitPlaceholderNetworked(int placeholderPhotonView)
 	{
 		// Note: ignore this weird extension stuff, it just allows you to send arguments in :/
-		photonView.SendTelegram("InitPlaceholder", RpcTarget.AllBuffered, placeholderPhotonView);
+		photonView.SendTelegram("InitPlaceholder", RpcTarget.AllBuffered, placeholderPhotonView, positionOffsetOfSpawnedPlaceholder, rotationOffsetOfSpawnedPlaceholder, scaleOffsetOfSpawnedPlaceholder, setRingColor.r, setRingColor.g, setRingColor.b, setRingColor.a);
 	}
 
 	// Called immediately after setting parent to ensure all clients are synced
-	private void InitPlaceholder(int placeholderPhotonView)
+	private void InitPlaceholder(int placeholderPhotonView, Vector3 positionOffset, Quaternion rotationOffset, Vector3 scaleOffset, float r, float g, float b, float a)
 	{
 		// Find placeholder with the viewID and then init it
 		GameObject placeholder = PhotonView.Find(placeholderPhotonView).gameObject;
@@ -532,12 +532,12 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 		placeholder.transform.parent = evidenceContainerSpawnPoints[evidenceContainerSpawnIndex];
 
 		// Setting appearance offsets
-		placeholder.transform.localPosition = this.positionOffsetOfSpawnedPlaceholder;
-		placeholder.transform.localRotation = this.rotationOffsetOfSpawnedPlaceholder;
-		placeholder.transform.localScale = this.scaleOffsetOfSpawnedPlaceholder;
+		placeholder.transform.localPosition = positionOffset;
+		placeholder.transform.localRotation = rotationOffset;
+		placeholder.transform.localScale = scaleOffset;
 
 		// Set properties for the next spawn
-		spawnPointIcons[evidenceContainerSpawnIndex].color = setRingColor;
+		spawnPointIcons[evidenceContainerSpawnIndex].color = new Color(r, g, b, a);
 
 		// Activating the collection slot object
 		evidenceContainerSpawnPoints[evidenceContainerSpawnIndex].gameObject.SetActive(true);
@@ -551,6 +551,6 @@ public class ForensicsEvidenceBox : MonoBehaviourPun, ILazyTelegram
 	public void LazyRegister()
 	{
 		Telegram.Register("PlaceEvidence", photonView, new Action<int, int, bool>(PlaceEvidence));
-		Telegram.Register("InitPlaceholder", photonView, new Action<int>(InitPlaceholder));
+		Telegram.Register("InitPlaceholder", photonView, new Action<int, Vector3, Quaternion, Vector3, float, float, float, float>(InitPlaceholder));
 	}
 }
