@@ -1,10 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Plain class with no MonoBehaviour, so Unity does not fill in these serialized fields unless it
-/// is embedded in a serialized object.
+/// A component, so Unity fills in these serialized fields from the scene.
 /// </summary>
-public class PausePlayHandler
+public class PausePlayHandler : MonoBehaviour
 {
 	[SerializeField]
 	private GameObject PauseButton;

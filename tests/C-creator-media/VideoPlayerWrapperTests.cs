@@ -78,5 +78,20 @@ namespace Program.Tests.CreatorMedia
             wrapper.SeekTime = 45f;
             Assert.Equal(10f, wrapper.SeekTime);
         }
+
+        // The player's pause and play buttons with their handler, as the scene holds them.
+        [Fact]
+        public void ThePausePlayHandlerHidesTheButtonItIsAskedTo()
+        {
+            GameObject pause = new GameObject("Pause"), play = new GameObject("Play");
+            var handler = new GameObject("Controls", typeof(PausePlayHandler)).GetComponent<PausePlayHandler>()
+                .With("PauseButton", pause).With("PlayButton", play);
+
+            handler.SetPauseActive();
+            Assert.False(pause.activeSelf);
+            Assert.True(play.activeSelf);
+            handler.SetPlayActive();
+            Assert.False(play.activeSelf);
+        }
     }
 }
