@@ -84,7 +84,7 @@ public class NegotiationManager : VXRLCallbacksPun, ILazyTelegram
 	} //regular start 
 
     public void LazyRegister() {
-		Telegram.Register("on_contract_written", photonView, OnContractWrittenNetworked);
+		Telegram.Register("on_contract_written", photonView, (System.Action<string, string, string, string, string>)OnContractWrittenNetworked);
 		Telegram.Register("on_counter_offer", photonView, OnCounterOfferNetworked);
 		Telegram.Register("on_contract_signed", photonView, OnContractSignedNetworked);
 		Telegram.Register("on_ready_to_write", photonView, OnReadyToWriteNetworked);
@@ -105,7 +105,7 @@ public class NegotiationManager : VXRLCallbacksPun, ILazyTelegram
 				photonView.SendTelegram("on_ready_to_write", newPlayer);
 				break;
 			case State.IsWaitingOnContractResponse:
-				photonView.SendTelegram("on_contract_written", newPlayer);
+				photonView.SendTelegram("on_contract_written", newPlayer, rent.text, deposit.text, sublet.text, cleaning.text, parking.text);
 				break;
 			case State.NegotiationComplete:
 				photonView.SendTelegram("on_contract_signed", newPlayer);
@@ -195,13 +195,18 @@ public class NegotiationManager : VXRLCallbacksPun, ILazyTelegram
 
 	private void OnContractWritten()
 	{
-		photonView.SendTelegram("on_contract_written", RpcTarget.All);
+		photonView.SendTelegram("on_contract_written", RpcTarget.All, rent.text, deposit.text, sublet.text, cleaning.text, parking.text);
 		state = State.IsWaitingOnContractResponse;
 	}
 
-	private void OnContractWrittenNetworked()
+	private void OnContractWrittenNetworked(string rent, string deposit, string sublet, string cleaning, string parking)
 	{
         Debug.Log("Contract written");
+        this.rent.text = rent;
+        this.deposit.text = deposit;
+        this.sublet.text = sublet;
+        this.cleaning.text = cleaning;
+        this.parking.text = parking;
         agent.GetAnimator.SetTrigger("StopWriting");
 
         if (amina_pen != null)

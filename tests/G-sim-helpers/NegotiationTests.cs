@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using Photon.Pun;
 using Program.Tests.P002;
 using ProgramServer;
+using TelegramSystem;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -144,6 +145,23 @@ namespace Program.Tests.GSimHelpers
             GameObject end = Get<GameObject>(manager, "endGroup");
             Assert.True(Until(() => end.activeSelf));
             Assert.True(Time.time - signedAt >= 2); // two seconds after the signing
+        }
+
+        // At another player's table the contract shows the terms the master's agent wrote: what the master
+        // sends when she has written it (OnContractWritten), arriving here.
+        [Fact]
+        public void AnotherPlayersContractShowsTheTermsTheMasterWrote()
+        {
+            Agent amina = MakeAgent("Amina");
+            amina.avatarRoot.gameObject.AddComponent<Animator>();
+            var manager = LayTheTable<NegotiationManager>(amina, out _);
+            manager.gameObject.SetActive(true);
+            EngineLoop.Tick();
+
+            OnLoop(() => tableView.SendTelegram("on_contract_written", RpcTarget.All, "1200.00", "600.00", "", "", "None"));
+            Assert.Equal("1200.00", manager.rent.text);
+            Assert.Equal("None", manager.parking.text);
+            Assert.True(manager.landlordSignature.activeSelf);
         }
 
         public override void Dispose()
