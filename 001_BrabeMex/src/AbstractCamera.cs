@@ -68,8 +68,8 @@ public abstract class AbstractCamera : PunStateMachine, IPunInstantiateMagicCall
     protected bool IsMine { get; private set; }
     protected bool IsHeld { get; private set; }
 
-    protected bool RollLock { get; set; }
-    protected bool PitchLock { get; set; }
+    public bool RollLock { get; protected set; }
+    public bool PitchLock { get; protected set; }
 
     public abstract void OnTimerButtonPressed();
 

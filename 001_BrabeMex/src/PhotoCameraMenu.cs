@@ -63,12 +63,12 @@ public class PhotoCameraMenu : VXRLToolMenu
             return;
         }
 
-        // Pushes the stored timer to the camera. Each lock is toggled exactly once rather than set
+        // Pushes the stored timer to the camera. Each lock is toggled only where the camera's differs
         // from storedRollLock or storedPitchLock.
         ConnectedCamera.ConnectMenu(this);
         ConnectedCamera.OnSetTimerDuration(storedTimerDuration);
-        ConnectedCamera.ToggleRollLock();
-        ConnectedCamera.TogglePitchLock();
+        if (ConnectedCamera.RollLock != storedRollLock) ConnectedCamera.ToggleRollLock();
+        if (ConnectedCamera.PitchLock != storedPitchLock) ConnectedCamera.TogglePitchLock();
 
         // The live preview is shown only if the camera provides a texture. Otherwise the display
         // keeps its current texture and color.
