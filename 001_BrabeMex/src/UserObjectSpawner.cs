@@ -146,7 +146,7 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         }
         else
         {
-            if (AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy) { 
+            if (!AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy) { 
             pView.SendTelegram("AlgebraRequestMasterDestroy", PN::RpcTarget.MasterClient, otherPhotonView.ViewID, false);
             }
         }
@@ -164,7 +164,7 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         }
         else
         {
-            if (AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy) { 
+            if (!AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy) { 
             pView.SendTelegram("AlgebraRequestMasterDestroy", PN::RpcTarget.MasterClient, otherPhotonView.ViewID, false);
             }
         }
@@ -182,7 +182,7 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         }
         else
         {
-            if (AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy) { 
+            if (!AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy) { 
             pView.SendTelegram("AlgebraRequestMasterDestroy", PN::RpcTarget.MasterClient, otherPhotonView.ViewID, equationSpawned);
             }
         }

@@ -132,7 +132,7 @@ public class UserObjectSpawner_Creator : MonoBehaviourPunCallbacks, IPunObservab
             return;
         }
 
-        if (!AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy)
+        if (AlgebraScalesManager.instance.OnlyHostCanSpawnAndDestroy)
             return;
 
         pView.SendTelegram("RequestMasterDestroy", RpcTarget.MasterClient, photonView.ViewID);
