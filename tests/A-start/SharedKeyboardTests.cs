@@ -30,5 +30,30 @@ namespace Program.Tests.AStart
             TelegramSystem.PhotonViewExtension.SendTelegram(updater.photonView, "UpdateKeyboardInput", RpcTarget.All, "volcanoes");
             Assert.True(EngineLoop.RunUntil(() => field.text == "volcanoes", 60));
         }
+
+        // The lobby keyboard (LobbyKeyboardManager): enter hands the typed text on, then closes and clears.
+        [Fact]
+        public void EnterHandsTheTypedTextOnBeforeTheLobbyKeyboardCloses()
+        {
+            var keyboard = new GameObject("Lobby keyboard");
+            keyboard.SetActive(false);
+            var manager = keyboard.AddComponent<VRKeyboard.Utils.LobbyKeyboardManager>();
+            manager.keys = keyboard.transform;
+            manager.onEnterButton = new UnityEngine.Events.UnityEvent();
+            var field = new GameObject("Field").AddComponent<SELSABEXInputField>();
+            typeof(SELSABEXInputField).GetField("textField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(field, new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>());
+            keyboard.SetActive(true);
+            EngineLoop.Run(1);
+
+            string entered = null;
+            manager.onEnterButton.AddListener(() => entered = field.text);
+            manager.ConnectToInputBox(field);
+            manager.GenerateInput("hi", false);
+            manager.EnterKey();
+            Assert.Equal("hi", entered);
+            Assert.Equal("", field.text);
+            Assert.False(keyboard.activeSelf);
+        }
     }
 }

@@ -92,10 +92,9 @@ namespace VRKeyboard.Utils
         public void EnterKey()
         {
             PlaySound();
-            // Close clears the field before onEnterButton runs, so listeners see empty text when
-            // shouldCloseOnEnter is set.
-            if (shouldCloseOnEnter) Close();
+            // onEnterButton runs before Close clears the field, so listeners see the typed text.
             onEnterButton?.Invoke();
+            if (shouldCloseOnEnter) Close();
         }
 
         public void Open()
