@@ -356,10 +356,6 @@ public class FingerprintAnalysisPaper : MonoBehaviour {
         timeUI.gameObject.SetActive(true);
         timeUI.enabled = true;
         timeUI.StartTimer();
-
-        // Tags the paper right away and unsubscribes, without waiting for the third timer to
-        // finish.
-        PingThirdTimerFinished();
     }
 
     protected void PingSecondTimerFinished() {

@@ -8,8 +8,8 @@ namespace Program.Tests.F1HealthSafety
 {
     // Developing prints on paper: ninhydrin or DFO sprays fill the progress bar and darken the
     // paper, other liquids don't count; a fully sprayed paper gives its unsprayed prints the
-    // paper's chemical (DFO if any hit was DFO). After the hood's second timer the paper, once
-    // picked up, is ready to be steamed.
+    // paper's chemical (DFO if any hit was DFO). After the hood's second timer, picking the paper
+    // up starts the third timer, and when that runs out the paper is ready to be steamed.
     public class AnalysisPaperTests : HealthSafetyRun
     {
         [Fact]
@@ -47,6 +47,7 @@ namespace Program.Tests.F1HealthSafety
             Set(paper, "sprayProgressText", Child<TextMeshProUGUI>(progress, "Progress"));
             Set(paper, "timeUI", timer);
             Set(paper, "secondTimerDurationInSeconds", 1f);
+            Set(paper, "thirdTimerDurationInSeconds", 1f);
             Set(paper, "paperMeshRenderer", renderer);
             Set(paper, "fingerprintsTopHalf", top);
             Set(paper, "fingerprintsBottomHalf", bottom);
@@ -86,6 +87,8 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal(1, secondTimerDone);
             Assert.False(tags.IsTaggedAs("ReadyToBeSteamed"));
             hand.TryGrab(grab);
+            Assert.False(tags.IsTaggedAs("ReadyToBeSteamed"));
+            EngineLoop.Run(70);
             Assert.True(tags.IsTaggedAs("ReadyToBeSteamed"));
         }
     }
