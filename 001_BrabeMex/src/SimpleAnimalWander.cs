@@ -306,9 +306,9 @@ public class SimpleAnimalWander : MonoBehaviourPun, ILazyTelegram
 
         if (currentState == CatState.Idle)
         {
-            // Roll is 0 to 99, so this branch is always taken and the sit and idle-variant
-            // branches below are never reached.
-            if (roll < 100)
+            // Roll is 0 to 99: below 50 walks, 50 to 79 sits (and may lie down), and 80 and above
+            // stays idle with a new variant.
+            if (roll < 50)
             {
                 currentState = CatState.Walking;
                 stateTimer = Random.Range(moveDurationMin, moveDurationMax);

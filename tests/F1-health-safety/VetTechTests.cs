@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using Autohand;
+using Photon.Pun;
 using BrabeMex.CYSAVO.VetTech;
 using TMPro;
 using UnityEngine;
@@ -11,7 +13,8 @@ using Xunit;
 namespace Program.Tests.F1HealthSafety
 {
     // Vet tech: the dog follows the trainee only while its leash is clipped on and held; the
-    // Gram stain lab grades the trainee's reading of each smear.
+    // Gram stain lab grades the trainee's reading of each smear; a wandering cat, when its idle
+    // time runs out, sometimes sits down instead of walking on.
     public class VetTechTests : HealthSafetyRun
     {
         // A dog as the vet clinic holds it: its walking, collar and muzzle points, and its eyes.
@@ -68,6 +71,28 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal(0f, agent.speed);
             Assert.False(grab.enabled);
             Assert.True(body.isKinematic);
+        }
+
+        [Fact]
+        public void TheWanderingCatSometimesSitsDown()
+        {
+            Room();
+            new GameObject("Player Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            var go = Inactive("Cat");
+            go.AddComponent<PhotonView>().ViewID = 970;
+            go.AddComponent<Rigidbody>();
+            var animator = go.AddComponent<Animator>();
+            var cat = go.AddComponent<SimpleAnimalWander>();
+            Set(cat, "animator", animator);
+            Set(cat, "lookAtIK", go.AddComponent<RootMotion.FinalIK.LookAtIK>());
+            Set(cat, "pettingTrigger", Child<TriggerDelegateObject>(go, "Pet Zone"));
+            Set(cat, "noiseAudioSource", go.AddComponent<AudioSource>());
+            Set(cat, "meowClips", new AudioClip[0]);
+            Set(cat, "obstacleRayStartTransform", Child<Transform>(go, "Mouth"));
+            Set(cat, "groundRayStartTransform", Child<Transform>(go, "Front Foot"));
+            go.SetActive(true);
+
+            Assert.True(EngineLoop.RunUntil(() => animator.parameters.Any(p => p.name == "sitTrigger"), 60 * 600));
         }
 
         static TextMeshProUGUI Option(string text)
