@@ -46,10 +46,10 @@ public class VXRL_ResetObjects : MonoBehaviour
             if (ResetRigidbodies)
             {
                 State = rigidBodies[index].isKinematic;
-                // Made kinematic for the teleport and given zero velocity, so it does not keep its
-                // old motion; the original kinematic state is then restored.
-                rigidBodies[index].isKinematic = true;
+                // Given zero velocity before it turns kinematic for the teleport (a kinematic body
+                // ignores it), so it does not keep its old motion; the original state is then restored.
                 rigidBodies[index].linearVelocity = Vector3.zero;
+                rigidBodies[index].isKinematic = true;
             }
 
             if (local)
