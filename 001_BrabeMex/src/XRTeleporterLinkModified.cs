@@ -46,12 +46,12 @@ public class XRTeleporterLinkModified : MonoBehaviour
 
     private void AlternateAction_canceled(InputAction.CallbackContext obj)
     {
-        AltteleportButton = true;
+        AltteleportButton = false;
     }
 
     private void AlternateAction_performed(InputAction.CallbackContext obj)
     {
-        AltteleportButton = false;
+        AltteleportButton = true;
     }
     public void SetTeleport(bool toggle)
     {
@@ -93,6 +93,10 @@ public class XRTeleporterLinkModified : MonoBehaviour
             // Time.deltaTime inside FixedUpdate gives the fixed step, so hold time is counted in
             // fixed steps.
             CurrentPressTime += Time.deltaTime;
+        }
+        else
+        {
+            CurrentPressTime = 0f;
         }
 
         // Releasing after the teleport has started performs it and resets the hold timer.

@@ -112,5 +112,40 @@ namespace Program.Tests.DInteraction
             Assert.False(panel.gameObject.activeSelf);
             Assert.False(body.isKinematic);
         }
+
+        // Job: teleporting with the alternate action (XRTeleporterLinkModified): taps shorter than PressTime do not
+        // add up; a hold past it starts the aim and letting go ends the teleport.
+        [Fact]
+        public void HoldingTheAlternateActionAimsAndLettingGoEndsIt()
+        {
+            var rig = new GameObject("Rig");
+            rig.AddComponent<AutohandTeleporter>();
+            var player = new GameObject("Player").AddComponent<Autohand.AutoHandPlayer>();
+            player.transform.SetParent(rig.transform, false);
+            var hand = new GameObject("Teleport hand");
+            hand.SetActive(false);
+            var teleporter = hand.AddComponent<MovementTeleporterModified>();
+            teleporter.enabled = false; // no aim line is drawn here
+            teleporter.playerBody = player;
+            teleporter.tpAntigravDetector = new GameObject("Antigrav").AddComponent<TeleportAntigravDetector>();
+            teleporter.indicator = new VXRLTeleportIndicator { line = hand.AddComponent<LineRenderer>() };
+            int started = 0, stopped = 0;
+            teleporter.OnStartTeleport = new UnityEngine.Events.UnityEvent();
+            teleporter.OnStartTeleport.AddListener(() => started++);
+            teleporter.OnStopTeleport = new UnityEngine.Events.UnityEvent();
+            teleporter.OnStopTeleport.AddListener(() => stopped++);
+            var alt = new InputAction("Alt teleport");
+            hand.AddComponent<XRTeleporterLinkModified>().With("UseAltAction", true).AlternateAction = alt;
+            hand.SetActive(true);
+
+            for (int tap = 0; tap < 2; tap++) { alt.Perform(); EngineLoop.Run(10); alt.Cancel(); EngineLoop.Run(1); }
+            Assert.Equal(0, started);
+            alt.Perform();
+            EngineLoop.Run(20);
+            Assert.Equal((1, 0), (started, stopped));
+            alt.Cancel();
+            EngineLoop.Run(3);
+            Assert.Equal((1, 1), (started, stopped));
+        }
     }
 }
