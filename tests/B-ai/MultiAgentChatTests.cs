@@ -15,7 +15,7 @@ namespace Program.Tests.B_ai
     {
         AgentManager manager;
         AgentInterface panel;
-        Agent agent;
+        Agent agent, second;
         TMP_Text transcript;
         TMP_InputField input;
 
@@ -27,7 +27,16 @@ namespace Program.Tests.B_ai
             return go;
         }
 
-        void Scene()
+        static Agent AddAgent(GameObject root, string name)
+        {
+            var agentObject = Child(root, name);
+            agentObject.AddComponent<AudioSource>();
+            agentObject.AddComponent<Animator>();
+            agentObject.AddComponent<Recorder>();
+            return agentObject.AddComponent<Agent>();
+        }
+
+        void Scene(bool twoAgents = false)
         {
             var root = new GameObject("Scene");
             root.SetActive(false);
@@ -38,11 +47,8 @@ namespace Program.Tests.B_ai
             manager.default_agent.assistant_id = "asst_1";
             manager.default_agent.assistant = true;
 
-            var agentObject = Child(root, "Agent");
-            agentObject.AddComponent<AudioSource>();
-            agentObject.AddComponent<Animator>();
-            agentObject.AddComponent<Recorder>();
-            agent = agentObject.AddComponent<Agent>();
+            agent = AddAgent(root, "Agent");
+            if (twoAgents) second = AddAgent(root, "Second Agent");
 
             panel = Child(root, "Chat Panel").AddComponent<AgentInterface>();
             transcript = Child(root, "Transcript").AddComponent<TextMeshProUGUI>();
@@ -75,6 +81,16 @@ namespace Program.Tests.B_ai
             // The shared prompt field is cleared once the answer has been spoken.
             Assert.Equal("", input.text);
             Assert.False(agent.IsBusy);
+        }
+
+        // With no experience id every agent in the scene takes the default profile and opens its own thread.
+        [Fact]
+        public void EveryAgentGetsTheDefaultProfileAndAThread()
+        {
+            Scene(twoAgents: true);
+            Assert.True(Until(() => Get<string>(agent, "current_thread_id") != null && Get<string>(second, "current_thread_id") != null));
+            Assert.Equal("Ms Reed", second.GetName);
+            Assert.True(manager.multiple_agents);
         }
 
         [Fact]

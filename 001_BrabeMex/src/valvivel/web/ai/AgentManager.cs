@@ -337,10 +337,9 @@ namespace valvivel.web.ai
                     // adding entries.
                     options += $"{agents.IndexOf(agent) + 1}:{agent.GetName},";
                     multiple_agents = agents.Count > 1;
-                    // This return sits inside the loop, so only the first agent gets the default
-                    // profile and the rest of the method is skipped.
-                    return;
                 }
+                // Every agent gets the default profile; the rest of the method is skipped.
+                return;
             }
 
             // Otherwise, grab the experience JSON and create agents from the experience module
