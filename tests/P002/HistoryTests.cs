@@ -53,6 +53,21 @@ namespace Program.Tests.P002
             Assert.Equal(1, Get<int>(context, "lastSummarizedMessageIndex"));
         }
 
+        // Logarithmic growth on an empty conversation keeps a usable interval, so later counts still summarise.
+        [Fact]
+        public void LogarithmicGrowthFromAnEmptyConversationStillSummarises()
+        {
+            var context = MakeContext<AIConversationHistoryCompressionContext>();
+            context.conversationCompressionGrowthType = AIConversationHistoryCompressionContext.ConversationCompressionGrowthType.Logarithmic;
+            conversation.response_context = 2;
+            Set(context, "startIntervalOfCompression", 2);
+            Set(context, "currentIntervalOfCompression", 2);
+            OnLoop(() => conversation.TimeToUpdateConversationContext(User.LocalUser.ConversationParticipant));
+            Say("one"); Say("two"); Say("three"); Say("four");
+            OnLoop(() => conversation.TimeToUpdateConversationContext(User.LocalUser.ConversationParticipant));
+            Assert.True(Until(() => context.compressionHistory != ""));
+        }
+
         [Fact]
         public void TheParticipantContextNamesEveryoneButTheOneAsked()
         {

@@ -64,9 +64,9 @@ namespace BRATAREL
                         break;
                     case ConversationCompressionGrowthType.Logarithmic:
                         // The interval becomes floor(log2 count) times the start value. For 16
-                        // messages and a start of 5, that is 4 * 5 = 20. For a count of 1 it
-                        // becomes 0.
-                        currentIntervalOfCompression = Mathf.FloorToInt(Mathf.Log(totalMessages, 2f)) * startIntervalOfCompression;
+                        // messages and a start of 5, that is 4 * 5 = 20. Counts of 0 and 1 keep
+                        // the start value.
+                        currentIntervalOfCompression = Mathf.Max(1, Mathf.FloorToInt(Mathf.Log(totalMessages, 2f))) * startIntervalOfCompression;
                         Debug.Log($"[ConversationHistoryCompression] Logarithmic growth - New interval: {currentIntervalOfCompression}");
                         break;
                     case ConversationCompressionGrowthType.Exponential:
