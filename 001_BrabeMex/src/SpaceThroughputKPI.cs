@@ -171,12 +171,10 @@ public class SpaceThroughputKPI : AbstractKPI
             int scoopPKTotalUse = 0;
             int retailPKTotalUse = 0;
             DateTime dayToFind = startingDay.AddDays(day);
-            // All four calls pass the same list, flavour data and packaging, so the totals are
-            // four times one product's usage; totalVanFlavUse and scoopPKTotalUse stay zero.
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
-            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
+            GetDailyThroughput(plant.chocoScoopProdRecords, dayToFind, plant.chocoSugar, plant.scoopPackaging, ref totalChocoFlavUse, ref adTotalUse, ref scoopPKTotalUse);
+            GetDailyThroughput(plant.vanillaScoopProdRecords, dayToFind, plant.vanillaSugar, plant.scoopPackaging, ref totalVanFlavUse, ref adTotalUse, ref scoopPKTotalUse);
+            GetDailyThroughput(plant.chocoRetailProdRecords, dayToFind, plant.chocoSugar, plant.retailPackaging, ref totalChocoFlavUse, ref adTotalUse, ref retailPKTotalUse);
+            GetDailyThroughput(plant.vanillaRetailProdRecords, dayToFind, plant.vanillaSugar, plant.retailPackaging, ref totalVanFlavUse, ref adTotalUse, ref retailPKTotalUse);
             // converting uses to pallet equivalents
             totalPallets += Mathf.CeilToInt(totalChocoFlavUse / 1500f)
                 + Mathf.CeilToInt(totalVanFlavUse / 1500f)

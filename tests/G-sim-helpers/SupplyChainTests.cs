@@ -472,5 +472,26 @@ namespace Program.Tests.GSimHelpers
             // 100 pallets of each sugar and one of cones (10000 at 2): 201 pallets at about 0.0498.
             Assert.Equal(11, sales.handlingCosts.UpdateRMHandlingCost(TimePeriod.Day));
         }
+
+        [Fact]
+        public void ThePlantsRawMaterialThroughputCountsEachProductLineOnce()
+        {
+            var company = new SimCompany();
+            var kpi = company.Make<SpaceThroughputKPI>("Space Throughput");
+            kpi.time = company.time;
+            kpi.plant = company.plant;
+            company.Load();
+            company.RunUntil(2, 0);
+            ManufacturingPlant plant = company.plant;
+            plant.chocoSugar.rmPrice = plant.vanillaSugar.rmPrice = plant.additives.rmPrice = plant.scoopPackaging.rmPrice = plant.retailPackaging.rmPrice = 1;
+            Shift shift = new Shift { shiftNum = 1, hours = 8 };
+            plant.chocoScoopProdRecords.Add(new ProductionRecord(Jan1, 1, shift, ShopType.ScoopShop, 0, 0, 0, 0, 0, 1500, 0, 380));
+            plant.vanillaRetailProdRecords.Add(new ProductionRecord(Jan1, 1, shift, ShopType.Retailer, 0, 0, 0, 0, 0, 1500, 0, 10000));
+
+            kpi.UpdateRMThroughput();
+
+            // A pallet each of both sugars, cones and retail packaging: 4 of the 5000-pallet capacity.
+            Assert.Equal(0.08f, kpi.plantRMThroughput, 4);
+        }
     }
 }
