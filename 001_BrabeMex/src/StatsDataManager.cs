@@ -477,7 +477,7 @@ public class StatsDataManager : MonoBehaviour
             }
             else if(days == 7)
             {
-                selectedInternationalTransportTerms.integratedTransportDays = TransportDays.ThreeDay;
+                selectedInternationalTransportTerms.integratedTransportDays = TransportDays.SevenDay;
             }
             else if(days == 10)
             {

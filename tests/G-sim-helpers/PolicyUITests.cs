@@ -84,5 +84,25 @@ namespace Program.Tests.GSimHelpers
             Assert.Same(carrier.goodTruck, carrier.supplierToPlant);
             Assert.Same(carrier.goodRail, carrier.supplierToPort);
         }
+
+        [Fact]
+        public void TheStatsPanelGivesThePickedIntegratedTermsTheSevenDayTransport()
+        {
+            var ui = new GameObject("Stats UI").AddComponent<StatsUIManager>();
+            ui.transportSelectDropdown = new GameObject("Terms").AddComponent<Dropdown>();
+            ui.transportTermsDropdown = new GameObject("Terms List").AddComponent<Dropdown>();
+            ui.transportTermsOwnershipStatus = new GameObject("Status").AddComponent<Text>();
+            ui.transportTermsAquireButton = new GameObject("Acquire").AddComponent<Button>();
+            var terms = ScriptableObject.CreateInstance<TransportTerms>();
+            var stats = new GameObject("Stats").AddComponent<StatsDataManager>();
+            foreach (var (field, value) in new (string, object)[] { ("uiManager", ui), ("transportTermsAlpha", terms) })
+                typeof(StatsDataManager).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(stats, value);
+
+            stats.SelectTransportTerms();
+            stats.SelectTransportationMode(1); // integrated
+            stats.SetIntegratedTransportDays(7);
+
+            Assert.Equal(TransportDays.SevenDay, terms.integratedTransportDays);
+        }
     }
 }
