@@ -167,18 +167,18 @@ public class DarkMatterActivity : MonoBehaviourPun, ILazyTelegram, IPunObservabl
         // instead of jumping with each slider step. At 60 fps each frame moves it about 0.8% of
         // the way toward the target.
         currentExpansionVelocity = Mathf.Lerp(currentExpansionVelocity, targetExpansionVelocity, Time.deltaTime * 0.5f);
-        // Store the blended value before the dark-energy override below, so the next frame's
-        // velocity compares curve output with curve output.
+        // Store the blended value, so the next frame's velocity compares curve output with curve
+        // output.
         lastUniverseScale = universeScale;
 
         if (isLerpingDarkEnergy)
         {
             darkEnergyLerpTime += Time.deltaTime;
             float t = Mathf.Clamp01(darkEnergyLerpTime / darkEnergyLerpDuration);
-            // A SetDarkEnergy call pulls the scale toward the requested 0..1 value over
-            // darkEnergyLerpDuration seconds, overriding the slider blend. Once t reaches 1 the
-            // override stops and the slider blend takes over again on the next frame.
-            universeScale = Mathf.Lerp(universeScale, targetDarkEnergy, t);
+            // A SetDarkEnergy call moves the dark energy slider toward the requested 0..1 value
+            // over darkEnergyLerpDuration seconds; the blend above follows it from the next frame
+            // and the slider keeps the value once t reaches 1.
+            darkEnergySlider.SetValueWithoutNotify(Mathf.Lerp(darkEnergy, targetDarkEnergy, t));
 
             if (t >= 1f)
             {

@@ -179,5 +179,27 @@ namespace Program.Tests.E2Subjects
             var lone = Quark(ParticleIdentity.Down_Quark);
             Assert.Same(lone, Mix());
         }
+
+        [Fact]
+        public void AskingForFullDarkEnergyTurnsItsSliderUpAndTheUniverseFollows()
+        {
+            var go = new GameObject("Dark energy activity");
+            go.SetActive(false);
+            var activity = go.AddComponent<DarkMatterActivity>().Wire()
+                .With("doorTrigger", new GameObject("Door").AddComponent<TriggerDelegateObject>())
+                .With("insideSphereTrigger", new GameObject("Sphere").AddComponent<TriggerDelegateObject>())
+                .With("galaxyColorShift", new Gradient())
+                .With("isRunningUniverseLogic", true); // the simulation runs for a player inside the sphere
+            go.transform.Find("timeSlider").GetComponent<UnityEngine.UI.Slider>().value = 1f;
+            go.SetActive(true);
+            EngineLoop.Run(2);
+
+            activity.SetDarkEnergy(1f);
+            EngineLoop.Run(60 * 4);
+
+            // Full dark energy at the end of time: the strong curve's 1.2, which it keeps.
+            Assert.Equal(1f, go.transform.Find("darkEnergySlider").GetComponent<UnityEngine.UI.Slider>().value);
+            Assert.Equal(1.2f, activity.GetUniverseScale(), 3);
+        }
     }
 }
