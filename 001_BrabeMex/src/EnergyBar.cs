@@ -149,6 +149,7 @@ public class EnergyBar : MonoBehaviour, ILazyTelegram
         {
             energyTotal = targetEnergy;
             isDecreasingEnergy = false;
+            lerpDuration = 0;
         }
     }
 }

@@ -194,6 +194,13 @@ namespace Program.Tests.E2Subjects
             bar.OnIngestion(food);
             Assert.True(EngineLoop.RunUntil(() => bar.transform.localScale.y >= 1f, 60 * 60));
             Assert.True(EngineLoop.RunUntil(() => bar.transform.localScale.y <= 0f, 60 * 60));
+
+            // A later meal fills and drains in its own 12 seconds each, not stretched by the
+            // finished cycle's, so it is gone within half a minute.
+            EngineLoop.Run(60);
+            bar.OnIngestion(food);
+            EngineLoop.Run(60 * 30);
+            Assert.Equal(0f, bar.transform.localScale.y);
         }
 
         // A player joining mid-game gets the host's snack bar: the food bank's slots and the food
