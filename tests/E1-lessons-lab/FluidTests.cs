@@ -197,5 +197,19 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(Vector3.zero, calcium.transform.localScale);
             Assert.Equal(new Dictionary<string, float> { ["water1ml"] = 47f, ["calcium_hydroxide"] = 3f }, beaker.Fluids);
         }
+
+        [Fact]
+        public void ASyncedCoilTintRecoloursTheRenderersOwnMaterialInsteadOfMakingANewOneEachTick()
+        {
+            var coil = new GameObject("Coil").AddComponent<SkinnedMeshRenderer>();
+            coil.sharedMaterial = new Material((Shader)null);
+            var sync = coil.gameObject.AddComponent<CopperCoilSync>().Set("blendShape", coil).Set("mainRenderer", coil);
+            var tint = coil.material;
+            foreach (var colour in new[] { Color.red, Color.white })
+                sync.OnPhotonSerializeView(new PhotonStream(false, new object[] { 50f, (Vector3)(Vector4)colour }), default);
+
+            Assert.Same(tint, coil.material);
+            Assert.Equal(Color.white, tint.color);
+        }
 }
 }

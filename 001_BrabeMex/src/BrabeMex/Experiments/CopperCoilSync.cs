@@ -32,18 +32,13 @@ namespace BrabeMex.Experiments
                     blendShape.SetBlendShapeWeight(0, newWeight);
                 }
 
-                // A new material is made only when the colour differs, so unchanged frames
-                // allocate nothing.
+                // The renderer's own material instance is tinted, and only when the colour differs.
                 if (newColor == mainRenderer.material.color)
                 {
                     return;
                 }
 
-                var mat = new Material(mainRenderer.material)
-                {
-                    color = newColor
-                };
-                mainRenderer.material = mat;
+                mainRenderer.material.color = newColor;
             }
         }
     }
