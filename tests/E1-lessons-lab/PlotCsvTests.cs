@@ -44,12 +44,13 @@ namespace Program.Tests.E1LessonsLab
         }
 
         [Fact]
-        public void CsvFilesBecomePlotsAndAFileWithOnlyANameRowIsInvalid()
+        public void CsvFilesBecomePlotsAndAFileWithOnlyANameRowOrNoRowsIsInvalid()
         {
             var folder = Path.Combine(Application.persistentDataPath, "Plot Data");
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "growth.csv"), new[] { "Plant growth,1,1", "2,2,-4", "1,3,9", "x,," });
             File.WriteAllLines(Path.Combine(folder, "empty.csv"), new[] { "Only a name" });
+            File.WriteAllText(Path.Combine(folder, "blank.csv"), "");
             new GameObject("Account").AddComponent<VXRAccount>();
             typeof(CsvParser).GetField("_isDataCompiled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             var compiled = false;
@@ -60,7 +61,7 @@ namespace Program.Tests.E1LessonsLab
                 var parser = new GameObject("Plots").AddComponent<CsvParser>().Set("extraPlots", new PlotData[0]);
                 EngineLoop.RunUntil(() => compiled, 60);
 
-                Assert.Equal(2, parser.Plots.Length);
+                Assert.Equal(3, parser.Plots.Length);
                 var growth = parser.Plots.Single(p => p.Name == "Plant growth");
                 Assert.True(growth.IsValid);
                 Assert.Equal(2f, growth.XScale);
@@ -71,6 +72,7 @@ namespace Program.Tests.E1LessonsLab
                 Assert.Equal(9f, growth.LimY);
                 Assert.False(growth.Points[3].Valid);
                 Assert.False(parser.Plots.Single(p => p.Name == "Only a name").IsValid);
+                Assert.False(parser.Plots.Single(p => p.Name == null).IsValid);
             }
             finally { CsvParser.OnPlotDataCompiled -= done; }
         }

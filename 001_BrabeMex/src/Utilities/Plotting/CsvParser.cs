@@ -371,6 +371,7 @@ namespace Utilities.Plotting
                 }
                 catch (Exception e)
                 {
+                    Plots[i].IsValid = false;
                     Debug.LogError("Skipping file at " + file.GetName() + " due to parsing exception!\nException Message: " + e.Message);
                 }
             }
