@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using BrabeMex.Experiments;
 using BrabeMex.Fluids;
 using BrabeMex.Misc.Tags;
@@ -196,6 +197,20 @@ namespace Program.Tests.E1LessonsLab
             Assert.Equal(1, dissolved);
             Assert.Equal(Vector3.zero, calcium.transform.localScale);
             Assert.Equal(new Dictionary<string, float> { ["water1ml"] = 47f, ["calcium_hydroxide"] = 3f }, beaker.Fluids);
+        }
+
+        [Fact]
+        public void AFluidsOverrideValueReadsTheSameUnderACommaDecimalCulture()
+        {
+            var manager = Manager();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                manager.GetFluid("acid{ph:2.5}").TryGetPh(out var ph);
+                Assert.Equal(2.5f, ph);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using NaughtyAttributes;
 using UnityEngine;
 using WebSocketSharp;
@@ -88,21 +89,21 @@ namespace BrabeMex.Fluids
             for (int i = 0; i < data.Length; i++)
             {
                 // A key that is the last token has no value after it, and reading it fails. A
-                // value that can't be parsed leaves the copied value unchanged. float.TryParse
-                // uses the current culture.
-                if (data[i].Equals("ph") && float.TryParse(data[i + 1], out float temp_ph))
+                // value that can't be parsed leaves the copied value unchanged. Values are read
+                // with a '.' decimal point whatever the current culture.
+                if (data[i].Equals("ph") && float.TryParse(data[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float temp_ph))
                     ph = temp_ph;
 
-                if (data[i].Equals("salinity") && float.TryParse(data[i + 1], out float temp_salinity))
+                if (data[i].Equals("salinity") && float.TryParse(data[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float temp_salinity))
                     salinity = temp_salinity;
 
-                if (data[i].Equals("density") && float.TryParse(data[i + 1], out float temp_density))
+                if (data[i].Equals("density") && float.TryParse(data[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float temp_density))
                     density = temp_density;
 
-                if (data[i].Equals("freezingPoint") && float.TryParse(data[i + 1], out float temp_freezingPoint))
+                if (data[i].Equals("freezingPoint") && float.TryParse(data[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float temp_freezingPoint))
                     freezingPoint = temp_freezingPoint;
 
-                if (data[i].Equals("boilingPoint") && float.TryParse(data[i + 1], out float temp_boilingPoint))
+                if (data[i].Equals("boilingPoint") && float.TryParse(data[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float temp_boilingPoint))
                     boilingPoint = temp_boilingPoint;
 
                 if (data[i].Equals("customHint"))
