@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -75,6 +76,30 @@ namespace Program.Tests.E1LessonsLab
                 Assert.False(parser.Plots.Single(p => p.Name == null).IsValid);
             }
             finally { CsvParser.OnPlotDataCompiled -= done; }
+        }
+
+        [Fact]
+        public void FractionsReadAndSaveWithADecimalPointUnderACommaDecimalCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var folder = Path.Combine(Application.persistentDataPath, "Plot Data");
+                Directory.CreateDirectory(folder);
+                File.WriteAllLines(Path.Combine(folder, "growth.csv"), new[] { "Plant growth", "0.5,2.5,4" });
+                new GameObject("Account").AddComponent<VXRAccount>();
+                var compiled = typeof(CsvParser).GetField("_isDataCompiled", BindingFlags.Static | BindingFlags.NonPublic);
+                compiled.SetValue(null, false);
+                var parser = new GameObject("Plots").AddComponent<CsvParser>().Set("extraPlots", new PlotData[0]);
+                Assert.True(EngineLoop.RunUntil(() => (bool)compiled.GetValue(null), 60));
+                Assert.Equal(0.5f, parser.Plots[0].XScale);
+                Assert.Equal(new Vector3(2.5f, 4, 0), parser.Plots[0].Points[1].Point);
+
+                parser.WritePlotDataToCsv("growth", parser.Plots[0]);
+                Assert.Equal("0.5,2.5,4,0,,", File.ReadLines(Path.Combine(folder, "Plant growth.csv")).ElementAt(1));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -189,37 +190,37 @@ namespace Utilities.Plotting
                     {
                         // Every header row needs at least one cell. A bad number falls back to 1,
                         // and tick spacing is made positive.
-                        var didParse = float.TryParse(dataToParse[1][0], out float xScale);
+                        var didParse = float.TryParse(dataToParse[1][0], NumberStyles.Float, CultureInfo.InvariantCulture, out float xScale);
                         Plots[i].XScale = didParse ? xScale : 1;
                     }
 
                     if (dataToParse.Count >= 3)
                     {
-                        var didParse = float.TryParse(dataToParse[2][0], out float yScale);
+                        var didParse = float.TryParse(dataToParse[2][0], NumberStyles.Float, CultureInfo.InvariantCulture, out float yScale);
                         Plots[i].YScale = didParse ? yScale : 1;
                     }
 
                     if (dataToParse.Count >= 4)
                     {
-                        var didParse = float.TryParse(dataToParse[3][0], out float zScale);
+                        var didParse = float.TryParse(dataToParse[3][0], NumberStyles.Float, CultureInfo.InvariantCulture, out float zScale);
                         Plots[i].ZScale = didParse ? zScale : 1;
                     }
 
                     if (dataToParse.Count >= 5)
                     {
-                        var didParse = float.TryParse(dataToParse[4][0], out float xMark);
+                        var didParse = float.TryParse(dataToParse[4][0], NumberStyles.Float, CultureInfo.InvariantCulture, out float xMark);
                         Plots[i].XMarks = didParse ? Mathf.Abs(xMark) : 1;
                     }
 
                     if (dataToParse.Count >= 6)
                     {
-                        var didParse = float.TryParse(dataToParse[5][0], out float yMark);
+                        var didParse = float.TryParse(dataToParse[5][0], NumberStyles.Float, CultureInfo.InvariantCulture, out float yMark);
                         Plots[i].YMarks = didParse ? Mathf.Abs(yMark) : 1;
                     }
 
                     if (dataToParse.Count >= 7)
                     {
-                        var didParse = float.TryParse(dataToParse[6][0], out float zMark);
+                        var didParse = float.TryParse(dataToParse[6][0], NumberStyles.Float, CultureInfo.InvariantCulture, out float zMark);
                         Plots[i].ZMarks = didParse ? Mathf.Abs(zMark) : 1;
                     }
 
@@ -290,8 +291,8 @@ namespace Utilities.Plotting
                         Plots[i].Points[j].Valid = true;
 
                         // A row with fewer than 3 cells (a blank line) has no x or y either.
-                        bool hasXPos = float.TryParse(point.ElementAtOrDefault(1), out float xPos);
-                        bool hasYPos = float.TryParse(point.ElementAtOrDefault(2), out float yPos);
+                        bool hasXPos = float.TryParse(point.ElementAtOrDefault(1), NumberStyles.Float, CultureInfo.InvariantCulture, out float xPos);
+                        bool hasYPos = float.TryParse(point.ElementAtOrDefault(2), NumberStyles.Float, CultureInfo.InvariantCulture, out float yPos);
 
                         //point is invalid if it doesn't have an x & y coordinate
                         if (!hasXPos || !hasYPos)
@@ -317,7 +318,7 @@ namespace Utilities.Plotting
 
                         float zPos = 0;
                         // A z column on any single point marks the whole plot as 3D.
-                        if (point.Count >= 4 && float.TryParse(point[3], out zPos))
+                        if (point.Count >= 4 && float.TryParse(point[3], NumberStyles.Float, CultureInfo.InvariantCulture, out zPos))
                         {
                             Plots[i].HasZAxis = true;
 
@@ -352,12 +353,12 @@ namespace Utilities.Plotting
                         {
                             // An unparsable error bar becomes 0 because TryParse gives its
                             // default.
-                            float.TryParse(point[6], out float positiveErrorBar);
+                            float.TryParse(point[6], NumberStyles.Float, CultureInfo.InvariantCulture, out float positiveErrorBar);
                             Plots[i].Points[j].PositiveErrorBar = positiveErrorBar;
                         }
                         if (point.Count >= 8)
                         {
-                            float.TryParse(point[7], out float negativeErrorBar);
+                            float.TryParse(point[7], NumberStyles.Float, CultureInfo.InvariantCulture, out float negativeErrorBar);
                             Plots[i].Points[j].NegativeErrorBar = negativeErrorBar;
                         }
                     }
@@ -406,12 +407,12 @@ namespace Utilities.Plotting
 
             // Each header row gets an empty second cell for the point text.
             data.Add(new string[] { plot.Name, "" });
-            data.Add(new string[] { plot.XScale.ToString(), "" });
-            data.Add(new string[] { plot.YScale.ToString(), "" });
-            data.Add(new string[] { plot.ZScale.ToString(), "" });
-            data.Add(new string[] { plot.XMarks.ToString(), "" });
-            data.Add(new string[] { plot.YMarks.ToString(), "" });
-            data.Add(new string[] { plot.ZMarks.ToString(), "" });
+            data.Add(new string[] { plot.XScale.ToString(CultureInfo.InvariantCulture), "" });
+            data.Add(new string[] { plot.YScale.ToString(CultureInfo.InvariantCulture), "" });
+            data.Add(new string[] { plot.ZScale.ToString(CultureInfo.InvariantCulture), "" });
+            data.Add(new string[] { plot.XMarks.ToString(CultureInfo.InvariantCulture), "" });
+            data.Add(new string[] { plot.YMarks.ToString(CultureInfo.InvariantCulture), "" });
+            data.Add(new string[] { plot.ZMarks.ToString(CultureInfo.InvariantCulture), "" });
             data.Add(new string[] { plot.XLabel, "" });
             data.Add(new string[] { plot.YLabel, "" });
             data.Add(new string[] { plot.ZLabel, "" });
@@ -425,8 +426,8 @@ namespace Utilities.Plotting
                     continue;
 
                 // Error bars are not written out, so they are lost on a round trip.
-                string resultStr =
-                    $"{point.Point.x},{point.Point.y},{point.Point.z},{(point.hasColor ? ColorToHex(point.Color) : "")},{point.Desc}";
+                string resultStr = FormattableString.Invariant(
+                    $"{point.Point.x},{point.Point.y},{point.Point.z},{(point.hasColor ? ColorToHex(point.Color) : "")},{point.Desc}");
 
                 // A point's row is its index j, so skipped invalid points leave that row's point
                 // column empty.
