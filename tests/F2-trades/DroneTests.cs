@@ -82,9 +82,24 @@ namespace Program.Tests.F2Trades
             Assert.Equal(new[] { new Vector2Int(0, 2), new Vector2Int(1, 2), new Vector2Int(2, 0), new Vector2Int(2, 1), new Vector2Int(2, 2) },
                 new[] { 4, 5, 6, 7, 8 }.Select(Photobook.GetCoordinateByIndex));
 
-            var plots = Enumerable.Range(1, 15).Select(Photobook.GetCoordinateByIndex).ToList();
-            Assert.Equal(15, plots.Distinct().Count());
+            var plots = Enumerable.Range(0, 16).Select(Photobook.GetCoordinateByIndex).ToList();
+            Assert.Equal(16, plots.Distinct().Count());
             Assert.All(plots, p => Assert.True(p.x < 4 && p.y < 4));
+
+            // A 512 atlas holds four 256 plots; four snapshots fill it and each lands on its own.
+            var book = Scene.Object("Photobook", false);
+            book.AddComponent<Photobook>().Set("_defaultAtlasTexture", new RenderTexture(512, 512, 0)).Set("_defaultBlitMaterial", new Material((Shader)null));
+            book.SetActive(true);
+            var shots = Enumerable.Range(0, 4).Select(_ =>
+            {
+                var photo = Scene.Make<MeshFilter>("Photo");
+                photo.sharedMesh = new Mesh { uv = new[] { Vector2.zero } };
+                photo.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+                Photobook.AddObjectToPhotobook(photo.gameObject, new RenderTexture(256, 256, 0));
+                return photo.mesh.uv[0];
+            }).ToList();
+            Assert.Equal(4, shots.Distinct().Count());
+            Assert.All(shots, p => Assert.True(p.x < 2 && p.y < 2));
         }
 
         [Fact]

@@ -122,7 +122,7 @@ namespace CYSAVO.Drones
 				Debug.LogWarning("Source texture is not of the same width/height as the photobook plot size. Plot assignment will proceed by copying subtexture of valid size.");
 			}
 			// Get coordinates
-			var coordinates = GetCoordinateByIndex(_subtexCount + 1);
+			var coordinates = GetCoordinateByIndex(_subtexCount);
 			// Plot coordinates times the plot size give the pixel origin, e.g. plot (1,2) starts
 			// at (256,512).
 			var resCoordinate = coordinates * _plotResolution;
