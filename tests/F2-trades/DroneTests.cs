@@ -103,6 +103,17 @@ namespace Program.Tests.F2Trades
         }
 
         [Fact]
+        public void ADroneCameraWakingAfterASceneReloadBecomesTheSharedOne()
+        {
+            Scene.Make<DroneCamera>("Drone camera");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Drones");
+            EngineLoop.Run(1);
+
+            var next = Scene.Make<DroneCamera>("Drone camera");
+            Assert.Same(next, DroneCamera.MainDroneCamera);
+        }
+
+        [Fact]
         public void RemoteInTheLeftHandFliesWithTheLeftStickAndGivesTheHandItsOwnActionsBackOnRelease()
         {
             var asset = ScriptableObject.CreateInstance<UnityEngine.InputSystem.InputActionAsset>();

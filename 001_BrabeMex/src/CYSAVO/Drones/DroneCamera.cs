@@ -25,8 +25,8 @@ namespace CYSAVO.Drones {
 
 		void Awake() {
 			// The first instance to wake becomes the shared one; later instances leave it
-			// unchanged.
-			if (MainDroneCamera is null) {
+			// unchanged while it lives.
+			if (MainDroneCamera == null) {
 				MainDroneCamera = this;
 			}
 		}
