@@ -24,17 +24,14 @@ public partial class MainForensicsPlatformEvents : MonoBehaviour
     private UniversalPlatformDetector platformDetector;
     private void Awake()
     {
+        // The line starts hidden and only the XR path turns it on. It is hidden before the
+        // listeners are added, so an XR detection fired before Start keeps it shown.
+        indicatorLine.SetActive(false);
         // Listeners are added in Awake so detection events fired before Start are not missed.
         platformDetector.GenericPCVRDetector.AddListener(OnXRDetect);
         platformDetector.GenericStandaloneVRDetector.AddListener(OnXRDetect);
         platformDetector.NoVRDesktopDetector.AddListener(OnDesktopDetect);
 
-    }
-
-    private void Start()
-    {
-        // The line starts hidden and only the XR path turns it on.
-        indicatorLine.SetActive(false);
     }
     void OnDesktopDetect()
     {

@@ -144,5 +144,26 @@ namespace Program.Tests.F1HealthSafety
             Assert.Equal(1, slots[1].childCount);
             Assert.Equal(0, LabReport.Instance.SessionPointsTotal);
         }
+
+        // The crime scene's inventory hint: a headset found before the hint's first frame still
+        // shows the line that points at the controller.
+        [Fact]
+        public void AHeadsetFoundBeforeTheHintsFirstFrameKeepsItsIndicatorLine()
+        {
+            var detector = new GameObject("Platform Detector").AddComponent<UniversalPlatformDetector>();
+            var go = Inactive("Inventory Hint");
+            var hint = go.AddComponent<MainForensicsPlatformEvents>();
+            Set(hint, "openInventoryText", Child<TextMeshProUGUI>(go, "Open Inventory"));
+            Set(hint, "controlDemonstrationImage", Child<Image>(go, "Control"));
+            var line = Child<Transform>(go, "Indicator Line").gameObject;
+            Set(hint, "indicatorLine", line);
+            Set(hint, "platformDetector", detector);
+            go.SetActive(true);
+
+            detector.GenericPCVRDetector.Invoke();
+            EngineLoop.Run(1);
+            Assert.True(line.activeSelf);
+            Assert.Equal("Press <color=red>Y</color> to open your inventory", Get<TextMeshProUGUI>(hint, "openInventoryText").text);
+        }
     }
 }
