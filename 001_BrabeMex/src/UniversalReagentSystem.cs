@@ -168,8 +168,6 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
 
     private void FinishShakeNetworked()
     {
-        // A pill placed through the place point never sets placedEvidence, so that path finishes
-        // the test with no report line and no points.
         if (placedEvidence)
         {
             LabReport.Instance.AddWithTimeStamp("Completed drug test with the Universal Reagent Kit. Type of drug tested -  " + placedEvidence.drugType);
@@ -241,6 +239,10 @@ public class UniversalReagentSystem : MonoBehaviourPun, ILazyTelegram
         if (grabbable.gameObject.IsTaggedAs("Pill"))
         {
             currentSetFluidColor = fentynlEvidenceFluidColor;
+            // The pill tests positive as fentanyl, reported like a powder when the shake completes.
+            placedEvidence = grabbable.GetComponent<ForensicDrugEvidence>();
+            hasDrugEvidence = true;
+            gameObject.AddComponent<Tags>().AddTag("URSPositive");
             isEvidencePlaced = true;
 
             grabbable.gameObject.transform.position = pillPlaceTransform.position;

@@ -116,6 +116,28 @@ namespace Program.Tests.F1HealthSafety
         }
 
         [Fact]
+        public void APillSetOnThePlacePointTestsAsFentanylAndScoresThirty()
+        {
+            MakeKit();
+            Set(kit, "fentynlEvidenceFluidColor", Color.red);
+            var hand = OpenBag();
+            var pill = new GameObject("Pill");
+            pill.AddComponent<Tags>().AddTag("Pill");
+            pill.AddComponent<ForensicDrugEvidence>().drugType = ForensicDrugEvidenceType.Fentanyl;
+            Get<PlacePoint>(kit, "placePoint").Place(pill.AddComponent<Grabbable>());
+            EngineLoop.Run(6);
+            Assert.Equal(0f, bagMesh.GetBlendShapeWeight(0));
+
+            hand.Squeeze();
+            body.linearVelocity = new Vector3(0, 3, 0);
+            EngineLoop.Run(180);
+            Assert.Equal(Color.red, fluid.material.color);
+            Assert.Equal(30, LabReport.Instance.SessionPointsTotal);
+            Assert.True(kit.gameObject.IsTaggedAs("URSPositive"));
+            Assert.NotNull(kit.GetComponent<ForensicsPhysicalEvidence>());
+        }
+
+        [Fact]
         public void SqueezingBeforeAnythingIsInTheBagBreaksNothing()
         {
             MakeKit();
