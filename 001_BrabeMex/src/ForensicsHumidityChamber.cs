@@ -40,9 +40,10 @@ public class ForensicsHumidityChamber : MonoBehaviourPun, ILazyTelegram
 
     private void AddEvidence(PlacePoint placePoint, Grabbable grabbable)
     {
-        // Only the view ID crosses the network, so every client resolves the same evidence object
-        // by ID.
-        AddEvidenceBufferedNetworked(grabbable.gameObject.GetPhotonView().ViewID);
+        // The networked place point raises OnPlace on every client, a late joiner through its sync,
+        // and removal likewise, so each client adds here; a buffered add would replay for late
+        // joiners evidence that was removed since.
+        AddEvidenceBuffered(grabbable.gameObject.GetPhotonView().ViewID);
     }
 
     private void AddEvidenceBufferedNetworked(int viewID)
@@ -53,7 +54,7 @@ public class ForensicsHumidityChamber : MonoBehaviourPun, ILazyTelegram
     }
     
     /// <summary>
-    /// Runs on every client through the telegram, including late joiners replaying the buffer.
+    /// Runs on every client from the place point's OnPlace, including late joiners through its sync.
     /// </summary>
     private void AddEvidenceBuffered(int viewID)
     {
