@@ -39,7 +39,7 @@ public class NewGrabbableDial : MonoBehaviour
     protected float _currentDialAngle;
     private float _currentSnappedAngle;
     private float _currentValue;
-    private int _revolutions;
+    protected int _revolutions;
     protected bool _hasStartAngle;
 
     protected Vector3 _startAngles;

@@ -50,13 +50,14 @@ public class NewGrabbableDialNetworked : NewGrabbableDial, IPunObservable
     public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
     {
         // Write and read order must match exactly: start position, start angles, current angle,
-        // then local rotation.
+        // local rotation, then whole revolutions.
         if (stream.IsWriting)
         {
             stream.SendNext(_startPos);
             stream.SendNext(_startAngles);
             stream.SendNext(_currentDialAngle);
             stream.SendNext(transform.localRotation);
+            stream.SendNext(_revolutions);
         }
         else
         {
@@ -64,8 +65,9 @@ public class NewGrabbableDialNetworked : NewGrabbableDial, IPunObservable
             Vector3 startAngles = (Vector3) stream.ReceiveNext();
             float currentDialAngle = (float) stream.ReceiveNext();
             Quaternion startRotation = (Quaternion) stream.ReceiveNext();
+            int revolutions = (int) stream.ReceiveNext();
 
-            // All four values are read before this check so the stream stays aligned even when the
+            // All five values are read before this check so the stream stays aligned even when the
             // update is ignored.
             if (_hasStartAngle)
             {
@@ -76,6 +78,7 @@ public class NewGrabbableDialNetworked : NewGrabbableDial, IPunObservable
             _startAngles = startAngles;
             _currentDialAngle = currentDialAngle;
             transform.localRotation = startRotation;
+            _revolutions = revolutions;
 
             CalculateValue();
             // Setting this flag makes every later update a no-op, so only the first state received

@@ -70,6 +70,35 @@ namespace Program.Tests.DInteraction
         }
 
         [Fact]
+        public void AJoiningCopyOfANetworkedDialTurnedPastARevolutionReadsTheSameAngle()
+        {
+            var go = new GameObject("Dial");
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            var grab = go.AddComponent<Grabbable>();
+            var dial = go.AddComponent<NewGrabbableDialNetworked>();
+            dial.MaximumAngle = 720f;
+            var hand = new GameObject("Right hand").AddComponent<Hand>();
+            EngineLoop.Run(1);
+            hand.TryGrab(grab);
+            foreach (float y in new[] { 90f, 180f, 270f, 350f, 10f })
+            {
+                dial.transform.localEulerAngles = new Vector3(0f, y, 0f);
+                EngineLoop.Run(1);
+            }
+            Assert.Equal(375f, dial.GetCurrentAngle(), 3);
+
+            // The state the dial's owner writes, as a client joining now reads it.
+            var copy = new GameObject("Dial copy").AddComponent<NewGrabbableDialNetworked>();
+            copy.MaximumAngle = 720f;
+            var written = new Photon.Pun.PhotonStream(true, null);
+            dial.OnPhotonSerializeView(written, default);
+            copy.OnPhotonSerializeView(new Photon.Pun.PhotonStream(false, written.ToArray()), default);
+
+            Assert.Equal(375f, copy.GetCurrentAngle(), 3);
+            Assert.Equal(dial.GetCurrentValue(), copy.GetCurrentValue(), 4);
+        }
+
+        [Fact]
         public void AGrabbableLeavingTheBarrierGoesBackToWhereItWasRemembered()
         {
             var barrier = new GameObject("Play area").AddComponent<GrabbableBarrier>().With("grabbables", new List<Grabbable>());
