@@ -292,7 +292,7 @@ public class EquationGenerator : MonoBehaviour, ILazyTelegram
                     spawnPoint.localPosition = middlePosition;
                 }
                 
-                spawner.Spawn(validTerms[(i * xCount) + j].obj, spawnPoint, true, gameObject.GetInstanceID(), onLeft, validTerms[(i * xCount) + j].coefficient);
+                spawner.Spawn(validTerms[(i * xCount) + j].obj, spawnPoint, true, pView.ViewID, onLeft, validTerms[(i * xCount) + j].coefficient);
             }
         }
 

@@ -81,7 +81,7 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         {
             tmp.GetComponent<AlgebraScaleObject>().equationSpawned = true;
             pView.SendTelegram("EquationSpawn",
-                PN::RpcTarget.AllBuffered, tmp.GetInstanceID(), generatorID, onLeft, count);
+                PN::RpcTarget.AllBuffered, tmp.GetComponent<PN::PhotonView>().ViewID, generatorID, onLeft, count);
         }
         onSpawn?.Invoke();
         pView.SendTelegram("AlgebraSyncSpawnLimit",
@@ -99,7 +99,7 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         var foundObject = spawnedScale[0];
         foreach(var spawnedObject in spawnedScale)
         {
-            if(objectID == spawnedObject.gameObject.GetInstanceID())
+            if(objectID == spawnedObject.GetComponent<PN::PhotonView>().ViewID)
             {
                 foundObject = spawnedObject;
             }
@@ -118,7 +118,7 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
         var generator = generators[0];
         foreach (var generatorObject in generators)
         {
-            if (generatorID == generatorObject.gameObject.GetInstanceID())
+            if (generatorID == generatorObject.GetComponent<PN::PhotonView>().ViewID)
             {
                 generator = generatorObject;
             }
