@@ -7,8 +7,8 @@ using UnityEngine;
 using BrabeMex.Misc;
 
 /// <summary>
-/// Respawns the stand's object when a tagged object leaves the trigger, and keeps a list of spawned
-/// copies so they can be cleared later.
+/// Respawns the stand's object when a tagged object leaves the trigger, and keeps a list of the
+/// objects taken from the stand so they can be cleared later.
 /// </summary>
 public class MuseumSpawner : MonoBehaviourPun, ILazyTelegram
 {
@@ -65,21 +65,21 @@ public class MuseumSpawner : MonoBehaviourPun, ILazyTelegram
                 spawnedObjects.Add (otherGameObject);
                 spawnedObjectGrabbables.Add (otherGameObject.GetComponent<Autohand.Grabbable> ());
                 OnObjectSpawned?.Invoke ();
-                StartCoroutine (SpawnObjectCoroutine ());
+                StartCoroutine (SpawnObjectCoroutine (photonView.ViewID));
             }
         }
     }
 
-    IEnumerator SpawnObjectCoroutine ()
+    IEnumerator SpawnObjectCoroutine (int takenViewID)
     {
         yield return spawnWaitForSeconds;
-        var spawnedView = PhotonNetwork.Instantiate (
+        PhotonNetwork.Instantiate (
             objectToSpawn.name,
             spawnTransform.position,
             spawnTransform.rotation
-        ).GetPhotonView ();
+        );
 
-        SetSpawnedObjectNetworked (spawnedView.ViewID);
+        SetSpawnedObjectNetworked (takenViewID);
     }
 
     void SetSpawnedObjectNetworked (int viewID)
