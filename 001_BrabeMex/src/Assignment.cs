@@ -67,8 +67,8 @@ public class Assignment : ScriptableObject
         Debug.Log("Assigment Started: " + Name);
 
         OnStart?.Invoke(this);
-        // Non-linear assignments open every task at once, but completions still count only in list
-        // order through TaskCompleted.
+        // Non-linear assignments open every task at once; TaskCompleted advances past the tasks
+        // already completed out of order.
         if (NonLinear)
         {
             foreach (GameTask task in tasks)
@@ -153,10 +153,12 @@ public class Assignment : ScriptableObject
     public virtual void TaskCompleted(GameTask task)
     {
         Debug.Log("Task complete, " + (taskIndex + 1) + "/" + tasks.Count);
-        // Only the current task advances the index; any other task's completion is ignored.
+        // Only the current task advances the index; a later task completed first is passed over
+        // once the current one completes.
         if (task != tasks[taskIndex]) return;
 
         taskIndex++;
+        while (NonLinear && !Completed && CurrentTask.Completed) taskIndex++;
 
         if (Completed)
         {

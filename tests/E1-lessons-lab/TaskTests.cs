@@ -56,22 +56,27 @@ namespace Program.Tests.E1LessonsLab
         }
 
         [Fact]
-        public void NonLinearTasksAreAllOpenButCountOnlyInOrder()
+        public void NonLinearTasksAreAllOpenAndCompleteInAnyOrder()
         {
             var a = Task("Weigh");
             var b = Task("Heat");
-            var assignment = Assignment(true, a, b);
+            var c = Task("Cool");
+            var assignment = Assignment(true, a, b, c);
             bool complete = false;
             assignment.OnComplete += x => complete = true;
 
             assignment.Start();
-            Assert.True(a.Available && b.Available);
+            Assert.True(a.Available && b.Available && c.Available);
 
             b.CompleteTask();
             Assert.Equal(0, assignment.CurrentTaskIndex);
             a.CompleteTask();
-            Assert.Equal(1, assignment.CurrentTaskIndex);
+            // The heating done first is counted: cooling is what is left.
+            Assert.Equal(2, assignment.CurrentTaskIndex);
             Assert.False(complete);
+            c.CompleteTask();
+            Assert.True(complete);
+            Assert.True(assignment.Completed);
         }
 
         [Fact]
