@@ -71,14 +71,13 @@ public class PathTracer : MonoBehaviour
         points.Add(startIntersection);
 
         points.Add(endIntersection);
-
-        // The listener is removed in OnDisable but added only here, so after one disable and
-        // re-enable, task completion is no longer heard.
-        assigmentManager.OnTaskComplete.AddListener(OnTaskComplete);
     }
 
     private void OnEnable()
     {
+        // Added on every enable, as OnDisable removes it.
+        assigmentManager.OnTaskComplete.AddListener(OnTaskComplete);
+
         Vector3 endIntersection = Vector3.zero;
         if (invertPath)
         {

@@ -80,6 +80,62 @@ namespace Program.Tests.E1LessonsLab
         }
 
         [Fact]
+        public void ARouteGuideSwitchedOffAndOnStillRestartsTheOffRouteTimeOfTheNextTask()
+        {
+            var walk = Task("Walk to the fume hood");
+            var light = Task("Light the burner");
+            var assignment = ScriptableObject.CreateInstance<Assignment>();
+            assignment.Name = "Burner";
+            assignment.tasks.AddRange(new[] { walk, light });
+            var scene = new GameObject("Assignments");
+            scene.SetActive(false);
+            var manager = scene.AddComponent<AssigmentManager>();
+            manager.assignments.Add(assignment);
+            manager.Set("displays", new List<AssignmentDisplay>());
+            manager.Set("audioSrc", scene.AddComponent<AudioSource>());
+            // The route: two waypoints 10 apart, with the player 5 to the side of it.
+            var route = new GameObject("Route").AddComponent<PathGenerator>();
+            var a = new GameObject("A").AddComponent<Waypoint>();
+            var b = new GameObject("B").AddComponent<Waypoint>();
+            a.transform.SetParent(route.transform);
+            b.transform.SetParent(route.transform);
+            b.transform.position = new Vector3(10, 0, 0);
+            a.EastOut = b;
+            b.WestOut = a;
+            var player = new GameObject("Player").transform;
+            player.position = new Vector3(5, 0, 5);
+            var line = new GameObject("Line");
+            line.SetActive(false);
+            line.AddComponent<LineRenderer>();
+            var drawn = line.AddComponent<DrawnLine>();
+            drawn.points = new List<Transform> { player };
+            line.SetActive(true);
+            var hood = new GameObject("Hood");
+            hood.SetActive(false);
+            hood.transform.position = new Vector3(10, 0, 0);
+            var tracer = hood.AddComponent<PathTracer>();
+            tracer.pathGenerator = route;
+            tracer.From = player;
+            tracer.drawnLine = drawn;
+            tracer.Set("assigmentManager", manager);
+            var resumed = new List<string>();
+            walk.ResumeIncorrectTime += t => resumed.Add(t.data.Title);
+            light.ResumeIncorrectTime += t => resumed.Add(t.data.Title);
+            scene.SetActive(true);
+            hood.SetActive(true);
+
+            Assert.True(EngineLoop.RunUntil(() => walk.Available && resumed.Count == 1, 10));
+            tracer.enabled = false;
+            EngineLoop.Tick();
+            tracer.enabled = true;
+            EngineLoop.Tick();
+
+            // Still off the route when the task is done: the next task's off-route time runs.
+            walk.CompleteTask();
+            Assert.Equal(new[] { "Walk to the fume hood", "Light the burner" }, resumed);
+        }
+
+        [Fact]
         public void GoingBackReopensThePreviousTask()
         {
             var a = Task("Weigh");
