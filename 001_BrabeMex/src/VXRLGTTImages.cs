@@ -34,6 +34,10 @@ public class VXRLGTTImages : MonoBehaviour {
         );
     }
 
+    // Deactivating this object ends the cache's download coroutine; it starts again on enable.
+    private void OnEnable() => cache?.OnHostEnabled();
+    private void OnDisable() => cache?.OnHostDisabled();
+
     /// <summary>Queue an image for download/cache by "urlFolder/fileId" identifier.</summary>
     public void AddToQueue(string fileNameAndFolder) {
         Cache.Enqueue(fileNameAndFolder);

@@ -190,10 +190,36 @@ public sealed class VXRLQueuedImageCache
         }
     }
 
+    /// <summary>
+    /// Called from the host's OnDisable: deactivating the host ends the coroutine without it
+    /// clearing currentlyRunning, and a host only disabled would keep it running, so it is
+    /// stopped and cleared here.
+    /// </summary>
+    public void OnHostDisabled()
+    {
+        if (currentlyRunning != null)
+        {
+            host.StopCoroutine(currentlyRunning);
+            currentlyRunning = null;
+        }
+    }
+
+    /// <summary>
+    /// Called from the host's OnEnable: starts the coroutine again for the ids still waiting.
+    /// </summary>
+    public void OnHostEnabled()
+    {
+        if (downloadQueue.Count > 0 || priorityStack.Count > 0)
+        {
+            EnsureRunning();
+        }
+    }
+
     private IEnumerator ProcessDownloads()
     {
-        // The loop only ends when the host is destroyed; with nothing queued it polls once a
-        // second instead of stopping, so EnsureRunning starts at most one coroutine per cache.
+        // The loop only ends when the host is destroyed or disabled; with nothing queued it
+        // polls once a second instead of stopping, so EnsureRunning starts at most one
+        // coroutine per cache.
         while (host != null)
         {
             string currentFile = null;

@@ -64,6 +64,24 @@ namespace Program.Tests.AStart
         }
 
         [Fact]
+        public void ThumbnailsQueuedAfterTheTravelerMenuIsShownAgainAreStillFetched()
+        {
+            var menu = new GameObject("Traveler menu");
+            var images = menu.AddComponent<VXRLGTTImages>();
+            images.AddToQueue("2D-Video-Thumbnails-Low/gallery");
+            // Hidden and shown again while the first thumbnail is being fetched.
+            menu.SetActive(false);
+            EngineLoop.Tick();
+            menu.SetActive(true);
+
+            images.AddToQueue("2D-Video-Thumbnails-Low/museum");
+
+            // Both are asked of the server (which has neither).
+            Assert.True(EngineLoop.RunUntil(() => images.failLength == 2, 600));
+            Assert.Equal(0, images.queueLength);
+        }
+
+        [Fact]
         public void SettingsSavedOnThisMachineComeBackAtTheNextStart()
         {
             StartToLobby();

@@ -58,6 +58,10 @@ namespace BrabeMex.Startup
             }
         }
 
+        // Deactivating this object ends the cache's download coroutine; it starts again on enable.
+        private void OnEnable() => cache?.OnHostEnabled();
+        private void OnDisable() => cache?.OnHostDisabled();
+
         public override void OnModulesLoaded()
         {
             StartDownloads();

@@ -47,6 +47,10 @@ namespace BrabeMex.Startup
             }
         }
 
+        // Deactivating this object ends the cache's download coroutine; it starts again on enable.
+        private void OnEnable() => cache?.OnHostEnabled();
+        private void OnDisable() => cache?.OnHostDisabled();
+
         [ShowNativeProperty]
         public int queueLength => Cache.QueueCount;
         [ShowNativeProperty]
