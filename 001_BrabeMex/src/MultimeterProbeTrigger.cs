@@ -44,6 +44,11 @@ public class MultimeterProbeTrigger : TaggedOverlapChecker
         if (onlyAllowOnePlacedObject  && placedObject != null)
             return;
 
+        // Only one placement is tracked, so an object already placed is released before another
+        // takes its place.
+        if (placedObject != null)
+            RemovePlacedObject();
+
         // Detach from any previous place point first so two points do not both hold it.
         if (grabbable.placePoint != null)
             grabbable.placePoint.Remove(grabbable);

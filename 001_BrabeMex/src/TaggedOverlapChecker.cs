@@ -468,6 +468,11 @@ public class TaggedOverlapChecker : MonoBehaviour
         if (onlyAllowOnePlacedObject && placedObject != null)
             return;
 
+        // Only one placement is tracked, so an object already placed is released before another
+        // takes its place.
+        if (placedObject != null)
+            RemovePlacedObject();
+
         // Detach from any other place point first so it is not held by two at once.
         if (grabbable.placePoint != null)
             grabbable.placePoint.Remove(grabbable);
@@ -499,8 +504,7 @@ public class TaggedOverlapChecker : MonoBehaviour
             grabbable.body.linearVelocity = Vector3.zero;
             grabbable.body.angularVelocity = Vector3.zero;
 
-            // The original mode is saved so RemovePlacedObject can restore it; with several placed
-            // objects only the last one's mode is kept.
+            // The original mode is saved so RemovePlacedObject can restore it.
             placedObjDetectionMode = grabbable.body.collisionDetectionMode;
 
             if (makePlacedKinematic && !disableRigidbodyOnPlace)

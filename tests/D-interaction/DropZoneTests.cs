@@ -125,5 +125,40 @@ namespace Program.Tests.DInteraction
             point.SendMessage("OnTriggerEnter", battery.GetComponent<Collider>());
             Assert.Equal(new[] { body }, entered);
         }
+
+        // A place-point volume (TaggedOverlapChecker) that is not limited to one object holds the one placed last
+        // and lets the one before it go, back to how it was.
+        [Fact]
+        public void APlacePointVolumeGivenASecondObjectLetsTheFirstGo()
+        {
+            var zone = new GameObject("Place volume").AddComponent<TaggedOverlapChecker>()
+                .With("actsAsPlacePoint", true)
+                .With("onlyAllowOnePlacedObject", false);
+            Autohand.Grabbable Item(string name)
+            {
+                var go = new GameObject(name);
+                go.AddComponent<Rigidbody>();
+                return go.AddComponent<Autohand.Grabbable>();
+            }
+            var first = Item("First");
+            var second = Item("Second");
+            var handle = Item("Handle of the first");
+            first.grabbableChildren.Add(handle);
+            EngineLoop.Run(1);
+
+            zone.Place(first);
+            Assert.True(first.body.isKinematic);
+            zone.Place(second);
+
+            Assert.Same(second, zone.PlacedObject);
+            Assert.Same(zone.transform, second.transform.parent);
+            Assert.True(second.body.isKinematic);
+            Assert.Null(first.transform.parent);
+            Assert.False(first.body.isKinematic);
+
+            // The first one's handle is its own again: grabbing it leaves the second where it is.
+            new GameObject("Right hand").AddComponent<Autohand.Hand>().TryGrab(handle);
+            Assert.Same(second, zone.PlacedObject);
+        }
     }
 }
