@@ -23,7 +23,7 @@ public class UniverseHUD : MonoBehaviour
 	[SerializeField] private Color phase3Color = new Color32(0xFF, 0x00, 0x14, 0xFF); // Red
 
 	[Header("Cosmological Constant Settings")]
-	[SerializeField] private float maxLambda; // in 1/m^2
+	[SerializeField] private double maxLambda; // in 1/m^2
 
 	[Header("Phase Thresholds")]
 	private const float DARK_ENERGY_PHASE2_THRESHOLD = 0.570f;
@@ -124,12 +124,12 @@ public class UniverseHUD : MonoBehaviour
 		return "common_low";
 	}
 
-	private string FormatScientific(float value)
+	private string FormatScientific(double value)
 	{
 		if (value == 0) return "0";
 		// Example: 0.00034 gives exponent -4 and mantissa 3.40, printed "3.40e-4".
-		int exponent = Mathf.FloorToInt(Mathf.Log10(Mathf.Abs(value)));
-		float mantissa = value / Mathf.Pow(10, exponent);
+		int exponent = (int)System.Math.Floor(System.Math.Log10(System.Math.Abs(value)));
+		double mantissa = value / System.Math.Pow(10, exponent);
 		return $"{mantissa:F2}e{exponent}";
 	}
 

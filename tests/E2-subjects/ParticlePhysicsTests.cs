@@ -201,5 +201,29 @@ namespace Program.Tests.E2Subjects
             Assert.Equal(1f, go.transform.Find("darkEnergySlider").GetComponent<UnityEngine.UI.Slider>().value);
             Assert.Equal(1.2f, activity.GetUniverseScale(), 3);
         }
+
+        [Fact]
+        public void TheUniverseReadoutShowsTheCosmologicalConstantAtItsPhysicalSize()
+        {
+            var go = new GameObject("Dark energy activity");
+            go.SetActive(false);
+            var activity = go.AddComponent<DarkMatterActivity>().Wire()
+                .With("doorTrigger", new GameObject("Door").AddComponent<TriggerDelegateObject>())
+                .With("insideSphereTrigger", new GameObject("Sphere").AddComponent<TriggerDelegateObject>())
+                .With("galaxyColorShift", new Gradient())
+                .With("isRunningUniverseLogic", true);
+            go.transform.Find("timeSlider").GetComponent<UnityEngine.UI.Slider>().value = 1f;
+            go.SetActive(true);
+            var hud = new GameObject("Universe HUD").AddComponent<UniverseHUD>().Wire().With("darkMatterActivity", activity);
+            // The largest constant as the scene holds it: its physical size, about 2e-52 per square metre.
+            JsonUtility.FromJsonOverwrite("{\"maxLambda\": 2.2e-52}", hud);
+            EngineLoop.Run(2);
+
+            activity.SetDarkEnergy(1f);
+            EngineLoop.Run(60 * 4);
+
+            // Full dark energy reads the largest constant.
+            Assert.Equal("Λ = 2.20e-52 1/m²", hud.transform.Find("lambdaText").GetComponent<TMP_Text>().text);
+        }
     }
 }
