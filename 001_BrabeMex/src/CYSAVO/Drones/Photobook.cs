@@ -139,6 +139,10 @@ namespace CYSAVO.Drones
 			Graphics.Blit(sourceRT, blitTarget, blitMaterialOverride ?? _blitMaterial);
 
 			Graphics.CopyTexture(blitTarget, 0, 0, 0, 0, _plotResolution, _plotResolution, _renderAtlas, 0, 0, resCoordinate.x, resCoordinate.y);
+			// Once the resize copy is made, the atlas is about to be replaced by it, so the plot
+			// goes into the copy as well.
+			if (_resizeState == ResizeState.CopyComplete)
+				Graphics.CopyTexture(blitTarget, 0, 0, 0, 0, _plotResolution, _plotResolution, _resizeTarget, 0, 0, resCoordinate.x, resCoordinate.y);
 
 			// The count rises before CheckCapacity so the state includes this plot.
 			_subtexCount++;
