@@ -44,6 +44,28 @@ namespace Program.Tests.CreatorMedia
             return node;
         }
 
+        // An operation node whose one operation returns nothing: it counts its runs and passes the flow on.
+        class CountNode : AbstractMultiOpNode
+        {
+            public NumberInputSocket amount;
+            public FlowInputSocket count;
+            public FlowOutputSocket done;
+            public int runs;
+
+            protected override void Start()
+            {
+                base.Start();
+                count.onFlow.AddListener(() =>
+                {
+                    DoOperation();
+                    done.Flow();
+                });
+            }
+
+            protected override void RegisterOperations() =>
+                AddOperation("count", "count", new System.Action<double>(_ => runs++), -1, new IReceiver[] { amount, count }, done);
+        }
+
         static LogNode Log(string text, out SelectionBubble bubble) => Node<LogNode>(out bubble).With("toLog", text);
 
         ButtonNode button;
@@ -122,6 +144,30 @@ namespace Program.Tests.CreatorMedia
             screen.HandleButton(3);
             EngineLoop.Run(2);
             Assert.Equal(new[] { "3" }, messages);
+        }
+
+        [Fact]
+        public void AnOperationThatReturnsNothingRunsAndPassesTheFlowOn()
+        {
+            Manager();
+            var press = Node<ButtonNode>(out _);
+            var counter = Node<CountNode>(out _);
+            counter.menu = counter.gameObject.AddComponent<BrabeMexContextMenuProvider>();
+            counter.inputGroup = counter.gameObject.AddComponent<SocketLayoutGroup>();
+            counter.inputGroup.sockets = new List<AbstractBubbleSocket> { counter.amount, counter.count };
+            counter.outputGroup = counter.gameObject.AddComponent<SocketLayoutGroup>();
+            counter.outputGroup.sockets = new List<AbstractBubbleSocket> { counter.done };
+            var log = Log("counted", out var last);
+            Assert.True(EngineLoop.RunUntil(() => SelectionBubble.Registry.IsBubbleRegistered(last), 20));
+            EngineLoop.Run(2);
+            WiringManager.AddWire(press.onPress, counter.count);
+            WiringManager.AddWire(counter.done, log.log);
+            EngineLoop.Run(2);
+
+            press.OnPress();
+            EngineLoop.Run(2);
+            Assert.Equal(1, counter.runs);
+            Assert.Equal(new[] { "counted" }, messages);
         }
     }
 }

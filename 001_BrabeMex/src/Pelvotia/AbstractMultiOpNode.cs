@@ -108,6 +108,8 @@ namespace Pelvotia
                 var outputParams = _operation.DynamicInvoke(inputParams);
 
                 // Assign Values
+                // A void operation (flow outputs only) has no values to assign.
+                if (_output.Count == 0) return;
                 if (_output.Count == 1)
                 {
                     // With one output, the whole return value goes to that socket.
