@@ -119,12 +119,11 @@ public class InputKeyPress : MonoBehaviour
         GameObject g = EventSystem.current.currentSelectedGameObject;
         InputField i = g?.GetComponent<InputField>();
 
-        // Deletes from the shared buffer, not the field, so the buffer must match the field before
-        // a delete.
-        if (g?.GetComponent<InputField>() != null && TextContent.Length > 0)
+        // Deletes from the field's own text, so a buffer left from another field is not written into it.
+        if (g?.GetComponent<InputField>() != null && i.text.Length > 0)
         {
-            int last = TextContent.Length - 1;
-            TextContent = TextContent.Substring(0, last);
+            int last = i.text.Length - 1;
+            TextContent = i.text.Substring(0, last);
             i.text = TextContent;
             // Under 40 characters the text is mirrored to the description label; longer text
             // leaves the label unchanged.

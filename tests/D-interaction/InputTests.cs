@@ -89,5 +89,49 @@ namespace Program.Tests.DInteraction
             Touch(clear);
             Assert.Equal("", field.text);
         }
+    
+
+        // The keyboard's scene: click sounds, the shift key, the field description and the selector that touches keys.
+        static (Collider selector, System.Func<string, InputKeyPress> key) Keyboard()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var clicks = new GameObject("KeyAudioManager").AddComponent<KeyAudioManager>();
+            clicks.KeyClicks = new List<AudioClip> { AudioClip.Create("click", 441, 1, 44100, false) };
+            new GameObject("shift key").AddComponent<ShiftManager>();
+            var description = new GameObject("field description");
+            description.AddComponent<Text>();
+            description.AddComponent<VXRUIText>();
+            var selector = new GameObject("Selector") { tag = "KeyboardSelector" }.AddComponent<SphereCollider>();
+            return (selector, input =>
+            {
+                var key = new GameObject("Key " + input);
+                key.AddComponent<AudioSource>();
+                new GameObject("Cap").AddComponent<Animator>().transform.SetParent(key.transform, false);
+                var press = key.AddComponent<InputKeyPress>();
+                press.PrimaryInput = input;
+                return press;
+            });
+        }
+
+        // Delete takes the last letter off the field pointed at, though the keys last mirrored another field.
+        [Fact]
+        public void DeleteTakesTheLastLetterOffTheFieldPointedAtNotOffAnotherFieldsText()
+        {
+            var (selector, Key) = Keyboard();
+            var email = new GameObject("Email").AddComponent<InputField>();
+            email.text = "me@vxr";
+            var password = new GameObject("Password").AddComponent<InputField>();
+            password.text = "secret";
+            var letter = Key("a");
+            var delete = Key("delete");
+            EngineLoop.Run(1);
+
+            EventSystem.current.SetSelectedGameObject(email.gameObject);
+            letter.gameObject.SendMessage("OnTriggerEnter", selector);
+            EventSystem.current.SetSelectedGameObject(password.gameObject);
+            delete.gameObject.SendMessage("OnTriggerEnter", selector);
+            Assert.Equal("secre", password.text);
+            Assert.Equal("me@vxr", email.text);
+        }
     }
 }
