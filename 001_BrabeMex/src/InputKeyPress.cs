@@ -86,19 +86,19 @@ public class InputKeyPress : MonoBehaviour
             i = g.GetComponent<InputField>();
             if (prev)
             {
-                // If no neighbour is set, selection becomes null and the next line dereferences
-                // it, so every navigable field needs up and down links.
+                // With no neighbour the selection becomes null, and with a neighbour that is no input
+                // field the buffer is emptied, as when the keyboard closes.
                 EventSystem.current.SetSelectedGameObject(i.navigation.selectOnUp?.gameObject);
                 g = EventSystem.current.currentSelectedGameObject;
-                i = g.GetComponent<InputField>();
-                TextContent = i.text;
+                i = g?.GetComponent<InputField>();
+                TextContent = i != null ? i.text : "";
             }
             else
             {
                 EventSystem.current.SetSelectedGameObject(i.navigation.selectOnDown?.gameObject);
                 g = EventSystem.current.currentSelectedGameObject;
-                i = g.GetComponent<InputField>();
-                TextContent = i.text;
+                i = g?.GetComponent<InputField>();
+                TextContent = i != null ? i.text : "";
             }
         }
     }
@@ -175,8 +175,8 @@ public class InputKeyPress : MonoBehaviour
             {
                 EventSystem.current.SetSelectedGameObject(i.navigation.selectOnDown?.gameObject);
                 g = EventSystem.current.currentSelectedGameObject;
-                i = g.GetComponent<InputField>();
-                TextContent = i.text;
+                i = g?.GetComponent<InputField>();
+                TextContent = i != null ? i.text : "";
             }
             else if (i.placeholder.GetComponent<Text>().text == "Password")
             {

@@ -133,5 +133,25 @@ namespace Program.Tests.DInteraction
             Assert.Equal("secre", password.text);
             Assert.Equal("me@vxr", email.text);
         }
+
+        // Next moves to the field's neighbour below, also when that is a button, and the key still answers afterwards.
+        [Fact]
+        public void NextMovesToAButtonBelowAndTheKeyKeepsWorking()
+        {
+            var (selector, Key) = Keyboard();
+            var password = new GameObject("Password").AddComponent<InputField>();
+            var login = new GameObject("Log in").AddComponent<Button>();
+            password.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = login };
+            var next = Key("next");
+            EngineLoop.Run(1);
+
+            EventSystem.current.SetSelectedGameObject(password.gameObject);
+            next.gameObject.SendMessage("OnTriggerEnter", selector);
+            Assert.Same(login.gameObject, EventSystem.current.currentSelectedGameObject);
+            EngineLoop.Run(15);
+            EventSystem.current.SetSelectedGameObject(password.gameObject);
+            next.gameObject.SendMessage("OnTriggerEnter", selector);
+            Assert.Same(login.gameObject, EventSystem.current.currentSelectedGameObject);
+        }
     }
 }
