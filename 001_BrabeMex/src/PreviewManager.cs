@@ -15,15 +15,14 @@ public class PreviewManager : MonoBehaviour
         previewVideos = new List<VideoVTT>();
     }
     /// <summary>
-    /// The flag is set right after the coroutine starts, so enabling the row again never builds a
-    /// second set of thumbnails.
+    /// The flag is set once the database is ready, so a row switched off while waiting waits anew
+    /// when enabled again, and enabling the row again never builds a second set of thumbnails.
     /// </summary>
     private void OnEnable()
     {
         if (!videosLoaded)
         {
             StartCoroutine(LoadPreviewVideos());
-            videosLoaded = true;
         }
     }
 
@@ -31,6 +30,8 @@ public class PreviewManager : MonoBehaviour
     {
         //Wait until database is loaded
         yield return new WaitUntil(() => videoDatabaseManager.isReady);
+        if (videosLoaded) yield break;
+        videosLoaded = true;
 
         //Find all videos with previe tag
         foreach (VideoVTT video in videoDatabaseManager.fullVideoDatabase.videos)

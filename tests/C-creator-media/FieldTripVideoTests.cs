@@ -101,5 +101,44 @@ namespace Program.Tests.CreatorMedia
             }
             finally { VideoManagerVTT.watchPercentageEvent -= watched; }
         }
+    
+
+        // The preview row (PreviewManager) waits for the video list and then shows a thumbnail for each video tagged
+        // "Preview"; a row switched off while it waits does so when it is shown again.
+        [Fact]
+        public void APreviewRowSwitchedOffWhileTheListLoadsShowsItsThumbnailsWhenShownAgain()
+        {
+            var root = new GameObject("Global Traveler");
+            root.SetActive(false);
+            var database = CreatorRoom.Part<VideoDatabaseManagerVTT>(root, "Database");
+            database.enabled = false;
+            database.fullVideoDatabase = new VideoDatabaseVTT(new List<VideoVTT>
+            {
+                new VideoVTT { id = "reef", enTitle = "Coral Reef", tags = "2D,Preview" },
+                new VideoVTT { id = "dunes", enTitle = "Dunes", tags = "360" },
+            });
+            var menu = CreatorRoom.Part<MenuManager_FieldTripsVTT>(root, "Menu");
+            menu.videoDatabaseManager = database;
+            menu.Images = CreatorRoom.Part<VXRLGTTImages>(root, "Images");
+            var thumbnail = CreatorRoom.Part<VideoThumbnailVTT>(root, "Thumbnail");
+            thumbnail.thumbnail = CreatorRoom.Part<RawImage>(thumbnail.gameObject, "Image");
+            thumbnail.title = CreatorRoom.Part<TextMeshProUGUI>(thumbnail.gameObject, "Title");
+            thumbnail.titleArabic = CreatorRoom.Part<TextMeshProUGUI>(thumbnail.gameObject, "Arabic title");
+            var previews = CreatorRoom.Part<PreviewManager>(root, "Preview row");
+            previews.row = previews.transform;
+            previews.videoDatabaseManager = database;
+            previews.thumbnailPrefab = thumbnail.gameObject;
+            root.SetActive(true);
+            EngineLoop.Run(5);
+
+            previews.gameObject.SetActive(false);
+            database.isReady = true;
+            EngineLoop.Run(5);
+            previews.gameObject.SetActive(true);
+            EngineLoop.Run(5);
+            var shown = previews.GetComponentsInChildren<VideoThumbnailVTT>();
+            Assert.Single(shown);
+            Assert.Equal("Coral Reef", shown[0].title.text);
+        }
     }
 }
