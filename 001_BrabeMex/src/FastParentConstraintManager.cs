@@ -236,11 +236,14 @@ public class FastParentConstraintManager : MonoBehaviour
             }
             
             var data = constraints[i];
+            // A weight under 1 closes only part of the gap each run, so its follower runs every
+            // frame to reach a target that has stopped.
+            needsUpdate |= data.weight < 1f;
             
             // Check if targets moved
             bool targetMoved = data.targetTransform.position != data.lastTargetPosition;
-            // Only moved targets are recopied into the native arrays. When no target moved and
-            // nothing is dirty, the frame does no work.
+            // Only moved targets are recopied into the native arrays. When no target moved, nothing
+            // is dirty and every weight is 1, the frame does no work.
             bool targetRotated = data.targetTransform.rotation != data.lastTargetRotation;
             
             bool safeUpdate = false;

@@ -179,6 +179,20 @@ namespace Program.Tests.GSimHelpers
             Assert.Equal(new[] { "enter", "exit" }, log);
         }
 
+        [Fact]
+        public void AConstraintWeightedUnderOneKeepsClosingOnATargetThatHasStopped()
+        {
+            var hand = new GameObject("Hand").transform;
+            var tag = new GameObject("Tag").transform;
+            FastParentConstraintManager.Instance.Register(tag, hand, 0.5f);
+            hand.position = new Vector3(8, 0, 0);
+            EngineLoop.Tick(); // half the gap
+            Assert.Equal(4f, tag.position.x, 3);
+
+            EngineLoop.Run(30);
+            Assert.True(Vector3.Distance(hand.position, tag.position) < 1e-3f);
+        }
+
         private class ScoreKeeper : MonoBehaviour { }
         private class HintKeeper : MonoBehaviour { }
 
