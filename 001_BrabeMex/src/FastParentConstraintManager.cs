@@ -272,6 +272,7 @@ public class FastParentConstraintManager : MonoBehaviour
         // Only rebuild if structure changed
         if (isDirty)
         {
+            needsUpdate = true;
             RebuildArraysIfNeeded();
         }
         

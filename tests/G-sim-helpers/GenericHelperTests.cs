@@ -193,6 +193,17 @@ namespace Program.Tests.GSimHelpers
             Assert.True(Vector3.Distance(hand.position, tag.position) < 1e-3f);
         }
 
+        [Fact]
+        public void ARegisteredConstraintPutsItsFollowerOnATargetThatStandsStill()
+        {
+            var hand = new GameObject("Hand").transform;
+            hand.position = new Vector3(0, 1, 2);
+            var tag = new GameObject("Tag").transform;
+            FastParentConstraintManager.Instance.Register(tag, hand);
+            EngineLoop.Tick();
+            Assert.Equal(new Vector3(0, 1, 2), tag.position);
+        }
+
         private class ScoreKeeper : MonoBehaviour { }
         private class HintKeeper : MonoBehaviour { }
 
