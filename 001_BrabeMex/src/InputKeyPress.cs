@@ -86,19 +86,19 @@ public class InputKeyPress : MonoBehaviour
             i = g.GetComponent<InputField>();
             if (prev)
             {
-                // If no neighbour is set, selection becomes null and the next line dereferences
-                // it, so every navigable field needs up and down links.
+                // With no neighbour the selection becomes null, and with a neighbour that is no input
+                // field the buffer is emptied, as when the keyboard closes.
                 EventSystem.current.SetSelectedGameObject(i.navigation.selectOnUp?.gameObject);
                 g = EventSystem.current.currentSelectedGameObject;
-                i = g.GetComponent<InputField>();
-                TextContent = i.text;
+                i = g?.GetComponent<InputField>();
+                TextContent = i != null ? i.text : "";
             }
             else
             {
                 EventSystem.current.SetSelectedGameObject(i.navigation.selectOnDown?.gameObject);
                 g = EventSystem.current.currentSelectedGameObject;
-                i = g.GetComponent<InputField>();
-                TextContent = i.text;
+                i = g?.GetComponent<InputField>();
+                TextContent = i != null ? i.text : "";
             }
         }
     }
@@ -119,12 +119,11 @@ public class InputKeyPress : MonoBehaviour
         GameObject g = EventSystem.current.currentSelectedGameObject;
         InputField i = g?.GetComponent<InputField>();
 
-        // Deletes from the shared buffer, not the field, so the buffer must match the field before
-        // a delete.
-        if (g?.GetComponent<InputField>() != null && TextContent.Length > 0)
+        // Deletes from the field's own text, so a buffer left from another field is not written into it.
+        if (g?.GetComponent<InputField>() != null && i.text.Length > 0)
         {
-            int last = TextContent.Length - 1;
-            TextContent = TextContent.Substring(0, last);
+            int last = i.text.Length - 1;
+            TextContent = i.text.Substring(0, last);
             i.text = TextContent;
             // Under 40 characters the text is mirrored to the description label; longer text
             // leaves the label unchanged.
@@ -176,8 +175,8 @@ public class InputKeyPress : MonoBehaviour
             {
                 EventSystem.current.SetSelectedGameObject(i.navigation.selectOnDown?.gameObject);
                 g = EventSystem.current.currentSelectedGameObject;
-                i = g.GetComponent<InputField>();
-                TextContent = i.text;
+                i = g?.GetComponent<InputField>();
+                TextContent = i != null ? i.text : "";
             }
             else if (i.placeholder.GetComponent<Text>().text == "Password")
             {
