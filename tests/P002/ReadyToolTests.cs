@@ -171,6 +171,18 @@ namespace Program.Tests.P002
         }
 
         [Fact]
+        public void AFinishedScriptStaysFinishedAndDoesNotStartOver()
+        {
+            var tool = MakeTool<SequentialDialogTool>();
+            tool.SetDialogItems(new List<DialogItem> { new DialogItem { text = "Hello." }, new DialogItem { text = "Goodbye." } });
+            var next = new JObject { ["go_off_script"] = false };
+
+            Assert.Equal(new[] { "Hello.", "Goodbye.", "No more dialog items.", "No more dialog items." },
+                new[] { Call(tool, agent, next), Call(tool, agent, next), Call(tool, agent, next), Call(tool, agent, next) });
+            Assert.False(tool.HasUnusedItems());
+        }
+
+        [Fact]
         public void StatementsCountAsIntegratedOnlyWhenTheyMatchAndAllOfThemCompleteTheTool()
         {
             var tool = MakeTool<StatementIntegrationTool>(t => Set(t, "targetStatements", new List<string> { "Wash your hands.", "Wear gloves." }));

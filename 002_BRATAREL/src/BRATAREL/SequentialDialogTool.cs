@@ -40,8 +40,7 @@ namespace BRATAREL
 
         private void Awake()
         {
-            // With an empty list the cursor stays null and GetNextDialogItem falls back to the
-            // first item.
+            // With an empty list the cursor stays null, as it does once the script is finished.
             if (dialogItems != null && dialogItems.Count > 0)
             {
                 currentDialogItem = dialogItems[0];
@@ -93,7 +92,7 @@ namespace BRATAREL
 
             // Then check the main sequence
             if (currentDialogItem == null)
-                return dialogItems.Count > 0 ? dialogItems[0] : null;
+                return null;
 
             // IndexOf gives -1 for an item inside a branch, so once the cursor is on a follow-up
             // this returns null unless the stack path above still applies.
