@@ -61,11 +61,11 @@ public sealed class SpeechListener : MonoBehaviour
         // 44100 Hz and 5 s, that is 220500 samples.
         _buffer = Microphone.Start(null, true, bufferLengthSeconds, 44100);
         _bufferSize = _buffer.samples ;
-        SetBaseLine();
     }
 
     private void OnEnable()
     {
+        SetBaseLine();
         EncodeAudio();
     }
 

@@ -48,6 +48,46 @@ namespace Program.Tests.B_ai
             Assert.False(microphone.isRecording);
         }
 
+        static void OnLoop(System.Action action)
+        {
+            EngineLoop.Post(action);
+            EngineLoop.Tick();
+        }
+
+        // Fills the whole looping clip of a listener's microphone with a steady level.
+        static void Level<T>(T listener, float level)
+        {
+            var clip = (AudioClip)typeof(T).GetField("_buffer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(listener);
+            var samples = new float[clip.samples];
+            for (int i = 0; i < samples.Length; i++) samples[i] = i % 2 == 0 ? level : -level;
+            clip.SetData(samples, 0);
+        }
+
+        // The room is loud, the listener is switched off, the room gets quiet, the listener is switched on again: its baseline
+        // follows the quiet room, so a voice that is loud only against the quiet room is heard as talking.
+        static bool TalkingHeardAfterARestart<T>(T listener, System.Func<bool> isTalking) where T : MonoBehaviour
+        {
+            Level(listener, 0.05f);
+            EngineLoop.Run(60);
+            OnLoop(() => listener.enabled = false);
+            EngineLoop.Run(30);
+            Level(listener, 0.01f);
+            OnLoop(() => listener.enabled = true);
+            EngineLoop.Run(60);
+            Assert.False(isTalking());
+            Level(listener, 0.04f);
+            EngineLoop.Run(3);
+            return isTalking();
+        }
+
+        [Fact]
+        public void TheSpeechListenersBaselineFollowsTheRoomAgainAfterARestart()
+        {
+            SpeechListener listener = null;
+            OnLoop(() => listener = new GameObject("Speech Listener").AddComponent<SpeechListener>());
+            Assert.True(TalkingHeardAfterARestart(listener, () => SpeechListener.IsTalking));
+        }
+
         [Fact]
         public void QuietIsNotSpeech()
         {
