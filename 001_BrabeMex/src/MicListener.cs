@@ -60,11 +60,11 @@ public sealed class MicListener : MonoBehaviour
         // A looping clip of bufferLengthSeconds at 44100 Hz, so 5 seconds gives 220500 samples.
         _buffer = Microphone.Start(null, true, bufferLengthSeconds, 44100);
         _bufferSize = _buffer.samples;
-        SetBaseLine();
     }
 
     private void OnEnable()
     {
+        SetBaseLine();
         EncodeAudio();
     }
 

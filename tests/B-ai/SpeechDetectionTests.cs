@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Photon.Voice.PUN;
+using Photon.Voice.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -86,6 +88,17 @@ namespace Program.Tests.B_ai
             SpeechListener listener = null;
             OnLoop(() => listener = new GameObject("Speech Listener").AddComponent<SpeechListener>());
             Assert.True(TalkingHeardAfterARestart(listener, () => SpeechListener.IsTalking));
+        }
+
+        [Fact]
+        public void TheMicListenersBaselineFollowsTheRoomAgainAfterARestart()
+        {
+            var voice = new GameObject("Voice").AddComponent<PunVoiceClient>();
+            voice.AddRecorder(voice.gameObject.AddComponent<Recorder>());
+            voice.PrimaryRecorder.TransmitEnabled = true;
+            MicListener listener = null;
+            OnLoop(() => listener = new GameObject("Mic Listener").AddComponent<MicListener>());
+            Assert.True(TalkingHeardAfterARestart(listener, () => MicListener.IsTalking));
         }
 
         [Fact]
