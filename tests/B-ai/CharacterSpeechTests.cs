@@ -9,7 +9,7 @@ namespace Program.Tests.B_ai
 {
     // Text-to-speech for the characters of an experience: with a provider that has no streaming, a line is cut into chunks
     // at sentence ends and each chunk's speech is fetched and played in turn on the character's voice; a stop releases the
-    // waiting caller with false and fetches no more chunks.
+    // waiting caller with false and fetches no more chunks. Speech to text: recorded samples are sent to the service as WAV.
     public class CharacterSpeechTests : AiRun
     {
         const string Line = "The heart has four chambers, and each one has its own job in moving blood. "
@@ -49,6 +49,22 @@ namespace Program.Tests.B_ai
             Assert.False(playing.Result);
             EngineLoop.Run((int)(chunks[0].Length * 0.06f * 60) + 30);
             Assert.Same(played[0], voice.clip);
+        }
+
+        [Fact]
+        public void StereoSamplesKeepTheirChannelsWhenResampledForTranscription()
+        {
+            // A second of 8 kHz stereo, loud on the left and silent on the right.
+            var samples = new List<float>();
+            for (int i = 0; i < 8000; i++) { samples.Add(0.5f); samples.Add(0f); }
+            Task<bool> token = null;
+            OnLoop(() => token = RestUtility.RefreshQueryToken());
+            Assert.True(Until(() => token.IsCompleted) && token.Result);
+            Task<string> heard = null;
+            OnLoop(() => heard = OpenAIAPI.SpeechToText(samples, 8000, 2));
+            Assert.True(Until(() => heard.IsCompleted));
+
+            Assert.Equal("I heard 1.0 seconds of speech.", heard.Result);
         }
 
         sealed class Near : IEqualityComparer<float>

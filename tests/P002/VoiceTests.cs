@@ -66,6 +66,19 @@ namespace Program.Tests.P002
         }
 
         [Fact]
+        public void StereoSamplesKeepTheirChannelsWhenResampledForTranscription()
+        {
+            // A second of 8 kHz stereo, loud on the left and silent on the right.
+            var samples = new List<float>();
+            for (int i = 0; i < 8000; i++) { samples.Add(0.5f); samples.Add(0f); }
+            Task<string> heard = null;
+            OnLoop(() => heard = OpenAIAPI.SpeechToText(samples, 8000, 2));
+            Assert.True(Until(() => heard.IsCompleted));
+
+            Assert.Equal("I heard 1.0 seconds of speech.", heard.Result);
+        }
+
+        [Fact]
         public void ClipsAreSavedAsSixteenBitWav()
         {
             var clip = AudioClip.Create("tone", 800, 1, 8000, false);

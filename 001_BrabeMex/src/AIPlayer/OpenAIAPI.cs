@@ -191,7 +191,7 @@ namespace AIPlayer
             else
             {
                 // Any other rate, lower or higher, is resampled to the 16kHz declared in the header
-                samplesToProcess = ResampleLinear(audioData, sourceSampleRate, 16000);
+                samplesToProcess = ResampleLinear(audioData, sourceSampleRate, 16000, channels);
             }
 
 
@@ -249,15 +249,16 @@ namespace AIPlayer
         }
 
         /// <summary>
-        /// Resamples audio data using linear interpolation.
+        /// Resamples audio data using linear interpolation, each of the interleaved channels on its own.
         /// </summary>
-        private static List<float> ResampleLinear(List<float> sourceData, int sourceRate, int targetRate)
+        private static List<float> ResampleLinear(List<float> sourceData, int sourceRate, int targetRate, int channels)
         {
-            int sourceSampleCount = sourceData.Count;
+            // Counted in frames of one sample per channel.
+            int sourceSampleCount = sourceData.Count / channels;
             // Output length is rounded up, so 48000 samples at 48 kHz become 16000, and 10 samples
             // become 4.
             int targetSampleCount = Mathf.CeilToInt((float)sourceSampleCount * targetRate / sourceRate);
-            List<float> resampledData = new List<float>(targetSampleCount);
+            List<float> resampledData = new List<float>(targetSampleCount * channels);
 
             float ratio = (float)sourceRate / targetRate;
 
@@ -274,12 +275,15 @@ namespace AIPlayer
                 index2 = Mathf.Clamp(index2, 0, sourceSampleCount - 1);
 
                 float fraction = srcIndex - index1;
-                float val1 = sourceData[index1];
-                float val2 = sourceData[index2];
+                for (int c = 0; c < channels; c++)
+                {
+                    float val1 = sourceData[index1 * channels + c];
+                    float val2 = sourceData[index2 * channels + c];
 
-                // Linear interpolation
-                float interpolatedValue = Mathf.Lerp(val1, val2, fraction);
-                resampledData.Add(interpolatedValue);
+                    // Linear interpolation
+                    float interpolatedValue = Mathf.Lerp(val1, val2, fraction);
+                    resampledData.Add(interpolatedValue);
+                }
             }
 
             return resampledData;

@@ -433,7 +433,7 @@ namespace BRATAREL
         /// </summary>
         /// <param name="audioData">List of raw float audio samples (e.g., from microphone).</param>
         /// <param name="sourceSampleRate">The sample rate of the source audio data.</param>
-        /// <param name="channels">The number of audio channels (assumed 1 for mono STT).</param>
+        /// <param name="channels">The number of interleaved audio channels (1 for mono STT).</param>
         /// <returns>A byte array containing the WAV file data, or null if the operation fails.</returns>
         private static byte[] ProcessAndConvertToWav(List<float> audioData, int sourceSampleRate, int channels)
         {
@@ -455,7 +455,7 @@ namespace BRATAREL
             else
             {
                 // Resample using linear interpolation, up or down to the 16 kHz the header declares
-                processedSamples = ResampleLinear(audioData, sourceSampleRate, 16000);
+                processedSamples = ResampleLinear(audioData, sourceSampleRate, 16000, channels);
             }
 
             // Reached with an empty list only when resampling returns none, because the caller has
@@ -534,15 +534,16 @@ namespace BRATAREL
         /// <param name="sourceData">The original sample data.</param>
         /// <param name="sourceRate">The original sample rate (e.g., 44100 Hz).</param>
         /// <param name="targetRate">The target sample rate (e.g., 16000 Hz).</param>
+        /// <param name="channels">The number of interleaved channels, each resampled on its own.</param>
         /// <returns>A new list of float samples at the target rate.</returns>
-        private static List<float> ResampleLinear(List<float> sourceData, int sourceRate, int targetRate)
+        private static List<float> ResampleLinear(List<float> sourceData, int sourceRate, int targetRate, int channels)
         {
             // The caller has already rejected empty input; with no samples, the clamp below would
-            // give an upper bound of -1.
-            int sourceSampleCount = sourceData.Count;
+            // give an upper bound of -1. Counts are in frames of one sample per channel.
+            int sourceSampleCount = sourceData.Count / channels;
             // Calculate the required number of samples in the target rate
             int targetSampleCount = Mathf.CeilToInt((float)sourceSampleCount * targetRate / sourceRate);
-            List<float> resampledData = new List<float>(targetSampleCount);
+            List<float> resampledData = new List<float>(targetSampleCount * channels);
 
             // Calculate the ratio of source to target sample rates
             // This tells us how many source samples to "skip over" for one target sample
@@ -566,14 +567,17 @@ namespace BRATAREL
                 // Fractional part determines the interpolation strength
                 float fraction = sourcePosition - index1;
 
-                // Get sample values
-                float sample1 = sourceData[index1];
-                float sample2 = sourceData[index2];
+                for (int c = 0; c < channels; c++)
+                {
+                    // Get sample values
+                    float sample1 = sourceData[index1 * channels + c];
+                    float sample2 = sourceData[index2 * channels + c];
 
-                // Linear interpolation formula: y = y1 + (y2 - y1) * fraction
-                float interpolatedSample = Mathf.Lerp(sample1, sample2, fraction);
+                    // Linear interpolation formula: y = y1 + (y2 - y1) * fraction
+                    float interpolatedSample = Mathf.Lerp(sample1, sample2, fraction);
 
-                resampledData.Add(interpolatedSample);
+                    resampledData.Add(interpolatedSample);
+                }
             }
 
             return resampledData;
