@@ -79,7 +79,12 @@ namespace Program.Tests.B_ai
             Assert.False(isTalking());
             Level(listener, 0.04f);
             EngineLoop.Run(3);
-            return isTalking();
+            bool heard = isTalking();
+            // Quiet again, so the static talking flag is not left set for later tests.
+            Level(listener, 0.01f);
+            EngineLoop.Run(3);
+            Assert.False(isTalking());
+            return heard;
         }
 
         [Fact]
