@@ -276,7 +276,6 @@ public class UserObjectSpawner : PN.MonoBehaviourPunCallbacks,PN.IPunObservable,
             }
         }
         spawnedCount = updatedSpawnedCount;
-        onSpawn?.Invoke();
 
     }
 

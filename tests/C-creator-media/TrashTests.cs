@@ -89,5 +89,21 @@ namespace Program.Tests.CreatorMedia
             Assert.Equal(1, spawner.GetSpawnedCount);
             Assert.Equal(1, limitEvents);
         }
+
+        [Fact]
+        public void ARemoteCountSyncSignalsASpawnOnlyWhenTheCountRises()
+        {
+            Room(32);
+            int spawnEvents = 0;
+            spawner.onSpawn = new UnityEngine.Events.UnityEvent();
+            spawner.onSpawn.AddListener(() => spawnEvents++);
+
+            spawner.SendMessage("SyncSpawnLimitRPC", 1);
+            spawner.SendMessage("SyncSpawnLimitRPC", 1);
+            spawner.SendMessage("SyncSpawnLimitRPC", 0);
+
+            Assert.Equal(1, spawnEvents);
+            Assert.Equal(1, destroyedEvents);
+        }
     }
 }
