@@ -101,5 +101,27 @@ namespace Program.Tests.E1LessonsLab
             }
             finally { CultureInfo.CurrentCulture = culture; }
         }
+
+        [Fact]
+        public void AnAccountFileWhoseDownloadFaultsIsAnInvalidPlotAndThrowsNothing()
+        {
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Plot Data"));
+            var account = new GameObject("Account").AddComponent<VXRAccount>();
+            account.IsLoggedIn = true;
+            account.UserFilesPulledFromNexus = true;
+            account.apiKey = null;
+            var files = new GameObject("Files").AddComponent<NexusUserFileManager>();
+            files.UserFiles = new System.Collections.Generic.List<VXRUserFile> { new VXRUserFile { id = "f1", name = "readings.csv", mime_type = "text/csv" } };
+            account.Set("userFileManager", files);
+            var compiled = typeof(CsvParser).GetField("_isDataCompiled", BindingFlags.Static | BindingFlags.NonPublic);
+            compiled.SetValue(null, false);
+            var thrown = 0;
+            Application.logMessageReceived += (message, stack, type) => thrown += type == LogType.Exception ? 1 : 0;
+            var parser = new GameObject("Plots").AddComponent<CsvParser>().Set("extraPlots", new PlotData[0]);
+
+            Assert.True(EngineLoop.RunUntil(() => (bool)compiled.GetValue(null), 60));
+            Assert.False(parser.Plots.Single().IsValid);
+            Assert.Equal(0, thrown);
+        }
     }
 }

@@ -502,7 +502,7 @@ namespace Utilities.Plotting
                     while (!getBytesTask.IsCompleted)
                         yield return null;
 
-                    var stream = new MemoryStream(getBytesTask.Result);
+                    var stream = new MemoryStream(getBytesTask.IsCompletedSuccessfully ? getBytesTask.Result : new byte[0]);
 
                     StreamReader = new StreamReader(stream);
                 }
