@@ -12,7 +12,8 @@ using Recognissimo.Components;
 
 /// <summary>
 /// Tablet page holding a fixed pool of memo entries that are shown, recorded into, played back and
-/// hidden again; creating a memo and its text are sent to every client as buffered telegrams.
+/// hidden again; creating and deleting a memo and its text are sent to every client as buffered
+/// telegrams.
 /// </summary>
 public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPage
 {
@@ -84,7 +85,7 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
         {
             voiceMemoEntryNumber++;
             memo.OnVoiceMemoPlay += HandleMemoSelected;
-            memo.OnVoiceMemoDelete += DeleteMemo;
+            memo.OnVoiceMemoDelete += DeleteMemoNetworked;
             memo.FilePath = System.IO.Path.Combine(Application.persistentDataPath, $"voiceMemo_{voiceMemoEntryNumber}.wav");
         }
         
@@ -221,6 +222,12 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
         totalMemoCountText.text = $"{memoCurrentIndex}/{maxMemoCount}";
     }
 
+    private void DeleteMemoNetworked(VoiceMemoEntry entry)
+    {
+        // Buffered like creating, so every client and late joiner frees the same slot.
+        photonView.SendTelegram("DeleteMemo", RpcTarget.AllBuffered, voiceMemoEntries.IndexOf(entry));
+    }
+
     private void DeleteMemo(VoiceMemoEntry entry)
     {
         // Deleting the selected entry must stop playback and recording first, or the audio and
@@ -240,7 +247,6 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
         entry.ResetMemo();
         entry.gameObject.SetActive(false);
         
-        // Runs on the local client only; delete is not sent over the network.
         memoCurrentIndex--;
         UpdateMemoCount();
         
@@ -483,6 +489,7 @@ public class VoiceMemoPage : MonoBehaviourPun, ILazyTelegram, ISpawnableTabletPa
     {
         Telegram.Register("CreateNewMemo", photonView, new System.Action(CreateNewMemo));
         Telegram.Register("UpdateMemoText", photonView, new System.Action<string>(UpdateMemoText));
+        Telegram.Register("DeleteMemo", photonView, new System.Action<int>(index => DeleteMemo(voiceMemoEntries[index])));
     }
 
     public void OnPageClose() // when tablet is closed
