@@ -168,10 +168,18 @@ public class Blueprint : MonoBehaviour
         absoluteBounds.positionCount = 5;
         absoluteBounds.SetPositions(bounds);
 
-        // Clearing here means pieces have to register after enabling; any piece that added itself
-        // earlier is lost from the board.
+        // The board is rebuilt from the registered pieces, so a piece that added itself before
+        // enabling keeps its cell, as AddPiece placed it.
         board.Clear();
         closedSpotsDebug.Clear();
+        foreach (var piece in pieces)
+        {
+            Vector2Int pos = new Vector2Int(piece.x, piece.y);
+            if (board.TryAdd(pos, piece))
+            {
+                closedSpotsDebug.Add(pos);
+            }
+        }
     }
 
     #region Adding/Getting Pieces To/From Board

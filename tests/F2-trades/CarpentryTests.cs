@@ -110,6 +110,12 @@ namespace Program.Tests.F2Trades
             Assert.Equal(3, door.x);
             Assert.Same(wall, plan.board[new Vector2Int(2, 3)]);
 
+            // Enabling the plan again keeps the cells its pieces hold.
+            planObject.SetActive(false);
+            planObject.SetActive(true);
+            Assert.Same(door, plan.board[new Vector2Int(3, 3)]);
+            Assert.Equal(false, plan.CheckSpotFree(2, 3));
+
             Assert.Null(plan.CheckSpotFree(12, 0));
         }
         [Fact]
