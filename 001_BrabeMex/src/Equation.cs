@@ -182,7 +182,7 @@ public class Equation : MonoBehaviour
         }
 
         //Pick the term that holds the answer
-        if (rightSide.Count > 0)
+        if (rightSide.Count > 0 && rightSum == leftSum)
         {
             Term term = null;
             if (canGetMysteryTerm.Count > 0)
@@ -226,7 +226,7 @@ public class Equation : MonoBehaviour
         }
         else
         {
-            //Could not spawn anything useful
+            //Could not spawn anything useful, or the sides do not balance
             rightSide.Clear();
             leftSide.Clear();
             return false; //failure condition

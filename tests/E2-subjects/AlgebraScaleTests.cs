@@ -119,5 +119,27 @@ namespace Program.Tests.E2Subjects
             Assert.Equal("0 kg", text.text);
             Assert.Equal(0f, platform.position.y, 3);
         }
+
+        [Fact]
+        public void AnEquationWhoseSidesCannotBalanceIsNotGenerated()
+        {
+            static GameObject Weight(string name, float mass)
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                go.AddComponent<AlgebraScaleObject>().With("unscaledMass", mass).objectName = name;
+                return go;
+            }
+            // 20 on the left; the right takes one 15 and one filler for each 5 left over, but a
+            // filler weighs 1, so the right reaches only 16.
+            var collection = new EquationCollection { min = 20, max = 20, commonDenominator = 5, commonObject = Weight("Filler", 1f) };
+            var equation = new GameObject("Equation").AddComponent<Equation>();
+            equation.text = new GameObject("Terms").AddComponent<TextMeshPro>();
+            equation.unitText = new GameObject("Unit").AddComponent<TextMeshPro>();
+
+            Assert.False(equation.Generate(new List<GameObject> { Weight("Crate", 20f), Weight("Box", 20f) },
+                new List<GameObject> { Weight("Sack", 15f) }, collection, false));
+            Assert.Empty(equation.rightSide);
+        }
     }
 }
