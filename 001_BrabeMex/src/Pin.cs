@@ -46,7 +46,7 @@ public class Pin : Connectable
     }
 
     /// <summary>
-    /// The wire takes voltage from PWR pins and grounding from GND pins; a pin of any other type
+    /// The wire takes voltage from VCC pins and grounding from GND pins; a pin of any other type
     /// passes neither, and IO passes independently of type.
     /// </summary>
     private void ConnectWire(WireConnection connection)
